@@ -1,0 +1,49 @@
+namespace GaldaVio.UpdateCheck {
+
+	/// <summary>
+	///		Indicates a process's current status
+	///		or the result of an update checking process
+	/// </summary>
+	public enum UpdateCheckResult {
+		/// <summary>
+		/// 	An unknown error has occured
+		/// </summary>
+		ErrorUnknownError = -1,
+		/// <summary>
+		///		Update check was not executed due to a lost connection
+		/// </summary>
+		ErrorNoConnection = -2,
+		/// <summary>
+		///		Update check timed out and couldn't obtain the update data
+		/// </summary>
+		ErrorNoResponse = -3,
+		/// <summary>
+		///		Update check was aborted by the user
+		/// </summary>
+		ErrorUserBreak = -4,
+		/// <summary>
+		///		Update check encountered a failure in the server data base
+		/// </summary>
+		ErrorServerFailure = -5,
+		/// <summary>
+		///		Update check found no required data to proceed the check
+		/// </summary>
+		ErrorDataMissing = -6,
+		/// <summary>
+		///		Update check encountered improper XML tags or comprised data
+		/// </summary>
+		ErrorWrongData = -7,
+		/// <summary>
+		///		Update check determined no later version available
+		/// </summary>
+		NoNewVersionFound = 0,
+		/// <summary>
+		///		Update check determined newer version available
+		/// </summary>
+		NewVersionFound = 1,
+		/// <summary>
+		///		Update check determined that there is an experimental version available
+		/// </summary>
+		ExperimentalVersionFound = 2,
+	}
+}

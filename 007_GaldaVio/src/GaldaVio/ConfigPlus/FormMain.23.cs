@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace GaldaVio.ConfigPlus
+{
+    public partial class FormMain : Form
+    {
+    }
+}

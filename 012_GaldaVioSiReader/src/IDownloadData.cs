@@ -1,0 +1,14 @@
+namespace GaldaVio.SiReader
+{
+	/// <summary>
+	/// Read-only view; each punch refers back here through IPunchData.DownloadData.
+	/// </summary>
+	public interface IDownloadData
+	{
+		CardNumber CardNumber { get; }
+		IPunchData[] AllPunches { get; }
+		PunchDataStatus DownloadStatus { get; }
+
+		bool Incomplete { get; }
+	}
+}

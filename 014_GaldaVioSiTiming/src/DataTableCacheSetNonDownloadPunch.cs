@@ -1,0 +1,32 @@
+using GaldaVio.SiTimingBase;
+using GaldaVio.WinBase;
+
+namespace GaldaVio.SiTiming
+{
+  /// <summary>
+  /// Keeps the selected non-download punch current by reloading it by id under the cached event.
+  /// </summary>
+  public class DataTableCacheSetNonDownloadPunch : DataTableCacheSetBaseSiTiming<DataTableCacheGetEvent, NonDownloadPunch>
+  {
+    GaldaVio.SiTiming.DataTableCacheGetEvent dataTableCacheGet;
+
+    public DataTableCacheSetNonDownloadPunch(View<SiTiming, SiTimingDatabase, DataTableCacheGetEvent> view, NonDownloadPunch nonDownloadPunch)
+      : base(view, nonDownloadPunch)
+    {
+      this.dataTableCacheGet = view.DataTableCacheGet;
+    }
+
+    /// <summary>
+    /// Punches are looked up under the event, so no selected event returns null and the lookup is
+    /// never called.
+    /// </summary>
+    protected override GaldaVio.Data.DataTable DoRefresh(System.Guid id)
+    {
+      Event @event = this.dataTableCacheGet.Event;
+      if ((GaldaVio.Data.DataTable)@event == (GaldaVio.Data.DataTable)null)
+        return (GaldaVio.Data.DataTable)null;
+      else
+        return (GaldaVio.Data.DataTable)NonDownloadPunch.GetById(@event, id);
+    }
+  }
+}

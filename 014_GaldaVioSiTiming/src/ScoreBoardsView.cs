@@ -1,0 +1,82 @@
+using GaldaVio.Base;
+using GaldaVio.Data.Database;
+using GaldaVio.SiTimingBase;
+using GaldaVio.WinBase;
+using System.Collections.Generic;
+
+namespace GaldaVio.SiTiming
+{
+	/// <summary>
+	/// Menu node grouping the scoreboard views. Several views are added twice, once with each value
+	/// of their boolean option, giving two menu entries each.
+	/// </summary>
+	public class ScoreBoardsView : View<SiTiming, SiTimingDatabase, DataTableCacheGetEvent>
+	{
+		public ScoreBoardsView(SiTiming application, View parentView)
+			: base(application, parentView, noNavigation: false)
+		{
+			AddToNavigationPanel(new RelayScoreboardView(application, this));
+			AddToNavigationPanel(new EventScoreboardView(application, this));
+			AddToNavigationPanel(new CombinedEventScoreboardView(application, this));
+			AddToNavigationPanel(new LastFinisherScoreboardView(application, this, outOnCourse: false));
+			AddToNavigationPanel(new LastFinisherScoreboardView(application, this, outOnCourse: true));
+			AddToNavigationPanel(new LastFinisherScoreboardFastView(application, this, outOnCourse: false));
+			AddToNavigationPanel(new LastFinisherScoreboardFastView(application, this, outOnCourse: true));
+			AddToNavigationPanel(new InterClubScoreboardView(application, this));
+			AddToNavigationPanel(new SeriesScoreboardView(application, this));
+			AddToNavigationPanel(new RecentLapsView(application, this, split: false));
+			AddToNavigationPanel(new RecentLapsView(application, this, split: true));
+			AddToNavigationPanel(new PreWarningScoreboardView(application, this, outOnCourse: false));
+			AddToNavigationPanel(new PreWarningScoreboardView(application, this, outOnCourse: true));
+			AddToNavigationPanel(new RecentDownloadsScoreboardView(application, this, useMarker: false));
+			AddToNavigationPanel(new RecentDownloadsScoreboardView(application, this, useMarker: true));
+			AddToNavigationPanel(new CommentaryStageRunViews.RecentStageRunsScoreboardView(application, this, includeExpected: false));
+			AddToNavigationPanel(new CommentaryStageRunViews.RecentStageRunsScoreboardView(application, this, includeExpected: true));
+		}
+
+		protected override Action[] Actions
+		{
+			get
+			{
+				List<Action> list = new List<Action>(base.Actions);
+				list.Add(new Action("Delete All Custom Scoreboard Configurations", "DeleteAll.gif", DeleteScoreboardConfigurations));
+				return list.ToArray();
+			}
+		}
+
+		/// <summary>
+		/// Builds no controls of its own. It only hosts the child scoreboards and the delete-all
+		/// action.
+		/// </summary>
+		protected override void DelayedBuild()
+		{
+		}
+
+		public override string GetName()
+		{
+			return "Scoreboards";
+		}
+
+		/// <summary>
+		/// Asks for confirmation first, then runs the change in a transaction. The success message
+		/// appears only after the transaction completes.
+		/// </summary>
+		private void DeleteScoreboardConfigurations()
+		{
+			base.Application.ShowQuestion("Delete all Custom Scoreboard Configurations?", delegate
+			{
+				RunTransactionShowError(delegate(DataTransaction transaction)
+				{
+					Event obj = base.DataTableCacheGet.Event;
+					// Setting the event's scoreboard config to null clears every custom
+					// configuration at once.
+					obj.Config.ScoreboardConfig = null;
+					obj.Save(transaction);
+				}, delegate
+				{
+					base.Application.ShowMessage("Scoreboard Configurations deleted.");
+				});
+			}, null);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using GaldaVio.Data;
+using GaldaVio.SiTimingBase;
+using GaldaVio.WinBase;
+
+namespace GaldaVio.SiTiming
+{
+    public partial class StartTimeAllocatorView
+    {
+    }
+}

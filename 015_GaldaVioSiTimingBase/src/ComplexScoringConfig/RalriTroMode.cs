@@ -1,0 +1,15 @@
+namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
+    using System.Xml.Serialization;
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    public enum RalriTroMode {
+        
+        /// <remarks/>
+        FastestToFinish,
+        
+        /// <remarks/>
+        SetTime,
+    }
+}

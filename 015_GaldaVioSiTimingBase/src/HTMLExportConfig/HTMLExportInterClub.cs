@@ -1,0 +1,21 @@
+using System;
+using System.Xml.Serialization;
+
+namespace GaldaVio.SiTimingBase.HTMLExportConfig {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    public enum HTMLExportInterClub {
+
+        None,
+
+        ResultsOnly,
+
+        ResultsAndTeamBreakdown,
+
+        ResultsAndClassBreakdown,
+        
+        Everything,
+    }
+
+
+}

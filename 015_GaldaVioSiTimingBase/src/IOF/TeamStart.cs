@@ -1,0 +1,149 @@
+namespace GaldaVio.SiTimingBase.IOF {
+    using System;
+    using System.Xml.Serialization;
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.orienteering.org/datastandard/3.0")]
+    public class TeamStart {
+        
+        private Id entryIdField;
+        
+        private string nameField;
+        
+        private Organisation[] organisationField;
+        
+        private string bibNumberField;
+        
+        private TeamMemberStart[] teamMemberStartField;
+        
+        private AssignedFee[] assignedFeeField;
+        
+        private ServiceRequest[] serviceRequestField;
+        
+        private Extensions extensionsField;
+        
+        private System.DateTime modifyTimeField;
+        
+        private bool modifyTimeFieldSpecified;
+        
+        public Id EntryId {
+            get {
+                return this.entryIdField;
+            }
+            set {
+                this.entryIdField = value;
+            }
+        }
+        
+        public string Name {
+            get {
+                return this.nameField;
+            }
+            set {
+                this.nameField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("Organisation")]
+        public Organisation[] Organisation {
+            get {
+                return this.organisationField;
+            }
+            set {
+                this.organisationField = value;
+            }
+        }
+        
+        public string BibNumber {
+            get {
+                return this.bibNumberField;
+            }
+            set {
+                this.bibNumberField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("TeamMemberStart")]
+        public TeamMemberStart[] TeamMemberStart {
+            get {
+                return this.teamMemberStartField;
+            }
+            set {
+                this.teamMemberStartField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("AssignedFee")]
+        public AssignedFee[] AssignedFee {
+            get {
+                return this.assignedFeeField;
+            }
+            set {
+                this.assignedFeeField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("ServiceRequest")]
+        public ServiceRequest[] ServiceRequest {
+            get {
+                return this.serviceRequestField;
+            }
+            set {
+                this.serviceRequestField = value;
+            }
+        }
+        
+        public Extensions Extensions {
+            get {
+                return this.extensionsField;
+            }
+            set {
+                this.extensionsField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public System.Nullable<System.DateTime> modifyTime {
+            get {
+                if (this.modifyTimeFieldSpecified) {
+                    return new System.Nullable<System.DateTime>(this.modifyTimeField);
+                }
+                else {
+                    return new System.Nullable<System.DateTime>();
+                }
+            }
+            set {
+                if (value.HasValue) {
+                    this.modifyTimeField = value.Value;
+                    this.modifyTimeFieldSpecified = true;
+                }
+                else {
+                    this.modifyTimeFieldSpecified = false;
+                }
+            }
+        }
+
+        [System.Xml.Serialization.XmlAttribute("modifyTime")]
+        public System.DateTime modifyTimeForXmlSerialiser {
+            get {
+                return this.modifyTimeField;
+            }
+            set {
+                this.modifyTimeField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool modifyTimeForXmlSerialiserSpecified {
+            get {
+                return this.modifyTimeFieldSpecified;
+            }
+            set {
+                this.modifyTimeFieldSpecified = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,31 @@
+namespace GaldaVio.SiTimingBase.SeriesResultCalculatorConfig {
+    using System.Xml.Serialization;
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class SeriesResultCalculatorCategory {
+        
+        private SeriesResultCalculatorClassEventDateType eventDateTypeField;
+
+        public SeriesResultCalculatorCategory() {
+            this.eventDateTypeField = SeriesResultCalculatorClassEventDateType.First;
+        }
+        
+        /// <remarks/>
+        [System.ComponentModel.DefaultValueAttribute(SeriesResultCalculatorClassEventDateType.First)]
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public SeriesResultCalculatorClassEventDateType EventDateType {
+            get {
+                return this.eventDateTypeField;
+            }
+            set {
+                this.eventDateTypeField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using GaldaVio.Base;
+using GaldaVio.Data;
+using GaldaVio.TelemetryReceipt;
+
+namespace GaldaVio.SiTimingBase
+{
+    /// <summary>
+    /// Decoder that identifies the stream by user name; it has no per-device status to pull.
+    /// </summary>
+    public class SiCenterUsernameDecoder : SiCenterDecoderBase
+    {
+        public SiCenterUsernameDecoder(Application application, SiTimingDatabase database, Database.TransactionReloadDataDelegate reloadData)
+            : base(application, database, reloadData)
+        { }
+
+        protected override string ParameterNameForSerialNumber
+        {
+            get { return "user"; }
+        }
+
+        protected override TelemetryPacket[] PullStatusPackets(string serviceUrl, GetDevice getDevice)
+        {
+            // No status endpoint applies, so an empty array is always returned.
+            return new TelemetryPacket[] { };
+        }
+    }
+}

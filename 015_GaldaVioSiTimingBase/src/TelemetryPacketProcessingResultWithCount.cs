@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using GaldaVio.Base;
+
+namespace GaldaVio.SiTimingBase
+{
+  /// <summary>
+  /// Record added when uploading telemetry data - better for output velocity of progress display.
+  /// </summary>
+  public class TelemetryPacketProcessingResultWithCount : ProcessingResultWithCount
+  {
+    private string errorPrefix;         // Text identifying the device
+    private List<string> punches;       // Normalised punch data as added
+
+    /// <summary>
+    /// Text that goes before all other errors.
+    /// </summary>
+    protected override string ErrorPrefix
+    {
+      get
+      {
+        return this.errorPrefix;
+      }
+    }
+
+    /// <summary>
+    /// Add an observation that may not even be in the database yet just to audit.
+    /// </summary>
+    /// <param name="punch">Punch details.</param>
+    public void AddPunch (NonDownloadPunch punch)
+    {
+      // Each entry starts with the device prefix, so punches from different devices can be told
+      // apart in one audit list.
+      this.punches.Add (this.ErrorPrefix + PunchDataHelper.ToString((IPunchData) punch));
+    }
+
+    /// <summary>
+    /// Punch contents.
+    /// </summary>
+    public string[] Punches
+    {
+      get
+      {
+        // A copy is returned, so callers cannot change the stored list.
+        return this.punches.ToArray();
+      }
+    }
+  }
+}
