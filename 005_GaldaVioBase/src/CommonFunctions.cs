@@ -362,7 +362,7 @@ namespace GaldaVio.Base
         /// Gets the response even when the server answers with an error status. When a status is
         /// expected and another comes back, a WebException carries the status and the body.
         /// </summary>
-        public static HttpWebResponse GetWebResponse(HttpWebRequest request, HttpStatusCode? expectedStatus = HttpStatusCode.OK)
+        public static HttpWebResponse GetWebResponse(HttpWebRequest request, HttpStatusCode? expectedStatus = null)
         {
             HttpWebResponse response;
             try

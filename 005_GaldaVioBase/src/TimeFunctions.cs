@@ -51,8 +51,8 @@ namespace GaldaVio.Base
         }
 
         /// <summary>
-        /// Formats a time with the format; null gives an empty string. A negative time gets '-',
-        /// and a positive one '+' when showPositiveSign is set.
+        /// Formats a time with the format; null gives an empty string. A time that is not zero
+        /// once truncated gets '-' when negative, and '+' when positive and showPositiveSign is set.
         /// </summary>
         public static string TimeSpanToTime(this TimeSpan? timeSpan, string format, bool showPositiveSign = false)
         {
@@ -63,18 +63,17 @@ namespace GaldaVio.Base
             format = format ?? string.Empty;
             int firstWidth, decimals;
             int[] units = FormatUnits(format, out firstWidth, out decimals);
-            long ticks = timeSpan.Value.Ticks;
+            long ticks = Math.Abs(timeSpan.Value.Ticks);
+            ticks -= ticks % PrecisionTicks(format);
             StringBuilder sb = new StringBuilder();
-            if (ticks < 0)
+            if (ticks > 0 && timeSpan.Value.Ticks < 0)
             {
                 sb.Append('-');
-                ticks = -ticks;
             }
             else if (ticks > 0 && showPositiveSign)
             {
                 sb.Append('+');
             }
-            ticks -= ticks % PrecisionTicks(format);
             for (int i = 0; i < units.Length; i++)
             {
                 long value = ticks / UnitTicks[units[i]];

@@ -109,7 +109,7 @@ namespace GaldaVio.Base
         public static DeserialisedWithErrors<T> DeserialiseWithErrors<T>(TextReader textReader, string schema = null)
         {
             List<string> errors = new List<string>();
-            XmlReaderSettings settings = new XmlReaderSettings();
+            XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore };
             XmlSchemaSet schemaSet = null;
             try
             {
