@@ -22,11 +22,7 @@ namespace GaldaVio.Base
         internal GdiDestination(PrintJobParameters parameters, string printerName, double percentage)
         {
             jobName = parameters.JobName;
-            printerSettings = new PrinterSettings();
-            if (!string.IsNullOrEmpty(printerName))
-                printerSettings.PrinterName = printerName;
-            if (!printerSettings.IsValid)
-                throw new ApplicationException("Printer not found: " + printerName);
+            printerSettings = FindPrinter(printerName);
             printerSettings.Copies = (short)Math.Max(1, parameters.Copies);
             pageSettings = (PageSettings)printerSettings.DefaultPageSettings.Clone();
             if (parameters.PrintOrientation != PrintOrientation.Default)
@@ -46,6 +42,22 @@ namespace GaldaVio.Base
             bitmap.SetResolution(100, 100);
             measure = Graphics.FromImage(bitmap);
             measure.PageUnit = GraphicsUnit.Pixel;
+        }
+
+        /// <summary>
+        /// The named printer, or the default one when no name is given.
+        /// </summary>
+        internal static PrinterSettings FindPrinter(string printerName)
+        {
+            bool installed = false;
+            foreach (string name in PrinterSettings.InstalledPrinters)
+                installed |= name == printerName;
+            PrinterSettings printerSettings = new PrinterSettings();
+            if (!string.IsNullOrEmpty(printerName) && installed)
+                printerSettings.PrinterName = printerName;
+            if ((!string.IsNullOrEmpty(printerName) && !installed) || !printerSettings.IsValid)
+                throw new ApplicationException("Printer not found: " + printerName);
+            return printerSettings;
         }
 
         internal override float TextWidth(Font font, string text)

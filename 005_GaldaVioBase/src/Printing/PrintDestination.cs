@@ -12,7 +12,7 @@ namespace GaldaVio.Base
         internal int PageWidth { get; set; }
         internal int PageHeight { get; set; }
 
-        internal virtual float Padding { get { return 2; } }
+        internal virtual float Padding { get { return 3; } }
         internal virtual float VerticalPadding { get { return 1; } }
         internal virtual bool TextOnly { get { return false; } }
 
@@ -50,8 +50,9 @@ namespace GaldaVio.Base
             if ((object)printer == null)
                 throw new ApplicationException("No printer has been selected.");
             double percentage = PrinterConnectionStringConstants.GetPercentageFontSize(printer) * parameters.PercentageFontSize / 100;
-            string destination = PrinterConnectionStringConstants.GetDestination(printer);
-            switch (PrinterConnectionStringConstants.GetPrintType(printer))
+            PrintType printType = PrinterConnectionStringConstants.GetPrintType(printer);
+            string destination = PrinterConnectionStringConstants.GetDestination(printer, printType);
+            switch (printType)
             {
                 case PrintType.PDF:
                     return new PdfDestination(application, parameters, percentage, null, destination);

@@ -16,8 +16,9 @@ namespace GaldaVio.Base
         {
             if ((object)printer == null)
                 return string.Empty;
-            string destination = GetDestination(printer) ?? string.Empty;
-            switch (GetPrintType(printer))
+            PrintType printType = GetPrintType(printer);
+            string destination = GetDestination(printer, printType) ?? string.Empty;
+            switch (printType)
             {
                 case PrintType.PDF:
                     return "PDF: " + (destination.Length > 0 ? destination : "temporary folder");
@@ -36,9 +37,13 @@ namespace GaldaVio.Base
             return string.IsNullOrEmpty(value) ? PrintType.WindowsIndirect : (PrintType)Enum.Parse(typeof(PrintType), value);
         }
 
-        internal static string GetDestination(ConnectionString printer)
+        /// <summary>
+        /// The printer or port; for a PDF, the folder (a printer name is no folder).
+        /// </summary>
+        internal static string GetDestination(ConnectionString printer, PrintType printType)
         {
-            return Get(printer, PrintConnectionStringNames.DestinationID) ?? Get(printer, PrintConnectionStringNames.PrinterName);
+            string destination = Get(printer, PrintConnectionStringNames.DestinationID);
+            return destination != null || printType == PrintType.PDF ? destination : Get(printer, PrintConnectionStringNames.PrinterName);
         }
 
         internal static bool GetDripFeed(ConnectionString printer)

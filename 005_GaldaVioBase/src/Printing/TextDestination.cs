@@ -42,11 +42,7 @@ namespace GaldaVio.Base
                 PageHeight = int.MaxValue / 4;
                 return;
             }
-            printerSettings = new PrinterSettings();
-            if (!string.IsNullOrEmpty(destination))
-                printerSettings.PrinterName = destination;
-            if (!printerSettings.IsValid)
-                throw new ApplicationException("Printer not found: " + destination);
+            printerSettings = GdiDestination.FindPrinter(destination);
             pageSettings = (PageSettings)printerSettings.DefaultPageSettings.Clone();
             if (parameters.PrintOrientation != PrintOrientation.Default)
                 pageSettings.Landscape = parameters.PrintOrientation == PrintOrientation.Landscape;
