@@ -136,7 +136,7 @@ namespace GaldaVio.Data
 		/// Runs the delegate until it succeeds. A failure throws unless its retry type is Auto or
 		/// User. The attempt number starts at 1 and is passed to the delegate.
 		/// </summary>
-		private void ExecuteDatabaseCommand(ExecuteDatabaseCommandDelegate executeDatabaseCommandDelegate, bool doRetries, Database.TransactionRollbackChangesDelegate rollbackChangesDelegate)
+		private void ExecuteDatabaseCommand(ExecuteDatabaseCommandDelegate executeDatabaseCommandDelegate, bool doRetries, Database.TransactionReloadDataDelegate rollbackChangesDelegate)
 		{
 			// Captured once before any attempt, so every wrapped exception reports the caller's
 			// stack rather than the retry loop's.
@@ -218,7 +218,7 @@ namespace GaldaVio.Data
 		/// failDelegate. Unless doRetries is set, only a successful first attempt counts as
 		/// success.
 		/// </summary>
-		internal void RunTransaction(Database database, Database.TransactionDataChangesDelegate dataChangesDelegate, Database.TransactionRollbackChangesDelegate rollbackChangesDelegate, Database.TransactionSuccessDelegate successDelegate, Database.TransactionFailDelegate failDelegate, bool doRetries, int numberForceRetries)
+		internal void RunTransaction(Database database, Database.TransactionDataChangesDelegate dataChangesDelegate, Database.TransactionReloadDataDelegate rollbackChangesDelegate, Database.TransactionSuccessDelegate successDelegate, Database.TransactionFailDelegate failDelegate, bool doRetries, int numberForceRetries)
 		{
 			Exception exception = null;
 			try

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Data.SqlClient;
 
 namespace GaldaVio.Data
@@ -17,11 +18,11 @@ namespace GaldaVio.Data
 
         private Dictionary<DataTable, Replication.ReplicationRecord[]> replicationRecords = new Dictionary<DataTable, Replication.ReplicationRecord[]>();
 
-        internal DataTransaction(SqlConnection connection)
+        internal DataTransaction(DbConnection connection)
         {
-            this.connection = connection;
+            this.connection = (SqlConnection)connection;
             // Starts the transaction at once, so the connection must already be open.
-            this.transaction = connection.BeginTransaction();
+            this.transaction = this.connection.BeginTransaction();
         }
 
         internal SqlCommand CreateCommand()

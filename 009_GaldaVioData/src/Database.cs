@@ -95,6 +95,7 @@ namespace GaldaVio.Data
     private ShouldRetryDelegate shouldRetryDelegate = null;
 
     private SqlConnection connection;
+    private DataClient dataClient;
     private SqlServerInfo sqlServerInfo;
     private DataTransaction currentTransaction;
 
@@ -341,6 +342,25 @@ namespace GaldaVio.Data
       get { return connectionString; }
     }
 
+    /// <summary>
+    /// The provider-neutral client on this database's connection string, opened when first asked for and closed with the database.
+    /// </summary>
+    public DataClient DataClient
+    {
+      get
+      {
+        if (dataClient == null && connection != null)
+        {
+          DataClient client = new DataClient.SQLServerClient(connectionString);
+          DataClient.OpenDataClientReturnValue opened = client.Open(timeout, e => shouldRetryDelegate != null && shouldRetryDelegate(e), e => logDatabaseException?.Invoke(e));
+          if (opened.Exception != null)
+            throw opened.Exception;
+          dataClient = client;
+        }
+        return dataClient;
+      }
+    }
+
     private void AfterOpen()
     {
       dbPatchNumber = MinimumRequirementPatchNumber;
@@ -361,6 +381,9 @@ namespace GaldaVio.Data
       connection.Close();
       connection = null;
       sqlServerInfo = null;
+      if (dataClient != null)
+        dataClient.Close();
+      dataClient = null;
 
       OpenedOrClosed(false);
     }
