@@ -1,7 +1,6 @@
 using System;
 using GaldaVio.Base;
 using System.Collections.Generic;
-using Fit;
 using System.Xml.Serialization;
 
 namespace GaldaVio.GPS

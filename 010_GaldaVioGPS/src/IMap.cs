@@ -2,6 +2,34 @@ using System.Drawing;
 
 namespace GaldaVio.GPS
 {
+    /// <summary>
+    /// A north-up map image placed by the Web Mercator positions of three of its corners.
+    /// </summary>
+    public interface IMap
+    {
+        Image Image { get; }
+        PointDouble NWCorner { get; }
+        PointDouble NECorner { get; }
+        PointDouble SWCorner { get; }
+    }
+
+    public enum MapFeatureType
+    {
+        Start,
+        Control,
+        Finish,
+    }
+
+    /// <summary>
+    /// A course feature to draw: its position (null when not placed), kind and label.
+    /// </summary>
+    public interface IMapFeature
+    {
+        PointDouble LonLat { get; }
+        MapFeatureType MapFeatureType { get; }
+        string MapLabel { get; }
+    }
+
     public class MapFeature : IMapFeature
     {
         private PointDouble lonLat;

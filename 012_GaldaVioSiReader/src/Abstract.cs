@@ -1,7 +1,9 @@
 using System;
 using GaldaVio.Base;
+using GaldaVio.Constants;
+using GaldaVio.SiReader;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
     /// <summary>
     /// All Station Configurations will derive from this
@@ -82,7 +84,7 @@ namespace GaldaVio.SiReader
         /// <summary>
         /// This date can be set to say when the battery needs to be replaced
         /// </summary>
-        public DateTime BatteryDate { get; internal set; }
+        public Date BatteryDate { get; internal set; }
 
         /// <summary>
         /// The date and time the station was last modified
@@ -96,10 +98,10 @@ namespace GaldaVio.SiReader
         {
             // Siac stations show the code as a SiacFunctionCodes name, Control stations always
             // show the number, and other modes show it only when alwaysShowCode is true.
-            string result = Base.CommonFunctions.FormatEnumName(StationMode.StationMode.ToString());
-            if (StationMode.StationMode == SiReader.StationMode.Siac)
+            string result = Base.CommonFunctions.FormatEnumName(StationModeConstants.GetStationModeName(StationMode.StationMode));
+            if (StationMode.StationMode == Base.StationMode.Siac)
                 result += " (" + ((SiacFunctionCodes)ControlCode).ToString() + ")";
-            else if (StationMode.StationMode == SiReader.StationMode.Control || alwaysShowCode)
+            else if (StationMode.StationMode == Base.StationMode.Control || alwaysShowCode)
                 result += " (" + ControlCode.ToString() + ")";
 
             // The beacon suffix is added after the code, and a Fixed radio is left out so only
@@ -193,6 +195,14 @@ namespace GaldaVio.SiReader
         public bool Is192Punches;
 
         /// <summary>
+        /// Whether the station uses the legacy protocol, i.e. not the extended one
+        /// </summary>
+        public bool LegacyProtocol
+        {
+            get { return !ExtendedProtocol; }
+        }
+
+        /// <summary>
         /// A nicer text message that should be displayed on the user interface
         /// </summary>
         public override string Legend(bool alwaysShowCode)
@@ -227,9 +237,18 @@ namespace GaldaVio.SiReader
         public bool ExtendedProtocol;
 
         /// <summary>
+        /// The extended protocol under the name the callers also use for it
+        /// </summary>
+        public bool EnhancedMode
+        {
+            get { return ExtendedProtocol; }
+            set { ExtendedProtocol = value; }
+        }
+
+        /// <summary>
         /// The channel to use for communications
         /// </summary>
-        public DongleChannel Channel { get; internal set; }
+        public DongleChannel Channel { get; set; }
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// Values follow declaration order from 0, so None is the default.
@@ -9,5 +9,7 @@ namespace GaldaVio.SiReader
 		SendLast,
 		SendAll,
 		SendUnsent,
+		// Other names the callers give the default (no back channel).
+		Off = None, Normal = None, Fixed = None, Auto = None, Forbidden = None,
 	}
 }

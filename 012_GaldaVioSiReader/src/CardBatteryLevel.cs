@@ -2,8 +2,9 @@ using System;
 using System.Drawing;
 
 using GaldaVio.Base;
+using GaldaVio.Constants;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
     /// <summary>
     /// Grades SIAC battery health. Any single Fail reason is returned at once, before voltage and
@@ -54,7 +55,7 @@ namespace GaldaVio.SiReader
         /// version has already given Fail.
         /// </summary>
         public static BatteryStatus? GetBatteryStatus(
-            IPunchData punch, DateTime? dateForBatteryComparison = null)
+            IPunchData punch, Date? dateForBatteryComparison = null)
         {
             if (punch.SiacLowBattery)
             {
@@ -89,7 +90,7 @@ namespace GaldaVio.SiReader
                     // years.
                     yearsSinceBatteryDate =
                         (int)Math.Floor(
-                            ((dateForBatteryComparison ?? DateTime.Today) - punch.SiacBatteryDate.Value).TotalDays 
+                            ((dateForBatteryComparison ?? Date.Today) - punch.SiacBatteryDate.Value)
                                 / 365.25);
                 }
 
@@ -128,7 +129,7 @@ namespace GaldaVio.SiReader
         /// it gives no status.
         /// </summary>
         public static BatteryStatus? GetBatteryStatus(IDownloadData download,
-            DateTime? dateForBatteryComparison = null)
+            Date? dateForBatteryComparison = null)
         {
             IPunchData startPunch = null;
             int lastControlCode = -1;
@@ -232,7 +233,7 @@ namespace GaldaVio.SiReader
         /// With a null status only the label is returned. Non-participants get the status alone;
         /// participants also get advice, except at Good.
         /// </summary>
-        public static string BatteryMessage(string cardNumberLabel, BatteryStatus? status, bool participant)
+        public static string BatteryMessage(string cardNumberLabel, BatteryStatus? status, bool participant = false)
         {
             if (status == null)
             {

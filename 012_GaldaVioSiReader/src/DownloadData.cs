@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using GaldaVio.Base;
 using System.Linq;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// Punches are stored in the order added; readers see them only through AllPunches in card
@@ -13,14 +13,14 @@ namespace GaldaVio.SiReader
 	/// </summary>
 	public class DownloadData : IDownloadData
 	{
-		private CardNumber cardNumber;
+		private int cardNumber;
 
 		private List<PunchData> punches = new List<PunchData>();
         private PunchDataStatus downloadStatus;
         private bool incomplete;
 
 		public DownloadData(
-            CardNumber cardNumber,
+            int cardNumber,
             PunchDataStatus downloadStatus,
             bool incomplete = false)
 		{
@@ -29,7 +29,7 @@ namespace GaldaVio.SiReader
             this.incomplete = incomplete;
 		}
 
-		public CardNumber CardNumber
+		public int CardNumber
 		{
 			get { return this.cardNumber; }
 		}

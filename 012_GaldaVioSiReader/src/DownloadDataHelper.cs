@@ -5,7 +5,7 @@ using System.Linq;
 
 using GaldaVio.Base;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
     public static class DownloadDataHelper
     {
@@ -100,11 +100,11 @@ namespace GaldaVio.SiReader
         }
 
 		/// <summary>
-		/// A null card number leaves just the space, e.g. " 0 punches".
+		/// The card number and the punch count, e.g. "8001234 12 punches".
 		/// </summary>
 		public static string ToString(IDownloadData downloadData)
 		{
-			return downloadData.CardNumber?.ToString() + " " +
+			return downloadData.CardNumber.ToString() + " " +
                 downloadData.AllPunches.Length.ToString() + " punches";
 		}
 

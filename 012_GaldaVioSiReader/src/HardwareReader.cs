@@ -1,17 +1,30 @@
 using GaldaVio.Base;
+using GaldaVio.Constants;
+using GaldaVio.SiReader;
 using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace GaldaVio.SiReader {
+namespace GaldaVio.Base {
     /// <summary>
     /// Protocol state machine. Bytes come in through ProcessInput and frames go out through the
     /// delegate. Each public task resets results and starts a chain of requests and replies.
     /// Callers poll TaskCompleted, the Get methods and GetNextError.
     /// </summary>
     public sealed class HardwareReader {
-        public enum BaudRate { Serial, USB };
+        /// <summary>
+        /// The byte sent to set the speed: 0 is 4800 baud (serial), 1 is 38400 baud (USB). The
+        /// callers also name them by their speeds.
+        /// </summary>
+        public enum BaudRate { Serial, USB,
+            Rate_4800 = Serial, Baud4800 = Serial, StandardSpeed = Serial, LowSpeed = Serial, Slow = Serial,
+            Rate_38400 = USB, Baud38400 = USB, HighSpeed = USB };
         public delegate void SendOutputToHardwareDelegate(byte[] data);
+        /// <summary>
+        /// Asked before a SIAC download whether to have the station measure the card's battery
+        /// first (the battery level write); false reads the card straight away.
+        /// </summary>
+        public delegate bool ShouldReadSiacVoltageDelegate();
         public class HardwareError {
             private Exception exception;
             private string message;
@@ -69,6 +82,7 @@ namespace GaldaVio.SiReader {
         private bool currentTaskIsSlave;
         private bool acknowledgeImmediate;
         private bool waitForDownloadSwitchOffSiac;
+        private ShouldReadSiacVoltageDelegate waitForDownloadShouldReadSiacVoltage;
         private CardBatteryLevel.BatteryStatus? waitForCardNumberMinBatteryStatus;
         private bool waitForCardNumberClearCard;
         private bool waitForCardNumberSwitchOnSiac;
@@ -189,9 +203,10 @@ namespace GaldaVio.SiReader {
             ExecuteTask(Task.CheckHardwarePresent, false);
         }
 
-        public void WaitForDownload(bool acknowledgeImmediate, bool switchOffSiac) {
+        public void WaitForDownload(bool acknowledgeImmediate, bool switchOffSiac, ShouldReadSiacVoltageDelegate shouldReadSiacVoltage = null) {
             this.acknowledgeImmediate = acknowledgeImmediate;
             waitForDownloadSwitchOffSiac = switchOffSiac;
+            waitForDownloadShouldReadSiacVoltage = shouldReadSiacVoltage;
             ExecuteTask(Task.WaitForDownload, false);
         }
 
@@ -946,7 +961,7 @@ namespace GaldaVio.SiReader {
             rdoPunch.SiacHardwareVersion = block3[64].ToString() + "." + block3[65].ToString();
             rdoPunch.SiacSoftwareVersion = block3[66].ToString() + "." + block3[67].ToString();
             try {
-                rdoPunch.SiacBatteryDate = new DateTime(2000 + block3[60], block3[61], block3[62]);
+                rdoPunch.SiacBatteryDate = new Date(2000 + block3[60], block3[61], block3[62]);
             } catch (Exception) {
                 //No date
             }
@@ -972,7 +987,7 @@ namespace GaldaVio.SiReader {
             return SiacFeedback.Default;
         }
 
-        private PunchData CreateRdoPunch(CardNumber cardNumber) {
+        private PunchData CreateRdoPunch(int cardNumber) {
             PunchData rdoPunch = new PunchData();
             rdoPunch.CardNumber = cardNumber;
             if (stationConfig != null) {
@@ -989,7 +1004,7 @@ namespace GaldaVio.SiReader {
         /// <summary>
         /// Backup records carry no read time, so the PC clock is used.
         /// </summary>
-        private PunchData CreateRdoPunchBackupMemory(CardNumber cardNumber) {
+        private PunchData CreateRdoPunchBackupMemory(int cardNumber) {
             PunchData rdoPunch = CreateRdoPunch(cardNumber);
             DateTime now = TimeNow;
             rdoPunch.PunchDateTime = new PunchDateTime(now.TimeOfDay, now.Date);
@@ -1023,7 +1038,7 @@ namespace GaldaVio.SiReader {
 
         private void ProcessCard5Data(byte[] data) {
             // Byte 23 holds punch count + 1.
-            downloadTemp = new DownloadTemp(this, new CardNumber(data[6], data[4], data[5]), CardType.Card5, data[23] - 1, stationConfig as BS789Config);
+            downloadTemp = new DownloadTemp(this, CardNumber.FromBytes(data[6], data[4], data[5]), CardType.Card5, data[23] - 1, stationConfig as BS789Config);
             downloadTemp.AddBlock(0, data);
             FinaliseCard5Download();
             rdoPunchTemp = null;
@@ -1079,10 +1094,10 @@ namespace GaldaVio.SiReader {
         /// </summary>
         private void ProcessCard6Data(byte[] data, byte block) {
             if (block == 0) {
-                CardNumber cardNumber = new CardNumber(data[11], data[12], data[13]);
+                int cardNumber = CardNumber.FromBytes(data[11], data[12], data[13]);
                 CardType type = CardType.Card6;
-                if (cardNumber.CardType.HasValue) {
-                    if (cardNumber.CardType.Value == CardType.Card6star) {
+                if (CardNumber.CardType(cardNumber).HasValue) {
+                    if (CardNumber.CardType(cardNumber).Value == CardType.Card6star) {
                         type = CardType.Card6star;
                     }
                 }
@@ -1182,7 +1197,7 @@ namespace GaldaVio.SiReader {
         /// </summary>
         private void ProcessCard8PlusData(byte[] data, byte block) {
             if (block == 0) {
-                CardNumber cardNumber = new CardNumber(data[25], data[26], data[27]);
+                int cardNumber = CardNumber.FromBytes(data[25], data[26], data[27]);
                 CardType? type = GetCard8PlusType(cardNumber, data[24]);
                 if (!type.HasValue) {
                     AddError(new HardwareError("Unknown SI-Card type: " + data[24].ToString(), false));
@@ -1463,7 +1478,7 @@ namespace GaldaVio.SiReader {
         /// Nibble 0xF is resolved from the card number, or Card10 when that gives no type. Unlisted
         /// nibbles return null.
         /// </summary>
-        private CardType? GetCard8PlusType(CardNumber cardNumber, byte cardTypeByte) {
+        private CardType? GetCard8PlusType(int cardNumber, byte cardTypeByte) {
             int temp = cardTypeByte & 0b0000_1111;
             switch (temp) {
                 case 0b0001:
@@ -1477,8 +1492,8 @@ namespace GaldaVio.SiReader {
                 case 0b1110:
                     return CardType.fCard;
                 case 0b1111:
-                    if (cardNumber.CardType.HasValue) {
-                        return cardNumber.CardType.Value;
+                    if (CardNumber.CardType(cardNumber).HasValue) {
+                        return CardNumber.CardType(cardNumber).Value;
                     } else {
                         return CardType.Card10;
                     }
@@ -1617,14 +1632,14 @@ namespace GaldaVio.SiReader {
 
         private void ReceiveAutoSendLegacy(byte[] input) {
             if (CheckCRC(input)) {
-                waitingPunches.Enqueue(new PunchData(new CardNumber(input[4], input[5], input[6]),
+                waitingPunches.Enqueue(new PunchData(CardNumber.FromBytes(input[4], input[5], input[6]),
                     CreateFourWeekPunchTime(input[2], input[8], input[9], input[10], false), input[3], stationConfig));
             }
         }
 
         private void ReceiveAutoSendLegacyTrigger(byte[] input) {
             if (CheckCRC(input)) {
-                waitingPunches.Enqueue(new PunchData(CardNumber.TriggerCardNumber,
+                waitingPunches.Enqueue(new PunchData(CardNumber.TriggerCardNumber.AsInt,
                     CreateFourWeekPunchTime(input[2], input[8], input[9], input[10], false), input[3], stationConfig));
             }
         }
@@ -1663,14 +1678,14 @@ namespace GaldaVio.SiReader {
                 StationModeAndBeacon modeAndBeacon = new StationModeAndBeacon(inputPunchOnly[10]);
                 if (code == 255 && modeAndBeacon.StationMode == StationMode.Siac) {
                     if ((includeSiacStatusPunches & SiacStatusPunches.ModeSiac) > 0) {
-                        toReturn = new PunchData(new CardNumber(inputPunchOnly[3], inputPunchOnly[4], inputPunchOnly[5]), SiacStatusPunches.ModeSiac, null);
+                        toReturn = new PunchData(CardNumber.FromBytes(inputPunchOnly[3], inputPunchOnly[4], inputPunchOnly[5]), SiacStatusPunches.ModeSiac, null);
                     }
                 } else if (modeAndBeacon.StationMode == StationMode.Check && modeAndBeacon.IsBeacon) {
                     if ((includeSiacStatusPunches & SiacStatusPunches.BeaconCheck) > 0) {
-                        toReturn = new PunchData(new CardNumber(inputPunchOnly[3], inputPunchOnly[4], inputPunchOnly[5]), SiacStatusPunches.BeaconCheck, new SiacRadioInfo(inputPunchOnly[11], inputPunchOnly[12]));
+                        toReturn = new PunchData(CardNumber.FromBytes(inputPunchOnly[3], inputPunchOnly[4], inputPunchOnly[5]), SiacStatusPunches.BeaconCheck, new SiacRadioInfo(inputPunchOnly[11], inputPunchOnly[12]));
                     }
                 } else {
-                    toReturn = new PunchData(new CardNumber(inputPunchOnly[3], inputPunchOnly[4], inputPunchOnly[5]), CreateFourWeekPunchTime((byte)(inputPunchOnly[6] & 0b0000_1111), inputPunchOnly[7], inputPunchOnly[8], inputPunchOnly[9], true), code, modeAndBeacon.StationMode, new SiacRadioInfo(inputPunchOnly[11], inputPunchOnly[12]));
+                    toReturn = new PunchData(CardNumber.FromBytes(inputPunchOnly[3], inputPunchOnly[4], inputPunchOnly[5]), CreateFourWeekPunchTime((byte)(inputPunchOnly[6] & 0b0000_1111), inputPunchOnly[7], inputPunchOnly[8], inputPunchOnly[9], true), code, modeAndBeacon.StationMode, new SiacRadioInfo(inputPunchOnly[11], inputPunchOnly[12]));
                     // The low-battery bit 5 of byte 6 counts only on beacon punches.
                     toReturn.SiacLowBattery = (modeAndBeacon.IsBeacon && (inputPunchOnly[6] & 0b0010_0000) > 0);
                 }
@@ -1679,7 +1694,7 @@ namespace GaldaVio.SiReader {
                 double? siacVoltage = SiacVoltageFromBatteryTestPunch(ref millisByte);
                 // The record number comes from the 3-byte memory address: (address - 256)/8 + 1,
                 // so 256 gives 1 and 264 gives 2.
-                toReturn = new PunchData(new CardNumber(inputPunchOnly[3], inputPunchOnly[4], inputPunchOnly[5]), CreateFourWeekPunchTime(inputPunchOnly[6], inputPunchOnly[7], inputPunchOnly[8], millisByte, true), inputPunchOnly[0] * 256 + inputPunchOnly[1], stationConfig, (inputPunchOnly[10] * 0x1_00_00 + inputPunchOnly[11] * 0x100 + inputPunchOnly[12] - 256) / 8 + 1);
+                toReturn = new PunchData(CardNumber.FromBytes(inputPunchOnly[3], inputPunchOnly[4], inputPunchOnly[5]), CreateFourWeekPunchTime(inputPunchOnly[6], inputPunchOnly[7], inputPunchOnly[8], millisByte, true), inputPunchOnly[0] * 256 + inputPunchOnly[1], stationConfig, (inputPunchOnly[10] * 0x1_00_00 + inputPunchOnly[11] * 0x100 + inputPunchOnly[12] - 256) / 8 + 1);
                 toReturn.SiacVoltage = siacVoltage;
             }
             return toReturn;
@@ -1693,7 +1708,7 @@ namespace GaldaVio.SiReader {
                 switch (currentTask) {
                     case Task.WaitForCardNumber:
                     case Task.WaitForDownload:
-                        StartRdoOperation(new CardNumber(input[6], input[7], input[8]), CardType.Card5);
+                        StartRdoOperation(CardNumber.FromBytes(input[6], input[7], input[8]), CardType.Card5);
                         break;
                 }
             }
@@ -1704,7 +1719,7 @@ namespace GaldaVio.SiReader {
                 switch (currentTask) {
                     case Task.WaitForCardNumber:
                     case Task.WaitForDownload:
-                        StartRdoOperation(new CardNumber(input[6], input[7], input[8]), CardType.Card6);
+                        StartRdoOperation(CardNumber.FromBytes(input[6], input[7], input[8]), CardType.Card6);
                         break;
                 }
             }
@@ -1712,11 +1727,11 @@ namespace GaldaVio.SiReader {
 
         private void ReceiveCard8PlusInserted(byte[] input) {
             if (CheckCRC(input)) {
-                CardNumber cardNumber = new CardNumber(input[6], input[7], input[8]);
+                int cardNumber = CardNumber.FromBytes(input[6], input[7], input[8]);
                 switch (currentTask) {
                     case Task.WaitForCardNumber:
                     case Task.WaitForDownload:
-                        StartRdoOperation(cardNumber, cardNumber.CardType.HasValue ? cardNumber.CardType.Value : CardType.Card10);
+                        StartRdoOperation(cardNumber, CardNumber.CardType(cardNumber).HasValue ? CardNumber.CardType(cardNumber).Value : CardType.Card10);
                         break;
                 }
             }
@@ -1726,7 +1741,7 @@ namespace GaldaVio.SiReader {
         /// The station time is read first so the read punch carries station time. ReceiveGetTime
         /// continues from there.
         /// </summary>
-        private void StartRdoOperation(CardNumber cardNumber, CardType cardType) {
+        private void StartRdoOperation(int cardNumber, CardType cardType) {
             rdoPunchTemp = CreateRdoPunch(cardNumber);
             rdoCardTypeTemp = cardType;
             timeInStation = null;
@@ -2018,7 +2033,7 @@ namespace GaldaVio.SiReader {
             config.BackupMemoryPointer = input[34] * 16777216 + input[35] * 65536 + input[39] * 256 + input[40];
             config.SetMemoryOverflow(input[67] != 0);
             try {
-                config.BatteryDate = new DateTime(2000 + input[27], input[28], input[29]);
+                config.BatteryDate = new Date(2000 + input[27], input[28], input[29]);
             } catch (Exception) {
                 //No date
             }
@@ -2131,19 +2146,19 @@ namespace GaldaVio.SiReader {
                                 // stores the card number first and a full date with a 6-bit year
                                 // (filter 252).
                                 if ((stationConfig is BS789Config) && (stationConfig.SoftwareVersion < 555)) {
-                                    waitingPunches.Enqueue(new PunchData(new CardNumber(input[operationCount + 5], input[operationCount], input[operationCount + 1]),
+                                    waitingPunches.Enqueue(new PunchData(CardNumber.FromBytes(input[operationCount + 5], input[operationCount], input[operationCount + 1]),
                                         CreateFourWeekPunchTime(input[operationCount + 4], input[operationCount + 2], input[operationCount + 3], input[operationCount + 6], true), stationConfig as StationConfigBase, recordNumber, ErrorCode(input[operationCount + 2])));
                                 } else {
                                     byte millisByte = input[operationCount + 7];
                                     double? siacVoltage = SiacVoltageFromBatteryTestPunch(ref millisByte);
-                                    PunchData newPunch = new PunchData(new CardNumber(input[operationCount], input[operationCount + 1], input[operationCount + 2]),
+                                    PunchData newPunch = new PunchData(CardNumber.FromBytes(input[operationCount], input[operationCount + 1], input[operationCount + 2]),
                                         CreateFullDatePunchTime(252, input[operationCount + 3], input[operationCount + 4], input[operationCount + 5], input[operationCount + 6], millisByte), stationConfig as StationConfigBase, recordNumber, ErrorCode(input[operationCount + 5]));
                                     newPunch.SiacVoltage = siacVoltage;
                                     waitingPunches.Enqueue(newPunch);
                                 }
                                 break;
                             case 6:
-                                waitingPunches.Enqueue(new PunchData(new CardNumber(input[operationCount + 5], input[operationCount], input[operationCount + 1]),
+                                waitingPunches.Enqueue(new PunchData(CardNumber.FromBytes(input[operationCount + 5], input[operationCount], input[operationCount + 1]),
                                     CreateFourWeekPunchTime(input[operationCount + 4], input[operationCount + 2], input[operationCount + 3], 0, true), stationConfig as StationConfigBase, recordNumber, ErrorCode(input[operationCount + 2])));
                                 break;
                             case 16:
@@ -2267,7 +2282,7 @@ namespace GaldaVio.SiReader {
                                     if (waitForDownloadSwitchOffSiac) {
                                         RequestSiacMasterStationFunction(SiacMasterStationFunction.SiacOff);
                                     } else {
-                                        RequestSiacMasterStationFunction(SiacMasterStationFunction.BatteryLevelWrite);
+                                        RequestSiacDownloadRead();
                                     }
                                     break;
                                 default:
@@ -2344,7 +2359,7 @@ namespace GaldaVio.SiReader {
                     case SiacMasterStationFunction.SiacOff:
                         switch (currentTask) {
                             case Task.WaitForDownload:
-                                RequestSiacMasterStationFunction(SiacMasterStationFunction.BatteryLevelWrite);
+                                RequestSiacDownloadRead();
                                 break;
                         }
                         break;
@@ -2356,6 +2371,18 @@ namespace GaldaVio.SiReader {
                         }
                         break;
                 }
+            }
+        }
+
+        /// <summary>
+        /// A SIAC download has the station measure the battery first (its reply then starts the
+        /// read) unless the caller's delegate says not to, in which case block 0 is read at once.
+        /// </summary>
+        private void RequestSiacDownloadRead() {
+            if (waitForDownloadShouldReadSiacVoltage == null || waitForDownloadShouldReadSiacVoltage()) {
+                RequestSiacMasterStationFunction(SiacMasterStationFunction.BatteryLevelWrite);
+            } else {
+                RequestCard8PlusRead(0);
             }
         }
 
@@ -2528,7 +2555,7 @@ namespace GaldaVio.SiReader {
         private class DownloadTemp {
 
             private HardwareReader reader;
-            private CardNumber cardNumber;
+            private int cardNumber;
             private CardType cardType;
             private int punchCount;
             private Dictionary<byte, byte[]> data = new Dictionary<byte, byte[]>();
@@ -2542,7 +2569,7 @@ namespace GaldaVio.SiReader {
             /// punches are required. Card6 keeps punches 1-32 in block 6 and 33-64 in block 7, then
             /// 32 per block in 2-5, so 70 punches need 0, 6, 7 and 2.
             /// </summary>
-            public DownloadTemp(HardwareReader reader, CardNumber cardNumber, CardType cardType, int punchCount, BS789Config downloadStationConfig) {
+            public DownloadTemp(HardwareReader reader, int cardNumber, CardType cardType, int punchCount, BS789Config downloadStationConfig) {
                 this.reader = reader;
                 this.cardNumber = cardNumber;
                 this.cardType = cardType;
@@ -2656,7 +2683,7 @@ namespace GaldaVio.SiReader {
                 }
             }
 
-            public CardNumber CardNumber {
+            public int CardNumber {
                 get { return cardNumber; }
             }
 

@@ -1,11 +1,11 @@
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// Read-only view; each punch refers back here through IPunchData.DownloadData.
 	/// </summary>
 	public interface IDownloadData
 	{
-		CardNumber CardNumber { get; }
+		int CardNumber { get; }
 		IPunchData[] AllPunches { get; }
 		PunchDataStatus DownloadStatus { get; }
 

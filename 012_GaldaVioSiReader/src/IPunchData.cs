@@ -1,6 +1,7 @@
 using System;
+using GaldaVio.Constants;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// Nullable members may stay unset. DownloadData is the only member without a setter, so a
@@ -8,7 +9,7 @@ namespace GaldaVio.SiReader
 	/// </summary>
 	public interface IPunchData
 	{
-		CardNumber CardNumber { get; set; }
+		int CardNumber { get; set; }
 
 		int? ControlCode { get; set; }
 
@@ -38,7 +39,7 @@ namespace GaldaVio.SiReader
 
 		string SiacSoftwareVersion { get; set; }
 
-		DateTime? SiacBatteryDate { get; set; }
+		Date? SiacBatteryDate { get; set; }
 
 		int? SiacClearCount { get; set; }
 

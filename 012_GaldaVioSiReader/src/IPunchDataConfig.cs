@@ -1,7 +1,8 @@
 using System;
 using System.Linq;
+using GaldaVio.Constants;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// Information needed to interpret punch time data as read from a card.
@@ -14,10 +15,10 @@ namespace GaldaVio.SiReader
 		/// </summary>
 		MaxDuration MaxDuration { get; }
 
-		DateTime Date { get; }
+		Date Date { get; }
 
-		TimeSpan? EarliestPunch { get; }
-		string TimeFormat { get; }
+		TimeSpan EarliestPunch { get; }
+		string TimeFormatPunchData { get; }
 
 		/// <param name="input">To be normalised</param>
 		TimeSpan AdjustPunchTime(TimeSpan input, IPunchData punchData);

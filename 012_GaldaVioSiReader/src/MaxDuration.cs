@@ -1,4 +1,4 @@
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	public enum MaxDuration
 	{
@@ -31,5 +31,12 @@ namespace GaldaVio.SiReader
 		/// named member.
 		/// </summary>
 		Hour72 = 7,
+		// Other names the callers give these durations.
+		_12Hour = Hour12, TwelveHour = Hour12, _12h = Hour12, Day = Hour12,
+		_24Hour = Hour24, _24h = Hour24, Stopwatch = Hour24, TwentyFourCards = Hour24,
+		_6Day = Week,
+		Infinity = Infinite, NoSiNoDownload = Infinite,
+		_12HourRolling = Rolling12, CardMemory = Rolling12, Card5NonBytesOnly = Rolling12, _9h = Rolling12,
+		_3Day = Hour72,
 	}
 }

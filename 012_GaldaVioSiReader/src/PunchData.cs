@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
 using GaldaVio.Base;
+using GaldaVio.Constants;
+using GaldaVio.SiReader;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
     /// <summary>
     /// Various information provide by a SIAC card.
@@ -50,7 +52,7 @@ namespace GaldaVio.SiReader
         /// </summary>
         /// <param name="status">The punch status.</param>
         /// <returns>The colour to use.</returns>
-        public static Color StatusColour(PunchDataStatus status)
+        public static Color StatusColour(this PunchDataStatus status)
         {
             // Any status not listed falls through to the electronic colour, black.
             switch (status)
@@ -62,6 +64,21 @@ namespace GaldaVio.SiReader
                     return Color.Gray;
                 case PunchDataStatus.Manual:
                     return Color.Magenta;
+            }
+        }
+
+        /// <summary>
+        /// The status's own name. The callers' other names for a status share its value, so
+        /// ToString may give any of them; this gives the name of the status itself.
+        /// </summary>
+        public static string StatusName(PunchDataStatus status)
+        {
+            switch (status)
+            {
+                case PunchDataStatus.Electronic: return nameof(PunchDataStatus.Electronic);
+                case PunchDataStatus.Deleted: return nameof(PunchDataStatus.Deleted);
+                case PunchDataStatus.Manual: return nameof(PunchDataStatus.Manual);
+                default: return status.ToString();
             }
         }
 
@@ -307,7 +324,7 @@ namespace GaldaVio.SiReader
             }
             // A 12-hour-only resolution has no AM/PM or day information, so it is accepted only on
             // 12-hour and Rolling12 events.
-            if (config.MaxDuration != MaxDuration.Hour12 && config.MaxDuration != MaxDuration.Rolling12 && punchDateTime.Resolution == TimeResolution.Hour12PM)
+            if (config.MaxDuration != MaxDuration.Hour12 && config.MaxDuration != MaxDuration.Rolling12 && punchDateTime.Resolution == PunchDataResolution.TwelveHr)
             {
                 throw new ApplicationException("Cannot use Card 5's on events greater than 12 hours.");
             }
@@ -511,7 +528,7 @@ namespace GaldaVio.SiReader
                 }
             }
             // End of RollingWeek logic.
-            ret = TimeFunctions.FloorToLevelRequired(ret, config.TimeFormat);
+            ret = TimeFunctions.FloorToLevelRequired(ret, config.TimeFormatPunchData);
             // Manual punches are never zeroed. Deleted punches are still subject to the rules
             // below.
             if (zeroTimes && punchData.PunchStatus != PunchDataStatus.Manual)
@@ -530,7 +547,7 @@ namespace GaldaVio.SiReader
                     {
                         // A Day-only punch is placed on the first date on or after the event date
                         // with that weekday, which is 0 to 6 days later.
-                        time = config.Date;
+                        time = config.Date.ToDateTime();
                         while (((DateTime)time).DayOfWeek != punchData.PunchDateTime.Day.Value)
                         {
                             time = time + TimeSpan.FromDays(1);
@@ -555,7 +572,7 @@ namespace GaldaVio.SiReader
                         if (punchData.PunchDateTime.Date != null)
                         {
                             DateTime endOfWindow = PunchDataConfigHelper.EndOfWindow(config, true);
-                            if (((DateTime)punchData.PunchDateTime.Date + punchData.PunchDateTime.TimeOfDay) > endOfWindow)
+                            if ((punchData.PunchDateTime.Date.Value + punchData.PunchDateTime.TimeOfDay) > endOfWindow)
                             {
                                 // All RDO punches after the control time end up what the control time is,
                                 // since that's the most important bit.
@@ -693,7 +710,7 @@ namespace GaldaVio.SiReader
 			 string ret = "";
 			
 			 // The trigger card number is left out of the text.
-			 if (punchData.CardNumber != CardNumber.TriggerCardNumber)
+			 if (punchData.CardNumber != CardNumber.TriggerCardNumber.AsInt)
 			 {
 				  ret += punchData.CardNumber.ToString() + " ";
 			 }
@@ -705,7 +722,7 @@ namespace GaldaVio.SiReader
 			 }
 			 else
 			 {
-				  ret += punchData.PunchStationMode.Value.ToString();
+				  ret += StationModeConstants.GetStationModeName(punchData.PunchStationMode.Value);
 			 }
 			 if (punchData.PunchDateTime != null)
 			 {
@@ -718,7 +735,7 @@ namespace GaldaVio.SiReader
 			 // Only non-electronic statuses are written out, in brackets.
 			 if (punchData.PunchStatus != PunchDataStatus.Electronic)
 			 {
-				  ret += " (" + punchData.PunchStatus.ToString() + ")";
+				  ret += " (" + StatusName(punchData.PunchStatus) + ")";
 			 }
 			
 			 return ret;
@@ -790,7 +807,7 @@ namespace GaldaVio.SiReader
         /// </summary>
         /// <param name="cardNumber"><see cref="CardNumber"/></param>
         /// <param name="punchTime"><see cref="PunchDateTime"/></param>
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime)
+        public PunchData(int cardNumber, PunchDateTime punchTime)
         {
             this.cardNumber = cardNumber;
             this.punchDateTime = punchTime;
@@ -803,7 +820,7 @@ namespace GaldaVio.SiReader
         /// <param name="punchTime"><see cref="PunchDateTime"/></param>
         /// <param name="controlCode"><see cref="ControlCode"/></param>
         /// <param name="config"><see cref="SerialNumber"/><see cref="PunchStationMode"/></param>
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime, int controlCode, ConfigBase config)
+        public PunchData(int cardNumber, PunchDateTime punchTime, int controlCode, ConfigBase config)
         {
             this.cardNumber = cardNumber;
             this.punchDateTime = punchTime;
@@ -828,7 +845,7 @@ namespace GaldaVio.SiReader
         /// <param name="controlCode"><see cref="ControlCode"/></param>
         /// <param name="config"><see cref="SerialNumber"/><see cref="PunchStationMode"/></param>
         /// <param name="memorySlot">The memory slot of the control unit that the punch was pulled from.</param>
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime, int controlCode, ConfigBase config, int memorySlot)
+        public PunchData(int cardNumber, PunchDateTime punchTime, int controlCode, ConfigBase config, int memorySlot)
         {
             this.cardNumber = cardNumber;
             this.punchDateTime = punchTime;
@@ -850,7 +867,7 @@ namespace GaldaVio.SiReader
         /// <param name="cardNumber"><see cref="CardNumber"/></param>
         /// <param name="punchTime"><see cref="PunchDateTime"/></param>
         /// <param name="stationMode"><see cref="PunchStationMode"/></param>
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime, StationMode? stationMode)
+        public PunchData(int cardNumber, PunchDateTime punchTime, StationMode? stationMode)
         {
             this.cardNumber = cardNumber;
             this.punchDateTime = punchTime;
@@ -864,7 +881,7 @@ namespace GaldaVio.SiReader
         /// <param name="punchTime"><see cref="PunchDateTime"/></param>
         /// <param name="controlCode"><see cref="ControlCode"/></param>
         /// <param name="stationMode"><see cref="PunchStationMode"/></param>
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime, int? controlCode, StationMode? stationMode)
+        public PunchData(int cardNumber, PunchDateTime punchTime, int? controlCode, StationMode? stationMode = null)
         {
             this.cardNumber = cardNumber;
             this.punchDateTime = punchTime;
@@ -880,7 +897,7 @@ namespace GaldaVio.SiReader
         /// <param name="controlCode"><see cref="ControlCode"/></param>
         /// <param name="stationMode"><see cref="PunchStationMode"/></param>
         /// <param name="visitedOrder"><see cref="VisitedOrder"/></param>
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime, int? controlCode, StationMode? stationMode, int visitedOrder)
+        public PunchData(int cardNumber, PunchDateTime punchTime, int? controlCode, StationMode? stationMode, int visitedOrder)
         {
             this.cardNumber = cardNumber;
             this.punchDateTime = punchTime;
@@ -889,7 +906,7 @@ namespace GaldaVio.SiReader
             this.visitedOrder = visitedOrder;
         }
 
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime, int? controlCode, StationMode? stationMode, int visitedOrder, int? serialNumber)
+        public PunchData(int cardNumber, PunchDateTime punchTime, int? controlCode, StationMode? stationMode, int visitedOrder, int? serialNumber)
         {
             // This constructor sets its values through the properties rather than the fields.
             CardNumber = cardNumber;
@@ -908,7 +925,7 @@ namespace GaldaVio.SiReader
         /// <param name="controlCode"><see cref="ControlCode"/></param>
         /// <param name="stationMode"><see cref="PunchStationMode"/></param>
         /// <param name="siacRadioInfo">Information about the radio packet the punch was obtained from.</param>
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime, int? controlCode, StationMode? stationMode, SiacRadioInfo siacRadioInfo)
+        public PunchData(int cardNumber, PunchDateTime punchTime, int? controlCode, StationMode? stationMode, SiacRadioInfo siacRadioInfo)
         {
             this.cardNumber = cardNumber;
             this.punchDateTime = punchTime;
@@ -926,7 +943,7 @@ namespace GaldaVio.SiReader
         /// <param name="cardNumber"><see cref="CardNumber"/></param>
         /// <param name="status">Status information.</param>
         /// <param name="siacRadioInfo">Radio information.</param>
-        public PunchData(CardNumber cardNumber, SiacStatusPunches status, SiacRadioInfo siacRadioInfo)
+        public PunchData(int cardNumber, SiacStatusPunches status, SiacRadioInfo siacRadioInfo)
         {
             this.cardNumber = cardNumber;
             this.siacStatusPunch = status;
@@ -947,7 +964,7 @@ namespace GaldaVio.SiReader
         /// <param name="config"><see cref="ControlCode"/><see cref="SerialNumber"/><see cref="PunchStationMode"/></param>
         /// <param name="memorySlot">The memory slot of the control unit that the punch was pulled from.</param>
         /// <param name="errorCode"><see cref="ErrorCode"/></param>
-        public PunchData(CardNumber cardNumber, PunchDateTime punchTime, StationConfigBase config, int memorySlot, string errorCode)
+        public PunchData(int cardNumber, PunchDateTime punchTime, StationConfigBase config, int memorySlot, string errorCode)
         {
             Init(cardNumber, punchTime, config, memorySlot, errorCode);
         }
@@ -956,7 +973,7 @@ namespace GaldaVio.SiReader
         /// config must not be null. The control code, station mode and serial number are all read
         /// from it.
         /// </summary>
-        private void Init(CardNumber cardNumber, PunchDateTime punchTime, StationConfigBase config, int memorySlot, string errorCode)
+        private void Init(int cardNumber, PunchDateTime punchTime, StationConfigBase config, int memorySlot, string errorCode)
         {
             this.cardNumber = cardNumber;
             this.punchDateTime = punchTime;
@@ -967,7 +984,7 @@ namespace GaldaVio.SiReader
             this.errorCode = errorCode;
         }
 
-        public CardNumber CardNumber
+        public int CardNumber
         {
             get { return cardNumber; }
             set { cardNumber = value; }
@@ -1075,7 +1092,7 @@ namespace GaldaVio.SiReader
             set { this.siacSoftwareVersion = value; }
         }
 
-        public DateTime? SiacBatteryDate
+        public Date? SiacBatteryDate
         {
             get { return this.siacBatteryDate; }
             set { this.siacBatteryDate = value; }
@@ -1092,7 +1109,7 @@ namespace GaldaVio.SiReader
             return PunchDataHelper.ToString(this);
         }
 
-        private CardNumber cardNumber;
+        private int cardNumber;
         private int? controlCode;
         private PunchDateTime punchDateTime;
         private string errorCode;
@@ -1110,7 +1127,7 @@ namespace GaldaVio.SiReader
         private bool siacLowBattery;
         private string siacHardwareVersion;
         private string siacSoftwareVersion;
-        private DateTime? siacBatteryDate;
+        private Date? siacBatteryDate;
         private int? siacClearCount;
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using GaldaVio.Base;
+using GaldaVio.Constants;
+using GaldaVio.SiReader;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// Holds a punch time at one of three resolutions. Equality and hashing both go through
@@ -46,7 +48,7 @@ namespace GaldaVio.SiReader
 			}
 			else
 			{
-				foundDayOfWeek = config.Date.Date.AddDays((int)leftoverTimeSpan.Days).DayOfWeek;
+				foundDayOfWeek = config.Date.AddDays((int)leftoverTimeSpan.Days).DayOfWeek;
 			}
 			// Keeps only the part under one day, so 1.03:15:00 becomes 03:15:00.
 			leftoverTimeSpan -= TimeSpan.FromDays((int)leftoverTimeSpan.Days);
@@ -59,7 +61,7 @@ namespace GaldaVio.SiReader
 			this.resolution = PunchDataResolution.TwelveHr;
 		}
 
-		public PunchDateTime(TimeSpan timeOfDay, DayOfWeek day, Int32 weekCounter)
+		public PunchDateTime(TimeSpan timeOfDay, DayOfWeek day, Int32 weekCounter = DefaultWeekCounter)
 		{
 			this.timeOfDay = timeOfDay;
 			this.day = day;
@@ -67,7 +69,11 @@ namespace GaldaVio.SiReader
 			this.resolution = PunchDataResolution.FourWeek;
 		}
 
-		public PunchDateTime(TimeSpan timeOfDay, DateTime date)
+		public PunchDateTime(TimeSpan timeOfDay, DateTime date) : this(timeOfDay, new Date(date))
+		{
+		}
+
+		public PunchDateTime(TimeSpan timeOfDay, Date date)
 		{
 			this.timeOfDay = timeOfDay;
 			this.date = date;
@@ -83,7 +89,7 @@ namespace GaldaVio.SiReader
 			}
 			if (date.HasValue)
 			{
-				value = date.Value.ToShortDateString() + " " + value;
+				value = date.Value.ToShortString() + " " + value;
 			}
 			return value;
 		}
@@ -117,7 +123,7 @@ namespace GaldaVio.SiReader
 				return this.weekCounter;
 			}			
 		}
-		public DateTime? Date
+		public Date? Date
 		{
 			get
 			{
@@ -127,7 +133,7 @@ namespace GaldaVio.SiReader
 
 		private TimeSpan timeOfDay;
 		private DayOfWeek? day;
-		private DateTime? date;
+		private Date? date;
 		private Int32? weekCounter;
 		private PunchDataResolution resolution;
 
@@ -158,7 +164,7 @@ namespace GaldaVio.SiReader
 			DateTime comparisonTime = DateTime.MinValue;
 			if (this.date != null)
 			{
-				comparisonTime = this.date.Value;
+				comparisonTime = this.date.Value.ToDateTime();
 			}
 			comparisonTime += this.timeOfDay;
 			if (this.day != null)

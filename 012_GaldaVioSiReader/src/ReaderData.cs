@@ -1,4 +1,4 @@
-namespace GaldaVio.SiReader {
+namespace GaldaVio.Base.SiData {
     using System.Diagnostics;
     using System.Xml.Serialization;
     using System.Xml.Schema;

@@ -3,8 +3,9 @@ using System.ComponentModel;
 using System.CodeDom.Compiler;
 using System.Xml.Serialization;
 using System.Diagnostics;
+using GaldaVio.Constants;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
     /// <summary>
     /// A partial implementation of IPunchData is this class.  When serializing or deserializing
@@ -129,15 +130,15 @@ namespace GaldaVio.SiReader
         #region IPunchData Members
 
         [XmlIgnore()]
-        public CardNumber CardNumber
+        public int CardNumber
         {
             get
             {
-                return new CardNumber(XCardNumber);
+                return new CardNumber(XCardNumber).AsInt;
             }
             set
             {
-                XCardNumber = value.ToString();
+                XCardNumber = new CardNumber(value).ToString();
             }
         }
 
@@ -197,7 +198,7 @@ namespace GaldaVio.SiReader
 
                 if (value.Date != null)
                 {
-                    XDate = value.Date.Value;
+                    XDate = value.Date.Value.ToDateTime();
                     XDateSpecified = true;
                     XDay = null;
                     XWeekCounterSpecified = false;
@@ -281,7 +282,7 @@ namespace GaldaVio.SiReader
             set
             {
                 if (value.HasValue)
-                    XPunchStationMode = value.Value.ToString();
+                    XPunchStationMode = StationModeConstants.GetStationModeName(value.Value);
             }
         }
 
@@ -294,7 +295,7 @@ namespace GaldaVio.SiReader
             }
             set
             {
-                XPunchStatus = value.ToString();
+                XPunchStatus = PunchDataHelper.StatusName(value);
             }
         }
 
@@ -385,19 +386,19 @@ namespace GaldaVio.SiReader
         }
 
         [XmlIgnore()]
-        public DateTime? SiacBatteryDate
+        public Date? SiacBatteryDate
         {
             get
             {
                 if (!XSiacBatteryDateSpecified)
                     return null;
-                return XSiacBatteryDate;
+                return new Date(XSiacBatteryDate);
             }
             set
             {
                 XSiacBatteryDateSpecified = value.HasValue;
                 if (value.HasValue)
-                    XSiacBatteryDate = value.Value;
+                    XSiacBatteryDate = value.Value.ToDateTime();
             }
         }
 
@@ -453,17 +454,17 @@ namespace GaldaVio.SiReader
             get { return originalConfig.MaxDuration; }
         }
 
-        public DateTime Date
+        public Date Date
         {
             get { return originalConfig.Date; }
         }
 
-        public TimeSpan? EarliestPunch
+        public TimeSpan EarliestPunch
         {
             get { return originalConfig.EarliestPunch; }
         }
 
-        public string TimeFormat
+        public string TimeFormatPunchData
         {
             get { return "HH:MM:SS.FFF"; }
         }
@@ -481,9 +482,7 @@ namespace GaldaVio.SiReader
     {
         internal static TimeSpan EarliestPunchTimeCorrectedForDuration(IPunchDataConfig config, bool isDownloadPunch)
         {
-            TimeSpan earliestPunch = TimeSpan.Zero;
-            if (config.EarliestPunch.HasValue)
-                earliestPunch = config.EarliestPunch.Value;
+            TimeSpan earliestPunch = config.EarliestPunch;
 
             switch (config.MaxDuration)
             {

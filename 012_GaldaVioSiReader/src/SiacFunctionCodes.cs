@@ -1,4 +1,4 @@
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// These are explicit numbers, and no member here uses 126.

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using GaldaVio.Base;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// Describes a station by mode, by control code, or by both. Every constructor sets at least
@@ -85,26 +85,26 @@ namespace GaldaVio.SiReader
 			{
 				// Both codes are known here, so the trigger pairing also needs equal codes.
 				if ( (other.ControlCode.Value == this.ControlCode.Value) &&
-					(this.StationMode == SiReader.StationMode.StartTrigger) &&
-					(other.StationMode == SiReader.StationMode.Start) )
+					(this.StationMode == Base.StationMode.StartTrigger) &&
+					(other.StationMode == Base.StationMode.Start) )
 				{
 					return true;
 				}
 				if ( (other.ControlCode.Value == this.ControlCode.Value) &&
-					(this.StationMode == SiReader.StationMode.FinishTrigger) &&
-					(other.StationMode == SiReader.StationMode.Finish) )
+					(this.StationMode == Base.StationMode.FinishTrigger) &&
+					(other.StationMode == Base.StationMode.Finish) )
 				{
 					return true;
 				}
 				if ( (other.ControlCode.Value == this.ControlCode.Value) &&
-					(this.StationMode == SiReader.StationMode.Start) &&
-					(other.StationMode == SiReader.StationMode.StartTrigger) )
+					(this.StationMode == Base.StationMode.Start) &&
+					(other.StationMode == Base.StationMode.StartTrigger) )
 				{
 					return true;
 				}
 				if ( (other.ControlCode.Value == this.ControlCode.Value) &&
-					(this.StationMode == SiReader.StationMode.Finish) &&
-					(other.StationMode == SiReader.StationMode.FinishTrigger) )
+					(this.StationMode == Base.StationMode.Finish) &&
+					(other.StationMode == Base.StationMode.FinishTrigger) )
 				{
 					return true;
 				}
@@ -118,23 +118,23 @@ namespace GaldaVio.SiReader
 				}
 				if (allowTriggerMatchNormal)
 				{
-					if ((this.StationMode.Value == SiReader.StationMode.StartTrigger) &&
-					    (other.StationMode == SiReader.StationMode.Start))
+					if ((this.StationMode.Value == Base.StationMode.StartTrigger) &&
+					    (other.StationMode == Base.StationMode.Start))
 					{
 						return true;
 					}
-					if ((this.StationMode.Value == SiReader.StationMode.FinishTrigger) &&
-					    (other.StationMode == SiReader.StationMode.Finish))
+					if ((this.StationMode.Value == Base.StationMode.FinishTrigger) &&
+					    (other.StationMode == Base.StationMode.Finish))
 					{
 						return true;
 					}
-					if ((this.StationMode.Value == SiReader.StationMode.Start) &&
-					    (other.StationMode == SiReader.StationMode.StartTrigger))
+					if ((this.StationMode.Value == Base.StationMode.Start) &&
+					    (other.StationMode == Base.StationMode.StartTrigger))
 					{
 						return true;
 					}
-					if ((this.StationMode.Value == SiReader.StationMode.Finish) &&
-					    (other.StationMode == SiReader.StationMode.FinishTrigger))
+					if ((this.StationMode.Value == Base.StationMode.Finish) &&
+					    (other.StationMode == Base.StationMode.FinishTrigger))
 					{
 						return true;
 					}
@@ -192,7 +192,7 @@ namespace GaldaVio.SiReader
 				// A Control mode is left out when a code is shown, unless alwaysShowMode is set.
 				if ( alwaysShowMode ||
 					( (!this.ControlCode.HasValue) ||
-						(this.StationMode.Value != SiReader.StationMode.Control) ) )
+						(this.StationMode.Value != Base.StationMode.Control) ) )
 				{
 					if (shortMode)
 					{
@@ -200,7 +200,7 @@ namespace GaldaVio.SiReader
 					}
 					else
 					{
-						sb.Append(CommonFunctions.FormatEnumName(this.StationMode.Value.ToString()));
+						sb.Append(CommonFunctions.FormatEnumName(StationModeConstants.GetStationModeName(this.StationMode.Value)));
 					}
 					stationModeDisplayed = true;
 				}
@@ -220,7 +220,7 @@ namespace GaldaVio.SiReader
 				// For SIAC stations, a function code defined in SiacFunctionCodes is shown by its
 				// name. Any other code is shown as a number.
 				if ( (this.StationMode.HasValue) &&
-					(this.StationMode.Value == SiReader.StationMode.Siac) &&
+					(this.StationMode.Value == Base.StationMode.Siac) &&
 					(Enum.IsDefined(typeof(SiacFunctionCodes), this.ControlCode.Value)) )
 				{
 					sb.Append(CommonFunctions.FormatEnumName(((SiacFunctionCodes)this.ControlCode.Value).ToString()));

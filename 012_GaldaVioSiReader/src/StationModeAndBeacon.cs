@@ -1,4 +1,4 @@
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
     public class StationModeAndBeacon
     {
@@ -13,7 +13,7 @@ namespace GaldaVio.SiReader
             radio = (BackChannelRadio)((raw & 0xC0) / 0x40);
         }
 
-        public StationModeAndBeacon(StationMode mode, bool isBeacon, bool timingMode, BackChannelRadio radio)
+        public StationModeAndBeacon(StationMode mode, bool isBeacon = false, bool timingMode = false, BackChannelRadio radio = BackChannelRadio.None)
         {
             stationMode = mode;
             this.isBeacon = isBeacon;

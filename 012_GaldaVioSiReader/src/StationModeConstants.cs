@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
     public static class StationModeConstants
     {
@@ -46,6 +46,28 @@ namespace GaldaVio.SiReader
                     return Color.Turquoise;
                 default:
                     return Color.Black;
+            }
+        }
+
+        /// <summary>
+        /// The mode's own name. The callers' other names for a mode share its value, so ToString
+        /// may give any of them; this gives the name of the mode itself.
+        /// </summary>
+        public static string GetStationModeName(StationMode mode)
+        {
+            switch (mode)
+            {
+                case StationMode.Siac: return nameof(StationMode.Siac);
+                case StationMode.Control: return nameof(StationMode.Control);
+                case StationMode.Start: return nameof(StationMode.Start);
+                case StationMode.Finish: return nameof(StationMode.Finish);
+                case StationMode.ReadSiCards: return nameof(StationMode.ReadSiCards);
+                case StationMode.Clear: return nameof(StationMode.Clear);
+                case StationMode.Check: return nameof(StationMode.Check);
+                case StationMode.Printout: return nameof(StationMode.Printout);
+                case StationMode.StartTrigger: return nameof(StationMode.StartTrigger);
+                case StationMode.FinishTrigger: return nameof(StationMode.FinishTrigger);
+                default: return mode.ToString();
             }
         }
 

@@ -1,4 +1,4 @@
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	/// <summary>
 	/// AKA. Serial number
@@ -34,5 +34,6 @@ namespace GaldaVio.SiReader
 		BS8P = 45464,
 		BS7GSM = 47255,
 		BS11 = 52635,
+		BS7_P = BS7P,
 	}
 }

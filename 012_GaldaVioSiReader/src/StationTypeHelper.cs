@@ -1,7 +1,7 @@
 using GaldaVio.Base;
 using System;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
 	public static class StationTypeHelper
 	{
@@ -59,6 +59,16 @@ namespace GaldaVio.SiReader
 		public static double? ChangeBatteryVoltage(ConfigBase config)
 		{
 			if (config is BS789Config) return 3.1;
+			return null;
+		}
+
+		/// <summary>
+		/// Years after its battery date that a station's battery is due for change. As with the
+		/// voltage, only BS789Config has a value; every other config returns null.
+		/// </summary>
+		public static int? ChangeBatteryYears(ConfigBase config)
+		{
+			if (config is BS789Config) return 3;
 			return null;
 		}
 	}

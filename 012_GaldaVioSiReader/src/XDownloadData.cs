@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Linq;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base.SiData
 {
     [GeneratedCode("xsd", "4.0.30319.18020")]
     [SerializableAttribute()]
@@ -122,7 +122,7 @@ namespace GaldaVio.SiReader
                 }
                 if (massStartTime.Date != null)
                 {
-                    backup.XMassStartTime.XDate = massStartTime.Date.Value;
+                    backup.XMassStartTime.XDate = massStartTime.Date.Value.ToDateTime();
                     backup.XMassStartTime.XDateSpecified = true;
                 }
             }
@@ -137,7 +137,7 @@ namespace GaldaVio.SiReader
         }
 
         public static void DeserialisePrintoutStationBackup(
-            TextReader textReader, out PunchDateTime massStartTime, out XDownloadData[] downloads)
+            TextReader textReader, ref PunchDateTime massStartTime, ref XDownloadData[] downloads)
         {
             XPrintoutStationBackup backup =
                 XmlSerialisationHelper.Deserialise<XPrintoutStationBackup>(textReader);
@@ -200,15 +200,15 @@ namespace GaldaVio.SiReader
         }
 
         [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public CardNumber CardNumber
+        public int CardNumber
         {
             get
             {
-                return new CardNumber(XCardNumber);
+                return new CardNumber(XCardNumber).AsInt;
             }
             set
             {
-                XCardNumber = value.ToString();
+                XCardNumber = new CardNumber(value).ToString();
             }
         }
 
@@ -221,7 +221,7 @@ namespace GaldaVio.SiReader
             }
             set
             {
-                XDownloadStatus = value.ToString();
+                XDownloadStatus = PunchDataHelper.StatusName(value);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
+using GaldaVio.SiReader;
 
-namespace GaldaVio.SiReader
+namespace GaldaVio.Base
 {
     /// <summary>
     /// Represents the number of an SI card.
@@ -176,41 +177,138 @@ namespace GaldaVio.SiReader
         }
 
         /// <summary>
-        /// Gets the CardType. Null if CardType could not be determined.
+        /// Gets the CardType of a card number. Null if CardType could not be determined.
         /// </summary>
-        public CardType? CardType
+        public static CardType? CardType(int cardNumber)
         {
-            get
-            {
                 // The thresholds must stay in ascending order, because each test relies on the
                 // earlier ones having failed. AttLog numbers fall into the null band below
                 // 6000000.
-                if (AsInt < 500000)
-                    return SiReader.CardType.Card5;
-                if (AsInt < 1000000)
-                    return SiReader.CardType.Card6;
-                if (AsInt < 2000000)
-                    return SiReader.CardType.Card9;
-                if (AsInt < 3000000)
-                    return SiReader.CardType.Card8;
-                if (AsInt < 4000000)
+                if (cardNumber < 500000)
+                    return Base.CardType.Card5;
+                if (cardNumber < 1000000)
+                    return Base.CardType.Card6;
+                if (cardNumber < 2000000)
+                    return Base.CardType.Card9;
+                if (cardNumber < 3000000)
+                    return Base.CardType.Card8;
+                if (cardNumber < 4000000)
                     return null;
-                if (AsInt < 5000000)
-                    return SiReader.CardType.pCard;
-                if (AsInt < 6000000)
+                if (cardNumber < 5000000)
+                    return Base.CardType.pCard;
+                if (cardNumber < 6000000)
                     return null;
-                if (AsInt < 7000000)
-                    return SiReader.CardType.tCard;
-                if (AsInt < 8000000)
-                    return SiReader.CardType.Card10;
-                if (AsInt < 9000000)
-                    return SiReader.CardType.Siac;
-                if (AsInt < 10000000)
-                    return SiReader.CardType.Card11;
+                if (cardNumber < 7000000)
+                    return Base.CardType.tCard;
+                if (cardNumber < 8000000)
+                    return Base.CardType.Card10;
+                if (cardNumber < 9000000)
+                    return Base.CardType.Siac;
+                if (cardNumber < 10000000)
+                    return Base.CardType.Card11;
                 // Card6star covers 0xFF0000-0xFFFFFF, which is 16711680-16777215.
-                if (AsInt >= 0xFF0000 && AsInt <= 0xFFFFFF)
-                    return SiReader.CardType.Card6star;
+                if (cardNumber >= 0xFF0000 && cardNumber <= 0xFFFFFF)
+                    return Base.CardType.Card6star;
                 return null;
+        }
+
+        /// <summary>
+        /// Parses a card number as the string constructor does (a "U" prefix only when
+        /// AttLogCardsAllowed); false when it is not an allowable number.
+        /// </summary>
+        public static bool TryParse(string text, out int cardNumber)
+        {
+            cardNumber = 0;
+            if (text == null)
+            {
+                return false;
+            }
+            try
+            {
+                cardNumber = new CardNumber(text.Trim()).AsInt;
+                return true;
+            }
+            catch (CardNumberException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// True for a number of 1 or more that the constructor accepts and whose CardType is
+        /// known.
+        /// </summary>
+        public static bool Validate(int cardNumber)
+        {
+            try
+            {
+                new CardNumber(cardNumber);
+            }
+            catch (CardNumberException)
+            {
+                return false;
+            }
+            return cardNumber > 0 && CardType(cardNumber).HasValue;
+        }
+
+        /// <summary>
+        /// The card number from the three bytes a station sends, as the byte constructor builds
+        /// it.
+        /// </summary>
+        public static int FromBytes(byte series, byte high, byte low)
+        {
+            return new CardNumber(series, high, low).AsInt;
+        }
+
+        /// <summary>
+        /// True when the number's CardType is one of the types in cardType.
+        /// </summary>
+        public static bool CardTypeIs(int cardNumber, CardType cardType)
+        {
+            CardType? type = CardType(cardNumber);
+            return type.HasValue && (type.Value & cardType) != 0;
+        }
+
+        /// <summary>
+        /// Lowest number CardType gives the type for. Types without a number range of their own
+        /// (combinations, fCard, None) give an empty range, Min above Max.
+        /// </summary>
+        public static int MinCardNumberForType(CardType cardType)
+        {
+            switch (cardType)
+            {
+                case Base.CardType.Card5: return 1;
+                case Base.CardType.Card6: return 500000;
+                case Base.CardType.Card9: return 1000000;
+                case Base.CardType.Card8: return 2000000;
+                case Base.CardType.pCard: return 4000000;
+                case Base.CardType.tCard: return 6000000;
+                case Base.CardType.Card10: return 7000000;
+                case Base.CardType.Siac: return 8000000;
+                case Base.CardType.Card11: return 9000000;
+                case Base.CardType.Card6star: return 0xFF0000;
+                default: return 1;
+            }
+        }
+
+        /// <summary>
+        /// Highest number CardType gives the type for; see MinCardNumberForType.
+        /// </summary>
+        public static int MaxCardNumberForType(CardType cardType)
+        {
+            switch (cardType)
+            {
+                case Base.CardType.Card5: return MaxCard5.AsInt;
+                case Base.CardType.Card6: return 999999;
+                case Base.CardType.Card9: return 1999999;
+                case Base.CardType.Card8: return 2999999;
+                case Base.CardType.pCard: return 4999999;
+                case Base.CardType.tCard: return 6999999;
+                case Base.CardType.Card10: return 7999999;
+                case Base.CardType.Siac: return 8999999;
+                case Base.CardType.Card11: return 9999999;
+                case Base.CardType.Card6star: return 0xFFFFFF;
+                default: return 0;
             }
         }
 
