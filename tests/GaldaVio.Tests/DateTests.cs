@@ -2,7 +2,7 @@ using System;
 using GaldaVio.Constants;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     public class DateTests
     {

@@ -54,11 +54,11 @@ namespace GaldaVio.Common
 
         public static DialogResult InputBox(IWin32Window owner, string text, string caption, MessageBoxIcon icon, ref string value)
         {
-            var formInputBoxEx = new InputBoxExForm(text, caption, icon) { txtInputText = { Text = value } };
+            var formInputBoxEx = new InputBoxExForm(text, caption, icon) { TxtInputText = { Text = value } };
             var result = formInputBoxEx.ShowDialog(owner);
             // value is updated whatever button closed the dialog, so callers must check the result
             // before using it.
-            value = formInputBoxEx.txtInputText.Text;
+            value = formInputBoxEx.TxtInputText.Text;
             return result;
         }
 
@@ -680,6 +680,17 @@ namespace GaldaVio.Common
 
             // return
             return iCrc;
+        }
+
+        /// <summary>
+        /// Returns an array of the given length with every byte set to the given value.
+        /// </summary>
+        public static byte[] CreateInitializedByteArray(int length, byte value)
+        {
+            var bytes = new byte[length];
+            for (var i = 0; i < length; i++)
+                bytes[i] = value;
+            return bytes;
         }
 
         /// <summary>

@@ -120,6 +120,15 @@ namespace GaldaVio.Communication
             TimeoutMs = timeoutMs;
         }
 
+        /// <summary>
+        /// An action that waits for no reply (TimeoutMs 0), such as the acknowledge beep.
+        /// </summary>
+        public ActionItem(Command command, Instruction instruction) : this()
+        {
+            Command = command;
+            Instruction = instruction;
+        }
+
         public ActionItem(Command command, Instruction instruction, int timeoutMs) : this()
         {
             Command = command;

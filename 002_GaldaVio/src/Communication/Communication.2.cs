@@ -819,6 +819,17 @@ namespace GaldaVio.Communication
         SerialDataTranslator.Close();
         success = true;
       }
+      else if (_deviceConnection.DeviceType == DeviceType.UsbHid)
+      {
+        if (_usbHidDevice != null && _usbHidDevice.IsOpen)
+          _usbHidDevice.Close();
+        success = true;
+      }
+      else if (_deviceConnection.DeviceType != DeviceType.None)
+      {
+        _closeSerialPort();
+        success = true;
+      }
       else
       {
         OnLogEventAsync("Unknown or not supported device type.", LogLevel.Severe);
@@ -837,6 +848,15 @@ namespace GaldaVio.Communication
       {
         SerialDataTranslator.Initialize();
       }
+      else if (DeviceConnection.DeviceType == DeviceType.UsbHid)
+      {
+        if (_usbHidDevice != null)
+          _usbHidDevice.BaudRate = (uint)baudrate;
+      }
+      else if (_serialPort != null)
+      {
+        _serialPort.BaudRate = baudrate;
+      }
     }
 
     /// <summary>
@@ -853,6 +873,22 @@ namespace GaldaVio.Communication
         // Unsubscribing first keeps the handler attached only once.
         SerialDataTranslator.DataReceived -= _serialDataTranslatorDataReceived;
         SerialDataTranslator.DataReceived += _serialDataTranslatorDataReceived;
+      }
+      else if (DeviceConnection.DeviceType == DeviceType.UsbHid)
+      {
+        // USB HID (CP2110 bridge), named "HID#" and the device serial
+        _usbHidDevice = new UsbDevice.UsbHid.UsbHidDevice("HID#" + DeviceConnection.DeviceSerial, (uint)CurrentBaudRate);
+        _usbHidDevice.DataReceived -= _usbHidDataReceived;
+        _usbHidDevice.DataReceived += _usbHidDataReceived;
+      }
+      else if (DeviceConnection.DeviceType != DeviceType.None && !string.IsNullOrEmpty(DeviceConnection.DeviceName))
+      {
+        // serial port (COMn, /dev/ttyUSBn, a pseudo-terminal /dev/pts/n)
+        _serialPort = new System.IO.Ports.SerialPort(DeviceConnection.DeviceName, CurrentBaudRate, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One)
+        {
+          ReadTimeout = 100,
+          WriteTimeout = 1000,
+        };
       }
       else
       {
@@ -882,6 +918,9 @@ namespace GaldaVio.Communication
       var maxRetryCount = (_actions.CurrentAction.MaxRetryCount > 0) ? _actions.CurrentAction.MaxRetryCount : 3;
       if (_actionRetryCount >= maxRetryCount)
       {
+        // the station did not answer: nothing more is sent, a resumable action can be resumed
+        var failedAction = _actions?.CurrentAction;
+
         // PCROC-321: Close device in case there are remaining actions (automatic backup/... after readout)
         if (CardsReadMode == CardsReadMode.ReadCards && !_connectionKeepAlive)
           _deviceCloseAsync();
@@ -901,6 +940,12 @@ namespace GaldaVio.Communication
           OnLogEventAsync(string.Format("Communication failed after {0} tries. Sorry, I'm giving up for instruction '(null)'", _actionRetryCount),
                           LogLevel.Severe);
         }
+
+        _actions.Clear();
+        if (failedAction != null && failedAction.AllowResume)
+          _actions.LastResumeableAction = failedAction;
+        if (IsOpen)
+          DeviceState = DeviceState.D0Online;
       }
       else
       {
@@ -1006,7 +1051,13 @@ namespace GaldaVio.Communication
     /// </summary>
     private void _timeOutTimerTick(object stateInfo)
     {
-      _retryCurrentInstruction();
+      lock (_thisLock)
+      {
+        // a timer stopped while this tick waited for the lock has been answered meanwhile
+        if (_timeOutTimer == null)
+          return;
+        _retryCurrentInstruction();
+      }
     }
   }
 }

@@ -49,8 +49,19 @@ namespace GaldaVio.Communication
         {
             // This fires 500 ms after the last received chunk and discards a half-built frame, so
             // a lost ETX cannot block every later frame.
-            _resetCounters(0);
-            _initValues(0);
+            // The receive thread holds the lock while it parses; a flush that cannot get it in
+            // time is skipped, as that thread is busy with a frame anyway.
+            if (!Monitor.TryEnter(_thisLock, 500))
+                return;
+            try
+            {
+                _resetCounters(0);
+                _initValues(0);
+            }
+            finally
+            {
+                Monitor.Exit(_thisLock);
+            }
         }
 
         private void _startReceiveFlushTimer()
@@ -234,6 +245,13 @@ namespace GaldaVio.Communication
             if (_useTimeOut)
             {
                 _startInstructionTimeOutTimer();
+            }
+            else if (_actions.CurrentAction.Instruction.CommandByte == C_BEEP_CARD)
+            {
+                // the acknowledge gets no reply: the next action follows at once
+                _actions.RemoveCurrent();
+                _actionRetryCount = 0;
+                _sendNextOrFinish();
             }
         }
 

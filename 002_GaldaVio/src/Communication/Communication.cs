@@ -806,6 +806,14 @@ namespace GaldaVio.Communication
             {
                 SerialDataTranslator.Open();
             }
+            else if (DeviceConnection.DeviceType == DeviceType.UsbHid)
+            {
+                _usbHidDevice?.Open();
+            }
+            else
+            {
+                _openSerialPort();
+            }
             _receiveFlushTimerTick(null);
 
             // Clears the cancel flag and the action index before announcing D0Online, so listeners

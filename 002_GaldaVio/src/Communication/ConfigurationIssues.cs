@@ -63,6 +63,11 @@ namespace GaldaVio.Communication
     /// <summary>
     /// The station is not programmed as a clear station (C.N.1).
     /// </summary>
-    ClearStationIsNotCn1 = 4096
+    ClearStationIsNotCn1 = 4096,
+    BCFinishRecommended = 8192,
+    CodeNumberRangeRecommended = 16384,
+    CodeNumberRangeRequired = 32768,
+    LegacyprotocolNotRecommended = 65536,
+    WkPortActiveRecommended = 131072
   }
 }

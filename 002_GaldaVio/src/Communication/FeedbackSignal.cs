@@ -25,5 +25,6 @@ namespace GaldaVio.Communication
     /// Use blink only, no sound feedback signal.
     /// </summary>
     BlinkOnly = 3,
+    Unknown = 16, DisableAll, LongBeep, ShortBeep, Vibration
   }
 }

@@ -21,5 +21,6 @@ namespace GaldaVio.Communication
     /// The version is experimental.
     /// </summary>
     Experimental = 3,
+    UpToDate = 16, NewerThanRemoteVersion, OutdatedComparedToRemoteVersion
   }
 }

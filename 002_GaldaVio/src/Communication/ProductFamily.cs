@@ -76,6 +76,15 @@ namespace GaldaVio.Communication
     /// BS12 GSM UART base product family.
     /// </summary>
     [Obsolete] // The product is not longer available.
-    Bs12GsmUart = 156
+    Bs12GsmUart = 156,
+    Bs12Gsm = 157,
+    Galnera = 114,
+    // Names of the configuration program.
+    BSMxxF3 = 0x100, Bc6, Bs11Lite, Bs11P, Bs11PBt, Bs11X, Bs7Sf, BsADX2, BsBCX2, FWI_BCW, FWI_BSF8, FWI_BSFG,
+    FWI_BSM7, FWI_BSM8, FWI_BSM8_BLA, FWI_BSM9, FWI_BSM9_UNS, FWI_Bolt, GaldaVio_BASE4G, GaldaVio_BASE_GALNERA,
+    GaldaVio_BASE_GALNERA_UNS, GalneraSi, Gsm, LoRec, SI10Series, SI11Series, SI12Series, SI6Series, SI9Series,
+    SIM1, SIM2, SIM3, SIM4, SIM5, SIM6, SIM7, SIM8, SIM9, SIMC, SIMComm, SIMG, SIMula, SIMult, SIRAP, SIRAP_DN,
+    SIRAP_MD, SIRAP_PRO, SIReceiver, SInterface, SiGsmDn, SiSrr, Siag, Sim, UBox, URec, srFinger, srFingerDetail,
+    srFingerTime
   }
 }

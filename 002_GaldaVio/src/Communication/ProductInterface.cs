@@ -20,6 +20,8 @@ namespace GaldaVio.Communication
     /// <summary>
     /// USB HID interface.
     /// </summary>
-    UsbHid = 3
+    UsbHid = 3,
+    Usb = 4,
+    Remote = 5
   }
 }

@@ -28,6 +28,8 @@ namespace GaldaVio.Communication
     /// Frequency channel 4 (green).
     /// </summary>
     [Obsolete]
-    Green = 3
+    Green = 3,
+    NotSetOrInvalid = -2,
+    Frequency287_930_MHz = 16, Frequency610_255_MHz, Frequency2465
   }
 }

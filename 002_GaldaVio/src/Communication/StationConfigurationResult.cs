@@ -45,5 +45,6 @@ namespace GaldaVio.Communication
     /// The operation failed.
     /// </summary>
     OperationFailed = 9,
+    BackupMemoryNotAvailable = 16, DeviceHasNoBackup, DeviceNotSupported, HardwareNotSupported, SiMasterReadBackupOnlyOnFw595
   }
 }

@@ -16,6 +16,16 @@ namespace GaldaVio.Communication
     /// <summary>
     /// The remote device.
     /// </summary>
-    Remote = 1
+    Remote = 1,
+    /// <summary>
+    /// No master/slave switch is sent before a command.
+    /// </summary>
+    None = 2,
+    // Names of the configuration and reader programs.
+    AutoDetect = NotSet,
+    Local = Direct,
+    Base = Direct,
+    Bs = Direct,
+    RemoteDevice = Remote
   }
 }

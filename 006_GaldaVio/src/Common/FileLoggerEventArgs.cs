@@ -13,6 +13,7 @@ namespace GaldaVio.Common {
         /// captured.
         /// </summary>
         public string TimeGeneratedString { get { return string.Format("{0:yyyy-MM-dd HH:mm:ss.ffff}", TimeGenerated); } }
+        public string TimeStampString { get { return TimeGeneratedString; } }
         public object Source { get; }
         public string Message { get; }
         public LogLevel Level { get; }

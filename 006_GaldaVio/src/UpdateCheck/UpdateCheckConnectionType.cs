@@ -16,6 +16,8 @@ namespace GaldaVio.UpdateCheck {
 		///		Manual configuration, like proxy port, credentials, and response timeout
 		///		are specified by <see cref="ManualConnectionSettings"/>
 		/// </summary>
-		Manual = 2
+		Manual = 2,
+		InternetExplorer = 3,
+		SystemProxy = 4
 	}
 }

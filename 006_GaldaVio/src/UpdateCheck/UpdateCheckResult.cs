@@ -45,5 +45,10 @@ namespace GaldaVio.UpdateCheck {
 		///		Update check determined that there is an experimental version available
 		/// </summary>
 		ExperimentalVersionFound = 2,
+		ErrorConvertDataToXml = -8,
+		// Names of the configuration and reader programs.
+		Current = 16, Experimental, FailedErrorOnWeb, FailedErrorParsingData, FailedErrorProcessingData, FailedNoDataFoundOnWeb,
+		FailedNoInternetConnection, FailedNotDownloadAbleOnWeb, FailedWinhttpLibraryFailed, InstalledVersionNewer, NewAvailable,
+		NoUpdateFound, NoUpdateNecessary, Successful, UpdateAvailable, UpdateCouldNotBeChecked, UpdateFound
 	}
 }

@@ -28,5 +28,7 @@ namespace GaldaVio.UpdateCheck {
 		///		The user decided to download the update only. By default, the downloader will open a folder containing the setup
 		/// </summary>
 		Download = 5,
+		DownloadComplete = 16, DownloadInstall, IgnoreVersion, Ignored, InstallNow, Postponed, VisitChangelog,
+		VisitDownloadsPage, VisitHistoryPage
 	}
 }

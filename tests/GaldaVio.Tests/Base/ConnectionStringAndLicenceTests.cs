@@ -2,7 +2,7 @@ using System;
 using GaldaVio.Base;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     public class ConnectionStringAndLicenceTests
     {

@@ -3,7 +3,7 @@ using System.IO;
 using GaldaVio.Base;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     public class CsvExcelTests
     {

@@ -6,7 +6,7 @@ using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     public class PrintPdfTests
     {

@@ -4,7 +4,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     /// <summary>
     /// SiTiming's data layer (009 Database, DataTable, DataTransaction, ReplicationQueue) on the SQL Server

@@ -6,7 +6,7 @@ using System.Text;
 using GaldaVio.GPS;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     /// <summary>
     /// Reading a recorded route (track points and split times) from GPX, FIT and TCX files, as

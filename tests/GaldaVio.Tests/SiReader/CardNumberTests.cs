@@ -1,7 +1,7 @@
 using GaldaVio.Base;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     /// <summary>
     /// The card number rules that downloads, entries and imports rest on (012 CardNumber).

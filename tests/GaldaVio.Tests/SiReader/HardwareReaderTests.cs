@@ -5,7 +5,7 @@ using GaldaVio.Base;
 using GaldaVio.Constants;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     /// <summary>
     /// Punch data from a station's raw bytes through 012's HardwareReader. The frames are built
@@ -85,7 +85,7 @@ namespace GaldaVio.Tests
             Assert.Equal(8001234, punch.CardNumber);
             Assert.Equal(31, punch.ControlCode);
             Assert.Equal(new TimeSpan(13, 0, 0), punch.PunchDateTime.TimeOfDay);
-            Assert.Equal(DayOfWeek.Friday, punch.PunchDateTime.Day);
+            Assert.Equal(System.DayOfWeek.Friday, punch.PunchDateTime.Day);
             Assert.Equal(1, punch.PunchDateTime.WeekCounter);
             Assert.Equal(2, punch.MemorySlot);
             Assert.Null(reader.GetNextPunch());
@@ -106,7 +106,7 @@ namespace GaldaVio.Tests
             Assert.Equal(34, punch.ControlCode);
             Assert.Equal(StationMode.Control, punch.PunchStationMode);
             Assert.Equal(new TimeSpan(0, 10, 0, 0, 500), punch.PunchDateTime.TimeOfDay);
-            Assert.Equal(DayOfWeek.Friday, punch.PunchDateTime.Day);
+            Assert.Equal(System.DayOfWeek.Friday, punch.PunchDateTime.Day);
             Assert.Equal(3, punch.VisitedOrder);
             Assert.Equal(5, punch.TotalPunches);
             Assert.True(punch.SiacLowBattery);
@@ -238,7 +238,7 @@ namespace GaldaVio.Tests
             Assert.Equal(
                 new[] { new TimeSpan(10, 10, 0), new TimeSpan(12, 5, 0), new TimeSpan(13, 30, 45) },
                 punches.Skip(1).Take(3).Select(p => p.PunchDateTime.TimeOfDay).ToArray());
-            Assert.Equal(DayOfWeek.Friday, punches[1].PunchDateTime.Day);
+            Assert.Equal(System.DayOfWeek.Friday, punches[1].PunchDateTime.Day);
             Assert.Equal(new TimeSpan(14, 25, 0), punches[4].PunchDateTime.TimeOfDay);
 
             // The read punch takes the station's time and its code and serial number.

@@ -6,7 +6,7 @@ using GaldaVio.Base.SiData;
 using GaldaVio.Constants;
 using Xunit;
 
-namespace GaldaVio.Tests
+namespace GaldaVioTests
 {
     /// <summary>
     /// Downloads and punches written as SI data XML (download log, serialise/deserialise views,
@@ -17,8 +17,8 @@ namespace GaldaVio.Tests
         private static DownloadData SampleDownload()
         {
             var download = new DownloadData(8001234, PunchDataStatus.Electronic);
-            download.AddPunch(new PunchData(8001234, new PunchDateTime(new TimeSpan(10, 0, 0), DayOfWeek.Friday, 1), StationMode.Start));
-            download.AddPunch(new PunchData(8001234, new PunchDateTime(new TimeSpan(0, 10, 10, 0, 500), DayOfWeek.Friday, 1), 31, StationMode.Control, 1));
+            download.AddPunch(new PunchData(8001234, new PunchDateTime(new TimeSpan(10, 0, 0), System.DayOfWeek.Friday, 1), StationMode.Start));
+            download.AddPunch(new PunchData(8001234, new PunchDateTime(new TimeSpan(0, 10, 10, 0, 500), System.DayOfWeek.Friday, 1), 31, StationMode.Control, 1));
             var read = new PunchData(8001234, new PunchDateTime(new TimeSpan(10, 30, 0), new Date(2024, 5, 17)), 2, StationMode.ReadSiCards);
             read.SiacVoltage = 3.01;
             read.SiacBatteryDate = new Date(2022, 1, 31);
@@ -46,7 +46,7 @@ namespace GaldaVio.Tests
             IPunchData[] punches = back.AllPunches;
             Assert.Equal(3, punches.Length);
             Assert.Equal(StationMode.Start, punches[0].PunchStationMode);
-            Assert.Equal(DayOfWeek.Friday, punches[0].PunchDateTime.Day);
+            Assert.Equal(System.DayOfWeek.Friday, punches[0].PunchDateTime.Day);
             Assert.Equal(1, punches[0].PunchDateTime.WeekCounter);
             Assert.Equal(31, punches[1].ControlCode);
             Assert.Equal(new TimeSpan(0, 10, 10, 0, 500), punches[1].PunchDateTime.TimeOfDay);
@@ -84,7 +84,7 @@ namespace GaldaVio.Tests
         public void PrintoutStationBackupKeepsItsMassStartTime()
         {
             var writer = new StringWriter();
-            var massStart = new PunchDateTime(new TimeSpan(9, 30, 0), DayOfWeek.Sunday, 2);
+            var massStart = new PunchDateTime(new TimeSpan(9, 30, 0), System.DayOfWeek.Sunday, 2);
             XDownloadData.SerialisePrintoutStationBackup(writer, massStart, new IDownloadData[] { SampleDownload() });
 
             PunchDateTime readMassStart = null;

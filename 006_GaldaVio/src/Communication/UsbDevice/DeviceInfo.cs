@@ -4,6 +4,7 @@ namespace GaldaVio.Communication.UsbDevice
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Globalization;
+    using System.IO;
     using System.IO.Ports;
     using System.Linq;
     using System.Management;
@@ -62,6 +63,13 @@ namespace GaldaVio.Communication.UsbDevice
         /// Is set by <see cref="GetAvailableDeviceList"/> on every call.
         /// </remarks>
         public static List<DeviceInfo> AvailableDevices { get; set; }
+
+        /// <summary>
+        /// Serial port names from a program's settings that <see cref="SerialPort.GetPortNames"/> does not
+        /// list, such as a pseudo-terminal (/dev/pts/N); the ones that exist join the serial ports of
+        /// <see cref="GetAvailableDeviceList"/>.
+        /// </summary>
+        public static List<string> AdditionalSerialPortNames { get; } = new List<string>();
 
         /// <summary>
         /// Gets or sets a value indicating whether to enable <see cref="DeviceQueryPerformanceInfo"/> or not.
@@ -596,7 +604,10 @@ namespace GaldaVio.Communication.UsbDevice
             // Serial port communication
             if ((filterDevices & (int)DeviceType.Serial) == (int)DeviceType.Serial)
             {
-                string[] serialDeviceIds = SerialPort.GetPortNames();
+                string[] serialDeviceIds = SerialPort.GetPortNames()
+                    .Concat(AdditionalSerialPortNames.Where(name => !string.IsNullOrEmpty(name) && File.Exists(name)))
+                    .Distinct()
+                    .ToArray();
                 if (serialDeviceIds.Length > 0)
                 {
                     tmpAvailableDevices.AddRange(from device in serialDeviceIds select new DeviceInfo(DeviceType.Serial, device));

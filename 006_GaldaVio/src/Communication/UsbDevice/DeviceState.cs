@@ -29,6 +29,12 @@ namespace GaldaVio.Communication.UsbDevice {
 		//
 		// Summary:
 		//     Device is busy
-		D5Busy
+		D5Busy,
+		//
+		// Summary:
+		//     Names of the configuration program for the same states
+		Connected = D0Online,
+		Disconnected = D4Disconnected,
+		Busy = D5Busy
 	}
 }

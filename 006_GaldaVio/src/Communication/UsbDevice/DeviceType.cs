@@ -13,12 +13,23 @@ namespace GaldaVio.Communication.UsbDevice {
 		/// </summary>
 		None,
 		/// <summary>
+		///		No type given (a device list query then takes serial and HID devices)
+		/// </summary>
+		Unknown = -1,
+		/// <summary>
 		///		RS-232 serial port
 		/// </summary>
-		Serial,
+		Serial = 1,
 		/// <summary>
 		///		USB Human Interface Device
 		/// </summary>
-		UsbHid = 4
+		UsbHid = 4,
+		/// <summary>
+		///		USB serial port reached through an Android host
+		/// </summary>
+		AndroidUSBSerial = 5,
+		Galdavio = 8,
+		SerialPortRs232 = 16,
+		SiBsMobile = 32
 	}
 }
