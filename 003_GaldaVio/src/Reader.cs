@@ -9,10 +9,7 @@ using System.Text;
 using GaldaVio.Common;
 using GaldaVio.Communication;
 using GaldaVio.Communication.UsbDevice;
-using GaldaVio.Data.DbTypes.Galdavio;
 using GaldaVio.Db;
-using GaldaVio.Db.MySql;
-using GaldaVio.Db.Sqlite;
 using GaldaVio.SiCenter;
 
 namespace GaldaVio
@@ -984,8 +981,8 @@ namespace GaldaVio
 
         public bool OpenInputDevice()
         {
-            // A null or Undefined input throws instead of returning false.
-            if (InputDevice == null || InputDevice.ReaderDeviceType == ReaderDeviceType.Undefined)
+            // A null or None input throws instead of returning false.
+            if (InputDevice == null || InputDevice.ReaderDeviceType == ReaderDeviceType.None)
                 throw new IOException("The device is in an invalid state. - or - An attempt to set the state of the underlying device failed.");
 
             switch (InputDevice.ReaderDeviceType)
@@ -1763,9 +1760,10 @@ namespace GaldaVio
 
         private void _siComm_ProgressCompleted(object sender, ProgressChangedEventArgs e)
         {
-            // Any completed progress reopens the primary connection. _openSiComm closes the input
-            // first only when its state is Open.
-            if (_siComm[0] != null) { _openSiComm(); }
+            // A completed progress reopens the primary connection when it is no longer open. The
+            // communication layer reports a completed progress after every command, and an open
+            // connection cannot be given its device again.
+            if (_siComm[0] != null && !_siComm[0].IsOpen) { _openSiComm(); }
         }
 
         private static void _siComm_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -1783,7 +1781,20 @@ namespace GaldaVio
 
         private void _siComm_DeviceStateChangedThread(object sender, DeviceStateChangedEventArgs e)
         {
-            InputDeviceState = e.CurrentState;
+            // The communication layer reports USB states: on-line is Open, busy is Transfering, and
+            // every other state (suspended, powered down, disconnected) is Closed.
+            switch (e.CurrentState)
+            {
+                case Communication.UsbDevice.DeviceState.D0Online:
+                    InputDeviceState = DeviceState.Open;
+                    break;
+                case Communication.UsbDevice.DeviceState.D5Busy:
+                    InputDeviceState = DeviceState.Transfering;
+                    break;
+                default:
+                    InputDeviceState = DeviceState.Closed;
+                    break;
+            }
         }
 
         private void _initSiCommInstances()

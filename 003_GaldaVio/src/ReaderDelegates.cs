@@ -1,4 +1,4 @@
-using GaldaVio.Reader;
+using GaldaVio.Communication;
 
 namespace GaldaVio;
 
@@ -7,10 +7,7 @@ namespace GaldaVio;
 /// </summary>
 public delegate void DataIoEventHandler(object sender, DataIoEventArgs e);
 
-/// <summary>
-///     Reading of data has completed.
-/// </summary>
-public delegate void DataReadCompletedEventHandler(object sender, GaldavioDataEventArgs e);
+// DataReadCompletedEventHandler (reading of data has completed) is built once, in 002 Communication/Events.cs.
 
 /// <summary>
 ///     Database integrity check has detected failures.

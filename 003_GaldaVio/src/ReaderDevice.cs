@@ -82,8 +82,8 @@ namespace GaldaVio
                     {
                         // MSSql and SQLite are shown without port and user name; every other
                         // database type includes both.
-                        case DatabaseType.MSSql:
-                        case DatabaseType.SQLite:
+                        case DatabaseType.MsSql:
+                        case DatabaseType.SqLite:
                             return string.Format("Database: {0}; Host: {1}; Schema: {2}", DatabaseType, Hostname, SchemaName);
                         
                         default:

@@ -1501,7 +1501,7 @@ namespace GaldaVio.Db
             return true;
         }
 
-        public void Insert_CardAndStamps(GaldavioCard card, ulong eventId, System.DateTime cardReadout,
+        public bool Insert_CardAndStamps(GaldavioCard card, ulong eventId, System.DateTime cardReadout,
           DbCardParameters parameters)
         {
             if (!IsConnected)
@@ -1515,7 +1515,7 @@ namespace GaldaVio.Db
             long idStamp = 0;
 
             if (!Insert_Card(card, eventId, cardReadout, out idCard, new DbCardParameters()))
-                return;
+                return false;
 
             if (!card.ClearPunch.IsMissingOrEmpty)
                 if (Insert_Stamp(eventId, card.ClearPunch, cardReadout, out idStamp))
@@ -1543,6 +1543,7 @@ namespace GaldaVio.Db
                     Link_CardToStamp(idCard, idStamp);
 
             Update_CardParameters(idCard, parameters);
+            return true;
         }
 
         public void Update_CardParameters(long idCard, DbCardParameters parameters)

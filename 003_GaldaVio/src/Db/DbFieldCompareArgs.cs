@@ -1,5 +1,4 @@
 using GaldaVio;
-using GaldaVio.Reader;
 
 namespace GaldaVio.Db;
 

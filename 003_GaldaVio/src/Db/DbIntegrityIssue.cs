@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using GaldaVio.Reader;
 using GaldaVio.Db;
 
 namespace GaldaVio.Db;

@@ -10,6 +10,7 @@ using System.Linq;
 
 using GaldaVio.Common;
 using GaldaVio.Communication;
+using GaldaVio.Communication.UsbDevice;
 using GaldaVio.SiLiveSoapService;
 
 namespace GaldaVio.SiCenter

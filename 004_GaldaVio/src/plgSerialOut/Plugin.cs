@@ -190,9 +190,9 @@ namespace plgSerialOut
 				_serialPort = new SerialPort(DeviceName)
 				{
 					Encoding = Encoding.Default,
-					DiscardNull = false,
-					ParityReplace = (byte)0,
-					ReceivedBytesThreshold = 1,
+					// DiscardNull, ParityReplace and ReceivedBytesThreshold keep their defaults: Mono's
+					// SerialPort does not implement setting them, and with no parity on a port that is
+					// only written to, the defaults work the same.
 					BaudRate = Baudrate,
 					Parity = System.IO.Ports.Parity.None,
 					DataBits = 8,

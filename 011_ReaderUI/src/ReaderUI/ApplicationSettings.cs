@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using GaldaVio;
+using GaldaVio.Common;
 
 namespace ReaderUI
 {
@@ -162,7 +163,7 @@ namespace ReaderUI
         public string DatabaseSchemaName { get; set; }
 
         [YAXLib.YAXComment("The type of the database server")]
-        [YAXLib.YAXErrorIfMissed(YAXLib.YAXExceptionTypes.Warning, DefaultValue = DatabaseType.MySqlInternal)]
+        [YAXLib.YAXErrorIfMissed(YAXLib.YAXExceptionTypes.Warning, DefaultValue = DatabaseType.MySql)]
         public DatabaseType DatabaseType { get; set; }
 
         [YAXLib.YAXComment("If you require to have a custom connection string for your database, specify it here. All over Database* properties will be ignored (except DatabaseType). Leave empty to ignore this setting.")]

@@ -61,7 +61,12 @@ namespace ReaderUI
         READ_CARD_RESPONSE,
         CARD_INSERTED_REQUEST,
         CARD_INSERTED_RESPONSE,
-        READ_CARD_FAILED
+        READ_CARD_FAILED,
+        // Appended with their own numbers, so the members above keep theirs.
+        QUIT_RESPONSE = 16,
+        READ_COMPLETED = 26,
+        READ_PROGRESS_CHANGED,
+        READOUT_READ_RESPONSE
     };
 
     #endregion OrWare Integration
@@ -118,6 +123,7 @@ namespace ReaderUI
             {
                 case ProductFamily.BSMxxF3:
                 case ProductFamily.SIMula:
+                case ProductFamily.SimSrr:
                     Program.OnLogEvent(string.Format("GaldaVio device details --- S/N: {0}, FW: {1}, OpMode: {2}, Protocol: {3}, Channel: {4}",
                         e.Device.SerialNumber, e.Device.FirmwareVersion, e.Device.Product.ProductType, e.Device.SimSrrUseModD3Protocol, e.Device.SimSrrChannel), LogLevel.Config);
 
@@ -137,6 +143,17 @@ namespace ReaderUI
                 case ProductFamily.SI10Series:
                 case ProductFamily.SI11Series:
                 case ProductFamily.SI12Series:
+                // the families the communication library reports for these stations
+                case ProductFamily.Bsx7:
+                case ProductFamily.Bsx8:
+                case ProductFamily.Bs8SiMaster:
+                case ProductFamily.Bsx8Ostarter:
+                case ProductFamily.Bsf9:
+                case ProductFamily.Bsm9:
+                case ProductFamily.Bs11LoopAntenna:
+                case ProductFamily.Bs11Large:
+                case ProductFamily.Bs11Small:
+                case ProductFamily.Bs12Gsm:
                     Program.OnLogEvent(string.Format("GaldaVio device details --- Code no.: {0} (S/N: {1}, FW: {2}), OpMode: {3}, AutoSend: {4}, Legacy prot: {5}",
                         e.Device.CodeNumber, e.Device.SerialNumber, e.Device.FirmwareVersion, e.Device.OperatingMode, e.Device.AutoSendMode, e.Device.LegacyProtocolMode), LogLevel.Config);
 
@@ -158,7 +175,7 @@ namespace ReaderUI
                     }
 
                     // The list-format check below applies only to text file output.
-                    if (CurrentOutputDevice.ReaderDeviceType != ReaderDeviceType.ListFile)
+                    if (CurrentOutputDevice.ReaderDeviceType != ReaderDeviceType.Textfile)
                     {
                         return;
                     }
@@ -174,8 +191,8 @@ namespace ReaderUI
                         case OperatingMode.Check:
                             switch (CurrentOutputDevice.ListFormat)
                             {
-                                case ListFormat.ReadoutPunchRecords:
-                                case ListFormat.ReadoutCardEvents:
+                                case ListFormat.SiConfigReadout:
+                                case ListFormat.SiTiming:
                                     Program.OnLogEvent("The chosen list format for output text file is not recommenced to be used with autosend punch records! Please use different list format!", LogLevel.Warning);
                                     MessageBox.Show(Program.Localization.LoadStringResource(string.Empty, "warning_list_format_punch", "The chosen list format for output text file is not recommenced to be used with autosend punch records!\n\nPlease use different list format!"), Program.AssemblyName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     return;
@@ -186,7 +203,7 @@ namespace ReaderUI
                         case OperatingMode.ClearAccess:
                             switch (CurrentOutputDevice.ListFormat)
                             {
-                                case ListFormat.PunchRecords:
+                                case ListFormat.SiConfigControl:
                                     Program.OnLogEvent("The chosen list format for output text file is not recommenced to be used with card readout records! Please use different list format!", LogLevel.Warning);
                                     MessageBox.Show(Program.Localization.LoadStringResource(string.Empty, "warning_list_format_card", "The chosen list format for output text file is not recommenced to be used with card readout records!\n\nPlease use different list format!"), Program.AssemblyName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     return;
@@ -198,7 +215,7 @@ namespace ReaderUI
                 // Unknown families are closed, like read errors.
                 default:
                     Program.OnLogEvent("GaldaVio device not recognized.", LogLevel.Exception);
-                    MessageBox.Show(string.Format("The device could not be recognized or is not supported (Product identifier: 0x{0:X2}).", e.Device.Product.ProductType), Program.AssemblyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(string.Format("The device could not be recognized or is not supported (Product identifier: 0x{0:X2}).", (int)e.Device.Product.ProductType), Program.AssemblyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     _closeDevices();
                     break;
             }
@@ -257,7 +274,7 @@ namespace ReaderUI
 
                 // The event id stays 0 when the stored text does not parse as a long.
                 long.TryParse(Program.Settings.SiLiveSoapEventId, out long eventId);
-                deviceInfo = new ReaderDeviceInfo(ReaderDeviceType.SiLiveSoap, "SiLiveSoapService")
+                deviceInfo = new ReaderDeviceInfo(ReaderDeviceType.SiLiveSoapService, "SiLiveSoapService")
                 {
                     SiLiveSoapUrl = Program.Settings.SiLiveSoapUrl,
                     SiLiveSoapApiKey = Program.Settings.SiLiveSoapApiKey,
@@ -362,23 +379,26 @@ namespace ReaderUI
                     return false;
                 }
 
-                deviceInfo = new ReaderDeviceInfo(ReaderDeviceType.ListFile, string.Empty);
+                deviceInfo = new ReaderDeviceInfo(ReaderDeviceType.Textfile, string.Empty);
 
-                // Index 0, or -1 with no selection, gives ReadoutRecords; 1 to 3 must follow the
+                // Index 0, or -1 with no selection, gives SiReader; 1 to 4 must follow the
                 // order of the combo box items.
                 switch (cmbOutputFileFormat.SelectedIndex)
                 {
                     case 1:
-                        deviceInfo.ListFormat = ListFormat.ReadoutPunchRecords;
+                        deviceInfo.ListFormat = ListFormat.SiConfigReadout;
                         break;
                     case 2:
-                        deviceInfo.ListFormat = ListFormat.PunchRecords;
+                        deviceInfo.ListFormat = ListFormat.SiConfigControl;
                         break;
                     case 3:
-                        deviceInfo.ListFormat = ListFormat.ReadoutCardEvents;
+                        deviceInfo.ListFormat = ListFormat.SiTiming;
+                        break;
+                    case 4:
+                        deviceInfo.ListFormat = ListFormat.SiReceive;
                         break;
                     default:
-                        deviceInfo.ListFormat = ListFormat.ReadoutRecords;
+                        deviceInfo.ListFormat = ListFormat.SiReader;
                         break;
                 }
 
@@ -402,15 +422,15 @@ namespace ReaderUI
                 switch (cmbDatabaseType.SelectedIndex)
                 {
                     case 1:
-                        Program.Settings.DatabaseType = DatabaseType.MicrosoftSqlServer;
+                        Program.Settings.DatabaseType = DatabaseType.MsSql;
                         break;
 
                     case 2:
-                        Program.Settings.DatabaseType = DatabaseType.OleDbSqlServer;
+                        Program.Settings.DatabaseType = DatabaseType.SqLite;
                         break;
 
                     case 3:
-                        Program.Settings.DatabaseType = DatabaseType.OleDbAccess;
+                        Program.Settings.DatabaseType = DatabaseType.MsAccess;
                         break;
                     default:
                         Program.Settings.DatabaseType = DatabaseType.MySql;
@@ -445,7 +465,7 @@ namespace ReaderUI
                 }
 
                 long.TryParse(Program.Settings.SiLiveSoapEventId, out long eventId);
-                deviceInfo = new ReaderDeviceInfo(ReaderDeviceType.SiLiveSoap, "SiLiveSoapService")
+                deviceInfo = new ReaderDeviceInfo(ReaderDeviceType.SiLiveSoapService, "SiLiveSoapService")
                 {
                     SiLiveSoapUrl = Program.Settings.SiLiveSoapUrl,
                     SiLiveSoapApiKey = Program.Settings.SiLiveSoapApiKey,
@@ -687,7 +707,7 @@ namespace ReaderUI
             base.WndProc(ref m);
             // Hit tests on the client area are reported as caption hits, so the window can be
             // dragged by any empty spot of the form.
-            if (m.Msg == WM_NCHITTEST && (int)m.Result == HT_CLIENT) m.Result = (IntPtr)HT_CAPTION;
+            if (m.Msg == WM_NCHITTEST && (int)m.Result == HTCLIENT) m.Result = (IntPtr)HT_CAPTION;
         }
 
         private void _snapToDesktopBorder(nint lParam)

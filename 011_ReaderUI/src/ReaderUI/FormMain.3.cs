@@ -18,8 +18,6 @@ namespace ReaderUI
     using GaldaVio.Common;
     using GaldaVio.Communication;
     using GaldaVio.Communication.UsbDevice;
-    using GaldaVio.Reader;
-    using GaldaVio.ReaderUI.PluginInterface;
 
     /// <summary>
     /// The main window.
@@ -243,10 +241,11 @@ namespace ReaderUI
             Program.Reader.TextFileEncoding = Program.Settings.TextFileEncoding;
             switch (Program.Settings.TextFileFormat)
             {
-                case ListFormat.SplitsList:
-                case ListFormat.AllData:
-                case ListFormat.StartAndResultList:
-                    // The enum value is used directly as the combo index, so these three
+                case ListFormat.SiConfigReadout:
+                case ListFormat.SiConfigControl:
+                case ListFormat.SiTiming:
+                case ListFormat.SiReceive:
+                    // The enum value is used directly as the combo index, so these four
                     // ListFormat values must match the item order of cmbOutputFileFormat; any
                     // other value selects the first item.
                     cmbOutputFileFormat.SelectedIndex = (Int32)Program.Settings.TextFileFormat;
@@ -370,11 +369,11 @@ namespace ReaderUI
             {
                 // Only SiLive selects the online input; None, GaldaVio and any other value use the
                 // station device.
-                case ReaderDeviceType.SiLive:  // SI-Live
+                case ReaderDeviceType.SiLiveSoapService:  // SI-Live
                     rdoInputSiLive.Checked = true;
                     break;
                 case ReaderDeviceType.None:
-                case ReaderDeviceType.GaldaVio:
+                case ReaderDeviceType.SiDevice:
                 default:
                     rdoInputSiDevice.Checked = true;
                     break;
@@ -384,7 +383,7 @@ namespace ReaderUI
                 case ReaderDeviceType.None:
                     rdoOutputNone.Checked = true;
                     break;
-                case ReaderDeviceType.ExternalPlugin:
+                case ReaderDeviceType.Plugin:
                     // Plugin output shares the None radio button and panel;
                     // _outputActivatePanel(1) shows the plugin configure link there, and the
                     // plugin itself is chosen by name in cmbOutputPlugins.
@@ -411,17 +410,17 @@ namespace ReaderUI
                         {
                             // Indices 1 to 3 must follow the combo's item order; index 0 covers
                             // any other type.
-                            case DatabaseType.MySql: cmbDatabaseType.SelectedIndex = 1; break;
-                            case DatabaseType.PostgreSql: cmbDatabaseType.SelectedIndex = 2; break;
-                            case DatabaseType.Sqlite: cmbDatabaseType.SelectedIndex = 3; break;
+                            case DatabaseType.MsSql: cmbDatabaseType.SelectedIndex = 1; break;
+                            case DatabaseType.SqLite: cmbDatabaseType.SelectedIndex = 2; break;
+                            case DatabaseType.MsAccess: cmbDatabaseType.SelectedIndex = 3; break;
                             default: cmbDatabaseType.SelectedIndex = 0; break;
                         }
                     }
                     break;
-                case ReaderDeviceType.SiLive:
+                case ReaderDeviceType.SiLiveSoapService:
                     rdoOutputSiLive.Checked = true;
                     break;
-                case ReaderDeviceType.TextFile:
+                case ReaderDeviceType.Textfile:
                 default:
                     rdoOutputTextFile.Checked = true;
                     break;

@@ -14,14 +14,9 @@ using System.Xml;
 using System.Reflection;
 using GaldaVio;
 using GaldaVio.UpdateCheck;
-using GaldaVio.Reader;
 using GaldaVio.Communication;
 using GaldaVio.Common;
-using GaldaVio.Communication.Enumerations;
-using MKSoftware.Controls;
 using GaldaVio.Communication.UsbDevice;
-using GaldaVio.ReaderUI.PluginInterface;
-using GaldaVio.ReaderUI.PluginServices.Services;
 
 namespace ReaderUI
 {
@@ -236,7 +231,7 @@ namespace ReaderUI
                 switch (Program.Settings.DatabaseType)
                 {
                     case DatabaseType.MySql:
-                    case DatabaseType.PostgreSQL:
+                    case DatabaseType.MsSql:
 
                         // Only the first configured host is shown. An empty host list throws, and
                         // the catch below leaves the remaining labels unchanged.
@@ -257,7 +252,7 @@ namespace ReaderUI
                         break;
 
                     // For this type only the host is relevant, and the other labels are cleared.
-                    case DatabaseType.SiSql2011:
+                    case DatabaseType.SqLite:
 
                         lblDbHostName.Text = Program.Settings.DatabaseHosts[0];
                         lblDbSchemaName.Text = string.Empty;
@@ -344,7 +339,7 @@ namespace ReaderUI
                 }
                 else
                 {
-                    Program.OrWareInputDevice = new ReaderDeviceInfo(tmpComPort, ReaderDeviceType.Usb);
+                    Program.OrWareInputDevice = new ReaderDeviceInfo(tmpComPort, ReaderDeviceType.SiDevice);
                 }
                 Program.Reader.InputDevice = Program.OrWareInputDevice;
                 Program.Reader.SiDeviceUseSubSeconds = supportTimeSubsecond;
@@ -370,9 +365,9 @@ namespace ReaderUI
                     outputPath = tmpOutputArgs[1];
                     outputFile = tmpOutputArgs[2];
 
-                    Program.OrWareOutputDevice = new ReaderDeviceInfo(ReaderDeviceType.TextFile, string.Empty)
+                    Program.OrWareOutputDevice = new ReaderDeviceInfo(ReaderDeviceType.Textfile, string.Empty)
                     {
-                        ListFormat = ListFormat.Csv_SiTools_Format,
+                        ListFormat = ListFormat.SiConfigReadout,
                         FilePath = Path.Combine(outputPath, outputFile)
                     };
 
@@ -580,7 +575,7 @@ namespace ReaderUI
                 Program.Settings.UpdateChannel = "release";
             }
 
-            var productLocal = new Product(Program.AssemblyName, Program.ProductVersion, DateTime.Parse("2001-01-01"));
+            var productLocal = new GaldaVio.UpdateCheck.Product(Program.AssemblyName, Program.ProductVersion, DateTime.Parse("2001-01-01"));
             var localUpdateListFile = Path.Combine(Environment.CurrentDirectory, Program.AssemblyName + ".update");
 
             List<string> updateList = new List<string>();
@@ -753,9 +748,9 @@ namespace ReaderUI
             /* Close input device */
             if (Program.Reader.InputDeviceIsOpen)
             {
-                Program.Reader.CloseInputDevice(raiseClosedEvent: false);
+                Program.Reader.CloseInputDevice(suppressErrorMessages: false);
             }
-            if (Program.Reader.InputDevice?.ReaderDeviceType == ReaderDeviceType.SiLive)
+            if (Program.Reader.InputDevice?.ReaderDeviceType == ReaderDeviceType.SiLiveSoapService)
             {
                 // The SiLive offset is copied into the settings and the up-down control, so it
                 // survives the next open.
@@ -765,7 +760,7 @@ namespace ReaderUI
             /* Close output device */
             if (Program.Reader.OutputDeviceIsOpen)
             {
-                Program.Reader.CloseOutputDevice(raiseClosedEvent: false);
+                Program.Reader.CloseOutputDevice(suppressErrorMessages: false);
 
                 //If this device was a plugin device, we have to call Stop() to free resources
                 if (Program.Reader.OutputDevice.ReaderDeviceType == ReaderDeviceType.Plugin)
@@ -862,7 +857,7 @@ namespace ReaderUI
                     // open alone.
                     if (Program.Reader.InputDeviceIsOpen)
                     {
-                        Program.Reader.CloseInputDevice(raiseClosedEvent: false);
+                        Program.Reader.CloseInputDevice(suppressErrorMessages: false);
                     }
                     return;
                 }

@@ -7,8 +7,10 @@ using System.Threading;
 using System.Windows.Forms;
 using GaldaVio;
 using GaldaVio.Common;
+using GaldaVio.Communication;
 using GaldaVio.Communication.UsbDevice;
 using ReaderUI.Plugin;
+using DeviceState = GaldaVio.DeviceState;
 
 namespace ReaderUI
 {
@@ -20,11 +22,11 @@ namespace ReaderUI
         private DateTime _wallDtStart = DateTime.MinValue;
         private AvailablePlugin _activePlugin;
         /// <summary>
-        /// This is set when the output plugin is stopped on a non-Connected state and cleared once
-        /// Start has run on the next Connected state.
+        /// This is set when the output plugin is stopped on a non-Open state and cleared once
+        /// Start has run on the next Open state.
         /// </summary>
         private bool _mustInitPlugin;
-        private readonly StringBuilder _missingLangItems = new StringBuilder(); 
+        private StringBuilder _missingLangItems = new StringBuilder(); 
         private bool _manualUpdateCheck;
         private bool _runSetupAfterDownload;
 
@@ -351,7 +353,7 @@ namespace ReaderUI
             // one card.
             lblCardNo.Text = e.Cards[0].Siid;
 
-            if (CurrentInputDevice.ReaderDeviceType == ReaderDeviceType.SiLiveSoap)
+            if (CurrentInputDevice.ReaderDeviceType == ReaderDeviceType.SiLiveSoapService)
             {
                 // The reader's current offset is written to the settings and then to the control.
                 // NumericUpDown.Value throws if the offset lies outside the control's Minimum and
@@ -412,7 +414,7 @@ namespace ReaderUI
             // above.
             lblCardNo.Text = e.PunchData.Last().Siid;
 
-            if (CurrentInputDevice.ReaderDeviceType == ReaderDeviceType.SiLiveSoap)
+            if (CurrentInputDevice.ReaderDeviceType == ReaderDeviceType.SiLiveSoapService)
             {
                 udInputSoapOffset.Value = Program.Settings.SiLiveSoapFilterOffset = Program.Reader.InputDevice.SiLiveSoapOffset;
             }
@@ -456,7 +458,7 @@ namespace ReaderUI
 
             switch (e.CurrentState)
             {
-                case DeviceState.Connected:
+                case DeviceState.Open:
 
                     picInputDevice.Image = GaldaVio.Properties.Resources.connect_24px;
                     break;
@@ -502,7 +504,7 @@ namespace ReaderUI
 
             switch (e.CurrentState)
             {
-                case DeviceState.Connected:
+                case DeviceState.Open:
 
                     // Check if plugin requested start (disconnect before start)
                     if (CurrentOutputDevice.ReaderDeviceType == ReaderDeviceType.Plugin && _mustInitPlugin)
@@ -519,7 +521,7 @@ namespace ReaderUI
                     // Stop plugin
                     if (CurrentOutputDevice.ReaderDeviceType == ReaderDeviceType.Plugin)
                     {
-                        // This can run once for every non-Connected state reported in a row, so
+                        // This can run once for every non-Open state reported in a row, so
                         // the plugin may see repeated Stop calls.
                         _activePlugin?.Instance.Stop();
                         _mustInitPlugin = true;
@@ -548,7 +550,7 @@ namespace ReaderUI
                     lblInputInfo.Text = DeviceInfo.GetPrettyDeviceName((DeviceInfo)e.CurrentDevice);
                     break;
 
-                case ReaderDeviceType.SiLiveSoap:
+                case ReaderDeviceType.SiLiveSoapService:
 
                     lblInputInfo.Text = "GaldaVio Live SOAP Service";
                     break;
@@ -570,13 +572,13 @@ namespace ReaderUI
             // Device types not listed here leave both the label and the tooltip empty.
             switch (e.CurrentDevice.ReaderDeviceType)
             {
-                case ReaderDeviceType.SiLiveSoap:
+                case ReaderDeviceType.SiLiveSoapService:
 
                     deviceInfo = "GaldaVio Live SOAP Service";
                     hintInfo = e.CurrentDevice.SiLiveSoapUrl;
                     break;
 
-                case ReaderDeviceType.File:
+                case ReaderDeviceType.Textfile:
 
                     // The label shows a shortened path that fits its width, while the tooltip
                     // keeps the full path.

@@ -307,7 +307,7 @@ namespace GaldaVio.Tests
                     Assert.Equal(3, Enumerable.Range(0, sent.Length - 1).Count(i => sent[i] == 0x02 && sent[i + 1] == 0xF0));
                     Assert.True(CommTestPty.WaitFor(() => { lock (log) return log.Any(m => m != null && m.StartsWith("Communication failed after 3 tries")); }, 2000));
                     Assert.False(configRead);
-                    Assert.Equal(DeviceState.D0Online, comm.DeviceState);
+                    Assert.Equal(GaldaVio.Communication.UsbDevice.DeviceState.D0Online, comm.DeviceState);
                 }
                 finally
                 {
