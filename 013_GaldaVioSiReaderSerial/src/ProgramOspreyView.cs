@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using GaldaVio.WinBase;
 using GaldaVio.SiReader;
+using GaldaVio.Base;
 
 namespace GaldaVio.SiReaderSerial
 {
@@ -29,8 +30,8 @@ namespace GaldaVio.SiReaderSerial
 			this.code = new TextBoxInteger(this);
 			this.code.Label = "Control Code";
 			// The 0 to 255 range keeps the code within one byte.
-			this.code.setMinValue(0);
-			this.code.setMaxValue(255);
+			this.code.SetMinValue(0);
+			this.code.SetMaxValue(255);
 			ret.Add(new ConnectionControl(this.code, SerialPortReaderView<T>.ConnectionControlEnabledType.DisableOnConnect, null));
 
 			return ret.ToArray();

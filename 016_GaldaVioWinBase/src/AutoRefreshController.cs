@@ -28,7 +28,7 @@ namespace GaldaVio.WinBase
 
 		private const int Height = 30, SpinBoxWidth = 40, MinimumMillis = 10;
 
-		private Label labelControl;
+		private System.Windows.Forms.Label labelControl;
 		private NumericUpDown spinBoxControl;
 		private SiButtonAutoSize startStopControl;
 		private SiButtonAutoSize refreshNowControl;
@@ -51,7 +51,7 @@ namespace GaldaVio.WinBase
 		{
 			this.isMinutes = isMinutes;
 			this.noRefresh = noRefresh;
-			labelControl = new Label();
+			labelControl = new System.Windows.Forms.Label();
 			SetLabelControlValue();
 			labelControl.AutoSize = true;
 			AddWinFormsControl(labelControl);

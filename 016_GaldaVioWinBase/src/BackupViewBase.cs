@@ -52,7 +52,7 @@ namespace GaldaVio.WinBase
 					new DropDownList<bool>.DropDownListData("Write files regularly on a timer or an ad-hoc basis", true),
 				};
 
-			filename = new TextBoxBrowseFile(this);
+			filename = new TextBoxBrowseFile(this, false);
 			filename.Label = "Filename";
 			filename.SetFileExtension(new string[] { ".zip", ".xml" });
 

@@ -13,7 +13,7 @@ namespace GaldaVio.WinBase
 	public class Button : ButtonBase
 	{
 		private SiButtonAutoSize buttonControl;
-		private Label extraLabel;
+		private System.Windows.Forms.Label extraLabel;
 		private ButtonClickDelegate click;
 		private WinAction? action = null;
 
@@ -24,7 +24,7 @@ namespace GaldaVio.WinBase
 			buttonControl = new SiButtonAutoSize();
 			buttonControl.Click += buttonControl_Click;
 			AddWinFormsControl(buttonControl);
-			extraLabel = new Label();
+			extraLabel = new System.Windows.Forms.Label();
 			extraLabel.AutoSize = true;
 			AddWinFormsControl(extraLabel);
 			FinishedAddingWinFormsControls();

@@ -51,7 +51,7 @@ namespace GaldaVio.WinBase {
         private const int Margin = 5;
         private const int EachCheckBoxHeight = 20;
         private const int MaxPanelHeightCollapsed = 250;
-        private readonly List<CheckBox> checkBoxes = new List<CheckBox>();
+        private readonly List<System.Windows.Forms.CheckBox> checkBoxes = new List<System.Windows.Forms.CheckBox>();
         private readonly List<ToolTip> toolTips = new List<ToolTip>();
         private CheckBoxListData[] data = new CheckBoxListData[] { };
         private bool[] selected = new bool[] { };
@@ -61,7 +61,7 @@ namespace GaldaVio.WinBase {
         private SiButton selectAll;
         private SiButton selectNone;
         private SiButton showSelections;
-        private Label selections;
+        private System.Windows.Forms.Label selections;
         private Panel panel;
         private readonly CheckBoxListStyle style;
         private int? maxHeight = null;
@@ -78,14 +78,14 @@ namespace GaldaVio.WinBase {
             // of them is guarded by IsSelectAll.
             if (IsSelectAll) {
                 selectAll = new SiButton();
-                selectAll.Image = Image.FromStream(WinApplication.GetResourceStream("True.gif"));
+                selectAll.Image = System.Drawing.Image.FromStream(WinApplication.GetResourceStream("True.gif"));
                 selectAll.ExtraToolTip = "Select All";
                 selectAll.Width = 30;
                 selectAll.Click += selectAll_Click;
                 AddWinFormsControl(selectAll);
 
                 selectNone = new SiButton();
-                selectNone.Image = Image.FromStream(WinApplication.GetResourceStream("ClearAll.png"));
+                selectNone.Image = System.Drawing.Image.FromStream(WinApplication.GetResourceStream("ClearAll.png"));
                 selectNone.ExtraToolTip = "Select None";
                 selectNone.Width = 30;
                 selectNone.Click += selectNone_Click;
@@ -96,7 +96,7 @@ namespace GaldaVio.WinBase {
                 showSelections.Click += showSelections_Click;
                 AddWinFormsControl(showSelections);
 
-                selections = new Label();
+                selections = new System.Windows.Forms.Label();
                 selections.Height = selectAll.Height;
                 selections.AutoSize = false;
                 selections.AutoEllipsis = true;
@@ -322,7 +322,7 @@ namespace GaldaVio.WinBase {
                 // below. Their positions are fixed when they are made, so a later
                 // EachCheckBoxWidth does not move existing ones.
                 while(checkBoxes.Count < data.Length) {
-                    CheckBox checkBox = new CheckBox();
+                    System.Windows.Forms.CheckBox checkBox = new System.Windows.Forms.CheckBox();
                     checkBox.CheckedChanged += checkbox_CheckedChanged;
                     checkBox.AutoEllipsis = false;
                     checkBox.Visible = false;
@@ -498,7 +498,7 @@ namespace GaldaVio.WinBase {
 
         private void ChangePanelVisible() {
             if(IsSelectAll) {
-                showSelections.Image = Image.FromStream(WinApplication.GetResourceStream(panelVisible ? "ToggleUp.gif" : "ToggleDown.gif"));
+                showSelections.Image = System.Drawing.Image.FromStream(WinApplication.GetResourceStream(panelVisible ? "ToggleUp.gif" : "ToggleDown.gif"));
                 showSelections.ExtraToolTip = panelVisible ? "Hide Selections" : "Show Selections";
             }
             UpdateVisiblity();

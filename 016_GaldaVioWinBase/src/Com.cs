@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using SLABHIDTOUART_DLL;
 using System.Text;
+using System.IO;
 
 namespace GaldaVio.WinBase {
     /// <summary>
@@ -104,6 +105,12 @@ namespace GaldaVio.WinBase {
             }
             List<COMPortSerial> com = new List<COMPortSerial>();
             string[] portNames = SerialPort.GetPortNames();
+            // The port saved in the settings is offered even when the system does not list it
+            // (as a pseudo-terminal on Linux is not).
+            string savedPort = application.GetIniSetting("COMPort");
+            if(!string.IsNullOrEmpty(savedPort) && Array.IndexOf(portNames, savedPort) < 0 && File.Exists(savedPort)) {
+                portNames = new List<string>(portNames) { savedPort }.ToArray();
+            }
 
             foreach(string port in portNames) {
                 string portName = null;

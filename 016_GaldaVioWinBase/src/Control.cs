@@ -43,7 +43,7 @@ namespace GaldaVio.WinBase
 			errorControl.ImageAlign = ContentAlignment.MiddleCenter;
 			// Each control carries a hidden error button; clicking it shows the validation
 			// message.
-			errorControl.Image = Image.FromStream(GaldaVio.Base.Application.GetResourceStream("Alert.gif"));
+			errorControl.Image = System.Drawing.Image.FromStream(GaldaVio.Base.Application.GetResourceStream("Alert.gif"));
 			errorControl.Click += errorControl_Click;
 			errorControl.FlatAppearance.BorderColor = Color.Red;
 			AddWinFormsControl(errorControl);

@@ -17,7 +17,7 @@ namespace GaldaVio.WinBase
   {
     private Label helpInstuctions;
     public InstallSQLServerView(T1 application, View parentView)
-      : base(application, parentView, dosaveDelegate: false)
+      : base(application, parentView)
     {
     }
 

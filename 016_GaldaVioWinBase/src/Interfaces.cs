@@ -79,4 +79,18 @@ namespace GaldaVio.WinBase
     {
         void WriteFile();
     }
+
+    /// <summary>
+    /// Marks a view that a data application opens while no database is connected.
+    /// </summary>
+    public interface INoDatabaseConnectionRequiredView
+    {
+    }
+
+    /// <summary>
+    /// Marks a view that has no page of its own in the help.
+    /// </summary>
+    public interface INoViewHelpView
+    {
+    }
 }

@@ -4,7 +4,7 @@ using System.Drawing;
 
 namespace GaldaVio.WinBase
 {
-	public abstract class ProgramStationViewBase<T1, T2> : SerialPortReaderView<T1, T2> where T1 : WinApplication where T2 : DataTableCacheGetBase
+	public abstract class ProgramStationViewBase<T1, T2> : SerialPortReaderView<T1, T2> where T1 : WinApplication where T2 : View.DataTableCacheGetBase
 	{
 		private static readonly SlaveFunctionDetails SlaveDetails = new SlaveFunctionDetails("Program (Slave)", "Write.gif");
 

@@ -11,7 +11,7 @@ namespace GaldaVio.WinBase
     /// </summary>
     public static Grid<T>.GridRow CreateBackupDataRow<T>(string[] cellTexts, bool foundFirst, T data)
     {
-      return new Grid<T>.GridRow(cellTexts, foundFirst ? Color.Black : Color.Gray, data: data)
+      return new Grid<T>.GridRow(cellTexts, foundFirst ? Color.Black : Color.Gray, null, data)
       {
         DrillDownImage = foundFirst ? "True.gif" : "False.gif"
       };

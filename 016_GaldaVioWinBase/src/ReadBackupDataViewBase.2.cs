@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace GaldaVio.WinBase
 {
-	public abstract class ReadBackupDataViewBase<T1, T2> : SerialPortReaderView<T1, T2> where T1 : WinApplication where T2 : DataTableCacheGetBase
+	public abstract class ReadBackupDataViewBase<T1, T2> : SerialPortReaderView<T1, T2> where T1 : WinApplication where T2 : View.DataTableCacheGetBase
 	{
 		private static readonly SlaveFunctionDetails SlaveDetails = new SlaveFunctionDetails("Read Station Memory", "Read.gif");
 
@@ -40,7 +40,7 @@ namespace GaldaVio.WinBase
 		protected override void DelayedBuild()
 		{
 			base.DelayedBuild();
-			LayoutPanel parent = new LayoutPanel(this, separateSections: true);
+			LayoutPanel parent = new LayoutPanel(this);
 			save = new Button(parent);
 			save.Text = "Save Punches";
 			save.SetImage("Save.gif");
@@ -206,7 +206,7 @@ namespace GaldaVio.WinBase
 			discard.Visible = punches != null;
 			if (stationConfig != null && stationConfig is StationConfigBase)
 			{
-				station.Value = (stationConfig as StationConfigBase).ToStationConfigCourse().ToString(zeroNumberModeOff: true, invCourseStationMode: true);
+				station.Value = (stationConfig as StationConfigBase).ToStationConfigCourse().ToString(true, true);
 			}
 			List<Grid<PunchData>.GridRow> list = new List<Grid<PunchData>.GridRow>();
 			if (punches != null)

@@ -2,14 +2,14 @@ using GaldaVio.Base;
 
 namespace GaldaVio.WinBase
 {
-	public abstract class ReadRadioControlViewBase<T1, T2> : SerialPortReaderView<T1, T2> where T1 : WinApplication where T2 : DataTableCacheGetBase
+	public abstract class ReadRadioControlViewBase<T1, T2> : SerialPortReaderView<T1, T2> where T1 : WinApplication where T2 : View.DataTableCacheGetBase
 	{
 		private bool isRadio;
 
 		private LogWindow logWindow;
 
 		public ReadRadioControlViewBase(T1 application, View parentView, bool isRadio)
-			: base(application, parentView, false, isRadio, closeQuestionIfDataRead: false, null, "Stop collecting data?")
+			: base(application, parentView, false, isRadio, false, null, "Stop collecting data?")
 		{
 			this.isRadio = isRadio;
 		}
@@ -17,7 +17,7 @@ namespace GaldaVio.WinBase
 		protected override void DelayedBuild()
 		{
 			base.DelayedBuild();
-			logWindow = new LogWindow(this, showScrollBars: false);
+			logWindow = new LogWindow(this);
 			logWindow.MaxMessagesToDisplay = 50;
 		}
 

@@ -148,7 +148,7 @@ namespace GaldaVio.WinBase
             // anything is waiting, so this early exit applies only when pull down is off and
             // nothing is queued to push up.
             if (this.IsPullDownReplication == false
-                && (this.IsPushUpReplication == false || ReplicationQueue.GetStatistic(this.ParentObject, ReplicationQueue.Statistic.StillToPushUp) <= 0))
+                && (this.IsPushUpReplication == false || ReplicationQueue.GetStatistic(this.ParentObject, ReplicationQueue.Statistic.Unsent) <= 0))
             {
                 this.logWindow.LogMessage("Nothing to replicate.");
                 ShowStatistics();
@@ -187,7 +187,7 @@ namespace GaldaVio.WinBase
 
                                 NameValueCollection fields = new NameValueCollection();
                                 fields.Add(this.ParentObjectParameterName, this.ParentObject.ID.ToString());
-                                fields.Add("replicationdirection", ReplicationHelper.Direction.PushUp.ToString());
+                                fields.Add("replicationdirection", ReplicationHelper.Direction.up.ToString());
 
                                 ReplicationQueueMessage pushUpMessage = nextPushUp.MessageToSend;
                                 // Stays at Int32.MinValue if the response cannot be parsed; the
@@ -242,7 +242,7 @@ namespace GaldaVio.WinBase
                                 this.logWindow.LogMessage("Attempting pull down.");
                                 NameValueCollection fields2 = new NameValueCollection();
                                 fields2.Add(this.ParentObjectParameterName, this.ParentObject.ID.ToString());
-                                fields2.Add("replicationdirection", ReplicationHelper.Direction.PullDown.ToString());
+                                fields2.Add("replicationdirection", ReplicationHelper.Direction.down.ToString());
                                 fields2.Add("sourcedatabaseid", this.Application.Database.DatabaseId.ToString());
                                 // The last queue order received tells the service where to
                                 // continue, so each pull down fetches the next message after the

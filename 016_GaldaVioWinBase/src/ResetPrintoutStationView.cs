@@ -25,7 +25,7 @@ namespace GaldaVio.WinBase
                 BS789Config bsConfig = masterConfig as BS789Config;
                 if (bsConfig != null)
                 {
-                    if (bsConfig.StationType != StationTypes.PRINTOUT)
+                    if (bsConfig.StationType != StationType.BS7P)
                     {
                         hardwareIncorrect = new HardwareIncorrect("Station is not a printout station.", null);
                     }

@@ -140,7 +140,7 @@ namespace GaldaVio.WinBase
                                 topLevelRecordsRestored.AddRange(DataTable.Restore(Application.Database, GetCollections(), collection.ReplicationRecord,
                                     transactionFail: LogException,
                                     insertCopy: InsertCopy,
-                                    restoreFindRecordTopLevel: FindRecordTopLevel));
+                                    topLevel: FindRecordTopLevel));
                             }
                             break;
 
@@ -219,7 +219,7 @@ namespace GaldaVio.WinBase
                 return DataTable.Restore(Application.Database, GetCollections(), collection.ReplicationRecord,
                     transactionFail: LogException,
                     insertCopy: InsertCopy, 
-                    restoreFindRecordTopLevel: FindRecordTopLevel);
+                    topLevel: FindRecordTopLevel);
             }
             else
                 throw new ApplicationException("Couldn't deserialise backup in " + filename);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using GaldaVio.Data;
-using GaldaVio.Data.DataClient;
+using static GaldaVio.Data.DataClient;
 
 namespace GaldaVio.WinBase {
     public class SQLServerConfigurationView<T1, T2> : View<T1> where T1 : WinDataApplication<T2> where T2 : Database {
@@ -29,7 +29,7 @@ namespace GaldaVio.WinBase {
         protected override void DelayedBuild() {
             LayoutPanel p = new LayoutPanel(this, true);
             version = new DataLabel(p);
-            versionWarning = new DataLabel(p); versionWarning.Colour = System.Drawing.Color.Red;
+            versionWarning = new DataLabel(p); versionWarning.ForeColour = System.Drawing.Color.Red;
 
             new Label(this);
 
@@ -57,8 +57,8 @@ namespace GaldaVio.WinBase {
             return Name;
         }
 
-        protected override void OpenView(bool closingChildView) {
-            base.OpenView(closingChildView);
+        protected override void OpenViewShowData() {
+            base.OpenViewShowData();
 
             RefreshView();
         }
@@ -130,7 +130,7 @@ namespace GaldaVio.WinBase {
                         // Reloads from the server so displayed sizes reflect the change and
                         // entered sizes are cleared.
                         RefreshView();
-                        Application.RefreshNavigationPanel();
+                        Application.RefreshNavigationPanelAndToolbar();
                         Application.ShowMessage("Size(s) increased.");
                     }
                 }
@@ -160,7 +160,7 @@ namespace GaldaVio.WinBase {
                 size = new TextBoxText(row); size.Enabled = false;
                 used = new TextBoxText(row); used.Enabled = false;
                 newSize = new TextBoxInteger(row); newSize.Required = false;
-                nearlyFull = new DataLabel(row); nearlyFull.Colour = System.Drawing.Color.Red;
+                nearlyFull = new DataLabel(row); nearlyFull.ForeColour = System.Drawing.Color.Red;
             }
 
             public SQLServerClient.SQLServerFileInfo FileInfo {

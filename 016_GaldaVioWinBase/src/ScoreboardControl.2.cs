@@ -625,7 +625,7 @@ namespace GaldaVio.WinBase
         public const int MaxScrollSpeed = 10;
         private const int ScrollSpeedInterval = 200;
         private const int PauseTicks = 10;
-        private static readonly Image DefaultImage = Image.FromStream(GaldaVio.Base.Application.GetResourceStream("si_logo.png"));
+        private static readonly System.Drawing.Image DefaultImage = System.Drawing.Image.FromStream(GaldaVio.Base.Application.GetResourceStream("si_logo.png"));
         private static readonly Rectangle DefaultBounds = new Rectangle(50, 50, 400, 400);
         private View view;
         private int numberColumns;

@@ -73,7 +73,9 @@ namespace GaldaVio.WinBase
         // A radio link only listens: its reader gets no write callback and never sends commands.
         if (!this.view.isRadio)
         {
-          this.reader = new HardwareReader(new HardwareReader.SendOutputToHardwareDelegate(SendOutputToHardware));
+          // The station protocol's HardwareReader does not say whether a SIAC read is in progress,
+          // so each command waits the normal retry time.
+          this.reader = new HardwareReader(new HardwareReader.SendOutputToHardwareDelegate(data => SendOutputToHardware(data, false)));
         }
         else
         {

@@ -10,7 +10,7 @@ namespace GaldaVio.WinBase
 	/// Stores the caller's text apart from the displayed text, which gets image padding, doubled
 	/// ampersands and shortening to fit.
 	/// </summary>
-	internal class SiButtonBase : Button
+	internal class SiButtonBase : System.Windows.Forms.Button
 	{
 		/// <summary>
 		/// Six spaces that push left-aligned text clear of a left-aligned image.
@@ -66,7 +66,7 @@ namespace GaldaVio.WinBase
 			}
 		}
 
-		public new Image Image {
+		public new System.Drawing.Image Image {
 			get {
 				return base.Image;
 			}
@@ -301,7 +301,7 @@ namespace GaldaVio.WinBase
 
 		public void SetImageAndColour (string image)
 		{
-			Image = Image.FromStream (GaldaVio.Base.Application.GetResourceStream (image));
+			Image = System.Drawing.Image.FromStream (GaldaVio.Base.Application.GetResourceStream (image));
 
 			BackColor = DefaultColourForImage (image);
 		}

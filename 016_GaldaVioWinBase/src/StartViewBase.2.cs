@@ -193,7 +193,7 @@ namespace GaldaVio.WinBase
             if (Application.Database.IsOpen)
                 Application.Database.Close();
             String connectionLegend = Database.ConnectionLegend(connectionString, false);
-            Database.OpenDatabaseReturnValue result = Application.Database.Open(connectionString, DatabaseRetryQuestion, Application.LogExceptionNonVocal);
+            Database.OpenDatabaseReturnValue result = Application.Database.Open(connectionString, Application.LogExceptionNonVocal, DatabaseRetryQuestion);
             if (result.Exception != null)
             {
                 if (result.WasDbNotExistException)

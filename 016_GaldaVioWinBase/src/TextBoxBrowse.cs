@@ -13,7 +13,7 @@ namespace GaldaVio.WinBase {
         const int ButtonWidth = 23;
         const int ButtonHeight = 23;
         const int BrowsePanelSuggestedHeight = 200;
-        TextBox textBoxControl;
+        System.Windows.Forms.TextBox textBoxControl;
         SiButton browseButtonControl;
         SiButton clearButtonControl;
         bool clearButtonEnabled = false;
@@ -24,7 +24,7 @@ namespace GaldaVio.WinBase {
 
         public TextBoxBrowse(LayoutBase layoutBase)
             : base(layoutBase) {
-            textBoxControl = new TextBox();
+            textBoxControl = new System.Windows.Forms.TextBox();
             textBoxControl.BorderStyle = BorderStyle.FixedSingle;
             textBoxControl.BackColor = WinApplication.BackColourEnabled;
             textBoxControl.ForeColor = WinApplication.ForeColourEnabled;
@@ -35,14 +35,14 @@ namespace GaldaVio.WinBase {
 
             browseButtonControl = new SiButton();
             browseButtonControl.TabStop = false;
-            browseButtonControl.Image = Image.FromStream(GaldaVio.Base.Application.GetResourceStream("Down.png"));
+            browseButtonControl.Image = System.Drawing.Image.FromStream(GaldaVio.Base.Application.GetResourceStream("Down.png"));
             browseButtonControl.Click += browseButtonControl_Click;
             AddWinFormsControl(browseButtonControl);
 
             clearButtonControl = new SiButton();
             clearButtonControl.Enabled = clearButtonEnabled;
             clearButtonControl.TabStop = false;
-            clearButtonControl.Image = Image.FromStream(GaldaVio.Base.Application.GetResourceStream("Clear.gif"));
+            clearButtonControl.Image = System.Drawing.Image.FromStream(GaldaVio.Base.Application.GetResourceStream("Clear.gif"));
             clearButtonControl.Click += clearButtonControl_Click;
             AddWinFormsControl(clearButtonControl);
         }

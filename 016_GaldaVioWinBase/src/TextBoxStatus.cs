@@ -11,7 +11,7 @@ namespace GaldaVio.WinBase
 	public class TextBoxStatus : Control
     {
         private Panel canvas;
-        private TextBox textBoxControl;
+        private System.Windows.Forms.TextBox textBoxControl;
         private Color? statusColour = null;
 	    
 		public TextBoxStatus(LayoutBase layoutBase) : base(layoutBase)
@@ -20,7 +20,7 @@ namespace GaldaVio.WinBase
             this.canvas.Paint += new PaintEventHandler(canvas_Paint);
             AddWinFormsControl(this.canvas);
 
-            this.textBoxControl = new TextBox();
+            this.textBoxControl = new System.Windows.Forms.TextBox();
             this.textBoxControl.BorderStyle = BorderStyle.FixedSingle;
             this.textBoxControl.ReadOnly = true;
             AddWinFormsControl(this.textBoxControl);

@@ -340,7 +340,7 @@ namespace GaldaVio.WinBase {
                     label.ForeColor = node.ForeColour.Value;
                 }
                 if (!string.IsNullOrEmpty(node.Image)) {
-                    label.Image = Image.FromStream(Base.Application.GetResourceStream(node.Image));
+                    label.Image = System.Drawing.Image.FromStream(Base.Application.GetResourceStream(node.Image));
                 }
 
                 expanded = node.ExpandedInitially;
@@ -416,7 +416,7 @@ namespace GaldaVio.WinBase {
                     // 102.
                     expandButton.Left = HorizGap + indent * IndentWidth;
                     expandButton.Width = 30;
-                    expandButton.Image = Image.FromStream(Base.Application.GetResourceStream(expanded ? "TreeMinus.gif" : "TreePlus.gif"));
+                    expandButton.Image = System.Drawing.Image.FromStream(Base.Application.GetResourceStream(expanded ? "TreeMinus.gif" : "TreePlus.gif"));
 
                     label.Top = rowTop;
                     label.Left = expandButton.Right + HorizGap;
@@ -427,7 +427,7 @@ namespace GaldaVio.WinBase {
                     actionButton.Left = label.Right + HorizGap;
 
                     if (!string.IsNullOrEmpty(actionButtonImageFile)) {
-                        actionButton.Image = Image.FromStream(Base.Application.GetResourceStream(actionButtonImageFile));
+                        actionButton.Image = System.Drawing.Image.FromStream(Base.Application.GetResourceStream(actionButtonImageFile));
                     }
                     else {
                         actionButton.Image = null;

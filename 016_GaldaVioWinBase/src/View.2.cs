@@ -79,6 +79,37 @@ namespace GaldaVio.WinBase
 
         protected abstract void PollForData();
     }
+
+    /// <summary>
+    /// ViewPollForData for a view with no data cache: polls every 25 ms while the application is
+    /// not locked.
+    /// </summary>
+    public abstract class ViewPollForData<T1> : View<T1>
+            where T1 : WinApplication
+    {
+        private const int ScreenRefreshMillis = 25;
+
+        public ViewPollForData(T1 application, View parentView, bool horizontalFlow = false) : base(application, parentView, horizontalFlow)
+        {
+        }
+
+        protected override void OpenViewStartAction()
+        {
+            base.OpenViewStartAction();
+            PollForDataPrivate();
+        }
+
+        private void PollForDataPrivate()
+        {
+            TimerExec(ScreenRefreshMillis, delegate ()
+            {
+                if (!Application.IsLocked) { PollForData(); }
+                PollForDataPrivate();
+            });
+        }
+
+        protected abstract void PollForData();
+    }
     #endregion
 
 }

@@ -5,7 +5,6 @@ using System.Drawing;
 using GaldaVio.Base;
 using GaldaVio.Base.SiData;
 using GaldaVio.Constants;
-using GaldaVio.Base.SiTime;
 using System.Text;
 using GaldaVio.GPS;
 using System.ComponentModel;
@@ -53,12 +52,12 @@ namespace GaldaVio.WinBase
 
 		Form mainForm;
 		PictureBox logoPanel;
-		Label copyrightLabel;
+		System.Windows.Forms.Label copyrightLabel;
 		NavigationPanel navigationPanel;
 		Toolbar toolbar;
 		Rectangle viewPanelBounds;
 
-		internal void AddActionsToControl(Control control)
+		internal void AddActionsToControl(System.Windows.Forms.Control control)
 		{
 			control.KeyDown += KeyDown;
 			control.MouseUp += MouseUp;
@@ -311,7 +310,7 @@ namespace GaldaVio.WinBase
 						// name can depend on the view.
 						_objButton.Text = action.Name(application, application.currentOpenView);
 						_objButton.ForeColor = ForeColourEnabled;
-						_objButton.Image = Image.FromStream(GetResourceStream(action.Image));
+						_objButton.Image = System.Drawing.Image.FromStream(GetResourceStream(action.Image));
 						_objButton.ShortcutKey = action.ShortcutKeys;
 					}
 				}
@@ -414,14 +413,14 @@ namespace GaldaVio.WinBase
 
 			WinApplication application;
 			PictureBox move;
-			Label title, path;
+			System.Windows.Forms.Label title, path;
 			SiButton[] buttons;
-			Label warningMessageLabel;
+			System.Windows.Forms.Label warningMessageLabel;
 			Panel messagePanel;
-			Label message, superQuestionInstruction;
-			TextBox superQuestionBox;
-			Button ok, yes, no, showPreviousMessages;
-			TextBox previousMessagesTextBox;
+			System.Windows.Forms.Label message, superQuestionInstruction;
+			System.Windows.Forms.TextBox superQuestionBox;
+			System.Windows.Forms.Button ok, yes, no, showPreviousMessages;
+			System.Windows.Forms.TextBox previousMessagesTextBox;
 			WarningMessage warningMessage;
 
 			MessageType? messageType = null;
@@ -440,12 +439,12 @@ namespace GaldaVio.WinBase
 				move = new PictureBox();
 				move.Left = 0;
 				move.SizeMode = PictureBoxSizeMode.AutoSize;
-				move.Image = Image.FromStream(GetResourceStream("Move.gif"));
+				move.Image = System.Drawing.Image.FromStream(GetResourceStream("Move.gif"));
 				move.MouseDown += move_MouseDown;
 				Controls.Add(move);
-				title = new Label(); title.Font = Fonts.Title; title.AutoSize = true;
+				title = new System.Windows.Forms.Label(); title.Font = Fonts.Title; title.AutoSize = true;
 				Controls.Add(title);
-				path = new Label(); path.Font = Fonts.Default; path.AutoSize = true;
+				path = new System.Windows.Forms.Label(); path.Font = Fonts.Default; path.AutoSize = true;
 				Controls.Add(path);
 
 				// right
@@ -466,7 +465,7 @@ namespace GaldaVio.WinBase
 					buttons[i].Top = 20;
 					Controls.Add(buttons[i]);
 				}
-				warningMessageLabel = new Label();
+				warningMessageLabel = new System.Windows.Forms.Label();
 				application.AddActionsToControl(warningMessageLabel);
 				warningMessageLabel.Visible = false;
 				warningMessageLabel.Top = 20;
@@ -479,7 +478,7 @@ namespace GaldaVio.WinBase
 				messagePanel.Visible = false;
 				messagePanel.Top = 50; messagePanel.Height = 31;
 				Controls.Add(messagePanel);
-				message = new Label();
+				message = new System.Windows.Forms.Label();
 				message.AutoSize = false;
 				message.Font = Fonts.Title;
 				message.Left = 0; message.Top = 6;
@@ -487,45 +486,45 @@ namespace GaldaVio.WinBase
 				message.TextAlign = ContentAlignment.TopLeft;
 				message.BorderStyle = BorderStyle.None;
 				messagePanel.Controls.Add(message);
-				superQuestionInstruction = new Label();
+				superQuestionInstruction = new System.Windows.Forms.Label();
 				superQuestionInstruction.AutoSize = true;
 				superQuestionInstruction.Font = Fonts.Default;
 				superQuestionInstruction.Top = 6;
 				superQuestionInstruction.TextAlign = ContentAlignment.MiddleRight;
 				messagePanel.Controls.Add(superQuestionInstruction);
-				superQuestionBox = new TextBox();
+				superQuestionBox = new System.Windows.Forms.TextBox();
 				superQuestionBox.Top = 4; superQuestionBox.Height = 25; superQuestionBox.Width = 60;
 				superQuestionBox.BorderStyle = BorderStyle.FixedSingle;
 				superQuestionBox.KeyDown += superQuestionBox_KeyDown;
 				messagePanel.Controls.Add(superQuestionBox);
-				ok = new Button();
+				ok = new System.Windows.Forms.Button();
 				StyleMessageButton(ok);
 				ok.Text = "OK";
 				ok.Click += ok_Click;
 				messagePanel.Controls.Add(ok);
-				yes = new Button(); StyleMessageButton(yes);
+				yes = new System.Windows.Forms.Button(); StyleMessageButton(yes);
 				yes.Text = "&Yes";
 				yes.Click += yes_Click;
 				ToolTip yesToolTip = new ToolTip();
 				yesToolTip.SetToolTip(yes, "Press Y");
 				messagePanel.Controls.Add(yes);
-				no = new Button(); StyleMessageButton(no);
+				no = new System.Windows.Forms.Button(); StyleMessageButton(no);
 				no.Text = "&No";
 				no.Click += no_Click;
 				ToolTip noToolTip = new ToolTip();
 				noToolTip.SetToolTip(no, "Press N");
 				messagePanel.Controls.Add(no);
 
-				showPreviousMessages = new Button();
+				showPreviousMessages = new System.Windows.Forms.Button();
 				showPreviousMessages.Top = 50;
 				showPreviousMessages.Width = 31; showPreviousMessages.Height = 31;
-				showPreviousMessages.Image = Image.FromStream(GetResourceStream("ToggleDown.gif"));
+				showPreviousMessages.Image = System.Drawing.Image.FromStream(GetResourceStream("ToggleDown.gif"));
 				showPreviousMessages.Click += previousMessages_Click;
 				ToolTip showPreviousMessagesToolTip = new ToolTip();
 				showPreviousMessagesToolTip.SetToolTip(showPreviousMessages, "Show previous messages");
 				Controls.Add(showPreviousMessages);
 
-				previousMessagesTextBox = new TextBox();
+				previousMessagesTextBox = new System.Windows.Forms.TextBox();
 				previousMessagesTextBox.BorderStyle = BorderStyle.FixedSingle;
 				previousMessagesTextBox.Visible = false;
 				previousMessagesTextBox.ReadOnly = true;
@@ -558,7 +557,7 @@ namespace GaldaVio.WinBase
 				SendMessage(no.Handle, WM_UPDATEUISTATE, (UISF_HIDEFOCUS | UISF_HIDEACCEL) << 16 | UIS_CLEAR, 0);
 			}
 
-			void StyleMessageButton(Button button)
+			void StyleMessageButton(System.Windows.Forms.Button button)
 			{
 				button.Visible = false;
 				button.AutoSize = false;
@@ -596,12 +595,12 @@ namespace GaldaVio.WinBase
 			{
 				if (previousMessagesTextBox.Visible)
 				{
-					showPreviousMessages.Image = Image.FromStream(GetResourceStream("ToggleDown.gif"));
+					showPreviousMessages.Image = System.Drawing.Image.FromStream(GetResourceStream("ToggleDown.gif"));
 				}
 				else
 				{
 					RedrawPreviousMessagesText();
-					showPreviousMessages.Image = Image.FromStream(GetResourceStream("ToggleUp.gif"));
+					showPreviousMessages.Image = System.Drawing.Image.FromStream(GetResourceStream("ToggleUp.gif"));
 				}
 				previousMessagesTextBox.Visible = !previousMessagesTextBox.Visible;
 				application.ResizeAll();
@@ -929,7 +928,7 @@ namespace GaldaVio.WinBase
 
 					Click += SiButtonWinAction_Click;
 
-					Image = Image.FromStream(GetResourceStream(WinActionConstants.Image(action)));
+					Image = System.Drawing.Image.FromStream(GetResourceStream(WinActionConstants.Image(action)));
 					ImageAlign = ContentAlignment.MiddleLeft;
 				}
 
@@ -972,7 +971,7 @@ namespace GaldaVio.WinBase
 
 					Text = label;
 
-					Image = Image.FromStream(GetResourceStream("down.png"));
+					Image = System.Drawing.Image.FromStream(GetResourceStream("down.png"));
 					ImageAlign = ContentAlignment.MiddleRight;
 				}
 
@@ -994,18 +993,18 @@ namespace GaldaVio.WinBase
 					// button is hidden when no item qualifies.
 					if (File.Exists(ToolBar.application.helpFolder + Path.DirectorySeparatorChar + HelpFileName(view)))
 					{
-						ToolStripItem viewHelpItem = pullDownMenu.Items.Add(WinActionConstants.Label(WinAction.Help, ToolBar.application, view), Image.FromStream(GetResourceStream(WinActionConstants.Image(WinAction.Help))));
+						ToolStripItem viewHelpItem = pullDownMenu.Items.Add(WinActionConstants.Label(WinAction.Help, ToolBar.application, view), System.Drawing.Image.FromStream(GetResourceStream(WinActionConstants.Image(WinAction.Help))));
 						viewHelpItem.Click += ViewHelpClick;
 					}
 					if (File.Exists(ToolBar.application.helpFolder + Path.DirectorySeparatorChar + UserGuideFilename))
 					{
-						ToolStripItem viewUserGuide = pullDownMenu.Items.Add("User Guide", Image.FromStream(GetResourceStream("Help.gif")));
+						ToolStripItem viewUserGuide = pullDownMenu.Items.Add("User Guide", System.Drawing.Image.FromStream(GetResourceStream("Help.gif")));
 						viewUserGuide.Click += UserGuideClick;
 					}
 
 					if (ToolBar.application.IsDevelopmentVersion && Directory.Exists(ToolBar.application.helpFolder))
 					{
-						ToolStripItem verifyHelpFilesItem = pullDownMenu.Items.Add("Verify Help Files", Image.FromStream(GetResourceStream("Help.gif")));
+						ToolStripItem verifyHelpFilesItem = pullDownMenu.Items.Add("Verify Help Files", System.Drawing.Image.FromStream(GetResourceStream("Help.gif")));
 						verifyHelpFilesItem.Click += VerifyHelpFiles;
 					}
 
@@ -1065,7 +1064,7 @@ namespace GaldaVio.WinBase
 					// the click handler.
 					foreach (View.Action action in view.Actions)
 					{
-						ToolStripItem item = pullDownMenu.Items.Add(action.Name, Image.FromStream(GetResourceStream(action.Image)));
+						ToolStripItem item = pullDownMenu.Items.Add(action.Name, System.Drawing.Image.FromStream(GetResourceStream(action.Image)));
 						item.Tag = action;
 						item.Click += ActionClick;
 					}
@@ -1095,11 +1094,11 @@ namespace GaldaVio.WinBase
 
 			RadioButton windows, serial, pdf;
 			ComboBox windowPrinter, serialPort;
-			TextBox pdfFilename, percentageFontSize;
-			Button pdfFilenameSelectBtn;
-			Label percentageFontSizeLabel;
-			CheckBox direct, dripfeed;
-			Button ok, cancel;
+			System.Windows.Forms.TextBox pdfFilename, percentageFontSize;
+			System.Windows.Forms.Button pdfFilenameSelectBtn;
+			System.Windows.Forms.Label percentageFontSizeLabel;
+			System.Windows.Forms.CheckBox direct, dripfeed;
+			System.Windows.Forms.Button ok, cancel;
 			WinApplication application;
 
 			public static ConnectionString SelectPrinter(WinApplication application, string jobName, ConnectionString currentSettings)
@@ -1235,48 +1234,48 @@ namespace GaldaVio.WinBase
 				serialPort.SelectedValueChanged += serialPort_SelectedValueChanged;
 				Controls.Add(serialPort);
 
-				pdfFilename = new TextBox();
+				pdfFilename = new System.Windows.Forms.TextBox();
 				pdfFilename.BorderStyle = BorderStyle.FixedSingle;
 				pdfFilename.Enabled = false;
 				pdfFilename.Location = new Point(103, 9); pdfFilename.Size = new Size(389, 20);
 				Controls.Add(pdfFilename);
 
-				pdfFilenameSelectBtn = new Button();
+				pdfFilenameSelectBtn = new System.Windows.Forms.Button();
 				pdfFilenameSelectBtn.Location = new Point(492, 8); pdfFilenameSelectBtn.Size = new Size(24, 22);
 				pdfFilenameSelectBtn.Text = "...";
 				pdfFilenameSelectBtn.Click += pdfFilenameSelectBtn_Click;
 				Controls.Add(pdfFilenameSelectBtn);
 
-				percentageFontSize = new TextBox();
+				percentageFontSize = new System.Windows.Forms.TextBox();
 				percentageFontSize.BorderStyle = BorderStyle.FixedSingle;
 				percentageFontSize.Location = new Point(103, 32); percentageFontSize.Size = new Size(45, 20); percentageFontSize.TextAlign = HorizontalAlignment.Right;
 				percentageFontSize.TextChanged += new EventHandler(percentageFontSize_TextChanged);
 				Controls.Add(percentageFontSize);
 
-				percentageFontSizeLabel = new Label();
+				percentageFontSizeLabel = new System.Windows.Forms.Label();
 				percentageFontSizeLabel.AutoSize = true;
 				percentageFontSizeLabel.Location = new Point(150, 35);
 				percentageFontSizeLabel.Text = "% Scale";
 				Controls.Add(percentageFontSizeLabel);
 
-				direct = new CheckBox(); direct.AutoSize = true;
+				direct = new System.Windows.Forms.CheckBox(); direct.AutoSize = true;
 				direct.Location = new Point(103, 66);
 				direct.Text = DirectText;
 				direct.CheckedChanged += direct_CheckedChanged;
 				Controls.Add(direct);
 
-				dripfeed = new CheckBox(); dripfeed.AutoSize = true;
+				dripfeed = new System.Windows.Forms.CheckBox(); dripfeed.AutoSize = true;
 				dripfeed.Location = new Point(103, 65);
 				dripfeed.Text = DribbleText;
 				Controls.Add(dripfeed);
 
-				ok = new Button();
+				ok = new System.Windows.Forms.Button();
 				ok.DialogResult = DialogResult.OK;
 				ok.Location = new Point(360, 58); ok.Size = new Size(75, 23);
 				ok.Text = "OK";
 				Controls.Add(ok);
 
-				cancel = new Button();
+				cancel = new System.Windows.Forms.Button();
 				cancel.DialogResult = DialogResult.Cancel;
 				cancel.Location = new Point(441, 58); cancel.Size = new Size(75, 23);
 				cancel.Text = "Cancel";
@@ -1752,6 +1751,9 @@ namespace GaldaVio.WinBase
 			mainForm.BackColor = BackColourDisabled;
 			mainForm.ForeColor = ForeColourEnabled;
 			mainForm.Activated += mainForm_Activated;
+			// Under Mono with no window manager the form is never activated; the first showing
+			// starts the application then (the handler runs only once).
+			mainForm.Shown += mainForm_Activated;
 			mainForm.FormClosing += mainForm_FormClosing;
 			mainForm.Font = Fonts.Default;
 			RefreshTitle();
@@ -1760,9 +1762,9 @@ namespace GaldaVio.WinBase
 			AddActionsToControl(mainForm);
 
 			logoPanel = new PictureBox();
-			logoPanel.Image = Image.FromStream(GetResourceStream("si_logo.png"));
+			logoPanel.Image = System.Drawing.Image.FromStream(GetResourceStream("si_logo.png"));
 			mainForm.Controls.Add(logoPanel);
-			copyrightLabel = new Label();
+			copyrightLabel = new System.Windows.Forms.Label();
 			copyrightLabel.Text = "v" + Version.ToString() + "\r\n" + CompanyConstants.CopyrightNoticeFull;
 			copyrightLabel.Font = Fonts.Copyright;
 			copyrightLabel.TextAlign = ContentAlignment.MiddleCenter;
@@ -1933,7 +1935,9 @@ namespace GaldaVio.WinBase
 
 		void CheckUserFilesExist()
 		{
-			string localApplicationData = Environment.GetEnvironmentVariable("APPDATA");
+			// APPDATA and LOCALAPPDATA are set on Windows only; elsewhere the same folders come from
+			// the framework.
+			string localApplicationData = Environment.GetEnvironmentVariable("APPDATA") ?? Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 			string siLocalApplicationData = localApplicationData + Path.DirectorySeparatorChar + "GaldaVio";
 			if (!Directory.Exists(siLocalApplicationData)) { Directory.CreateDirectory(siLocalApplicationData); }
 			// Spaces, hyphens and slashes are removed so the name can be used as a folder and file
@@ -1958,7 +1962,7 @@ namespace GaldaVio.WinBase
 			helpFolder = Environment.CurrentDirectory + Path.DirectorySeparatorChar + "help";
 
 			{
-				string localAppDataWithVersion = Environment.GetEnvironmentVariable("LOCALAPPDATA");
+				string localAppDataWithVersion = Environment.GetEnvironmentVariable("LOCALAPPDATA") ?? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 				{
 					string siAppDataWithVersion = localAppDataWithVersion + Path.DirectorySeparatorChar + "GaldaVio";
 					if (!Directory.Exists(siAppDataWithVersion)) { Directory.CreateDirectory(siAppDataWithVersion); }

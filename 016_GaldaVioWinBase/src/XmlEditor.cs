@@ -21,8 +21,8 @@ namespace GaldaVio.WinBase
     public class XmlEditor<T> : XmlEditor
     {
         private string schema;
-        private CheckBox checkBoxControl;
-        private TextBox textBoxControl;
+        private System.Windows.Forms.CheckBox checkBoxControl;
+        private System.Windows.Forms.TextBox textBoxControl;
         private SiButtonAutoSize writeSchemaButton;
 
         public XmlEditor(LayoutBase layoutBase, string schema)
@@ -30,12 +30,12 @@ namespace GaldaVio.WinBase
         {
             this.schema = schema;
 
-            this.checkBoxControl = new CheckBox();
+            this.checkBoxControl = new System.Windows.Forms.CheckBox();
             this.checkBoxControl.Height = 20;
             this.checkBoxControl.CheckedChanged += new System.EventHandler(this.checkBoxControl_CheckedChanged);
             this.AddWinFormsControl(this.checkBoxControl);
 
-            this.textBoxControl = new TextBox();
+            this.textBoxControl = new System.Windows.Forms.TextBox();
             this.textBoxControl.BorderStyle = BorderStyle.FixedSingle;
             this.textBoxControl.BackColor = WinApplication.BackColourEnabled;
             this.textBoxControl.ForeColor = WinApplication.ForeColourEnabled;
