@@ -180,7 +180,7 @@ namespace GaldaVio.ConfigPlus
                     else
                         dow = "invalid " + (punch.RawValue != null ? BitConverter.ToString(punch.RawValue) : string.Empty);
                 }
-                else if (!Program.SiComm.Device.LegacyProtocolMode || Program.SiComm.Device.Product.ProductFamily == Communication.SI.SI_PRODUCT_FAMILY.Card11Plus || Program.SiComm.Device.Product.ProductFamily == Communication.SI.SI_PRODUCT_FAMILY.Card10Plus || Program.SiComm.Device.Product.ProductFamily == Communication.SI.SI_PRODUCT_FAMILY.Card9Plus)
+                else if (!Program.SiComm.Device.LegacyProtocolMode || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card11Plus || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card10Plus || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card9Plus)
                     dow = string.Format(punch.PunchDateTimeValidMs ? "{0:d}   {0:HH:mm:ss.fff}" : "{0:d}   {0:HH:mm:ss}", punch.PunchDateTime);
                 else
                     dow = string.Format("{0}   {1:HH:mm:ss}", punch.DayOfWeekShortStringEN, punch.PunchDateTime);

@@ -2,14 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using ConvertTimeZonesDaylightSaving;
-using DeviceState = GaldaVio.Communication.DeviceState;
 using GaldaVio.Common;
+using UsbDevice = GaldaVio.Communication.UsbDevice;
 using GaldaVio.Communication;
-using GaldaVio.ConfigPlus.Helpers.GalneRa;
-using GaldaVio.ConfigPlus.Helpers.GalneRa.Protocol;
-using GaldaVio.ConfigPlus.Helpers.Sireader;
-using GaldaVio.ConfigPlus.Helpers.Sireader.FastStart;
 using GaldaVio.Localization;
 using GaldaVio.UpdateCheck;
 
@@ -113,9 +108,9 @@ namespace GaldaVio.ConfigPlus
             txtGalneraBattRemaining.Text = remainingHint;
 
             // write device protocol log
-            if (action != ProtocolAction.None)
+            if (action != ProtocolAction.NotSet)
             {
-                // Nothing is logged for ProtocolAction.None, which is the caller's way to refresh
+                // Nothing is logged for ProtocolAction.NotSet, which is the caller's way to refresh
                 // the view without a log entry.
                 Program.WriteDeviceProtocol(Program.Settings.CurrentDeviceLogFilePath, new DeviceProtocolContent { Action = action }, false);
             }
@@ -947,7 +942,7 @@ namespace GaldaVio.ConfigPlus
 
 		#region Utils
 
-		private static void _closeSiComm()
+		private void _closeSiComm()
 		{
 			// Close failures are logged and never thrown, so callers can always go on to switch
 			// devices.
@@ -966,7 +961,7 @@ namespace GaldaVio.ConfigPlus
 			}
 		}
 
-		private static bool _openSiComm(UsbDevice.DeviceInfo device, TargetDevice target,
+		private bool _openSiComm(UsbDevice.DeviceInfo device, TargetDevice target,
 			bool keepCurrentBaudrate = false)
 		{
 			// Any previous connection is closed first, so the device is never reassigned on an

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using ListViewPrinter;
 using GaldaVio.Communication;
-using GaldaVio.Automation;
 using YAXLib;
 using System.Text.RegularExpressions;
 using Microsoft.WindowsAPICodePack.Dialogs;
@@ -423,7 +422,7 @@ namespace GaldaVio.ConfigPlus
 		/// gives 12:34:00. Empty or malformed input returns TimeSpan.MinValue, which callers must
 		/// treat as invalid.
 		/// </summary>
-		static TimeSpan _parseTimeSpanFromTimeString(string timeString, TimeSpan maxValue)
+		TimeSpan _parseTimeSpanFromTimeString(string timeString, TimeSpan maxValue)
 		{
 			// check for valid string content
 			if(string.IsNullOrEmpty(timeString))

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using BrightIdeasSoftware;
-using GaldaVio.Communication.Protocols;
 using GaldaVio.Common;
 using GaldaVio.Communication;
 using System.Linq;

@@ -46,7 +46,7 @@ namespace GaldaVio.ConfigPlus
                         // of a clock time. Example: 2000-01-02 03:04:05 gives a span of 1 day
                         // 03:04:05.
                         var ts = row.PunchDateTime.Subtract(new DateTime(2000, 1, 1));
-                        e.SubItem.Text = "ON: " + Common.Helper.GetFormattedTimeSpan(ts);
+                        e.SubItem.Text = "ON: " + Common.Helper.GetFormattedTimeSpan(ts, '.', false, false, false);
                     }
                     else
                     {
@@ -279,7 +279,7 @@ namespace GaldaVio.ConfigPlus
                     // a prompt leaves communication closed.
                     if (!_openSiComm(_currentDevice, _currentTargetDevice, false)) return;
                     Program.ProgressShowDialog(this);
-                    Program.ProgressForm.SetDetailedProgress(0, null);
+                    Program.ProgressForm.SetDetailedProgress(0);
                     Program.SiComm.BootDeviceFirmware(Program.Settings.FwUpdateSourceDirectory, selectedVersion, selectedBuildDate);
                     break;
 
@@ -583,7 +583,7 @@ namespace GaldaVio.ConfigPlus
                         case DialogResult.No:
                             try
                             {
-                                Common.Helper.BackupFile(filePathName, Path.GetDirectoryName(filePathName));
+                                Common.Helper.BackupFile(filePathName, Path.GetDirectoryName(filePathName), true, true, true, true, true);
                             }
                             catch (Exception ex)
                             {

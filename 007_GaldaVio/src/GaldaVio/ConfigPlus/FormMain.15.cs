@@ -1,8 +1,6 @@
-using GaldaVio.AutoLoad;
 using GaldaVio.Common;
 using GaldaVio.ConfigPlus.Properties;
 using GaldaVio.Communication;
-using GaldaVio.Xml;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

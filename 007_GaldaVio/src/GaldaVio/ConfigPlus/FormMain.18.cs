@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using GaldaVio.Common;
 using GaldaVio.Communication;
-using C = GaldaVio.ConfigPlus.Common;
 
 namespace GaldaVio.ConfigPlus
 {

@@ -6,8 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
 using Ionic.Zip;
-using Microsoft.WindowsAPICodePack.Shell;
-using GaldaVio.ConfigPlus.Helpers;
 using GaldaVio.Communication;
 using YAXLib;
 

@@ -13,7 +13,6 @@ using BrightIdeasSoftware;
 using Microsoft.WindowsAPICodePack.Taskbar;
 using GaldaVio.Common;
 using GaldaVio.Communication;
-using GaldaVio.Communication.Common;
 using GaldaVio.Communication.UsbDevice;
 using USBClassLibrary;
 using YAXLib;

@@ -12,42 +12,6 @@ namespace GaldaVio.ConfigPlus
 {
 	public partial class FormMain : System.Windows.Forms.Form
 	{
-		bool _deviceCommandsEnabled;
-		private ReadCardViewMode _readCardViewMode = ReadCardViewMode.NotVisible;
-		private List<GaldavioCard> _readCards = null;
-
-		private Panel pnlConfigBsBatteryUsage;
-		private Panel pnlConfigMemoryPunches;
-		private FastObjectListView lstVwConfigMemory;
-		private ToolStripButton btnViewBackup;
-		private ToolStripButton btnViewPunches;
-		private ToolStripButton btnViewReadCards;
-		private Panel pnlConfigReadCards;
-		private FastObjectListView lstVwConfigReadCards;
-		private SplitContainer splitConfigReadCard;
-		private RichTextBox rtfConfigReadCardsDetail;
-		private ToolStripButton btnConfigReadCardsClear;
-		private ToolStripMenuItem mnuReadCardsEmptyList;
-		private ToolStripMenuItem mnuReadCardsDeleteCard;
-		private Panel pnlConfigViewPunch;
-		private ToolStripButton btnConfigReadAllowDuplicates;
-		private ToolStripButton btnConfigReadCardsDetailPanel;
-		private ToolStripButton btnConfigReadAllowSubSeconds;
-		private ToolStripButton btnViewFirmware;
-		private Panel pnlConfigFirmware;
-		private ToolStripLabel btnConfigReadAllowDuplicatesSpacer;
-		private ToolStripButton btnViewConfigCards;
-		private ToolStripLabel btnConfigReadAllowSubSecondsSpacer;
-		private ToolStripLabel btnConfigReadCardsClearSpacer;
-		private Panel pnlConfigCardsBattery;
-		private ToolStripButton btnConfigReadCardsReRead;
-		private ToolStripLabel btnConfigReadCardsReReadSpacer;
-		private ToolStripButton btnConfigReadCardsClearBackup;
-		private ToolStripLabel btnConfigReadCardsClearBackupSpacer;
-		private Panel pnlConfigCards;
-		private CheckBox chkConfigCardAutoApply;
-		private ComboBox cmbConfigCardFeedback;
-		private ComboBox cmbConfigCardsCharset;
 
 		#region Methods
 
@@ -91,7 +55,7 @@ namespace GaldaVio.ConfigPlus
 		{
 			_hideConfigProductPanels();
 			// NotVisible is not a displayable mode, so it falls back to the plain read-card view.
-			if (viewMode == ReadCardViewMode.NotVisible)
+			if (viewMode == ReadCardViewMode.NotSet)
 			{
 				viewMode = ReadCardViewMode.ReadCard;
 			}
@@ -240,6 +204,12 @@ namespace GaldaVio.ConfigPlus
 			// Both lists are cleared because backup content may be shown in either of them.
 			lstVwConfigMemory.ClearObjects();
 			lstVwConfigReadCards.ClearObjects();
+		}
+
+		/// <summary>Appends a caption and value line in the detail box's own colours to the card details</summary>
+		private void _appendCardDetailLine(string caption, string value, bool noNewLine = false)
+		{
+			_appendCardDetailLine(caption, value, noNewLine, rtfConfigReadCardsDetail.BackColor, rtfConfigReadCardsDetail.BackColor);
 		}
 
 		/// <summary>Appends a caption and value line with defined colors to the card details</summary>

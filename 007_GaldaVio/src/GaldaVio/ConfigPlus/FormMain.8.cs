@@ -372,7 +372,7 @@ namespace GaldaVio.ConfigPlus
         /// Queues a trigger punch for the punch list and restarts the refresh timer. A null punch
         /// adds nothing but still restarts the timer.
         /// </summary>
-        private void _showTriggerPunch(CardPunchData punch)
+        private void _showTriggerPunch(CardPunchData punch = null)
         {
             if (_triggerPunches == null) _triggerPunches = new List<CardPunchData>();
             if (punch != null)
@@ -401,7 +401,7 @@ namespace GaldaVio.ConfigPlus
                     // largest value, 65535 ticks, gives 131070 minutes, logged as "2184:30:00".
                     // For example, 300 ticks give 600 minutes, logged as "10:00:00".
                     TimeSpan ts = new TimeSpan(0, sleepTime * 2, 0); // 2 minutes per tick
-                    Program.OnLogEvent($"SIAC service record received: ALF_STATUS: # {alfStatusString} # Active time # {(int)ts.TotalHours:00}:{ts.Minutes:00}:{ts.Seconds:00}");
+                    Program.OnLogEvent($"SIAC service record received: ALF_STATUS: # {alfStatusString} # Active time # {(int)ts.TotalHours:00}:{ts.Minutes:00}:{ts.Seconds:00}", LogLevel.Information);
                     // Alarm status records are logged only. They get no Id, are not added to the
                     // list and do not restart the timer.
                     return;

@@ -12,7 +12,6 @@ using System.Timers;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
 using Ionic.Zip;
-using Microsoft.WindowsAPICodePack.Shell;
 using GaldaVio.Common;
 using GaldaVio.Communication;
 using GaldaVio.ConfigPlus.Properties;
@@ -430,7 +429,7 @@ namespace GaldaVio.ConfigPlus
             }
 
             // protocol
-            if (action != ProtocolAction.NA) Program.WriteDeviceProtocol(Program.Settings.CurrentDeviceLogFilePath, new DeviceProtocolContent {Action = action}, false);
+            if (action != ProtocolAction.NotSet) Program.WriteDeviceProtocol(Program.Settings.CurrentDeviceLogFilePath, new DeviceProtocolContent {Action = action}, false);
 
             // A size of 0 means "N/A". Otherwise thousands are grouped, for example 2048 gives
             // "2,048 K" in an English culture.
@@ -556,7 +555,7 @@ namespace GaldaVio.ConfigPlus
             pnlConfigSimSrrExpert.Visible = Program.ExpertMode;
 
             // protocol
-            if (action != ProtocolAction.NA) Program.WriteDeviceProtocol(Program.Settings.CurrentDeviceLogFilePath, new DeviceProtocolContent { Action = action }, false);
+            if (action != ProtocolAction.NotSet) Program.WriteDeviceProtocol(Program.Settings.CurrentDeviceLogFilePath, new DeviceProtocolContent { Action = action }, false);
 
             // no configuration possible -> switch real controls off
             btnConfigApplyDefault.Enabled = btnConfigRevertDefault.Enabled = false;
@@ -599,7 +598,7 @@ namespace GaldaVio.ConfigPlus
             txtConfigGsmDnBattVoltage.BackColor = txtConfigGsmDnBattRemain.BackColor = batteryBackground;
 
             // protocol
-            if (action != ProtocolAction.NA) Program.WriteDeviceProtocol(Program.Settings.CurrentDeviceLogFilePath, new DeviceProtocolContent { Action = action }, false);
+            if (action != ProtocolAction.NotSet) Program.WriteDeviceProtocol(Program.Settings.CurrentDeviceLogFilePath, new DeviceProtocolContent { Action = action }, false);
 
             lnkLblConfigGsmDnOpTimeDefault.Enabled = true;
 

@@ -511,7 +511,7 @@ namespace GaldaVio.ConfigPlus
             Helper.FlashWindow(this);
         }
 
-        private static void _siComm_BackupMemoryPartReceived(object sender, GaldavioDataEventArgs e)
+        private void _siComm_BackupMemoryPartReceived(object sender, GaldavioDataEventArgs e)
         {
         }
 
@@ -723,7 +723,7 @@ namespace GaldaVio.ConfigPlus
             Application.DoEvents();
             Program.ProgressShowDialog(this);
             Program.ProgressForm.CancelConfirmation = true;
-            Program.ProgressForm.SetDetailedProgress(0, null);
+            Program.ProgressForm.SetDetailedProgress(0);
         }
 
         private void _siComm_BootProgressCompleted(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -765,11 +765,11 @@ namespace GaldaVio.ConfigPlus
             if (Program.ProgressForm == null || Program.ProgressForm.IsClosing) return; // too late, progress dialog has been killed...
 
             // successfully completed command
-            Program.ProgressForm.PromptClose(Program.Localization.LoadStringResource("FormMain", "msgSuccessful", "Successful") + ".", MessageBoxIcon.Information, onReadyFadeOut: 1);
+            Program.ProgressForm.PromptClose(Program.Localization.LoadStringResource("FormMain", "msgSuccessful", "Successful") + ".", MessageBoxIcon.Information, autoClose: 1);
 
             // Follow-up actions run only after a successful command, and only while the progress
             // dialog still existed above.
-            if (_followUpAction == Action.None) return; // nothing to do
+            if (_followUpAction == Action.NotSet) return; // nothing to do
 
             // start delayed follow-up
             tmrFollowUpAction.Stop();

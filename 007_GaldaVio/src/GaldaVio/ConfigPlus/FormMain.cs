@@ -4,6 +4,7 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
 using GaldaVio.Communication;
+using UsbDevice = GaldaVio.Communication.UsbDevice;
 using Timer = System.Windows.Forms.Timer;
 
 namespace GaldaVio.ConfigPlus
@@ -11,6 +12,12 @@ namespace GaldaVio.ConfigPlus
     public partial class FormMain : Form
     {
         #region Class Variables
+
+        /// <summary>
+        /// Lets a bare Resources.x in FormMain reach Properties.Resources, which the namespace
+        /// GaldaVio.ConfigPlus.Resources would otherwise hide.
+        /// </summary>
+        private class Resources : Properties.Resources { }
 
         /// <summary>
         /// A bool field starts false. The same holds for the other flags in this region until they

@@ -12,7 +12,10 @@ namespace GaldaVio.ConfigPlus
         Csv,
         RawSysMem,
         RawBackupMem,
-        RawCardMem
+        RawCardMem,
+        CpSettings,
+        CmpSettings,
+        DmpSettings
     }
 
     public enum Action
@@ -57,7 +60,8 @@ namespace GaldaVio.ConfigPlus
     {
         None,       // do nothing
         OpenFile,   // if a file was written, open that file with the configured app
-        OpenPath    // if a file was written, open the containing directory
+        OpenPath,   // if a file was written, open the containing directory
+        AskWhatToDo // tell the user that the file was written
     }
 
     enum UsbDriverStatus

@@ -1,5 +1,3 @@
-using GaldaVio.Communication.DonauFrames;
-using GaldaVio.ConfigPlus.Drivers;
 
 namespace GaldaVio.ConfigPlus {
 

@@ -316,6 +316,13 @@ namespace GaldaVio.ConfigPlus
                 }
             }
 
+            // The last device's port is offered even when the system does not list it (e.g. a
+            // pseudo-terminal), so the device list can show and select it again.
+            if (!string.IsNullOrEmpty(Settings.LastDeviceName))
+            {
+                GaldaVio.Communication.UsbDevice.DeviceInfo.AdditionalSerialPortNames.Add(Settings.LastDeviceName);
+            }
+
             // Start logging
             if (Settings.LogLevel == LogLevel.None)
             {
@@ -1641,7 +1648,7 @@ namespace GaldaVio.ConfigPlus
             FileLog = new FileLogger
             {
                 FileName = string.Format("{0:HH-mm-ss}_{1}.log", DateTime.Now, AssemblyName),
-                CompressLogFiles = true,
+                CompressLogFiles = Environment.OSVersion.Platform == PlatformID.Win32NT, // NTFS compression exists on Windows only
                 EnableRaisingEvents = false,
                 Level = LogLevel.Debug,
                 MaximumKilobytes = 0,
