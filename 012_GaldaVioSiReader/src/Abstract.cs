@@ -29,6 +29,14 @@ namespace GaldaVio.Base
         /// The type of SI Station
         /// </summary>
         public StationType StationType { get; internal set;  }
+
+        /// <summary>
+        /// A nicer text message that should be displayed on the user interface
+        /// </summary>
+        public virtual string Legend(bool alwaysShowCode)
+        {
+            return Base.CommonFunctions.FormatEnumName(StationType.ToString());
+        }
     }
 
     /// <summary>
@@ -94,7 +102,7 @@ namespace GaldaVio.Base
         /// <summary>
         /// A nicer text message that should be displayed on the user interface
         /// </summary>
-        public virtual string Legend(bool alwaysShowCode)
+        public override string Legend(bool alwaysShowCode)
         {
             // Siac stations show the code as a SiacFunctionCodes name, Control stations always
             // show the number, and other modes show it only when alwaysShowCode is true.

@@ -586,7 +586,7 @@ namespace GaldaVio.SiCenter
 				}
 				card.ReadoutDateTime = tempDate;
 				var day = TypeHelper.ToInteger(row.Items[12]);
-				card.DayOfWeek = Enum.IsDefined(typeof(DayOfWeek), day) ? (DayOfWeek)TypeHelper.ToInteger(row.Items[12]) : DayOfWeek.Unknown;
+				card.DayOfWeek = Enum.IsDefined(typeof(DayOfWeek), Enum.ToObject(typeof(DayOfWeek), day)) ? (DayOfWeek)TypeHelper.ToInteger(row.Items[12]) : DayOfWeek.Unknown;
                 stamps.Add(card);
 			}
 			return stamps;
