@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using GaldaVio.Base.Tracking;
 using GaldaVio.Data;
 using GaldaVio.GPS;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;

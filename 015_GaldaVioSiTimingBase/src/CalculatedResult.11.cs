@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using GaldaVio.ConstantsAndExtensions;
 using GaldaVio.Base;
-using GaldaVio.ConstantsAndExtensions.NumberCrunching;
-using GaldaVio.ConstantsAndExtensions.Translation;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
 namespace GaldaVio.SiTimingBase

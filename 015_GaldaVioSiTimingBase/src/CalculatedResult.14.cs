@@ -6,10 +6,8 @@ namespace GaldaVio.SiTimingBase
     using System.Web;
     using System.Drawing;
 
-    using GaldaVio.Data.ResultGPS;
     using GaldaVio.Base;
     using GaldaVio.GPS;
-    using GaldaVio.Constants.ItemCodes;
     using GaldaVio.Constants;
 
     public static partial class CalculatedResult

@@ -65,8 +65,8 @@ namespace GaldaVio.SiTimingBase
                             }
 
                             // A team that lacks the points is not charged and is dropped to
-                            // Level1Hindrance. For example, 40 points against a cost of 50 means
-                            // no charge and the hindrance level.
+                            // the lowest level, Analyst. For example, 40 points against a cost of 50 means
+                            // no charge and the lowest level.
                             bool enoughPoints = (split.ResultDetailTotals.GetPointsTotal(Result.CourseVariant.Course.ComplexScoringConfig.ConsultancyChallengeSettings.PointsSetNumber) ?? 0) >= pointsNeeded;
                             if (enoughPoints)
                             {
@@ -79,7 +79,7 @@ namespace GaldaVio.SiTimingBase
                             {
                                 currentChallenge = split.CourseControl.ComplexScoringConfig.ConsultancyChallengeStartControl.ChallengeNumber;
                                 currentChallengeDoubleStarted = false;
-                                currentChallengeLevel = enoughPoints ? currentSelectedLevel : ComplexScoringConfig.ConsultancyChallengeLevel.Level1Hindrance;
+                                currentChallengeLevel = enoughPoints ? currentSelectedLevel : ComplexScoringConfig.ConsultancyChallengeLevel.Analyst;
 
                                 split.AddNote(CommonFunctions.FormatEnumName(currentChallengeLevel.Value.ToString()));
                             }

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GaldaVio.Data.SI;
 using GaldaVio.SiTimingBase;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
 using GaldaVio.Base;
 using System.Runtime.Serialization.Json;
 using System.Xml.Serialization;
-using GaldaVio.Base.Serialization;
-using GaldaVio.Base.Deserialization;
 using System.Collections.Concurrent;
 
 namespace GaldaVio.SiTimingBase
@@ -129,6 +126,16 @@ namespace GaldaVio.SiTimingBase
                     public override string Value(TimeFormatType timeFormatType, bool forCsv)
                     {
                         return processor.FormatPopulation(population, forCsv);
+                    }
+
+                    protected override int CompareTo(ExportColumn other)
+                    {
+                        return population.CompareTo((other as ExportColumnPopulation).population);
+                    }
+
+                    public override bool NoResult(ExportColumnResultsOptions resultsOptions)
+                    {
+                        return false;
                     }
 
                     public override Alignment Alignment

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using GaldaVio.Common;
 using GaldaVio.Constants;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using System.Data;
 using System.Globalization;
 using System.Web;
-using GaldaVio.SiTiming;
-using GaldaVio.SiTimingBase.Currency;
 using System.Linq;
 using System.Reflection;
 using OfficeOpenXml;

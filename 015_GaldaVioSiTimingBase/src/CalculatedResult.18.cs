@@ -545,7 +545,7 @@ namespace GaldaVio.SiTimingBase
 
                     if (missingLeg)
                     {
-                        return new ModifyTime();
+                        return new ModifyTime(null);
                     }
                     else
                     {

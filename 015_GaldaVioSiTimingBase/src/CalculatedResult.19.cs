@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Base;
 using System.Drawing.Printing;
-using GaldaVio.BaseBusiness;
-using GaldaVio.Base.Comparers;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing;
 using GaldaVio.GPS;

@@ -1,7 +1,6 @@
 using GaldaVio.Base;
 using GaldaVio.Constants;
 using GaldaVio.Data;
-using GaldaVio.Data.Base;
 using GaldaVio.SiTimingBase.ManualValue;
 using System;
 using System.Collections.Generic;

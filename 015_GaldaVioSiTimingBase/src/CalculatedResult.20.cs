@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using GaldaVio.Base;
-using GaldaVio.Base.StandardFormatPrintJob;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
 using GaldaVio.SiTimingBase.ManualValue;
+using static GaldaVio.Base.StandardFormatPrintJob;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -556,6 +556,16 @@ namespace GaldaVio.SiTimingBase
                     list.Add("Fail");
                 }
                 return string.Join(";", list.ToArray());
+            }
+
+            protected override int CompareTo(ExportColumn other)
+            {
+                return CommonFunctions.CompareTimes(TimeTotal, (other as ExportColumnResultDetail).TimeTotal, false);
+            }
+
+            public override bool NoResult(ExportColumnResultsOptions resultsOptions)
+            {
+                return this.resultDetail == null;
             }
 
             public override Alignment Alignment

@@ -14,7 +14,7 @@ namespace GaldaVio.SiTimingBase
     public static partial class CalculatedResult
     {
 
-        private partial class TeamResultSheet : CalculatedResult.PrintSplitsEntryBase
+        private partial class TeamResultSheet : PrintSplitsEntryBase
         {
             private partial class TeamResultSheetGroup : StandardFormatPrintJob.StandardFormatGroup<CalculatedResult.TeamResultSheet>
             {
@@ -320,7 +320,7 @@ namespace GaldaVio.SiTimingBase
                             lVals.AddRange(this.split.Notes);
 
                             // Time Bonus/Penalty if not already shown
-                            if (this.Group.PrintJob.courseVariant.Course.ComplexScoringConfig.TimeSettings == null || this.Group.PrintJob.courseVariant.Course.ComplexScoringConfig.TimeSettings.BonusPenaltyMode == ComplexScoringConfig.BonusPenaltyMode.NotBoth)
+                            if (this.Group.PrintJob.courseVariant.Course.ComplexScoringConfig.TimeSettings == null || this.Group.PrintJob.courseVariant.Course.ComplexScoringConfig.TimeSettings.BonusPenaltyMode != ComplexScoringConfig.BonusPenaltyMode.Both)
                             {
                                 CalculatedResult.ResultDetailTotal resultDetailTotal = this.split.ResultDetail;
                                 if (resultDetailTotal.TimeBonus.HasValue)

@@ -493,7 +493,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         status = punch.Status;
                     }
-                    return PunchDataHelper.SplitTextColour(invalid, ResultDetail.DisqualifyReasons.Length > 0, status);
+                    return StoredResultHelper.SplitTextColour(invalid, ResultDetail.DisqualifyReasons.Length > 0, status);
                 }
             }
 

@@ -106,8 +106,8 @@ namespace GaldaVio.SiTimingBase
                     CourseControl[][] sections = SplitCourseIntoSections(courseVariant.Controls);
                     for (int i = 0; i < sections.Length; i++)
                     {
-                        // A Relative first control marks a section that may be run more than once.
-                        bool repeatSection = (sections[i][0].ControlType & ControlType.Relative) > ControlType.None;
+                        // A Lap first control marks a section that may be run more than once.
+                        bool repeatSection = (sections[i][0].ControlType & ControlType.Lap) > ControlType.None;
                         List<CourseControl> futureControlList = new List<CourseControl>();
                         // For a repeat section the look-ahead list includes the section itself,
                         // since it can come round again. Revisit decisions use this list to see
@@ -413,9 +413,9 @@ namespace GaldaVio.SiTimingBase
                             }
                             bool invalid = CreateSplitForCourseControl(result, combinedPunches[j], linearSectionControls[i], repeatCount);
                             // An invalid split normally lets the search keep looking for a better
-                            // punch for the same control. For a Relative control, the first match
+                            // punch for the same control. For a Lap control, the first match
                             // is final.
-                            if (!invalid || (linearSectionControls[i].ControlType & ControlType.Relative) > ControlType.None)
+                            if (!invalid || (linearSectionControls[i].ControlType & ControlType.Lap) > ControlType.None)
                             {
                                 found = true;
                             }
@@ -506,8 +506,8 @@ namespace GaldaVio.SiTimingBase
                     for (int k = 0; k < freeOrderSectionControls.Length; k++)
                     {
                         // A missing control gets a missing split only if it has no stage name and
-                        // is either mandatory or flagged NonStart.
-                        if (!controlsPunched.Contains(freeOrderSectionControls[k]) && string.IsNullOrEmpty(freeOrderSectionControls[k].StageName) && ((freeOrderSectionControls[k].ControlType & ControlType.Optional) == 0 || (freeOrderSectionControls[k].ControlType & ControlType.NonStart) > 0))
+                        // is either mandatory or flagged Segment.
+                        if (!controlsPunched.Contains(freeOrderSectionControls[k]) && string.IsNullOrEmpty(freeOrderSectionControls[k].StageName) && ((freeOrderSectionControls[k].ControlType & ControlType.Optional) == 0 || (freeOrderSectionControls[k].ControlType & ControlType.Segment) > 0))
                         {
                             CreateSplitForCourseControl(result, null, freeOrderSectionControls[k], repeatCount);
                         }
@@ -613,7 +613,7 @@ namespace GaldaVio.SiTimingBase
                     splitWorking.publishedSequence = "*";
                     if (punch != null)
                     {
-                        splitWorking.timeOfDay = punch.PunchTime(CombinedPunchMinMax.CreateMinMax(controlMaster, useEntryTime: false)).Time;
+                        splitWorking.timeOfDay = punch.PunchTime(CombinedPunchMinMax.CreateMinMax(controlMaster, false)).Time;
                     }
                     FinaliseSplit(splitWorking);
                 }

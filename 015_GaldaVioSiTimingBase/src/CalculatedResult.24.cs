@@ -286,7 +286,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         IManualValue manValue = entry.GetManualValue(manValueProto.Name);
 
-                        retVal.Add(new ExportColumnManualValue(this.CourseVariant.Course.Event, entry, manValue, manValueProto.DisplayNameToUse, manValueProto.MathematicsPossible() ? Alignment.right : Alignment.left));
+                        retVal.Add(new ExportColumnManualValue(this.CourseVariant.Course.Event, entry, manValue, manValueProto.DisplayNameToUse, manValueProto.MathematicsPossible() ? Alignment.Right : Alignment.Left));
                     }
 
                     foreach (ResultProcessorBase rp in this.processors)
@@ -381,8 +381,8 @@ namespace GaldaVio.SiTimingBase
                             bool thisSectionIsFreeOrder = false;
                             
                             // A section is free-order when its first control carries the
-                            // StartFreeOrder flag.
-                            if ((courseSections[sectionCount][0].ControlType & ControlType.StartFreeOrder) > 0)
+                            // FreeOrder flag.
+                            if ((courseSections[sectionCount][0].ControlType & ControlType.FreeOrder) > 0)
                             {
                                 if (this.CourseVariant.CourseVariantConfig.LinearWithFreeOrderSectionsConfig != null &&
                                     this.CourseVariant.CourseVariantConfig.LinearWithFreeOrderSectionsConfig.Length > courseSectionIndexForLinearWithFreeOrderOptionalControlConfig)
@@ -1208,7 +1208,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         foreach (CourseControl control in this.Result.CourseVariant.Controls)
                         {
-                            if ((control.ControlType & ControlType.StartFreeOrder) > 0)
+                            if ((control.ControlType & ControlType.FreeOrder) > 0)
                             {
                                 return true;
                             }
@@ -1237,14 +1237,14 @@ namespace GaldaVio.SiTimingBase
                 {
                     bool isInvalid = false;
 
-                    // The free-order check is made only on controls flagged StartFreeOrder.
-                    if ((split.CourseControl.ControlType & ControlType.StartFreeOrder) > 0)
+                    // The free-order check is made only on controls flagged FreeOrder.
+                    if ((split.CourseControl.ControlType & ControlType.FreeOrder) > 0)
                     {
                         bool checkPunch = true;
 
                         // Controls that end a free-order section, and controls with a stage name,
                         // may be punched again without being marked invalid.
-                        if ((split.CourseControl.ControlType & ControlType.EndFreeOrder) > 0)
+                        if ((split.CourseControl.ControlType & ControlType.Rejoin) > 0)
                         {
                             checkPunch = false;
                         }
@@ -1276,7 +1276,7 @@ namespace GaldaVio.SiTimingBase
                 {
                     // Only valid punches are recorded as visited, so an invalid punch does not
                     // block a later valid visit.
-                    if (!split.Invalid && (split.CourseControl.ControlType & ControlType.StartFreeOrder) > 0)
+                    if (!split.Invalid && (split.CourseControl.ControlType & ControlType.FreeOrder) > 0)
                     {
                         if (!this.controlsVisited.Contains(split.CourseControl))
                         {

@@ -73,7 +73,7 @@ namespace GaldaVio.SiTimingBase
                             // Its time runs from the last start or finish-time punch to this
                             // punch, less excluded time.
                             if (split.CourseControl.Number == 1000 ||
-                                ((split.CourseControl.ControlType & ControlType.FinishTime) > 0))
+                                ((split.CourseControl.ControlType & ControlType.Segment) > 0))
                             {
                                 // With either time missing, no discipline time is given and so no
                                 // time-limit penalty can apply.
@@ -95,7 +95,7 @@ namespace GaldaVio.SiTimingBase
                         // This comes after the time calculation on purpose, so the finish punch is
                         // first charged to the discipline it closes and only then opens the next
                         // one.
-                        if ((split.CourseControl.ControlType & ControlType.FinishTime) > 0)
+                        if ((split.CourseControl.ControlType & ControlType.Segment) > 0)
                         {   // Looking forward now - the rest applies to the FOLLOWING discipline, not the current one.
                             currentDisciplinePointer = null;
                             // If the finish names no known discipline, the pointer stays null. The
@@ -118,7 +118,7 @@ namespace GaldaVio.SiTimingBase
                         // The start (control 0) and every finish-time control restart the timing
                         // window, so consecutive disciplines are timed back to back.
                         if (split.CourseControl.Number == 0 ||
-                            (split.CourseControl.ControlType & ControlType.FinishTime) > 0)
+                            (split.CourseControl.ControlType & ControlType.Segment) > 0)
                         {
                             currentDisciplineStartTime = split.TimeOfDay;
                             currentDisciplineTotalExcluded = TimeSpan.Zero;

@@ -651,7 +651,7 @@ namespace GaldaVio.SiTimingBase {
                                         split.AddNote("Not started");
                                         // AppliesTo is a flag set; the not-started penalty applies
                                         // only when its NotStarted bit is set.
-                                        if (timeLimitFinishControl.NotStartOrFinishPenalty != null && (timeLimitFinishControl.NotStartOrFinishPenalty.AppliesTo & GaldaVio.SiTimingBase.ComplexScoringConfig.ResultDetailRulePoints.RulePointsAppliesTo.NotStarted) > 0) {
+                                        if (timeLimitFinishControl.NotStartOrFinishPenalty != null && (timeLimitFinishControl.NotStartOrFinishPenalty.AppliesTo & GaldaVio.SiTimingBase.ComplexScoringConfig.TimeLimitFinishControlNotStartOrFinishPenaltyAppliesTo.FinishedNotStarted) > 0) {
                                             AddBonusOrPenalty(timeLimitFinishControl.TimeLimitNumber,
                                                 bonusPenaltyTimeOrPointsResultComponent.ProcessPunch(split,
                                                     split.CourseControl,

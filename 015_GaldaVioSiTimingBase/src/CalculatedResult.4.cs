@@ -2,13 +2,9 @@ namespace GaldaVio.SiTimingBase
 {
     using System;
     using System.Linq;
-    using GaldaVio.Constants.CourseControl;
-    using GaldaVio.SiTimingBase.AllianceInfo;
-    using GaldaVio.SiTimingBase.ComplexScoring;
     using GaldaVio.SiTimingBase.ComplexScoringConfig;
 
     using GaldaVio.SiTimingBase.ManualValue;
-    using GaldaVio.SiTimingBase.RawPunches;
 
     /// <summary>
     /// Calculates results based on the punches and the course.
@@ -620,6 +616,35 @@ namespace GaldaVio.SiTimingBase
                                         }
                                     });
                         }
+                    }
+                }
+
+                /// <summary>
+                /// Finishing past the maximum time, or scoring nothing, gives the fixed penalty;
+                /// otherwise the points join the pro-rata calculation, which the coordinator does
+                /// once every result is in.
+                /// </summary>
+                private void DoProrataCalculation(SplitWorking split, GetSplitTotalDelegate getSplitTotal, PointsSettings pointsSettings)
+                {
+                    ProRataPointsToTime proRata = pointsSettings.PointsToTime.ProRataPointsToTime;
+                    RalriTroSettings ralriTroSettings = Result.CourseVariant.Course.ComplexScoringConfig.RalriTroSettings;
+                    decimal points = getSplitTotal().ResultDetailTotals.GetPointsTotal(pointsSettings.PointsSetNumber) ?? 0;
+
+                    if (proRata.OverMaxPenalty != null && ralriTroSettings != null && ralriTroSettings.Max != null &&
+                        getSplitTotal().FinishTime.HasValue && getSplitTotal().FinishTime.Value > RalriTroResultComponent.MaxTime(Result, ralriTroSettings.Max))
+                    {
+                        new ResultDetail(split).AddPenaltyTime(proRata.OverMaxPenalty.Value);
+                        split.AddNote("Over max");
+                    }
+                    else if (proRata.NoPointsPenalty != null && points <= 0)
+                    {
+                        new ResultDetail(split).AddPenaltyTime(proRata.NoPointsPenalty.Value);
+                        split.AddNote("Nothing scored");
+                    }
+                    else
+                    {
+                        ProRataPointsToTimeResultComponent.AddToProRataCalculator(Result, pointsSettings.PointsToTime.Label, proRata, points);
+                        split.AddNote("Pro-rata done later");
                     }
                 }
 

@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GaldaVio.Base.SIPackets;
-using GaldaVio.Base.SIPackets.ForClassDef.PollingMode;
-using GaldaVio.Base.SIPackets.Common.SportEntry;
-using Driver;
 using System.Diagnostics;
-using GaldaVio.SiReaderSoftware;
 using GaldaVio.SiTimingBase;
 
 namespace GaldaVio.SiTimingBase

@@ -633,7 +633,7 @@ namespace GaldaVio.SiTimingBase
                                 this.compToCurrentCourse[lapSettings.LapSettingsNumber].Add(punchCompetitor, null);
                                 // With an Order start, laps are timed from zero rather than from a
                                 // start punch.
-                                if (lapSettings.StartType == ComplexScoringConfig.LapSettingsStartType.Order)
+                                if (lapSettings.StartType == ComplexScoringConfig.LapStartType.None)
                                     this.compStartTimes[lapSettings.LapSettingsNumber][punchCompetitor] = TimeSpan.Zero;
                             }
                         }
@@ -644,7 +644,7 @@ namespace GaldaVio.SiTimingBase
                             this.entryCurrentCourse.Add(lapSettings.LapSettingsNumber, null);
                             this.entryLapCount.Add(lapSettings.LapSettingsNumber, new Dictionary<int, int>());
                             // Same as the per-card case: an Order start times laps from zero.
-                            if (lapSettings.StartType == ComplexScoringConfig.LapSettingsStartType.Order)
+                            if (lapSettings.StartType == ComplexScoringConfig.LapStartType.None)
                                 this.entryStartTimes[lapSettings.LapSettingsNumber] = TimeSpan.Zero;
                         }
                         this.rankingTimeComponent.Add(lapSettings.LapSettingsNumber, new Dictionary<int, RankingTimeResultComponent>());

@@ -372,7 +372,7 @@ namespace GaldaVio.SiTimingBase
 
                     if (sequence.PointsControl != null)
                     {
-                        details.Add(pointsControlComponent.ProcessPunch(split, sequence.PointsControl, doAddSplit: false));
+                        details.Add(pointsControlComponent.ProcessPunch(split, sequence.PointsControl, null, false));
                     }
 
                     // Count + 1 includes this sequence, which is added to sequencesComplete only
@@ -573,8 +573,8 @@ namespace GaldaVio.SiTimingBase
                     // invalid, before the result is returned.
                     if (sequence.PrePointRequired != null)
                     {
-                        var invalid = prePointResultComponent.InvalidPrePointRequired(split, sequence.PrePointRequired);
-                        prePointResultComponent.ProcessPrePointRequired(split, invalid, sequence.PrePointRequired);
+                        var invalid = prePointResultComponent.InvalidPrePointRequired(split, sequence.PrePointRequired, split.PunchCompetitors, split.PunchTime());
+                        prePointResultComponent.ProcessPrePointRequired(split, invalid, sequence.PrePointRequired, split.PunchCompetitors, split.PunchTime());
                         if (invalid)
                         {
                             return false;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
-using GaldaVio.SiTimingBase.ExportColumns;
 using GaldaVio.SiTimingBase.ManualValue;
 
 namespace GaldaVio.SiTimingBase

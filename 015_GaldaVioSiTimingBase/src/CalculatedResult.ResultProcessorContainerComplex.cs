@@ -38,7 +38,7 @@ namespace GaldaVio.SiTimingBase
                     // Applies only when a finish time exists, a Max setting is configured, the
                     // finish is after the max time and the Max item is the lose-all-bonus kind.
                     // Other Max item kinds do nothing here.
-                    if (getSplitTotal.Invoke().FinishTime != null && this.settings.Max != null && getSplitTotal.Invoke().FinishTime.Value > this.MaxTime(result, this.settings.Max) && this.settings.Max.Item is RalriTroSettingsMaxLoseAllBonus)
+                    if (getSplitTotal.Invoke().FinishTime != null && this.settings.Max != null && getSplitTotal.Invoke().FinishTime.Value > MaxTime(result, this.settings.Max) && this.settings.Max.Item is RalriTroSettingsMaxLoseAllBonus)
                     {
                         RalriTroSettingsMaxLoseAllBonus loseAllBonus = this.settings.Max.Item as RalriTroSettingsMaxLoseAllBonus;
                         // The adjustment split cancels the bonuses earned so far by adding their
@@ -97,7 +97,7 @@ namespace GaldaVio.SiTimingBase
                                     // it.
                                     if (getSplitTotal.Invoke().FinishTime.HasValue)
                                     {
-                                        double timeFinishedBeforeClose = (this.CloseTime(result, this.settings.Close) - getSplitTotal.Invoke().FinishTime.Value).TotalSeconds;
+                                        double timeFinishedBeforeClose = (CloseTime(result, this.settings.Close) - getSplitTotal.Invoke().FinishTime.Value).TotalSeconds;
                                         // Finishing at or after close gives nothing. Finishing
                                         // 120s early with a multiplier of 0.5 gives 60s more
                                         // bonus, added on top of the capped amount.
@@ -180,11 +180,11 @@ namespace GaldaVio.SiTimingBase
                     {
                         StringBuilder line1 = new StringBuilder();
                         line1.Append("Close: ");
-                        line1.Append(result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, this.CloseTime(result, this.settings.Close)));
+                        line1.Append(result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, CloseTime(result, this.settings.Close)));
                         if (this.settings.Max != null)
                         {
                             line1.Append(" Max: ");
-                            line1.Append(result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, this.MaxTime(result, this.settings.Max)));
+                            line1.Append(result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, MaxTime(result, this.settings.Max)));
                         }
                         if (this.settings.ResultTimeCap != null)
                         {

@@ -18,8 +18,8 @@ namespace GaldaVio.SiTimingBase
         private const int MaxRevisitDecisionPoints = 12;
 
         /// <summary>
-        /// Splits the course wherever a control moves into or out of the RoastControl flag or the
-        /// Contour flag. Other flag changes never split. Each section keeps the original control
+        /// Splits the course wherever a control moves into or out of the Optional flag or the
+        /// FreeOrder flag. Other flag changes never split. Each section keeps the original control
         /// order. An empty input gives an empty array.
         /// </summary>
         public static CourseControl[][] SplitCourseIntoSections(CourseControl[] controls)
@@ -30,15 +30,15 @@ namespace GaldaVio.SiTimingBase
 
             foreach (CourseControl control in controls)
             {
-                // A control whose RoastControl and Contour bits match the previous control stays
+                // A control whose Optional and FreeOrder bits match the previous control stays
                 // in the current section. The first control is compared against None, so a leading
                 // control with either bit set still starts section one.
                 bool newSection = false;
 
                 // Entering or leaving a variable control causes a section break
-                if ((control.ControlType & ControlType.RoastControl) != (prevType & ControlType.RoastControl))
+                if ((control.ControlType & ControlType.Optional) != (prevType & ControlType.Optional))
                     newSection = true;
-                if ((control.ControlType & ControlType.Contour) != (prevType & ControlType.Contour))
+                if ((control.ControlType & ControlType.FreeOrder) != (prevType & ControlType.FreeOrder))
                     newSection = true;
                 // The Count check stops a change at the very first control from adding an empty
                 // leading section.
@@ -252,7 +252,7 @@ namespace GaldaVio.SiTimingBase
             CombinedPunch punch = null;
             // A punch is only looked up when Punching is among the control's precedences and the
             // event uses non-download data. Otherwise only non-punch sources can be found.
-            if (TimePrecedenceHelper.ContainsSource(courseControl.TimePrecedence, TimePrecedence.Punching) && entryEvent.Event.UseNonDownloadData == NonDownloadDataType.NonDownloadData)
+            if (TimePrecedenceHelper.ContainsSource(courseControl.TimePrecedence, TimePrecedence.Punching) && entryEvent.Event.UseNonDownloadData != UseNonDownloadData.No)
                 punch = entryEvent.GetCombinedNonDownloadPunchAt(courseControl.ControlMaster);
 
             List<StoredTimeSource> list = new List<StoredTimeSource>();
@@ -312,7 +312,7 @@ namespace GaldaVio.SiTimingBase
                         {
                             TimeSpan? sprinterTime = null;
                             foreach (SiCard siCard in entryEvent.SiCards)
-                                foreach (SiCardNonDownloadPunch siCardPunch in siCard.PunchesNonDownload())
+                                foreach (SiCardNonDownloadPunch siCardPunch in siCard.PunchesNonDownload(false))
                                     if (courseControl.ControlMaster.ContainsStationCourseMatch(siCardPunch.NonDownloadPunch.StationConfig))
                                         if (siCardPunch.NonDownloadPunch.SprinterCalculatedTimeOfDay != null && siCardPunch.NonDownloadPunch.SprinterCalculatedTimeOfDay != null)
                                         {

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Base;
-using GaldaVio.Constants.Response;
 using GaldaVio.GPS;
-using GaldaVio.SiTimingBase.Streaming;
 using System.Runtime.CompilerServices;
 using System.Reflection.Emit;
 using GaldaVio.SiTimingBase.ManualValue;
-using GaldaVio.SiTimingBase.FormatDefinition;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -30,7 +27,7 @@ namespace GaldaVio.SiTimingBase
                 {
                     // Rejoin controls are never treated as excluded-time controls, even when
                     // ExcludeFromTime is set.
-                    return ((control.ExcludeFromTime != CourseControl.LegTimeExcluded.None)
+                    return ((control.ExcludeFromTime != CourseControl.LegTimeExcluded.No)
                          && ((control.ControlType & ControlType.Rejoin) == 0));
                 }
 
@@ -520,8 +517,8 @@ namespace GaldaVio.SiTimingBase
                     else
                     {
                         //time locked lap courses
-                        if ((split.CourseControl.ExcludeFromTime != CourseControl.LegTimeExcluded.None)
-                            && ((split.CourseControl.ControlType & ControlType.EndDownOrder) > 0))
+                        if ((split.CourseControl.ExcludeFromTime != CourseControl.LegTimeExcluded.No)
+                            && ((split.CourseControl.ControlType & ControlType.Rejoin) > 0))
                         {
                             if ((split.TimeOfDay != null) && (previousLapFinishTimeOfDay != null))
                             {
@@ -578,7 +575,7 @@ namespace GaldaVio.SiTimingBase
                     }
 
                     //note start of lap
-                    if ((split.CourseControl == lapEndControl) || ((split.CourseControl.ControlType & ControlType.EndDownOrder) > 0)
+                    if ((split.CourseControl == lapEndControl) || ((split.CourseControl.ControlType & ControlType.Rejoin) > 0)
                         || ((split.CourseControl.ControlType & ControlType.Lap) == 0))
                         lapStart = split.ElapsedAllowForExcluded;
 

@@ -564,7 +564,7 @@ namespace GaldaVio.SiTimingBase
 				/// <summary>
 				/// Register a new pre point control, don't worry about setting existing if already in set!
 				/// </summary>
-				public void RegsiterPrePoint(string prePointName, bool perCard, PunchCompetitor[] compsPunched, TimeSpan? expiry)
+				public void RegsiterPrePoint(string prePointName, bool perCard, PunchCompetitor[] compsPunched, TimeSpan? expiry = null)
 				{
 					// Re-registering overwrites the expiry, so a later visit can extend or remove
 					// it.

@@ -19,12 +19,12 @@ namespace GaldaVio.SiTimingBase
                 {
                     bool invalid = false;
                     // Records a note for a repeat visit whenever revisits are not allowed. Only
-                    // WillBeInvalidated makes the split invalid; other settings just leave the
+                    // NotAllowedInvalid makes the split invalid; other settings just leave the
                     // note.
                     if (visitedList.Contains(pointsControl) && pointsControl.Revisits != ComplexScoringConfig.RevisitType.Allowed)
                     {
                         split.AddNote("Visited before");
-                        if (pointsControl.Revisits == ComplexScoringConfig.RevisitType.WillBeInvalidated)
+                        if (pointsControl.Revisits == ComplexScoringConfig.RevisitType.NotAllowedInvalid)
                             invalid = true;
                     }
                     return invalid;

@@ -257,7 +257,7 @@ namespace GaldaVio.SiTimingBase
                                         // Have you killed enough invaders yet?
                                         if (invadersRequiredLevel <= levelInvadersShot)
                                         {
-                                            split.AddNote("Level Time: " + Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(Constants.TimeFormatType.Display, punchTime.Value - levelStartTime));
+                                            split.AddNote("Level Time: " + Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, punchTime.Value - levelStartTime));
                                             // Once any level ends at or after its end time,
                                             // doneEachLevelFaster stays false for the rest of the
                                             // game, unless something outside this method resets

@@ -27,7 +27,7 @@ namespace GaldaVio.SiTimingBase
                             // configured wave, so a wave never reached must still get an entry
                             // before export.
                             wavePenalties.Add(wave.Time, new List<ResultDetailBase>());
-                            createSplitForAdjustment(Result, "Wave " + Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(Constants.TimeFormatType.Display, wave.Time),
+                            createSplitForAdjustment(Result, "Wave " + Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, wave.Time),
                                         false, (split) =>
                                         {
                                             foreach (ComplexScoringConfig.WallSettingsWaveDamage damage in wave.Damage)
@@ -238,7 +238,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         returnList.AddRange(ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entryEvent,
                                                                                          new ResultDetailTotal(Result, wavePenalties[wave.Time].ToArray()),
-                                                                                         "Wave " + Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(Constants.TimeFormatType.Display, wave.Time),
+                                                                                         "Wave " + Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, wave.Time),
                                                                                          false));
                     }
                     return (returnList.ToArray());

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 
-using ExportUtilities;
-
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
 
@@ -14,52 +12,6 @@ namespace GaldaVio.SiTimingBase
 	{
 		private static partial class ResultProcessorContainerComplex
 		{
-			private partial class ControlSetResultProcessor : ResultProcessorBase
-			{
-				public ControlSetResultProcessor(SplitWorking.ResultWorking result) : base(result) { }
-
-				public override void AfterAllPunches(GetSplitTotalDelegate getSplitTotal, CreateSplitForAdjustmentDelegate createSplitForAdjustment)
-				{
-					base.AfterAllPunches(getSplitTotal, createSplitForAdjustment);
-
-					if (allControlsPunchedTime != null)
-					{
-						for (int controlSetPtr = 0; controlSetPtr < Result.CourseVariant.Course.ComplexScoringConfig.ControlSetSettings.ControlSet.Length; controlSetPtr++)
-						{
-							ControlSet controlSet = Result.CourseVariant.Course.ComplexScoringConfig.ControlSetSettings.ControlSet[controlSetPtr];
-
-							// A split is created for every complete set, and also for incomplete
-							// sets when createIfIncomplete is set. Inside, the set is marked
-							// complete only if the set finish was dipped or is not required.
-							if (createIfIncomplete || complete[controlSetPtr])
-							{
-								createSplitForAdjustment(Result, null, true, (split) =>
-								{
-									// A missing set finish gives at most a note, and no bonus is
-									// applied.
-									if (Result.CourseVariant.Course.ComplexScoringConfig.ControlSetSettings.RequireControlSetFinishControl && !controlSetFinishDipped)
-									{
-										if (!string.IsNullOrEmpty(Result.CourseVariant.Course.ComplexScoringConfig.ControlSetSettings.NoteForNoControlSetFinish))
-										{
-											split.AddNote(Result.CourseVariant.Course.ComplexScoringConfig.ControlSetSettings.NoteForNoControlSetFinish);
-										}
-									}
-									else
-									{
-										complete[controlSetPtr] = true;
-
-										if (controlSet.BonusPenaltyTimeOrPoints != null)
-										{
-											bonusAchieved[controlSetPtr] = bonusPenaltyControlComponent.ProcessPunch(split, null, controlSet.BonusPenaltyTimeOrPoints, null);
-										}
-									}
-								});
-							}
-						}
-					}
-				}
-			}
-
 			private class CourseTimeLimitSuccessBonusResultProcessor : ResultProcessorBase
 			{
 				private TimeLimitBonusOrPenaltyResultComponent timeLimitBonusOrPenaltyResultComponent;

@@ -297,8 +297,8 @@ namespace GaldaVio.SiTimingBase
 						return -1;
 					if (!x.CardNumber.HasValue)
 						return 1;
-					bool xIsGaldavio = GaldaVio.Constants.CardNumber.CardTypeIs(x.CardNumber.Value, CardType.GaldaVio);
-					bool yIsGaldavio = GaldaVio.Constants.CardNumber.CardTypeIs(y.CardNumber.Value, CardType.GaldaVio);
+					bool xIsGaldavio = GaldaVio.Base.CardNumber.CardTypeIs(x.CardNumber.Value, CardType.GaldaVio);
+					bool yIsGaldavio = GaldaVio.Base.CardNumber.CardTypeIs(y.CardNumber.Value, CardType.GaldaVio);
 					if (xIsGaldavio != yIsGaldavio)
 					{
 						if (!xIsGaldavio)

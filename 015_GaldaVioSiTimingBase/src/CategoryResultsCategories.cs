@@ -118,7 +118,7 @@ namespace GaldaVio.SiTimingBase
         // grouped.
         if (string.IsNullOrEmpty(categoryType.AutoConvertedFrom))
         {
-          if ((categoryResultsType.Value & (CategoryResultsType.Plus | CategoryResultsType.Both)) > 0)
+          if ((categoryResultsType.Value & (CategoryResultsType.AgePlus | CategoryResultsType.AgeOpenAndStrict)) > 0)
           {
             foreach (string category in categoryType.ValidCategories)
             {
@@ -128,7 +128,7 @@ namespace GaldaVio.SiTimingBase
               }
             }
           }
-          if ((categoryResultsType.Value & (CategoryResultsType.Open)) > 0)
+          if ((categoryResultsType.Value & (CategoryResultsType.GenderOpenPlusStrict)) > 0)
           {
             foreach (string category in categoryType.ValidCategories)
             {
@@ -154,18 +154,18 @@ namespace GaldaVio.SiTimingBase
 
           bool doBothSearch = false;
           bool isGenderStrict = false;
-          if ((categoryResultsType.Value & CategoryResultsType.Plus) > 0)
+          if ((categoryResultsType.Value & CategoryResultsType.AgePlus) > 0)
           {
             isGenderStrict = true;
           }
           // Under Both, only categories that have a gender-strict age-open form get the merged
           // search. The others are shown as they are.
-          if ((categoryResultsType.Value & CategoryResultsType.Both) > 0 && !string.IsNullOrEmpty(categoryType.StrictGenderOpenAgeCategory(category)))
+          if ((categoryResultsType.Value & CategoryResultsType.AgeOpenAndStrict) > 0 && !string.IsNullOrEmpty(categoryType.StrictGenderOpenAgeCategory(category)))
           {
             isGenderStrict = true;
             doBothSearch = true;
           }
-          bool isGenderOpen = (categoryResultsType.Value & CategoryResultsType.Open) > 0;
+          bool isGenderOpen = (categoryResultsType.Value & CategoryResultsType.GenderOpenPlusStrict) > 0;
 
           if (isGenderStrict || isGenderOpen)
           {

@@ -14,7 +14,7 @@ namespace GaldaVio.SiTimingBase
       StringBuilder sb = new StringBuilder();
       sb.Append("Gender ");
       // Open is a flag, so any value with that bit shows "Open".
-      if ((type.Value & CategoryResultsType.Open) > 0)
+      if ((type.Value & CategoryResultsType.GenderOpenPlusStrict) > 0)
       {
         sb.Append("Open");
       }
@@ -24,11 +24,11 @@ namespace GaldaVio.SiTimingBase
       }
       sb.Append(", Age ");
       // Plus is checked before Both, so a value with both bits shows "Plus".
-      if ((type.Value & CategoryResultsType.Plus) > 0)
+      if ((type.Value & CategoryResultsType.AgePlus) > 0)
       {
         sb.Append("Plus");
       }
-      else if ((type.Value & CategoryResultsType.Both) > 0)
+      else if ((type.Value & CategoryResultsType.AgeOpenAndStrict) > 0)
       {
         sb.Append("Open and Strict");
       }

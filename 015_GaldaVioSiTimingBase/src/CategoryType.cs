@@ -320,7 +320,7 @@ namespace GaldaVio.SiTimingBase
 		public bool AllowedCategoryResultsType(CategoryResultsType catResultType)
 		{
 			bool valid = true;
-			if ((catResultType & (CategoryResultsType.StrictAgeStrictGender | CategoryResultsType.OpenAgeStrictGender)) != 0)
+			if ((catResultType & (CategoryResultsType.AgePlus | CategoryResultsType.AgeOpenAndStrict)) != 0)
 			{
 				valid = false;
 				foreach (string category in ValidCategories)
@@ -334,7 +334,7 @@ namespace GaldaVio.SiTimingBase
 			}
 			// When both groups of flags are set, this check overrides the first one. The result
 			// then depends only on whether some category has an open-gender grouping.
-			if ((catResultType & CategoryResultsType.StrictAgeOpenGender) != 0)
+			if ((catResultType & CategoryResultsType.GenderOpenPlusStrict) != 0)
 			{
 				valid = false;
 				foreach (string category in ValidCategories)

@@ -1,6 +1,7 @@
 using System;
+using CertificateItemAlign = GaldaVio.Base.PrintJobBase.Align;
 
-namespace GaldaVio.SiTimingBase
+namespace GaldaVio.SiTimingBase.CertificateLayout
 {
     [System.SerializableAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
@@ -67,7 +68,15 @@ namespace GaldaVio.SiTimingBase
         [System.Xml.Serialization.XmlElementAttribute("CertificateItemScore", typeof(CertificateItemScore))]
         [System.Xml.Serialization.XmlElementAttribute("CertificateItemSplit", typeof(CertificateItemSplit))]
         [System.Xml.Serialization.XmlElementAttribute("CertificateItemTime", typeof(CertificateItemTime))]
-        public object Item;
+        [System.Xml.Serialization.XmlElementAttribute("CertificateItemLaps", typeof(CertificateItemLaps))]
+        [System.Xml.Serialization.XmlElementAttribute("CertificateItemCompetitorName", typeof(CertificateItemCompetitorName))]
+        [System.Xml.Serialization.XmlElementAttribute("CertificateItemComplexScoringExportColumn", typeof(CertificateItemComplexScoringExportColumn))]
+        [System.Xml.Serialization.XmlElementAttribute("CertificateItemRelayClass", typeof(CertificateItemRelayClass))]
+        [System.Xml.Serialization.XmlElementAttribute("CertificateItemRelayTeamName", typeof(CertificateItemRelayTeamName))]
+        [System.Xml.Serialization.XmlElementAttribute("CertificateItemRelayTeamNumber", typeof(CertificateItemRelayTeamNumber))]
+        [System.Xml.Serialization.XmlElementAttribute("CertificateItemRelayLegAndParallelNumber", typeof(CertificateItemRelayLegAndParallelNumber))]
+        [System.Xml.Serialization.XmlElementAttribute("CertificateItemRelayTime", typeof(CertificateItemRelayTime))]
+        public object[] Items;
 
         [System.Xml.Serialization.XmlAttributeAttribute()]
         public float X;
@@ -128,6 +137,9 @@ namespace GaldaVio.SiTimingBase
         [System.Xml.Serialization.XmlAttributeAttribute()]
         [System.ComponentModel.DefaultValueAttribute(false)]
         public bool Handicap;
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public CertificateItemPositionType Type;
 
         public CertificateItemPosition()
         {

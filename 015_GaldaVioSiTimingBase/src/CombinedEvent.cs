@@ -1876,12 +1876,11 @@ namespace GaldaVio.SiTimingBase
                         if (membershipTypes[i].Value != null)
                         {
                             membershipTypeList.Add(MembershipTypeHelper.ConvertOldMembershipType(membershipTypes[i].Value.Value));
-                            // These two standard membership types also turn on the Eventor results
+                            // This standard membership type also turns on the Eventor results
                             // format.
                             switch (membershipTypes[i].Value)
                             {
-                                case (int)MembershipTypeHelper.Standard.ANZOR:
-                                case (int)MembershipTypeHelper.Standard.AusMangOz:
+                                case 6: // Orienteering Australia, as ConvertOldMembershipType numbers it
                                     if (!combinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.Eventor))
                                     {
                                         combinedEvent.AllSpecialResultsFormats |= SpecialResultsFormats.Eventor;
@@ -2199,7 +2198,7 @@ namespace GaldaVio.SiTimingBase
                 {
                     foreach (Event eventObj in retiredFields.combinedEvent.Events)
                     {
-                        (new EventLogo(eventObj, (EventLogo.LogoType)logoType.Value)
+                        (new EventLogo(eventObj, (EventLogo.LogoType)logoType.Value, null)
                         {
                             Image = this.Image
                         }).Save(transaction, false);

@@ -256,7 +256,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         entriesForClass = entriesWholeCourseClassPerEvent[eventPtr];
                     }
-                    ReturnValueWithErrors<EntryEvent> results = EntryEvent.GetResults(classObj.EventDetails[eventPtr].CourseClass, categories, eligibility, null, false, false, false, coordinator.GetInterimResultSettings(eventPtr), CalcLegPositions.No, false, false, null, false, false, null, (classObj.SpecialScoringMethod as CombinedEventClassConfig.OverallClassComplexScoringTotal) != null, null, coordinator.GetCommentaryTickingTime(eventPtr), competitiveFlags, entriesForClass);
+                    EntryEventResults results = EntryEvent.GetResults(classObj.EventDetails[eventPtr].CourseClass, categories, eligibility, null, false, false, false, coordinator.GetInterimResultSettings(eventPtr), CalcLegPositions.No, false, false, null, false, false, null, (classObj.SpecialScoringMethod as CombinedEventClassConfig.OverallClassComplexScoringTotal) != null, null, coordinator.GetCommentaryTickingTime(eventPtr), competitiveFlags, entriesForClass);
                     errors.AddRange(results.Errors);
                     // Interim settings returned by the event results replace the coordinator's.
                     // Only the last event may carry them, and any other event throws if it returns
@@ -373,7 +373,7 @@ namespace GaldaVio.SiTimingBase
             {
                 if (includeCategoryResults)
                 {
-                    if (classObj.CombinedEvent.CategoryResultsType == CategoryResultsType.CombinedEvent)
+                    if (classObj.CombinedEvent.CategoryResultsType != null)
                     {
                         foreach (CategoryResultsCategories category in CategoryResultsCategories.GetCategories(classObj))
                         {

@@ -1,15 +1,9 @@
 using System;
 
-using GaldaVio.Data.EventDatabase;
-using GaldaVio.CombinedEventEntryConfig;
 using GaldaVio.Data;
 using GaldaVio.Base;
-using GaldaVio.Format;
 using GaldaVio.Constants;
-using GaldaVio.FilterFieldUtil;
 using GaldaVio.GPS;
-using GaldaVio.GPS.ResultsRanking;
-using GaldaVio.GPS.ResultsRankFilter;
 
 namespace GaldaVio.SiTimingBase {
     /// <summary>

@@ -306,7 +306,7 @@ namespace GaldaVio.SiTimingBase {
 				public static CommentaryData[] GetDataCourseClassesSimple(TimeSpan refreshTime, TimeSpan recentIsAfter, ControlMasterInterimResultVisit[] selectedRadioControls, ICourseClass[] selectedCourseClasses) {
 						List<CommentaryData> results = new List<CommentaryData>();
 						foreach (ControlMasterInterimResultVisit radioControl in selectedRadioControls) {
-								PunchBase[] punchItems = PunchBase.GetTimeBandRecent(radioControl.ControlMaster, recentIsAfter, false);
+								PunchBaseToSiCard[] punchItems = PunchBase.GetTimeBandRecent(radioControl.ControlMaster, recentIsAfter, false);
 								foreach (PunchBaseToSiCard punch in punchItems) {
 										// Punches with no calculated time are dropped; each punch
 										// is added once, on the first course or class it matches.
@@ -329,7 +329,7 @@ namespace GaldaVio.SiTimingBase {
 						List<int> selectedLegNumbersList = new List<int>(selectedLegNumbers);
 						List<CommentaryData> results = new List<CommentaryData>();
 						foreach (ControlMasterInterimResultVisit radioControl in selectedRadioControls) {
-								PunchBase[] punchItems = PunchBase.GetTimeBandRecent(radioControl.ControlMaster, recentIsAfter, false);
+								PunchBaseToSiCard[] punchItems = PunchBase.GetTimeBandRecent(radioControl.ControlMaster, recentIsAfter, false);
 								foreach (PunchBaseToSiCard punch in punchItems) {
 										if (punch.Punch.CalculatedTimeOfDay != null && selectedRelayClassesList.Contains(punch.SiCard.EntryEvent.RelayTeam.RelayClass) && selectedLegNumbersList.Contains(punch.SiCard.EntryEvent.RelayLegAndParallelNumber.LegNumber)) {
 												results.Add(new CommentaryData(radioControl, punch));
@@ -420,7 +420,7 @@ namespace GaldaVio.SiTimingBase {
 						}
 						ResultForCombination result = new ResultForCombination(entryEvent.Class.Course, timeToShow, scorePoints, null, null);
 						// Handicap is applied last so it acts on the ticking time and score.
-						if (handicap && HandicapTypeHelper.HandicapResultsApply(entryEvent.Class) != HandicapType.No) {
+						if (handicap && HandicapTypeHelper.HandicapResultsApply(entryEvent.Class) != HandicapTypeHelper.HandicapResultType.None) {
 								result = HandicapTypeHelper.CalculateHandicapResult(entryEvent, result);
 						}
 						return result;

@@ -223,16 +223,6 @@ namespace GaldaVio.SiTimingBase
                     }
                     return invalid;
                 }
-                private class CommodityDeliveryControlRepresentation
-                {
-                    public CourseControl courseControl { get; set; }
-                    public ComplexScoringConfig.CommodityDeliveryControlBand cdcb { get; set; }
-                    public CommodityDeliveryControlRepresentation(CourseControl cc, ComplexScoringConfig.CommodityDeliveryControlBand cdcb)
-                    {
-                        this.courseControl = cc;
-                        this.cdcb = cdcb;
-                    }
-                }
             }
         }
     }

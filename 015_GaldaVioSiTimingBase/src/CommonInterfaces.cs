@@ -27,7 +27,8 @@ namespace GaldaVio.SiTimingBase
         Results = 1,
         Rankings = 2,
         Series = 4,
-        InterClub = 8
+        InterClub = 8,
+        FinalsCalculatedStarts = 16
     }
 
     [Flags]

@@ -68,7 +68,7 @@ namespace GaldaVio.SiTimingBase {
 
 			// All event are competive in the event anyway
 
-			retVal |= CompetitiveFlags.Event;
+			retVal |= CompetitiveFlags.Results;
 
 			if (eventObj.CombinedEventStartTimeCalculatorConfig != null) {
 

@@ -408,14 +408,14 @@ namespace GaldaVio.SiTimingBase
 			}
 		}
 
-		public Constants.Gender? Gender
+		public Gender? Gender
 		{
 			get
 			{
 				int? val = gender.Value;
 				if (val != null)
 				{
-					return (Constants.Gender)gender.Value;
+					return (Gender)gender.Value;
 				}
 				else
 				{

@@ -5,7 +5,6 @@ namespace GaldaVio.SiTimingBase
     using System.ComponentModel;
     using System.Linq;
     using GaldaVio.Base;
-    using GaldaVio.Base.Consts;
     
     public partial class ComplexScoringResult
     {

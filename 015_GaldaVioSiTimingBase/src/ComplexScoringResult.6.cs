@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using GaldaVio.Constants;
-using GaldaVio.Util;
 using GaldaVio.Data;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
 
-using GaldaVio.Data.Columns;
-using GaldaVio.Data.Sorters;
-using GaldaVio.Data.Rows.RowsWithColumns;
 using System.Web;
 using GaldaVio.GPS;
 

@@ -403,18 +403,18 @@ namespace GaldaVio.SiTimingBase
 
                         // TimeSummaryMode is a flag set; each summary row is printed when its bit
                         // is present.
-                        if ((Result.course.ComplexScoringConfig.TimeSettings.TimeSummaryMode & ComplexScoringConfig.TimeSummany.ShowFinishTime) > 0)
+                        if ((Result.course.ComplexScoringConfig.TimeSettings.TimeSummaryMode & ComplexScoringConfig.TimeSummaryMode.FinishTime) > 0)
                             retVal.Add(new string[] { "Finish Time", Result.course.Event.CombinedEvent.FormatTimespanElapsed(Result.finishTime) });
 
-                        if ((Result.course.ComplexScoringConfig.TimeSettings.TimeSummaryMode & ComplexScoringConfig.TimeSummany.ShowTimeBonus) > 0)
+                        if ((Result.course.ComplexScoringConfig.TimeSettings.TimeSummaryMode & ComplexScoringConfig.TimeSummaryMode.BonusTime) > 0)
                             retVal.Add(new string[] { "Bonus Time", Result.course.Event.CombinedEvent.FormatTimespanElapsed
                                 (Result.ResultDetailTotals.TimeBonus != null ? Result.ResultDetailTotals.TimeBonus.Value : TimeSpan.Zero) });
 
-                        if ((Result.course.ComplexScoringConfig.TimeSettings.TimeSummaryMode & ComplexScoringConfig.TimeSummany.ShowTimePenalty) > 0)
+                        if ((Result.course.ComplexScoringConfig.TimeSettings.TimeSummaryMode & ComplexScoringConfig.TimeSummaryMode.PenaltyTime) > 0)
                             retVal.Add(new string[] { "Penalty Time", Result.course.Event.CombinedEvent.FormatTimespanElapsed
                                 (Result.ResultDetailTotals.TimePenalty != null ? Result.ResultDetailTotals.TimePenalty.Value : TimeSpan.Zero) });
 
-                        if ((Result.course.ComplexScoringConfig.TimeSettings.TimeSummaryMode & ComplexScoringConfig.TimeSummany.ShowTotalTime) > 0)
+                        if ((Result.course.ComplexScoringConfig.TimeSettings.TimeSummaryMode & ComplexScoringConfig.TimeSummaryMode.ResultTime) > 0)
                         {
                             List<string> strings = new List<string>();
                             strings.Add("Result Time");

@@ -28,7 +28,8 @@ namespace GaldaVio.SiTimingBase
     {
         Male,
         Female,
-        Nonbinary
+        Nonbinary,
+        NONE
     }
 
     [Serializable]

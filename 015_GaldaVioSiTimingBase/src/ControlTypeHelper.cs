@@ -34,8 +34,8 @@ namespace GaldaVio.SiTimingBase
         ret.Append(" Time Penalty");
       if ((controlType & ControlType.TimeBonus) > 0)
         ret.Append(" Time Bonus");
-      // The Transaction flag is shown with the word "Transition".
-      if ((controlType & ControlType.Transaction) > 0)
+      // The Transition flag is shown with the word "Transition".
+      if ((controlType & ControlType.Transition) > 0)
         ret.Append(" Transition");
       if ((controlType & ControlType.Lap) > 0)
         ret.Append(" Lap");

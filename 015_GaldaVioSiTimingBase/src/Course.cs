@@ -898,7 +898,7 @@ namespace GaldaVio.SiTimingBase
             return new PointsSettingsBasic(pointsSetNumber);
         }
 
-        public string FormatPoints(decimal points, bool addCurrencyIfApplicable)
+        public string FormatPoints(decimal points, bool addCurrencyIfApplicable = true)
         {
             return FormatPoints(points, addCurrencyIfApplicable, GetPointsSettings(MainPointSetNumber));
         }

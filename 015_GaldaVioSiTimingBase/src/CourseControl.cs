@@ -728,7 +728,7 @@ namespace GaldaVio.SiTimingBase
         CourseVariant.CourseVariantPrototype courseVariant = new CourseVariant.CourseVariantPrototype(courseControl.CourseVariant.Course);
         // This fills CourseVariantID by matching the old CourseID and VariationName against the
         // variant table. A null name is treated the same as an empty one.
-        return "UPDATE " + courseControl.TableName + " SET " + courseControl.courseVariantId.SqlName + " = " + courseVariant.Id.SqlName + " FROM " + courseVariant.Prototype.TableName + " WHERE " + courseVariant.CourseId.SqlName + " = " + courseId.SqlName + " AND ISNULL(" + courseVariant.VariationName.SqlName + ", '') = ISNULL(" + variationName.SqlName + ", '')";
+        return "UPDATE " + courseControl.TableName + " SET " + courseControl.courseVariantId.SqlName + " = " + courseVariant.Id.SqlName + " FROM " + courseVariant.Prototype.TableName + " WHERE " + courseVariant.CourseId.SqlName + " = " + courseId.SqlName + " AND ISNULL(" + courseVariant.VariantName.SqlName + ", '') = ISNULL(" + variationName.SqlName + ", '')";
       }
 
       public void ConvertOldFieldsPreSave(DataTransaction transaction)
@@ -761,9 +761,9 @@ namespace GaldaVio.SiTimingBase
           foundVariant.AddControl(courseControl);
         }
 
-        // On staged courses, an UnmanagedTransfer control has its Segment flag toggled. It is an
+        // On staged courses, a Transition control has its Segment flag toggled. It is an
         // XOR, so a control that already had Segment has it cleared.
-        if (courseControl.CourseVariant.Course.UseStages && (courseControl.ControlType & ControlType.UnmanagedTransfer) > 0)
+        if (courseControl.CourseVariant.Course.UseStages && (courseControl.ControlType & ControlType.Transition) > 0)
           courseControl.ControlType ^= ControlType.Segment;
 
         // The ScorePoints column exists from patch 261. Points found in old XML only fill a value
@@ -870,14 +870,14 @@ namespace GaldaVio.SiTimingBase
     #region Construction
 
     public CourseControl(CourseVariant courseVariant, bool isPrototype = false)
-      : base(courseVariant.Database, "CourseControl", deleteAllowed: true)
+      : base(courseVariant.Database, "CourseControl", true)
     {
       this.courseVariant = courseVariant;
 
       retiredFields = new RetiredFields(this);
 
       controlMasterId = new DataFieldGuid(this, "ControlMasterID", new ControlMaster(courseVariant.Course.Event, isPrototype: true));
-      number = new DataFieldInt(this, "Number", nullable: false);
+      number = new DataFieldInt(this, "Number", null, false);
       publishedNumber = new DataFieldIntNullable(this, "PublishedNumber");
       controlType = new DataFieldInt(this, "ControlType", 0, false);
       excludeFromTime = new DataFieldInt(this, "ExcludeFromTime", 0, false);

@@ -534,9 +534,9 @@ namespace GaldaVio.SiTimingBase
 						if (!gotControl)
 						{
 							// A missing control number 1000 is accepted when the last control in
-							// number order carries the Finish flag.
+							// number order carries the Segment flag.
 							var controls = this.Controls;
-							if (controls.Length > 0 && controls[controls.Length - 1].ControlType.HasFlag(ControlType.Finish))
+							if (controls.Length > 0 && controls[controls.Length - 1].ControlType.HasFlag(ControlType.Segment))
 							{
 								// A Finish Control exists
 							}
@@ -710,7 +710,7 @@ namespace GaldaVio.SiTimingBase
 									Course.Event.NumberDownloads = NumberDownloads.One;
 								}
 							}
-							Course.Event.UseNonDownloadData = config.Config.EventSettings.UseNonDownloadData ? UseNonDownloadData.OptionalAtEndOfEventNotSet : UseNonDownloadData.No;
+							Course.Event.UseNonDownloadData = config.Config.EventSettings.UseNonDownloadData ? UseNonDownloadData.Yes : UseNonDownloadData.No;
 							Course.Event.IgnorePunchesNotFromThisEvent = config.Config.EventSettings.IgnorePunchesNotFromThisEvent;
 							Course.Event.Save(transaction, false, false);
 

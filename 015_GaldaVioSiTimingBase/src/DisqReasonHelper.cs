@@ -197,7 +197,7 @@ namespace GaldaVio.SiTimingBase
 					}
 					foreach (CalculatedResult.DisqReason reason in splits[i].DisqReasons)
 					{
-						if (reason.Control == null || (reason.Control.ControlType & ControlType.CheckPoint) > 0)
+						if (reason.Control == null || (reason.Control.ControlType & ControlType.FreeOrder) > 0)
 						{
 							calculator.AddReason(reason.ReasonString, reason.ReasonEquatesToDNF);
 						}

@@ -6,7 +6,7 @@ namespace GaldaVio.SiTimingBase {
 		public const int MaxDisqLength = 100;
 
 		public static bool CapsLock(DisqReasonModel disqReasonModel) {
-			return (disqReasonModel == DisqReasonModel.DNF ||
+			return (disqReasonModel == DisqReasonModel.DNFOnly ||
 					disqReasonModel == DisqReasonModel.DNFOnlyIncludeDNS);
 		}
 
@@ -19,7 +19,7 @@ namespace GaldaVio.SiTimingBase {
 
 			// DNF modes keep one control reason rather than the full list; reasons flagged as
 			// DNF-equivalent only count when no other reason exists.
-			if (disqReasonModel == DisqReasonModel.DNF || disqReasonModel == DisqReasonModel.DNFOnlyIncludeDNS) {
+			if (disqReasonModel == DisqReasonModel.DNFOnly || disqReasonModel == DisqReasonModel.DNFOnlyIncludeDNS) {
 				// Control reason or DNF
 				result = string.Empty;
 				bool anyDNFdisqreasons = false;

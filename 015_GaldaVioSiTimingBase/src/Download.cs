@@ -634,7 +634,7 @@ namespace GaldaVio.SiTimingBase
 		protected override void SaveValidate()
 		{
 			base.SaveValidate();
-			if (this.Event.NumberDownloads == SiTimingConstants.NumberDownloads.NotAllowed)
+			if (this.Event.NumberDownloads == NumberDownloads.Zero)
 			{
 				throw new ApplicationException("Downloads not permitted.");
 			}

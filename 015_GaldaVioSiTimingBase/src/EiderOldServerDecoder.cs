@@ -5,7 +5,6 @@ using System.Net;
 using GaldaVio.Base;
 using GaldaVio.Data;
 
-using PunchDataAndError = GaldaVio.SiTimingBase.TelemetryReceipt.TelemetryDeviceDecoderBase.PunchDataAndError;
 
 namespace GaldaVio.SiTimingBase
 {

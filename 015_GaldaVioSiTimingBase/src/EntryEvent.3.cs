@@ -319,7 +319,7 @@ namespace GaldaVio.SiTimingBase
                 // If it's a combined event, create category results, do positions
                 if (includeCategoryResults)
                 {
-                    if (courseClass.Event.CombinedEvent.CategoryResultsType == CategoryResultsType.Combine)
+                    if (courseClass.Event.CombinedEvent.CategoryResultsType != null)
                     {
                         // Each category is ranked separately within the same entries. The category
                         // flag in the options keeps these positions apart from the overall ones.

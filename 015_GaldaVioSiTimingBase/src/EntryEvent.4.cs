@@ -6,10 +6,6 @@ using GaldaVio.Base;
 using System.Web;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase.EligibilityConfig;
-using GaldaVio.SiTimingBase.EntryTypeConfig;
-using GaldaVio.SiTimingBase.CourseEstimateConfig;
-using GaldaVio.SiTimingBase.SplitPrintoutConfig;
-using GaldaVio.SiTimingBase.Enums;
 
 namespace GaldaVio.SiTimingBase
 {

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using GaldaVio.Base;
-using GaldaVio.Base.Calculations;
 using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.GPS.GPX;
 using GaldaVio.SiTimingBase.BibNumberTypeConfig;
-using GaldaVio.SiTimingBase.EntryTypes;
 using GaldaVio.SiTimingBase.SocialMedia;
 
 namespace GaldaVio.SiTimingBase
@@ -357,7 +355,7 @@ namespace GaldaVio.SiTimingBase
             }
         }
 
-        public GaldaVio.Base.PunchCombinationResult GetCombinedPunches()
+        public PunchCombinationResult GetCombinedPunches()
         {
             List<PunchBaseToSiCard> combinedResults = new List<PunchBaseToSiCard>();
 
@@ -532,7 +530,7 @@ namespace GaldaVio.SiTimingBase
                         // When downloads are counted, a result needs every card downloaded.
                         // Partial downloads only qualify for per-entry allocation with lazy
                         // punching.
-                        if (this.Event.NumberDownloads != DefaultNumberDownloads.NoneNonvalid)
+                        if (this.Event.NumberDownloads != NumberDownloads.Zero)
                         {
                             if (NotDownloadedCount == 0)
                             {
@@ -548,7 +546,7 @@ namespace GaldaVio.SiTimingBase
                         }
                         // Non-download punches can make a result possible on their own, whatever
                         // the download check above decided.
-                        if (this.Event.UseNonDownloadData != GaldaVio.SiTimingBase.UseNonDownloadData.None)
+                        if (this.Event.UseNonDownloadData != GaldaVio.SiTimingBase.UseNonDownloadData.No)
                         {
                             if (sicardsExistWithNonDownload || forceValidResult)
                             {
@@ -609,8 +607,6 @@ namespace GaldaVio.SiTimingBase
             }
         }
 
-        StoredResult3? coordinatedResultToSave;
-
         /// <summary>
         /// For complex score event result calculations. Do not call
         /// </summary>
@@ -623,8 +619,6 @@ namespace GaldaVio.SiTimingBase
             base.Save(transaction, false);
             coordinatedResultToSave = null;
         }
-
-        ExportColumn[] complexScoringResultExportColumns;
 
         /// <summary>
         /// For complex score event result calculations. Do not call
@@ -648,7 +642,7 @@ namespace GaldaVio.SiTimingBase
             {
                 foreach (var c in complexScoringResultExportColumns)
                 {
-                    if (c.Title() == title)
+                    if (c.Title(false) == title)
                     {
                         return c;
                     }
@@ -817,7 +811,7 @@ namespace GaldaVio.SiTimingBase
 
             // Saving a relay leg also re-saves every entry on the next leg, because a leg's result
             // depends on the previous one. The last leg stops the chain.
-            if (type != ActionRecalculationsType.Throughout)
+            if (type != ActionRecalculationsType.Delete)
             {
                 if (eventObj.IsRelay && this.RelayLegAndParallelNumber.LegNumber < this.RelayTeam.RelayClass.NumLegs)
                 {
@@ -1162,34 +1156,6 @@ namespace GaldaVio.SiTimingBase
 
         #endregion
 
-        internal class BibNumberTypeValidatorEntryEvent : BibNumberTypeValidatorBase
-        {
-            Event eventObj;
-
-            public BibNumberTypeValidatorEntryEvent(Event eventObj)
-            {
-                this.eventObj = eventObj;
-            }
-
-            public override bool ValidateDuplicateIsCompetitor
-            {
-                get
-                {
-                    // Duplicate bib numbers are checked against other entries in the event, not
-                    // against the same competitor.
-                    return false;
-                }
-            }
-
-            public override Event Event
-            {
-                get
-                {
-                    return eventObj;
-                }
-            }
-        }
-
         public partial class EntryEventResultsOptions : IResultsOptions
         {
             private CompetitiveFlags competitiveFlag;
@@ -1204,7 +1170,7 @@ namespace GaldaVio.SiTimingBase
             private CommentaryData.TickingTime? commentaryTickingTime;
 
             public EntryEventResultsOptions(InterimResultSettings interimResultSettings)
-                : this(CompetitiveFlags.All, false, null, interimResultSettings)
+                : this((CompetitiveFlags)CompetitiveHelper.CompetitiveAll, false, null, interimResultSettings)
             { }
 
             internal EntryEventResultsOptions(CompetitiveFlags competitiveFlag, InterimResultSettings interimResultSettings, CommentaryData.TickingTime? commentaryTickingTime)

@@ -1,6 +1,6 @@
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.SiTimingBase.CommentaryData;
+using static GaldaVio.SiTimingBase.CommentaryData;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,12 +4,12 @@ using System.Linq;
 using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.Data.Replication;
-using GaldaVio.Base.SkinLinks;
 using GaldaVio.SiTimingBase.CourseControlConfig;
 using GaldaVio.SiTimingBase.EventConfig;
 using GaldaVio.SiTimingBase.CertificateLayout;
 using GaldaVio.SiTimingBase.StartTimeAllocatorConfig;
 using GaldaVio.Base;
+using GaldaVio.Base.SkinLinks;
 using GaldaVio.SiTimingBase.InterClubConfig;
 using GaldaVio.SiTimingBase.SeriesResultCalculatorConfig;
 using GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig;
@@ -18,7 +18,6 @@ using System.Drawing;
 using GaldaVio.SiTimingBase.TimeOffsetConfig;
 using GaldaVio.SiTimingBase.BibNumberTypeConfig;
 using GaldaVio.SiTimingBase.HandicapTypeConfig;
-using GaldaVio.Base.Timing.EntryNaming;
 using GaldaVio.SiTimingBase.DisqReasonConfig;
 using GaldaVio.SiTimingBase.CategoryTypeConfig;
 using Patch = GaldaVio.Data.Database.Patch;
@@ -136,14 +135,14 @@ namespace GaldaVio.SiTimingBase
             finalForResults = new DataFieldBoolean(this, "FinalForResults", false, false);
             finalForResults.SetOldName("StageClosed", 155);
             seriesName = new DataFieldStringNullable(this, "SeriesName", SeriesNameLength, false);
-            controlNamingModel = new DataFieldInt(this, "ControlNamingModel", (int)ControlNamingModel.ControlNamingModelEnum.Station, false);
+            controlNamingModel = new DataFieldInt(this, "ControlNamingModel", (int)ControlNamingModel.ControlNamingModelEnum.CodeOnly, false);
             lazyPunching = new DataFieldBoolean(this, "LazyPunching", null, false);
             lazyPunching.SetOldName("LazyTeamPunching", 333);
             autoDownloadCourseMatch = new DataFieldInt(this, "AutoDownloadCourseMatch", 1, false);
             autoDownloadCardMatch = new DataFieldInt(this, "AutoDownloadCardMatch", 1, false);
             autoDownloadCardMatch.SetOldName("AutoDownloadCardArchiveMatch", 334);
             isRelay = new DataFieldBoolean(this, "IsRelay", null, false);
-            relayResultsSortOrder = new DataFieldInt(this, "RelayResultsSortOrder", (int) RelayTeam.ResultsSort.LegStartTime, false);
+            relayResultsSortOrder = new DataFieldInt(this, "RelayResultsSortOrder", (int) RelayTeam.ResultsSort.TotalTimeOnly, false);
             useAllocatedStartTimes = new DataFieldBoolean(this, "UseAllocatedStartTimes", false, false);
             useAllocatedStartTimes.SetOldName("UseStartTimeAllocation", 284);
             maxDuration = new DataFieldInt(this, "MaxDuration", null, false);
@@ -209,7 +208,7 @@ namespace GaldaVio.SiTimingBase
             cardTypesAllowed = new DataFieldInt(this, "CardTypesAllowed", null, false);
             cardTypesAllowed.PatchNumberCreated = 387;
 
-            resultsInclude = new DataFieldInt(this, "ResultsInclude", (int) ResultsInclude.StartedOnly, false);
+            resultsInclude = new DataFieldInt(this, "ResultsInclude", (int) ResultsInclude.ThosePresentAtAnyCourseControl, false);
             resultsInclude.PatchNumberCreated = 388;
             disqReasonConfig = new DataFieldXml<DisqReasonConfig.DisqReasonConfig>(this, "DisqReasonConfig", "DisqReasonConfig.xsd", null, null);
             disqReasonConfig.PatchNumberCreated = 388;
@@ -907,7 +906,7 @@ namespace GaldaVio.SiTimingBase
             // Archive matching needs one competitor per entry and competitor names that do not
             // come from entry names. EntryThenArchive also needs card reuse to be allowed.
             bool minNumberCompetitorsIsOne = CombinedEvent.MinNumberCompetitors == 1;
-            bool competitorNameDoesNotUseEntryNames = !CombinedEvent.NameStyleType.UseEntryNames(NameStyle.EntryOrCompetitorNumber.Competitor1);
+            bool competitorNameDoesNotUseEntryNames = !CombinedEvent.NameStyleType.UseEntryNames(1);
 
             switch (mode)
             {
@@ -2023,11 +2022,11 @@ namespace GaldaVio.SiTimingBase
                             //If we can find one in the database that matches in exact same way, apply offset
                             if (punchData.PunchDateTime != null)
                             {
-                                StationConfigCourse sc = punchData.GetStationConfigCourse();
+                                StationConfigCourse sc = PunchDataHelper.GetStationConfigCourse(punchData);
 
                                 foreach (NonDownloadPunch check in NonDownloadPunch.GetAllForCardNumber(this, punchData.CardNumber))
                                 {
-                                    if (sc.EqualsCourseMatch(check.GetStationConfigCourse(), true) &&
+                                    if (sc.EqualsCourseMatch(PunchDataHelper.GetStationConfigCourse(check), true) &&
                                         check.PunchDateTime != null)
                                     {
                                         // Only the hour on a 12-hour clock is compared, so a
@@ -2835,7 +2834,7 @@ namespace GaldaVio.SiTimingBase
                 card5Allowed = new DataFieldBoolean(this.eventObj, "Card5Allowed", null, false);
                 card5Allowed.PatchNumberRetired = 387;
 
-                disqReasonModel = new DataFieldInt(this.eventObj, "DisqReasonModel", (int) DisqReasonModelType.Default, false);
+                disqReasonModel = new DataFieldInt(this.eventObj, "DisqReasonModel", (int) DisqReasonModel.Orienteering, false);
                 disqReasonModel.PatchNumberRetired = 390;
 
                 punchEarliest = new DataFieldTimeNullable(this.eventObj, "PunchEarliest", false);
@@ -3091,15 +3090,15 @@ namespace GaldaVio.SiTimingBase
                 {
                     switch (disqReasonModel.Value)
                     {
-                        case (int) DisqReasonModelType.Default:
+                        case (int) DisqReasonModel.Orienteering:
                         default:
                             break;
 
-                        case (int)DisqReasonModelType.DNFOnly:
+                        case (int)DisqReasonModel.DNFOnly:
                             eventObj.DisqReasonConfig = DisqReasonHelper.StandardDNFOnly;
                             break;
 
-                        case (int) DisqReasonModelType.DNSOrDNFOrOutang:
+                        case (int) DisqReasonModel.DNFOnlyIncludeDNS:
                             eventObj.ResultsInclude = ResultsInclude.AllEntries;
                             eventObj.DisqReasonConfig = DisqReasonHelper.StandardDNFOnly;
                             break;

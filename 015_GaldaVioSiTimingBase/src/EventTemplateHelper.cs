@@ -407,14 +407,14 @@ namespace GaldaVio.SiTimingBase
                     {
                         var lappedEnduroEntryNameStyles = new List<EntryNameStyle>();
                         // LappedEnduro gets one entry name style for each team size from 1 to
-                        // LappedEnduroMaxCompetitors. Solo entries need an entry name, and larger
-                        // teams use competitor name plus team. A maximum below 1 leaves the list
+                        // LappedEnduroMaxCompetitors. Solo entries type their entry name, and larger
+                        // teams generate it from the competitor names. A maximum below 1 leaves the list
                         // empty.
                         for (int i = 1; i <= templateDetails.LappedEnduroMaxCompetitors; i++)
                         {
                             var entryNameStyle = new EntryNameStyle();
                             entryNameStyle.NumberCompetitors = i;
-                            entryNameStyle.Type = i == 1 ? EntryNameStyleType.EntryNameRequired : EntryNameStyleType.CompetitorNamePlusTeam;
+                            entryNameStyle.Type = i == 1 ? EntryNameStyleType.FreeFormat : EntryNameStyleType.AutomaticallyGenerateFromCompetitorNames;
                             lappedEnduroEntryNameStyles.Add(entryNameStyle);
                         }
                         nameStyleTypeConfig.UseCompetitorNames.EntryNameStyle = lappedEnduroEntryNameStyles.ToArray();
@@ -1028,7 +1028,7 @@ namespace GaldaVio.SiTimingBase
             {
                 //create Course
                 Course course = new Course(eventObj);
-                course.ResultMethodExtraOptions = new ResultMethodExtraOptions(ResultMethod.Points);
+                course.ResultMethodExtraOptions = new ResultMethodExtraOptions(ResultMethod.Points, false, false);
                 course.PointsOptions.DrawResolution = PointsDrawResolution.None;
                 course.Name = "Course";
 

@@ -20,6 +20,11 @@ namespace GaldaVio.SiTimingBase
         private bool areAllBlank;
         private Position position;
 
+        public ExportColumn(EntryEvent entry, string title)
+            : this(entry, title, null)
+        {
+        }
+
         public ExportColumn(EntryEvent entry, string title, string rankLegend)
         {
             this.entry = entry;

@@ -27,6 +27,16 @@ namespace GaldaVio.SiTimingBase
             return "Y";
         }
 
+        protected override int CompareTo(ExportColumn other)
+        {
+            return (other as ExportColumnBoolean).value.CompareTo(value);
+        }
+
+        public override bool NoResult(ExportColumnResultsOptions resultsOptions)
+        {
+            return !value;
+        }
+
         public override Alignment Alignment
         {
             get

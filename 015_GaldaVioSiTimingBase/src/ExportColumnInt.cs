@@ -25,6 +25,17 @@ namespace GaldaVio.SiTimingBase
             return value.Value.ToString();
         }
 
+        /// <summary>
+        /// Lower numbers first; a missing number after any number.
+        /// </summary>
+        protected override int CompareTo(ExportColumn other)
+        {
+            int? otherValue = (other as ExportColumnInt).value;
+            if (value == null || otherValue == null)
+                return (value == null).CompareTo(otherValue == null);
+            return value.Value.CompareTo(otherValue.Value);
+        }
+
         public override bool NoResult(ExportColumnResultsOptions resultsOptions)
         {
             return value == null;

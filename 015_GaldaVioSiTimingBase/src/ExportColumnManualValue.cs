@@ -32,6 +32,16 @@ namespace GaldaVio.SiTimingBase
             else return manualValue.StringValue(timeFormatType, eventObj, forCsv);
         }
 
+        protected override int CompareTo(ExportColumn other)
+        {
+            return string.Compare(Value(TimeFormatType.Calculation, true), other.Value(TimeFormatType.Calculation, true), StringComparison.CurrentCulture);
+        }
+
+        public override bool NoResult(ExportColumnResultsOptions resultsOptions)
+        {
+            return manualValue == null || manualValue.ValueIsNullEquivalent;
+        }
+
         public override Alignment Alignment
         {
             get

@@ -36,6 +36,20 @@ namespace GaldaVio.SiTimingBase
                 return course.FormatPoints(points.Value, false, pointsSetNumber);
         }
 
+        /// <summary>
+        /// Best first: highest points, or lowest where the points set says the lowest wins; a
+        /// missing score after any score.
+        /// </summary>
+        protected override int CompareTo(ExportColumn other)
+        {
+            decimal? otherPoints = (other as ExportColumnPoints).points;
+            if (points == null || otherPoints == null)
+                return (points == null).CompareTo(otherPoints == null);
+            if (course.LowestPointsWins(pointsSetNumber))
+                return points.Value.CompareTo(otherPoints.Value);
+            return otherPoints.Value.CompareTo(points.Value);
+        }
+
         public override bool NoResult(ExportColumnResultsOptions resultsOptions)
         {
             return points == null;

@@ -37,6 +37,24 @@ namespace GaldaVio.SiTimingBase
             return FormatPosition(position, forCsv);
         }
 
+        /// <summary>
+        /// In position order; no position after any position.
+        /// </summary>
+        protected override int CompareTo(ExportColumn other)
+        {
+            Position otherPosition = (other as ExportColumnPosition).position;
+            bool noResult = position == null || !position.GotResult;
+            bool otherNoResult = otherPosition == null || !otherPosition.GotResult;
+            if (noResult || otherNoResult)
+                return noResult.CompareTo(otherNoResult);
+            return position.PositionOrdinal.CompareTo(otherPosition.PositionOrdinal);
+        }
+
+        public override bool NoResult(ExportColumnResultsOptions resultsOptions)
+        {
+            return position == null || !position.GotResult;
+        }
+
         public override Alignment Alignment
         {
             get

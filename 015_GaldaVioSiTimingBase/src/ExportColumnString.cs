@@ -24,6 +24,11 @@ namespace GaldaVio.SiTimingBase
             return value;
         }
 
+        protected override int CompareTo(ExportColumn other)
+        {
+            return string.Compare(value, (other as ExportColumnString).value, StringComparison.CurrentCulture);
+        }
+
         public override bool NoResult(ExportColumnResultsOptions resultsOptions)
         {
             return String.IsNullOrEmpty(value);

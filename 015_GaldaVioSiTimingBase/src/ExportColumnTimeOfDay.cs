@@ -27,6 +27,11 @@ namespace GaldaVio.SiTimingBase
             return course.Event.FormatTimespanTimeOfDay(timeFormatType, time, forCsv);
         }
 
+        protected override int CompareTo(ExportColumn other)
+        {
+            return CommonFunctions.CompareTimes(time, (other as ExportColumnTimeOfDay).time, false);
+        }
+
         public override bool NoResult(ExportColumnResultsOptions resultsOptions)
         {
             return time == null;

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using GaldaVio.Base;
+using GaldaVio.Base.SkinLinks;
 using GaldaVio.Constants;
 using GaldaVio.Data;
 using System.Xml.Serialization;
-using GaldaVio.Base.SkinLinks;
 using GaldaVio.SiTimingBase.HTMLExportConfig;
-using GaldaVio.Base.JSonEncoding;
 
 namespace GaldaVio.SiTimingBase {
   /// <summary>A class which creates and exports HTML files</summary>

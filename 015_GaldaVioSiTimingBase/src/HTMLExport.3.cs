@@ -7,12 +7,7 @@ using System.Web;
 using GaldaVio.Base;
 using GaldaVio.Constants;
 using GaldaVio.Data;
-using GaldaVio.Base.SiSerializer;
-using GaldaVio.Base.Upgrade;
 using GaldaVio.Base.Measurements;
-using GaldaVio.Base.ExtensionMethods.FormExtension;
-using GaldaVio.Base.ExtensionMethods.FormExtension.TypeFormatting;
-using GaldaVio.Base.ExtensionMethods.FormExtension.ExtendedMenuStrip;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -28,7 +23,7 @@ namespace GaldaVio.SiTimingBase
 				/// pieces joined with " - ", e.g. "M21 - All - Veterans" for main results in class
 				/// M21 with category results on, viewed for the Veterans category.
 				/// </summary>
-				public TableTitle GetTitle(string courseClassName, bool courseBased, bool mainResults, CategoryResultsCategories categories, String handicapName, EligibilityFieldResult eligibility, HTMLExportConfig.HTMLExportCourseClassSettings courseClassSettings)
+				public TableTitle GetTitle(string courseClassName, bool courseBased, bool mainResults, CategoryResultsCategories categories = null, String handicapName = null, EligibilityFieldResult eligibility = null, HTMLExportConfig.HTMLExportCourseClassSettings courseClassSettings = null)
 				{
 					String title;
 
@@ -592,7 +587,7 @@ namespace GaldaVio.SiTimingBase
 				if (settings.HTMLExportResultSettings.ResultsPDF)
 				{
 					MemoryStream memoryStreamPdf = new MemoryStream();
-					PrintCombinedEventResults printResultsPDF = new PrintCombinedEventResults(coordinator.application, PrintJobParameters.CreateForPdfStream(coordinator.application, memoryStreamPdf, eventObj.Config.PrintCombinedEventResultsLandscape, eventObj.Config.PrintCombinedEventResultsPercentageFontSize), eventInFocus, true, false, true, null, PrintIndividualResultsBase.CategoryResultsFormat.None, PrintIndividualResultsBase.ExtraResultsFormat.None, null, false, true, resultsPDFclasses.ToArray());
+					PrintCombinedEventResults printResultsPDF = new PrintCombinedEventResults(coordinator.application, PrintJobParameters.CreateForPdfStream(coordinator.application, memoryStreamPdf, eventObj.Config.PrintCombinedEventResultsLandscape, eventObj.Config.PrintCombinedEventResultsPercentageFontSize), eventInFocus, true, false, true, null, new PrintIndividualResultsBase.CategoryResultsFormat(PrintIndividualResultsBase.CategoryResultsFormat.None), new PrintIndividualResultsBase.ExtraResultsFormat(PrintIndividualResultsBase.ExtraResultsFormat.None), null, false, true, resultsPDFclasses.ToArray());
 					PrintJobPdf pdfPublish = new PrintJobPdf(System.IO.Path.GetFileNameWithoutExtension(filenameNoPath) + "_results.pdf", memoryStreamPdf, printResultsPDF);
 					AddOtherResultsFileLink(pdfPublish, "Results PDF");
 					coordinator.extraFiles.Add(pdfPublish);

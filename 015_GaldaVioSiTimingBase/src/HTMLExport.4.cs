@@ -97,7 +97,7 @@ namespace GaldaVio.SiTimingBase
                 CourseControl[] timeLimitControls = new CourseControl[0];
                 if (settings.TimeLimits) timeLimitControls = courseClass.CourseDetails.TimeLimitControls;
                 CalcLegPositions calcLegPositions = CalcLegPositions.No;
-                var showSplits = settings.SplitTimes != HTMLExportSplits.NoSplits && courseClass.CourseDetails.CanDoSplits;
+                var showSplits = settings.SplitTimes != HTMLExportSplits.None && courseClass.CourseDetails.CanDoSplits;
                 if (showSplits)
                 {
                     var timeLossMask = false;
@@ -137,11 +137,12 @@ namespace GaldaVio.SiTimingBase
                 bool publishLaps = settings.LapTimes && nonCompetitive && (courseClass.CourseDetails.ResultMethod == ResultMethod.Laps || courseClass.CourseDetails.GotLapControls);
 
                 EntryEvent.GetStageTimeKeys matrixOrder = null;
-                if (settings.StageTimes != HTMLExportStageTimes.NoStageTimes && courseClass.CourseDetails.UseStages)
+                if (settings.StageTimes != HTMLExportStageTimes.None && courseClass.CourseDetails.UseStages)
                 {
                     // Stage time keys are ordered only when stage times are exported and the
                     // course uses stages. Otherwise null is passed.
-                    matrixOrder = new EntryEvent.GetStageTimeKeys(Fred.GetSortOrder);
+                    matrixOrder = resolvedInterimResultSettings => StageTimeKey.GetKeysDetail(courseClass, resolvedInterimResultSettings, entriesWholeCourseClass,
+                        true, settings.StageTimes == HTMLExportStageTimes.StageTimesAndSectors);
                 }
                 var disciplines = new string[0];
                 if (courseClass.CourseDetails.ResultMethod == ResultMethod.Points && settings.PointsMatrices && 
@@ -271,7 +272,7 @@ namespace GaldaVio.SiTimingBase
                 }
                 var stageTimeKeys = new Dictionary<StageTimeKey, StageTimeKey>();
                 var anyDirect = false;
-                if (courseClass.CourseDetails.UseStages && settings.StageTimes != HTMLExportStageTimes.NoStageTimes)
+                if (courseClass.CourseDetails.UseStages && settings.StageTimes != HTMLExportStageTimes.None)
                 {
                     foreach (var stageTimeKey in courseClassEntries.StageTimeKeys)
                     {
@@ -335,7 +336,7 @@ namespace GaldaVio.SiTimingBase
                                 }
                             }
                         }
-                        if (settings.ColourStandards != ColourStandardsExport.NoColorStandards)
+                        if (settings.ColourStandards != ColourStandardsExport.None)
                         {
                             colourStandard = ColourCalcHelper.GetStandardCourse(courseClass,
                                 settings.ColourStandards == ColourStandardsExport.SeparateMensAndWomensStandards,
@@ -410,25 +411,25 @@ namespace GaldaVio.SiTimingBase
                 var customTotal = GetCustomFieldsInUse(courseClassEntries.ReturnValue);
                 var columns = new HTMLFileEventResultsColumns
                 (
-                    numberEligibilityFields: eligibilityTotal.Length,
-                    numberCustomFields: customTotal.Length,
-                    numberStages: stageTimeKeys.Count,
-                    numberActivities: courseClassEntries.Activities.Length,
-                    numberTimeLimits: timeLimitControls.Length,
-                    numberPunches: numberLapColumns,
-                    numberPointsMatrixControls: pointsMatrixCourseControls.Count,
-                    numberDisciplinePoints: disciplines.Length,
-                    numberSplits: maxSplitNumberToShow,
-                    numberComplexScoring: complexScoringNumberColumns
+                    eligibilityTotal.Length,
+                    customTotal.Length,
+                    stageTimeKeys.Count,
+                    courseClassEntries.Activities.Length,
+                    timeLimitControls.Length,
+                    numberLapColumns,
+                    pointsMatrixCourseControls.Count,
+                    disciplines.Length,
+                    maxSplitNumberToShow,
+                    complexScoringNumberColumns
                 );
                 var columnInformation = CreateColumnInformation
                 (
-                    columns: columns,
-                    bibNumberTitle: EntryEvent.BibNumberTypeLabel(eventObj, true),
-                    showNames: eventObj.CombinedEvent.NameStyleType.ShowCompetitorNames(courseClassEntries.ReturnValue),
-                    eligibility: eligibilityTotal,
-                    custom: customTotal,
-                    mainResults: mainResults
+                    columns,
+                    EntryEvent.BibNumberTypeLabel(eventObj, true),
+                    eventObj.CombinedEvent.NameStyleType.ShowCompetitorNames(courseClassEntries.ReturnValue),
+                    eligibilityTotal,
+                    customTotal,
+                    mainResults
                 );
                 if (eventObj.IsRelay)
                 {
@@ -504,14 +505,14 @@ namespace GaldaVio.SiTimingBase
                     columnInformation[columns.NextETAMessage.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Next ETA"));
                 }
 
-                if (HandicapTypeHelper.HandicapResultsApply(courseClass) != HandicapReportingType.None)
+                if (HandicapTypeHelper.HandicapResultsApply(courseClass) != HandicapTypeHelper.HandicapResultType.None)
                 {
                     columnInformation[columns.Handicap.Number] = new ColumnInformation(Alignment.Right, new TitleInfo(HandicapTypeHelper.HandicapName(courseClass)), DetailsSetGeneral, null, null, null);
                     columnInformation[columns.HandicapFactor.Number] = new ColumnInformation(Alignment.Right, new TitleInfo(HandicapTypeHelper.HandicapFactorLabel(courseClass)), DetailsSetGeneral, null, null, null);
                     columnInformation[columns.HandicapResult.Number] = new ColumnInformation(Alignment.Right, new TitleInfo(HandicapTypeHelper.HandicapName(courseClass) + " " + ResultMethodHelper.ResultTitle(courseClass.CourseDetails.ResultMethod)), DetailsSetGeneral, null, null, null);
                 }
 
-                if (settings.StageTimes != HTMLExportStageTimes.NoStageTimes && stageTimeKeys != null && stageTimeKeys.Count > 0)
+                if (settings.StageTimes != HTMLExportStageTimes.None && stageTimeKeys != null && stageTimeKeys.Count > 0)
                 {
                     var stageTotals = new Dictionary<string, int>();
                     foreach (var stageTimeKey in stageTimeKeys.Keys)
@@ -1050,9 +1051,9 @@ namespace GaldaVio.SiTimingBase
                     if (anyStagePenalty)
                     {
                         newRow.AddContent(columns.StagePenalties.Number, 
-                            CommonFunctions.GenericJoin("; ", StagePenalty.Get(entry), d => d.Description()));
+                            CommonFunctions.GenericJoin("; ", StagePenalty.Get(entry), d => d.Description));
                     }
-                    if (HandicapTypeHelper.HandicapResultsApply(courseClass) != HandicapReportingType.None)
+                    if (HandicapTypeHelper.HandicapResultsApply(courseClass) != HandicapTypeHelper.HandicapResultType.None)
                     {
                         // Entries without a handicap leave all three handicap cells empty.
                         if (entry.Entry.Handicap != null)
@@ -1107,7 +1108,7 @@ namespace GaldaVio.SiTimingBase
                             }
                         }
                     }
-                    if (settings.StageTimes != HTMLExportStageTimes.NoStageTimes && stageTimeKeys != null && stageTimeKeys.Count > 0)
+                    if (settings.StageTimes != HTMLExportStageTimes.None && stageTimeKeys != null && stageTimeKeys.Count > 0)
                     {
                         int i = 0;
                         foreach (var stageTimeKey in stageTimeKeys.Keys)
@@ -1641,9 +1642,6 @@ namespace GaldaVio.SiTimingBase
                             }
                         }
                     }
-                    // Each row is added only after all its cells are filled. Rows keep the order
-                    // of the GetResults entries.
-                    tableObj.AddRow(newRow);
                 }
             }
         }

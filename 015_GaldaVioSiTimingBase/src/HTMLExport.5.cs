@@ -191,12 +191,12 @@ namespace GaldaVio.SiTimingBase
       private static Dictionary<OnlineResultsMetaTag, string> CreateSeriesMetaTags(Event eventObj)
       {
         // The page status is Final only when the event is final for results. Otherwise it is
-        // reported as Partial.
+        // reported as Provisional.
         return new Dictionary<OnlineResultsMetaTag, string>
         {
-          { OnlineResultsMetaTag.IdSeriesName, eventObj.SeriesName },
-          { OnlineResultsMetaTag.IdResultsStatus, (eventObj.FinalForResults ? OnlineResultsPageStatus.Final : OnlineResultsPageStatus.Partial).ToString() },
-          { OnlineResultsMetaTag.IdHideEvents, eventObj.CombinedEvent.OnlineResultsHideEvent.ToString() }
+          { OnlineResultsMetaTag.EventName, eventObj.SeriesName },
+          { OnlineResultsMetaTag.PageStatus, (eventObj.FinalForResults ? OnlineResultsPageStatus.Final : OnlineResultsPageStatus.Provisional).ToString() },
+          { OnlineResultsMetaTag.Hidden, eventObj.CombinedEvent.OnlineResultsHideEvent.ToString() }
         };
       }
 
@@ -286,7 +286,7 @@ namespace GaldaVio.SiTimingBase
                   // Membership numbers of a combined entry are joined with "/". For example, two
                   // members give "123/456".
                   if (!exportSeries.HideMembershipNumbers)
-                    foundTableRow.AddContent(columns.MembershipNumbers.Number, String.Join("/", s.Entry.MemberNos), false);
+                    foundTableRow.AddContent(columns.MembershipNumbers.Number, String.Join("/", s.Entry.MemberNos.Select(memberNo => memberNo.ToString())), false);
                   foundTableRow.AddContent(columns.Name.Number, s.Entry.NameForDisplay, false);
                   if (calculator.ClubInfoAvailable(theClass))
                     foundTableRow.AddContent(columns.Club.Number, s.Entry.Club, false);

@@ -125,7 +125,7 @@ namespace GaldaVio.SiTimingBase
 							Alignment.Left,
 							positionImprovementTitle,
 							this.DetailsSetEvents,
-							sortInfos: new SortInfo[] { new SortInfo("Improvement", null) });
+							sortInfo: new SortInfo[] { new SortInfo("Improvement", null) });
 					}
 				}
 

@@ -7,6 +7,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.GPS;
 using GaldaVio.Constants;
+using SkinLinks = GaldaVio.Base.SkinLinks;
 
 
 namespace GaldaVio.SiTimingBase
@@ -160,7 +161,7 @@ namespace GaldaVio.SiTimingBase
 
 		private static string GetSkinCss(Event eventObj, bool combinedEvent)
 		{
-			return eventObj.GetHtmlSkinText(combinedEvent ? HtmlSkinTextType.CombinedEvent : HtmlSkinTextType.EventSingle);
+			return eventObj.GetHtmlSkinText(combinedEvent ? HtmlSkinTextType.CSSCombinedEvent : HtmlSkinTextType.CSS);
 		}
 
 		private static void AddSkinsFiles(HTMLExport coordinator, Event eventObj, bool combinedEvent)
@@ -181,7 +182,7 @@ namespace GaldaVio.SiTimingBase
 					// Event pages take logos with no specific use; the combined pages take only
 					// CombinedTop logos.
 					if (((!combinedEvent) && (logo.SpecificUse == null)) ||
-						((combinedEvent) && ((logo.SpecificUse != null) && (logo.SpecificUse == EventLogo.LogoSpecificUse.CombinedTop))))
+						((combinedEvent) && ((logo.SpecificUse != null) && (logo.SpecificUse == EventLogo.LogoSpecificUse.CombinedEvent))))
 					{
 						bool foundInExtraFiles = false;
 						foreach (IHTMLFile extraFile in coordinator.extraFiles)
@@ -372,30 +373,30 @@ namespace GaldaVio.SiTimingBase
 		private static Dictionary<OnlineResultsMetaTag, string> CreateMetaTags(Event eventObj, bool isCombinedEventExport = false, bool? finalOverride = null)
 		{
 			Dictionary<OnlineResultsMetaTag, string> metaTags = new Dictionary<OnlineResultsMetaTag, string>();
-			metaTags.Add(OnlineResultsMetaTag.EventId, eventObj.CombinedEvent.ID.ToString());
+			metaTags.Add(OnlineResultsMetaTag.EventID, eventObj.CombinedEvent.ID.ToString());
 			if (isCombinedEventExport)
 			{
-				metaTags.Add(OnlineResultsMetaTag.EventTitle, eventObj.CombinedEvent.Name);
+				metaTags.Add(OnlineResultsMetaTag.EventName, eventObj.CombinedEvent.Name);
 				Date[] daterange = Event.DateRange(eventObj.CombinedEvent.Events);
 				// A range of one date gives only the event date; several give the first and last
 				// dates as well.
 				if (daterange.Length > 0)
 				{
-					metaTags.Add(OnlineResultsMetaTag.EventDate, SiTimingToAdminConstants.OnlineResultsMetaTagEventDateFormat(daterange[0]));
+					metaTags.Add(OnlineResultsMetaTag.EventDate, RalteRelToAdminConstants.OnlineResultsMetaTagEventDateFormat(daterange[0]));
 					if (daterange.Length > 1)
-						metaTags.Add(OnlineResultsMetaTag.EventFinalDate, SiTimingToAdminConstants.OnlineResultsMetaTagEventDateFormat(daterange[daterange.Length - 1]));
+						metaTags.Add(OnlineResultsMetaTag.EventDateTo, RalteRelToAdminConstants.OnlineResultsMetaTagEventDateFormat(daterange[daterange.Length - 1]));
 				}
 			}
 			else
 			{
-				metaTags.Add(OnlineResultsMetaTag.EventTitle, eventObj.Name);
-				metaTags.Add(OnlineResultsMetaTag.EventDate, SiTimingToAdminConstants.OnlineResultsMetaTagEventDateFormat(eventObj.Date));
+				metaTags.Add(OnlineResultsMetaTag.EventName, eventObj.Name);
+				metaTags.Add(OnlineResultsMetaTag.EventDate, RalteRelToAdminConstants.OnlineResultsMetaTagEventDateFormat(eventObj.Date));
 			}
 
 			// An explicit final override takes precedence over the event's own final flag.
-			metaTags.Add(OnlineResultsMetaTag.Status, ((finalOverride.HasValue ? finalOverride.Value : eventObj.FinalForResults) ? OnlineResultsPageStatus.Final : OnlineResultsPageStatus.Provisional).ToString());
+			metaTags.Add(OnlineResultsMetaTag.PageStatus, ((finalOverride.HasValue ? finalOverride.Value : eventObj.FinalForResults) ? OnlineResultsPageStatus.Final : OnlineResultsPageStatus.Provisional).ToString());
 			
-			metaTags.Add(OnlineResultsMetaTag.EventHideHomePage, (eventObj.CombinedEvent.OnlineResultsHideEvent).ToString());
+			metaTags.Add(OnlineResultsMetaTag.Hidden, (eventObj.CombinedEvent.OnlineResultsHideEvent).ToString());
 
 			return metaTags;
 		}

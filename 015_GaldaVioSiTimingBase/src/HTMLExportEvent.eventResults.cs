@@ -6,9 +6,7 @@ using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase.CustomFieldsConfig;
 using GaldaVio.SiTimingBase.EligibilityConfig;
-using GaldaVio.SiTimingBase.GPS;
 using GaldaVio.SiTimingBase.HTMLExportConfig;
-using GaldaVio.SiTimingBase.StagesConfig;
 namespace GaldaVio.SiTimingBase
 {
     public partial class HTMLExport
@@ -202,8 +200,8 @@ namespace GaldaVio.SiTimingBase
 
                     // Position is set here, after the shared columns, so the sort rule on "Pos" is
                     // part of this table.
-                    columnList[columns.Position.Number] = new ColumnInformation(Alignment.Left, "Pos",
-                        sort: new[] { new SortInfo("Position", null) });
+                    columnList[columns.Position.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Pos"),
+                        sortInfo: new[] { new SortInfo("Position", null) });
 
                     // The Class column is only shown for a course table whose classes include at
                     // least one true class. For a class table every row would show the same class
@@ -212,10 +210,10 @@ namespace GaldaVio.SiTimingBase
                     {
                         // Placed in the general details set, so it can be hidden along with the
                         // other entrant detail columns.
-                        columnList[columns.Class.Number] = new ColumnInformation(Alignment.Centre, "Class", DetailsSetGeneral);
+                        columnList[columns.Class.Number] = new ColumnInformation(Alignment.Centre, new TitleInfo("Class"), DetailsSetGeneral);
                     }
-                    columnList[columns.LapTime.Number] = new ColumnInformation(Alignment.Right, "Lap Time");
-                    columnList[columns.LapNo.Number] = new ColumnInformation(Alignment.Right, "Lap");
+                    columnList[columns.LapTime.Number] = new ColumnInformation(Alignment.Right, new TitleInfo("Lap Time"));
+                    columnList[columns.LapNo.Number] = new ColumnInformation(Alignment.Right, new TitleInfo("Lap"));
 
                     // The handicap name is passed only for handicap tables. A null name leaves the
                     // handicap wording out of the title.

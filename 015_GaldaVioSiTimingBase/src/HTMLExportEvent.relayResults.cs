@@ -8,7 +8,6 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase.CustomFieldsConfig;
 using GaldaVio.SiTimingBase.EligibilityConfig;
 using GaldaVio.SiTimingBase.HTMLExportConfig;
-using GaldaVio.SiTimingBase.StagesConfig;
 namespace GaldaVio.SiTimingBase
 {
     public partial class HTMLExport
@@ -140,25 +139,25 @@ namespace GaldaVio.SiTimingBase
 
 
                 // Columns
-                columnList[columns.Position.Number] = new ColumnInformation(Alignment.Left, "Pos",
-                    sort: new[] { new SortInfo("Position", null) });
-                columnList[columns.Time.Number] = new ColumnInformation(Alignment.Right, "Time");
-                columnList[columns.TeamNumber.Number] = new ColumnInformation(Alignment.Left, "Team No", DetailsSetGeneral,
+                columnList[columns.Position.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Pos"),
+                    sortInfo: new[] { new SortInfo("Position", null) });
+                columnList[columns.Time.Number] = new ColumnInformation(Alignment.Right, new TitleInfo("Time"));
+                columnList[columns.TeamNumber.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Team No"), DetailsSetGeneral,
                     null, SearchType.Number);
-                columnList[columns.TeamName.Number] = new ColumnInformation(Alignment.Left, "Team Name", null, null, SearchType.RelayTeamName);
+                columnList[columns.TeamName.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Team Name"), null, null, SearchType.RelayTeamName);
                 if (eventObj.RelayCategoryType != null)
                 {
-                    columnList[columns.Category.Number] = new ColumnInformation(Alignment.Left, eventObj.RelayCategoryType.Label, DetailsSetGeneral);
+                    columnList[columns.Category.Number] = new ColumnInformation(Alignment.Left, new TitleInfo(eventObj.RelayCategoryType.Label), DetailsSetGeneral);
                 }
                 if (eventObj.CombinedEvent.ClubType != null)
                 {
-                    columnList[columns.Club.Number] = new ColumnInformation(Alignment.Left, eventObj.CombinedEvent.ClubType.Label, DetailsSetGeneral,
+                    columnList[columns.Club.Number] = new ColumnInformation(Alignment.Left, new TitleInfo(eventObj.CombinedEvent.ClubType.Label), DetailsSetGeneral,
                         null, SearchType.Club);
 
                 }
                 if (eventObj.CombinedEvent.UseCountry)
                 {
-                    columnList[columns.Country.Number] = new ColumnInformation(Alignment.Centre, "Country", DetailsSetGeneral);
+                    columnList[columns.Country.Number] = new ColumnInformation(Alignment.Centre, new TitleInfo("Country"), DetailsSetGeneral);
                 }
 
 
@@ -168,23 +167,23 @@ namespace GaldaVio.SiTimingBase
                 {
                     TitleInfo legTitle = new TitleInfo("Leg " + legNumber, columns.Legs.NumberInPattern, Alignment.Centre, null);
                     // Both columns of a leg share one title, which spans the pattern's width. The
-                    // first column holds the times and is rendered later.
-                    columnList[columns.Legs.GetColumn(legNumber - 1, 0).Number] = new ColumnInformation(Alignment.Right, legTitle, DetailsSetLegs, delayedRendering: true);
+                    // first column holds the times.
+                    columnList[columns.Legs.GetColumn(legNumber - 1, 0).Number] = new ColumnInformation(Alignment.Right, legTitle, DetailsSetLegs);
                     // The second column of each leg holds the positions and can be sorted by leg
                     // position or by overall position. The last leg closes the column group.
                     columnList[columns.Legs.GetColumn(legNumber - 1, 1).Number] = new ColumnInformation(Alignment.Left, legTitle, DetailsSetLegs,
-                        sort: new []{ new SortInfo("Leg", "L"), new SortInfo("Overall", "O") },
-                        newColumnGroup: legNumber == relayClass.NumLegs);
+                        sortInfo: new []{ new SortInfo("Leg", "L"), new SortInfo("Overall", "O") },
+                        sectionEnd: legNumber == relayClass.NumLegs);
                 }
 
 
-                columnList[columns.EntryNames.Number] = new ColumnInformation(Alignment.Left, "Competitors", DetailsSetGeneral,
+                columnList[columns.EntryNames.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Competitors"), DetailsSetGeneral,
                     null, SearchType.CompetitorNames);
                 // The Courses column is only shown for final results. Rows also only fill it when
                 // the results are not interim.
                 if (!interim)
                 {
-                    columnList[columns.Courses.Number] = new ColumnInformation(Alignment.Left, "Courses", DetailsSetGeneral);
+                    columnList[columns.Courses.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Courses"), DetailsSetGeneral);
                 }
 
 
@@ -201,7 +200,7 @@ namespace GaldaVio.SiTimingBase
                 // and is passed the same way to the status and time calls.
                 if (interim)
                 {
-                    relayInterimResultSettings = new RelayInterimResultSettings(relayClass.NumLegs);
+                    relayInterimResultSettings = new RelayInterimResultSettings(relayClass.NumLegs, null, false);
                 }
                 // Errors are collected in the result, not thrown, so the table is still built and
                 // the errors are logged.
@@ -232,9 +231,9 @@ namespace GaldaVio.SiTimingBase
                     }
                     row.AddSortablePositionContent(columns.Position.Number, team.Position);
                     string timeText = null;
-                    // Any status other than OK shows its name in place of a time.
+                    // Any status other than ok shows its name in place of a time.
                     RelayTeam.Status status = team.GetTeamStatus(relayInterimResultSettings);
-                    if (status != RelayTeam.Status.OK)
+                    if (status != RelayTeam.Status.ok)
                     {
                         timeText = status.ToString();
                     }

@@ -149,7 +149,7 @@ namespace GaldaVio.SiTimingBase
         public ColumnInformation(
           Alignment alignment,
           TitleInfo title,
-          DetailsSetInfo detailsSet,
+          DetailsSetInfo detailsSet = null,
           TitleInfo topTitle = null,
           SearchType? searchType = null,
           SortInfo[] sortInfo = null,

@@ -90,8 +90,8 @@ namespace GaldaVio.SiTimingBase
                     // columns.
                     HTMLFileInterClubResultsColumns columns = new HTMLFileInterClubResultsColumns(trophyResult.ShouldShowClasses ? trophyResult.Classes.Length : 0);
                     HTMLFile.ColumnInformation[] columnInfo = new HTMLFile.ColumnInformation[columns.NumberColumns];
-                    columnInfo[columns.Position.Number] = new HTMLFile.ColumnInformation(Alignment.Left, new HTMLFile.TitleInfo("Pos"), sort: new HTMLFile.SortInfo[] { new HTMLFile.SortInfo("Position") });
-                    columnInfo[columns.Club.Number] = new HTMLFile.ColumnInformation(Alignment.Left, new HTMLFile.TitleInfo(eventObj.CombinedEvent.ClubType.Label), search: search);
+                    columnInfo[columns.Position.Number] = new HTMLFile.ColumnInformation(Alignment.Left, new HTMLFile.TitleInfo("Pos"), sortInfo: new HTMLFile.SortInfo[] { new HTMLFile.SortInfo("Position") });
+                    columnInfo[columns.Club.Number] = new HTMLFile.ColumnInformation(Alignment.Left, new HTMLFile.TitleInfo(eventObj.CombinedEvent.ClubType.Label), searchType: search);
                     if (calc.ShowCategory)
                     {
                         columnInfo[columns.Category.Number] = new HTMLFile.ColumnInformation(Alignment.Center, new HTMLFile.TitleInfo(calc.Event.CombinedEvent.CategoryType.Label), DetailsSetGeneral);
@@ -140,10 +140,10 @@ namespace GaldaVio.SiTimingBase
                             HTMLFile.TitleInfo titleInfo = new HTMLFile.TitleInfo(trophyResult.Classes[classNumber].Name, columns.Classes.NumberInPattern, Alignment.Center, tableBreakdownURL);
                             // The border goes on the last column of the class block; that is the
                             // score column only when no scorer column follows it.
-                            columnInfo[columns.Classes.GetColumn(classNumber, 0).Number] = new HTMLFile.ColumnInformation(Alignment.Right, titleInfo, detailsSet, wrap: true, border: !trophyResult.ShouldShowScorersPerClass && classNumber == trophyResult.Classes.Length - 1);
+                            columnInfo[columns.Classes.GetColumn(classNumber, 0).Number] = new HTMLFile.ColumnInformation(Alignment.Right, titleInfo, detailsSet, extraCssClasses: new[] { "wrap" }, sectionEnd: !trophyResult.ShouldShowScorersPerClass && classNumber == trophyResult.Classes.Length - 1);
                             if (trophyResult.ShouldShowScorersPerClass)
                             {
-                                columnInfo[columns.Classes.GetColumn(classNumber, 1).Number] = new HTMLFile.ColumnInformation(Alignment.Left, titleInfo, detailsSet, border: classNumber == trophyResult.Classes.Length - 1);
+                                columnInfo[columns.Classes.GetColumn(classNumber, 1).Number] = new HTMLFile.ColumnInformation(Alignment.Left, titleInfo, detailsSet, sectionEnd: classNumber == trophyResult.Classes.Length - 1);
                             }
                         }
                     }

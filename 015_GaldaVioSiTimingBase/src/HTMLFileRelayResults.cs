@@ -40,7 +40,7 @@ namespace GaldaVio.SiTimingBase
                 /// Columns are numbered in the order they are created here, so this order is the
                 /// left-to-right order of the table.
                 /// </summary>
-                public HTMLFileRelayResultsColumns(int numLegs) : base(levelColumns: false)
+                public HTMLFileRelayResultsColumns(int numLegs) : base(false)
                 {
                     Position = new Column(columns);
                     Time = new Column(columns);

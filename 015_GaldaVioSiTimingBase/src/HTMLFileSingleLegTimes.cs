@@ -48,7 +48,7 @@ namespace GaldaVio.SiTimingBase
                     ColumnInformation[] columnInfo = CreateColumnInformation(columns, EntryEvent.BibNumberTypeLabel(eventObj, true), eventObj.CombinedEvent.NameStyleType.ShowCompetitorNames(times), eligibilityFieldsInUse, customFieldsInUse);
                     // These assignments overwrite entries from CreateColumnInformation; a column
                     // left null is not shown.
-                    columnInfo[columns.Position.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Pos"), null, null, null, new SortInfo("Position"));
+                    columnInfo[columns.Position.Number] = new ColumnInformation(Alignment.Left, new TitleInfo("Pos"), null, null, null, new[] { new SortInfo("Position") });
                     // A course column is only useful when there is more than one course to tell
                     // apart.
                     if (coursesForEvent.Length > 1)

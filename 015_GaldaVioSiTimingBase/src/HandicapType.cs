@@ -1,4 +1,3 @@
-using GaldaVio.Base.Exceptions;
 using System;
 
 namespace GaldaVio.SiTimingBase {

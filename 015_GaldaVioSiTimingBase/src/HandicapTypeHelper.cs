@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using GaldaVio.Base;
 using GaldaVio.Constants;
-using GaldaVio.SiTimingBase.CommonTypes;
 using GaldaVio.SiTimingBase.HandicapTypeConfig;
 
 namespace GaldaVio.SiTimingBase
@@ -36,19 +35,19 @@ namespace GaldaVio.SiTimingBase
                         decimal? baseValueDecimal = null;
                         switch (entryEvent.Class.Course.ResultMethod)
                         {
-                            case Constants.ResultMethod.Time:
+                            case ResultMethod.Time:
                                 if (result.TotalTime != null)
                                 {
                                     baseValueDecimal = Convert.ToDecimal(result.TotalTime.Value.TotalSeconds);
                                 }
                                 break;
-                            case Constants.ResultMethod.Points:
+                            case ResultMethod.Points:
                                 if (result.FinalScore != null)
                                 {
                                     baseValueDecimal = result.FinalScore.Value;
                                 }
                                 break;
-                            case Constants.ResultMethod.Laps:
+                            case ResultMethod.Laps:
                                 if (result.LapsScore != null)
                                 {
                                     baseValueDecimal = result.LapsScore.Value;
@@ -84,13 +83,13 @@ namespace GaldaVio.SiTimingBase
 
                             switch (entryEvent.Class.Course.ResultMethod)
                             {
-                                case Constants.ResultMethod.Time:
+                                case ResultMethod.Time:
                                     // The handicap amount is in seconds and is taken off the total
                                     // time. Because it has been clamped at zero above, a handicap
                                     // can only shorten a time, never lengthen it.
                                     ret = new ResultForCombination(entryEvent.Class.Course, result.TotalTime.Value - TimeSpan.FromSeconds(Convert.ToDouble(handicapAmount)), null, null, null);
                                     break;
-                                case Constants.ResultMethod.Points:
+                                case ResultMethod.Points:
                                     decimal score = result.FinalScore.Value;
                                     // When lower points win, the amount is taken away so that it
                                     // helps the competitor. Otherwise it is added.
@@ -100,7 +99,7 @@ namespace GaldaVio.SiTimingBase
                                     { score += handicapAmount; }
                                     ret = new ResultForCombination(entryEvent.Class.Course, result.TotalTime, score, null, null);
                                     break;
-                                case Constants.ResultMethod.Laps:
+                                case ResultMethod.Laps:
                                     ret = new ResultForCombination(entryEvent.Class.Course, result.TotalTime, null, result.LapsScore.Value + handicapAmount, null);
                                     break;
                             }
@@ -443,13 +442,13 @@ namespace GaldaVio.SiTimingBase
             HandicapTypeConfig.HandicapTypeConfig ret = new HandicapTypeConfig.HandicapTypeConfig();
             switch (handicapType)
             {
-                case (int)CourseEnum.HandicapType.MountainMarathonOld:
+                case (int)HandicapType.HandicapTypeEnum.MountainMarathonOld:
                     ret.AutoConvertedFrom = "MountainMarathonOld";
                     ret.HandicapTypeResultMethod = new HandicapTypeResultMethod[2];
 
                     ret.HandicapTypeResultMethod[0] = new HandicapTypeResultMethod();
                     ret.HandicapTypeResultMethod[0].HandicapName = "Vet";
-                    ret.HandicapTypeResultMethod[0].ResultMethod = Constants.ResultMethod.Time;
+                    ret.HandicapTypeResultMethod[0].ResultMethod = ResultMethod.Time;
                     ret.HandicapTypeResultMethod[0].FactorLabel = "Min/Hr";
                     // Time factor: ((floored handicap - 90) × 0.5 + 1) / 60. For example, 96 gives
                     // 4/60, so a 1 hour time loses 240 s. A handicap below 88 gives a negative
@@ -467,7 +466,7 @@ namespace GaldaVio.SiTimingBase
 
                     ret.HandicapTypeResultMethod[1] = new HandicapTypeResultMethod();
                     ret.HandicapTypeResultMethod[1].HandicapName = "Vet";
-                    ret.HandicapTypeResultMethod[1].ResultMethod = Constants.ResultMethod.Points;
+                    ret.HandicapTypeResultMethod[1].ResultMethod = ResultMethod.Points;
                     ret.HandicapTypeResultMethod[1].FactorLabel = "%";
                     // Points factor: (handicap - 90) × 0.15 / 100. For example, 100 gives 0.015,
                     // which is 1.5% of the score.
@@ -479,13 +478,13 @@ namespace GaldaVio.SiTimingBase
                     (ret.HandicapTypeResultMethod[1].HandicapToFactor[1] as HandicapTypeResultMethodMultiply).Value = 0.15M;
                     ret.HandicapTypeResultMethod[1].HiddenFinalDivide = 100;
                     break;
-                case (int)CourseEnum.HandicapType.HighPeakMarathon:
+                case (int)HandicapType.HandicapTypeEnum.HighPeakMarathon:
                     ret.AutoConvertedFrom = "HighPeakMarathon";
                     ret.HandicapTypeResultMethod = new HandicapTypeResultMethod[1];
 
                     ret.HandicapTypeResultMethod[0] = new HandicapTypeResultMethod();
                     ret.HandicapTypeResultMethod[0].HandicapName = "Veteran";
-                    ret.HandicapTypeResultMethod[0].ResultMethod = Constants.ResultMethod.Time;
+                    ret.HandicapTypeResultMethod[0].ResultMethod = ResultMethod.Time;
                     ret.HandicapTypeResultMethod[0].FactorLabel = "Min/Hr";
                     ret.HandicapTypeResultMethod[0].FactorType = HandicapFactorType.Factor;
                     // Handicaps are floored to a multiple of 4, then (h - 160) × 0.25 / 60. For
@@ -498,13 +497,13 @@ namespace GaldaVio.SiTimingBase
                     (ret.HandicapTypeResultMethod[0].HandicapToFactor[1] as HandicapTypeResultMethodMultiply).Value = 0.25M;
                     ret.HandicapTypeResultMethod[0].HiddenFinalDivide = 60;
                     break;
-                case (int)CourseEnum.HandicapType.MountainMarathon2018:
+                case (int)HandicapType.HandicapTypeEnum.MountainMarathon2018:
                     ret.AutoConvertedFrom = "MountainMarathon2018";
                     ret.HandicapTypeResultMethod = new HandicapTypeResultMethod[2];
 
                     ret.HandicapTypeResultMethod[0] = new HandicapTypeResultMethod();
                     ret.HandicapTypeResultMethod[0].HandicapName = "Vet";
-                    ret.HandicapTypeResultMethod[0].ResultMethod = Constants.ResultMethod.Time;
+                    ret.HandicapTypeResultMethod[0].ResultMethod = ResultMethod.Time;
                     ret.HandicapTypeResultMethod[0].FactorLabel = "%";
                     // Factor: (handicap - 45) / 100. For example, 60 gives 0.15, which is 15%.
                     ret.HandicapTypeResultMethod[0].FactorType = HandicapFactorType.Factor;
@@ -515,7 +514,7 @@ namespace GaldaVio.SiTimingBase
 
                     ret.HandicapTypeResultMethod[1] = new HandicapTypeResultMethod();
                     ret.HandicapTypeResultMethod[1].HandicapName = "Vet";
-                    ret.HandicapTypeResultMethod[1].ResultMethod = Constants.ResultMethod.Points;
+                    ret.HandicapTypeResultMethod[1].ResultMethod = ResultMethod.Points;
                     ret.HandicapTypeResultMethod[1].FactorLabel = "%";
                     ret.HandicapTypeResultMethod[1].FactorType = HandicapFactorType.Factor;
                     ret.HandicapTypeResultMethod[1].HandicapToFactor = new object[1];

@@ -103,7 +103,7 @@ namespace GaldaVio.SiTimingBase
                                 }
 
                                 Date? dob = null;
-                                if (row.Contents[(int)Columns.DOB] != "" && Date.TryParse(row.Contents[(int)Columns.DOB], ref parsedDob))
+                                if (row.Contents[(int)Columns.DOB] != "" && Date.TryParse(row.Contents[(int)Columns.DOB], out parsedDob))
                                 {
                                     dob = parsedDob;
                                 }

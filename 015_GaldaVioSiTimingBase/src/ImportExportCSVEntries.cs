@@ -307,7 +307,7 @@ namespace GaldaVio.SiTimingBase
                 ProcessingResultWithCount.CountType.Error);
 
             bool canDo = true;
-            if (modeExtended.Mode == EntriesImportMode.DeleteAllBeforeImporting)
+            if (modeExtended.Mode == EntriesImportMode.DeleteExistingThenAddAll)
             {
                 canDo = EntriesImportHelper.DeleteAll(entryEventKey.Event, result);
             }
@@ -597,7 +597,7 @@ namespace GaldaVio.SiTimingBase
                                     if (!string.IsNullOrEmpty(dateOfBirthString))
                                     {
                                         Constants.Date dateOfBirthTyped = default(Constants.Date);
-                                        if (Constants.Date.TryParse(dateOfBirthString, ref dateOfBirthTyped))
+                                        if (Constants.Date.TryParse(dateOfBirthString, out dateOfBirthTyped))
                                         {
                                             dateOfBirth = dateOfBirthTyped;
                                         }
@@ -1305,7 +1305,7 @@ namespace GaldaVio.SiTimingBase
                                     entryMaster.Competitors[numCompetitors].Save(transaction);
                                 }
 
-                                List<EntryEvent> entryEvents = EntryEvent.GetForEntryMaster(entryMaster, eventObj);
+                                EntryEvent[] entryEvents = EntryEvent.GetForEntryMaster(entryMaster, eventObj);
                                 foreach (EntryEvent entry in entryEvents)
                                 {
                                     UpdateSiCards(transaction, result, row, entry, importSiCardsResults.CardNumbersPerCompetitor);
@@ -1799,6 +1799,106 @@ namespace GaldaVio.SiTimingBase
             return category;
         }
 
+        /// <summary>
+        /// Writes the entry's columns in the forms ImportEntriesInternal reads back: bib number
+        /// "entry[:entryEvent]|competitor~competitor", '~' between competitors in the name,
+        /// membership number ('&amp;' between membership types), entry system ID, gender and date of
+        /// birth and social media (key=value pairs) columns, and the eligibility letters. Columns
+        /// the layout does not have are left alone.
+        /// </summary>
+        private static void FillBaseColumnsEntry(CSVColumnsBase columns, string[] values, Entry entry, string entryEventBibNumber = null)
+        {
+            CombinedEvent combinedEvent = entry.CombinedEvent;
+            Competitor[] competitors = entry.Competitors;
+
+            string bibNumber = BibNumberForExport(combinedEvent.BibNumberTypeEntry, entry.BibNumberAndColour);
+            if (!string.IsNullOrEmpty(entryEventBibNumber))
+            {
+                bibNumber += ":" + entryEventBibNumber;
+            }
+            if (competitors.Any(competitor => !string.IsNullOrEmpty(competitor.BibNumberAndColour.Number)))
+            {
+                bibNumber += "|" + string.Join("~", competitors.Select(competitor => BibNumberForExport(combinedEvent.BibNumberTypeCompetitor, competitor.BibNumberAndColour)));
+            }
+            values[columns.BibNumber.Number] = bibNumber;
+            if (columns.NumberCompetitors != null)
+            {
+                values[columns.NumberCompetitors.Number] = competitors.Length.ToString();
+            }
+            values[columns.Name.Number] = entry.NameForDisplay;
+            if (columns.Forenames != null && columns.Surnames != null && combinedEvent.NameStyleType.UseCompetitorNames)
+            {
+                values[columns.Forenames.Number] = string.Join("~", competitors.Select(competitor => competitor.ForenameSurname == null ? string.Empty : competitor.ForenameSurname.Forename));
+                values[columns.Surnames.Number] = string.Join("~", competitors.Select(competitor => competitor.ForenameSurname == null ? string.Empty : competitor.ForenameSurname.Surname));
+            }
+            if (combinedEvent.MembershipTypes.Length > 0 && competitors.Any(competitor => combinedEvent.MembershipTypes.Any(type => !string.IsNullOrEmpty(competitor.GetMembershipNumber(type)))))
+            {
+                values[columns.MembershipNumbers.Number] = string.Join("~", competitors.Select(competitor => string.Join("&", combinedEvent.MembershipTypes.Select(type => competitor.GetMembershipNumber(type) ?? string.Empty))));
+            }
+            values[columns.Category.Number] = entry.Category;
+            values[columns.Club.Number] = entry.Club;
+            values[columns.Country.Number] = entry.Country;
+            if (columns.Handicap != null && entry.Handicap != null)
+            {
+                values[columns.Handicap.Number] = entry.Handicap.Value.ToString();
+            }
+            if (columns.EntrySystemIDs != null && competitors.Any(competitor => competitor.EntrySystemId != null))
+            {
+                values[columns.EntrySystemIDs.Number] = string.Join("~", competitors.Select(competitor => competitor.EntrySystemId == null ? string.Empty : competitor.EntrySystemId.Value.ToString()));
+            }
+            if (columns.Eligibility != null)
+            {
+                values[columns.Eligibility.Number] = entry.EligibilityString;
+            }
+            if (columns.GenderDOB != null && combinedEvent.UseGenderDOB && competitors.Any(competitor => competitor.Gender != null || competitor.DateOfBirth != null))
+            {
+                values[columns.GenderDOB.Number] = string.Join("~", competitors.Select(competitor =>
+                    (competitor.Gender == null || competitor.Gender == Gender.NONE ? string.Empty : ImportExportCSVMiscellaneous.GenderToString(competitor.Gender.Value))
+                    + (competitor.DateOfBirth == null ? string.Empty : competitor.DateOfBirth.Value.ToString("yyyy-MM-dd"))));
+            }
+            if (columns.SocialMedia != null && competitors.Any(competitor => competitor.SocialMedia != null && competitor.SocialMedia.Length > 0))
+            {
+                values[columns.SocialMedia.Number] = string.Join("~", competitors.Select(competitor => competitor.SocialMedia == null ? string.Empty
+                    : string.Join(";", competitor.SocialMedia.Select(field => field.Type + "=" + field.AccountId))));
+            }
+            for (int i = 0; i < columns.CustomField.Columns.Length && i < combinedEvent.CustomFields.Length; i++)
+            {
+                values[columns.CustomField.Columns[i].Number] = entry.GetManualValueAsString(combinedEvent.CustomFields[i]);
+            }
+        }
+
+        /// <summary>
+        /// The entry's columns (with the entry on the event's own bib number), its SI-Cards ('&amp;'
+        /// between cards, '~' between competitors when cards belong to competitors) and whether it
+        /// is non-competitive ("Y", "N" or the competitive flags as a number).
+        /// </summary>
+        private static void FillBaseColumnsEntryEvent(CSVColumnsBase columns, string[] values, EntryEvent entryEvent)
+        {
+            string entryEventBibNumber = null;
+            if (!string.IsNullOrEmpty(entryEvent.BibNumberAndColour.Number))
+            {
+                entryEventBibNumber = BibNumberForExport(entryEvent.Event.BibNumberTypeEntryEvent, entryEvent.BibNumberAndColour);
+            }
+            FillBaseColumnsEntry(columns, values, entryEvent.Entry, entryEventBibNumber);
+
+            SiCard[] siCards = entryEvent.SiCards;
+            if (entryEvent.Event.CombinedEvent.CardAllocation.SpecificCompetitor)
+            {
+                Competitor[] competitors = entryEvent.Entry.Competitors;
+                values[columns.CardNumbers.Number] = string.Join("~", competitors.Select(competitor =>
+                    string.Join("&", siCards.Where(siCard => siCard.Competitor != null && siCard.Competitor.ID == competitor.ID).Select(siCard => siCard.CardNumber.ToString()))));
+            }
+            else
+            {
+                values[columns.CardNumbers.Number] = string.Join("&", siCards.Select(siCard => siCard.CardNumber.ToString()));
+            }
+
+            if (columns.NonCompetitive != null)
+            {
+                values[columns.NonCompetitive.Number] = entryEvent.Competitive == ushort.MaxValue ? "N" : entryEvent.Competitive == 0 ? "Y" : entryEvent.Competitive.ToString();
+            }
+        }
+
         private static string BibNumberForExport(BibNumberTypeConfig.BibNumberTypeConfig bibNumberTypeConfig, BibNumberAndColour bibNumberAndColour)
         {
             string bibNumber = bibNumberAndColour.Number;
@@ -1981,7 +2081,7 @@ namespace GaldaVio.SiTimingBase
                     break;
             }
 
-            if (HandicapTypeHelper.HandicapResultsApply(courseClass) != HandicapResults.Neither)
+            if (HandicapTypeHelper.HandicapResultsApply(courseClass) != HandicapTypeHelper.HandicapResultType.None)
             {
                 if (result.Entry.Handicap.HasValue)
                 {

@@ -2,8 +2,8 @@ using GaldaVio.Base;
 using GaldaVio.Base.Measurements;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.CourseCheckingConfig;
-using GaldaVio.SiTimingBase.CourseControlCheckingConfig;
+using GaldaVio.SiTimingBase.CourseVariantConfig;
+using GaldaVio.SiTimingBase.CourseControlConfig;
 using GaldaVio.SiTimingBase.ControlMasterConfig;
 using System;
 using System.Collections.Generic;
@@ -108,8 +108,8 @@ namespace GaldaVio.SiTimingBase
 						if (row.Contents[columns.ResultMethod.Number] == MultiDisciplineScoreResultMethod)
 						{
 							controlVariant.Course.ResultMethodExtraOptions = new ResultMethodExtraOptions(ResultMethod.Points, false, false);
-							controlVariant.CourseCheckingConfig.MultiDisciplineScoreConfig = new CourseCheckingConfig.MultiDisciplineScoreConfig();
-							controlVariant.CourseCheckingConfig.MultiDisciplineScoreConfig.Discipline = new MultiDisciplineScoreConfigDiscipline[0];	// just to flag that there is multi disipline scoring.  Actual disiplines come from punches ehich are in the control file
+							controlVariant.CourseVariantConfig.MultiDisciplineScoreConfig = new CourseVariantConfig.MultiDisciplineScoreConfig();
+							controlVariant.CourseVariantConfig.MultiDisciplineScoreConfig.Discipline = new MultiDisciplineScoreConfigDiscipline[0];	// just to flag that there is multi disipline scoring.  Actual disiplines come from punches ehich are in the control file
 							found = true;
 						}
 						else
@@ -141,10 +141,10 @@ namespace GaldaVio.SiTimingBase
 						}
 						else
 						{
-							PointsDrawResolution pdr;
+							CourseConfig.PointsDrawResolution pdr;
 							if (Enum.TryParse(row.Contents[columns.DrawResolution.Number], out pdr))
 							{
-								controlVariant.Course.PointsDrawResolution = pdr;
+								controlVariant.Course.PointsOptions.DrawResolution = pdr;
 							}
 							else
 							{
@@ -211,7 +211,7 @@ namespace GaldaVio.SiTimingBase
 
 					// The configuration is present only if this course's first row chose the
 					// multi-discipline result method, which set it on the first variant.
-					if (controlVariant.Course.ResultMethod == ResultMethod.Points && controlVariant.CourseCheckingConfig.MultiDisciplineScoreConfig != null)
+					if (controlVariant.Course.ResultMethod == ResultMethod.Points && controlVariant.CourseVariantConfig.MultiDisciplineScoreConfig != null)
 					{
 						if (!updateCourseVariant)
 						{
@@ -225,14 +225,14 @@ namespace GaldaVio.SiTimingBase
 							}
 							else
 							{
-								var mdsConfig = Base.XmlSerialisationHelper.DeserialiseWithErrors<CourseCheckingConfig.MultiDisciplineScoreConfig>(row.Contents[columns.MultiDisciplineScoreConfig.Number]);
+								var mdsConfig = Base.XmlSerialisationHelper.DeserialiseWithErrors<CourseVariantConfig.MultiDisciplineScoreConfig>(row.Contents[columns.MultiDisciplineScoreConfig.Number]);
 								foreach (string error in mdsConfig.Errors)
 								{
 									result.AddError("Multi-Discipline Score Config Error: " + error, row);
 								}
 								// Deserialisation errors are reported, but whatever configuration
 								// was produced is still applied.
-								controlVariant.CourseCheckingConfig.MultiDisciplineScoreConfig = mdsConfig.Config;
+								controlVariant.CourseVariantConfig.MultiDisciplineScoreConfig = mdsConfig.Config;
 							}
 						}
 					}
@@ -508,7 +508,7 @@ namespace GaldaVio.SiTimingBase
 							{
 								//------ CSV exported with v43 and up  ------
 								// we now know the string contains a valid timespan value
-								control.ExcludeFromTime = controlVariant.Course.UseStages ? CourseControl.LegTimeExcluded.ExcludedWithLimitWithStages : CourseControl.LegTimeExcluded.ExcludedWithLimit;
+								control.ExcludeFromTime = CourseControl.LegTimeExcluded.Excluded;
 								control.ExcludedLimit = value;
 							}
 						}
@@ -550,10 +550,10 @@ namespace GaldaVio.SiTimingBase
 								result.AddError("Score Points not numeric.", row);
 							}
 						}
-						if (controlVariant.CourseCheckingConfig.MultiDisciplineScoreConfig != null && !string.IsNullOrEmpty(row.Contents[columns.Discipline.Number]))
+						if (controlVariant.CourseVariantConfig.MultiDisciplineScoreConfig != null && !string.IsNullOrEmpty(row.Contents[columns.Discipline.Number]))
 						{
 							bool disciplineFound = false;
-							foreach (SiTimingBase.CourseCheckingConfig.MultiDisciplineScoreConfigDiscipline discipline in controlVariant.CourseCheckingConfig.MultiDisciplineScoreConfig.Discipline)
+							foreach (SiTimingBase.CourseVariantConfig.MultiDisciplineScoreConfigDiscipline discipline in controlVariant.CourseVariantConfig.MultiDisciplineScoreConfig.Discipline)
 							{
 								if (discipline.Name == row.Contents[columns.Discipline.Number])
 								{
@@ -566,11 +566,11 @@ namespace GaldaVio.SiTimingBase
 							// with it.
 							if (!disciplineFound)
 							{
-								List<SiTimingBase.CourseCheckingConfig.MultiDisciplineScoreConfigDiscipline> newDisciplines = new List<CourseCheckingConfig.MultiDisciplineScoreConfigDiscipline>(controlVariant.CourseCheckingConfig.MultiDisciplineScoreConfig.Discipline);
-								SiTimingBase.CourseCheckingConfig.MultiDisciplineScoreConfigDiscipline newDiscipline = new CourseCheckingConfig.MultiDisciplineScoreConfigDiscipline();
+								List<SiTimingBase.CourseVariantConfig.MultiDisciplineScoreConfigDiscipline> newDisciplines = new List<CourseVariantConfig.MultiDisciplineScoreConfigDiscipline>(controlVariant.CourseVariantConfig.MultiDisciplineScoreConfig.Discipline);
+								SiTimingBase.CourseVariantConfig.MultiDisciplineScoreConfigDiscipline newDiscipline = new CourseVariantConfig.MultiDisciplineScoreConfigDiscipline();
 								newDiscipline.Name = row.Contents[columns.Discipline.Number];
 								newDisciplines.Add(newDiscipline);
-								controlVariant.CourseCheckingConfig.MultiDisciplineScoreConfig.Discipline = newDisciplines.ToArray();
+								controlVariant.CourseVariantConfig.MultiDisciplineScoreConfig.Discipline = newDisciplines.ToArray();
 								controlVariant.Save(transaction, false, false);
 							}
 							control.Discipline = row.Contents[columns.Discipline.Number];
@@ -673,7 +673,7 @@ namespace GaldaVio.SiTimingBase
 							}
 							else
 							{
-								var timePrecedence = Base.XmlSerialisationHelper.DeserialiseWithErrors<CourseControlCheckingConfigCourseControlTimePrecedences>(row.Contents[columns.TimePrecendence.Number]);
+								var timePrecedence = Base.XmlSerialisationHelper.DeserialiseWithErrors<CourseControlConfigCourseControlTimePrecedences>(row.Contents[columns.TimePrecendence.Number]);
 								foreach (string error in timePrecedence.Errors)
 								{
 									result.AddError("Time Precendence Error: " + error, row);
@@ -856,7 +856,7 @@ namespace GaldaVio.SiTimingBase
 						// The label comes from the first variant's configuration, because import
 						// attaches the multi-discipline configuration to the variant created from
 						// the course's first row.
-						if (course.ResultMethod == ResultMethod.Points && course.FirstVariant.CourseCheckingConfig.MultiDisciplineScoreConfig != null)
+						if (course.ResultMethod == ResultMethod.Points && course.FirstVariant.CourseVariantConfig.MultiDisciplineScoreConfig != null)
 						{
 							line[columns.ResultMethod.Number] = MultiDisciplineScoreResultMethod;
 						}
@@ -869,7 +869,7 @@ namespace GaldaVio.SiTimingBase
 						switch (course.ResultMethod)
 						{
 							case ResultMethod.Points:
-								line[columns.DrawResolution.Number] = course.PointsDrawResolution.ToString();
+								line[columns.DrawResolution.Number] = course.PointsOptions.DrawResolution.ToString();
 								break;
 						}
 
@@ -885,10 +885,10 @@ namespace GaldaVio.SiTimingBase
 						// Distance and climb are joined with "~" in that order, which is the order
 						// import reads them.
 						line[columns.Measurements.Number] = string.Join(MeasurementsDelimiter, measurements.ToArray());
-						if (variant.CourseCheckingConfig.MultiDisciplineScoreConfig != null)
+						if (variant.CourseVariantConfig.MultiDisciplineScoreConfig != null)
 						{
 							// Line breaks are removed so the XML stays inside a single CSV cell.
-							line[columns.MultiDisciplineScoreConfig.Number] = Base.XmlSerialisationHelper.Serialise(variant.CourseCheckingConfig.MultiDisciplineScoreConfig).Replace("\r\n", String.Empty);
+							line[columns.MultiDisciplineScoreConfig.Number] = Base.XmlSerialisationHelper.Serialise(variant.CourseVariantConfig.MultiDisciplineScoreConfig).Replace("\r\n", String.Empty);
 						}
 						line[columns.PublishedCode.Number] = control.ControlMaster.PublishedCode;
 						line[columns.Stations.Number] = Base.CommonFunctions.GenericJoin(StationsDelimiter, control.ControlMaster.Stations, scc => scc.ToString(false, true));
@@ -932,7 +932,7 @@ namespace GaldaVio.SiTimingBase
 						line[columns.ControlType.Number] = ControlTypeHelper.ControlTypeToString(control.ControlType);
 						// A time limit is written when one exists. Otherwise "Y" is written, which
 						// import reads back as excluded with no limit.
-						if (control.ExcludeFromTime != CourseControl.LegTimeExcluded.NotExcluded)
+						if (control.ExcludeFromTime != CourseControl.LegTimeExcluded.No)
 						{
 							if (control.ExcludedLimit != null)
 							{
@@ -955,7 +955,7 @@ namespace GaldaVio.SiTimingBase
 						{
 							line[columns.ScorePoints.Number] = control.ScorePoints.ToString();
 						}
-						if (variant.CourseCheckingConfig.MultiDisciplineScoreConfig != null)
+						if (variant.CourseVariantConfig.MultiDisciplineScoreConfig != null)
 						{
 							line[columns.Discipline.Number] = control.Discipline;
 						}
@@ -987,10 +987,10 @@ namespace GaldaVio.SiTimingBase
 						{
 							line[columns.IdentifierControl.Number] = BooleanTrue;
 						}
-						// A single Default precedence writes nothing. A single mass-start
+						// A single Punching precedence writes nothing. A single mass-start
 						// precedence with a time is written as a time of day, and anything else is
 						// written as XML on one line.
-						if (control.TimePrecedence.Length != 1 || control.TimePrecedence[0].Source != TimePrecedence.Default)
+						if (control.TimePrecedence.Length != 1 || control.TimePrecedence[0].Source != TimePrecedence.Punching)
 						{
 							if (control.TimePrecedence.Length == 1 && control.TimePrecedence[0].Source == TimePrecedence.Mass && control.TimePrecedence[0].MassStartTime != null)
 							{
@@ -998,7 +998,7 @@ namespace GaldaVio.SiTimingBase
 							}
 							else
 							{
-								CourseControlCheckingConfigCourseControlTimePrecedences temp = new CourseControlCheckingConfigCourseControlTimePrecedences();
+								CourseControlConfigCourseControlTimePrecedences temp = new CourseControlConfigCourseControlTimePrecedences();
 								temp.CourseControlTimePrecedence = control.TimePrecedence;
 								line[columns.TimePrecendence.Number] = Base.XmlSerialisationHelper.Serialise(temp).Replace("\r\n", String.Empty);
 							}

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using GaldaVio.Base.Constants;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
@@ -895,12 +894,12 @@ namespace GaldaVio.SiTimingBase
                 if (String.IsNullOrEmpty(row.Contents[columns.Excluded.Number]) == false)
                 {
                     TimeSpan excludedLimit;
-                    // A time value both excludes the leg and sets a limit, and with stages it uses
-                    // the stage exclusion. "Y" excludes the leg without a limit. This mirrors the
+                    // A time value both excludes the leg and sets a limit. "Y" excludes the leg
+                    // without a limit. This mirrors the
                     // export, which writes the limit when there is one and "Y" otherwise.
                     if (TimeSpan.TryParse(row.Contents[columns.Excluded.Number], out excludedLimit))
                     {
-                        courseControl.ExcludeFromTime = variant.Course.UseStages ? CourseControl.LegTimeExcluded.ExcludedStage : CourseControl.LegTimeExcluded.Excluded;
+                        courseControl.ExcludeFromTime = CourseControl.LegTimeExcluded.Excluded;
                         courseControl.ExcludedLimit = excludedLimit;
                     }
                     else
@@ -1256,7 +1255,7 @@ namespace GaldaVio.SiTimingBase
                 line[columns.PublishedNumber.Number] = new CSVPlus.Cell(courseControl.PublishedNumber.Value);
             line[columns.ControlType.Number] = new CSVPlus.Cell(ControlTypeHelper.ControlTypeToString(courseControl.ControlType));
 
-            if (courseControl.ExcludeFromTime != CourseControl.LegTimeExcluded.NotExcluded)
+            if (courseControl.ExcludeFromTime != CourseControl.LegTimeExcluded.No)
             {
                 if (courseControl.ExcludedLimit != null)
                     line[columns.Excluded.Number] = new CSVPlus.Cell(courseControl.ExcludedLimit.Value, false, false, courseControl.CourseVariant.Course.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Calculation));
@@ -1293,9 +1292,9 @@ namespace GaldaVio.SiTimingBase
             if (courseControl.IdentifierControl)
                 line[columns.IdentifierControl.Number] = new CSVPlus.Cell(BooleanTrue);
 
-            // The usual case, a single Normal precedence, leaves the cell empty. A single Mass
+            // The usual case, a single Punching precedence, leaves the cell empty. A single Mass
             // precedence with a time is written as a time of day. Anything else is written as XML.
-            if ((courseControl.TimePrecedence.Length != 1) || (courseControl.TimePrecedence[0].Source != TimePrecedence.Normal))
+            if ((courseControl.TimePrecedence.Length != 1) || (courseControl.TimePrecedence[0].Source != TimePrecedence.Punching))
             {
                 if ((courseControl.TimePrecedence.Length == 1) && (courseControl.TimePrecedence[0].Source == TimePrecedence.Mass) && (courseControl.TimePrecedence[0].MassStartTime != null))
                     line[columns.TimePrecendence.Number] = new CSVPlus.Cell(courseControl.TimePrecedence[0].MassStartTime.Value, false, false, courseControl.CourseVariant.Course.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Calculation));

@@ -954,10 +954,10 @@ namespace GaldaVio.SiTimingBase
 					cells[0] = team.TeamNumber.ToString();
 					cells[3] = team.NonCompetitive ? "X" : "0";
 					cells[4] = TimeFunctions.TimeSpanToTime(relayClass.MassStartTime, TimeFormat, false);
-					TimeSpan? teamTime = team.GetResultTime(null);
+					TimeSpan? teamTime = team.GetResultTime((RelayInterimResultSettings)null);
 					if (teamTime != null)
 						cells[5] = FormatOETime(teamTime);
-					cells[6] = team.GetTeamStatus(null) == RelayTeamStatus.OK ? "0" : "3";
+					cells[6] = team.GetTeamStatus(null) == RelayTeam.Status.ok ? "0" : "3";
 					if (team.Position != null && team.Position.GotResult)
 						cells[23 + relayClass.NumLegs * 11] = team.Position.PositionOrdinal.ToString();
 

@@ -673,11 +673,11 @@ namespace GaldaVio.SiTimingBase
                     List<ControlMaster> controlMastersUsed = new List<ControlMaster>();
                     foreach (DatabaseV2.DataRow courseRow in DatabaseV2.DataRow.GetDataSet(v2, "SELECT * FROM Course WHERE EventID = " + v2.Parameter("EventID"), new DataParameter("EventID", eventRow.GetGuid("ID").Value)))
                     {
-                        GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] timePrecedenceOverall = TimePrecedenceHelper.ConvertOldStartTimePrecedence(eventRow.GetInteger("StartTimePrecedence").Value, eventRow.GetBoolean("UseStartTimeAllocation").Value, eventRow.GetBoolean("UniqueStartTimes").Value);
+                        GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] timePrecedenceOverall = TimePrecedenceHelper.ConvertOldStartTimePrecedence(eventRow.GetInteger("StartTimePrecedence").Value, eventRow.GetBoolean("UseStartTimeAllocation").Value, eventRow.GetBoolean("UniqueStartTimes").Value);
                         TimeSpan? massStartTime = courseRow.GetTime("MassStartTime");
                         if (massStartTime.HasValue)
                         {
-                            foreach (GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence CourseControlTimePrecedence in timePrecedenceOverall)
+                            foreach (GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence CourseControlTimePrecedence in timePrecedenceOverall)
                             {
                                 if (CourseControlTimePrecedence.Source == TimePrecedence.Mass)
                                 {
@@ -786,7 +786,7 @@ namespace GaldaVio.SiTimingBase
                                     courseControl.TimePrecedence = timePrecedenceOverall;
                                     isStart = true;
                                 }
-                                GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] timePrecedence;
+                                GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] timePrecedence;
                                 // The start takes the event's start precedence, and the finish
                                 // takes its finish precedence. Other controls use punching only,
                                 // unless a mass restart time is set.
@@ -802,13 +802,13 @@ namespace GaldaVio.SiTimingBase
                                         TimeSpan? massRestartTime = courseControlRow.GetTime("MassRestartTime");
                                         if (massRestartTime.HasValue == false)
                                         {
-                                            timePrecedence = new GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] { TimePrecedenceHelper.CreatePunchingPrecedence(GaldaVio.SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority.Never) };
+                                            timePrecedence = new GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] { TimePrecedenceHelper.CreatePunchingPrecedence(GaldaVio.SiTimingBase.CourseControlConfig.TimePrecedencePriority.Never) };
                                         }
                                         else
                                         {
-                                            GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence CourseControlTimePrecedence = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.Mass);
+                                            GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence CourseControlTimePrecedence = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.Mass);
                                             CourseControlTimePrecedence.MassStartTime = courseControlRow.GetTime("MassRestartTime").Value;
-                                            timePrecedence = new GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] { CourseControlTimePrecedence };
+                                            timePrecedence = new GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] { CourseControlTimePrecedence };
                                         }
                                         break;
                                 }
@@ -836,15 +836,15 @@ namespace GaldaVio.SiTimingBase
                                     {
                                         if (courseRow.GetInteger("ScoreMinutes").HasValue)
                                         {
-                                            courseControlObj.TimeLimitConfig = new GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimeLimit();
+                                            courseControlObj.TimeLimitConfig = new GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimeLimit();
                                             courseControlObj.TimeLimitConfig.TimeLimit = TimeSpan.FromMinutes(courseRow.GetInteger("ScoreMinutes").Value);
-                                            List<GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlScorePenalty> penalties = new List<GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlScorePenalty>();
+                                            List<GaldaVio.SiTimingBase.CourseControlConfig.CourseControlScorePenalty> penalties = new List<GaldaVio.SiTimingBase.CourseControlConfig.CourseControlScorePenalty>();
                                             // Bands are read penalties first, then bonuses, each
                                             // in start order, and become the finish control's
                                             // score penalties.
                                             foreach (DatabaseV2.DataRow scorePenaltyRow in DatabaseV2.DataRow.GetDataSet(v2, "SELECT * FROM ScorePenalty WHERE CourseID = " + v2.Parameter("CourseID") + " ORDER BY IsBonus, SecondsFrom", new DataParameter("CourseID", courseRow.GetGuid("ID").Value)))
                                             {
-                                                GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlScorePenalty scorePenalty = new GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlScorePenalty();
+                                                GaldaVio.SiTimingBase.CourseControlConfig.CourseControlScorePenalty scorePenalty = new GaldaVio.SiTimingBase.CourseControlConfig.CourseControlScorePenalty();
                                                 scorePenalty.IsBonus = scorePenaltyRow.GetBoolean("IsBonus").Value;
                                                 if (scorePenaltyRow.GetInteger("SecondsFrom").HasValue)
                                                 {
@@ -1096,12 +1096,12 @@ namespace GaldaVio.SiTimingBase
                         int counter = 1;
                         #region StartControl
                         CourseControl courseControl = new CourseControl(courseVariant, false);
-                        GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence PunchingPrecedence = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.Mass);
+                        GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence PunchingPrecedence = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.Mass);
                         if (eventRow.GetTime("StartTime").HasValue)
                         {
                             PunchingPrecedence.MassStartTime = eventRow.GetTime("StartTime").Value;
                         }
-                        courseControl.TimePrecedence = new GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] { PunchingPrecedence };
+                        courseControl.TimePrecedence = new GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] { PunchingPrecedence };
                         courseControl.Number = 0;
                         if (startControlMaster != null)
                         {
@@ -1175,12 +1175,12 @@ namespace GaldaVio.SiTimingBase
                         course.ComplexScoringConfigRaw = "<CourseSettings>" + stageSettingsDOM.DocumentElement["StageSettings"].InnerXml + "</CourseSettings>";
 
                         CourseVariant courseVariant = new CourseVariant(course, false);
-                        GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence PunchingPrecedence = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.Mass);
+                        GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence PunchingPrecedence = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.Mass);
                         if (eventRow.GetTime("StartTime").HasValue)
                         {
                             PunchingPrecedence.MassStartTime = eventRow.GetDateTime("StartTime").Value.TimeOfDay;
                         }
-                        GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] commonTimePrecedence = new GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] { TimePrecedenceHelper.CreatePunchingPrecedence(GaldaVio.SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority.Never), PunchingPrecedence };
+                        GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] commonTimePrecedence = new GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] { TimePrecedenceHelper.CreatePunchingPrecedence(GaldaVio.SiTimingBase.CourseControlConfig.TimePrecedencePriority.Never), PunchingPrecedence };
 
                         // Manual stages with no downloads list no controls, only an optional
                         // start.
@@ -1266,7 +1266,7 @@ namespace GaldaVio.SiTimingBase
                                 else if (controlElement["FinishControl"] != null)
                                 {
                                     courseControl.Number = 1000;
-                                    courseControl.TimePrecedence = new GaldaVio.SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] { TimePrecedenceHelper.CreatePunchingPrecedence(GaldaVio.SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority.Never) };
+                                    courseControl.TimePrecedence = new GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] { TimePrecedenceHelper.CreatePunchingPrecedence(GaldaVio.SiTimingBase.CourseControlConfig.TimePrecedencePriority.Never) };
                                     courseControl.ControlType = ControlType.Optional | ControlType.FreeOrder;
                                 }
                                 else

@@ -1,4 +1,4 @@
-using CommentaryData;
+using static GaldaVio.SiTimingBase.CommentaryData;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase.CustomFieldsConfig;

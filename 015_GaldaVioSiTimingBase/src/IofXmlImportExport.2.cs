@@ -2,12 +2,13 @@ using OfficeOpenXml;
 using GaldaVio.Base;
 using GaldaVio.Constants;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
 using GaldaVio.GPS;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using static GaldaVio.Data.Database;
+using Measurements = GaldaVio.Base.Measurements;
 
 namespace GaldaVio.SiTimingBase {
     public static partial class IofXmlImportExport {
@@ -524,8 +525,8 @@ namespace GaldaVio.SiTimingBase {
                         // of "1" or "0" throws. excludedLimit is read only when the leg time is
                         // excluded.
                         if (XML.getAttributeValue(courseControlNode, "", "excludeFromTime") != null) {
-                            objCourseControl.ExcludeFromTime = bool.Parse(XML.getAttributeValue(courseControlNode, "", "excludeFromTime")) ? CourseControl.LegTimeExcluded.Excluded : CourseControl.LegTimeExcluded.NotExcluded;
-                            if (objCourseControl.ExcludeFromTime != CourseControl.LegTimeExcluded.NotExcluded) {
+                            objCourseControl.ExcludeFromTime = bool.Parse(XML.getAttributeValue(courseControlNode, "", "excludeFromTime")) ? CourseControl.LegTimeExcluded.Excluded : CourseControl.LegTimeExcluded.No;
+                            if (objCourseControl.ExcludeFromTime != CourseControl.LegTimeExcluded.No) {
                                 if (!string.IsNullOrEmpty(XML.getAttributeValue(courseControlNode, "", "excludedLimit"))) {
                                     objCourseControl.ExcludedLimit = TimeSpan.Parse(XML.getAttributeValue(courseControlNode, "", "excludedLimit"));
                                 }

@@ -6,9 +6,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase.MembershipTypeConfig;
-using GaldaVio.SiTimingBase.Messages.Request;
 using GaldaVio.GPS;
-using GaldaVio.SiTimingBase.IofXmlMetadata;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -133,131 +131,20 @@ namespace GaldaVio.SiTimingBase
 								continue;
 							}
 							
-							entryEventKey.Event.Database.RunTransaction
-							(
-								(dataChangesDescription, databaseChanges) => 
-								{
-									EntryMaster entryMaster;
-									var entryMasterRow = entryEventKey.Event.CombinedEvent.EntryMasters.SelectSingle(EntryMaster.Table);
-									EntryMaster entryEntity;
-									if (entryMasterRow != null)
-									{
-										entryMaster = entryMasterRow.GetEntity<EntryMaster>();
-									}
-									else
-									{
-										// Only reached when no entry master row was selected; this
-										// id is passed both to the new EntryMaster and to
-										// RunCreateEntryIfNoMatchingEntryMasterAlreadyArrived, so
-										// the two refer to the same master.
-										var matchingEntryMasterId_ShouldMatch0 = SiTimingDatabase.GenerateGuidWithNewCreationTime(result.Started);
-										entryMaster = new EntryMaster(matchingEntryMasterId_ShouldMatch0, useAllocatedStartTimes: entryEventKey.Event.CombinedEvent.UseAllocatedStartTimes, clubType: entryEventKey.Event.CombinedEvent.ClubType);
-										databaseChanges.RunCreateEntryIfNoMatchingEntryMasterAlreadyArrived(entryEventKey, entryMasterBibNumber, entryEventBibNumber, club, countryFromClub, cardNumbers.ToArray(), (XmlElement)entryElement.ParentNode, matchingEntryMasterId_ShouldMatch0);
-									}
-									
-									// The master lock is taken before any punch card or entry
-									// change and released only at the end of the transaction body.
-									// A null token aborts this entry with a RetriableException,
-									// which the failure callback turns into a retry rather than an
-									// error.
-									var entityObjectToken = entryMaster.TakeMasterLock();
-									if (entityObjectToken == null)
-										throw new RetriableException("Entry for bib number " + entryMasterBibNumber + " is locked by another process. Try again later.");
-									
-									foreach (XmlElement permissionElement in entryElement.GetElementsByTagName("ControlCardPermission"))
-									{
-										var punchCard = new SiCardEntity(
-											permissionElement.getNodeValue("CCardId").GetNumber().Value
-										);
-										punchCard.UpdateUnlockedWhenBurnedIn = permissionElement.getNodeValue("TimeStampUpdate").GetBoolean().Value;
-										punchCard.UpdateUnlockedWhenPunchedIn = permissionElement.getNodeValue("TimeStampPunch").GetBoolean().Value;
-										databaseChanges.UpdateUnlockedWhenBurnedIn(punchCard, permissionElement.getNodeValue("TimeStampAdmin").GetBoolean().Value, ChangedBy.Unlocked);
-										entryMaster.UpdatePunchCards(punchCard);
-									}
-									
-									// An entry is created only if the master has no entry for this
-									// bib number yet. Otherwise the existing entry is left
-									// unchanged, although the punch card permissions above have
-									// already been applied.
-									if (entryMaster.CreateEntryIfMatchingEntryMasterHasNoEntryAlready(entryEventBibNumber, databaseChanges, out entryEntity))
-									{
-										var id = entryEntity.GetId();
-										EntryMaster entryMasterForEntry = entryEntity.GetEntryMaster();
-										BibNumberAndColour bibNumber = entryEntity.GetBibNumber();
-										Class class_;
-										// If there is no class short name, or the name does not
-										// match a unique class, the entry is created with no class
-										// and no course.
-										if (entryElement.getNodeValue("EntryClass/ClassShortName") != null)
-											class_ = entryEventKey.Event.UniqueClassByName(entryElement.getNodeValue("EntryClass/ClassShortName"));
-										else
-											class_ = null;
-										string rank = entryElement.getNodeValue("Rank");
-										Course selectedCourse;
-										if (class_ != null)
-											selectedCourse = class_.Course;
-										else
-											selectedCourse = null;
-										var databaseValues = new EntryEvent.CreateDatabaseValues
-										(
-											eventObject: entryEventKey.Event, id: id, entryMaster: entryMaster, bibNumber: bibNumber,
-											class_: class_, course: selectedCourse, registrationLocation: null, withPayment: null,
-											hireSiCardSiNo: new int[0], hireSiCardDueBack: null
-										);
-										
-										SiCardEntity firstSiCard;
-										// The first card is passed to CreateNew; any further cards
-										// are attached afterwards in file order. Each card is
-										// initialised for read-out before it is linked to the
-										// entry.
-										if (cardNumbers.Count > 0)
-										{
-											firstSiCard = new SiCardEntity(cardNumbers[0]);
-											databaseChanges.InitialiseSiCardReadOut(firstSiCard);
-										}
-										else
-										{
-											firstSiCard = null;
-										}
-										
-										var entry = EntryEvent.CreateNew
-										(
-											databaseValues: databaseValues, databaseChanges: databaseChanges,
-											firstSiCard: firstSiCard, isRentingThatCard: false, online: false
-										);
-										if (cardNumbers.Count > 1)
-										{
-											for (var i = 1; i < cardNumbers.Count; i++)
-											{
-												var nonFirstSiCard = new SiCardEntity(cardNumbers[i]);
-												databaseChanges.InitialiseSiCardReadOut(nonFirstSiCard);
-												entry.AddSiCard(nonFirstSiCard, databaseChanges);
-											}
-										}
-									}
-									
-									importedCardNumbers.AddRange(cardNumbers);
-									
-									entryEventKey.Event.CombinedEvent.UpdateEntryMasterMode(entryMaster, modeExtended, result, databaseChanges);
-									
-									// Reached only when nothing above throws; an exception skips
-									// this release and is handled by the failure callback below.
-									entryMaster.ReleaseMasterLock(entityObjectToken);
-								},
-								(wasRecovered) => 
-								{
-									result.AddCreated(GaldaVio.Base.ProcessingResultWithCount.CountType.Imported, wasRecovered, entryEventKey.Event.Database, false);
-								},
-								(ex) => 
-								{
-									result.AddProcessed(GaldaVio.Base.ProcessingResultWithCount.CountType.Imported, false);
-									var retriable = ex as RetriableException;
-									if (retriable != null)
-										result.AddRetry(retriable.TryAgainInMs);
-									else
-										result.AddError(ex.Message);
-								}
-							);
+							// One transaction per entry: CreateEntry (IofXmlImportExport.5.cs) saves the
+							// entry, its competitor, its event entry and its cards.
+							EntryImportStatus importStatus = new EntryImportStatus { entryEventKey = entryEventKey, result = result };
+							EntryCreation entryCreation = new EntryCreation
+							{
+								entryElementHolder = new EntryElementHolder { entryElement = entryElement },
+								clubInfo = new ClubInfo { club = club, countryFromClub = countryFromClub },
+								importedCards = new ImportedCards { importedCardNumbers = importedCardNumbers },
+								importStatus = importStatus,
+								entryMasterBibNumber = entryMasterBibNumber,
+								entryEventBibNumber = entryEventBibNumber,
+								cardNumbers = cardNumbers
+							};
+							entryEventKey.Event.Database.RunTransaction(entryCreation.CreateEntry, importStatus.AddSuccess, importStatus.AddFailure);
 						}
 					}
 				}
@@ -384,7 +271,7 @@ namespace GaldaVio.SiTimingBase
 									xml.openXmlElement("CCard", null);
 									xml.addXmlElement("CCardId", "");
 									xml.openXmlElement("PunchingUnitType", null);
-									xml.addAttribute("value", Version203.PunchingSystem);
+									xml.addAttribute("value", PunchingSystem);
 									xml.closeXmlElement();
 									xml.closeXmlElement();
 								}
@@ -395,7 +282,7 @@ namespace GaldaVio.SiTimingBase
 										xml.openXmlElement("CCard", null);
 										xml.addXmlElement("CCardId", siCard.CardNumber.ToString());
 										xml.openXmlElement("PunchingUnitType", null);
-										xml.addAttribute("value", Version203.PunchingSystem);
+										xml.addAttribute("value", PunchingSystem);
 										xml.closeXmlElement();
 										xml.closeXmlElement();
 									}
@@ -416,23 +303,23 @@ namespace GaldaVio.SiTimingBase
 									// VeryEarly collapse into earlyStart, and Late and VeryLate
 									// into lateStart. Any preference value not handled here throws
 									// and stops the whole export.
-									if (!entry.StartTimePref.HasValue || (entry.StartTimePref == GaldaVio.Constants.StartTimePreference.Any) && entry.StartTimePref.HasValue)
+									if (!entry.StartTimePref.HasValue || (entry.StartTimePref == StartTimePreference.Any) && entry.StartTimePref.HasValue)
 									{
 										xml.addAttribute("value", "other");
 									}
-									else if ((entry.StartTimePref == GaldaVio.Constants.StartTimePreference.Middle) && entry.StartTimePref.HasValue)
+									else if ((entry.StartTimePref == StartTimePreference.Middle) && entry.StartTimePref.HasValue)
 									{
 										xml.addAttribute("value", "normal");
 									}
-									else if ((entry.StartTimePref == GaldaVio.Constants.StartTimePreference.Early) || (entry.StartTimePref == GaldaVio.Constants.StartTimePreference.VeryEarly))
+									else if ((entry.StartTimePref == StartTimePreference.Early) || (entry.StartTimePref == StartTimePreference.VeryEarly))
 									{
 										xml.addAttribute("value", "earlyStart");
 									}
-									else if ((entry.StartTimePref == GaldaVio.Constants.StartTimePreference.Late) || (entry.StartTimePref == GaldaVio.Constants.StartTimePreference.VeryLate))
+									else if ((entry.StartTimePref == StartTimePreference.Late) || (entry.StartTimePref == StartTimePreference.VeryLate))
 									{
 										xml.addAttribute("value", "lateStart");
 									}
-									else if ((entry.StartTimePref == GaldaVio.Constants.StartTimePreference.Punching) || (entry.StartTimePref == GaldaVio.Constants.StartTimePreference.Manual))
+									else if ((entry.StartTimePref == StartTimePreference.Punching) || (entry.StartTimePref == StartTimePreference.Manual))
 									{
 										xml.addAttribute("value", "normal");
 									}
@@ -478,7 +365,7 @@ namespace GaldaVio.SiTimingBase
 										xml.openXmlElement("CCard", null);
 										xml.addXmlElement("CCardId", "");
 										xml.openXmlElement("PunchingUnitType", null);
-										xml.addAttribute("value", Version203.PunchingSystem);
+										xml.addAttribute("value", PunchingSystem);
 										xml.closeXmlElement();
 										xml.closeXmlElement();
 									}
@@ -489,7 +376,7 @@ namespace GaldaVio.SiTimingBase
 											xml.openXmlElement("CCard", null);
 											xml.addXmlElement("CCardId", siCard.CardNumber.ToString());
 											xml.openXmlElement("PunchingUnitType", null);
-											xml.addAttribute("value", Version203.PunchingSystem);
+											xml.addAttribute("value", PunchingSystem);
 											xml.closeXmlElement();
 											xml.closeXmlElement();
 										}
@@ -571,7 +458,7 @@ namespace GaldaVio.SiTimingBase
 								xml.openXmlElement("CCard", null);
 								xml.addXmlElement("CCardId", "");
 								xml.openXmlElement("PunchingUnitType", null);
-								xml.addAttribute("value", Version203.PunchingSystem);
+								xml.addAttribute("value", PunchingSystem);
 								xml.closeXmlElement();
 								xml.closeXmlElement();
 							}
@@ -582,7 +469,7 @@ namespace GaldaVio.SiTimingBase
 									xml.openXmlElement("CCard", null);
 									xml.addXmlElement("CCardId", siCard.CardNumber.ToString());
 									xml.openXmlElement("PunchingUnitType", null);
-									xml.addAttribute("value", Version203.PunchingSystem);
+									xml.addAttribute("value", PunchingSystem);
 									xml.closeXmlElement();
 									xml.closeXmlElement();
 								}
@@ -670,12 +557,12 @@ namespace GaldaVio.SiTimingBase
 				
 				var entries = EntryEvent.GetResults
 				(
-					courseClass, competitiveFlags: competitiveFlags,
+					courseClass, competitiveFlag: competitiveFlags,
 					calcLegPositions: CalcLegPositions.No
 				).ReturnValue;
 				foreach (var entry in entries)
 				{
-					ExportPersonResult(xml, membershipType, competitiveFlags, attemptGenderDobFromCategory, entry);
+					ExportPersonResult(xml, membershipType, competitiveFlags, attemptGenderDobFromCategory, entry, null);
 				}
 
 				xml.closeXmlElement();
@@ -686,7 +573,7 @@ namespace GaldaVio.SiTimingBase
 				xml.openXmlElement("ClassResult", null);
 				xml.addXmlElement("ClassShortName", relayClass.Name);
 				
-				foreach (var teamOnCourse in RelayTeam.GetResults(relayClass, includeNonCompetitors: true).ReturnValue)
+				foreach (var teamOnCourse in RelayTeam.GetResults(relayClass).ReturnValue)
 				{
 					xml.openXmlElement("TeamResult", null);
 					xml.addXmlElement("TeamName", teamOnCourse.TeamName);

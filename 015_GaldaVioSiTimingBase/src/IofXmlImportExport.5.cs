@@ -7,9 +7,9 @@ using GaldaVio.Base;
 using GaldaVio.Base.Measurements;
 using GaldaVio.Constants;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
 using GaldaVio.GPS;
 using GaldaVio.SiTimingBase.IOF;
+using static GaldaVio.Data.Database;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -21,7 +21,7 @@ namespace GaldaVio.SiTimingBase
         {
             #region Types
 
-            internal sealed partial class mw
+            sealed partial class TeamCombinationImporter
             {
                 /// <summary>
                 /// Assigns each leg of one team to the class whose course matches the leg's course
@@ -33,26 +33,26 @@ namespace GaldaVio.SiTimingBase
                     string courseId = Base.XML.getNodeValue(teamCombinationElement, "CourseId");
                     XmlNodeList legElements = teamCombinationElement.GetElementsByTagName("Leg");
                     RelayClass relayClass = null;
-                    if (ayi.courseIdToRelayClass.ContainsKey(courseId))
+                    if (relayClassContext.courseIdToRelayClass.ContainsKey(courseId))
                     {
-                        relayClass = ayi.courseIdToRelayClass[courseId];
+                        relayClass = relayClassContext.courseIdToRelayClass[courseId];
                     }
                     else
                     {
-                        foreach (XmlElement courseElement in ayj.courseElements)
+                        foreach (XmlElement courseElement in importContext.courseElements)
                         {
                             if (XML.getNodeValue(courseElement, "CourseId") == courseId)
                             {
                                 if (courseElement.GetElementsByTagName("ClassShortName").Count != 1)
                                 {
-                                    ayj.result.AddError("Need exactly one relay class for course ID: " + courseId);
+                                    importContext.result.AddError("Need exactly one relay class for course ID: " + courseId);
                                     break;
                                 }
                                 string className = Base.XML.getNodeValue((XmlElement)courseElement.GetElementsByTagName("ClassShortName")[0], "");
-                                relayClass = RelayClass.GetByName(ayj.eventObj, className);
+                                relayClass = RelayClass.GetByName(importContext.eventObj, className);
                                 if (relayClass == null)
                                 {
-                                    ayj.result.AddError("Cannot find relay class: " + className);
+                                    importContext.result.AddError("Cannot find relay class: " + className);
                                     break;
                                 }
                                 break;
@@ -61,19 +61,19 @@ namespace GaldaVio.SiTimingBase
                     }
                     if (relayClass == null)
                     {
-                        ayj.result.AddError("Cannot find relay class for course ID: " + courseId);
+                        importContext.result.AddError("Cannot find relay class for course ID: " + courseId);
                         return;
                     }
                     int teamNumber;
                     if (!int.TryParse(Base.XML.getNodeValue(teamCombinationElement, "StartNo"), out teamNumber))
                     {
-                        ayj.result.AddError("Non-numeric team number: " + Base.XML.getNodeValue(teamCombinationElement, "StartNo"));
+                        importContext.result.AddError("Non-numeric team number: " + Base.XML.getNodeValue(teamCombinationElement, "StartNo"));
                         return;
                     }
                     // Legs are matched to team entries by index, so the counts must be equal.
                     if (legElements.Count != relayClass.NumLegs)
                     {
-                        ayj.result.AddError("Incorrect number of legs for " + teamNumber + " on " + relayClass.Name + ".");
+                        importContext.result.AddError("Incorrect number of legs for " + teamNumber + " on " + relayClass.Name + ".");
                         return;
                     }
                     RelayTeam relayTeam = RelayTeam.GetTeamByClassAndTeamNumber(relayClass, teamNumber);
@@ -94,15 +94,15 @@ namespace GaldaVio.SiTimingBase
                         Version203.CourseAndVariantIds courseAndVariantIds = Version203.CourseAndVariantIds.CreateCourseAndVariantIds(courseId, Base.XML.getNodeValue((XmlElement)legElements[i], "CourseVariationId"));
                         if (courseAndVariantIds == null)
                         {
-                            ayj.result.AddError("Cannot create gaffle because variant ID information missing.");
+                            importContext.result.AddError("Cannot create gaffle because variant ID information missing.");
                         }
-                        else if (ayi.courseLookup.ContainsKey(courseAndVariantIds))
+                        else if (importContext.courseLookup.ContainsKey(courseAndVariantIds))
                         {
-                            Course course = ayi.courseLookup[courseAndVariantIds];
+                            Course course = importContext.courseLookup[courseAndVariantIds];
                             Class[] classesForCourse = Class.GetClassesForCourse(course);
                             if (classesForCourse.Length != 1)
                             {
-                                ayj.result.AddError("Cannot create gaffle because not one and only one class on course: " + course.Name);
+                                importContext.result.AddError("Cannot create gaffle because not one and only one class on course: " + course.Name);
                             }
                             else
                             {
@@ -112,7 +112,7 @@ namespace GaldaVio.SiTimingBase
                         }
                         else
                         {
-                            ayj.result.AddError("Cannot find course/variant: " + courseAndVariantIds.ToString());
+                            importContext.result.AddError("Cannot find course/variant: " + courseAndVariantIds.ToString());
                         }
                     }
                 }
@@ -493,9 +493,9 @@ namespace GaldaVio.SiTimingBase
                                 // The IOF length is in metres and is stored as kilometres, so 5400
                                 // becomes 5.4. A zero or missing length or climb clears the stored
                                 // measurement.
-                                if (courseNode.Length != null && courseNode.Length != 0) courseLength = MeasurementsHelper.CreateMeasurement(Convert.ToDecimal(courseNode.Length / 1000.0), UnitOfMeasure.Distance);
+                                if (courseNode.Length != null && courseNode.Length != 0) courseLength = MeasurementsHelper.CreateMeasurement(Convert.ToDecimal(courseNode.Length / 1000.0), UnitOfMeasure.Kilometres);
                                 Measurement climb = null;
-                                if (courseNode.Climb != null && courseNode.Climb != 0) climb = MeasurementsHelper.CreateMeasurement(Convert.ToDecimal(courseNode.Climb), UnitOfMeasure.Height);
+                                if (courseNode.Climb != null && courseNode.Climb != 0) climb = MeasurementsHelper.CreateMeasurement(Convert.ToDecimal(courseNode.Climb), UnitOfMeasure.Metres);
                                 courseObj.SetMeasurements(courseLength, climb);
 
                                 // create course
@@ -609,7 +609,7 @@ namespace GaldaVio.SiTimingBase
                                 // only for courses that this import created.
                                 bool createClass = courseObj.IsNewRecord;
                                 courseObj.SaveAndVariants(transaction);
-                                if (createClass && classesImport == ClassesImport.NewClassPerCourse) Class.CreateDefaultClass(courseObj).Save(transaction, false, false);
+                                if (createClass && classesImport == ClassesImport.CreateDefaultClasses) Class.CreateDefaultClass(courseObj).Save(transaction, false, false);
 
                                 lastCourse = courseObj;
                                 lastCourseFamily = courseNode.CourseFamily;

@@ -10,11 +10,6 @@ using GaldaVio.Data;
 using GaldaVio.GPS;
 using GaldaVio.SiTimingBase.MembershipTypeConfig;
 
-using SplitsTimes = System.Collections.Generic.Dictionary<GaldaVio.Data.EntryEvent, GaldaVio.Base.SplitsTimes>;
-using Positions = System.Collections.Generic.Dictionary<GaldaVio.Data.EntryEvent, GaldaVio.Base.Position[]>;
-using GpsResults = System.Collections.Generic.Dictionary<GaldaVio.Data.EntryEvent, GaldaVio.GPS.GpsResult[]>;
-using GpsResultsPerTry =
-    System.Collections.Generic.Dictionary<GaldaVio.Data.EntryEvent, System.Collections.Generic.Dictionary<int, GaldaVio.GPS.GpsResult[]>>;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -224,7 +219,7 @@ namespace GaldaVio.SiTimingBase
                                         teamMember.Result[0].Position = teamMemberPositions.ToArray();
 
                                         teamMember.Result[0].Status =
-                                            IofXmlStatus(entry, CompetitiveFlags.AllEntries, emmaClient);
+                                            IofXmlStatus(entry, (CompetitiveFlags)CompetitiveHelper.CompetitiveAll, emmaClient);
 
                                         // If an earlier leg has a status that is not ok, that status must be carried forward
                                         ResultStatus? resultStatus = legStatus[team][leg];
@@ -338,7 +333,7 @@ namespace GaldaVio.SiTimingBase
 
                                 if (combinedEventClass.CourseForRepresentation != null &&
                                     combinedEventClass.CourseForRepresentation.ResultMethod ==
-                                    global::GaldaVio.SiTimingBase.ResultMethod.Score)
+                                    global::GaldaVio.SiTimingBase.ResultMethod.Points)
                                     combinedEventClasses.Add(combinedEventClass.Name, combinedEventClass);
                                 }
                             }

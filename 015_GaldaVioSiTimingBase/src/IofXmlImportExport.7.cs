@@ -6,7 +6,6 @@ namespace GaldaVio.SiTimingBase
     using Constants;
     using CourseControlConfig;
     using Data;
-    using Extensions;
     using GPS;
     using IOF;
     using MembershipTypeConfig;

@@ -218,7 +218,7 @@ namespace GaldaVio.SiTimingBase
                         entryMaster.BibNumberAndColour = bibNumber;
                         if (entryMaster.BibNumberAndColour == null)
                         {
-                            result.AddError("No bib number for " + FileName.Escape(personEntry.Person.PersonName.@Family) + ", " + FileName.Escape(personEntry.Person.PersonName.@Given));
+                            result.AddError("No bib number for " + FileName.Escape(personEntry.Person.Name.@Family) + ", " + FileName.Escape(personEntry.Person.Name.@Given));
                         }
                     }
                 }
@@ -807,33 +807,6 @@ namespace GaldaVio.SiTimingBase
                     });
                 }
             }
-        }
-
-        /// <summary>
-        /// Values are explicit and may be stored or persisted, so they must not be renumbered.
-        /// </summary>
-        public enum ClassesImport
-        {
-            CreateDefaultClasses = 0,
-            ImportFromFile = 1,
-            DoNotCreateClasses = 2,
-        }
-
-        /// <summary>
-        /// Selects the course-name mapping used in CourseName. Values are explicit, so they must
-        /// not be renumbered.
-        /// </summary>
-        public enum CoursePlanningSoftware
-        {
-            PurplePen = 0,
-            Condes = 1,
-            OCAD = 2,
-        }
-
-        public enum Version
-        {
-            TwoPointZeroPointThree = 0,
-            ThreePointZero = 1,
         }
     }
 }

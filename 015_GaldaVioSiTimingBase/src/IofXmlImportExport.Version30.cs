@@ -3,14 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using GaldaVio.Base;
-using GaldaVio.Base.Extensions;
 using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.GPS;
 using GaldaVio.SiTimingBase.IOF;
 using GaldaVio.SiTimingBase.MembershipTypeConfig;
-using Competitor = GaldaVio.SiTimingBase.IOF.Competitor;
-using Course = GaldaVio.SiTimingBase.IOF.Course;
+using IofCompetitor = GaldaVio.SiTimingBase.IOF.Competitor;
+using IofCourse = GaldaVio.SiTimingBase.IOF.Course;
+using IofCourseControl = GaldaVio.SiTimingBase.IOF.CourseControl;
+using IofControlType = GaldaVio.SiTimingBase.IOF.ControlType;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -27,7 +28,7 @@ namespace GaldaVio.SiTimingBase
             public static void ImportEntryListIndvidual(EntryEventKey entryEventKey, ProcessingResultWithCount result, PersonEntry[] personEntries, EntriesImportModeExtended modeExtended)
             {
                 var success = true;
-                if (modeExtended.Mode == IofXmlSchema.EventEntriesImportMode.DeleteAll)
+                if (modeExtended.Mode == EntriesImportMode.DeleteExistingThenAddAll)
                 {
                     success = EntriesImportHelper.DeleteAll(entryEventKey.Event, result);
                 }
@@ -55,7 +56,7 @@ namespace GaldaVio.SiTimingBase
                         var memberIds = new Dictionary<MembershipTypeConfig.MembershipTypeConfig, string>();
                         if (entryManager.personEntry.Id != null)
                         {
-                            bibNumber = new BibNumberAndColour(entryManager.personEntry.Id.Value);
+                            bibNumber = new BibNumberAndColour(entryManager.personEntry.Id.Value, null);
                         }
                         var error = BibNumberTable.ValidateBibNumberFormatOnly(entryEventKey.Event.CombinedEvent.BibNumberTypeEntry, bibNumber);
                         if (!string.IsNullOrEmpty(error))
@@ -170,7 +171,7 @@ namespace GaldaVio.SiTimingBase
                         // The delegate is assigned on first use, so the transaction always runs
                         // entryMaster.Save.
                         entryEventKey.Event.Database.RunTransaction(transactionChangesDelegate ??
-                            (transactionChangesDelegate = entryMaster.Save), successCallback, ex =>
+                            (transactionChangesDelegate = t => entryMaster.Save(t)), successCallback, ex =>
                             {
                                 result.AddError(ex);
                                 result.AddProcessed(ProcessingResultWithCount.CountType.Error);
@@ -248,7 +249,7 @@ namespace GaldaVio.SiTimingBase
                             result,
                             relayTeam = teams[classNameLower].Dequeue()
                         };
-                        eventObj.Database.RunTransaction(data.relayTeam.Save, successCallback ??
+                        eventObj.Database.RunTransaction(t => data.relayTeam.Save(t), successCallback ??
                             (successCallback = () => result.AddProcessed(ProcessingResultWithCount.CountType.Insert)), failCallback ??
                             (failCallback = ex =>
                             {
@@ -507,7 +508,7 @@ namespace GaldaVio.SiTimingBase
             /// or missing system is not matched here, unlike the entry list import, which also
             /// accepts an empty system.
             /// </summary>
-            private static int[] CompetitorCardNumbers(Competitor competitor, ProcessingResultWithCount result = null)
+            private static int[] CompetitorCardNumbers(IofCompetitor competitor, ProcessingResultWithCount result = null)
             {
                 var cardNumbers = new List<int>();
                 if (competitor.ControlCard != null)
@@ -560,7 +561,7 @@ namespace GaldaVio.SiTimingBase
             /// A null card number creates a record with status NoCard; a value creates one with
             /// status Owned. The record is saved before its memberships, which refer to it.
             /// </summary>
-            private static void ImportCompetitor(DataTransaction transaction, Singleton singleton, ProcessingResultWithCount result, Competitor competitor, int? cardNo)
+            private static void ImportCompetitor(DataTransaction transaction, Singleton singleton, ProcessingResultWithCount result, IofCompetitor competitor, int? cardNo)
             {
                 var cardArchive = new CardArchive(singleton.Database, cardNo);
                 if (cardNo.HasValue)
@@ -596,7 +597,7 @@ namespace GaldaVio.SiTimingBase
             /// Only the first organisation is used as the club, cut to 50 characters; with no
             /// organisation the club is empty.
             /// </summary>
-            private static void ImportCompetitorMembership(DataTransaction transaction, Singleton singleton, CardArchive cardArchive, ProcessingResultWithCount result, Competitor competitor)
+            private static void ImportCompetitorMembership(DataTransaction transaction, Singleton singleton, CardArchive cardArchive, ProcessingResultWithCount result, IofCompetitor competitor)
             {
                 var club = string.Empty;
                 if (competitor.Organisation != null)
@@ -661,19 +662,19 @@ namespace GaldaVio.SiTimingBase
                     // a start.
                     if (controlMaster.ContainsStationCourseMatch(new StationConfigCourse(StationMode.Start)))
                     {
-                        control.type = ControlType.Start;
+                        control.type = IofControlType.Start;
                         // When several controls match, the last start and finish found are the
                         // ones used by every course.
                         startCode = controlMaster.PublishedCode;
                     }
                     else if (controlMaster.ContainsStationCourseMatch(new StationConfigCourse(StationMode.Finish)))
                     {
-                        control.type = ControlType.Finish;
+                        control.type = IofControlType.Finish;
                         finishCode = controlMaster.PublishedCode;
                     }
                     else
                     {
-                        control.type = ControlType.Control;
+                        control.type = IofControlType.Control;
                     }
 
                     control.Id = new SiTimingBase.IOF.Id();
@@ -695,19 +696,19 @@ namespace GaldaVio.SiTimingBase
                 }
                 else
                 {
-                    var courses = new List<Course>();
+                    var courses = new List<IofCourse>();
                     foreach (var relayClass in RelayClass.GetClassesForEvent(eventObj))
                     {
-                        var course = new Course();
+                        var course = new IofCourse();
                         course.Name = relayClass.Name;
                         // Each relay class becomes a course of just start and finish; either code
                         // is null when no positioned control of that kind exists.
-                        course.CourseControl = new CourseControl[2];
-                        course.CourseControl[0] = new CourseControl();
-                        course.CourseControl[0].type = ControlType.Start;
+                        course.CourseControl = new IofCourseControl[2];
+                        course.CourseControl[0] = new IofCourseControl();
+                        course.CourseControl[0].type = IofControlType.Start;
                         course.CourseControl[0].Control = new[] { startCode };
-                        course.CourseControl[1] = new CourseControl();
-                        course.CourseControl[1].type = ControlType.Finish;
+                        course.CourseControl[1] = new IofCourseControl();
+                        course.CourseControl[1].type = IofControlType.Finish;
                         course.CourseControl[1].Control = new[] { finishCode };
                         courses.Add(course);
                     }

@@ -4,8 +4,6 @@ using System.Xml;
 using System.Drawing;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.SiTimingBase.GroupClassBase;
-using GaldaVio.SiTimingBase.GroupConfigBase;
 using GaldaVio.SiTimingBase.IOF;
 using GaldaVio.SiTimingBase.MembershipTypeConfig;
 
@@ -701,5 +699,31 @@ namespace GaldaVio.SiTimingBase
         }
         #endregion
 
+        /// <summary>
+        /// Values are explicit and may be stored or persisted, so they must not be renumbered.
+        /// </summary>
+        public enum ClassesImport
+        {
+            CreateDefaultClasses = 0,
+            ImportFromFile = 1,
+            DoNotCreateClasses = 2,
+        }
+
+        /// <summary>
+        /// Selects the course-name mapping used in CourseName. Values are explicit, so they must
+        /// not be renumbered.
+        /// </summary>
+        public enum CoursePlanningSoftware
+        {
+            PurplePen = 0,
+            Condes = 1,
+            OCAD = 2,
+        }
+
+        public enum Version
+        {
+            TwoPointZeroPointThree = 0,
+            ThreePointZero = 1,
+        }
     }
 }

@@ -6,8 +6,8 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using GaldaVio.Base;
-using GaldaVio.Data.Database;
 using static GaldaVio.SiTimingBase.TelemetryReceipt;
+using static GaldaVio.Data.Database;
 
 namespace GaldaVio.SiTimingBase
 {

@@ -80,6 +80,11 @@ namespace GaldaVio.SiTimingBase
 			else return string.Empty;
 		}
 
+		public string GetManualValueAsString(CustomFieldsConfig.CustomFieldEvent customField)
+		{
+			return GetManualValueAsString(TimeFormatType.Display, ManualValuePrototype.CustomFieldName(customField.CustomFieldName));
+		}
+
 		/// <summary>
 		/// Values are copied, added and written back, so duplicates are not rejected and each add
 		/// replaces the stored field.

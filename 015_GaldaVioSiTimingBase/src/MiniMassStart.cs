@@ -230,7 +230,7 @@ namespace GaldaVio.SiTimingBase {
 		/// </summary>
 		public void DeletePunches(DataTransaction transaction) {
 
-			CalculatedResult calculatedResult = SiTimingBase.CalculatedResult.CalculateResult(this.EntryEvent, null);
+			CalculatedResult.ResultPublic calculatedResult = SiTimingBase.CalculatedResult.CalculateResult(this.EntryEvent, null);
 
 			foreach (CalculatedResult.SplitPublic splitPublic in calculatedResult.Splits) {
 

@@ -446,7 +446,7 @@ namespace GaldaVio.SiTimingBase
                                     // Stops looking once a later timed entry is more than 120 s
                                     // after this punch's approximate time. Untimed entries do not
                                     // end the search.
-                                    if ((punchDatas[otherIndex].PunchDateTime.ComparisonTime() - punch.ApproxPunchDateTime.ComparisonTime()).TotalSeconds > 120)
+                                    if ((punchDatas[otherIndex].PunchDateTime.ComparisonTime(false) - punch.ApproxPunchDateTime.ComparisonTime(false)).TotalSeconds > 120)
                                     {
                                         endReached = true;
                                         continue;

@@ -31,9 +31,9 @@ namespace GaldaVio.SiTimingBase {
 
 			for (int i = 0; i < splits.Length; i++) {
 				foreach (CalculatedResult.DisqReason item in splits[i].DisqReasons) {
-					// Reasons with no control, or on a competitor-data control, are passed through
+					// Reasons with no control, or on a free-order control, are passed through
 					// as their own text and never join or break a run of missed controls.
-					if (item.Control == null || (item.Control.ControlType & MasterControlFunction.CompetitorData) > 0) {
+					if (item.Control == null || (item.Control.ControlType & ControlType.FreeOrder) > 0) {
 						reasonsDisplay.Add(item.ReasonString);
 					}
 					else {

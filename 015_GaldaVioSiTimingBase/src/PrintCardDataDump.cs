@@ -125,7 +125,7 @@ namespace GaldaVio.SiTimingBase
                     if (colNo == Group.Electronic.Number)
                     {
                         string stationColText = "";
-                        StationConfigCourse stationConfigCourse = split.Punch.GetStationConfigCourse();
+                        StationConfigCourse stationConfigCourse = PunchDataHelper.GetStationConfigCourse(split.Punch);
                         // Non-control stations show their short mode name. Control stations, or
                         // stations with no mode, show the numeric control code, or stay blank if
                         // there is none.

@@ -123,7 +123,7 @@ namespace GaldaVio.SiTimingBase
                 ControlMaster controlMaster = null;
                 // Without an event there is no control master, so published code, description and
                 // long name fall back to what the punch itself holds.
-                if (eventObj != null) controlMaster = eventObj.GetControlMasterForStation(punch.GetStationConfigCourse());
+                if (eventObj != null) controlMaster = eventObj.GetControlMasterForStation(PunchDataHelper.GetStationConfigCourse(punch));
 
                 int? currentControlNumber = null;
                 if (punch.PunchStationMode != null)

@@ -505,13 +505,13 @@ namespace GaldaVio.SiTimingBase
                      // which needs an entry.
                      continue;
                   }
-                  EntryEvent.CurrentPositionDetails currentPositionDetails = entry.GetCurrentPosition(null, false, new SplitsPrintOptionPosition(entry.Event, itemPosition.Course, itemPosition.Category, eventObj.CertificateLayout.CombinedEvent, itemPosition.Handicap).ToSplitsPrintOption());
+                  CurrentPositionDetails currentPositionDetails = entry.GetCurrentPosition(null, false, new SplitsPrintOptionPosition(entry.Event, itemPosition.Course, itemPosition.Category, eventObj.CertificateLayout.CombinedEvent, itemPosition.Handicap).ToSplitsPrintOption());
                   if (currentPositionDetails != null)
                   {
                      List<string> pieces = new List<string>();
                      // An entry can hold several positions, for example both course and category.
                      // They are joined with ", " on one line.
-                     foreach (EntryEvent.CurrentPositionDetails.PositionDetail positionDetail in currentPositionDetails.AllPositionDetails)
+                     foreach (CurrentPositionDetails.PositionDetail positionDetail in currentPositionDetails.AllPositionDetails)
                      {
                         switch (itemPosition.Type)
                         {

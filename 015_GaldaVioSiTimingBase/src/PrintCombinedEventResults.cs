@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using GaldaVio.Constants.GeneratedIndividualEvents;
-using GaldaVio.Constants.GeneratedCombinedEvents;
 using GaldaVio.Data;
 using System.Drawing;
-using GaldaVio.Constants.GeneratedCommon;
 using GaldaVio.Base;
 using GaldaVio.Constants;
 

@@ -126,7 +126,7 @@ namespace GaldaVio.SiTimingBase
 
             // Complex scoring columns are asked for only when the course uses complex scoring and
             // the column flag is set; the group constructor and the rows apply the same test.
-            EntryEventResults results = EntryEvent.GetResults(courseClass, categories, this.eligibility, topN, this.handicapResultsFormat.Value == ExtraResultsFormat.Inline, categoryResultsFormat.Value == CategoryResultsFormat.Inline, this.handicapResultsFormat.Value == ExtraResultsFormat.Separate, interimResultSettings, CalcLegPositions.No, extraColumns.HasFlag(ExtraColumns.ControlTimes), extraColumns.HasFlag(ExtraColumns.Activities), getStageTimeKeys, true, false, null, courseClass.CourseDetails.ComplexScoring && (extraColumns & ExtraColumns.ComplexScoringColumns) > 0, null, null, CompetitiveFlags.Results, null);
+            EntryEventResults results = EntryEvent.GetResults(courseClass, categories, this.eligibility, topN, this.handicapResultsFormat.Value == ExtraResultsFormat.Inline, categoryResultsFormat.Value == CategoryResultsFormat.Inline, this.handicapResultsFormat.Value == ExtraResultsFormat.Full, interimResultSettings, CalcLegPositions.No, extraColumns.HasFlag(ExtraColumns.ControlTimes), extraColumns.HasFlag(ExtraColumns.Activities), getStageTimeKeys, true, false, null, courseClass.CourseDetails.ComplexScoring && (extraColumns & ExtraColumns.ComplexScoringColumns) > 0, null, null, CompetitiveFlags.Results, null);
 
             base.AddErrors(results.Errors);
 
@@ -598,7 +598,7 @@ namespace GaldaVio.SiTimingBase
                     }
                     else if (colNo == base.Group.Points.Number)
                     {
-                        return base.Group.courseClass.CourseDetails.FormatPoints(resultAt.FinalScore);
+                        return base.Group.courseClass.CourseDetails.FormatPoints(resultAt.FinalScore, false);
                     }
                     else if (colNo == base.Group.Laps.Number)
                     {
@@ -970,7 +970,7 @@ namespace GaldaVio.SiTimingBase
                 }
                 if (colNo == HandicapResult.Number)
                 {
-                    return HandicapTypeHelper.HandicapName(courseClass) + " " + courseClass.CourseDetails.ResultMethod.ResultTitle();
+                    return HandicapTypeHelper.HandicapName(courseClass) + " " + ResultMethodHelper.ResultTitle(courseClass.CourseDetails.ResultMethod);
                 }
                 if (colNo == NextEventStart.Number)
                 {

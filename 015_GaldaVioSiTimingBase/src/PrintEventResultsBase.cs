@@ -60,7 +60,7 @@ namespace GaldaVio.SiTimingBase
 
             protected override Alignment ColumnAlign(int colNo)
             {
-                if (colNo == Time.Number || colNo == Behind.Number) return Alignment.RIGHT;
+                if (colNo == Time.Number || colNo == Behind.Number) return Alignment.Right;
                 return base.ColumnAlign(colNo);
             }
 

@@ -80,7 +80,7 @@ namespace GaldaVio.SiTimingBase
 
             public FastestLapGroup(PrintFastestLaps printJob, string title, ICourseClass courseClass, int lapSectionPtr, CategoryResultsCategories categories, 
                 bool isHandicap, EligibilityFieldResult eligibility)
-            : base(printJob, title, EntryEvent.BibNumberTypeLabel(printJob.eventObj, true))
+            : base(printJob, title, EntryEvent.BibNumberTypeLabel(printJob.eventObj, true), 0)
             {
                 this.courseClass = courseClass;
                 this.laps = EntryEvent.GetFastestLaps(courseClass, lapSectionPtr, PrintJob.fastestLapsType, categories, 
@@ -89,7 +89,7 @@ namespace GaldaVio.SiTimingBase
                 // The class column is shown only for a whole course (not a single class) where at
                 // least one lap's class has a name worth printing.
                 foreach (Lap lap in this.laps)
-                    if (courseClass is Course && lap.EntryEvent.Class != (EntryClass)null && lap.EntryEvent.Class.ShouldPrintClassName)
+                    if (courseClass is Course && lap.EntryEvent.Class != (Class)null && lap.EntryEvent.Class.ShouldPrintClassName)
                         this.gotTrueClasses = true;
 
                 Class = new Column(columns);
@@ -172,7 +172,7 @@ namespace GaldaVio.SiTimingBase
                 private Lap lap;
 
                 public FastestLapGroupRow(FastestLapGroup group, Lap lap)
-                : base(group, lap.EntryEvent.Club, lap.EntryEvent.Country)
+                : base(group, lap.EntryEvent.Club, lap.EntryEvent.Country, new string[0])
                 {
                     this.lap = lap;
                 }

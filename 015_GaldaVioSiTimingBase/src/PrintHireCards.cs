@@ -342,7 +342,7 @@ namespace GaldaVio.SiTimingBase
 						return this.ArchiveSorter.Compare(x.Archive, y.Archive);
 					}
 				case SortOrder.BibNumber:
-					return BibNumberTable.CompareBibNumbers(x.BibNumberForDisplay(true), y.BibNumberForDisplay(true));
+					return BibNumberTable.CompareBibNumbers(x.BibNumberForDisplay(true), y.BibNumberForDisplay(true), false);
 				case SortOrder.Name:
 					return this.NameSorter.Compare(x.EntryEvent.Entry, y.EntryEvent.Entry);
 				case SortOrder.Club:

@@ -247,7 +247,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         // A set team status takes priority over any time; with no status and no
                         // time the cell is blank.
-                        if (teamResult.GetTeamStatus(Group.interimResultSettings) != Entry.Status.NotSet)
+                        if (teamResult.GetTeamStatus(Group.interimResultSettings) != RelayTeam.Status.ok)
                         {
                             return teamResult.GetTeamStatus(Group.interimResultSettings).ToString();
                         }

@@ -1,4 +1,3 @@
-using GaldaVio.Base.Database;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -159,7 +159,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         // Time of day uses the punch time resolved through the event, not the raw
                         // PunchDateTime.
-                        return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, split.Punch.ResolvedPunchTimeSpan(Group.PrintJob.eventObj), false);
+                        return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, PunchDataHelper.ResolvedPunchTimeSpan(split.Punch, Group.PrintJob.eventObj), false);
                     }
 
                     if (columnNo == Group.Leg.Number)

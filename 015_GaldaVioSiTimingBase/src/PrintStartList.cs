@@ -463,7 +463,7 @@ namespace GaldaVio.SiTimingBase
 				private TimeSpan time;
 
 				public PrintStartListGroupBlankRow(PrintStartListGroup group, TimeSpan time)
-					: base(group, String.Empty, String.Empty)
+					: base(group, String.Empty, String.Empty, new string[0])
 				{
 					this.time = time;
 				}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GaldaVio.Data;
-using GaldaVio.Globals;
 using GaldaVio.Constants;
 using GaldaVio.Base;
 

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTimingBase
 		}
 
 		/// <summary>
-		/// If LapNumber is not set, returns RelayClass.NumLaps, otherwise returns LapNumber.Value.
+		/// If LapNumber is not set, returns RelayClass.NumLegs, otherwise returns LapNumber.Value.
 		/// </summary>
 		public int LapNumberToUse(RelayClass relayClass)
 		{
@@ -39,7 +39,7 @@ namespace GaldaVio.SiTimingBase
 			{
 				return lapNumber.Value;
 			}
-			return relayClass.NumLaps;
+			return relayClass.NumLegs;
 		}
 
 		public RelayRadioControl Interim

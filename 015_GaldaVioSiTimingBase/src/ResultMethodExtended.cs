@@ -1,3 +1,5 @@
+using GaldaVio.SiTimingBase.CourseConfig;
+
 namespace GaldaVio.SiTimingBase {
     /// <summary>
     /// Bundles a result method with the points ordering and the draw resolution so they travel as

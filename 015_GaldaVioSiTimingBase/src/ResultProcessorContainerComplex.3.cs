@@ -237,13 +237,13 @@ namespace GaldaVio.SiTimingBase
                                     if (timeLimitFinishControl.NotStartOrFinishPenalty != null)
                                     {
                                         bool applyNotStartOrFinish = false;
-                                        if ((timeLimitFinishControl.NotStartOrFinishPenalty.AppliesTo & ComplexScoringConfig.TimeLimitNotStartOrFinish.NotFinishControl) > 0)
+                                        if ((timeLimitFinishControl.NotStartOrFinishPenalty.AppliesTo & ComplexScoringConfig.TimeLimitFinishControlNotStartOrFinishPenaltyAppliesTo.NotStartedOrFinished) > 0)
                                             applyNotStartOrFinish = true;
                                         // This applies the NotStartControl flag only when a start
                                         // time exists, meaning the leg was started but not
                                         // finished. A leg never started is only caught by the
                                         // NotFinishControl flag.
-                                        if ((timeLimitFinishControl.NotStartOrFinishPenalty.AppliesTo & ComplexScoringConfig.TimeLimitNotStartOrFinish.NotStartControl) > 0
+                                        if ((timeLimitFinishControl.NotStartOrFinishPenalty.AppliesTo & ComplexScoringConfig.TimeLimitFinishControlNotStartOrFinishPenaltyAppliesTo.StartedNotFinished) > 0
                                             && startTimes.ContainsKey(timeLimitFinishControl.TimeLimitNumber))
                                             applyNotStartOrFinish = true;
                                         if (applyNotStartOrFinish)
@@ -472,7 +472,7 @@ namespace GaldaVio.SiTimingBase
                         }
                         if (timeLimitNumberRanked.Contains(timeLimitNumber))
                         {
-                            result.Add(new ExportColumnPosition(entry, rankingTimeResultComponents.ContainsKey(timeLimitNumber) ? rankingTimeResultComponents[timeLimitNumber].Position : (int?)null,
+                            result.Add(new ExportColumnPosition(entry, rankingTimeResultComponents.ContainsKey(timeLimitNumber) ? rankingTimeResultComponents[timeLimitNumber].Position : (Position)null,
                                 "Time Limit Ranking Pos " + timeLimitNumber));
                             result.AddRange(ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry,
                                 rankingTimeResultComponents.ContainsKey(timeLimitNumber) ? rankingTimeResultComponents[timeLimitNumber].Bonus : null, "Time Limit Ranking Bonus " + timeLimitNumber));
@@ -492,7 +492,7 @@ namespace GaldaVio.SiTimingBase
                         result.Add(new ExportColumnElapsedTime(Result.CourseVariant.Course, entry,
                             totalRankingTimeResultComponent == null ? (TimeSpan?)null : totalRankingTimeResultComponent.TimeTaken, "Time Limit Total Time"));
                         result.Add(new ExportColumnPosition(entry,
-                            totalRankingTimeResultComponent == null ? (int?)null:totalRankingTimeResultComponent.Position, "Time Limit Total Position"));
+                            totalRankingTimeResultComponent == null ? (Position)null:totalRankingTimeResultComponent.Position, "Time Limit Total Position"));
                         result.AddRange(ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course,entry,
                                 totalRankingTimeResultComponent == null ? null : totalRankingTimeResultComponent.Bonus, "Time Limit Total Bonus"));
                     }

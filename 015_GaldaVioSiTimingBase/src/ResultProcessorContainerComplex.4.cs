@@ -2,18 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Base;
-using GaldaVio.Base.Math;
-using GaldaVio.Base.Misc;
 using GaldaVio.Constants;
-using GaldaVio.Data.Enumerations;
-using GaldaVio.Data.EventTableItem;
-using GaldaVio.Data.EventTableItem.ResultWorking;
-using GaldaVio.Data.SystemParameters;
-using GaldaVio.Data.TableItems;
-using GaldaVio.General.Workers;
 using GaldaVio.GPS;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
-using GaldaVio.SiTimingBase.List;
 using GaldaVio.SiTimingBase.ManualValue;
 
 namespace GaldaVio.SiTimingBase
@@ -349,26 +340,26 @@ namespace GaldaVio.SiTimingBase
                 public override FooterLine[] PrintFooter(SplitTotal splitTotal)
                 {
                     var retval = new List<FooterLine>(base.PrintFooter(splitTotal));
-                    // TimeSummaryMode is cast to the flags enum, so each footer line is chosen
+                    // TimeSummaryMode is a flags enum, so each footer line is chosen
                     // independently and any combination can be printed.
-                    if (((TimeSettings.SummaryModeOptions)Result.CourseVariant.Course.ComplexScoringConfig.TimeSettings.TimeSummaryMode).HasFlag(TimeSettings.SummaryModeOptions.FinishTime))
+                    if (Result.CourseVariant.Course.ComplexScoringConfig.TimeSettings.TimeSummaryMode.HasFlag(TimeSummaryMode.FinishTime))
                     {
                         retval.Add(FooterLine.TitleAndValue("Finish Time", Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, splitTotal.FinishTime)));
                     }
 
-                    if (((TimeSettings.SummaryModeOptions)Result.CourseVariant.Course.ComplexScoringConfig.TimeSettings.TimeSummaryMode).HasFlag(TimeSettings.SummaryModeOptions.TimeBonus))
+                    if (Result.CourseVariant.Course.ComplexScoringConfig.TimeSettings.TimeSummaryMode.HasFlag(TimeSummaryMode.BonusTime))
                     {
                         // A missing bonus or penalty prints as zero instead of leaving the line
                         // blank.
                         retval.Add(FooterLine.TitleAndValue("Bonus Time", Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, splitTotal.ResultDetailTotals.TimeBonus ?? TimeSpan.Zero)));
                     }
 
-                    if (((TimeSettings.SummaryModeOptions)Result.CourseVariant.Course.ComplexScoringConfig.TimeSettings.TimeSummaryMode).HasFlag(TimeSettings.SummaryModeOptions.TimePenalty))
+                    if (Result.CourseVariant.Course.ComplexScoringConfig.TimeSettings.TimeSummaryMode.HasFlag(TimeSummaryMode.PenaltyTime))
                     {
                         retval.Add(FooterLine.TitleAndValue("Penalty Time", Result.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, splitTotal.ResultDetailTotals.TimePenalty ?? TimeSpan.Zero)));
                     }
 
-                    if (((TimeSettings.SummaryModeOptions)Result.CourseVariant.Course.ComplexScoringConfig.TimeSettings.TimeSummaryMode).HasFlag(TimeSettings.SummaryModeOptions.ResultTime))
+                    if (Result.CourseVariant.Course.ComplexScoringConfig.TimeSettings.TimeSummaryMode.HasFlag(TimeSummaryMode.ResultTime))
                     {
                         // Where manual bonuses or penalties are possible, a note is added to the
                         // printed result time to say they are not included in it.

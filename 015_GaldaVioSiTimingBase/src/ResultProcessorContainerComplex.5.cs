@@ -673,18 +673,6 @@ namespace GaldaVio.SiTimingBase
             #region Mission
             private partial class MissionResultProcessor : ResultProcessorBase
             {
-                #region Results
-                private enum MissionStatus
-                {
-                    NotAttempted,
-                    InProgress,
-                    Complete,
-                    TimeWindowClosed,
-                    HigherOrderFailure,
-                    Cancelled
-                }
-                #endregion
-
                 private BonusPenaltyTimeOrPointsResultComponent bonusPenaltyTimeOrPointsResultComponent;
                 private OpenBandResultComponent openBandResultComponent;
                 private BonusPenaltyRangeResultComponent bonusPenaltyRangeResultComponent;

@@ -5,9 +5,7 @@ using System.Web;
 using GaldaVio.Data;
 using GaldaVio.Base;
 using System.Drawing;
-using GaldaVio.GPS.Utils;
 using System.Xml.Serialization;
-using GaldaVio.Import.Util;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
 

@@ -115,7 +115,7 @@ namespace GaldaVio.SiTimingBase
 						{
 							// UseMaxTime takes the latest team member's punch, so timing waits for
 							// the last member. Otherwise the earliest punch is used.
-							TimeSpan? punchTime = split.PunchTime((split.CourseControl.ComplexScoringConfig.BrainCellControl.UseMaxTime ? CalculatedResult.MinOrMax.Maximum : CalculatedResult.MinOrMax.Minimum), null);
+							TimeSpan? punchTime = split.PunchTime((split.CourseControl.ComplexScoringConfig.BrainCellControl.UseMaxTime ? CalculatedResult.MinOrMax.Max : CalculatedResult.MinOrMax.Min), null);
 							switch (split.CourseControl.ComplexScoringConfig.BrainCellControl.Type)
 							{
 								case SiTimingBase.ComplexScoringConfig.BrainCellControlType.QuestionPoint:

@@ -239,7 +239,7 @@ namespace GaldaVio.SiTimingBase
 
 				private string allianceName;
 				private decimal points;
-				private decimal average;
+				private decimal? average;
 				private List<ApplyAverage> applyAverages = new List<ApplyAverage>();
 
 				private AllianceAverageResultComponent(SplitWorking.ResultWorking result, string allianceName, decimal points) : base(result)
@@ -250,7 +250,7 @@ namespace GaldaVio.SiTimingBase
 
 				public void AddApplyAverage(ApplyAverage applyAverage) { applyAverages.Add(applyAverage); }
 
-				public decimal Average { get { return average; } }
+				public decimal? Average { get { return average; } }
 			}
 
 			private class SlowestResultComponent : ResultComponentCoordinatedBase
@@ -354,7 +354,7 @@ namespace GaldaVio.SiTimingBase
 					var entries = new List<string>();
 					// The bib number is shown before the name only when the event uses bib
 					// numbers.
-					if (entry.Event.BibNumberApplies()) entries.Add(entry.BibNumberForDisplay().Number);
+					if (entry.Event.BibNumberApplies(true)) entries.Add(entry.BibNumberForDisplay(true).Number);
 					entries.Add(entry.Entry.NameForDisplay);
 					return string.Join(" ", entries.ToArray());
 				}

@@ -7,7 +7,7 @@ using System.Net;
 using GaldaVio.Base;
 using GaldaVio.Constants;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -97,7 +97,7 @@ namespace GaldaVio.SiTimingBase
 						// Server loop counter: "0", uptime_seconds:"321"
 						if (line[2] != "0")
 						{
-							packets.Add(new TelemetryPacket(true, id, ConvertSwedishTime(line[2])));
+							packets.Add(new TelemetryPacket(true, id, ConvertSwedishTime(line[2]), string.Join(";", line), null, null, null));
 						}
 						continue;
 					}

@@ -35,6 +35,16 @@ namespace GaldaVio.SiTimingBase
         public SiCardUsesHelper(Entry entryMaster, Event eventObj, int entryOrder, int cardNumber)
             : this(eventObj, cardNumber, entryMaster, entryOrder, null, false, null) { }
 
+        /// <summary>
+        /// Make a new SI Card Uses Helper for an entry on the event which hasn't got this SI Card yet
+        /// </summary>
+        /// <param name="entryEvent">The entry on the event</param>
+        /// <param name="cardNumber">The card number</param>
+        /// <param name="checkForData">Whether to check if the card uses have data (as well as an entry)</param>
+        /// <param name="sameRelayTeamAllowed">Whether uses by the entry's own relay team are allowed</param>
+        public SiCardUsesHelper(EntryEvent entryEvent, int cardNumber, bool checkForData = false, bool sameRelayTeamAllowed = false)
+            : this(entryEvent.Event, cardNumber, entryEvent.Entry, entryEvent.EntryOrder, null, checkForData, sameRelayTeamAllowed ? entryEvent.RelayTeam : null) { }
+
         private List<SiCard> siCardsCouldBeReassigned = new List<SiCard>();
         /// <summary>
         /// Walks every use of the card on the event except the one being checked, collecting

@@ -4,8 +4,8 @@ using System.IO;
 using System.Net;
 using System.Xml;
 using GaldaVio.Base;
-using GaldaVio.Data.Database;
 using static GaldaVio.SiTimingBase.TelemetryReceipt;
+using static GaldaVio.Data.Database;
 
 namespace GaldaVio.SiTimingBase
 {

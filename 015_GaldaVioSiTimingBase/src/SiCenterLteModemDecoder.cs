@@ -7,7 +7,6 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.TelemetryReceipt;
 
 namespace GaldaVio.SiTimingBase
 {

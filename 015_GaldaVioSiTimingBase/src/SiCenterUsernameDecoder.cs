@@ -1,6 +1,5 @@
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.TelemetryReceipt;
 
 namespace GaldaVio.SiTimingBase
 {

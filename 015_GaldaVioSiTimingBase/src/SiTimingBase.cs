@@ -88,7 +88,9 @@ namespace GaldaVio.SiTimingBase
     [Flags]
     public enum SplitsPrintOptions
     {
+        None = 0,
         AutomaticOnDownload = 1,
+        CardModePictures = 2,
         IncludeAverageSpeed = 8,
         SuppressSplitTimes = 16,
         PrintLogo = 32,
@@ -126,7 +128,8 @@ namespace GaldaVio.SiTimingBase
         Time,
         Points,
         Laps,
-        LiveEventMonitor
+        LiveEventMonitor,
+        TimeCheckpointPointsFromTime
     }
 
     public enum NumberDownloads

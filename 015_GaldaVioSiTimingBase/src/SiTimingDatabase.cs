@@ -1,11 +1,10 @@
 using System;
 using System.Data.SqlClient;
 using GaldaVio.Base;
-using GaldaVio.Base.IOF;
 using GaldaVio.Constants;
 using GaldaVio.Data;
-using GaldaVio.Data.CardAnalysis;
-using GaldaVio.Data.ReplicationQueue;
+using static GaldaVio.Data.ReplicationQueue;
+using static GaldaVio.Data.DataTable;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -29,7 +28,7 @@ namespace GaldaVio.SiTimingBase
 
 		public override int Version
 		{
-            get { return ApplicationNames.SiTimingDatabasePatchNumber; }
+            get { return ApplicationNames.RalteRelDatabasePatchNumber; }
 		}
 
         public override int MinimumRequirementPatchNumber
@@ -272,7 +271,7 @@ namespace GaldaVio.SiTimingBase
         public bool SpecialResultsFormatIsLicensed(SpecialResultsFormats formats)
         {
             // IOF output is a flag and may be combined with others; only that flag needs Advanced.
-            if ((formats & SpecialResultsFormats.IOF) > 0 && !ActiveLicence.LicenceDetails.LicensedProduct(LicenceDetails.Products.Advanced))
+            if ((formats & SpecialResultsFormats.IOFSubSecond) > 0 && !ActiveLicence.LicenceDetails.LicensedProduct(LicenceDetails.Products.Advanced))
             {
                 return false;
             }

@@ -95,7 +95,7 @@ namespace GaldaVio.SiTimingBase
         /// Passing null for checkClasses skips the class checks and treats those options as
         /// applicable.
         /// </summary>
-        public static bool Applies(Event eventObj, SplitsPrintOptions option, CheckClasses checkClasses)
+        public static bool Applies(Event eventObj, SplitsPrintOptions option, CheckClasses checkClasses = null)
         {
             // Worked out once, before the switch, for every option, including options that never
             // use it.

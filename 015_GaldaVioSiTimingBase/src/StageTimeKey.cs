@@ -101,8 +101,7 @@ namespace GaldaVio.SiTimingBase
           // cumulative columns.
           foreach (StageTimeKey key in GetKeysInternal(courseClass, irs, null, false, includeCumulative, includeSectors, true))
           {
-              if (key.KeyType == StageTimeKeyType.Total || key.KeyType == StageTimeKeyType.Cumulative ||
-                  key.KeyType == StageTimeKeyType.TotalOnly)
+              if (key.KeyType == StageTimeKeyType.Total || key.KeyType == StageTimeKeyType.Cumulative)
               {
                   ret.Add(key);
               }

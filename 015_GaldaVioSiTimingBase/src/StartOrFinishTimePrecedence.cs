@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GaldaVio.Base;
-using GaldaVio.Data.DataRow;
+using static GaldaVio.Data.DataRow;
 
 namespace GaldaVio.SiTimingBase
 {

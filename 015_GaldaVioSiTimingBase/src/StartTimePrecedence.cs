@@ -1,5 +1,5 @@
 using GaldaVio.Base;
-using GaldaVio.Data.DataRow;
+using static GaldaVio.Data.DataRow;
 
 namespace GaldaVio.SiTimingBase
 {

@@ -66,7 +66,20 @@ namespace GaldaVio.SiTimingBase
     /// <returns>Colour description as an enum.</returns>
     public static Color SplitTextColour (StoredSplit split)
     {
-      return GaldaVio.Base.PunchDataHelper.SplitTextColour (split.Invalid, split.Disq, split.PunchStatus);
+      return SplitTextColour (split.Invalid, split.Disq, split.PunchStatus);
+    }
+
+    /// <summary>
+    /// Split text colour: a split that does not count (invalid) is grey like a deleted punch;
+    /// otherwise the SI data colour (red when disqualified, else by punch status).
+    /// The three-argument PunchDataHelper.SplitTextColour the callers named does not exist in
+    /// GaldaVio.Base, so the invalid case is decided here.
+    /// </summary>
+    public static Color SplitTextColour (bool invalid, bool disq, PunchDataStatus? punchStatus)
+    {
+      if (invalid && !disq)
+        return Color.Gray;
+      return GaldaVio.Base.PunchDataHelper.SplitTextColour (disq, punchStatus);
     }
 
     /// <summary>

@@ -9,7 +9,17 @@ namespace GaldaVio.SiTimingBase
   public class TelemetryPacketProcessingResultWithCount : ProcessingResultWithCount
   {
     private string errorPrefix;         // Text identifying the device
-    private List<string> punches;       // Normalised punch data as added
+    private List<string> punches = new List<string>();       // Normalised punch data as added
+
+    /// <summary>
+    /// A result for one pull or push from the device; errors and punches are prefixed with the
+    /// device's serial number. (Constructor written from its caller, TelemetryReceipt.ProcessPackets.)
+    /// </summary>
+    public TelemetryPacketProcessingResultWithCount (Application application, TelemetryDevice device)
+      : base (application, device == null ? null : device.SerialNumber, CountType.PacketsProcessed, CountType.DuplicatePunches)
+    {
+      this.errorPrefix = device == null ? "" : device.SerialNumber + ": ";
+    }
 
     /// <summary>
     /// Text that goes before all other errors.

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
 
 using GaldaVio.Base;
 
 using GaldaVio.SiTimingBase.CourseControlConfig;
+using static GaldaVio.Data.Database;
 
 namespace GaldaVio.SiTimingBase
 {
@@ -42,7 +42,7 @@ namespace GaldaVio.SiTimingBase
         /// True for sources whose times are known before the race, so they can be shown on a start
         /// list.
         /// </summary>
-        public static bool SourceForStartList(TimePrecedence source)
+        public static bool SourceForStartList(this TimePrecedence source)
         {
             switch (source)
             {
@@ -84,7 +84,7 @@ namespace GaldaVio.SiTimingBase
             }.ToArray();
         }
 
-        public static bool ContainsSource(CourseControlTimePrecedence[] precedenceOrder, TimePrecedence sourceToFind)
+        public static bool ContainsSource(this CourseControlTimePrecedence[] precedenceOrder, TimePrecedence sourceToFind)
         {
             foreach (CourseControlTimePrecedence precedence in precedenceOrder)
             {

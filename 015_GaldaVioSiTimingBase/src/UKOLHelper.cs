@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
 using GaldaVio.GPS;
 using GaldaVio.Constants;
+using static GaldaVio.Data.Database;
 
 
 namespace GaldaVio.SiTimingBase

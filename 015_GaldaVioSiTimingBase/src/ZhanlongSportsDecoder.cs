@@ -11,7 +11,7 @@ using System.Runtime.Serialization.Json;
 
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 
 
 namespace GaldaVio.SiTimingBase

@@ -239,7 +239,7 @@ namespace GaldaVio.SiTimingBase {
 				if (key.KeyType == StageTimeKeyType.Run) {
 					stageNameIncludesRun[key.StageName] = true;
 				}
-				if (key.KeyType == StageTimeKeyType.Leg) {
+				if (key.KeyType == StageTimeKeyType.Sector) {
 					stageNameIncludesNonRun[key.StageName] = true;
 				}
 			}
@@ -386,7 +386,7 @@ namespace GaldaVio.SiTimingBase {
 						// other than kilometres and miles.
 						if (entry.Class.Course.Distance != null && entry.Class.Course.Distance.Units != null) {
 							switch (entry.Class.Course.Distance.Units.Value) {
-							case UnitOfMeasure.Kilometers:
+							case UnitOfMeasure.Kilometres:
 								displayUnit = "km/h";
 								break;
 							case UnitOfMeasure.Miles:

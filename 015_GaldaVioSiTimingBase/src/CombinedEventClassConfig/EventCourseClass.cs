@@ -1,5 +1,4 @@
 namespace GaldaVio.SiTimingBase.CombinedEventClassConfig {
-    using GaldaVio.CombinedEventEntryConfig;
     using System;
     using System.Xml.Serialization;
 

@@ -55,7 +55,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         
         private bool reportSalePricesField;
         
-        private GaldaVio.Base.RoundingType roundingTypeField;
+        private RoundingType roundingTypeField;
         
         private decimal roundingPrecisionField;
         
@@ -368,7 +368,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public GaldaVio.Base.RoundingType RoundingType {
+        public RoundingType RoundingType {
             get {
                 return this.roundingTypeField;
             }

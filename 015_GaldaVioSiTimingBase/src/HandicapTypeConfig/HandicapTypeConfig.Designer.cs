@@ -84,13 +84,13 @@ namespace GaldaVio.SiTimingBase.HandicapTypeConfig {
         
         private bool hiddenFinalDivideFieldSpecified;
         
-        private GaldaVio.Base.RoundingType roundingTypeField;
+        private ComplexScoringConfig.RoundingType roundingTypeField;
         
         private decimal roundingPrecisionField;
         
         public HandicapTypeResultMethod() {
             this.handicapResultsOnlyField = false;
-            this.roundingTypeField = GaldaVio.Base.RoundingType.Up;
+            this.roundingTypeField = ComplexScoringConfig.RoundingType.Ceiling;
             this.roundingPrecisionField = ((decimal)(1));
         }
         
@@ -322,8 +322,8 @@ namespace GaldaVio.SiTimingBase.HandicapTypeConfig {
         }
         
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        [System.ComponentModel.DefaultValueAttribute(GaldaVio.Base.RoundingType.Up)]
-        public GaldaVio.Base.RoundingType RoundingType {
+        [System.ComponentModel.DefaultValueAttribute(ComplexScoringConfig.RoundingType.Ceiling)]
+        public ComplexScoringConfig.RoundingType RoundingType {
             get {
                 return this.roundingTypeField;
             }

@@ -1,6 +1,4 @@
 using System;
-using GaldaVio.SiTimingBase.CommonTypes;
-using GaldaVio.SiTimingBase.ResultTypes;
 
 namespace GaldaVio.SiTimingBase.InterClubConfig {
     using System.Xml.Serialization;

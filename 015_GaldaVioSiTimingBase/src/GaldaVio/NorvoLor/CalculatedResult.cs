@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.Constants;
 using System.Linq;
-using GaldaVio.NorvoLor.ComplexScoringConfig;
-namespace GaldaVio.NorvoLor
+using GaldaVio.SiTimingBase.ComplexScoringConfig;
+namespace GaldaVio.SiTimingBase
 {
     public static partial class CalculatedResult
     {		
@@ -439,12 +439,12 @@ namespace GaldaVio.NorvoLor
 							{
                                 journeyPunches[split.CourseControl.ComplexScoringConfig.AirTravelControl.JourneyName].Add(split.CourseControl.ComplexScoringConfig.AirTravelControl.Type, new JourneyPunch(split.PunchTime(MinOrMax.Min).Value,split.PunchTime(MinOrMax.Max).Value));
 
-							    if (split.CourseControl.ComplexScoringConfig.AirTravelControl.Type == AirTravelControlType.Start)
+							    if (split.CourseControl.ComplexScoringConfig.AirTravelControl.Type == AirTravelControlType.Passenger)
 							    {
                                     journeysStartedInOrder.Add(split.CourseControl.ComplexScoringConfig.AirTravelControl.JourneyName);
 							    }
 
-							    if (split.CourseControl.ComplexScoringConfig.AirTravelControl.Type == AirTravelControlType.Start || split.CourseControl.ComplexScoringConfig.AirTravelControl.Type == AirTravelControlType.Upgrade)
+							    if (split.CourseControl.ComplexScoringConfig.AirTravelControl.Type == AirTravelControlType.Passenger || split.CourseControl.ComplexScoringConfig.AirTravelControl.Type == AirTravelControlType.Upgrade)
 							    {
 							        // Returns null until both Passenger and Upgrade have been
 							        // punched, so the note appears only once both are known.

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Base;
-using GaldaVio.NorvoLor.ComplexScoringConfig;
-using GaldaVio.NorvoLor.ManualValue;
+using GaldaVio.SiTimingBase.ComplexScoringConfig;
+using GaldaVio.SiTimingBase.ManualValue;
 
-namespace GaldaVio.NorvoLor
+namespace GaldaVio.SiTimingBase
 {
     public static partial class CalculatedResult
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using GaldaVio.Base;
-using GaldaVio.NorvoLor.ComplexScoringConfig;
+using GaldaVio.SiTimingBase.ComplexScoringConfig;
 
-namespace GaldaVio.NorvoLor
+namespace GaldaVio.SiTimingBase
 {
     /// <summary>
     /// These are the results for all the entries.

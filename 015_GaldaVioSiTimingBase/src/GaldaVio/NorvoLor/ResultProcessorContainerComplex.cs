@@ -2,17 +2,13 @@
 
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.ExporterConfigData;
-using GaldaVio.ExporterRoc;
-using GaldaVio.NorvoLor.ExpandFunctions;
-using GaldaVio.NorvoLor.ImportFunctions;
-using GaldaVio.NorvoLor.ManualValue;
+using GaldaVio.SiTimingBase.ManualValue;
 using System;
 using System.Collections.Generic;
 
 #endregion
 
-namespace GaldaVio.NorvoLor
+namespace GaldaVio.SiTimingBase
 {
     public static partial class CalculatedResult
     {

@@ -6,7 +6,7 @@ using System.Text;
 using GaldaVio.Base;
 using GaldaVio.Constants;
 
-namespace GaldaVio.NorvoLor
+namespace GaldaVio.SiTimingBase
 {
     public class SeriesResultCalculator
     {
@@ -1377,7 +1377,7 @@ namespace GaldaVio.NorvoLor
                                             {
                                                 eventResults[eventPtr][seriesClass].Remove(competitor);
                                                 entriesAdded.Add(competitor);
-                                                errors.Add("Multiple occurrences of membership number(s) " + string.Join("/", competitor.MemberNos) + " on event " + (eventPtr + 1).ToString());
+                                                errors.Add("Multiple occurrences of membership number(s) " + string.Join("/", competitor.MemberNos.Select(memberNo => memberNo.ToString())) + " on event " + (eventPtr + 1).ToString());
                                             }
                                             else
                                                 eventResults[eventPtr][seriesClass].Add(competitor, competitorResult);
@@ -2376,7 +2376,7 @@ namespace GaldaVio.NorvoLor
         /// <summary>
         /// Returns an empty array before any results pass has run for the class.
         /// </summary>
-        public SeriesResult[] SeriesResults(ISeriesResultCalculatorClass seriesClass, int? topN)
+        public SeriesResult[] SeriesResults(ISeriesResultCalculatorClass seriesClass, int? topN = null)
         {
             if (classesToSortedResults.ContainsKey(seriesClass))
                 return resultHelpers[seriesClass].ReturnTopN(classesToSortedResults[seriesClass], topN);

@@ -1,6 +1,6 @@
 using System;
 
-namespace GaldaVio.NorvoLor.CombinedEventStartCalculatorConfig
+namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
 {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
     [System.SerializableAttribute()]

@@ -1,0 +1,21 @@
+using GaldaVio.Base;
+
+namespace GaldaVio.SiTimingBase
+{
+    /// <summary>
+    /// An SMS service that can also receive: RetrieveSMS returns the unread incoming messages and
+    /// MarkSMSAsRead stops one being returned again. Written from its callers (OspreyDecoder,
+    /// 014's OspreyReceiverViewBase); it was missing.
+    /// </summary>
+    public abstract class SMSServiceBase : MediaMessageSenderBase
+    {
+        public override SocialMedia.SocialMediaType MessageType
+        {
+            get { return SocialMedia.SocialMediaType.SMS; }
+        }
+
+        public abstract SMSMessage[] RetrieveSMS();
+
+        public abstract void MarkSMSAsRead(SMSMessage message);
+    }
+}

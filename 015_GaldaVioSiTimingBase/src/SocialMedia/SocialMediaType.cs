@@ -1,0 +1,30 @@
+namespace GaldaVio.SiTimingBase.SocialMedia
+{
+    /// <summary>
+    /// The kinds of social media account a competitor can give; stored by name in
+    /// SocialMediaField.Type. Written from its callers (it was missing).
+    /// </summary>
+    public enum SocialMediaType
+    {
+        NotSpecified,
+        Other,
+        SMS,
+        EMail,
+        Facebook,
+        X,
+        Instagram,
+        Attackpoint,
+        Strava,
+        PowerOfTen,
+        GooglePlus,
+        LinkedIn,
+        Snapchat,
+        Pinterest,
+        Tumblr,
+        Flickr,
+        Bluesky,
+        TikTok,
+        JustGiving,
+        VirginMoneyGiving
+    }
+}
