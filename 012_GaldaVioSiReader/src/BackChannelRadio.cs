@@ -5,11 +5,13 @@ namespace GaldaVio.Base
 	/// </summary>
 	public enum BackChannelRadio
 	{
-		None,
+		// Other names the callers give the default (no back channel), before and after None so
+		// that the runtime's search of the sorted names lands on None (ToString gives it).
+		Off = None, Normal = None, Fixed = None, Auto = None,
+		None = 0,
+		Forbidden = None,
 		SendLast,
 		SendAll,
 		SendUnsent,
-		// Other names the callers give the default (no back channel).
-		Off = None, Normal = None, Fixed = None, Auto = None, Forbidden = None,
 	}
 }

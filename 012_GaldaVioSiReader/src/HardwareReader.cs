@@ -14,11 +14,12 @@ namespace GaldaVio.Base {
     public sealed class HardwareReader {
         /// <summary>
         /// The byte sent to set the speed: 0 is 4800 baud (serial), 1 is 38400 baud (USB). The
-        /// callers also name them by their speeds.
+        /// callers also name them by their speeds; each speed's own name stands where the
+        /// runtime's search of the sorted names lands, so that ToString gives it.
         /// </summary>
-        public enum BaudRate { Serial, USB,
-            Rate_4800 = Serial, Baud4800 = Serial, StandardSpeed = Serial, LowSpeed = Serial, Slow = Serial,
-            Rate_38400 = USB, Baud38400 = USB, HighSpeed = USB };
+        public enum BaudRate { Rate_4800 = Serial, Baud4800 = Serial, StandardSpeed = Serial, LowSpeed = Serial,
+            Serial = 0, Slow = Serial,
+            Rate_38400 = USB, USB = 1, Baud38400 = USB, HighSpeed = USB };
         public delegate void SendOutputToHardwareDelegate(byte[] data);
         /// <summary>
         /// Asked before a SIAC download whether to have the station measure the card's battery

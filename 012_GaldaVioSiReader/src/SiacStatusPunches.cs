@@ -13,9 +13,9 @@ namespace GaldaVio.Base
 		BeaconCheck = 2,
 		All = ModeSiac | BeaconCheck,
 		// Other names the callers give these sets.
-		NoSiacStatusPunches = None, Ignore = None, Off = None, IncludeNone = None, none = None, Ok = None, ValidPunch = None, CardAndPunch = None, AutoSend = None,
+		NoSiacStatusPunches = None, Ignore = None, Off = None, IncludeNone = None, none = None, Ok = None, ValidPunch = None, CardAndPunch = None, AutoSend = None, ResponsibleForCardRemoved = None,
 		IncludeStart = ModeSiac, Backup = ModeSiac, IncludePunch_Battery = ModeSiac,
 		IncludeFinish = BeaconCheck, Restore = BeaconCheck, SignalStrength = BeaconCheck, Louder = BeaconCheck,
-		NoCard = All, detached = All, FinishPunch = All, DongleDownloadPunch = All, Modified = All, CardAndRadio = All, ResponsibleForCardRemoved = All,
+		NoCard = All, detached = All, FinishPunch = All, DongleDownloadPunch = All, Modified = All, CardAndRadio = All,
 	}
 }

@@ -72,8 +72,8 @@ namespace GaldaVio.Base
         }
 
         /// <summary>
-        /// Every named mode has a label here, so the default is reached only for values outside the
-        /// enum, whose ToString gives the bare number.
+        /// Every station mode has a label here, so the default is reached only for Unknown and for
+        /// values outside the enum, whose ToString gives the bare number.
         /// </summary>
         public static string GetStationModeShort(StationMode mode)
         {

@@ -34,6 +34,8 @@ namespace GaldaVio.Base
 		BS8P = 45464,
 		BS7GSM = 47255,
 		BS11 = 52635,
-		BS7_P = BS7P,
+		// The callers' other name for the BS11 (a BS11Config with software below 700 is the
+		// one that can auto send).
+		BS7_P = BS11,
 	}
 }

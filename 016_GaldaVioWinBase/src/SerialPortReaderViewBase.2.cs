@@ -750,7 +750,7 @@ namespace GaldaVio.WinBase
           baudRate.Label = "Baud Rate";
           baudRate.BlankMode = DropDownListBlankMode.ClearButNoBlankOption;
           List<DropDownList<HardwareReader.BaudRate>.DropDownListData> list = new List<DropDownList<HardwareReader.BaudRate>.DropDownListData>();
-          foreach (HardwareReader.BaudRate rate in Enum.GetValues(typeof(HardwareReader.BaudRate)))
+          foreach (HardwareReader.BaudRate rate in ((HardwareReader.BaudRate[])Enum.GetValues(typeof(HardwareReader.BaudRate))).Distinct())
           {
             list.Add(new DropDownList<HardwareReader.BaudRate>.DropDownListData(CalcBaudRate(rate).ToString(), rate));
           }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.Text;
 using GaldaVio.Base;
@@ -96,7 +97,7 @@ namespace GaldaVio.WinBase
           this.baudRate.BlankMode = DropDownListBlankMode.ClearButNoBlankOption;
 
           List<DropDownList<HardwareReader.BaudRate>.DropDownListData> data = new List<DropDownList<HardwareReader.BaudRate>.DropDownListData>();
-          foreach(HardwareReader.BaudRate baudRate in Enum.GetValues(typeof(HardwareReader.BaudRate)))
+          foreach(HardwareReader.BaudRate baudRate in ((HardwareReader.BaudRate[])Enum.GetValues(typeof(HardwareReader.BaudRate))).Distinct())
           {
             data.Add(new DropDownList<HardwareReader.BaudRate>.DropDownListData(CalcBaudRate(baudRate).ToString(), baudRate));
           }
