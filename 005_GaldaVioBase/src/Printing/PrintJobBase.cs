@@ -207,10 +207,16 @@ namespace GaldaVio.Base
             Destination.Output(this, pages);
         }
 
-        internal void AddError(string error)
+        protected internal void AddError(string error)
         {
             if (!errors.Contains(error))
                 errors.Add(error);
+        }
+
+        protected internal void AddErrors(IEnumerable<string> errors)
+        {
+            foreach (string error in errors)
+                AddError(error);
         }
 
         internal PrintDestination Destination
