@@ -167,22 +167,13 @@ namespace GaldaVio.SiTiming
 
         protected override void CreateEvent(EventTemplateHelper.TemplateDetails templateDetails)
         {
-            EventTemplateHelper.CombinedEventDetails combinedEventDetails = new EventTemplateHelper.CombinedEventDetails();
-            combinedEventDetails.Templates = templateDetails;
-            combinedEventDetails.Name = name.Value;
-            // Combined event times are relative to start times.
-            combinedEventDetails.TimesRelativeTo = EventTemplateHelper.TimesRelativeTo.StartTimes;
-            combinedEventDetails.Events = new EventTemplateHelper.EventDetails[this.numberEventsToAdd];
+            EventTemplateHelper.EventDetails[] events = new EventTemplateHelper.EventDetails[this.numberEventsToAdd];
             for (int loop = 0; loop < numberEventsToAdd; loop++)
             {
-                combinedEventDetails.Events[loop] = eventDetails[loop].EventDetails;
+                events[loop] = eventDetails[loop].EventDetails;
             }
 
-            EventTemplateHelper eventTemplateHelper = new EventTemplateHelper(Application.Database.ActiveYearConfig);
-            string[] messages;
-            CombinedEvent combinedEvent = eventTemplateHelper.CreateCombinedEvent(combinedEventDetails, out messages);
-
-            AfterCreateCombinedEvent(combinedEvent, messages);
+            EventTemplateHelper.CreateCombinedEvent(Application.Database, name.Value, false, events, templateDetails, AfterCreateCombinedEvent, Application.LogException);
         }
     }
 }

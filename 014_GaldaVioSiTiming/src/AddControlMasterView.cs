@@ -1,6 +1,6 @@
 namespace GaldaVio.SiTiming
 {
-    public class AddControlMasterView : AddModifyControlMasterViewBase<SiTimingBase.DataTableCacheGetEvent>, WinBase.ISaveView
+    public class AddControlMasterView : AddModifyControlMasterViewBase<DataTableCacheGetEvent>, WinBase.ISaveView
     {
         public AddControlMasterView(SiTiming application, WinBase.View parentView)
             : base(application, parentView)

@@ -1,6 +1,6 @@
 using GaldaVio.Base;
 using GaldaVio.Constants;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System.Collections.Generic;
@@ -47,7 +47,7 @@ namespace GaldaVio.SiTiming
             batteryStatusAddEntryByPunch = new DataLabel(cardRow);
             // Hidden until OpenViewShowData finds a battery status to show.
             batteryStatusAddEntryByPunch.Visible = false;
-            batteryStatusAddEntryByPunch.SetFont(Label.FontType.SmallBoldLeft);
+            batteryStatusAddEntryByPunch.SetFont(Label.FontType.Title);
         }
 
         /// <summary>

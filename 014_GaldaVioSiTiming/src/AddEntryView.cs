@@ -1,6 +1,6 @@
 using GaldaVio.Constants;
 using GaldaVio.Base;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System.Collections.Generic;

@@ -66,6 +66,11 @@ namespace GaldaVio.SiTiming {
         public override string GetName() {
             return this.isRelay ? "Add Relay Event" : "Add Single Event";
         }
+
+        protected override void CreateEvent(EventTemplateHelper.TemplateDetails templateDetails) {
+            EventTemplateHelper.EventDetails eventDetails = new EventTemplateHelper.EventDetails(this.name.Value, this.date.Value.Value, this.splitsAdvertising.Value);
+            EventTemplateHelper.CreateCombinedEvent(this.Application.Database, this.name.Value, this.isRelay, new EventTemplateHelper.EventDetails[] { eventDetails }, templateDetails, this.AfterCreateCombinedEvent, this.Application.LogException);
+        }
     }
 
     /// <summary>
@@ -79,6 +84,11 @@ namespace GaldaVio.SiTiming {
 
         public override string GetName() {
             return "Add Event";
+        }
+
+        protected override void CreateEvent(EventTemplateHelper.TemplateDetails templateDetails) {
+            EventTemplateHelper.EventDetails eventDetails = new EventTemplateHelper.EventDetails(this.name.Value, this.date.Value.Value, this.splitsAdvertising.Value);
+            EventTemplateHelper.CreateEventInCombinedEvent(this.DataTableCacheGet.CombinedEvent, eventDetails, templateDetails, this.AfterCreateEvent, this.Application.LogException);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace GaldaVio.SiTiming
 
 			eventType = new DropDownList<EventTemplateHelper.EventType>(this);
 			eventType.Label = "Event Type";
-			eventType.BlankMode = DropDownListBlankMode.Required;
+			eventType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			eventType.ChangeDelegate = ChangeEventType;
 
 			List<DropDownList<EventTemplateHelper.EventType>.DropDownListData> eventTypes = new List<DropDownList<EventTemplateHelper.EventType>.DropDownListData>();
@@ -73,7 +73,7 @@ namespace GaldaVio.SiTiming
 			this.eventType.Data = eventTypes.ToArray();
 
 			cardTypesAllowed = new DropDownList<EventTemplateHelper.CardTypesAllowed>(this);
-			cardTypesAllowed.BlankMode = DropDownListBlankMode.Automatic;
+			cardTypesAllowed.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			cardTypesAllowed.Label = "SI-Card Types Allowed";
 
 			lappedEnduroMaxCompetitors = new TextBoxInteger(this);
@@ -97,7 +97,7 @@ namespace GaldaVio.SiTiming
 			country.Label = "Country";
 
 			bmboEventType = new DropDownList<EventTemplateHelper.BMBOEventType>(this);
-			bmboEventType.BlankMode = DropDownListBlankMode.Required;
+			bmboEventType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			bmboEventType.Label = "BMBO Event Type";
 			bmboEventType.ChangeDelegate = delegate()
 			{
@@ -105,7 +105,7 @@ namespace GaldaVio.SiTiming
 			};
 			FillBMBOEventTypes();
 
-			checkBoxOptions = new CheckBoxList<EventTemplateHelper.Options>(this, CheckBoxListStyle.CheckBoxRightLabel);
+			checkBoxOptions = new CheckBoxList<EventTemplateHelper.Options>(this, CheckBoxListStyle.Vertical);
 			checkBoxOptions.Label = "Options";
 			checkBoxOptions.ChangeDelegate = ChangeCheckboxOptions;
 
@@ -115,7 +115,7 @@ namespace GaldaVio.SiTiming
 			timeLimit.TimeFormat = "HH:MM:SS";
 
 			controlNumberRange = new DropDownList<int?>(this);
-			controlNumberRange.BlankMode = DropDownListBlankMode.Optional;
+			controlNumberRange.BlankMode = DropDownListBlankMode.AddBlankOption;
 			controlNumberRange.Label = "Control Number Range";
 			List<DropDownList<int?>.DropDownListData> controlNumberRanges = new List<DropDownList<int?>.DropDownListData>();
 

@@ -48,7 +48,7 @@ namespace GaldaVio.SiTiming
 
             eventType = new DropDownList<EventTemplateHelper.EventType>(this);
             eventType.Label = "Event Type";
-            eventType.BlankMode = DropDownListBlankMode.NonBlank;
+            eventType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             eventType.ChangeDelegate = ChangeEventType;
             List<DropDownList<EventTemplateHelper.EventType>.DropDownListData> eventTypeData = new List<DropDownList<EventTemplateHelper.EventType>.DropDownListData>();
             foreach (EventTemplateHelper.EventType value in Enum.GetValues(typeof(EventTemplateHelper.EventType)))
@@ -58,7 +58,7 @@ namespace GaldaVio.SiTiming
             eventType.Data = eventTypeData.ToArray();
 
             cardTypesAllowed = new DropDownList<EventTemplateHelper.CardTypesAllowed>(this);
-            cardTypesAllowed.BlankMode = DropDownListBlankMode.NonLowestBlank;
+            cardTypesAllowed.BlankMode = DropDownListBlankMode.AddBlankOption;
             cardTypesAllowed.Label = "SI-Card Types Allowed";
 
             lappedEnduroMaxCompetitors = new TextBoxInteger(this);
@@ -80,7 +80,7 @@ namespace GaldaVio.SiTiming
             country.Label = "Country";
 
             bmboEventType = new DropDownList<EventTemplateHelper.BMBOEventType>(this);
-            bmboEventType.BlankMode = DropDownListBlankMode.NonBlank;
+            bmboEventType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             bmboEventType.Label = "BMBO Event Type";
             bmboEventType.ChangeDelegate = delegate
             {
@@ -88,7 +88,7 @@ namespace GaldaVio.SiTiming
             };
             FillBMBOEventTypes();
 
-            checkBoxOptions = new CheckBoxList<EventTemplateHelper.Options>(this, CheckBoxListStyle.SingleColumn);
+            checkBoxOptions = new CheckBoxList<EventTemplateHelper.Options>(this, CheckBoxListStyle.Vertical);
             checkBoxOptions.Label = "Options";
             checkBoxOptions.ChangeDelegate = ChangeCheckboxOptions;
 
@@ -98,7 +98,7 @@ namespace GaldaVio.SiTiming
             timeLimit.TimeFormat = "HH:MM:SS";
 
             controlNumberRange = new DropDownList<int?>(this);
-            controlNumberRange.BlankMode = DropDownListBlankMode.Blank;
+            controlNumberRange.BlankMode = DropDownListBlankMode.AddBlankOption;
             controlNumberRange.Label = "Control Number Range";
             List<DropDownList<int?>.DropDownListData> controlNumberRangeData = new List<DropDownList<int?>.DropDownListData>();
             // Offers three ranges, e.g. digit 2 gives the label "201-236" and stores 2.

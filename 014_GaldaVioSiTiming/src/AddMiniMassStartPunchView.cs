@@ -1,3 +1,4 @@
+using GaldaVio.Base;
 using GaldaVio.SiReader;
 using GaldaVio.WinBase;
 using GaldaVio.Data;

@@ -50,7 +50,7 @@ namespace GaldaVio.SiTiming
         override protected void DelayedBuild()
         {
             this.status = new DropDownList<CardArchiveStatus>( this );
-            this.status.BlankMode = DropDownListBlankMode.ForceUserToSelect;
+            this.status.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.status.Label = "Status";
             this.status.SetDataDirect( (CardArchiveStatus[]) Enum.GetValues( typeof( CardArchiveStatus ) ) );
             this.status.ChangeDelegate = this.ChangeStatus;
@@ -68,7 +68,7 @@ namespace GaldaVio.SiTiming
             this.gender = new DropDownList<Gender?>( this );
             this.gender.Label = "Gender";
             this.gender.Required = false;
-            this.gender.BlankMode = DropDownListBlankMode.AllowBlank;
+            this.gender.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.gender.Data = Application.GetStandardGenderData();
 
             this.dateOfBirth = new TextBoxDate( this );

@@ -24,7 +24,7 @@ namespace GaldaVio.SiTiming
 
       protected override void DelayedBuild() {
          status = new DropDownList<CardArchiveStatus>(this) {
-            BlankMode = DropDownListBlankMode.None,
+            BlankMode = DropDownListBlankMode.PickFirstOnClear,
             Label = "Status"
          };
          // Every enum value is offered and BlankMode is None, so a status is selected from the
@@ -49,7 +49,7 @@ namespace GaldaVio.SiTiming
          gender = new DropDownList<Gender?>(this) {
             Label = "Gender",
             Required = false,
-            BlankMode = DropDownListBlankMode.Mandatory,
+            BlankMode = DropDownListBlankMode.PickFirstOnClear,
             Data = Application.GetStandardGenderData()
          };
 

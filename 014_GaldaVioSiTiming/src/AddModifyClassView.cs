@@ -3,6 +3,7 @@ using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 using GaldaVio.Data;
 using System;
+using ClassRequirementsConfig = GaldaVio.SiTimingBase.ClassRequirementsConfig;
 
 namespace GaldaVio.SiTiming
 {

@@ -355,7 +355,7 @@ namespace GaldaVio.SiTiming
 				classObj = new DropDownList<Class>(classRow);
 				classObj.Label = "Class";
 				classObj.Required = false;
-				classObj.BlankMode = DropDownListBlankMode.NonBlankOptions;
+				classObj.BlankMode = DropDownListBlankMode.AddBlankOption;
 
 				classFilter = new CheckBox(classRow);
 				classFilter.Text = "Show only Classes which match Gender/Date of Birth";

@@ -302,7 +302,7 @@ namespace GaldaVio.SiTiming
                 classObj = new DropDownList<Class>(classRow);
                 classObj.Label = "Class";
                 classObj.Required = false;
-                classObj.BlankMode = DropDownListBlankMode.Allow;
+                classObj.BlankMode = DropDownListBlankMode.AddBlankOption;
                 classObj.GetData = GetClassData;
 
                 classFilter = new CheckBox(classRow);

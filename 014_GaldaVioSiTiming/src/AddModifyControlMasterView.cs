@@ -41,7 +41,7 @@ namespace GaldaVio.SiTiming {
             useMinTimes = new DropDownList<bool?>(this);
             // A blank choice is allowed and maps to null, meaning no override; the two entries
             // cover true and false.
-            useMinTimes.BlankMode = DropDownListBlankMode.BlankAllowed;
+            useMinTimes.BlankMode = DropDownListBlankMode.AddBlankOption;
             useMinTimes.Label = "Punch Time to Use (override)";
             useMinTimes.Required = false;
             useMinTimes.Data = new DropDownList<bool?>.DropDownListData[] { CreateUseMinTimeDropDownListData(true), CreateUseMinTimeDropDownListData(false) };
@@ -278,7 +278,7 @@ namespace GaldaVio.SiTiming {
                     }
                     StationConfigCourse stationCourseRdo = new StationConfigCourse(StationMode.RDO);
                     // The last-RDO warning is skipped for chip-free events.
-                    if (controlMaster.ContainsStationCourseMatch(stationCourseRdo) && thisEvent.NumberDownloads != NumberDownloads.ChipFree) {
+                    if (controlMaster.ContainsStationCourseMatch(stationCourseRdo) && thisEvent.NumberDownloads != NumberDownloads.Zero) {
                         bool foundRDO = false;
                         foreach (ControlMaster controlMaster2 in thisEvent.ControlMasters) {
                             if (controlMaster2 != controlMaster && controlMaster2.ContainsStationCourseMatch(stationCourseRdo)) {

@@ -44,7 +44,7 @@ namespace GaldaVio.SiTiming
             useMinTimes = new WinBase.DropDownList<bool?>(this);
             // Adds a blank entry so the override can stay unset (null), which lets the event-level
             // punch time choice apply.
-            useMinTimes.BlankMode = WinBase.DropDownListBlankMode.Add;
+            useMinTimes.BlankMode = WinBase.DropDownListBlankMode.AddBlankOption;
             useMinTimes.Label = "Punch Time to Use (override)";
             useMinTimes.Required = false;
             useMinTimes.Data = new WinBase.DropDownList<bool?>.DropDownListData[] { CreateUseMinTimeDropDownListData(true), CreateUseMinTimeDropDownListData(false) };

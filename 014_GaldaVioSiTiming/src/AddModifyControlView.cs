@@ -6,6 +6,7 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.SiTimingBase.ControlMasterConfig;
 using GaldaVio.WinBase;
+using ComplexScoringConfig = GaldaVio.SiTimingBase.ComplexScoringConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -55,15 +56,15 @@ namespace GaldaVio.SiTiming
 			_objNumber.ExitDelegate = ExitNumber;
 
 			Label lblMaster = new Label(this);
-			lblMaster.SetFont(Label.FontType.Bold);
+			lblMaster.SetFont(Label.FontType.Title);
 			lblMaster.Text = "Control Master:";
 			controlMaster = new ControlMasterBasicDetailsControl(this, ChangePublishedCode);
 
 			Label lblBasics = new Label(this);
-			lblBasics.SetFont(Label.FontType.Bold);
+			lblBasics.SetFont(Label.FontType.Title);
 			lblBasics.Text = "Course Control Details:";
 			controlType = new DropDownList<ControlType>(this);
-			controlType.BlankMode = DropDownListBlankMode.ChooseOne;
+			controlType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			controlType.Label = "Control Type";
 			controlType.ChangeDelegate = ChangeControlType;
 			publishedNumber = new TextBoxInteger(this);
@@ -74,7 +75,7 @@ namespace GaldaVio.SiTiming
 			overrideDescription.Length = 50;
 			overrideDescription.Required = false;
 			exclude = new DropDownList<CourseControl.LegTimeExcluded>(this);
-			exclude.BlankMode = DropDownListBlankMode.Blank;
+			exclude.BlankMode = DropDownListBlankMode.AddBlankOption;
 			exclude.Label = "Leg Excluded from Total Time";
 			exclude.ChangeDelegate = ChangeExcluded;
 			excludedLimit = new TextBoxTime(this);
@@ -87,7 +88,7 @@ namespace GaldaVio.SiTiming
 			visitedBonus = new TextBoxTime(this);
 			visitedBonus.Label = "Bonus for Visiting";
 			discipline = new DropDownList<string>(this);
-			discipline.BlankMode = DropDownListBlankMode.AllowBlank;
+			discipline.BlankMode = DropDownListBlankMode.AddBlankOption;
 			discipline.Label = "Discipline";
 			discipline.Required = false;
 

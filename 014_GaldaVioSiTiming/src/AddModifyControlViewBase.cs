@@ -18,6 +18,7 @@ using System.IO.Compression;
 
 
 using System.Runtime.InteropServices;
+using ComplexScoringConfig = GaldaVio.SiTimingBase.ComplexScoringConfig;
 
 
 namespace GaldaVio.SiTiming
@@ -71,15 +72,15 @@ namespace GaldaVio.SiTiming
             _objNumber.ExitDelegate = ExitNumber;
 
             Label controlMasterLabel = new Label(this);
-            controlMasterLabel.SetFont(Label.FontType.Bold);
+            controlMasterLabel.SetFont(Label.FontType.Title);
             controlMasterLabel.Text = "Control Master:";
             controlMaster = new ControlMasterBasicDetailsControl<T>(this, new ControlMasterBasicDetailsControl<T>.ChangePublishedCode(ChangePublishedCode));
 
             Label ccLabel = new Label(this);
-            ccLabel.SetFont(Label.FontType.Bold);
+            ccLabel.SetFont(Label.FontType.Title);
             ccLabel.Text = "Course Control Details:";
             controlType = new DropDownList<ControlType>(this);
-            controlType.BlankMode = DropDownListBlankMode.Never;
+            controlType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             controlType.Label = "Control Type";
             controlType.ChangeDelegate = ChangeControlType;
             publishedNumber = new TextBoxInteger(this);
@@ -90,7 +91,7 @@ namespace GaldaVio.SiTiming
             overrideDescription.Length = 50;
             overrideDescription.Required = false;
             exclude = new DropDownList<CourseControl.LegTimeExcluded>(this);
-            exclude.BlankMode = DropDownListBlankMode.Explicit;
+            exclude.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             exclude.Label = "Leg Excluded from Total Time";
             exclude.ChangeDelegate = ChangeExcluded;
             excludedLimit = new TextBoxTime(this);
@@ -103,7 +104,7 @@ namespace GaldaVio.SiTiming
             visitedBonus = new TextBoxTime(this);
             visitedBonus.Label = "Bonus for Visiting";
             discipline = new DropDownList<string>(this);
-            discipline.BlankMode = DropDownListBlankMode.Start;
+            discipline.BlankMode = DropDownListBlankMode.AddBlankOption;
             discipline.Label = "Discipline";
             discipline.Required = false;
             activities = new ActivitiesEditControl(this);

@@ -46,7 +46,7 @@ namespace GaldaVio.SiTiming
             resultMethod.Label = "Results Method";
             // The method can be blank, so every reader of resultMethod.Value checks ValueSelected
             // first.
-            resultMethod.BlankMode = DropDownListBlankMode.CanBlank;
+            resultMethod.BlankMode = DropDownListBlankMode.AddBlankOption;
             resultMethod.ChangeDelegate = this.ChangeResultsMethod;
 
             LayoutPanel distancePanel = new LayoutPanel(this, true);
@@ -54,24 +54,24 @@ namespace GaldaVio.SiTiming
             distance.Label = "Distance";
             distance.Required = false;
             distanceUOM = new DropDownList<Base.Measurements.UnitOfMeasure?>(distancePanel);
-            distanceUOM.BlankMode = DropDownListBlankMode.DoesNotBlank;
+            distanceUOM.BlankMode = DropDownListBlankMode.AddBlankOption;
             distanceUOM.Required = false;
             // The unit list is nullable so that a distance without units can be caught by
             // ExtraValidation.
-            distanceUOM.SetDataDirect(new Base.Measurements.UnitOfMeasure?[] { Base.Measurements.UnitOfMeasure.Kilometre, Base.Measurements.UnitOfMeasure.Mile });
+            distanceUOM.SetDataDirect(new Base.Measurements.UnitOfMeasure?[] { Base.Measurements.UnitOfMeasure.Kilometres, Base.Measurements.UnitOfMeasure.Miles });
 
             LayoutPanel climbPanel = new LayoutPanel(this, true);
             climb = new TextBoxDecimal(climbPanel);
             climb.Label = "Climb";
             climb.Required = false;
             climbUOM = new DropDownList<Base.Measurements.UnitOfMeasure?>(climbPanel);
-            climbUOM.BlankMode = DropDownListBlankMode.DoesNotBlank;
+            climbUOM.BlankMode = DropDownListBlankMode.AddBlankOption;
             climbUOM.Required = false;
-            climbUOM.SetDataDirect(new Base.Measurements.UnitOfMeasure?[] { Base.Measurements.UnitOfMeasure.Metre, Base.Measurements.UnitOfMeasure.Feet });
+            climbUOM.SetDataDirect(new Base.Measurements.UnitOfMeasure?[] { Base.Measurements.UnitOfMeasure.Metres, Base.Measurements.UnitOfMeasure.Feet });
 
             pointsDrawResolution = new DropDownList<PointsDrawResolution>(this);
             pointsDrawResolution.Label = "Draw Resolution";
-            pointsDrawResolution.BlankMode = DropDownListBlankMode.DoesNotBlankLater;
+            pointsDrawResolution.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             // Every value of the PointsDrawResolution enum is offered, so new enum members show up
             // here without any change.
             pointsDrawResolution.SetDataDirect((PointsDrawResolution[])Enum.GetValues(typeof(PointsDrawResolution)));

@@ -6,7 +6,7 @@ using GaldaVio.SiTimingBase.ComplexScoringConfig;
 using GaldaVio.WinBase;
 using System;
 using System.Collections.Generic;
-using static GaldaVio.SiTimingBase.CourseConfig;
+using GaldaVio.SiTimingBase.CourseConfig;
 using static GaldaVio.SiTimingBase.ResultMethodHelper;
 
 namespace GaldaVio.SiTiming
@@ -49,7 +49,7 @@ namespace GaldaVio.SiTiming
             resultMethod = new DropDownList<ResultMethodExtraOptions>(this)
             {
                 Label = "Results Method",
-                BlankMode = DropDownListBlankMode.Blank,
+                BlankMode = DropDownListBlankMode.AddBlankOption,
                 ChangeDelegate = ChangeResultsMethod
             };
 
@@ -63,7 +63,7 @@ namespace GaldaVio.SiTiming
 
             distanceUOM = new DropDownList<UnitOfMeasure?>(distanceLP)
             {
-                BlankMode = DropDownListBlankMode.FirstValueIfNoPreviousValue,
+                BlankMode = DropDownListBlankMode.PickFirstOnClear,
                 Required = false
             };
 
@@ -79,7 +79,7 @@ namespace GaldaVio.SiTiming
 
             climbUOM = new DropDownList<UnitOfMeasure?>(climbLP)
             {
-                BlankMode = DropDownListBlankMode.FirstValueIfNoPreviousValue,
+                BlankMode = DropDownListBlankMode.PickFirstOnClear,
                 Required = false
             };
 
@@ -93,7 +93,7 @@ namespace GaldaVio.SiTiming
             pointsDrawResolution = new DropDownList<PointsDrawResolution>(this)
             {
                 Label = "Draw Resolution",
-                BlankMode = DropDownListBlankMode.NoBlank
+                BlankMode = DropDownListBlankMode.PickFirstOnClear
             };
             pointsDrawResolution.SetDataDirect((PointsDrawResolution[])Enum.GetValues(typeof(PointsDrawResolution)));
 

@@ -53,7 +53,7 @@ namespace GaldaVio.SiTiming
 				this.gender = new DropDownList<Gender?>(lineContainer);
 				this.gender.Label = "Gender/Date of Birth";
 				this.gender.Required = false;
-				this.gender.BlankMode = DropDownListBlankMode.AlwaysInsert;
+				this.gender.BlankMode = DropDownListBlankMode.AddBlankOption;
 				this.gender.ChangeDelegate = this.ChangeGender;
 				this.gender.Data = this.addModifyEntryMasterControl.view.Application.GetStandardGenderData();
 				this.dateOfBirth = new TextBoxDate(lineContainer);

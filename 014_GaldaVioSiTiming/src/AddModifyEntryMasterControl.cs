@@ -5,6 +5,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using Constants = GaldaVio.Constants;
 using Data = GaldaVio.Data;
+using BibNumberTypeConfig = GaldaVio.SiTimingBase.BibNumberTypeConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -71,7 +72,7 @@ namespace GaldaVio.SiTiming
             this.clubControl = new ClubControl<T>(this.view, layoutBase);
             this.country = new TextBoxText(layoutBase) { Required = false, Length = 3, CapsLock = true, Label = "Country Code" };
             this.envelopeNumber = new TextBoxInteger(layoutBase) { Label = "Envelope Number", Required = false };
-            this.eligibility = new CheckBoxList<int>(layoutBase, CheckBoxListStyle.TwoColumnSameSize) { Label = "Eligibility", GetData = GetEligibilityData };
+            this.eligibility = new CheckBoxList<int>(layoutBase, CheckBoxListStyle.Vertical) { Label = "Eligibility", GetData = GetEligibilityData };
             this.manualValuePanel = new LayoutPanel(layoutBase, false);
             this.manualValues = new List<ModifyManualValueControl<T>>();
             this.competitorControlsMultiplePanel = new LayoutPanel(layoutBase, false);
@@ -885,7 +886,7 @@ namespace GaldaVio.SiTiming
                 this.name = new ForenameSurnameControl(this);
                 this.name.ExitDelegate = ExitName;
                 LayoutPanel genderDOBPanel = new LayoutPanel(this, true);
-                this.gender = new DropDownList<Gender?>(genderDOBPanel) { Label = "Gender/Date of Birth", Required = false, BlankMode = DropDownListBlankMode.With, ChangeDelegate = ChangeGender };
+                this.gender = new DropDownList<Gender?>(genderDOBPanel) { Label = "Gender/Date of Birth", Required = false, BlankMode = DropDownListBlankMode.AddBlankOption, ChangeDelegate = ChangeGender };
                 this.gender.Data = this.addModifyEntryMasterControl.view.Application.GetStandardGenderData();
                 this.dateOfBirth = new TextBoxDate(genderDOBPanel) { Required = false, ExitDelegate = ExitDateOfBirth };
             }

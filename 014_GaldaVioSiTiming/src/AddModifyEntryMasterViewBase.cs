@@ -6,7 +6,6 @@ using GaldaVio.Data;
 using GaldaVio.Base;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTiming.Constants;
 
 /// @file
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using GaldaVio.Base;
-using GaldaVio.Base.NetConfig;
 using System.Drawing;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;

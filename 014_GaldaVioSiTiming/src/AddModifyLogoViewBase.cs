@@ -2,7 +2,7 @@ using System.Drawing;
 using System.IO;
 
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 
@@ -33,5 +33,27 @@ namespace GaldaVio.SiTiming
 		}
 		
 		protected abstract void SaveImage(DataTransaction transaction, string filename, Image image);
+
+		public void ReadFile()
+		{
+			if (ValidateView())
+			{
+				Image image = null;
+				try
+				{
+					image = Image.FromFile(logoRead.Value);
+				}
+				catch (System.Exception ex)
+				{
+					// A file that is missing or is not an image is only logged, and nothing is saved.
+					Application.LogException(ex);
+				}
+
+				if (image != null)
+				{
+					RunTransactionShowErrorOrClose(transaction => SaveImage(transaction, Path.GetFileName(logoRead.Value), image));
+				}
+			}
+		}
 	}
 }

@@ -5,6 +5,7 @@ using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using RelayClassConfig = GaldaVio.SiTimingBase.RelayClassConfig;
 
 // ReSharper disable AccessToDisposedClosure
 
@@ -55,7 +56,7 @@ namespace GaldaVio.SiTiming
             this.relayStyle = new DropDownList<RelayStyleType>(this);
             // NotBlank means the style always has a value, which Configure and the Value getter
             // depend on.
-            this.relayStyle.BlankMode = DropDownListBlankMode.NotBlank;
+            this.relayStyle.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.relayStyle.Label = "Relay Style";
             this.relayStyle.ChangeDelegate = this.ChangeRelayStyle;
             this.relayStyle.SetDataDirect((RelayStyleType[]) Enum.GetValues(typeof(RelayStyleType)));

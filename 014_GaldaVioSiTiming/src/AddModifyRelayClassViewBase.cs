@@ -5,10 +5,10 @@ using System.Drawing;
 
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
-using GaldaVio.Data.Movement;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using RelayClassConfig = GaldaVio.SiTimingBase.RelayClassConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -44,7 +44,7 @@ namespace GaldaVio.SiTiming
 			massStartTime.Required = false;
 
 			relayStyle = new DropDownList<RelayStyleType>(this);
-			relayStyle.BlankMode = DropDownListBlankMode.Blank;
+			relayStyle.BlankMode = DropDownListBlankMode.AddBlankOption;
 			relayStyle.Label = "Relay Style";
 			relayStyle.ChangeDelegate = ChangeRelayStyle;
 			relayStyle.SetDataDirect((RelayStyleType[])Enum.GetValues(typeof(RelayStyleType)));

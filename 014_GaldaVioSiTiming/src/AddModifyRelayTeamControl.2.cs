@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Constants;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
-using GaldaVio.SiTiming.Other;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 
@@ -149,7 +148,7 @@ namespace GaldaVio.SiTiming
 					// The class drop-down never offers a blank, so an active leg always carries
 					// one of the event's classes. The blank-free setting also means Required adds
 					// nothing.
-					classObj.BlankMode = DropDownListBlankMode.Never;
+					classObj.BlankMode = DropDownListBlankMode.AddBlankOption;
 					classObj.Required = false;
 					classObj.GetData = GetClassData;
 				}

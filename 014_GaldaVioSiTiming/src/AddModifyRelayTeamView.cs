@@ -133,7 +133,7 @@ namespace GaldaVio.SiTiming
 					cardsMultiple = new ModifyEntryEventSiCardsControl(entryMasterControl.view, this, null);
 
 					classObj = new DropDownList<Class>(this);
-					classObj.BlankMode = DropDownListBlankMode.InListBlankAtTop;
+					classObj.BlankMode = DropDownListBlankMode.AddBlankOption;
 					classObj.Required = false;
 
 				}

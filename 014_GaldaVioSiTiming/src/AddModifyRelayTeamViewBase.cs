@@ -301,7 +301,7 @@ namespace GaldaVio.SiTiming
 				this.Border = true;
 				
 				this.title = new Label(this);
-				this.title.SetFont(Label.FontType.Header);
+				this.title.SetFont(Label.FontType.Title);
 				
 				this.blankLine = new Label(this.view);
 				
@@ -469,7 +469,7 @@ namespace GaldaVio.SiTiming
 					entryOrder = this.entryMasterControl.entryEventControls.Count;
 					
 					this.title = new Label(this);
-					title.SetFont(Label.FontType.Header);
+					title.SetFont(Label.FontType.Title);
 				}
 				
 				public RelayClass.LegAndParallelNumber LegAndParallelNumber

@@ -37,7 +37,7 @@ namespace GaldaVio.SiTiming
 			deviceType = new DropDownList<TelemetryDevice.DeviceType>(this);
 			deviceType.Label = "Device Type";
 			deviceType.ChangeDelegate = ChangeDeviceType;
-			deviceType.BlankMode = DropDownListBlankMode.InListBlankAtTop;
+			deviceType.BlankMode = DropDownListBlankMode.AddBlankOption;
 
 			List<DropDownList<TelemetryDevice.DeviceType>.DropDownListData> df = new List<DropDownList<TelemetryDevice.DeviceType>.DropDownListData>();
 			foreach(TelemetryDevice.DeviceType option in TelemetryDevice.StandardOrder(true)) df.Add(new DropDownList<TelemetryDevice.DeviceType>.DropDownListData(TelemetryDevice.DeviceTypeToString(option), option));

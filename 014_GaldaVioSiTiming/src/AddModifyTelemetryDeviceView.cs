@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Constants;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
-using GaldaVio.SiTiming.Other;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 
@@ -34,7 +33,7 @@ namespace GaldaVio.SiTiming
 		{
 			deviceType = new DropDownList<TelemetryDevice.DeviceType>(this);
 			deviceType.Label = "Device Type";
-			deviceType.BlankMode = DropDownListBlankMode.Never;
+			deviceType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			List<DropDownList<TelemetryDevice.DeviceType>.DropDownListData> datas = new List<DropDownList<TelemetryDevice.DeviceType>.DropDownListData>();
 			// Defunct device types are listed only when the subclass includes them. Adding a
 			// device leaves them out, while modifying keeps them so that old devices can still be

@@ -2,8 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
-using GaldaVio.Data.Filtering;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
 			sortOrder.Label = "Sort by";
 			return new SerialPortConnectionControl[] 
 			{
-				new SerialPortConnectionControl (sortOrder, SerialPortConnectionControlEnabledType.AnyAll)
+				new SerialPortConnectionControl (sortOrder, SerialPortConnectionControlEnabledType.AlwaysEnabled)
 			};
 		}
 

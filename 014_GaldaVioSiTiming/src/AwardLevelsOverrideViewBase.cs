@@ -78,7 +78,12 @@ namespace GaldaVio.SiTiming
         /// Saves every visible row, even when its value is unchanged. Hidden rows carry a null
         /// CourseClass and are skipped.
         /// </summary>
-        void ISaveView.Save(DataTransaction transaction)
+        public void Save()
+        {
+            RunTransactionShowErrorOrClose(Save);
+        }
+
+        private void Save(DataTransaction transaction)
         {
             foreach (CourseClassRow r in rows)
             {
@@ -120,7 +125,7 @@ namespace GaldaVio.SiTiming
                 overrideValue = new DropDownList<T>(row);
                 // A blank option is not offered. Any "no override" choice has to come from the
                 // data array itself.
-                overrideValue.BlankMode = DropDownListBlankMode.NotAllowed;
+                overrideValue.BlankMode = DropDownListBlankMode.AddBlankOption;
                 overrideValue.Required = false;
                 overrideValue.SetDataDirect(data);
             }

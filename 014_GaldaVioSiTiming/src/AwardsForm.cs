@@ -24,7 +24,7 @@ namespace GaldaVio.SiTiming {
         protected override void DelayedBuild() {
             this.gender = new DropDownList<Gender?>(this);
             this.gender.Label = "Gender";
-            this.gender.BlankMode = DropDownListBlankMode.Blank;
+            this.gender.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.gender.Data = this.Application.GetStandardGenderData();
             this.gender.Required = false;
             this._objAgeFrom = new TextBoxInteger(this);

@@ -53,9 +53,10 @@ namespace GaldaVio.SiTiming
                 // before the next backup is built.
                 combinedEvents[combinedEventPtr] = null;
             }
+            WriteFileComplete();
         }
         
-        void IWriteFileView.WriteFileComplete()
+        private void WriteFileComplete()
         {
             Application.ShowMessage("Backup complete.");
         }

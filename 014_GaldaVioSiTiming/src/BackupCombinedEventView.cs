@@ -36,7 +36,7 @@ namespace GaldaVio.SiTiming
             replacement = new CheckBox(this);
             replacement.Text = "This event already exists online and I want to replace it";
 
-            series = new CheckBoxList<CombinedEvent>(this, CheckBoxListStyle.ChecklistBox);
+            series = new CheckBoxList<CombinedEvent>(this, CheckBoxListStyle.Vertical);
             series.Label = "Include other events in series";
         }
         

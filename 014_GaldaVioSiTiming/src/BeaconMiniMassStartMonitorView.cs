@@ -75,7 +75,7 @@ namespace GaldaVio.SiTiming
             // With exactly one beacon control master there is no blank entry, so the list needs no
             // picking. With none or several, a blank is offered and nothing is shown until one is
             // chosen.
-            sprinterMaster.BlankMode = (controlMasters.Count == 1 ? DropDownListBlankMode.noBlank : DropDownListBlankMode.selectBlank);
+            sprinterMaster.BlankMode = (controlMasters.Count == 1 ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption);
             sprinterMaster.SetDataDirect(controlMasters.ToArray());
 
             waves.SetTitles(new string[] { "Wave Time", "Punch Time", SiCard.BibNumberTypeLabel(evt, false), "SI-Card", "Name", "Class" });
@@ -627,7 +627,7 @@ namespace GaldaVio.SiTiming
             number.ExitDelegate = ExitNumber;
 
             colour = new DropDownList<Color>(panel);
-            colour.BlankMode = DropDownListBlankMode.allowBlank;
+            colour.BlankMode = DropDownListBlankMode.AddBlankOption;
             colour.Required = false;
             colour.GetData = new DropDownList<Color>.GetDataDelegate(GetColourData);
         }

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
             number.ExitDelegate = ExitNumber;
 
             colour = new DropDownList<System.Drawing.Color>(layoutPanel);
-            colour.BlankMode = DropDownListBlankMode.Manual;
+            colour.BlankMode = DropDownListBlankMode.AddBlankOption;
             colour.Required = false;
         }
 

@@ -56,7 +56,7 @@ namespace GaldaVio.SiTiming
             membershipNumber.Required = false;
 
             sortOrder = new DropDownList<CardArchive.SortOrder[]>(this);
-            sortOrder.BlankMode = DropDownListBlankMode.NotBlank;
+            sortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             sortOrder.Label = "Sort by";
             sortOrder.Data = new DropDownList<CardArchive.SortOrder[]>.DropDownListData[]
             {

@@ -27,7 +27,7 @@ namespace GaldaVio.SiTiming
             // controls the base class asks for.
             splitsPrinter = new TextBoxBrowsePrinter(this, "SplitsPrinter");
             splitsPrinter.Label = "Splits Printer";
-            connectControls.Add(new SerialPortConnectionControl(splitsPrinter, SerialPortConnectionControlEnabledType.Always));
+            connectControls.Add(new SerialPortConnectionControl(splitsPrinter, SerialPortConnectionControlEnabledType.AlwaysEnabled));
 
             return connectControls.ToArray();
         }

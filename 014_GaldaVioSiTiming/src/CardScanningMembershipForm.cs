@@ -96,7 +96,7 @@ namespace GaldaVio.SiTiming {
         protected override void CreateMembershipTypeControl() {
             this.membershipType = new DropDownList<string>(this);
             // No blank entry, so a type is normally selected whenever any types are configured.
-            this.membershipType.BlankMode = DropDownListBlankMode.NoBlank;
+            this.membershipType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.membershipType.Label = "Membership Type";
             // Data is fetched on demand so refreshing picks up changes to configured types.
             this.membershipType.GetData = this.GetMembershipTypeData;

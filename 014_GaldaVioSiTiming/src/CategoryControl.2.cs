@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
 
             this.categoryFixed = new DropDownList<string>( layoutBase );
             this.categoryFixed.Required = false;
-            this.categoryFixed.BlankMode = DropDownListBlankMode.AllowBlank;
+            this.categoryFixed.BlankMode = DropDownListBlankMode.AddBlankOption;
         }
 
         public void Configure( CategoryType categoryType )

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
 
          categoryFixed = new DropDownList<string>(layoutBase) {
             Required = false,
-            BlankMode = DropDownListBlankMode.Mandatory,
+            BlankMode = DropDownListBlankMode.PickFirstOnClear,
             GetData = GetCategoryFixedData
          };
       }

@@ -22,7 +22,7 @@ namespace GaldaVio.SiTiming
     protected override void DelayedBuild()
     {
       var centreResultsDescription = new Label(this);
-      centreResultsDescription.SetFont(Label.FontType.LabelBold, System.Drawing.Color.Red);
+      centreResultsDescription.SetFont(Label.FontType.Title, System.Drawing.Color.Red);
       centreResultsDescription.Text =
         "These options are for uploading results on to timing.results.example";
     }

@@ -25,7 +25,7 @@ namespace GaldaVio.SiTiming
 
             sortOrder = new DropDownList<EntryEvent.SortOrder?>(this);
             sortOrder.Label = "Sort by";
-            sortOrder.BlankMode = DropDownListBlankMode.Never;
+            sortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
         }
 
         protected override bool CanShowView()

@@ -27,7 +27,7 @@ namespace GaldaVio.SiTiming
             LayoutPanel panel = new LayoutPanel( layoutBase, true );
             this.clubFixed = new DropDownList<string>( panel );
             this.clubFixed.Required = false;
-            this.clubFixed.BlankMode = DropDownListBlankMode.AllowBlank;
+            this.clubFixed.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.clubFixedRefresh = new Button( panel );
             this.clubFixedRefresh.SetImage( "Refresh.gif" );
             this.clubFixedRefresh.ClickDelegate = this.ClubFixedRefresh;

@@ -41,7 +41,7 @@ namespace GaldaVio.SiTiming
 			// then a comboy...
 			clubFixed = new DropDownList<string>(lp);
 			clubFixed.Required = false;
-			clubFixed.BlankMode = DropDownListBlankMode.HasNoneOption;
+			clubFixed.BlankMode = DropDownListBlankMode.AddBlankOption;
 			clubFixed.GetData = GetClubFixedData;
 
 			// and below a refresh

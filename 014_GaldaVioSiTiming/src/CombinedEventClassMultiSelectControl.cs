@@ -36,7 +36,7 @@ namespace GaldaVio.SiTiming
 			// Each panel gets its own checkbox list; the list index matches the panel number used
 			// by SetCourseClassPanelVisible and SetCourseClassPanelLabel, so panels must be
 			// created in panel order.
-			WinBase.CheckBoxList<SiTimingBase.CombinedEventClass> classList = new WinBase.CheckBoxList<SiTimingBase.CombinedEventClass>(SelectorRow, WinBase.CheckBoxListStyle.MultiColumnWithAllNone);
+			WinBase.CheckBoxList<SiTimingBase.CombinedEventClass> classList = new WinBase.CheckBoxList<SiTimingBase.CombinedEventClass>(SelectorRow, WinBase.CheckBoxListStyle.SelectAllExpanded);
 			classList.ChangeDelegate = InternalChangeCourseClasses;
 			classList.MaxHeight = 250;
 			// Panels created after the first copy its items rather than rebuilding them, so every

@@ -22,7 +22,7 @@ namespace GaldaVio.SiTiming
             this.filename = new CsvControl(this, false, null);
             this.filename.Label = "Filename";
             Button button = new Button(this);
-            button.SetAction(WinAction.CombinedEventDisplay);
+            button.SetAction(WinAction.WriteFile);
             // Created with 2 columns. OpenViewShowData resizes it to the CSV's column count.
             this.grid = new GridNoData(this, 2);
         }

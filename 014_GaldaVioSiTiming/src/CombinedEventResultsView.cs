@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using GaldaVio.WinBase;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.CombinedEventStartTimeCalculatorConfig;
+using GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -82,6 +82,11 @@ namespace GaldaVio.SiTiming
             base.OpenViewShowData();
             // The raw XML text is loaded, so an invalid config can still be opened and edited.
             this.config.Value = this.DataTableCacheGet.Event.CombinedEventStartTimeCalculatorConfigRaw;
+        }
+
+        public void Save()
+        {
+            RunTransactionShowErrorOrClose(SaveCode);
         }
 
         private void SaveCode(DataTransaction transaction)

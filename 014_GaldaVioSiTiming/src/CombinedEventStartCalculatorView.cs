@@ -2,7 +2,7 @@ using System;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 using GaldaVio.Data;
-using GaldaVio.SiTimingBase.CombinedEventStartTimeCalculatorConfig;
+using GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig;
 using GaldaVio.Base;
 
 namespace GaldaVio.SiTiming

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
             this.detailsLevel.ChangeDelegate = ChangeDetailLevel;
 
             this.combinedEventClass = new DropDownList<CombinedEventClass>(this);
-            this.combinedEventClass.BlankMode = DropDownListBlankMode.NeverBlank;
+            this.combinedEventClass.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.combinedEventClass.Label = "Class";
             this.combinedEventClass.ChangeDelegate = ChangeClass;
 
@@ -39,7 +39,7 @@ namespace GaldaVio.SiTiming
             this.file.Label = "Export File";
 
             Button button = new Button(this);
-            button.SetAction(WinAction.AcceptChanges);
+            button.SetAction(WinAction.WriteFile);
 
             this.grid = new GridNoData(this, 1);
             this.grid.GridLines = true;

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using Image = System.Drawing.Image;
 
 namespace GaldaVio.SiTiming
 {
@@ -515,7 +516,7 @@ namespace GaldaVio.SiTiming
                 }
                 // With exactly one stage it is selected automatically; otherwise a blank entry is
                 // allowed so that no stage is chosen until the user picks one.
-                Stage.BlankMode = (stageNames.Length == 1 ? DropDownListBlankMode.SelectFirstValue : DropDownListBlankMode.AllowBlank);
+                Stage.BlankMode = (stageNames.Length == 1 ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption);
                 Stage.SetDataDirect(stageNames);
             }
 

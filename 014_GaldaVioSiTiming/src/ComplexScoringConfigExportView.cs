@@ -25,7 +25,7 @@ namespace GaldaVio.SiTiming
             filename.SetFileExtension( new string[] { ".xml" } );
 
             Button export = new Button( this );
-            export.SetAction( GaldaVio.WinBase.WinAction.OkCreateSave );
+            export.SetAction( GaldaVio.WinBase.WinAction.WriteFile );
         }
 
         protected override Action[] Actions

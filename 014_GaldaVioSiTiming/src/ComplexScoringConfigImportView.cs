@@ -34,7 +34,7 @@ namespace GaldaVio.SiTiming
             filename.Label = "Config File";
             filename.SetFileExtension(".xml");
 
-            new Button(this).SetAction(WinAction.READ_FILE);
+            new Button(this).SetAction(WinAction.ReadFile);
 
             log = new LogWindowReportable(this);
         }

@@ -89,6 +89,20 @@ namespace GaldaVio.SiTiming
 			}
 		}
 
+		public void WriteFile()
+		{
+			csvFile.WriteFile(GetName(), delegate
+			{
+				TimeFormatType timeFormatType = calculatedTimeFormat.Visible && calculatedTimeFormat.Value ? TimeFormatType.Calculated : TimeFormatType.Recorded;
+				CSV csv = CalculatedResult.ExportComplexScoringCsv(courseClass.CourseClass, timeFormatType, includePositions.Visible && includePositions.Value);
+				if (csv == null)
+				{
+					throw new System.ApplicationException("No complex scoring results to export.");
+				}
+				return csv;
+			});
+		}
+
 		DataTableCacheGetEvent ICourseTypeRestrictedView.DataTableCacheGet {
 			get {
 				return DataTableCacheGet;

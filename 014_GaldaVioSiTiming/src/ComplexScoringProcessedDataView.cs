@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
             folder = new TextBoxBrowseDirectory(this);
             folder.Label = "Folder";
 
-            new WinBase.Button(this).SetAction(WinAction.WRITE_FILE);
+            new WinBase.Button(this).SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()
@@ -77,7 +77,7 @@ namespace GaldaVio.SiTiming
             // With exactly one eligible class the list gets no blank entry and is hidden, so that
             // class is chosen without asking; with several, a blank entry is added and the list is
             // shown.
-            this.classObj.BlankMode = classData.Count == 1 ? DropDownListBlankMode.NOT_BLANK : DropDownListBlankMode.BLANK_ENTRY_ADDED;
+            this.classObj.BlankMode = classData.Count == 1 ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption;
             this.classObj.Visible = classData.Count != 1;
             this.classObj.Data = classData.ToArray();
         }

@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
             folder.Label = "Folder";
 
             Button export = new Button( this );
-            export.SetAction( GaldaVio.WinBase.WinAction.OkCreateSave );
+            export.SetAction( GaldaVio.WinBase.WinAction.WriteFile );
         }
 
         public override string GetName()

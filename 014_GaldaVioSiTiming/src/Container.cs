@@ -6,6 +6,9 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.Data;
 using GaldaVio.Constants;
 using GaldaVio.Base;
+using CustomFieldsConfig = GaldaVio.SiTimingBase.CustomFieldsConfig;
+using EligibilityConfig = GaldaVio.SiTimingBase.EligibilityConfig;
+using MembershipTypeConfig = GaldaVio.SiTimingBase.MembershipTypeConfig;
 
 namespace GaldaVio.SiTiming
 {

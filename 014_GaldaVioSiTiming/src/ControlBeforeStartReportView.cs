@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
 			base.DelayedBuild();
 			sortOrder = new DropDownList<EntryEvent.SortOrder>(this);
 			sortOrder.Label = "Sort by";
-			sortOrder.BlankMode = DropDownListBlankMode.None;
+			sortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 		}
 
 		private DropDownList<EntryEvent.SortOrder> sortOrder;

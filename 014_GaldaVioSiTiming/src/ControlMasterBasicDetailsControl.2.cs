@@ -5,6 +5,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using ControlMasterConfig = GaldaVio.SiTimingBase.ControlMasterConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -402,7 +403,7 @@ namespace GaldaVio.SiTiming
                 LayoutPanel dataRow = new LayoutPanel(layoutBase, true);
                 stationMode = new DropDownList<StationMode>(dataRow);
                 stationMode.Label = "Mode/Code";
-                stationMode.BlankMode = DropDownListBlankMode.None;
+                stationMode.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 stationMode.SetDataDirect(StationModeConstants.StandardOrder);
                 electronicCode = new TextBoxInteger(dataRow);
                 // The range 0 to 511 allows codes above 255, which the SI-Card 5 warning in

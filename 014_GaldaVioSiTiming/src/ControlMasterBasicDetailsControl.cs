@@ -4,6 +4,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using ControlMasterConfig = GaldaVio.SiTimingBase.ControlMasterConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -367,7 +368,7 @@ namespace GaldaVio.SiTiming
 
                 stationMode = new DropDownList<StationMode>(lp);
                 stationMode.Label = "Mode/Code";
-                stationMode.BlankMode = DropDownListBlankMode.YesIfNotRequired;
+                stationMode.BlankMode = DropDownListBlankMode.AddBlankOption;
                 stationMode.SetDataDirect(StationModeConstants.StandardOrder);
 
                 electronicCode = new TextBoxInteger(lp);

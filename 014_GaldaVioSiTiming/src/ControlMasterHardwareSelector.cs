@@ -25,7 +25,7 @@ namespace GaldaVio.SiTiming
 
 		public SerialPortConnectionControl ToConnectionControl()
 		{
-			return new SerialPortConnectionControl(dropDownList, SerialPortConnectionControlEnabledType.Running, ShouldBeVisible);
+			return new SerialPortConnectionControl(dropDownList, SerialPortConnectionControlEnabledType.DisableOnConnect, ShouldBeVisible);
 		}
 
 		public void Configure(View<SiTiming, SiTimingDatabase, DataTableCacheGetEvent> view, StationMode[] modes,
@@ -39,7 +39,7 @@ namespace GaldaVio.SiTiming
 			if ((dropDownList.Value != null) && (dropDownList.Value.Event == evt))
 				previouslySelected = dropDownList.Value;
 
-			dropDownList.BlankMode = allowBlankIfNoMasters ? DropDownListBlankMode.UseOK : DropDownListBlankMode.DoNotIncludeBlankItem;
+			dropDownList.BlankMode = allowBlankIfNoMasters ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.PickFirstOnClear;
 
 			bool previousValueStillPresent = false;
 			List<DropDownList<ControlMaster>.DropDownListData> data = new List<DropDownList<ControlMaster>.DropDownListData>();

@@ -32,7 +32,7 @@ namespace GaldaVio.SiTiming
 		protected override void DelayedBuild()
 		{
 			Label noteLabel = new Label(this);
-			noteLabel.SetFont(Label.FontType.NormalBold, Color.Red);
+			noteLabel.SetFont(Label.FontType.Title, Color.Red);
 			// Added before base.DelayedBuild so the note sits above the download controls.
 			noteLabel.Text = "This only checks stations with mode Control!";
 

@@ -67,7 +67,7 @@ namespace GaldaVio.SiTiming {
     protected override void DelayedBuild() {
       columns = new Columns();
       Label warning = new Label(this);
-      warning.SetFont(Label.FontType.Important, Color.Red);
+      warning.SetFont(Label.FontType.Title, Color.Red);
       warning.Text = "This only programs as conventional controls not beacons!";
       base.DelayedBuild();
     }
@@ -76,19 +76,19 @@ namespace GaldaVio.SiTiming {
       List<SerialPortConnectionControl> spccs = new List<SerialPortConnectionControl>(base.CreateExtraConnectControls());
       logFile = new CsvControl(this, false, null);
       logFile.Label = "Log File";
-      spccs.Add(new SerialPortConnectionControl(logFile, SerialPortConnectionControlEnabledType.Always, null));
+      spccs.Add(new SerialPortConnectionControl(logFile, SerialPortConnectionControlEnabledType.AlwaysEnabled, null));
       batteryVoltageMin = new TextBoxDecimal(this);
       batteryVoltageMin.Label = "Battery Voltage Min";
-      spccs.Add(new SerialPortConnectionControl(batteryVoltageMin, SerialPortConnectionControlEnabledType.Always, null));
+      spccs.Add(new SerialPortConnectionControl(batteryVoltageMin, SerialPortConnectionControlEnabledType.AlwaysEnabled, null));
       batteryDateRules = new CheckBox(this);
       batteryDateRules.Text = "Battery Date enforce rules?";
-      spccs.Add(new SerialPortConnectionControl(batteryDateRules, SerialPortConnectionControlEnabledType.Always, null));
+      spccs.Add(new SerialPortConnectionControl(batteryDateRules, SerialPortConnectionControlEnabledType.AlwaysEnabled, null));
       workingTimeHours = new SpinBox(this);
       workingTimeHours.Text = "Working Time (hours)";
       // Working time is limited to whole hours from 1 to 24, and TimeSpan.FromHours later turns it
       // into the station's working time.
       workingTimeHours.SetRange(1, 1, 24, 1);
-      spccs.Add(new SerialPortConnectionControl(workingTimeHours, SerialPortConnectionControlEnabledType.Always, null));
+      spccs.Add(new SerialPortConnectionControl(workingTimeHours, SerialPortConnectionControlEnabledType.AlwaysEnabled, null));
       return spccs.ToArray();
     }
 
@@ -99,7 +99,7 @@ namespace GaldaVio.SiTiming {
       skip.ClickDelegate = Skip;
       controls.Add(skip);
       currentStationLabel = new DataLabel(this);
-      currentStationLabel.SetFont(Label.FontType.Important);
+      currentStationLabel.SetFont(Label.FontType.Title);
       controls.Add(currentStationLabel);
       return controls.ToArray();
     }

@@ -32,7 +32,7 @@ namespace GaldaVio.SiTiming
 		public void CreatePanel()
 		{
 			CheckBoxList<SiTimingBase.ICourseClass> cb =
-				new CheckBoxList<SiTimingBase.ICourseClass>(this.classGroupsRow, CheckBoxListStyle.List);
+				new CheckBoxList<SiTimingBase.ICourseClass>(this.classGroupsRow, CheckBoxListStyle.Vertical);
 			cb.ChangeDelegate = multiSelectControl.InternalChangeCourseClasses;
 			cb.Height = 250;
 			// A panel added later copies the data of the first one. This lets extra class group

@@ -52,7 +52,7 @@ namespace GaldaVio.SiTiming
 			
 			course = new DropDownList<Course>(view);
 			course.Label = "Course";
-			course.BlankMode = DropDownListBlankMode.Selectable;
+			course.BlankMode = DropDownListBlankMode.AddBlankOption;
 			course.ChangeDelegate = ChangeCourse;
 			
 			classObj = new DropDownList<Class>(view);
@@ -114,10 +114,10 @@ namespace GaldaVio.SiTiming
 			// With a course chosen, "<All>" means the whole course; with none, classes of every
 			// applicable course are listed.
 			if (course.Value != null) {
-				classObj.BlankMode = DropDownListBlankMode.AddBlank;
+				classObj.BlankMode = DropDownListBlankMode.AddBlankOption;
 				classes.Add(new DropDownList<Class>.DropDownListData("<All>", null));
 			} else {
-				classObj.BlankMode = DropDownListBlankMode.Selectable;
+				classObj.BlankMode = DropDownListBlankMode.AddBlankOption;
 			}
 			foreach (Class possibleClass in courseClassSelectionHelper.ApplicableClasses) {
 				if (course.Value == null || possibleClass.Course == course.Value) {

@@ -5,11 +5,9 @@ using System.Linq;
 using System.Xml.Serialization;
 using GaldaVio.Base;
 using GaldaVio.Constants;
-using GaldaVio.Constants.Data;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.Data;
 
 namespace GaldaVio.SiTiming
 {

@@ -23,7 +23,7 @@ namespace GaldaVio.SiTiming
 			this.filename.Label = "Filename";
 
             Button button = new Button(this);
-            button.SetAction(WinAction.WriteToFile);
+            button.SetAction(WinAction.WriteFile);
         }
 
 		public override string GetName()

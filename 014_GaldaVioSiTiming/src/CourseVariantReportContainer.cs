@@ -51,7 +51,7 @@ namespace GaldaVio.SiTiming
 				courseClass = new CourseClassSelectionControl(this, courseClassSelectionHelper);
 				courseClass.ChangeCourseClass = ChangeCourseClass;
 				sortOrder = new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>(this);
-				sortOrder.BlankMode = WinBase.DropDownListBlankMode.Required;
+				sortOrder.BlankMode = WinBase.DropDownListBlankMode.PickFirstOnClear;
 				sortOrder.Label = "Sort by";
 				sortOrder.ChangeDelegate = ChangeSortOrder;
 				grid = new WinBase.GridNoData(this, 1);
@@ -199,7 +199,7 @@ namespace GaldaVio.SiTiming
 			{
 				base.DelayedBuild();
 				sortOrder = new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>(this);
-				sortOrder.BlankMode = WinBase.DropDownListBlankMode.Required;
+				sortOrder.BlankMode = WinBase.DropDownListBlankMode.PickFirstOnClear;
 				sortOrder.Label = "Sort by";
 			}
 

@@ -239,6 +239,10 @@ namespace GaldaVio.SiTiming {
 				variantName.Value = DataTableCacheGet.CourseVariant.VariantName;
 			}
 			
+			public void Save() {
+				RunTransactionShowErrorOrClose(DelayedSave);
+			}
+
 			void DelayedSave(DataTransaction transaction) {
 				CourseVariant courseVariant = DataTableCacheGet.CourseVariant;
 				courseVariant.VariantName = variantName.Value;

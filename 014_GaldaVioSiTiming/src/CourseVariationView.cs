@@ -6,6 +6,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using System.Windows.Forms;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

@@ -5,9 +5,7 @@ using System;
 using System.Collections.Generic;
 using GaldaVio.Data.Replication;
 using System.IO;
-using GaldaVio.Base.XmlVersioning;
 using GaldaVio.Data;
-using GaldaVio.PrintHelper;
 
 namespace GaldaVio.SiTiming
 {
@@ -296,7 +294,7 @@ namespace GaldaVio.SiTiming
                 filename.SetFileExtension(new string[] { ".zip", ".xml" });
 
                 Button button = new Button(this);
-                button.SetAction(CommonActions.GoDetachedSaveViewSetup);
+                button.SetAction(WinAction.ReadFile);
             }
 
             public override string GetName()
@@ -367,8 +365,12 @@ namespace GaldaVio.SiTiming
             /// Reads the backup, which may be a zip or plain XML, then in one transaction deletes
             /// the remaining control masters and restores the backed-up records.
             /// </summary>
-            protected override void AfterSuccessfulSave()
+            public void ReadFile()
             {
+                if (!ValidateView())
+                {
+                    return;
+                }
                 System.Exception transactionException = null;
                 ReplicationCollection collection = null;
                 XmlSerialisationHelper.ReadTextFileWhichMightBeZipped(filename.Value,

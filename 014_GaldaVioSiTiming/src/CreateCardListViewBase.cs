@@ -58,7 +58,7 @@ namespace GaldaVio.SiTiming
 			this.write.SetAction(WinAction.Save);
 
 			this.count = new DataLabel(this);
-			this.count.SetFont(Label.FontType.Table, Color.Black);
+			this.count.SetFont(Label.FontType.Default, Color.Black);
 
 			LayoutPanel dunnyPanel = new LayoutPanel(this, true);
 
@@ -66,21 +66,21 @@ namespace GaldaVio.SiTiming
 			for(int indexColumn = 0; indexColumn < this.cardInformation.Length; indexColumn++)
 			{
 				this.cardInformation[indexColumn] = new DataLabel(dunnyPanel);
-				this.cardInformation[indexColumn].SetFont(Label.FontType.Table, Color.Black);
+				this.cardInformation[indexColumn].SetFont(Label.FontType.Default, Color.Black);
 			}
 
 			this.cardOwner = new DataLabel(this);
-			this.cardOwner.SetFont(Label.FontType.Table, Color.Black);
+			this.cardOwner.SetFont(Label.FontType.Default, Color.Black);
 
 			this.specialCardNo = new DataLabel(this);
-			this.specialCardNo.SetFont(Label.FontType.Bold, Color.Red);
+			this.specialCardNo.SetFont(Label.FontType.Title, Color.Red);
 
 			if(this.siacRadioTest)
 			{
 				this.siacRadioTestPunches = new Dictionary<int, PunchData>();
 
 				this.performSiacRadioTestMessage = new DataLabel(this);
-				this.performSiacRadioTestMessage.SetFont(Label.FontType.Table, Color.Red);
+				this.performSiacRadioTestMessage.SetFont(Label.FontType.Default, Color.Red);
 
 				this.cancelSiacRadioTest = new Button(this);
 				this.cancelSiacRadioTest.Text = "Cancel Test";
@@ -94,7 +94,7 @@ namespace GaldaVio.SiTiming
 
 			this.checkIn = new DropDownList<bool>(this);
 			this.checkIn.Label = "Action";
-			this.checkIn.BlankMode = DropDownListBlankMode.Immutable;
+			this.checkIn.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			this.checkIn.Data = new DropDownList<bool>.DropDownListData[]
 			{
 				new DropDownList<bool>.DropDownListData("Check-in", true),
@@ -103,7 +103,7 @@ namespace GaldaVio.SiTiming
 
 			connectControls.Add(new SerialPortConnectionControl(this.checkIn));
 
-			this.cardTypes = new CheckBoxList<CardType>(this, CheckBoxListStyle.Buttons);
+			this.cardTypes = new CheckBoxList<CardType>(this, CheckBoxListStyle.Horizontal);
 			this.cardTypes.Label = "SI-Card Types";
 			if(this.siacRadioTest)
 				this.cardTypes.SetDataDirect(CardType.SiAC);
@@ -113,7 +113,7 @@ namespace GaldaVio.SiTiming
 			connectControls.Add(new SerialPortConnectionControl(this.cardTypes));
 
 			this.siacVoltage = new DropDownList<byte>(this);
-			this.siacVoltage.BlankMode = DropDownListBlankMode.Mutable;
+			this.siacVoltage.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			this.siacVoltage.Label = "SIAC Voltage (Min)";
 
 			List<DropDownList<byte>.DropDownListData> voltages = new List<DropDownList<byte>.DropDownListData>();
@@ -137,7 +137,7 @@ namespace GaldaVio.SiTiming
 
 			// The delegate always returns false, so this check box is not allowed to change while
 			// the port is open.
-			connectControls.Add(new SerialPortConnectionControl(this.clearCard, SerialPortConnectionControlEnabledType.NotAllowedWhenOpen, delegate ()
+			connectControls.Add(new SerialPortConnectionControl(this.clearCard, SerialPortConnectionControlEnabledType.DisableOnConnect, delegate ()
 			{
 				return false;
 			}));

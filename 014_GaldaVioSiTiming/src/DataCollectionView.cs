@@ -6,6 +6,9 @@ using GaldaVio.Data;
 using GaldaVio.Constants;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
+using Button = GaldaVio.WinBase.Button;
+using Label = GaldaVio.WinBase.Label;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {
@@ -80,10 +83,10 @@ namespace GaldaVio.SiTiming
             protected override void DelayedBuild()
             {
                 coursesLabel = new Label(this);
-                coursesLabel.SetFont(Label.FontType.Italic, Color.Red);
+                coursesLabel.SetFont(Label.FontType.Default, Color.Red);
                 coursesLabel.Text = "Courses/Classes have not been set-up.";
                 noRDOLabel = new Label(this);
-                noRDOLabel.SetFont(Label.FontType.Italic, Color.Red);
+                noRDOLabel.SetFont(Label.FontType.Default, Color.Red);
                 LayoutPanel panel = new LayoutPanel(this, true);
                 createRDO = new Button(panel);
                 createRDO.ClickDelegate = CreateRDO;
@@ -97,7 +100,7 @@ namespace GaldaVio.SiTiming
                 bool canShow = base.CanShowView();
                 // The downloads area is hidden for events set to take no downloads, regardless of
                 // what the base check allows.
-                if (DataTableCacheGet.Event.NumberDownloads == NumberDownloads.NoRequests)
+                if (DataTableCacheGet.Event.NumberDownloads == NumberDownloads.Zero)
                 {
                     canShow = false;
                 }
@@ -138,11 +141,11 @@ namespace GaldaVio.SiTiming
                 }
                 switch (ev.GetControlMasterRdoStatus())
                 {
-                    case ControlMasterRdoStatus.NoMasters:
+                    case ControlMasterRdoStatus.None:
                         noRDOLabel.Text = @"No RDO control masters exist. " +
                             @"You must have at least one to download SI-Card data.";
                         break;
-                    case ControlMasterRdoStatus.NoStopControls:
+                    case ControlMasterRdoStatus.NoStop:
                         noRDOLabel.Text = @"RDO control master(s) exist but none are stop controls. " +
                             @"All participants will remain active.";
                         break;
@@ -156,10 +159,10 @@ namespace GaldaVio.SiTiming
                 createRDO.View.Visible = noRDOLabel.View.Visible;
                 // The button reads "Create RDOs" when the event downloads both individuals and
                 // relays.
-                createRDO.Text = @"Create RDO" + (ev.NumberDownloads == NumberDownloads.IndividualAndRelays ? @"s" : string.Empty);
+                createRDO.Text = @"Create RDO" + (ev.NumberDownloads == NumberDownloads.Multiple ? @"s" : string.Empty);
                 // PRN creation is offered only for individual-only downloads, even when the RDO
                 // warning is showing.
-                createPRN.View.Visible = noRDOLabel.View.Visible && ev.NumberDownloads == NumberDownloads.Individual;
+                createPRN.View.Visible = noRDOLabel.View.Visible && ev.NumberDownloads == NumberDownloads.One;
             }
             private void CreateRDO()
             {

@@ -40,7 +40,7 @@ namespace GaldaVio.SiTiming
             filename.SetFileExtension(".xml");
 
             Button submitDataButton = new Button(this);
-            submitDataButton.SetAction(WinAction.SaveToDatabase);
+            submitDataButton.SetAction(WinAction.ReadFile);
         }
 
         /// <summary>

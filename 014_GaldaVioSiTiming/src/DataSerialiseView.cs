@@ -42,14 +42,14 @@ namespace GaldaVio.SiTiming
             filename.Label = "Filename";
             filename.SetFileExtension(".xml");
 
-            downloadData = new CheckBoxList<Download[]>(this, CheckBoxListStyle.MassOpsButton);
+            downloadData = new CheckBoxList<Download[]>(this, CheckBoxListStyle.SelectAllExpanded);
             downloadData.Label = "Download Data";
 
-            punchData = new CheckBoxList<NonDownloadPunch[]>(this, CheckBoxListStyle.MassOpsButton);
+            punchData = new CheckBoxList<NonDownloadPunch[]>(this, CheckBoxListStyle.SelectAllExpanded);
             punchData.Label = "Non-Downloaded Punch Data";
 
             Button saveButton = new Button(this);
-            saveButton.SetAction(WinAction.Write);
+            saveButton.SetAction(WinAction.WriteFile);
         }
 
         /// <summary>

@@ -44,11 +44,11 @@ namespace GaldaVio.SiTiming
             // Each label is created once here, and OpenViewShowData writes to them on every later
             // open, so they must exist before any data is shown.
             licence = new DataLabel(this);
-            licence.SetFont(WinBase.Label.FontType.Bold);
+            licence.SetFont(WinBase.Label.FontType.Title);
             version = new DataLabel(this);
-            version.SetFont(WinBase.Label.FontType.Bold);
+            version.SetFont(WinBase.Label.FontType.Title);
             database = new DataLabel(this);
-            database.SetFont(WinBase.Label.FontType.Bold);
+            database.SetFont(WinBase.Label.FontType.Title);
         }
 
         /// <summary>

@@ -2,8 +2,6 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.DataTransfer;
-using GaldaVio.WinBase.Forms;
 
 namespace GaldaVio.SiTiming
 {

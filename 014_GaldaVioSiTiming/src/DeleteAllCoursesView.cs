@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using GaldaVio.Data;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.UI;
 using GaldaVio.SiTimingBase;
 
 

@@ -1,6 +1,5 @@
 using GaldaVio.Data;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.UI;
 using GaldaVio.SiTimingBase;
 
 namespace GaldaVio.SiTiming

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 
@@ -23,7 +23,7 @@ namespace GaldaVio.SiTiming
         {
             master = new CheckBox( this );
             master.ChangeDelegate = ChangeMaster;
-            entryEventKeys = new CheckBoxList<EntryEventKey>( this, CheckBoxListStyle.CheckBoxListVertical );
+            entryEventKeys = new CheckBoxList<EntryEventKey>( this, CheckBoxListStyle.Vertical );
 
             base.DelayedBuild();
         }

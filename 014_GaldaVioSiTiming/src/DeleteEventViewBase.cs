@@ -37,11 +37,11 @@ namespace GaldaVio.SiTiming
         {
             // Event started warning
             eventStartedWarning = new DataLabel(this);
-            eventStartedWarning.SetFont(Label.FontType.BoldItalic);
+            eventStartedWarning.SetFont(Label.FontType.Title);
 
             // Replication turned on warning
             replicationTurnedOnWarning = new Label(this);
-            replicationTurnedOnWarning.SetFont(Label.FontType.BoldItalic, Color.Red);
+            replicationTurnedOnWarning.SetFont(Label.FontType.Title, Color.Red);
             replicationTurnedOnWarning.Text = "Replication is enabled so delete is not permitted. You must disable replication before deletion.";
 
             // Delete

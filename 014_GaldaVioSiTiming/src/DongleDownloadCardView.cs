@@ -47,7 +47,7 @@ namespace GaldaVio.SiTiming
             bool able = base.CanShowView();
             Event eventDetails = DataTableCacheGet.Event;
 
-            if (eventDetails.NumberDownloads == NumberDownloads.NotAvailable || eventDetails.GetControlMasterRdoStatus() == ControlMasterRdoStatus.NotAvailable)
+            if (eventDetails.NumberDownloads == NumberDownloads.Zero || eventDetails.GetControlMasterRdoStatus() == ControlMasterRdoStatus.None)
             {
                 able = false;
             }

@@ -19,7 +19,7 @@ namespace GaldaVio.SiTiming
         protected override void CreateOtherDownloadCardControls()
         {
             tickingClock = new DataLabel(this);
-            tickingClock.SetFont(Label.FontType.Small, System.Drawing.Color.Black);
+            tickingClock.SetFont(Label.FontType.Default, System.Drawing.Color.Black);
         }
 
         /// <summary>Get the view's name</summary>

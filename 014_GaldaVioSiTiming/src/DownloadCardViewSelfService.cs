@@ -20,7 +20,7 @@ namespace GaldaVio.SiTiming
             List<SerialPortConnectionControl> controls = new List<SerialPortConnectionControl>(base.CreateExtraConnectControls());
 
             participantMessageControl = new ParticipantMessageControl(this);
-            controls.Add(new SerialPortConnectionControl(participantMessageControl, SerialPortConnectionControlEnabledType.Disabled, null));
+            controls.Add(new SerialPortConnectionControl(participantMessageControl, SerialPortConnectionControlEnabledType.AlwaysDisabled, null));
             return controls.ToArray();
         }
 
@@ -28,12 +28,12 @@ namespace GaldaVio.SiTiming
         protected override void CreateOtherDownloadCardControls()
         {
             Label label = new Label(this);
-            label.SetFont(Label.FontType.Small, System.Drawing.Color.Black);
+            label.SetFont(Label.FontType.Default, System.Drawing.Color.Black);
             label.Text = "Insert your SI-Card into the Download";
             participantMessageControl.AddFontControl(label);
 
             label = new Label(this);
-            label.SetFont(Label.FontType.Small, System.Drawing.Color.Black);
+            label.SetFont(Label.FontType.Default, System.Drawing.Color.Black);
             label.Text = "station and leave in until it beeps...";
             participantMessageControl.AddFontControl(label);
         }

@@ -123,6 +123,11 @@ namespace GaldaVio.SiTiming
       }
     }
 
+    public void Save()
+    {
+      massStartTimeReadControl.Save(ClosePortsAndView, Application.LogException);
+    }
+
     private void ClosePortsAndView()
     {
       ClosePorts();

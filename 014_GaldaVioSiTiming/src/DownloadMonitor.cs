@@ -123,12 +123,12 @@ namespace GaldaVio.SiTiming
 			this.downloadedTeams = new DataLabel(statusPanel);
 
 			this.unidentified = new DataLabel(this);
-			this.unidentified.SetFont(GaldaVio.WinBase.Label.FontType.Bold, Color.Red);
+			this.unidentified.SetFont(GaldaVio.WinBase.Label.FontType.Title, Color.Red);
 			this.unidentified.Visible = false;
 
 			LayoutPanel sortPanel = new LayoutPanel(this, true);
 			this.sortOrder = new DropDownList<DownloadMonitor.DownloadMonitorSortOrder>(sortPanel);
-			this.sortOrder.BlankMode = GaldaVio.WinBase.DropDownListBlankMode.Always;
+			this.sortOrder.BlankMode = GaldaVio.WinBase.DropDownListBlankMode.AddBlankOption;
 			this.sortOrder.SetDataDirect((DownloadMonitor.DownloadMonitorSortOrder[])Enum.GetValues(typeof(DownloadMonitor.DownloadMonitorSortOrder)));
 			this.sortOrder.ChangeDelegate = new TextBoxBrowse.ChangeValueDelegate(this.SortOrderChange);
 			this.showNonRunners = new CheckBox(sortPanel);
@@ -336,7 +336,7 @@ namespace GaldaVio.SiTiming
                 Application.ShowError( "No classes with Complex Scoring course with Team Result Sheet have been found.");
 			}
 			// With one class the blank option is always offered; with several, none is.
-			this.classObj.BlankMode = dropDownListDatas.Count == 1 ? GaldaVio.WinBase.DropDownListBlankMode.Always : GaldaVio.WinBase.DropDownListBlankMode.None;
+			this.classObj.BlankMode = dropDownListDatas.Count == 1 ? GaldaVio.WinBase.DropDownListBlankMode.AddBlankOption : GaldaVio.WinBase.DropDownListBlankMode.PickFirstOnClear;
 			this.classObj.Data = dropDownListDatas.ToArray();
 			base.OpenViewShowData();
 			// The sorters are cleared after the base opens its data, so they are rebuilt from the

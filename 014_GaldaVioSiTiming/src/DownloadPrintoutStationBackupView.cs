@@ -1,6 +1,7 @@
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using SiData = GaldaVio.Base.SiData;
 using System;
 using System.IO;
 
@@ -29,7 +30,7 @@ namespace GaldaVio.SiTiming
             filename.SetFileExtension(".xml");
             downloadControl.CreateControlsConnect();
             Button read = new Button(this);
-            read.SetAction(WinAction.FileRead);
+            read.SetAction(WinAction.ReadFile);
             downloadControl.CreateOtherControls(null);
         }
 
@@ -42,8 +43,8 @@ namespace GaldaVio.SiTiming
             Event eventNow = DataTableCacheGet.Event;
 
             // this MUST be controlmasters
-            if (eventNow.NumberDownloads == NumberDownloads.NoDownloads ||
-                eventNow.GetControlMasterRdoStatus() == ControlMasterRdoStatus.NoControlMasters)
+            if (eventNow.NumberDownloads == NumberDownloads.Zero ||
+                eventNow.GetControlMasterRdoStatus() == ControlMasterRdoStatus.None)
             {
                 canShow = false;
             }

@@ -1,7 +1,7 @@
 using GaldaVio.WinBase;
 using System.Collections.Generic;
 using System.Linq;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.Data;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
@@ -55,7 +55,7 @@ namespace GaldaVio.SiTiming
             Event on = DataTableCacheGet.Event;
             // Hidden when the event takes no downloads or when its control master only prints,
             // since neither has downloads for this station to save.
-            if (on.NumberDownloads == NumberDownloads.None || on.GetControlMasterRdoStatus() == ControlMasterRdoStatus.PrintOnly)
+            if (on.NumberDownloads == NumberDownloads.Zero || on.GetControlMasterRdoStatus() == ControlMasterRdoStatus.None)
             {
                 canShow = false;
             }

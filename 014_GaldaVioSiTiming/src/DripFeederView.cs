@@ -1,6 +1,7 @@
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using SiData = GaldaVio.Base.SiData;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,7 +50,7 @@ namespace GaldaVio.SiTiming
             filename.Label = "File";
             filename.SetFileExtension(".xml");
             read = new Button(this);
-            read.SetAction(WinAction.FileRead);
+            read.SetAction(WinAction.ReadFile);
 
             if (downloadControl != null)
             {
@@ -78,11 +79,11 @@ namespace GaldaVio.SiTiming
                 {
                     switch (connControl.EnabledType)
                     {
-                        case SerialPortConnectionControlEnabledType.Always:
+                        case SerialPortConnectionControlEnabledType.AlwaysEnabled:
                             connControl.Control.Enabled = enable;
                             break;
 
-                        case SerialPortConnectionControlEnabledType.Inverted:
+                        case SerialPortConnectionControlEnabledType.EnabledOnConnect:
                             connControl.Control.Enabled = !enable;
                             break;
                     }
@@ -124,8 +125,8 @@ namespace GaldaVio.SiTiming
             {
                 // A download needs control masters to resolve its RDO punch, so the view is hidden
                 // without them.
-                if (eventNow.NumberDownloads == NumberDownloads.NoDownloads ||
-                    eventNow.GetControlMasterRdoStatus() == ControlMasterRdoStatus.NoControlMasters)
+                if (eventNow.NumberDownloads == NumberDownloads.Zero ||
+                    eventNow.GetControlMasterRdoStatus() == ControlMasterRdoStatus.None)
                 {
                     canShow = false;
                 }

@@ -26,7 +26,7 @@ namespace GaldaVio.SiTiming
             file.SetFileExtension(".xlsx");
 
             Button write = new Button(this);
-            write.SetAction(WinAction.FileWrite);
+            write.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()
@@ -161,6 +161,14 @@ namespace GaldaVio.SiTiming
                 }
 
                 excelFile.Save();
+            }
+        }
+
+        public void WriteFile()
+        {
+            if (ValidateView())
+            {
+                Application.BackgroundProcess("Exporting", WriteExcelFile, ExportFinished, Application.LogException);
             }
         }
 

@@ -5,6 +5,7 @@ using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 using GaldaVio.Constants;
 using System.Reflection;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -231,7 +232,7 @@ namespace GaldaVio.SiTiming
             private void DoSave(CourseControlConfig.CourseControlETA newEtaValue)
             {
                 // The assignment and save run inside one database transaction.
-                this.Application.Database.PerformTransaction(transaction =>
+                this.RunTransactionShowErrorOrClose(transaction =>
                 {
                     CourseControl control = this.DataTableCacheGet.CourseControl;
                     control.ETAConfig = newEtaValue;

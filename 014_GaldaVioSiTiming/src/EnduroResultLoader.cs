@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
+using MembershipTypeConfig = GaldaVio.SiTimingBase.MembershipTypeConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -29,11 +30,11 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             resultsStatus = new DataLabel(this);
-            resultsStatus.SetFont(WinBase.Label.FontType.HighlightBold);
+            resultsStatus.SetFont(WinBase.Label.FontType.Title);
 
             membershipType = new DropDownList <MembershipTypeConfig.MembershipTypeConfig>(this);
             // Blank is allowed and can be chosen again, meaning no membership filter.
-            membershipType.BlankMode = DropDownListBlankMode.BlankChangable;
+            membershipType.BlankMode = DropDownListBlankMode.AddBlankOption;
             membershipType.Required = false;
             membershipType.Label = "Membership Type";
 
@@ -42,7 +43,7 @@ namespace GaldaVio.SiTiming
             courseClassSelectionHelper.AppliesDelegate = new CourseClassSelectionHelper<DataTableCacheGetEvent>.CourseAppliesDelegate(CourseApplies);
             interimResults.ChangeResultsAtDelegate = new InterimResultsControl.ChangeInterimResultsDelegate(ChangeResultsAt);
 
-            courses = new CheckBoxList<Course>(this, CheckBoxListStyle.CommaSeparated);
+            courses = new CheckBoxList<Course>(this, CheckBoxListStyle.Horizontal);
             courses.Label = "Courses";
 
             interClub = new CheckBox(this);

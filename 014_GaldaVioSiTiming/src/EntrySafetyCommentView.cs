@@ -3,6 +3,7 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System.Windows.Forms;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {
@@ -50,6 +51,11 @@ namespace GaldaVio.SiTiming
         {
             base.OpenViewShowData();
             safetyComment.Value = DataTableCacheGet.EntryEvent.SafetyComment;
+        }
+
+        public void Save()
+        {
+            RunTransactionShowErrorOrClose(saveView);
         }
 
         void saveView(DataTransaction transaction)

@@ -94,16 +94,16 @@ namespace GaldaVio.SiTiming
 
             batteryStatusAddEntryByPunch = new DataLabel(cardTo);
             batteryStatusAddEntryByPunch.Visible = false;
-            batteryStatusAddEntryByPunch.SetFont(Label.FontType.StandardText);
+            batteryStatusAddEntryByPunch.SetFont(Label.FontType.Default);
 
             combinedEventDetails = new Label(this);
-            combinedEventDetails.SetFont(Label.FontType.StandardText);
+            combinedEventDetails.SetFont(Label.FontType.Default);
             combinedEventDetails.Text = "Combined Event Details:";
 
             BuildEntryMasterControl(isModifyEntryMaster, true, ChangeCompetitors);
 
             eventDetails = new Label(this);
-            eventDetails.SetFont(Label.FontType.StandardText);
+            eventDetails.SetFont(Label.FontType.Default);
 
             cardsMultiple = new ModifyEntryEventSiCardsControl(this, this, null);
             cardsMultiple.Enabled = (!disableCardNumberChanges);
@@ -116,14 +116,14 @@ namespace GaldaVio.SiTiming
             {
                 course = new DropDownList<Course>(this);
                 course.Label = "Course";
-                course.BlankMode = DropDownListBlankMode.RealItem;
+                course.BlankMode = DropDownListBlankMode.AddBlankOption;
                 course.Required = false;
                 course.ChangeDelegate = this.ChangeCourse;
             }
 
             LayoutPanel classTo = new LayoutPanel(this, true);
             classObj = new DropDownList<Class>(classTo);
-            classObj.BlankMode = DropDownListBlankMode.RealItem;
+            classObj.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             classObj.ChangeDelegate = this.ClassChange;
 
             classFilter = new CheckBox(classTo);
@@ -166,7 +166,7 @@ namespace GaldaVio.SiTiming
             if (!isModifyEntryMaster && !isDownload && !cardNumberFromPunch)
             {
                 Button clear = new Button(saveTo);
-                clear.SetAction(WinAction.ClearView);
+                clear.SetAction(WinAction.Clear);
             }
             if (aborter != null)
             {
@@ -177,13 +177,13 @@ namespace GaldaVio.SiTiming
             if (isDownload)
             {
                 downloadStatus = new DataLabel(this);
-                downloadStatus.SetFont(Label.FontType.StandardText);
+                downloadStatus.SetFont(Label.FontType.Default);
                 _objCourseStats = new DataLabel(this);
                 _objDisqReason = new DataLabel(this);
-                _objDisqReason.SetFont(Label.FontType.MessageText, System.Drawing.Color.Red);
+                _objDisqReason.SetFont(Label.FontType.Title, System.Drawing.Color.Red);
             }
             _objECardStatus = new DataLabel(this);
-            _objECardStatus.SetFont(Label.FontType.MessageText, System.Drawing.Color.Red);
+            _objECardStatus.SetFont(Label.FontType.Title, System.Drawing.Color.Red);
         }
 
         private void AbortProgress()
@@ -596,7 +596,7 @@ namespace GaldaVio.SiTiming
         /// </summary>
         private void SaveFromButton()
         {
-            Application.DoAction(WinAction.SaveView);
+            Application.DoAction(WinAction.Save);
         }
 
 
@@ -605,7 +605,7 @@ namespace GaldaVio.SiTiming
             // Reset after every Save and on any validation failure, so the forced valid result
             // applies to this one save attempt only.
             forceValidResultNextSave = true;
-            Application.DoAction(WinAction.SaveView);
+            Application.DoAction(WinAction.Save);
         }
 
         /// <summary>
@@ -956,7 +956,7 @@ namespace GaldaVio.SiTiming
                         InterimResultSettings interimResultSettings = null;
                         if (getInterimResultSettingsDelegate != null)
                         {
-                            interimResultSettings = getInterimResultSettingsDelegate(c);
+                            interimResultSettings = getInterimResultSettingsDelegate();
                         }
                         StoredResultAt storedResultAt = StoredResultHelper.GetResultAt(entryEventForResult, result.StoredResult, interimResultSettings);
 

@@ -5,11 +5,9 @@ using System.Drawing;
 using GaldaVio.Base;
 using GaldaVio.Constants;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.Constants;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.GPS;
-using GaldaVio.SiTimingBase.Constants;
 
 namespace GaldaVio.SiTiming
 {
@@ -68,13 +66,13 @@ namespace GaldaVio.SiTiming
             BuildCardRowControls(cardRow);
 
             combinedEventDetails = new Label(this);
-            combinedEventDetails.SetFont(Label.FontType.TableSectionHeading);
+            combinedEventDetails.SetFont(Label.FontType.Title);
             combinedEventDetails.Text = "Combined Event Details:";
 
             entryMasterControl = new AddModifyEntryMasterControl<T>(this, this, ChangeCompetitors);
 
             eventDetails = new Label(this);
-            eventDetails.SetFont(Label.FontType.TableSectionHeading);
+            eventDetails.SetFont(Label.FontType.Title);
 
             cardsMultiple = new ModifyEntryEventSiCardsControl<T>(this, this, null);
 
@@ -89,7 +87,7 @@ namespace GaldaVio.SiTiming
             LayoutPanel classRow = new LayoutPanel(this, true);
 
             classObj = new DropDownList<Class>(classRow);
-            classObj.BlankMode = DropDownListBlankMode.ShowInListAndNotChosen;
+            classObj.BlankMode = DropDownListBlankMode.AddBlankOption;
             classObj.ChangeDelegate = ChangeClass;
             classObj.GetData = GetClassData;
 
@@ -143,7 +141,7 @@ namespace GaldaVio.SiTiming
             BuildExtraControls(buttonsRow);
 
             _objECardStatus = new DataLabel(this);
-            _objECardStatus.SetFont(Label.FontType.ColumnHeading, Color.Red);
+            _objECardStatus.SetFont(Label.FontType.Title, Color.Red);
         }
         #endregion Constructor and building...
 

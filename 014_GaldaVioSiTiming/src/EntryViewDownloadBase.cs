@@ -78,7 +78,7 @@ namespace GaldaVio.SiTiming
             base.BuildCourseDropDown();
             course = new DropDownList<Course>(this);
             course.Label = "Course";
-            course.BlankMode = DropDownListBlankMode.UseBlank;
+            course.BlankMode = DropDownListBlankMode.AddBlankOption;
             course.GetData = GetCourseData;
             // Course is optional; with a blank course, DisplayCalculatedResultThisCourse falls
             // back to the course of the selected class.
@@ -99,10 +99,10 @@ namespace GaldaVio.SiTiming
                 aborterControl.BuildExtraControls(buttonsRow);
             }
             downloadStatus = new DataLabel(this);
-            downloadStatus.SetFont(Label.FontType.SmallBoldLeft);
+            downloadStatus.SetFont(Label.FontType.Title);
             _objCourseStats = new DataLabel(this);
             _objDisqReason = new DataLabel(this);
-            _objDisqReason.SetFont(Label.FontType.Medium, System.Drawing.Color.Red);
+            _objDisqReason.SetFont(Label.FontType.Title, System.Drawing.Color.Red);
         }
 
         /// <summary>

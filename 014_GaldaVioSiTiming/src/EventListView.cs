@@ -5,6 +5,7 @@ using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 using GaldaVio.Base;
 using GaldaVio.Constants;
+using GaldaVio.Data;
 
 namespace GaldaVio.SiTiming
 {

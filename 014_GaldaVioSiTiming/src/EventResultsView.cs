@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using GaldaVio.Base;
-using GaldaVio.Base.UserInterface;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase;
-using GaldaVio.Utilities;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.Controls;
-using GaldaVio.WinBase.GridNoData;
-using GaldaVio.WinBase.GroupBox;
-using GaldaVio.WinBase.Splitter;
+using static GaldaVio.WinBase.GridNoData;
 
 namespace GaldaVio.SiTiming
 {

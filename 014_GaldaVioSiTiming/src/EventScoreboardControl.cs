@@ -137,7 +137,7 @@ namespace GaldaVio.SiTiming
 			// order of these steps matters.
 			courseClassSelectionHelper.AppliesDelegate = new CourseClassSelectionHelper<DataTableCacheGetEvent>.CourseAppliesDelegate(interimResults.CourseApplies);
 			// The interim results control is only enabled when there is no serial port.
-			return new WinBase.SerialPortConnectionControl[] { new WinBase.SerialPortConnectionControl(interimResults, WinBase.SerialPortConnectionControlEnabledType.IfNoSerialPort, null) };
+			return new WinBase.SerialPortConnectionControl[] { new WinBase.SerialPortConnectionControl(interimResults, WinBase.SerialPortConnectionControlEnabledType.DisableOnConnect, null) };
 		}
 		
 		// For use externally
@@ -526,7 +526,7 @@ namespace GaldaVio.SiTiming
 			}
 			// Status is shown unless non-downloaded entries are penalised as over limit and any
 			// number of downloads is allowed.
-			if (course.Event.UseNonDownloadData != SIBase.UseNonDownloadData.PenalisedAsOverLimit || course.Event.NumberDownloads != SIBase.NumberDownloads.AnyNumber)
+			if (course.Event.UseNonDownloadData != SIBase.UseNonDownloadData.PenalisedAsOverLimit || course.Event.NumberDownloads != SIBase.NumberDownloads.Multiple)
 			{ 
 				enabledNumbers.Add(columns.Active.Number);
 			}

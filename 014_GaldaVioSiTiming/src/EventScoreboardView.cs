@@ -5,6 +5,7 @@ using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using ComplexScoringConfig = GaldaVio.SiTimingBase.ComplexScoringConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -137,7 +138,7 @@ namespace GaldaVio.SiTiming
             includeControlTimes.Text = "Include Control Times?";
             includeControlTimes.ChangeDelegate = ChangeIncludeControlTimes;
             filterControl = new DropDownList<ControlMaster>(this);
-            filterControl.BlankMode = DropDownListBlankMode.OptionalBlank;
+            filterControl.BlankMode = DropDownListBlankMode.AddBlankOption;
             filterControl.Required = false;
             filterControl.Label = "Only Show who Reached";
             sortByParticipant = new CheckBox(this);

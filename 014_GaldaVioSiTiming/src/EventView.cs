@@ -36,14 +36,14 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             this.eventStatus = new DataLabel(this);
-            this.eventStatus.SetFont(Label.FontType.BOLD, System.Drawing.Color.Red);
+            this.eventStatus.SetFont(Label.FontType.Title, System.Drawing.Color.Red);
             this.statsEntryEvent = new DataLabel(this);
             this.statsSiCard = new DataLabel(this);
             this.majorEventLicenceRequired = new Label(this);
-            this.majorEventLicenceRequired.SetFont(Label.FontType.ITALIC, System.Drawing.Color.Red);
+            this.majorEventLicenceRequired.SetFont(Label.FontType.Default, System.Drawing.Color.Red);
             this.majorEventLicenceRequired.Text = "This Event has more than " + 1500.ToString() + " entries and therefore requires a " + Base.CommonFunctions.FormatEnumName(GaldaVio.Base.LicenceDetails.Products.PROFESSIONAL.ToString()) + " Licence";
             this.nameStyleWarning = new Label(this);
-            this.nameStyleWarning.SetFont(Label.FontType.ITALIC, System.Drawing.Color.Red);
+            this.nameStyleWarning.SetFont(Label.FontType.Default, System.Drawing.Color.Red);
             this.nameStyleWarning.Text = "This Event has Competitor Settings that have been converted from an old Name Style - see help";
             this.showWorkflow = new Button(this);
             this.showWorkflow.Text = "Validate Event";

@@ -35,7 +35,7 @@ namespace GaldaVio.SiTiming
 
             daysToShow = new DropDownList<int>(this);
             daysToShow.Label = "Show";
-            daysToShow.BlankMode = DropDownListBlankMode.NonBlank;
+            daysToShow.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             daysToShow.ChangeDelegate = ChangeDaysToShow;
             List<DropDownList<int>.DropDownListData> data = new List<DropDownList<int>.DropDownListData>();
             data.Add(new DropDownList<int>.DropDownListData("Today", 1));

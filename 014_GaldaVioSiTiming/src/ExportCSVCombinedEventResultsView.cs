@@ -46,7 +46,7 @@ namespace GaldaVio.SiTiming
 			};
 
 			Button back = new Button(this);
-			back.SetAction(WinAction.Back);
+			back.SetAction(WinAction.Up);
 		}
 
 		/// <summary>

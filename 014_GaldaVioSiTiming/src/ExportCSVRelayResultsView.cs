@@ -35,13 +35,13 @@ namespace GaldaVio.SiTiming
 		{
 			filename = new CsvControl(this);
 			filename.Label = Application.Name + " CSV File";
-			relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.Scrollable);
+			relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.SelectAllCollapsed);
 			relayClasses.Label = "Relay Classes";
 
 			categoryResults = new CheckBox(this);
 
 			Button back = new Button(this);
-			back.SetAction(WinAction.Back);
+			back.SetAction(WinAction.Up);
 		}
 
 		/// <summary>

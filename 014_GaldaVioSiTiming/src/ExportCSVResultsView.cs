@@ -42,7 +42,7 @@ namespace GaldaVio.SiTiming
             filename.Label = Application.Name + " CSV File";
 
             Button okButton = new Button(this);
-            okButton.SetAction(WinAction.OK);
+            okButton.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName() { return "Processable CSV Results"; }

@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";
 
             Button button = new Button(this);
-            button.SetAction(WinAction.ExportClub);
+            button.SetAction(WinAction.WriteFile);
         }
 
         public override String GetName()

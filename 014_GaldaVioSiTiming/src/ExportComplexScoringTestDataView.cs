@@ -8,6 +8,7 @@ using GaldaVio.Data;
 using GaldaVio.GPS;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {
@@ -26,7 +27,7 @@ namespace GaldaVio.SiTiming
 			filename.Label = "File";
 			filename.SetFileExtension(".xlsx");
 			var exportButton = new Button(this);
-			exportButton.SetAction(WinAction.Accept);
+			exportButton.SetAction(WinAction.WriteFile);
         }
 
 		public override string GetName()

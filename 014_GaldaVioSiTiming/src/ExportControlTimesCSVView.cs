@@ -28,14 +28,14 @@ namespace GaldaVio.SiTiming
             course.ChangeDelegate = ChangeCourse;
 
             variant = new DropDownList<CourseVariant>(this);
-            variant.BlankMode = DropDownListBlankMode.MayBeBlank;
+            variant.BlankMode = DropDownListBlankMode.AddBlankOption;
             variant.Label = "Variant";
 
             filename = new CsvControl(this, false, null);
             filename.Label = "Filename";
 
             Button ok = new Button(this);
-            ok.SetAction(WinAction.Ok);
+            ok.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()
@@ -53,7 +53,7 @@ namespace GaldaVio.SiTiming
                 datas.Add(new DropDownList<Course>.DropDownListData(crs.Name, crs));
             }
             // The course must be chosen unless the event has exactly one course.
-            course.BlankMode = datas.Count == 1 ? DropDownListBlankMode.NonBlank : DropDownListBlankMode.MayBeBlank;
+            course.BlankMode = datas.Count == 1 ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption;
             course.Data = datas.ToArray();
 
             RefreshVariants();

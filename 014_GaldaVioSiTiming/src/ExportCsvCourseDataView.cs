@@ -18,7 +18,7 @@ namespace GaldaVio.SiTiming
             filename = new CsvControl( this, false, null );
             filename.Label = "Filename";
             Button export = new Button( this );
-            export.SetAction( GaldaVio.WinBase.WinAction.OkCreateSave );
+            export.SetAction( GaldaVio.WinBase.WinAction.WriteFile );
         }
 
         public override string GetName()

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
 			csvControl.Label = "File";
 
 			Button back = new Button(this);
-			back.SetAction(WinAction.Back);
+			back.SetAction(WinAction.Up);
 		}
 
 		/// <summary>

@@ -44,7 +44,7 @@ namespace GaldaVio.SiTiming
 			this.file.SetFileExtension(".xlsx");
 
 			this.membershipType = new DropDownList<MembershipTypeConfig>(this);
-			this.membershipType.BlankMode = DropDownListBlankMode.Never;
+			this.membershipType.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.membershipType.Required = false;
 			this.membershipType.Label = "Membership Type";
 
@@ -54,7 +54,7 @@ namespace GaldaVio.SiTiming
 			this.courseClasses = new CourseClassMultiSelectControl(this, this.courseClassSelectionHelper, true);
 
 			Button button = new Button(this);
-			button.SetAction(WinAction.Export);
+			button.SetAction(WinAction.WriteFile);
 		}
 
 		public override string GetName()

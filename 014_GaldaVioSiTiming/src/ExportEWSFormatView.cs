@@ -26,7 +26,7 @@ namespace GaldaVio.SiTiming
 		protected override void DelayedBuild()
 		{
 			this.membershipType = new DropDownList<SiTimingBase.MembershipType>(this);
-			this.membershipType.BlankMode = DropDownListBlankMode.Selectable;
+			this.membershipType.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.membershipType.Required = false;
 			this.membershipType.Label = "Membership Type";
 

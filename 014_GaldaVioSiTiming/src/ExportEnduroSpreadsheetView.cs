@@ -33,12 +33,12 @@ namespace GaldaVio.SiTiming {
         }
 
         protected override void DelayedBuild() {
-            membershipType = new DropDownList<MembershipTypeConfig>(this) { BlankMode = DropDownListBlankMode.BlankAlways, Required = false, Label = "Membership Type" };
+            membershipType = new DropDownList<MembershipTypeConfig>(this) { BlankMode = DropDownListBlankMode.AddBlankOption, Required = false, Label = "Membership Type" };
             course = new DropDownList<Course>(this) { Label = "Course" };
             
             file = new TextBoxBrowseFile(this, false) { Label = "File" };
             file.SetFileExtension(new string[] { ".xlsx" });
-            new Button(this).SetAction(WinAction.WRITE_FILE);
+            new Button(this).SetAction(WinAction.WriteFile);
         }
 
         public override string GetName() {
@@ -133,6 +133,12 @@ namespace GaldaVio.SiTiming {
 
         DataTableCacheGetEvent ICourseTypeRestrictedView.DataTableCacheGet {
             get { return base.DataTableCacheGet; }
+        }
+
+        public void WriteFile() {
+            if (ValidateView()) {
+                Application.BackgroundProcess("Exporting", DoWork, FollowUp, Application.LogException);
+            }
         }
 
         private void DoWork() {

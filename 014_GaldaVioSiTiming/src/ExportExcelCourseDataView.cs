@@ -34,7 +34,7 @@ namespace GaldaVio.SiTiming
             sheetCombination = new DropDownList<ImportExportExcelCourses.SheetCombination>(this);
             sheetCombination.Label = "Sheets";
 
-            new Button(this).SetAction(WinAction.WRITE_FILE);
+            new Button(this).SetAction(WinAction.WriteFile);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace GaldaVio.SiTiming
 			filename.SetFileExtension(".evt");
 
 			Button back = new Button(this);
-			back.SetAction(WinAction.Back);
+			back.SetAction(WinAction.Up);
 		}
 
 		/// <summary>

@@ -23,7 +23,7 @@ namespace GaldaVio.SiTiming
             this.filename.SetFileExtension(".gpx");
 
             Button button = new Button(this);
-            button.SetAction(WinActionFactory.WriteFile);
+            button.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName() { return "Export GPX Waypoints"; }

@@ -45,7 +45,7 @@ namespace GaldaVio.SiTiming
 			includeCompNames.Text = "Include Competitor names against each lap?";
 
 			Button back = new Button(this);
-			back.SetAction(WinAction.Back);
+			back.SetAction(WinAction.Up);
 		}
 
 		/// <summary>

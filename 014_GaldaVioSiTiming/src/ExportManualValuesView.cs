@@ -4,6 +4,7 @@ using GaldaVio.WinBase;
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

@@ -63,7 +63,7 @@ namespace GaldaVio.SiTiming
 			zoomLevel.SetMaxValue(20);
 
 			backgroundLayer = new DropDownList<MapDrawHelper.BackgroundLayer>(this);
-			backgroundLayer.BlankMode = DropDownListBlankMode.AllowNull;
+			backgroundLayer.BlankMode = DropDownListBlankMode.AddBlankOption;
 			backgroundLayer.Label = "Background";
 			backgroundLayer.Required = false;
 			// The background layers offered depend on licences read from the
@@ -83,7 +83,7 @@ namespace GaldaVio.SiTiming
 			exportWorldFile.Text = "Export World File? (ESPG3857)";
 
 			Button back = new Button(this);
-			back.SetAction(WinAction.Back);
+			back.SetAction(WinAction.Up);
 		}
 
 		/// <summary>

@@ -39,7 +39,7 @@ namespace GaldaVio.SiTiming
 
             this.exportOEFileType = new DropDownList<ExportOEFileType>(this);
             this.exportOEFileType.Label = "File Destination";
-            this.exportOEFileType.BlankMode = DropDownListBlankMode.NoBlankIfMandatory;
+            this.exportOEFileType.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.exportOEFileType.ChangeDelegate = this.ChangeExportOEFileType;
 
             this.courseBased = new CheckBox(this);
@@ -49,7 +49,7 @@ namespace GaldaVio.SiTiming
             this.ukolCourseNameSwap.Text = "Change Course names for UKOL Format?";
 
             Button okButton = new Button(this);
-            okButton.SetAction(WinAction.Export);
+            okButton.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()
@@ -174,7 +174,7 @@ namespace GaldaVio.SiTiming
                 this.Application.ShowQuestion("Start export?", delegate ()
                 {
                     CSV csv = null;
-                    this.Application.ShowLongRunningTask(delegate ()
+                    this.Application.BackgroundProcess("Exporting", delegate ()
                     {
                         // Without true classes the export is always by course, whatever the hidden
                         // check box holds.
@@ -219,7 +219,7 @@ namespace GaldaVio.SiTiming
                             default:
                                 throw new System.NotSupportedException("Unknown file type: " + this.exportOEFileType.Value.ToString());
                         }
-                    }, true, delegate
+                    }, delegate
                     {
                         try
                         {
@@ -230,7 +230,7 @@ namespace GaldaVio.SiTiming
                         {
                             this.Application.LogException(e);
                         }
-                    });
+                    }, this.Application.LogException);
                 }, null);
             }
         }

@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";
 
             Button okButton = new Button(this);
-            okButton.SetAction(WinAction.Export);
+            okButton.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()
@@ -48,10 +48,10 @@ namespace GaldaVio.SiTiming
                 this.Application.ShowQuestion("Start export?", delegate ()
                 {
                     CSV csv = null;
-                    this.Application.ShowLongRunningTask(delegate ()
+                    this.Application.BackgroundProcess("Exporting", delegate ()
                     {
                         csv = ImportExportOEFunctions.ExportOS(this.DataTableCacheGet.Event);
-                    }, true, delegate
+                    }, delegate
                     {
                         try
                         {
@@ -62,7 +62,7 @@ namespace GaldaVio.SiTiming
                         {
                             this.Application.LogException(e);
                         }
-                    });
+                    }, this.Application.LogException);
                 }, null);
             }
         }

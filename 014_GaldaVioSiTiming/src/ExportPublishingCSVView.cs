@@ -22,7 +22,7 @@ namespace GaldaVio.SiTiming {
             this.filename.Label = "Filename";
 
             Button exportBtn = new Button(this);
-            exportBtn.SetAction(WinAction.Schedule);
+            exportBtn.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName() {

@@ -4,7 +4,6 @@ using System.Web;
 using GaldaVio.WinBase;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
-using GaldaVio.Base.EventArguments;
 
 namespace GaldaVio.SiTiming
 {

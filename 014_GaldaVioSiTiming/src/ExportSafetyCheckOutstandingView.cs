@@ -1,7 +1,6 @@
 using GaldaVio.WinBase;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
-using GaldaVio.Base.EventArguments;
 
 namespace GaldaVio.SiTiming
 {

@@ -2,7 +2,6 @@ using System.Linq;
 using GaldaVio.WinBase;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
-using GaldaVio.Base.EventArguments;
 
 namespace GaldaVio.SiTiming
 {

@@ -20,13 +20,21 @@ namespace GaldaVio.SiTiming
             filename.Label = "Filename";
 
             write = new Button(this);
-            write.SetAction(WinAction.Save);
+            write.SetAction(WinAction.WriteFile);
         }
 
 
         public override string GetName()
         {
             return "Export SIAC Status Data";
+        }
+
+        public void WriteFile()
+        {
+            filename.WriteFile(GetName(), delegate
+            {
+                return ImportExportCSVArchive.ExportSiacStatusData(DataTableCacheGet.Event);
+            });
         }
 
         public LicenceDetails.Products LicenceProductRequired()

@@ -25,7 +25,7 @@ namespace GaldaVio.SiTiming
 			filename.Label = "Filename";
 
 			Button save = new Button(this);
-			save.SetAction(WinActions.SAVE);
+			save.SetAction(WinAction.WriteFile);
 		}
 
 		public override string GetName()
@@ -157,6 +157,51 @@ namespace GaldaVio.SiTiming
 				}
 				return title;
 			}
+		}
+
+		/// <summary>
+		/// One line per result of every course, the split columns holding the elapsed time at
+		/// each split-reporting control of the course, in course order.
+		/// </summary>
+		public void WriteFile()
+		{
+			filename.WriteFile(GetName(), delegate
+			{
+				Course[] courses = Course.GetCoursesForEvent(DataTableCacheGet.Event);
+				int maxSplitTimes = 0;
+				foreach (Course course in courses)
+				{
+					maxSplitTimes = System.Math.Max(maxSplitTimes, course.SplitsReportingCourse(null, false).Length);
+				}
+				Columns columns = new Columns(maxSplitTimes);
+				CSV csv = new CSV(columns.NumberColumns);
+				csv.AddLine(columns.Titles);
+				foreach (Course course in courses)
+				{
+					CourseControl[] splitControls = course.SplitsReportingCourse(null, false);
+					foreach (EntryEvent result in EntryEvent.GetResults(course).ReturnValue)
+					{
+						string[] line = csv.CreateLineTemplate();
+						for (int colNo = 0; colNo < columns.NumberColumns; colNo++)
+						{
+							line[colNo] = GetCellValue(result, columns, colNo);
+						}
+						for (int i = 0; i < splitControls.Length; i++)
+						{
+							foreach (StoredSplit split in result.Result.Splits)
+							{
+								if (split.CourseControlNumber != null && split.CourseControlNumber == splitControls[i].Number && split.Total != null)
+								{
+									line[columns.Splits.GetColumn(i).Number] = TimeFunctions.TimeSpanToTime(split.Total.Value, "HH:MM:SS.FFF", false);
+									break;
+								}
+							}
+						}
+						csv.AddLine(line);
+					}
+				}
+				return csv;
+			});
 		}
 
 		/// <summary>

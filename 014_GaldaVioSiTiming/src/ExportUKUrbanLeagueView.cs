@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
 			filename.Label = "Filename";
 
 			Button save = new Button(this);
-			save.SetAction(WinActions.SAVE);
+			save.SetAction(WinAction.WriteFile);
 		}
 
 		public override string GetName()
@@ -55,6 +55,27 @@ namespace GaldaVio.SiTiming
 				canShowView = false;
 			}
 			return canShowView;
+		}
+
+		/// <summary>
+		/// Exports the results of every class whose name is a league category, in class order.
+		/// </summary>
+		public void WriteFile()
+		{
+			filename.WriteFile(GetName(), delegate
+			{
+				Event e = DataTableCacheGet.Event;
+				SiTimingBase.MembershipTypeConfig.MembershipTypeConfig[] membershipTypes = { e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.OUIM) };
+				CSV csv = new CSV(7);
+				foreach (Class @class in e.ClassCache)
+				{
+					if (CourseClassSortHelper.GetOrienteeringUKUL(@class.Name) != null)
+					{
+						ExportCourseClass(csv, membershipTypes, @class);
+					}
+				}
+				return csv;
+			});
 		}
 
 		/// <summary>

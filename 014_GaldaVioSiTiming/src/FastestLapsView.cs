@@ -46,7 +46,7 @@ namespace GaldaVio.SiTiming
             lapSectionPtr = new DropDownList<int>(this);
             // A blank lap section is allowed. While nothing is selected, ValueSelected is false
             // and Refresh shows no rows.
-            lapSectionPtr.BlankMode = DropDownListBlankMode.Blank;
+            lapSectionPtr.BlankMode = DropDownListBlankMode.AddBlankOption;
             lapSectionPtr.Label = "Lap Section";
             ((TextBoxBrowse)lapSectionPtr).ChangeDelegate = ChangeLapSection;
 

@@ -7,7 +7,7 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using GaldaVio.Constants;
-using GaldaVio.Constants.Language;
+using View = GaldaVio.WinBase.View;
 
 
 namespace GaldaVio.SiTiming
@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";
 
             Button button = new Button(this);
-            button.SetAction(SiTimingWinAction.Export);
+            button.SetAction(WinAction.WriteFile);
         }
 
 

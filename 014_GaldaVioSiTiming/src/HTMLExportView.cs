@@ -12,6 +12,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using HTMLExportConfig = GaldaVio.SiTimingBase.HTMLExportConfig;
+using EligibilityConfig = GaldaVio.SiTimingBase.EligibilityConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -582,7 +583,7 @@ namespace GaldaVio.SiTiming
 
           LayoutPanel innerLayoutPanel = new LayoutPanel(eventPanel.layoutPanel, true);
 
-          eligibility = new CheckBoxList<EligibilityConfig.EligibilityField>(innerLayoutPanel, CheckBoxListStyle.Classic);
+          eligibility = new CheckBoxList<EligibilityConfig.EligibilityField>(innerLayoutPanel, CheckBoxListStyle.Vertical);
           eligibility.Label = "Eligibility";
 
           eligibilityInclude = new CheckBox(innerLayoutPanel);
@@ -2020,15 +2021,15 @@ namespace GaldaVio.SiTiming
       stopSearchEngines.Text = "Flag pages to not be indexed, followed or archived by search engines?";
 
       resultsStatus = new DataLabel(this);
-      resultsStatus.SetFont(Label.FontType.BoldInfo);
+      resultsStatus.SetFont(Label.FontType.Title);
 
       Label label = new Label(this);
-      label.SetFont(Label.FontType.BoldInfo);
+      label.SetFont(Label.FontType.Title);
       label.Text = "Destination for File(s)";
 
       uploadType = new DropDownList<UploadType>(this);
       uploadType.Label = "Upload Type";
-      uploadType.BlankMode = DropDownListBlankMode.Auto;
+      uploadType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
       uploadType.ChangeDelegate = ChangeUploadType;
       uploadType.SetDataDirect((UploadType[])Enum.GetValues(typeof(UploadType)));
 
@@ -2058,10 +2059,10 @@ namespace GaldaVio.SiTiming
 
       onlineFoldersYear = new DropDownList<LoadOnlineControl<DataTableCacheGetEvent>.FolderData>(this);
       onlineFoldersYear.Label = "Select Folder";
-      onlineFoldersYear.BlankMode = DropDownListBlankMode.Auto;
+      onlineFoldersYear.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 
       onlineHideStatus = new DataLabel(this);
-      onlineHideStatus.SetFont(Label.FontType.BoldInfo);
+      onlineHideStatus.SetFont(Label.FontType.Title);
 
       LayoutPanel layoutPanel = new LayoutPanel(this, true);
 
@@ -2073,14 +2074,14 @@ namespace GaldaVio.SiTiming
       cssBaseUrlOverride.Required = false;
 
       Label label2 = new Label(this);
-      label2.SetFont(Label.FontType.BoldInfo);
+      label2.SetFont(Label.FontType.Title);
       label2.Text = "Results Configuration Settings";
 
       LayoutPanel layoutPanel2 = new LayoutPanel(this, true);
 
       configurationSelector = new DropDownList<string>(layoutPanel2);
       configurationSelector.Label = "Select Configuration";
-      configurationSelector.BlankMode = DropDownListBlankMode.New;
+      configurationSelector.BlankMode = DropDownListBlankMode.PickFirstOnClear;
       configurationSelector.ChangeDelegate = ConfigurationChange;
 
       configurationName = new TextBoxText(layoutPanel2);
@@ -2101,7 +2102,7 @@ namespace GaldaVio.SiTiming
 
       useAjax = new DropDownList<AjaxMode>(this);
       useAjax.Label = "Data Mode";
-      useAjax.BlankMode = DropDownListBlankMode.New;
+      useAjax.BlankMode = DropDownListBlankMode.PickFirstOnClear;
       useAjax.SetDataDirect((AjaxMode[])Enum.GetValues(typeof(AjaxMode)));
       useAjax.ChangeDelegate = ChangeUseAjax;
 

@@ -20,7 +20,7 @@ namespace GaldaVio.SiTiming
 
         protected override void DelayedBuild()
         {
-            hiddenControls = new CheckBoxList<CourseControl>(this, CheckBoxListStyle.InLineHorizontal);
+            hiddenControls = new CheckBoxList<CourseControl>(this, CheckBoxListStyle.Horizontal);
         }
 
         public override string GetName()
@@ -68,6 +68,25 @@ namespace GaldaVio.SiTiming
             // those items.
             hiddenControls.SetDataDirect(allCourseControls.ToArray());
             hiddenControls.Value = alreadyHiddenControls.ToArray();
+        }
+
+        /// <summary>
+        /// Stores the ticked state on each control of the variant whose setting changed.
+        /// </summary>
+        public void Save()
+        {
+            RunTransactionShowErrorOrClose(delegate (GaldaVio.Data.DataTransaction transaction)
+            {
+                List<CourseControl> hidden = new List<CourseControl>(hiddenControls.Value);
+                foreach (CourseControl cc in this.DataTableCacheGet.CourseVariant.Controls)
+                {
+                    if (cc.HideControlResults != hidden.Contains(cc))
+                    {
+                        cc.HideControlResults = hidden.Contains(cc);
+                        cc.Save(transaction, false, false);
+                    }
+                }
+            });
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Net;
 using System.IO;
 using System.Web;
 using GaldaVio.Base;
-using GaldaVio.Base.CSV;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase;
 using GaldaVio.SiTimingBase.MembershipTypeConfig;
@@ -50,7 +49,7 @@ namespace GaldaVio.SiTiming
             download.Label = "File Source";
             // Blank is not allowed, so download.Value is always a real choice: false for a local
             // file, true for online.
-            download.BlankMode = DropDownListBlankMode.DoNotAllow;
+            download.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             download.ChangeDelegate = ChangeSource;
             download.Data = new List<DropDownList<bool>.DropDownListData> { new DropDownList<bool>.DropDownListData("Local File", false), new DropDownList<bool>.DropDownListData("GaldaVio Online Archive", true) }.ToArray();
 
@@ -79,7 +78,7 @@ namespace GaldaVio.SiTiming
             membershipType.Label = "Membership Type";
 
             Button button = new Button(this);
-            button.SetAction(WinAction.OK);
+            button.SetAction(WinAction.ReadFile);
 
             progress = new ProgressBar(this);
 

@@ -47,7 +47,7 @@ namespace GaldaVio.SiTiming
             this.deleteAll.Text = "Delete all existing awards first?";
 
             Button okButton = new Button(this);
-            okButton.SetAction(WinAction.Ok);
+            okButton.SetAction(WinAction.ReadFile);
             this.logWindow = new LogWindowReportable(this);
         }
 

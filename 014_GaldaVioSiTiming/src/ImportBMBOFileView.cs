@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
             this.csvControl.Label = "Filename";
 
             Button okButton = new Button(this);
-            okButton.SetAction(WinAction.Import);
+            okButton.SetAction(WinAction.ReadFile);
 
             this.progress = new ProgressBar(this);
             this.logWindow = new LogWindowReportable(this);

@@ -24,7 +24,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";
 
             Button button = new Button(this);
-            button.SetAction(WinAction.ImportClub);
+            button.SetAction(WinAction.ReadFile);
 
             this.report = new LogWindowReportable(this);
         }

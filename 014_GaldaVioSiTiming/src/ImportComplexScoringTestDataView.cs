@@ -2,7 +2,6 @@ namespace GaldaVio.SiTiming {
     using System;
     using System.Collections.Generic;
     using GaldaVio.Base;
-    using GaldaVio.Constants.Key;
     using GaldaVio.Data;
     using GaldaVio.SiTimingBase;
     using GaldaVio.WinBase;

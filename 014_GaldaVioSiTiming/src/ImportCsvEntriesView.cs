@@ -1,3 +1,4 @@
+using GaldaVio.Base;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
@@ -28,7 +29,7 @@ namespace GaldaVio.SiTiming
             this.columnOrder = new DropDownList<ImportExportCSVEntries.ColumnOrder>(this);
             this.columnOrder.Label = "Column Order";
             // Blank is not allowed, so an import always has a column order.
-            this.columnOrder.BlankMode = DropDownListBlankMode.DoNotAllow;
+            this.columnOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             #endregion
 
             // The base build runs after this view's own controls are created.

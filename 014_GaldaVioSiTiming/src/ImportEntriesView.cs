@@ -1,5 +1,6 @@
 using System;
 using GaldaVio.WinBase;
+using GaldaVio.SiTimingBase;
 
 namespace GaldaVio.SiTiming
 {

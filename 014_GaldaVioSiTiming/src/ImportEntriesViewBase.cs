@@ -23,10 +23,10 @@ namespace GaldaVio.SiTiming
 			shouldUpdateEntryMasters.Text = "Update the Combined Event Entry Master details?";
 			entriesImportMode = new DropDownList<EntriesImportMode>(this);
 			entriesImportMode.Label = "Entries Import Mode";
-			entryEventKeys = new CheckBoxList<EntryEventKey>(this, CheckBoxListStyle.ShowAlldown);
+			entryEventKeys = new CheckBoxList<EntryEventKey>(this, CheckBoxListStyle.SelectAllExpanded);
 			entryEventKeys.Label = "Events to Import into";
 			Button importButton = new Button(this);
-			importButton.SetAction(WinAction.Import);
+			importButton.SetAction(WinAction.ReadFile);
 			logWindow = new LogWindowReportable(this);
 		}
 
@@ -64,6 +64,14 @@ namespace GaldaVio.SiTiming
 		}
 
 		protected abstract ProcessingResultWithCount ImportEvent(EntryEventKey entryEventKey, EntriesImportModeExtended modeExtended);
+
+		public void ReadFile()
+		{
+			if (ValidateView())
+			{
+				DoImport();
+			}
+		}
 
 		private void DoImport()
 		{

@@ -32,7 +32,7 @@ namespace GaldaVio.SiTiming
             filename.Label = "Filename";
             filename.SetFileExtension(".xlsx");
 
-            new Button(this).SetAction(WinAction.READ_FILE);
+            new Button(this).SetAction(WinAction.ReadFile);
 
             logWindow = new LogWindowReportable(this);
         }

@@ -23,10 +23,10 @@ namespace GaldaVio.SiTiming
             course.Label = "Course";
             // The blank entry stays on top so no course can be chosen, which means all of the
             // event's values are listed.
-            course.BlankMode = DropDownListBlankMode.BlankFixedOnTop;
+            course.BlankMode = DropDownListBlankMode.AddBlankOption;
             course.ChangeDelegate = ChangeCourse;
             course.Required = false;
-            manualValuePrototype = new CheckBoxList<ManualValuePrototype>(this, CheckBoxListStyle.Dynamic);
+            manualValuePrototype = new CheckBoxList<ManualValuePrototype>(this, CheckBoxListStyle.Vertical);
             manualValuePrototype.Label = NameCommon;
             manualValuePrototype.ChangeDelegate = ChangeManualValue;
             descriptions = new CheckBox(this);

@@ -6,6 +6,8 @@ using GaldaVio.Data;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 using GaldaVio.Base;
+using ComplexScoringConfig = GaldaVio.SiTimingBase.ComplexScoringConfig;
+using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 namespace GaldaVio.SiTiming
 {
@@ -33,11 +35,11 @@ namespace GaldaVio.SiTiming
             {
                 course = new DropDownList<Course>(this);
                 course.Label = "Course";
-                course.BlankMode = DropDownListBlankMode.SingleBlank;
+                course.BlankMode = DropDownListBlankMode.AddBlankOption;
                 course.ChangeDelegate = ChangeCourse;
                 course.Required = false;
 
-                manualValuePrototype = new CheckBoxList<ManualValuePrototype>(this, CheckBoxListStyle.VerticalListWithHeadingAndValue);
+                manualValuePrototype = new CheckBoxList<ManualValuePrototype>(this, CheckBoxListStyle.Vertical);
                 manualValuePrototype.Label = NameCommon;
                 manualValuePrototype.ChangeDelegate = ChangeManualValue;
 
@@ -203,15 +205,15 @@ namespace GaldaVio.SiTiming
                 importFile = new ReadCsvOrExcelControl(this);
 
                 loadByBibNumber = new DropDownList<bool>(this);
-                loadByBibNumber.BlankMode = DropDownListBlankMode.NoBlank;
+                loadByBibNumber.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 loadByBibNumber.Label = "Key Used in File";
 
                 replace = new DropDownList<bool>(this);
-                replace.BlankMode = DropDownListBlankMode.NoBlankButDefaultNoSelection;
+                replace.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 replace.Label = "Existing Values are";
                 
                 Button buttonAction = new Button(this);
-                buttonAction.SetAction(WinAction.ImportAdditionalValues);
+                buttonAction.SetAction(WinAction.ReadFile);
                 
                 logWindow = new LogWindowReportable(this);
             }
@@ -308,7 +310,7 @@ namespace GaldaVio.SiTiming
                         }
                         else
                         {
-                            if (!CardNumber.TryParse(row.Contents[columns.Key.Number], ref cardNumber))
+                            if (!CardNumber.TryParse(row.Contents[columns.Key.Number], out cardNumber))
                             {
                                 success = false;
                                 result.AddError("SI-Card " + row.Contents[columns.Key.Number] + " is not valid.", row);
@@ -408,7 +410,7 @@ namespace GaldaVio.SiTiming
                 filename.Label = "Filename";
 
                 Button buttonAction = new Button(this);
-                buttonAction.SetAction(WinAction.ExportAdditionalValues);
+                buttonAction.SetAction(WinAction.WriteFile);
             }
 
             public override string GetName()
@@ -551,7 +553,7 @@ namespace GaldaVio.SiTiming
                 combinedEventClass.Label = "Combined Event Class";
 
                 Button buttonAction = new Button(this);
-                buttonAction.SetAction(WinAction.ImportAdditionalValues);
+                buttonAction.SetAction(WinAction.ReadFile);
 
                 logWindow = new LogWindowReportable(this);
             }

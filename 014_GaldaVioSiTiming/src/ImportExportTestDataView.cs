@@ -1,8 +1,6 @@
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.DataTransfer;
-using GaldaVio.WinBase.Forms;
 
 namespace GaldaVio.SiTiming
 {
@@ -47,7 +45,7 @@ namespace GaldaVio.SiTiming
             this.filename.Configure();
         }
 
-        public void ActionReadFile()
+        public void ReadFile()
         {
             // Offset.Value is read with .Value, so an empty offset box throws instead of
             // importing.
@@ -92,7 +90,7 @@ namespace GaldaVio.SiTiming
             return "Export Test Data";
         }
 
-        public void ActionWriteFile()
+        public void WriteFile()
         {
             // The offset is required here as in import; an empty box throws before any file is
             // written.

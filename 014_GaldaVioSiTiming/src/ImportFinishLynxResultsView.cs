@@ -32,7 +32,7 @@ namespace GaldaVio.SiTiming
 			
 			
 			Button read = new Button(this);
-				read.SetAction(WinAction.ImportGo);
+				read.SetAction(WinAction.ReadFile);
 			
 			logWindow = new LogWindow(this, true);
 		}

@@ -1,8 +1,8 @@
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.View;
+using static GaldaVio.WinBase.View;
 using System;
 
 namespace GaldaVio.SiTiming {

@@ -1,9 +1,9 @@
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.View;
+using static GaldaVio.WinBase.View;
 using System;
 using System.IO;
 using System.Net;

@@ -32,7 +32,7 @@ namespace GaldaVio.SiTiming
             geofenceRadius.Label = "Geofence Radius (m)";
 
             Button button = new Button(this);
-            button.SetAction(WinActionFactory.ReadFile);
+            button.SetAction(WinAction.ReadFile);
 
             log = new LogWindowReportable(this);
         }

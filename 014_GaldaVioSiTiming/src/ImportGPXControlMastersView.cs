@@ -26,7 +26,7 @@ namespace GaldaVio.SiTiming
             this.filename.SetFileExtension(".gpx");
 
             Button button = new Button(this);
-            button.SetAction(WinActionFactory.ReadFile);
+            button.SetAction(WinAction.ReadFile);
 
             log = new LogWindowReportable(this);
         }

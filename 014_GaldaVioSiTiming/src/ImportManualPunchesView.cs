@@ -6,6 +6,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {
@@ -31,7 +32,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";
 
             Button button = new Button(this);
-            button.SetAction(SiTimingWinAction.Import);
+            button.SetAction(WinAction.ReadFile);
 
             this.log = new LogWindowReportable(this);
         }

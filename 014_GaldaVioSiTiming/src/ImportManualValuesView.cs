@@ -25,13 +25,13 @@ namespace GaldaVio.SiTiming
 			base.DelayedBuild();
             importFile = new ReadCsvOrExcelControl(this);
             loadByBibNumber = new DropDownList<bool>(this);
-            loadByBibNumber.BlankMode = DropDownListBlankMode.NoBlankAndAlwaysValue;
+            loadByBibNumber.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             loadByBibNumber.Label = "Key Used in File";
             replace = new DropDownList<bool>(this);
-            replace.BlankMode = DropDownListBlankMode.NoBlank;
+            replace.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             replace.Label = "Existing Values are";
             Button importButton = new Button(this);
-            importButton.SetAction(WinAction.Read);
+            importButton.SetAction(WinAction.ReadFile);
             logWindow = new LogWindowReportable(this);
         }
 

@@ -29,18 +29,18 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";
 
             this.textFieldAgeClassIn = new DropDownList<int?>(this);
-            this.textFieldAgeClassIn.BlankMode = DropDownListBlankMode.NoBlankIfMandatory;
+            this.textFieldAgeClassIn.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.textFieldAgeClassIn.Required = false;
             this.textFieldAgeClassIn.Data = this.GetTextOrNumDropDownListData(false);
 
             this.numFieldEnvelopeNumberIn = new DropDownList<int?>(this);
-            this.numFieldEnvelopeNumberIn.BlankMode = DropDownListBlankMode.NoBlankIfMandatory;
+            this.numFieldEnvelopeNumberIn.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.numFieldEnvelopeNumberIn.Label = "Envelope Number Field";
             this.numFieldEnvelopeNumberIn.Required = false;
             this.numFieldEnvelopeNumberIn.Data = this.GetTextOrNumDropDownListData(true);
 
             Button okButton = new Button(this);
-            okButton.SetAction(WinAction.Ok);
+            okButton.SetAction(WinAction.ReadFile);
             this.logWindow = new LogWindowReportable(this);
         }
 

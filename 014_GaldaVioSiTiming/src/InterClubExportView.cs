@@ -26,7 +26,7 @@ namespace GaldaVio.SiTiming
             filename = new CsvControl(this, false, null);
             filename.Label = "Filename";
             Button button = new Button(this);
-            button.SetAction(WinActionFactory.WriteFile);
+            button.SetAction(WinAction.WriteFile);
         }
 
         /// <summary>
@@ -163,6 +163,14 @@ namespace GaldaVio.SiTiming
                         csv.AddLine(data);
                     }
                 }
+            }
+        }
+
+        public void WriteFile()
+        {
+            if (ValidateView())
+            {
+                Application.BackgroundProcess("Exporting", ExportFile, ExportFinished, Application.LogException);
             }
         }
 

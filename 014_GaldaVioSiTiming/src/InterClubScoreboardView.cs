@@ -4,7 +4,6 @@ using GaldaVio.Base;
 using GaldaVio.Constants;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
-using GaldaVio.Data.Tables;
 
 namespace GaldaVio.SiTiming
 {
@@ -190,7 +189,7 @@ namespace GaldaVio.SiTiming
                 if (this.trophies.Count == panelNo)
                 {
                     // We are creating a new panel
-                    CheckBoxList<InterClubCalculator.InterClubTrophyResult> trophy = new CheckBoxList<InterClubCalculator.InterClubTrophyResult>(this.trophiesRow, CheckBoxListStyle.ListSelectionOnly);
+                    CheckBoxList<InterClubCalculator.InterClubTrophyResult> trophy = new CheckBoxList<InterClubCalculator.InterClubTrophyResult>(this.trophiesRow, CheckBoxListStyle.Vertical);
                     trophy.ChangeDelegate = this.ChangeTrophies;
                     if (panelNo > 0)
                     {

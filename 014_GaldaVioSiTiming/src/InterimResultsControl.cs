@@ -33,7 +33,7 @@ namespace GaldaVio.SiTiming
             this.resultsAt = new DropDownList<SiTimingBase.InterimResultSettings>(layoutBase);
             this.resultsAt.Label = "Results at";
             this.resultsAt.ChangeDelegate = this.ChangeDropDown;
-            this.resultsAt.BlankMode = DropDownListBlankMode.ErrorIfCurrentValueNotValid;
+            this.resultsAt.BlankMode = DropDownListBlankMode.PickFirstOnClear;
         }
 
         public ChangeInterimResultsDelegate ChangeResultsAtDelegate

@@ -29,13 +29,13 @@ namespace GaldaVio.SiTiming
 
 		protected override void BuildExtraControls()
 		{
-			relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.MultipleWhole);
+			relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.Vertical);
 			relayClasses.Label = "Relay Classes";
 
 			courseClassSelectionHelper = new CourseClassSelectionHelper<DataTableCacheGetEvent>(this);
 			courseClasses = new CourseClassMultiSelectControl(this, courseClassSelectionHelper, isResults);
 
-			membershipTypes = new CheckBoxList<MembershipTypeConfig>(this, CheckBoxListStyle.Multiple);
+			membershipTypes = new CheckBoxList<MembershipTypeConfig>(this, CheckBoxListStyle.Vertical);
 			membershipTypes.Label = "Membership Type(s)";
 			
 			attemptGenderDobFromCategory = new CheckBox(this);

@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.IofXmlImportExport;
+using static GaldaVio.SiTimingBase.IofXmlImportExport;
 using GaldaVio.WinBase;
 using Version = GaldaVio.SiTimingBase.IofXmlImportExport.Version;
+using MembershipTypeConfig = GaldaVio.SiTimingBase.MembershipTypeConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -59,7 +60,7 @@ namespace GaldaVio.SiTiming
             // With exactly one valid flag the list is hidden and blank is not allowed, so that
             // single flag is the value passed to the export. With zero or several flags, blank is
             // allowed and the list stays visible.
-            competitiveFlags.BlankMode = validFlags.Count == 1 ? DropDownListBlankMode.NoBlank : DropDownListBlankMode.BlankAllowed;
+            competitiveFlags.BlankMode = validFlags.Count == 1 ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption;
             competitiveFlags.Visible = validFlags.Count != 1;
             competitiveFlags.SetDataDirect(validFlags.ToArray());
         }

@@ -36,7 +36,7 @@ namespace GaldaVio.SiTiming
 		protected sealed override void DelayedBuild()
 		{
 			version = new DropDownList<IofXmlImportExport.Version>(this);
-			version.BlankMode = DropDownListBlankMode.NotAllowed;
+			version.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			version.Label = "Version";
 			var data = new List<DropDownList<IofXmlImportExport.Version>.DropDownListData>();
 			foreach (IofXmlImportExport.Version iofXmlVersion in Enum.GetValues(typeof (IofXmlImportExport.Version)))

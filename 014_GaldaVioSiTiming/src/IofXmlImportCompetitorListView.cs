@@ -22,7 +22,7 @@ namespace GaldaVio.SiTiming
             this.filename.SetFileExtension(".xml", ".zip");
 
             Button button = new Button(this);
-            button.SetAction(WinActionFactory.ReadFile);
+            button.SetAction(WinAction.ReadFile);
 
             this.log = new LogWindowReportable(this);
         }

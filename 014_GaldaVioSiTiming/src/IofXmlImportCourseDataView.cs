@@ -4,7 +4,7 @@ using System.Linq;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.IofXmlImportExport;
+using static GaldaVio.SiTimingBase.IofXmlImportExport;
 using GaldaVio.WinBase;
 
 namespace GaldaVio.SiTiming
@@ -33,7 +33,7 @@ namespace GaldaVio.SiTiming
 			this.filename.SetFileExtension(new string[] {".xml", ".zip"});
 
 			this.classesImport = new DropDownList<ClassesImport>(this);
-			this.classesImport.BlankMode = DropDownListBlankMode.Blank;
+			this.classesImport.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.classesImport.Label = "Classes Import Type";
 			List<DropDownList<ClassesImport>.DropDownListData> classesImportData = new List<DropDownList<ClassesImport>.DropDownListData>();
 			foreach(ClassesImport mode in Enum.GetValues(typeof(ClassesImport)))

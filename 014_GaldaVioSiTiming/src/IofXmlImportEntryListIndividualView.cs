@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.IofXmlImportExport;
+using static GaldaVio.SiTimingBase.IofXmlImportExport;
 using GaldaVio.WinBase;
 
 namespace GaldaVio.SiTiming

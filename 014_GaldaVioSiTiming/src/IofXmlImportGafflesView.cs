@@ -4,7 +4,7 @@ using System.Linq;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.IofXmlImportExport;
+using static GaldaVio.SiTimingBase.IofXmlImportExport;
 using GaldaVio.WinBase;
 
 namespace GaldaVio.SiTiming
@@ -36,7 +36,7 @@ namespace GaldaVio.SiTiming
 			this.coursePlanningSoftware.SetDataDirect((CoursePlanningSoftware[])Enum.GetValues(typeof(CoursePlanningSoftware)));
 
 			this.relayClass = new DropDownList<RelayClass>(this);
-			this.relayClass.BlankMode = DropDownListBlankMode.NotBlank;
+			this.relayClass.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.relayClass.Label = "Default Relay Class";
 			// A default relay class is optional; its value is passed straight to the import.
 			this.relayClass.Required = false;

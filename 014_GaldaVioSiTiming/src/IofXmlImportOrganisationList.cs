@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.IofXmlImportExport;
+using static GaldaVio.SiTimingBase.IofXmlImportExport;
 using GaldaVio.SiTimingBase.IOF;
 using GaldaVio.WinBase;
 
@@ -28,7 +28,7 @@ namespace GaldaVio.SiTiming
 	        this.outputFile = new CsvControl(this, false, null);
             this.outputFile.Label = "Output";
 	        Button exportButton = new Button(this);
-	        exportButton.SetAction(WinAction.Export);
+	        exportButton.SetAction(WinAction.WriteFile);
 	        this.log = new LogWindowReportable(this);
         }
 

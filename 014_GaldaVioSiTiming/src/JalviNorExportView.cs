@@ -6,10 +6,10 @@ using GaldaVio.SiTimingBase;
 using System.Windows.Forms;
 using GaldaVio.WinBase;
 using System.IO;
-using GaldaVio.SiTimingBase.Export;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using System.Linq;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

@@ -212,6 +212,11 @@ namespace GaldaVio.SiTiming
 		/// Replaces the variant's whole lap config list with the visible rows in order, so section
 		/// count and order follow the screen.
 		/// </summary>
+		public void Save()
+		{
+			RunTransactionShowErrorOrClose(Save);
+		}
+
 		void Save(DataTransaction transaction)
 		{
 			CourseVariant variant = this.DataTableCacheGet.CourseVariant;

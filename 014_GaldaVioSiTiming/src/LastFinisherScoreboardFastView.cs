@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 

@@ -22,7 +22,7 @@ namespace GaldaVio.SiTiming
 		protected override GaldaVio.WinBase.Label[] CreateSelectionControls(GaldaVio.WinBase.ScoreboardControl scoreboardControl)
 		{
 			triggerControl = new GaldaVio.WinBase.DropDownList<GaldaVio.SiTimingBase.ControlMaster>(this);
-			triggerControl.BlankMode = GaldaVio.WinBase.DropDownListBlankMode.None;
+			triggerControl.BlankMode = GaldaVio.WinBase.DropDownListBlankMode.PickFirstOnClear;
 			triggerControl.Label = "Trigger Control";
 
 			lastFinisherControl.CreateControls

@@ -45,7 +45,7 @@ namespace GaldaVio.SiTiming
             new Label(this);
             licenceSelected = new DropDownList<Licence>(this);
             licenceSelected.Label = "Select Licence";
-            licenceSelected.BlankMode = DropDownListBlankMode.BlankAllowed;
+            licenceSelected.BlankMode = DropDownListBlankMode.AddBlankOption;
             licenceSelected.ChangeDelegate = ChangeActiveLicence;
             warning = new DataLabel(this);
             warning.ForeColour = Color.Red;

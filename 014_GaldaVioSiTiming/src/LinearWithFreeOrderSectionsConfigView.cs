@@ -210,6 +210,11 @@ namespace GaldaVio.SiTiming
                 freeOrderSectionControls[iterator++].Visible = false;
             }
         }
+        public void Save()
+        {
+            RunTransactionShowErrorOrClose(saveView);
+        }
+
         private void saveView(DataTransaction transaction)
         {
             CourseVariant variant = DataTableCacheGet.CourseVariant;

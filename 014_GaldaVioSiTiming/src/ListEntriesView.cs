@@ -4,6 +4,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System;
 using System.Collections.Generic;
+using EligibilityConfig = GaldaVio.SiTimingBase.EligibilityConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -572,12 +573,12 @@ namespace GaldaVio.SiTiming
             this.countrySearch.Required = false;
             this.countrySearch.CapsLock = true;
             this.combinedEventClass = new DropDownList<CombinedEventClass>(this);
-            this.combinedEventClass.BlankMode = DropDownListBlankMode.Blank;
+            this.combinedEventClass.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.combinedEventClass.Label = "Class";
             // allowed to be blank
             this.combinedEventClass.Required = false;
             this.combinedEventCourse = new DropDownList<CombinedEventClass>(this);
-            this.combinedEventCourse.BlankMode = DropDownListBlankMode.Blank;
+            this.combinedEventCourse.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.combinedEventCourse.Label = "Course";
             // allowed to be blank
             this.combinedEventCourse.Required = false;
@@ -586,11 +587,11 @@ namespace GaldaVio.SiTiming
             // control handles validation of selection vs Required for us
             this.courseClassSelector.Required = false;
             this.eligibility = new DropDownList<EligibilityConfig.EligibilityField>(this);
-            this.eligibility.BlankMode = DropDownListBlankMode.Blank;
+            this.eligibility.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.eligibility.Label = "Eligibility";
             this.eligibility.Required = false;
             this.relayClass = new DropDownList<RelayClass>(this);
-            this.relayClass.BlankMode = DropDownListBlankMode.Blank;
+            this.relayClass.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.relayClass.Label = "Relay Class";
             // allowed to be blank
             this.relayClass.Required = false;
@@ -599,14 +600,14 @@ namespace GaldaVio.SiTiming
             this.envelopeNumber.Required = false;
             this.resultStatus = new DropDownList<ResultStatus?>(this);
             this.resultStatus.Label = "Result Status";
-            this.resultStatus.BlankMode = DropDownListBlankMode.Enabled;
-            this.eventOptions = new CheckBoxList<EventFilterOptions>(this, CheckBoxListStyle.Standard);
+            this.resultStatus.BlankMode = DropDownListBlankMode.PickFirstOnClear;
+            this.eventOptions = new CheckBoxList<EventFilterOptions>(this, CheckBoxListStyle.Vertical);
             this.sortBy = new DropDownList<SortOrder>(this);
             this.sortBy.Label = "Sort by";
-            this.sortBy.BlankMode = DropDownListBlankMode.Enabled;
+            this.sortBy.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.maxEntries = new DropDownList<int>(this);
             this.maxEntries.Label = "Maximum Number to Return";
-            this.maxEntries.BlankMode = DropDownListBlankMode.Enabled;
+            this.maxEntries.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             List<DropDownList<int>.DropDownListData> maxEntriesData = new List<DropDownList<int>.DropDownListData>();
             foreach (int size in EntriesListSizes)
             {
@@ -624,7 +625,7 @@ namespace GaldaVio.SiTiming
             this.maxEntries.Data = maxEntriesData.ToArray();
             LayoutPanel buttonList = new LayoutPanel(this, true);
             new Button(buttonList).SetAction(WinAction.Search);
-            new Button(buttonList).SetAction(WinAction.ClearCriteria);
+            new Button(buttonList).SetAction(WinAction.Clear);
             this.countRelayTeams = new DataLabel(this);
             // This initial grid is sized for 3 legs only so that it exists before an event is
             // known. OpenViewShowData redimensions it to the real maximum leg count for relay

@@ -7,8 +7,10 @@ namespace GaldaVio.SiTiming
   using GaldaVio.Base;
   using GaldaVio.SiTimingBase;
   using GaldaVio.SiTimingBase.ComplexScoringConfig;
-  using GaldaVio.SiTimingBase.ComplexScoringResult;
+  using static GaldaVio.SiTimingBase.ComplexScoringResult;
   using GaldaVio.WinBase;
+  using Label = GaldaVio.WinBase.Label;
+  using View = GaldaVio.WinBase.View;
 
   public class LiveBonusBoxView : View<SiTiming>, ILicenceRestrictedView
   {

@@ -166,7 +166,7 @@ namespace GaldaVio.SiTiming
 
             clubs = new DropDownList<string>(view);
             clubs.Label = "Select Club/Organisation";
-            clubs.BlankMode = DropDownListBlankMode.DisplayIfNeeded;
+            clubs.BlankMode = DropDownListBlankMode.AddBlankOption;
             clubs.ChangeDelegate = ChangeClub;
         }
 

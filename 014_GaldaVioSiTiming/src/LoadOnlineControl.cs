@@ -57,12 +57,12 @@ namespace GaldaVio.SiTiming {
             };
 
             this.upgradeLicence = new Label(view);
-            this.upgradeLicence.SetFont(Label.FontType.Normal, System.Drawing.Color.Red);
+            this.upgradeLicence.SetFont(Label.FontType.Default, System.Drawing.Color.Red);
             this.upgradeLicence.Text = "This feature is not available with your current licence. To automatically load results online please visit www.eventtiming.example to upgrade your licence.";
 
             this.clubs = new DropDownList<string>(view);
             this.clubs.Label = "Select Club/Organisation";
-            this.clubs.BlankMode = DropDownListBlankMode.NoBlanks;
+            this.clubs.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.clubs.ChangeDelegate = this.ChangeClub;
         }
 

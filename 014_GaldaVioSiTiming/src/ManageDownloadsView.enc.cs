@@ -35,13 +35,13 @@ namespace GaldaVio.SiTiming
 		{
 			// Initialize downloadStation
 			downloadStation = new DropDownList<StationConfigCourse>( this );
-			downloadStation.BlankMode = DropDownListBlankMode.Allow;
+			downloadStation.BlankMode = DropDownListBlankMode.AddBlankOption;
 			downloadStation.Label = "Download Mode/Code";
 			downloadStation.Required = false;
 
 			// Initialize downloadStationSerialNumber
 			downloadStationSerialNumber = new DropDownList<int>( this );
-			downloadStationSerialNumber.BlankMode = DropDownListBlankMode.Allow;
+			downloadStationSerialNumber.BlankMode = DropDownListBlankMode.AddBlankOption;
 			downloadStationSerialNumber.Label = "Download Serial Number";
 			downloadStationSerialNumber.Required = false;
 
@@ -54,7 +54,7 @@ namespace GaldaVio.SiTiming
 		{
 			bool canShow = base.CanShowView();
 			// Events set to no downloads never show this view, whatever the base decides.
-			if( DataTableCacheGet.Event.NumberDownloads == NumberDownloads.NoDownload )
+			if( DataTableCacheGet.Event.NumberDownloads == NumberDownloads.Zero )
 				canShow = false;
 			return canShow;
 		}

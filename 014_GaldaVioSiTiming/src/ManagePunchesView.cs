@@ -28,15 +28,15 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             this.mode = new DropDownList<StationMode>(this);
-            this.mode.BlankMode = DropDownListBlankMode.All;
+            this.mode.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.mode.Label = "Mode";
             this.mode.Required = false;
             this.code = new DropDownList<int>(this);
-            this.code.BlankMode = DropDownListBlankMode.All;
+            this.code.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.code.Label = "Code";
             this.code.Required = false;
             this.serialNo = new DropDownList<int>(this);
-            this.serialNo.BlankMode = DropDownListBlankMode.All;
+            this.serialNo.BlankMode = DropDownListBlankMode.AddBlankOption;
             this.serialNo.Label = "Serial No";
             this.serialNo.Required = false;
             // The drop-down lists are created before the base build runs, so they exist by the

@@ -50,7 +50,7 @@ namespace GaldaVio.SiTiming
 
 			// Initialize searchResult
 			searchResult = new DataLabel( layoutBase );
-			searchResult.SetFont( Label.FontType.Large );
+			searchResult.SetFont( Label.FontType.Big );
 
 			// Initialize sub layout
 			LayoutPanel subLayout = new LayoutPanel( layoutBase, true );

@@ -22,14 +22,14 @@ namespace GaldaVio.SiTiming
 		protected override void DelayedBuild()
 		{
 			Label warning = new Label( this );
-			warning.SetFont( Label.FontType.Bold, System.Drawing.Color.Red );
+			warning.SetFont( Label.FontType.Title, System.Drawing.Color.Red );
 			// Punch times come from the computer clock, so a wrong clock gives wrong punch times.
 			warning.Text = "ENSURE COMPUTER TIME IS CORRECT!";
 
 			// Controls
 			controlMaster = new DropDownList< ControlMaster >( this );
 			// A control must always be chosen because every punch takes its code from it.
-			controlMaster.BlankMode = DropDownListBlankMode.Deny;
+			controlMaster.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			controlMaster.Label = "Control";
 			
 			// Initialize startCollecting

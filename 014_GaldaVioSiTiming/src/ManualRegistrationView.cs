@@ -6,6 +6,7 @@ using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using CustomFieldsConfig = GaldaVio.SiTimingBase.CustomFieldsConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -161,13 +162,13 @@ namespace GaldaVio.SiTiming
             userInput.Length = Math.Max(50, 10);
 
             search = new Button(this);
-            search.SetAction(WinAction.SEARCH);
+            search.SetAction(WinAction.Search);
 
             registrationInProgressLabel = new DataLabel(this);
-            registrationInProgressLabel.SetFont(Label.FontType.BIG_LABEL, Color.Black);
+            registrationInProgressLabel.SetFont(Label.FontType.Title, Color.Black);
 
             registrationInProgressRegistrationNotes = new DataLabel(this);
-            registrationInProgressRegistrationNotes.SetFont(Label.FontType.BIG_LABEL, SiTimingConstants.RegistrationNotesColour);
+            registrationInProgressRegistrationNotes.SetFont(Label.FontType.Title, SiTimingConstants.RegistrationNotesColour);
 
             registrationInProgressCustomFieldsPanel = new LayoutPanel(this, false);
             registrationInProgressCustomFields = new List<DataLabel>();
@@ -401,7 +402,7 @@ namespace GaldaVio.SiTiming
                     if (registrationInProgressCustomFields.Count == i)
                     {
                         var label = new DataLabel(registrationInProgressCustomFieldsPanel);
-                        label.SetFont(Label.FontType.BIG_LABEL, Color.Black);
+                        label.SetFont(Label.FontType.Title, Color.Black);
                         registrationInProgressCustomFields.Add(label);
                     }
 

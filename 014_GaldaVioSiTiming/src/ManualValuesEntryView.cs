@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 namespace GaldaVio.SiTiming
 {

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming {
 			this.relayClass.ChangeDelegate = this.ChangeClass;
 
 			this.legNumber = new DropDownList<int>(this);
-			this.legNumber.BlankMode = DropDownListBlankMode.WithCaption;
+			this.legNumber.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.legNumber.Label = "Leg Number";
 			this.legNumber.ChangeDelegate = this.ChangeLegNumber;
 		}

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming {
 
 			this.sortOrder = new DropDownList<EntryEvent.SortOrder[]>(this);
 			this.sortOrder.Label = "Sort by";
-			this.sortOrder.BlankMode = DropDownListBlankMode.Blank;
+			this.sortOrder.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.sortOrder.ChangeDelegate = this.ChangeSortBy;
 		}
 

@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
 		protected override void DelayedBuild()
 		{
 			manualValuePrototype = new DropDownList<SiTimingBase.ManualValuePrototype>(this);
-				manualValuePrototype.BlankMode = DropDownListBlankMode.BlankNotAllowed;
+				manualValuePrototype.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 manualValuePrototype.Label = "Additional Value";
 					manualValuePrototype.ChangeDelegate = ChangeManualValue;
 			

@@ -32,7 +32,7 @@ namespace GaldaVio.SiTiming {
 			this.prototypeToFilterObjects = new Dictionary<ManualValuePrototype,List<T>>();
 
 			this.manualValuePrototype = new DropDownList<ManualValuePrototype>(this);
-			this.manualValuePrototype.BlankMode = DropDownListBlankMode.NoBlank;
+			this.manualValuePrototype.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			this.manualValuePrototype.Label = "Additional Value";
 			this.manualValuePrototype.ChangeDelegate = this.ChangeManualValue;
 

@@ -23,7 +23,7 @@ namespace GaldaVio.SiTiming {
 		public MapControlWithMapSelector(View view) {
 			//backgroundLayer
 			this.backgroundLayer = new DropDownList<MapDrawHelper.BackgroundLayer>(view);
-			this.backgroundLayer.BlankMode = DropDownListBlankMode.WithCaption;
+			this.backgroundLayer.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.backgroundLayer.Label = "Background";
 			this.backgroundLayer.ChangeDelegate = this.ChangeBaseLayer;
 			this.backgroundLayer.Required = false;

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using GaldaVio.WinBase;
 using GaldaVio.GPS;
 using System.IO;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

@@ -6,7 +6,7 @@ namespace GaldaVio.SiTiming
     /// View that draws the controls of the current course variant on a map; it is shown only under
     /// the combined-events licence product.
     /// </summary>
-    public class MapCourseVariantView : View<SiTiming, SiTimingBase.SiTimingDatabase, DataTableCacheGetCourseVariant>, Base.ILicenceRestrictedView
+    public class MapCourseVariantView : View<SiTiming, SiTimingBase.SiTimingDatabase, DataTableCacheGetCourseVariant>, ILicenceRestrictedView
     {
         private MapControlWithMapSelector mapControlWithMapSelector;
 

@@ -3,6 +3,7 @@ using GaldaVio.SiTimingBase;
 using System.Windows.Forms;
 using GaldaVio.WinBase;
 using GaldaVio.GPS;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

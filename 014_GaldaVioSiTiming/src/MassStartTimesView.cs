@@ -3,6 +3,7 @@ using GaldaVio.Base;
 using System.Windows.Forms;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

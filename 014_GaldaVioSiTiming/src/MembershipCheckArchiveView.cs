@@ -4,7 +4,6 @@ using GaldaVio.Constants;
 using GaldaVio.WinBase;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
-using GaldaVio.Base.MethodNames;
 using GaldaVio.SiTimingBase.MembershipTypeConfig;
 // ReSharper disable GrammarMistakeInComment
 
@@ -51,7 +50,7 @@ namespace GaldaVio.SiTiming
             // Class filtering is offered only for single-course events.
             if (!combinedEventVersion)
             {
-                classes = new CheckBoxList<Class>(this, CheckBoxListStyle.VerticalFixedListHeight);
+                classes = new CheckBoxList<Class>(this, CheckBoxListStyle.SelectAllCollapsed);
                 classes.Label = "Classes";
                 // Changing the class selection refreshes the totals straight away.
                 classes.ClearAllValues = true;
@@ -108,7 +107,7 @@ namespace GaldaVio.SiTiming
             // entry, so that single type is selected without user action; otherwise a blank is
             // offered and nothing is selected until the user picks one.
             membershipType.Visible = data.Count != 1;
-            membershipType.BlankMode = data.Count == 1 ? DropDownListBlankMode.BlankHidden : DropDownListBlankMode.BlankVisible;
+            membershipType.BlankMode = data.Count == 1 ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption;
             membershipType.Data = data.ToArray();
 
             // Classes are filled after the base view has shown its data, so the class list

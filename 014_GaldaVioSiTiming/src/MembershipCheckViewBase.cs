@@ -334,19 +334,19 @@ namespace GaldaVio.SiTiming
 
 		protected override void DelayedBuild()
 		{
-			statusesToShow = new CheckBoxList<Status>(this, CheckBoxListStyle.List);
+			statusesToShow = new CheckBoxList<Status>(this, CheckBoxListStyle.Vertical);
 			statusesToShow.Label = "Status";
 			statusesToShow.ChangeDelegate = ChangeStatusesToShow;
 
 			sortBy = new DropDownList<SortOrder>(this);
-			sortBy.BlankMode = DropDownListBlankMode.Never;
+			sortBy.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			sortBy.Label = "Sort by";
 			sortBy.ChangeDelegate = ChangeSortBy;
 
 			if (!combinedEventVersion)
 			{
 				resultLevel = new DropDownList<ResultLevel>(this);
-				resultLevel.BlankMode = DropDownListBlankMode.Never;
+				resultLevel.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 				resultLevel.SetDataDirect((ResultLevel[])Enum.GetValues(typeof(ResultLevel)));
 				resultLevel.Label = "Show";
 				resultLevel.ChangeDelegate = ChangeResultLevel;
@@ -828,6 +828,12 @@ namespace GaldaVio.SiTiming
 		}
 
 		// Start of data
+
+		public void Refresh()
+		{
+			LoadData();
+			RefreshGrid();
+		}
 
 		private void LoadData()
 		{

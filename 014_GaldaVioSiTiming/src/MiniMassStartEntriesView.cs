@@ -53,7 +53,7 @@ namespace GaldaVio.SiTiming
 			sortOrder        = new DropDownList<EntryEvent.SortOrder>(this);
 			// With a fixed blank mode the list always has a chosen value, which the sorter in
 			// Refresh takes as sortOrder.Value.
-			sortOrder.BlankMode     = DropDownListBlankMode.Fixed;
+			sortOrder.BlankMode     = DropDownListBlankMode.PickFirstOnClear;
 			sortOrder.Label         = "Sort by";
 			sortOrder.ChangeDelegate = ChangeSortOrder;
 

@@ -11,7 +11,7 @@ namespace GaldaVio.SiTiming
     {
         private MiniMassStart miniMassStart;
 
-        private AddMiniMassStartByBibNumberView addMiniMassStartByBibNumberView;
+        private AddMiniMassStartByRaceNumberView addMiniMassStartByBibNumberView;
         private MiniMassStartEntriesView miniMassStartCompetitorsView;
         private DataLabel massStartTime;
         private DataLabel controlMaster;
@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
         public MiniMassStartView(SiTiming application, View parentView)
             : base(application, parentView, false)
         {
-            this.AddToNavigationPanel(this.addMiniMassStartByBibNumberView = new AddMiniMassStartByBibNumberView(application, this));
+            this.AddToNavigationPanel(this.addMiniMassStartByBibNumberView = new AddMiniMassStartByRaceNumberView(application, this));
             this.AddToNavigationPanel(this.miniMassStartCompetitorsView = new MiniMassStartEntriesView(application, this));
         }
 

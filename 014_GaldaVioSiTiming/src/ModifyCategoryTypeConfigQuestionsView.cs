@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using static GaldaVio.SiTimingBase.CategoryTypeConfigHelper;
@@ -53,7 +53,7 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             categoryTemplate = new DropDownList<CategoryTemplate>(this);
-            categoryTemplate.BlankMode = DropDownListBlankMode.Required;
+            categoryTemplate.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             categoryTemplate.Label = "Template";
             categoryTemplate.ChangeDelegate = ChangeTemplate;
             categoryTemplate.SetDataDirect((CategoryTemplate[])Enum.GetValues(typeof(CategoryTemplate)));
@@ -96,13 +96,13 @@ namespace GaldaVio.SiTiming
             mixedCode.CapsLock = true;
 
             useAge = new DropDownList<UseAgeType>(this);
-            useAge.BlankMode = DropDownListBlankMode.NotBlank;
+            useAge.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             useAge.Label = "Use Age in Codes?";
             useAge.ChangeDelegate = delegate { ConfigureControls(); };
             useAge.SetDataDirect((UseAgeType[])Enum.GetValues(typeof(UseAgeType)));
 
             vetAgeBandSize = new DropDownList<int>(this);
-            vetAgeBandSize.BlankMode = DropDownListBlankMode.NotBlank;
+            vetAgeBandSize.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             vetAgeBandSize.Label = "Vet Age Band Years";
             vetAgeBandSize.SetDataDirect(new [] { 10, 5 });
 
@@ -114,12 +114,12 @@ namespace GaldaVio.SiTiming
             vetFinshAt.Required = false;
 
             vetPrefixSuffix = new DropDownList<VetPrefixSuffix>(this);
-            vetPrefixSuffix.BlankMode = DropDownListBlankMode.NotBlank;
+            vetPrefixSuffix.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             vetPrefixSuffix.Label = "Vet Prefix/Suffix";
             vetPrefixSuffix.SetDataDirect((VetPrefixSuffix[])Enum.GetValues(typeof(VetPrefixSuffix)));
 
             seniorCode = new DropDownList<string>(this);
-            seniorCode.BlankMode = DropDownListBlankMode.Suggested;
+            seniorCode.BlankMode = DropDownListBlankMode.AddBlankOption;
             seniorCode.Label = "Senior Code";
             seniorCode.Required = false;
             seniorCode.SetDataDirect(new[] { "SEN", "Open" });

@@ -121,7 +121,7 @@ namespace GaldaVio.SiTiming
                new ComboBox<CategoryResultsType?>.ComboBoxData("Gender Open, Age Plus", new CategoryResultsType?(CategoryResultsType.GenderOpen)),
                new ComboBox<CategoryResultsType?>.ComboBoxData("Gender Open, Age Open and Strict", new CategoryResultsType?(CategoryResultsType.GenderOpenAgeStrict))
             };
-            this.splitsPrintOptions = new CheckBoxList<SplitsPrintOptions>(this, CheckBoxListStyle.Multiple);
+            this.splitsPrintOptions = new CheckBoxList<SplitsPrintOptions>(this, CheckBoxListStyle.Vertical);
             this.splitsPrintOptions.Label = "Category Splits Print Options";
          }
          Button button = new Button(this);

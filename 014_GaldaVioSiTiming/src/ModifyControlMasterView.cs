@@ -6,7 +6,7 @@ using WinBase = GaldaVio.WinBase;
 
 namespace GaldaVio.SiTiming
 {
-    public class ModifyControlMasterView : AddModifyControlMasterViewBase<SiTimingBase.DataTableCacheGetControlMaster>, WinBase.ISaveView, WinBase.IDeleteView
+    public class ModifyControlMasterView : AddModifyControlMasterViewBase<DataTableCacheGetControlMaster>, WinBase.ISaveView, WinBase.IDeleteView
     {
         public ModifyControlMasterView(SiTiming application, WinBase.View parentView)
             : base(application, parentView)

@@ -3,10 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
-using GaldaVio.Data.Filtering;
-using GaldaVio.Data.Movement;
-using GaldaVio.Data.Sorting;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 

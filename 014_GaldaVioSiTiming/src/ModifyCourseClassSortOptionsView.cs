@@ -23,7 +23,7 @@ namespace GaldaVio.SiTiming
 
 		protected override void DelayedBuild()
 		{
-			sortOptions = new CheckBoxList<CourseClassSortHelper.CourseClassSortOptions>(this, CheckBoxListStyle.TwoColumns);
+			sortOptions = new CheckBoxList<CourseClassSortHelper.CourseClassSortOptions>(this, CheckBoxListStyle.Vertical);
 			List<CheckBoxList<CourseClassSortHelper.CourseClassSortOptions>.CheckBoxListData> checkBoxData = new List<CheckBoxList<CourseClassSortHelper.CourseClassSortOptions>.CheckBoxListData>();
 			foreach (CourseClassSortHelper.CourseClassSortOptions option in Enum.GetValues(typeof(CourseClassSortHelper.CourseClassSortOptions)))
 			{

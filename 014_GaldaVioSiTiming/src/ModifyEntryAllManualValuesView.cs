@@ -87,6 +87,11 @@ namespace GaldaVio.SiTiming
 			return valid;
 		}
 
+		public void Save()
+		{
+			RunTransactionShowErrorOrClose(SaveActionPerformed);
+		}
+
 		public void SaveActionPerformed(DataTransaction transaction)
 		{
 			EntryEvent entryEvent = DataTableCacheGet.EntryEvent;

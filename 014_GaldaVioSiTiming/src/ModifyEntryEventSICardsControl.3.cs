@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.Data;
 
 namespace GaldaVio.SiTiming
 {
@@ -43,7 +42,7 @@ namespace GaldaVio.SiTiming
             this.cardNumberExitDelegate = cardNumberExitDelegate;
 
             cardAllocation = new DataLabel(layoutBase);
-            cardAllocation.SetFont(Label.FontType.Bold);
+            cardAllocation.SetFont(Label.FontType.Title);
 
             layoutColumnForCards = new LayoutPanel(layoutBase, false);
             addCardPerEntry = new Button(layoutBase);

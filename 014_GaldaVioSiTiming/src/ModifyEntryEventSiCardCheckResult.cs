@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.Data;
 
 namespace GaldaVio.SiTiming
 {

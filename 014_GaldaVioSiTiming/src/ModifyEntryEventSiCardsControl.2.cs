@@ -50,7 +50,7 @@ namespace GaldaVio.SiTiming {
 			this.cardNumberExitDelegate = cardNumberExitDelegate;
 
 			cardAllocation = new DataLabel(layoutBase);
-			cardAllocation.SetFont(Label.FontType.Bold);
+			cardAllocation.SetFont(Label.FontType.Title);
 
 			layoutColumnForCards = new LayoutPanel(layoutBase, false);
 			addCardPerEntry = new Button(layoutBase);

@@ -67,7 +67,7 @@ namespace GaldaVio.SiTiming
 			this.view = view;
 			this.cardNumberExitDelegate = cardNumberExitDelegate;
 			this.cardAllocation = new DataLabel(layoutBase);
-			this.cardAllocation.SetFont(Label.FontType.Bold);
+			this.cardAllocation.SetFont(Label.FontType.Title);
 			this.layoutColumnForCards = new LayoutPanel(layoutBase, false);
 			this.addCardPerEntry = new Button(layoutBase);
 			this.addCardPerEntry.SetImage("Plus.gif");

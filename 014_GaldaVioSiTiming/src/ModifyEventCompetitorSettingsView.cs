@@ -601,7 +601,7 @@ namespace GaldaVio.SiTiming
                 view.membershipTypes.Add(this);
                 var index = view.membershipTypes.Count;
                 standardType = new DropDownList<Standard?>(this);
-                standardType.BlankMode = DropDownListBlankMode.Always;
+                standardType.BlankMode = DropDownListBlankMode.AddBlankOption;
                 standardType.Label = "Type" + index;
                 standardType.Required = false;
                 standardType.ChangeDelegate = ChangeStandardType;
@@ -779,7 +779,7 @@ namespace GaldaVio.SiTiming
                 this.numberCompetitors = numberCompetitors;
                 var hPanel = new LayoutPanel(layoutBase, true);
                 entryNameStyleType = new DropDownList<EntryNameStyleType>(hPanel);
-                entryNameStyleType.BlankMode = DropDownListBlankMode.Never;
+                entryNameStyleType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 if (numberCompetitors != null)
                 {
                     entryNameStyleType.Label = numberCompetitors.Value.ToString();

@@ -46,7 +46,7 @@ namespace GaldaVio.SiTiming
             enableForceValidResult.Text = "Enable Force Valid Result? (used when you don't want to be too strict with correct punching)";
 
             maxDuration = new DropDownList<MaxDuration>(this);
-            maxDuration.BlankMode = DropDownListBlankMode.None;
+            maxDuration.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             maxDuration.Label = "Maximum Duration";
             maxDuration.ChangeDelegate = ChangeMaxDuration;
 
@@ -61,12 +61,12 @@ namespace GaldaVio.SiTiming
 
             numberDownloads = new DropDownList<NumberDownloads>(this);
             numberDownloads.Label = "Number of Downloads per SI-Card";
-            numberDownloads.BlankMode = DropDownListBlankMode.None;
+            numberDownloads.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             numberDownloads.SetDataDirect((NumberDownloads[])Enum.GetValues(typeof(NumberDownloads)));
 
             useNonDownloadData = new DropDownList<UseNonDownloadData>(this);
             useNonDownloadData.Label = "Use non-download data in the result?";
-            useNonDownloadData.BlankMode = DropDownListBlankMode.None;
+            useNonDownloadData.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             useNonDownloadData.SetDataDirect((UseNonDownloadData[])Enum.GetValues(typeof(UseNonDownloadData)));
 
             allowCardReuse = new DropDownBoolean(this);
@@ -169,8 +169,8 @@ namespace GaldaVio.SiTiming
             // downloaded more than once. Raising the count is always accepted.
             switch (numberDownloads.Value)
             {
-                case NumberDownloads.None:
-                    if (evt.NumberDownloads != NumberDownloads.None)
+                case NumberDownloads.Zero:
+                    if (evt.NumberDownloads != NumberDownloads.Zero)
                     {
                         var downloads = Download.GetDownloadCountEvent(evt);
 
@@ -182,7 +182,7 @@ namespace GaldaVio.SiTiming
                     }
                     break;
                 case NumberDownloads.One:
-                    if (evt.NumberDownloads == NumberDownloads.Two)
+                    if (evt.NumberDownloads == NumberDownloads.Multiple)
                     {
                         if (EntryEvent.AnySiCardMultipleDownload(evt))
                         {
@@ -207,12 +207,12 @@ namespace GaldaVio.SiTiming
             // is only blocked if it was on before and some card has already been reused.
             if (allowCardReuse.Value)
             {
-                if (numberDownloads.Value == NumberDownloads.None)
+                if (numberDownloads.Value == NumberDownloads.Zero)
                 {
                     allowCardReuse.ValidationError = "Cannot allow card reuse when no downloads are being done.";
                     ok = false;
                 }
-                else if (numberDownloads.Value == NumberDownloads.Two)
+                else if (numberDownloads.Value == NumberDownloads.Multiple)
                 {
                     allowCardReuse.ValidationError = "Cannot allow card reuse when multiple downloads are being done.";
                     ok = false;
@@ -256,7 +256,7 @@ namespace GaldaVio.SiTiming
 
             // The message calls this type Card 5. It is accepted with downloads only for the 12
             // and 24 hour durations. With no downloads, any duration is allowed.
-            if (cardTypesAllowed.ValueFlags.HasFlag(CardType.UL) && numberDownloads.Value != NumberDownloads.None)
+            if (cardTypesAllowed.ValueFlags.HasFlag(CardType.UL) && numberDownloads.Value != NumberDownloads.Zero)
             {
                 switch (maxDuration.Value)
                 {

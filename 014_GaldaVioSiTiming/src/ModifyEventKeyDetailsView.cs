@@ -5,6 +5,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
+using DisqReasonConfig = GaldaVio.SiTimingBase.DisqReasonConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -43,7 +44,7 @@ namespace GaldaVio.SiTiming
                 bibNumberTypeControlEntry = new BibNumberTypeControl<T>(view, view);
                 bibNumberTypeControlEntry.LabelPart = bibNumberLabelPart;
 
-                courseClassSortOptions = new CheckBoxList<CourseClassSortHelper.CourseClassSortOptions>(view, CheckBoxListStyle.FourColumns);
+                courseClassSortOptions = new CheckBoxList<CourseClassSortHelper.CourseClassSortOptions>(view, CheckBoxListStyle.Vertical);
                 courseClassSortOptions.Label = "Course/Class Sort Options";
 
                 List<GaldaVio.WinBase.CheckBoxList<CourseClassSortHelper.CourseClassSortOptions>.CheckBoxListData> data = new List<CheckBoxList<CourseClassSortHelper.CourseClassSortOptions>.CheckBoxListData>();

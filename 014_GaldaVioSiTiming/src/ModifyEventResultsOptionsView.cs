@@ -225,7 +225,7 @@ namespace GaldaVio.SiTiming
 
                     nonCompetitiveEventSortOrder = new DropDownList<NonCompetitiveEventSortOrder>(col);
                     nonCompetitiveEventSortOrder.Label = "Sort by";
-                    nonCompetitiveEventSortOrder.BlankMode = DropDownListBlankMode.NoBlank;
+                    nonCompetitiveEventSortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                     nonCompetitiveEventSortOrder.SetDataDirect((NonCompetitiveEventSortOrder[])System.Enum.GetValues(typeof(NonCompetitiveEventSortOrder)));
                 }
 
@@ -233,7 +233,7 @@ namespace GaldaVio.SiTiming
                 onlineResultsHideEvent.Text = "Online Results Hide Event?";
 
                 categoryResultsType = new DropDownList<CategoryResultsType?>(view);
-                categoryResultsType.BlankMode = DropDownListBlankMode.Blank;
+                categoryResultsType.BlankMode = DropDownListBlankMode.AddBlankOption;
                 categoryResultsType.Label = "Category Results";
                 categoryResultsType.Required = false;
                 // Only these types are offered, with the default value first. A stored type
@@ -255,7 +255,7 @@ namespace GaldaVio.SiTiming
 
                 categoryResultsType.Data = data.ToArray();
 
-                specialResultsFormats = new CheckBoxList<SpecialResultsFormats>(view, CheckBoxListStyle.NewLineWithLabel);
+                specialResultsFormats = new CheckBoxList<SpecialResultsFormats>(view, CheckBoxListStyle.Vertical);
                 specialResultsFormats.Label = "Special Results Formats";
                 specialResultsFormats.ChangeDelegate = ChangeSpecialResultsFormats;
 
@@ -484,7 +484,7 @@ namespace GaldaVio.SiTiming
                 relayResultsSortOrder.Label = "Relay Results Sort Order";
                 relayResultsSortOrder.SetDataDirect((RelayTeam.ResultsSort[])System.Enum.GetValues(typeof(RelayTeam.ResultsSort)));
 
-                activityOptions = new CheckBoxList<ActivityOptions>(view, CheckBoxListStyle.NewLineWithLabel);
+                activityOptions = new CheckBoxList<ActivityOptions>(view, CheckBoxListStyle.Vertical);
                 activityOptions.Label = "Activity Options";
                 activityOptions.ChangeDelegate = ChangeActivityOptions;
 

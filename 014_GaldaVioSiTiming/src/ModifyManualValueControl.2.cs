@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using GaldaVio.Constants;
 using GaldaVio.Base;
-using GaldaVio.Base.Data;
-using GaldaVio.Base.DataDef;
 using GaldaVio.Data;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
@@ -83,7 +81,7 @@ namespace GaldaVio.SiTiming
 
             // NoBlanks means a choice cannot be reset to empty through the dropdown. Clearing the
             // whole control through ManualValue = null is the way to remove it.
-            choices.BlankMode = DropDownListBlankMode.NoBlanks;
+            choices.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 
             // The description is always optional, even when the value itself is required.
             description.Required = false;
@@ -104,12 +102,12 @@ namespace GaldaVio.SiTiming
                 description.Visible = this.prototype != null && this.prototype.UseDescription;
                 // The type controls are mutually exclusive: a prototype with choices shows only
                 // the dropdown, whatever its value type. A null prototype hides all of them.
-                elapsedTimeValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(ManualValue.ManualValueSeconds);
-                decimalValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(ManualValue.ManualValueDecimal);
-                stringValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(ManualValue.ManualValueString);
-                boolValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(ManualValue.ManualValueBoolean);
-                integerValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(ManualValue.ManualValueInteger);
-                timeOfDayValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(ManualValue.ManualValueTimeOfDay);
+                elapsedTimeValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(SiTimingBase.ManualValue.ManualValueSeconds);
+                decimalValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(SiTimingBase.ManualValue.ManualValueDecimal);
+                stringValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(SiTimingBase.ManualValue.ManualValueString);
+                boolValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(SiTimingBase.ManualValue.ManualValueBoolean);
+                integerValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(SiTimingBase.ManualValue.ManualValueInteger);
+                timeOfDayValue.Visible = this.prototype != null && !this.prototype.GotChoices && this.prototype.ManualValueType == typeof(SiTimingBase.ManualValue.ManualValueTimeOfDay);
                 choices.Visible = this.prototype != null && this.prototype.GotChoices;
 
                 // A hidden control must never be required, or a field the user cannot see would
@@ -165,7 +163,7 @@ namespace GaldaVio.SiTiming
         /// <summary>
         /// extract a ManualValue object from the current input
         /// </summary>
-        public ManualValue.IManualValue ManualValue
+        public SiTimingBase.ManualValue.IManualValue ManualValue
         {
             get
             {
@@ -173,7 +171,7 @@ namespace GaldaVio.SiTiming
 
                 // Assumes Prototype has been set; with a null prototype this getter throws before
                 // reading any control.
-                ManualValue.IManualValue result = prototype.CreateManualValue();
+                SiTimingBase.ManualValue.IManualValue result = prototype.CreateManualValue();
                 result.Name = prototype.Name;
 
 
@@ -196,37 +194,37 @@ namespace GaldaVio.SiTiming
                 }
                 else
                 {
-                    if (result is ManualValue.ManualValueSeconds && elapsedTimeValue.Value.HasValue)
+                    if (result is SiTimingBase.ManualValue.ManualValueSeconds && elapsedTimeValue.Value.HasValue)
                     {
                         anyValueIsSet = true;
-                        ((ManualValue.ManualValueSeconds)result).ValueAsTimeSpan = elapsedTimeValue.Value.Value;
+                        ((SiTimingBase.ManualValue.ManualValueSeconds)result).ValueAsTimeSpan = elapsedTimeValue.Value.Value;
                     }
-                    if (result is ManualValue.ManualValueDecimal && decimalValue.Value.HasValue)
+                    if (result is SiTimingBase.ManualValue.ManualValueDecimal && decimalValue.Value.HasValue)
                     {
                         anyValueIsSet = true;
-                        ((ManualValue.ManualValueDecimal)result).Value = decimalValue.Value.Value;
+                        ((SiTimingBase.ManualValue.ManualValueDecimal)result).Value = decimalValue.Value.Value;
                     }
-                    if (result is ManualValue.ManualValueString && !string.IsNullOrEmpty(stringValue.Value))
+                    if (result is SiTimingBase.ManualValue.ManualValueString && !string.IsNullOrEmpty(stringValue.Value))
                     {
                         anyValueIsSet = true;
-                        ((ManualValue.ManualValueString)result).Value = stringValue.Value;
+                        ((SiTimingBase.ManualValue.ManualValueString)result).Value = stringValue.Value;
                     }
-                    if (result is ManualValue.ManualValueBoolean)
+                    if (result is SiTimingBase.ManualValue.ManualValueBoolean)
                     {
                         // note: bool values are always set even when false, as
                         // a boolean value cannot be "not set"
                         anyValueIsSet = true;
-                        ((ManualValue.ManualValueBoolean)result).Value = boolValue.Value;
+                        ((SiTimingBase.ManualValue.ManualValueBoolean)result).Value = boolValue.Value;
                     }
-                    if (result is ManualValue.ManualValueInteger && integerValue.Value.HasValue)
+                    if (result is SiTimingBase.ManualValue.ManualValueInteger && integerValue.Value.HasValue)
                     {
                         anyValueIsSet = true;
-                        ((ManualValue.ManualValueInteger)result).Value = integerValue.Value.Value;
+                        ((SiTimingBase.ManualValue.ManualValueInteger)result).Value = integerValue.Value.Value;
                     }
-                    if (result is ManualValue.ManualValueTimeOfDay && timeOfDayValue.Value.HasValue)
+                    if (result is SiTimingBase.ManualValue.ManualValueTimeOfDay && timeOfDayValue.Value.HasValue)
                     {
                         anyValueIsSet = true;
-                        ((ManualValue.ManualValueTimeOfDay)result).Value = timeOfDayValue.Value.Value;
+                        ((SiTimingBase.ManualValue.ManualValueTimeOfDay)result).Value = timeOfDayValue.Value.Value;
                     }
                 }
 
@@ -269,38 +267,38 @@ namespace GaldaVio.SiTiming
                         }
                         else
                         {
-                            if (value is ManualValue.ManualValueSeconds)
+                            if (value is SiTimingBase.ManualValue.ManualValueSeconds)
                             {
                                 // Zero is treated as "no value" here, so the box stays empty
                                 // rather than showing a zero that Validate would then reject on
                                 // save.
-                                TimeSpan x = ((ManualValue.ManualValueSeconds)value).ValueAsTimeSpan;
+                                TimeSpan x = ((SiTimingBase.ManualValue.ManualValueSeconds)value).ValueAsTimeSpan;
                                 if (x != TimeSpan.Zero)
                                     elapsedTimeValue.Value = x;
                             }
-                            if (value is ManualValue.ManualValueDecimal)
+                            if (value is SiTimingBase.ManualValue.ManualValueDecimal)
                             {
-                                decimal x = ((ManualValue.ManualValueDecimal)value).Value;
+                                decimal x = ((SiTimingBase.ManualValue.ManualValueDecimal)value).Value;
                                 // Zero stays blank for the same reason: a shown zero would fail
                                 // Validate, so an existing zero value loads as empty.
                                 if (x != 0)
                                     decimalValue.Value = x;
                             }
-                            if (value is ManualValue.ManualValueString)
-                                stringValue.Value = ((ManualValue.ManualValueString)value).Value;
-                            if (value is ManualValue.ManualValueBoolean)
-                                boolValue.Value = ((ManualValue.ManualValueBoolean)value).Value;
-                            if (value is ManualValue.ManualValueInteger)
+                            if (value is SiTimingBase.ManualValue.ManualValueString)
+                                stringValue.Value = ((SiTimingBase.ManualValue.ManualValueString)value).Value;
+                            if (value is SiTimingBase.ManualValue.ManualValueBoolean)
+                                boolValue.Value = ((SiTimingBase.ManualValue.ManualValueBoolean)value).Value;
+                            if (value is SiTimingBase.ManualValue.ManualValueInteger)
                             {
-                                int x = ((ManualValue.ManualValueInteger)value).Value;
+                                int x = ((SiTimingBase.ManualValue.ManualValueInteger)value).Value;
                                 // Zero is left blank here too, matching the zero check in
                                 // Validate.
                                 if (x != 0)
                                     integerValue.Value = x;
                             }
-                            if (value is ManualValue.ManualValueTimeOfDay)
+                            if (value is SiTimingBase.ManualValue.ManualValueTimeOfDay)
                             {
-                                TimeSpan x = ((ManualValue.ManualValueTimeOfDay)value).Value;
+                                TimeSpan x = ((SiTimingBase.ManualValue.ManualValueTimeOfDay)value).Value;
                                 // A zero time of day is left blank as well; this mirrors the
                                 // NullEquivalentValue check in Validate.
                                 if (x != TimeSpan.Zero)

@@ -66,7 +66,7 @@ namespace GaldaVio.SiTiming
 
 			// Choices get a separate blank entry so that "no value selected" stays distinct from a
 			// real choice.
-			choices.BlankMode = DropDownListBlankMode.SeparateBlankChoice;
+			choices.BlankMode = DropDownListBlankMode.AddBlankOption;
 			description.Required = false;
 		}
 

@@ -86,6 +86,16 @@ namespace GaldaVio.SiTiming
 			set { this.manualValuePrototype = value; }
 		}
 
+		public void Save()
+		{
+			RunTransactionShowErrorOrClose(SaveActionPerformed);
+		}
+
+		public void Delete()
+		{
+			RunTransactionShowErrorOrClose(DeleteActionPerformed);
+		}
+
 		public void SaveActionPerformed(DataTransaction transaction)
 		{
 			ManualValueTable manualValues = ManualValueTableToUse;

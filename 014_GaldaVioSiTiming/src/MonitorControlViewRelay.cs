@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
-using GaldaVio.PDFReport;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.CommentaryData;
+using static GaldaVio.SiTimingBase.CommentaryData;
 
 namespace GaldaVio.SiTiming
 {

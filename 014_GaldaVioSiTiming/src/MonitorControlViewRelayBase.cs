@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
-using GaldaVio.PDFReport;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.CommentaryData;
+using static GaldaVio.SiTimingBase.CommentaryData;
 
 namespace GaldaVio.SiTiming
 {
@@ -32,7 +31,7 @@ namespace GaldaVio.SiTiming
         protected override void CreateSelectionControls()
         {
             #region relayClasses
-            this.relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.List);
+            this.relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.Vertical);
             this.relayClasses.ChangeDelegate = new CheckBoxList<RelayClass>.CheckBoxListChangedDelegate(ChangeRelayClasses);
             // Caps the class list height so a large number of classes does not push the other
             // selectors off screen.
@@ -41,7 +40,7 @@ namespace GaldaVio.SiTiming
             #endregion relayClasses
 
             #region relayLegNos
-            this.relayLegNumbers = new CheckBoxList<int>(this, CheckBoxListStyle.List);
+            this.relayLegNumbers = new CheckBoxList<int>(this, CheckBoxListStyle.Vertical);
             this.relayLegNumbers.ChangeDelegate = new CheckBoxList<int>.CheckBoxListChangedDelegate(ChangeRelayLegNumbers);
             this.relayLegNumbers.Label = "Legs";
             #endregion

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GaldaVio.PDFReport;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.CommentaryData;
+using static GaldaVio.SiTimingBase.CommentaryData;
 
 namespace GaldaVio.SiTiming
 {

@@ -5,7 +5,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using static GaldaVio.SiTimingBase.CourseClassSelectionHelper;
+using static GaldaVio.CourseClassSelectionHelper;
 
 namespace GaldaVio.SiTiming
 {
@@ -154,7 +154,7 @@ namespace GaldaVio.SiTiming
 		    }
 		    // With one stage the list takes it automatically; otherwise the user must pick, so
 		    // nothing is shown until then.
-		    stage.BlankMode = (stageNames.Length == 1) ? DropDownListBlankMode.TakeTopOption : DropDownListBlankMode.AlwaysWithLabel;
+		    stage.BlankMode = (stageNames.Length == 1) ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption;
 		    stage.SetDataDirect(stageNames);
 	    }
 

@@ -5,7 +5,6 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.DataTransfer;
 
 namespace GaldaVio.SiTiming
 {
@@ -106,7 +105,7 @@ namespace GaldaVio.SiTiming
         protected sealed override void DelayedBuild()
         {
             this.nothingSelected = new Label(this);
-            this.nothingSelected.SetFont(Label.FontType.Bold, Color.Red);
+            this.nothingSelected.SetFont(Label.FontType.Title, Color.Red);
             this.nothingSelected.Text = "NOTHING SELECTED!!!!!!";
 
             LayoutPanel panel = new LayoutPanel(this, true);
@@ -119,7 +118,7 @@ namespace GaldaVio.SiTiming
             autoRefreshController.Refresh = this.Refresh;
 
             this.fullScreenHelpLabel = new Label(this);
-            this.fullScreenHelpLabel.SetFont(Label.FontType.Normal, Color.Red);
+            this.fullScreenHelpLabel.SetFont(Label.FontType.Default, Color.Red);
             this.fullScreenHelpLabel.Text = "Enter \"Full\" Screen using the button above to hide the selection controls.";
 
             this.CreateSelectionControls();

@@ -6,6 +6,7 @@ using GaldaVio.Base;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 using GaldaVio.Data;
+using CourseVariantConfig = GaldaVio.SiTimingBase.CourseVariantConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -170,6 +171,11 @@ namespace GaldaVio.SiTiming
 
                 return result.ToArray();
             }
+        }
+
+        public void Save()
+        {
+            RunTransactionShowErrorOrClose(SaveCommand);
         }
 
         private void SaveCommand(DataTransaction transaction)

@@ -34,7 +34,7 @@ namespace GaldaVio.SiTiming
 			nonCompSimple.Text = "Non-Competitive";
 
 			nonCompComplicated = new DropDownList<ushort>(row);
-			nonCompComplicated.BlankMode = DropDownListBlankMode.NoBlank;
+			nonCompComplicated.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			nonCompComplicated.GetData = GetDataNonCompComplicated;
 		}
 

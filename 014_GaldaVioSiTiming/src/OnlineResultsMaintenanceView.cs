@@ -23,6 +23,15 @@ namespace GaldaVio.SiTiming
             this.AddToNavigationPanel(new OnlineResultsMaintenanceView.OnlineResultsCreateHoldingPageView(application, this, this, true));
         }
 
+        protected override void DelayedBuild()
+        {
+            this.loadOnlineControl = new LoadOnlineControl<DataTableCacheGetSingleton>(this, this.ShowFolders, this.Application.ShowMessage);
+            this.folders = new Grid<LoadOnlineControl<DataTableCacheGetSingleton>.FolderData>(this, 3);
+            this.folders.setColumnWidths(new int[] { 200, 100, 400 });
+            this.folders.SetTitles(new string[] { "Folder", "Hidden", "Title" });
+            this.folders.DrillDownDelegate = this.DrillDown;
+        }
+
         public override string GetName()
         {
             return "Online Results Maintenance";
@@ -253,7 +262,7 @@ namespace GaldaVio.SiTiming
                 this.hide = new CheckBox(this);
                 this.hide.Text = "Hide?";
                 Button buttonWrite = new Button(this);
-                buttonWrite.SetAction(GaldaVio.WinBase.WinAction.Write);
+                buttonWrite.SetAction(GaldaVio.WinBase.WinAction.WriteFile);
             }
 
             public override string GetName()

@@ -7,9 +7,9 @@ namespace GaldaVio.SiTiming
 
 	using Base;
 	using Data;
-	using Data.Database;
 	using SiTimingBase;
 	using WinBase;
+	using static Data.Database;
 
 	public abstract class PunchEntryCheckViewBase : RegsitrationPunchViewBase
 	{
@@ -489,7 +489,7 @@ namespace GaldaVio.SiTiming
 			this.siCardCopyable.Required = false;
 			
 			this.CreateDisplay();
-			this.nothingFound.SetFont(Label.FontType.Heading);
+			this.nothingFound.SetFont(Label.FontType.Title);
 		}
 
 		protected override CustomControl<DisplayRow> CreateCustomControl(LayoutBase layoutBase)
@@ -537,18 +537,18 @@ namespace GaldaVio.SiTiming
 			List<SerialPortConnectionControl> connectControls = new List<SerialPortConnectionControl>(base.CreateExtraConnectControls());
 
 			this.participantMessageControl = new ParticipantMessageControl(this);
-			connectControls.Add(new SerialPortConnectionControl(this.participantMessageControl, SerialPortConnectionControlEnabledType.IfFieldsFilled));
+			connectControls.Add(new SerialPortConnectionControl(this.participantMessageControl, SerialPortConnectionControlEnabledType.DisableOnConnect));
 
-			this.fields = new CheckBoxList<int>(this, CheckBoxListStyle.GroupBox);
+			this.fields = new CheckBoxList<int>(this, CheckBoxListStyle.Vertical);
 			this.fields.Label = "Fields to Display";
-			connectControls.Add(new SerialPortConnectionControl(this.fields, SerialPortConnectionControlEnabledType.IfFieldsFilled));
+			connectControls.Add(new SerialPortConnectionControl(this.fields, SerialPortConnectionControlEnabledType.DisableOnConnect));
 
 			this.advertisingInput = new TextBoxText(this);
 			this.advertisingInput.Label = "Advertising Text";
 			this.advertisingInput.Required = false;
 			this.advertisingInput.Length = int.MaxValue;
 			this.advertisingInput.Height = 120;
-			connectControls.Add(new SerialPortConnectionControl(this.advertisingInput, SerialPortConnectionControlEnabledType.IfFieldsFilled));
+			connectControls.Add(new SerialPortConnectionControl(this.advertisingInput, SerialPortConnectionControlEnabledType.DisableOnConnect));
 
 			return connectControls.ToArray();
 		}

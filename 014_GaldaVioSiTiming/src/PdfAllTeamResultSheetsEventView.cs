@@ -19,7 +19,7 @@ namespace GaldaVio.SiTiming
             ((Control)this.file).Label = "Filename";
             this.file.SetFileExtension(new string[1] { ".pdf" });
             Button button = new Button((LayoutBase)this);
-            button.SetAction(WinAction.Write);
+            button.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()

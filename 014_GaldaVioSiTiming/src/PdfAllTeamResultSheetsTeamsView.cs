@@ -19,7 +19,7 @@ namespace GaldaVio.SiTiming
             this.folder = new TextBoxBrowseDirectory((LayoutBase)this);
             ((Control)this.folder).Label = "Folder";
             Button button = new Button((LayoutBase)this);
-            button.SetAction(WinAction.Write);
+            button.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()

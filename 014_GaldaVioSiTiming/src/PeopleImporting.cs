@@ -45,11 +45,11 @@ namespace GaldaVio.SiTiming
             this.view = view;
 
             categories = new DropDownList<CategoryResultsCategories>(view);
-            categories.BlankMode = DropDownListBlankMode.Always;
+            categories.BlankMode = DropDownListBlankMode.AddBlankOption;
             categories.ChangeDelegate = ChangeCategories;
 
             eligibility = new DropDownList<EligibilityFieldResult>(view);
-            eligibility.BlankMode = DropDownListBlankMode.Always;
+            eligibility.BlankMode = DropDownListBlankMode.AddBlankOption;
             eligibility.Label = "Eligibility";
             eligibility.ChangeDelegate = ChangeEligibility;
 

@@ -17,7 +17,7 @@ namespace GaldaVio.SiTiming {
 			Label[] labelSet = base.CreateSelectionControls(scoreboardControl);
 			
 			this.preWarningControl = new DropDownList<ControlMaster>(this);
-			this.preWarningControl.BlankMode = DropDownListBlankMode.AlwaysShow;
+			this.preWarningControl.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.preWarningControl.Label = "Pre-Warning Control";
 			return labelSet;
 		}

@@ -1,5 +1,6 @@
 using GaldaVio.Base;
 using GaldaVio.WinBase;
+using GaldaVio.SiTimingBase;
 
 namespace GaldaVio.SiTiming
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using GaldaVio.Base;
 
 namespace GaldaVio.SiTiming
 {
@@ -18,7 +19,7 @@ namespace GaldaVio.SiTiming
             base.DelayedBuild();
             // Blank is not allowed, so Value always holds one of the offered orders.
             sortBy = new DropDownList<EntryEvent.SortOrder>(this);
-            sortBy.BlankMode = DropDownListBlankMode.No;
+            sortBy.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             sortBy.Label = "Sort by";
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 

@@ -34,7 +34,7 @@ namespace GaldaVio.SiTiming
 
             sortBy = new DropDownList<SiTimingBase.PrintHireCards.SortOrder>(this);
             // Allows no sort order to be chosen.
-            sortBy.BlankMode = DropDownListBlankMode.Yes;
+            sortBy.BlankMode = DropDownListBlankMode.AddBlankOption;
             sortBy.ChangeDelegate = ChangeSortBy;
             sortBy.Label = "Sort by";
 

@@ -28,7 +28,7 @@ namespace GaldaVio.SiTiming
             sortOrder.Label = "Sort by";
             // Blank is never offered, so the print always has a concrete sort order for the
             // comparer.
-            sortOrder.BlankMode = DropDownListBlankMode.Never;
+            sortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
         }
 
         protected override void OpenViewShowData()

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.GPS;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
@@ -43,7 +43,7 @@ namespace GaldaVio.SiTiming
 			classBreakdown = new CheckBox(this);
 			classBreakdown.Text = "Print class breakdown?";
 
-			interClubTrophies = new CheckBoxList<string>(this, CheckBoxListStyle.SortableList);
+			interClubTrophies = new CheckBoxList<string>(this, CheckBoxListStyle.Vertical);
 			interClubTrophies.Label = "Inter-Club Trophies";
 		}
 

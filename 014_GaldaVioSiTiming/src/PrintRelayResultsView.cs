@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 
@@ -37,7 +37,7 @@ namespace GaldaVio.SiTiming
 			legNumbers = new CheckBoxList<int>(this, CheckBoxListStyle.Vertical);
 			legNumbers.Label = "Leg(s)";
 
-			relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.SortableList);
+			relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.Vertical);
 			relayClasses.Label = "Select Relay Classes";
 			relayClasses.MaxHeight = 250;
 

@@ -121,7 +121,7 @@ namespace GaldaVio.SiTiming
         protected virtual void AddExtendedControls()
         {
             inlineCategoryResults = new CheckBox(this);
-            categoryResultsCategories = new CheckBoxList<CategoryResultsCategories>(this, CheckBoxListStyle.NonCombo);
+            categoryResultsCategories = new CheckBoxList<CategoryResultsCategories>(this, CheckBoxListStyle.Vertical);
 
             inlineHandicapResults = new CheckBox(this);
             inlineHandicapResults.Text = "Print Handicap Position alongside Handicap?";
@@ -396,7 +396,7 @@ namespace GaldaVio.SiTiming
 
             badgeAndColourCalcControl = new BadgeAndColourCalcControl(this);
 
-            this.extraColumns = new CheckBoxList<PrintEventResults.ExtraColumns>(this, CheckBoxListStyle.TwoColumn);
+            this.extraColumns = new CheckBoxList<PrintEventResults.ExtraColumns>(this, CheckBoxListStyle.Vertical);
             this.extraColumns.Label = "Include";
         }
 
@@ -780,7 +780,7 @@ namespace GaldaVio.SiTiming
             return new PrintStageSingleResults(Application, printJobParameters, DataTableCacheGet.Event, PrintFlags, ShowIncludeCompetitorNames && includeCompetitorNames.Value, newPagePerCourse.Value, TopN, CategoryResultsFormat, courseClasses.Selections.HandicapResults, courseClasses.Selections.Eligibility, resultThing.Value, courseClasses.Value, CrossCoursesVisible() && crossCourses.Value, ShouldOfferWantTotal && wantTotal.Value);
         }
 
-        Data.DataTableCacheGetEvent ICourseTypeRestrictedView.DataTableCacheGet
+        DataTableCacheGetEvent ICourseTypeRestrictedView.DataTableCacheGet
         {
             get { return DataTableCacheGet; }
         }

@@ -462,7 +462,7 @@ namespace GaldaVio.SiTiming {
     protected override void DelayedBuild() {
       base.DelayedBuild();
       sortBy = new DropDownList<SafetyCard.SortOrder[]>(this);
-      sortBy.BlankMode = DropDownListBlankMode.NoBlank;
+      sortBy.BlankMode = DropDownListBlankMode.PickFirstOnClear;
       sortBy.Label = "Sort by";
     }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 
@@ -24,7 +24,7 @@ namespace GaldaVio.SiTiming
 		{
 			base.DelayedBuild();
 
-			seriesClasses = new CheckBoxList<ISeriesResultCalculatorClass>(this, CheckBoxListStyle.SortableList);
+			seriesClasses = new CheckBoxList<ISeriesResultCalculatorClass>(this, CheckBoxListStyle.Vertical);
 			seriesClasses.Label = "Series Classes";
 
 			log = new LogWindowReportable(this);

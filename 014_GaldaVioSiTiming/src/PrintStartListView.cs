@@ -41,7 +41,7 @@ namespace GaldaVio.SiTiming
 		{
 			base.DelayedBuild();
 			sortOrder = new DropDownList<PrintStartList.StartListFormat>(this);
-			sortOrder.BlankMode = DropDownListBlankMode.None;
+			sortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			sortOrder.Label = "Sort by";
 			sortOrder.ChangeDelegate = ChangeSortOrder;
 			timeFrom = new TextBoxTime(this);
@@ -57,7 +57,7 @@ namespace GaldaVio.SiTiming
 			pageBreaks.Text = "New Page on change of primary sort?";
 			courseClassSelectionHelper = new CourseClassSelectionHelper<DataTableCacheGetEvent>(this);
 			courseClassSelectionHelper.AppliesDelegate = CourseClassApplies;
-			starts = new CheckBoxList<ControlMaster>(this,CheckBoxListStyle.Text);
+			starts = new CheckBoxList<ControlMaster>(this,CheckBoxListStyle.Horizontal);
 			starts.Label = "Start Names";
 			starts.ChangeDelegate = ChangeStarts;
 			starts.MaxHeight = 100;

@@ -41,6 +41,21 @@ namespace GaldaVio.SiTiming
 			return "Print Start Times Validated";
 		}
 
+		public void DoPrint()
+		{
+			if (ValidateView())
+			{
+				try
+				{
+					new PrintStartTimesValidated(Application, new PrintJobParameters(printer.Value, GetName(), PrintOrientation.Portrait), this).Print();
+				}
+				catch (Exception e)
+				{
+					Application.LogException(e);
+				}
+			}
+		}
+
 		protected override StartTimeAllocatorHelper.Mode AllocatorMode
 		{ get { return StartTimeAllocatorHelper.Mode.Printing; } }
 

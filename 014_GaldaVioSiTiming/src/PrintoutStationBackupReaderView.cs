@@ -38,7 +38,7 @@ namespace GaldaVio.SiTiming
             filename.SetFileExtension(new string[] { ".xml" });
 
             write = new Button(this);
-            write.SetAction(WinAction.Write);
+            write.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()

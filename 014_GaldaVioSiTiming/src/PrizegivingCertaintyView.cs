@@ -4,7 +4,6 @@ using System.Drawing;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using ResultsSelectionSingleControl = GaldaVio.SiTiming.CourseClassResultsSelectionControl.ResultsSelectionSingleControl;
 
 namespace GaldaVio.SiTiming
 {

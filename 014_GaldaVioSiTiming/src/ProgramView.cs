@@ -4,6 +4,8 @@ using System.IO.Ports;
 using System.Windows.Forms;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
+using CheckBox = GaldaVio.WinBase.CheckBox;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {
@@ -78,7 +80,7 @@ namespace GaldaVio.SiTiming
     {
       stationMode = new DropDownList<StationMode>(this);
       stationMode.Label = "Mode";
-      stationMode.BlankMode = DropDownListBlankMode.Never;
+      stationMode.BlankMode = DropDownListBlankMode.PickFirstOnClear;
       stationMode.SetDataDirect((StationMode[])Enum.GetValues(typeof(StationMode)));
 
       code = new TextBoxInteger(this);
@@ -91,7 +93,7 @@ namespace GaldaVio.SiTiming
       timingMode.Text = "Timing Mode";
 
       radio = new DropDownList<BackChannelRadio>(this);
-      radio.BlankMode = DropDownListBlankMode.WhenNoDataOrMultiple;
+      radio.BlankMode = DropDownListBlankMode.PickFirstOnClear;
       radio.Label = "Radio";
       radio.SetDataDirect((BackChannelRadio[])Enum.GetValues(typeof(BackChannelRadio)));
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.SiTimingBase.BibNumberTypeConfig;
 using GaldaVio.WinBase;
@@ -44,7 +44,7 @@ namespace GaldaVio.SiTiming
 			this.userInput.Length = Math.Max(50, 10);
 
 			this.search = new Button(this);
-			this.search.SetAction(WinAction.Look);
+			this.search.SetAction(WinAction.Search);
 
 			this.CreateAssignInProgressControls();
 
@@ -67,27 +67,27 @@ namespace GaldaVio.SiTiming
 
 			this.offerCreateEntry = new CheckBox(this);
 			this.offerCreateEntry.Text = "Offer to create entry if not found?";
-			list.Add(new SerialPortConnectionControl(this.offerCreateEntry, SerialPortConnectionControlEnabledType.NeedOpen, CanOfferCreateEntry));
+			list.Add(new SerialPortConnectionControl(this.offerCreateEntry, SerialPortConnectionControlEnabledType.DisableOnConnect, CanOfferCreateEntry));
 
 			this.offerReplaceCards = new CheckBox(this);
 			this.offerReplaceCards.Text = "Offer to replace SI-Card already assigned in the entry?";
-			list.Add(new SerialPortConnectionControl(this.offerReplaceCards, SerialPortConnectionControlEnabledType.NeedOpen, CanOfferReplaceCards));
+			list.Add(new SerialPortConnectionControl(this.offerReplaceCards, SerialPortConnectionControlEnabledType.DisableOnConnect, CanOfferReplaceCards));
 
 			this.reassignExistingCardUses = new CheckBox(this);
 			this.reassignExistingCardUses.Text = "Reassign existing uses of SI-Cards?";
-			list.Add(new SerialPortConnectionControl(this.reassignExistingCardUses, SerialPortConnectionControlEnabledType.NeedOpen, CanReassignExistingCardUses));
+			list.Add(new SerialPortConnectionControl(this.reassignExistingCardUses, SerialPortConnectionControlEnabledType.DisableOnConnect, CanReassignExistingCardUses));
 
 			this.blockOnFutureEvents = new CheckBox(this);
 			this.blockOnFutureEvents.Text = "If entry has differing SI-Cards allocated on future events then don't allow allocation. (Otherwise will allocate to only those events for which the allocation matches the current one.)";
-			list.Add(new SerialPortConnectionControl(this.blockOnFutureEvents, SerialPortConnectionControlEnabledType.NeedOpen, CanChooseBlockOnFutureEvents));
+			list.Add(new SerialPortConnectionControl(this.blockOnFutureEvents, SerialPortConnectionControlEnabledType.DisableOnConnect, CanChooseBlockOnFutureEvents));
 
 			this.allocateAllCardsPossibleAtOnce = new CheckBox(this);
 			this.allocateAllCardsPossibleAtOnce.Text = "Allocate all possible SI-Cards for each Competitor in one go?";
-			list.Add(new SerialPortConnectionControl(this.allocateAllCardsPossibleAtOnce, SerialPortConnectionControlEnabledType.NeedOpen, CanChooseAllocateAllCardsPossibleAtOnce));
+			list.Add(new SerialPortConnectionControl(this.allocateAllCardsPossibleAtOnce, SerialPortConnectionControlEnabledType.DisableOnConnect, CanChooseAllocateAllCardsPossibleAtOnce));
 
 			this.registrationNotesInteractivePrompt = new CheckBox(this);
 			this.registrationNotesInteractivePrompt.Text = "Interactively show Registration Notes?";
-			list.Add(new SerialPortConnectionControl(this.registrationNotesInteractivePrompt, SerialPortConnectionControlEnabledType.NeedOpen, null));
+			list.Add(new SerialPortConnectionControl(this.registrationNotesInteractivePrompt, SerialPortConnectionControlEnabledType.DisableOnConnect, null));
 
 			return list.ToArray();
 		}
@@ -908,7 +908,7 @@ namespace GaldaVio.SiTiming
 					this.blankRow = new Label(view.competitorPanel);
 
 					this.title = new Label(this);
-					this.title.SetFont(Label.FontType.Bold);
+					this.title.SetFont(Label.FontType.Title);
 					this.title.Text = "Competitor " + view.competitorControls.Count;
 
 					this.forenameSurname = new ForenameSurnameControl(this);

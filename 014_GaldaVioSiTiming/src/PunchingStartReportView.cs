@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
 			this.sortOrder.Label = "Sort by";
 			// NotBlank means a sort order is always chosen, so Print never passes an empty
 			// selection.
-			this.sortOrder.BlankMode = WinBase.DropDownListBlankMode.NotBlank;
+			this.sortOrder.BlankMode = WinBase.DropDownListBlankMode.PickFirstOnClear;
 
 			this.excludeThoseWithoutAllocatedStarts = new WinBase.CheckBox(this);
 			this.excludeThoseWithoutAllocatedStarts.Text = "Exclude those without allocated start times?";

@@ -2,8 +2,8 @@ namespace GaldaVio.SiTiming
 {
 	using Base;
 	using Data;
-	using Data.Database;
 	using WinBase;
+	using static Data.Database;
 
 	public class ReadRadioControlView : ReadRadioControlViewBase<SiTiming, SiTimingBase.SiTimingDatabase, DataTableCacheGetEvent>, IEventInProgressView
 	{

@@ -1,7 +1,6 @@
 using System;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
-using GaldaVio.PDFReport;
 using GaldaVio.SiTimingBase;
 
 namespace GaldaVio.SiTiming
@@ -79,20 +78,22 @@ namespace GaldaVio.SiTiming
             return GetAllowedPunchDataConfig(true, true, true);
         }
 
-        protected override void FinishProcessDataPunchData(ConfigBase stationConfig, PunchData[] punchDatas)
+        protected override void SavePunches(ConfigBase stationConfig, PunchData[] punchDatas)
         {
             ProcessingResultWithCount result = null;
 
-            // The save runs inside the waiting display; result is assigned in the delegate and is
-            // read once ShowWaiting returns.
-            this.Application.WaitingControl.ShowWaiting("Saving Backup Data to Memory", 1,
+            // The save runs in the background; result is assigned there and shown once it ends.
+            this.Application.BackgroundProcess("Saving Backup Data to Memory",
                 delegate()
                 {
                     result = NonDownloadPunch.SaveBackupMemory(this.Application, this.DataTableCacheGet.Event, stationConfig, punchDatas);
-                });
-
-            this.log.Visible = true;
-            this.log.ShowReport(result);
+                },
+                delegate()
+                {
+                    this.log.Visible = true;
+                    this.log.ShowReport(result);
+                },
+                this.Application.LogException);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace GaldaVio.SiTiming {
 			// Built here but only filled in OpenViewShowData, once the courses of the event are
 			// known.
 			this.lapEnd = new DropDownList<ControlMaster>(this);
-			this.lapEnd.BlankMode = DropDownListBlankMode.AlwaysShow;
+			this.lapEnd.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.lapEnd.Label = "Lap End Control";
 			return labelSet;
 		}
@@ -98,7 +98,7 @@ namespace GaldaVio.SiTiming {
 			// control the blank entry is removed, so that control becomes the value; with none the
 			// list is empty and the value stays blank.
 			this.lapEnd.Visible = endMasters.Count > 1;
-			this.lapEnd.BlankMode = endMasters.Count == 1 ? DropDownListBlankMode.NeverShow : DropDownListBlankMode.AlwaysShow;
+			this.lapEnd.BlankMode = endMasters.Count == 1 ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption;
 			this.lapEnd.SetDataDirect(endMasters.ToArray());
 
 			// The base call comes last because it uses the flags and the lap end choice set above.

@@ -8,6 +8,7 @@ using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase.BibNumberTypeConfig;
 using GaldaVio.WinBase;
+using GaldaVio.SiTimingBase;
 
 namespace GaldaVio.SiTiming
 {
@@ -242,7 +243,7 @@ namespace GaldaVio.SiTiming
 			this.pendingPunches = new List<PunchData>();
 
 			this.connectionInfo = new DataLabel(this);
-			this.connectionInfo.SetFont(Label.FontType.BOLD);
+			this.connectionInfo.SetFont(Label.FontType.Title);
 
 			this.history = new GaldaVio.WinBase.GridNoData(this, 1);
 			this.history.SetHeightAbsolute(150);
@@ -265,17 +266,17 @@ namespace GaldaVio.SiTiming
 		protected void CreateAssignInProgressControls()
 		{
 			this.assignInProgressLabel = new DataLabel(this);
-			this.assignInProgressLabel.SetFont(Label.FontType.TITLE, Color.Black);
+			this.assignInProgressLabel.SetFont(Label.FontType.Title, Color.Black);
 			this.assignInProgressRegistrationNotes = new DataLabel(this);
-			this.assignInProgressRegistrationNotes.SetFont(Label.FontType.TITLE, SiTimingConstants.RegistrationNotesColour);
+			this.assignInProgressRegistrationNotes.SetFont(Label.FontType.Title, SiTimingConstants.RegistrationNotesColour);
 			this.assignInProgressCardNumberLabelsRow = new LayoutPanel(this, true);
 			this.assignInProgressCardNumberLabels = new List<DataLabel>();
 			this.assignInProgressActionsLabel = new DataLabel(this);
-			this.assignInProgressActionsLabel.SetFont(Label.FontType.TITLE, Color.Red);
+			this.assignInProgressActionsLabel.SetFont(Label.FontType.Title, Color.Red);
 			this.assignInProgressCombinedEventsLabel = new DataLabel(this);
-			this.assignInProgressCombinedEventsLabel.SetFont(Label.FontType.TITLE, Color.Green);
+			this.assignInProgressCombinedEventsLabel.SetFont(Label.FontType.Title, Color.Green);
 			this.assignInProgressExtraLabel = new DataLabel(this);
-			this.assignInProgressExtraLabel.SetFont(Label.FontType.TITLE, Color.Red);
+			this.assignInProgressExtraLabel.SetFont(Label.FontType.Title, Color.Red);
 		}
 
 		protected sealed override SerialPortConnectionControl[] CreateExtraConnectControls()
@@ -289,7 +290,7 @@ namespace GaldaVio.SiTiming
 			// is closed and the event does not use OneOnly allocation.
 			this.limitNumberCards.SetRange(1, 1, 20, 1);
 			this.limitNumberCards.ChangeDelegate = new SpinBox.SpinBoxChangeDelegate(ChangeLimitNumberCards);
-			extraControls.Add(new SerialPortConnectionControl(limitNumberCards, SerialPortConnectionControlEnabledType.WHEN_CLOSED,
+			extraControls.Add(new SerialPortConnectionControl(limitNumberCards, SerialPortConnectionControlEnabledType.DisableOnConnect,
 				delegate()
 				{
 					return !DataTableCacheGet.Event.CombinedEvent.CardAllocation.OneOnly;
@@ -299,7 +300,7 @@ namespace GaldaVio.SiTiming
 			extraControls.AddRange(CreateExtraCheckboxes());
 
 			this.shortCodeToBibNumber = new CheckBox(this);
-			extraControls.Add(new SerialPortConnectionControl(this.shortCodeToBibNumber, SerialPortConnectionControlEnabledType.WHEN_CLOSED,
+			extraControls.Add(new SerialPortConnectionControl(this.shortCodeToBibNumber, SerialPortConnectionControlEnabledType.DisableOnConnect,
 				CanDoShortCodeToBibNumber
 			));
 
@@ -758,7 +759,7 @@ namespace GaldaVio.SiTiming
 					if (i == this.assignInProgressCardNumberLabels.Count)
 					{
 						DataLabel label = new DataLabel(this.assignInProgressCardNumberLabelsRow);
-						label.SetFont(GaldaVio.WinBase.Label.FontType.TITLE);
+						label.SetFont(GaldaVio.WinBase.Label.FontType.Title);
 						this.assignInProgressCardNumberLabels.Add(label);
 					}
 

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Linq;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 
@@ -84,7 +84,7 @@ namespace GaldaVio.SiTiming {
             if (siacRadioTest) {
                 siacRadioTestPunches = new Dictionary<int, PunchData>();
                 performSiacRadioTestMessage = new DataLabel(this);
-                performSiacRadioTestMessage.SetFont(Label.FontType.Warning, Color.Red);
+                performSiacRadioTestMessage.SetFont(Label.FontType.Title, Color.Red);
                 cancelSiacRadioTest = new Button(this);
                 cancelSiacRadioTest.Text = "Cancel Test";
                 cancelSiacRadioTest.ClickDelegate = CancelSiacRadioTest;
@@ -97,15 +97,15 @@ namespace GaldaVio.SiTiming {
                 case 0:
                     stationMode = new DropDownList<StationMode>(layoutBase);
                     stationMode.Label = "Station Mode";
-                    stationMode.BlankMode = DropDownListBlankMode.SelectRequired;
+                    stationMode.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                     stationMode.ChangeDelegate = ChangeStationMode;
                     stationMode.SetDataDirect(AllowedModes);
-                    extraControls.Add(new SerialPortConnectionControl(stationMode, SerialPortConnectionControlEnabledType.Connecting));
+                    extraControls.Add(new SerialPortConnectionControl(stationMode, SerialPortConnectionControlEnabledType.DisableOnConnect));
 
                     writeSafetyData = new CheckBox(layoutBase);
                     writeSafetyData.Text = "Write the punch to the database so that participant is immediately active for safety purposes?";
                     writeSafetyData.ChangeDelegate = ChangeWriteSafetyData;
-                    extraControls.Add(new SerialPortConnectionControl(writeSafetyData, SerialPortConnectionControlEnabledType.Connecting));
+                    extraControls.Add(new SerialPortConnectionControl(writeSafetyData, SerialPortConnectionControlEnabledType.DisableOnConnect));
 
                     punchRegMaster = new ControlMasterHardwareSelector(layoutBase);
                     punchRegMaster.Label = "Control Master";
@@ -113,37 +113,37 @@ namespace GaldaVio.SiTiming {
 
                     var d3 = new LayoutPanel(layoutBase, true);
                     notFoundControlMasterLabel = new Label(d3);
-                    notFoundControlMasterLabel.SetFont(Label.FontType.Warning, Color.Red);
-                    extraControls.Add(new SerialPortConnectionControl(notFoundControlMasterLabel, SerialPortConnectionControlEnabledType.Connecting, NotFoundControlMasterControlsVisible));
+                    notFoundControlMasterLabel.SetFont(Label.FontType.Title, Color.Red);
+                    extraControls.Add(new SerialPortConnectionControl(notFoundControlMasterLabel, SerialPortConnectionControlEnabledType.DisableOnConnect, NotFoundControlMasterControlsVisible));
 
                     createControlMaster = new Button(d3);
                     createControlMaster.Text = "Create";
                     createControlMaster.ClickDelegate = CreateControlMaster;
-                    extraControls.Add(new SerialPortConnectionControl(createControlMaster, SerialPortConnectionControlEnabledType.Connecting, NotFoundControlMasterControlsVisible));
+                    extraControls.Add(new SerialPortConnectionControl(createControlMaster, SerialPortConnectionControlEnabledType.DisableOnConnect, NotFoundControlMasterControlsVisible));
 
                     minimumSiacBatteryLevel = new DropDownList<CardBatteryLevel.BatteryStatus>(layoutBase);
-                    minimumSiacBatteryLevel.BlankMode = DropDownListBlankMode.SelectOptional;
+                    minimumSiacBatteryLevel.BlankMode = DropDownListBlankMode.AddBlankOption;
                     minimumSiacBatteryLevel.Label = "Minimum SIAC Battery Level";
                     minimumSiacBatteryLevel.SetDataDirect((CardBatteryLevel.BatteryStatus[])System.Enum.GetValues(typeof(CardBatteryLevel.BatteryStatus)));
-                    extraControls.Add(new SerialPortConnectionControl(minimumSiacBatteryLevel, SerialPortConnectionControlEnabledType.Connecting, MinimumSiacBatteryLevelVisible));
+                    extraControls.Add(new SerialPortConnectionControl(minimumSiacBatteryLevel, SerialPortConnectionControlEnabledType.DisableOnConnect, MinimumSiacBatteryLevelVisible));
 
                     clearCard = new DropDownBoolean(layoutBase);
                     clearCard.Label = "Clear SI-Cards?";
-                    extraControls.Add(new SerialPortConnectionControl(clearCard, SerialPortConnectionControlEnabledType.Connecting, ClearCardVisible));
+                    extraControls.Add(new SerialPortConnectionControl(clearCard, SerialPortConnectionControlEnabledType.DisableOnConnect, ClearCardVisible));
 
                     checkCardClear = new DropDownBoolean(layoutBase);
                     checkCardClear.Label = "Check SI-Cards Clear?";
-                    extraControls.Add(new SerialPortConnectionControl(checkCardClear, SerialPortConnectionControlEnabledType.Connecting, CheckCardClearVisible));
+                    extraControls.Add(new SerialPortConnectionControl(checkCardClear, SerialPortConnectionControlEnabledType.DisableOnConnect, CheckCardClearVisible));
 
                     switchOnSiac = new DropDownBoolean(layoutBase);
                     switchOnSiac.Label = "Switch on SIACs?";
-                    extraControls.Add(new SerialPortConnectionControl(switchOnSiac, SerialPortConnectionControlEnabledType.Connecting, SwitchOnSiacVisible));
+                    extraControls.Add(new SerialPortConnectionControl(switchOnSiac, SerialPortConnectionControlEnabledType.DisableOnConnect, SwitchOnSiacVisible));
                     break;
                 case 1:
                     checkCardClearSiacRadioTest = new DropDownBoolean(layoutBase);
                     checkCardClearSiacRadioTest.Label = "Check SI-Cards Clear?";
                     checkCardClearSiacRadioTest.ChangeDelegate = ChangeCheckCardClearSiacRadioTest;
-                    extraControls.Add(new SerialPortConnectionControl(checkCardClearSiacRadioTest, SerialPortConnectionControlEnabledType.Connecting));
+                    extraControls.Add(new SerialPortConnectionControl(checkCardClearSiacRadioTest, SerialPortConnectionControlEnabledType.DisableOnConnect));
 
                     punchRegMasterSiacRadioTest = new ControlMasterHardwareSelector(layoutBase);
                     punchRegMasterSiacRadioTest.Label = "Control Master";

@@ -19,7 +19,7 @@ namespace GaldaVio.SiTiming {
 		protected override void DelayedBuild() {
 			base.DelayedBuild();
 			this.clubFilter = new DropDownList<string>(this);
-			this.clubFilter.BlankMode = DropDownListBlankMode.AlwaysShow;
+			this.clubFilter.BlankMode = DropDownListBlankMode.AddBlankOption;
 			// The blank entry is the "<All>" item added in OpenViewShowData. Its value is null,
 			// and Print reads null as meaning every club.
 			this.clubFilter.Required = true;

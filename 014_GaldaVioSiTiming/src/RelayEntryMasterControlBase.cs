@@ -82,7 +82,7 @@ namespace GaldaVio.SiTiming
             Border = true;
             //
             title = new Label(this);
-            title.SetFont(Label.FontType.Bold);
+            title.SetFont(Label.FontType.Title);
             //
             blankLine = new Label(view);
             //
@@ -263,7 +263,7 @@ namespace GaldaVio.SiTiming
                 entryOrder = this.entryMasterControl.entryEventControls.Count;
                 //
                 title = new Label(this);
-                title.SetFont(Label.FontType.Bold);
+                title.SetFont(Label.FontType.Title);
             }
 
             protected abstract void Configure(bool active);

@@ -38,7 +38,7 @@ namespace GaldaVio.SiTiming
             teamName.Required = false;
 
             relayClass = new DropDownList<RelayClass>(this);
-            relayClass.BlankMode = DropDownListBlankMode.IfNotRequired;
+            relayClass.BlankMode = DropDownListBlankMode.AddBlankOption;
             relayClass.Label = "Class";
             relayClass.Required = false;
 
@@ -51,13 +51,13 @@ namespace GaldaVio.SiTiming
             countrySearch.CapsLock = true;
 
             sortOrder = new DropDownList<RelayTeam.SortOrder[]>(this);
-            sortOrder.BlankMode = DropDownListBlankMode.Never;
+            sortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             sortOrder.Label = "Sort by";
             sortOrder.Required = true;
 
             LayoutPanel searchButtons = new LayoutPanel(this, true);
             Button search = new Button(searchButtons);
-            search.SetAction(WinAction.Find);
+            search.SetAction(WinAction.Search);
 
             Button clear = new Button(searchButtons);
             clear.SetAction(WinAction.Clear);

@@ -29,7 +29,7 @@ namespace GaldaVio.SiTiming {
 			this.relayClass.Label = "Class";
 			this.relayClass.ChangeDelegate = this.ChangeClass;
 			this.legNumber = new DropDownList<int?>(this);
-			this.legNumber.BlankMode = DropDownListBlankMode.AddBlank;
+			this.legNumber.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.legNumber.Label = "Leg Number";
 			this.legNumber.ChangeDelegate = this.ChangeLegNumber;
 			this.resultsSelectionSingleControl = new ResultsSelectionSingleControl(this);
@@ -76,7 +76,7 @@ namespace GaldaVio.SiTiming {
 			// With exactly one relay class the list is hidden and gets no optional blank, so that
 			// class is the value used.
 			this.relayClass.Visible = data.Count != 1;
-			this.relayClass.BlankMode = data.Count != 1 ? DropDownListBlankMode.AddOptionally : DropDownListBlankMode.AddBlank;
+			this.relayClass.BlankMode = data.Count != 1 ? DropDownListBlankMode.AddBlankOption : DropDownListBlankMode.AddBlankOption;
 			this.relayClass.Data = data.ToArray();
 		}
 		private void RefreshCategories() {

@@ -63,7 +63,7 @@ namespace GaldaVio.SiTiming
 			foreach (ReplicationQueue.Statistic statisticType in Enum.GetValues(typeof(ReplicationQueue.Statistic)))
 			{
 				DataLabel l = new DataLabel(statisticsPanel);
-				l.SetFont(Label.FontType.bold);
+				l.SetFont(Label.FontType.Title);
 				statistics.Add(statisticType, l);
 			}
 

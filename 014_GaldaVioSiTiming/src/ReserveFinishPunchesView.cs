@@ -89,11 +89,11 @@ namespace GaldaVio.SiTiming
           }
           return true;
         }
-        protected override Align ColumnAlign(int columnNo)
+        protected override Alignment ColumnAlign(int columnNo)
         {
           if (columnNo == ReserveTime.Number || columnNo == FinishTime.Number)
-            return Align.Right;
-          return Align.Left;
+            return Alignment.Right;
+          return Alignment.Left;
         }
         protected override string ColumnTitle(int columnNo)
         {

@@ -29,7 +29,7 @@ namespace GaldaVio.SiTiming
 
             stationMode = new DropDownList<StationMode>(this);
             stationMode.Label = "Station Mode";
-            stationMode.BlankMode = DropDownListBlankMode.NoBlanks;
+            stationMode.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             // Only start and finish can be picked, so the report always compares one of those two
             // station modes.
             stationMode.SetDataDirect(new StationMode[] { StationMode.Start, StationMode.Finish });
@@ -39,7 +39,7 @@ namespace GaldaVio.SiTiming
 
             sortOrder = new DropDownList<EntryEvent.SortOrder?>(this);
             sortOrder.Label = "Sort by";
-            sortOrder.BlankMode = DropDownListBlankMode.NoBlanks;
+            sortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
         }
 
         /// <summary>

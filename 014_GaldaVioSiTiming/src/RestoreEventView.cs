@@ -51,7 +51,7 @@ namespace GaldaVio.SiTiming
 			restoreType = new DropDownList<DeleteHelper.RestoreType>(this);
 			restoreType.Label = "Restore Type";
 			restoreType.ChangeDelegate = ChangeRestoreType;
-			restoreType.BlankMode = DropDownListBlankMode.NoBlanks;
+			restoreType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			restoreType.SetDataDirect(((DeleteHelper.RestoreType[])Enum.GetValues(typeof(DeleteHelper.RestoreType))));
 
 			new Label(this).Text = "Restore Items:";

@@ -39,7 +39,7 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             noNonDownloadPunches = new Label(this);
-            noNonDownloadPunches.SetFont(Label.FontType.Data, Color.Red);
+            noNonDownloadPunches.SetFont(Label.FontType.Default, Color.Red);
             noNonDownloadPunches.Text = "No non-download punch data exists!";
             outstandingCount = new DataLabel(this);
         }
@@ -135,7 +135,7 @@ namespace GaldaVio.SiTiming
             sortBy = new DropDownList<SafetyCard.SortOrder[]>(this);
             // A blank sort choice is allowed; its null value is passed as it stands to
             // GetControlSummary.
-            sortBy.BlankMode = DropDownListBlankMode.Blank;
+            sortBy.BlankMode = DropDownListBlankMode.AddBlankOption;
             sortBy.Label = "Sort by";
             sortBy.ChangeDelegate = ChangeSortBy;
         }

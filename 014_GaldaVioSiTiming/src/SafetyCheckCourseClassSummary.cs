@@ -18,7 +18,7 @@ namespace GaldaVio.SiTiming {
 			this.mode = new DropDownList<Mode>(this);
 			// With a blank added, a blank selection is treated as by class, because only ByCourse
 			// is tested.
-			this.mode.BlankMode = DropDownListBlankMode.AddBlank;
+			this.mode.BlankMode = DropDownListBlankMode.AddBlankOption;
 			this.mode.Data = new DropDownList<Mode>.DropDownListData[] {
 				new DropDownList<Mode>.DropDownListData("Summary by Course", Mode.ByCourse),
 				new DropDownList<Mode>.DropDownListData("Summary by Class", Mode.ByClass),

@@ -93,23 +93,23 @@ namespace GaldaVio.SiTiming
             this.sortBy = new DropDownList<SafetyCard.SortOrder[]>(this);
             // Never blank, so Refresh can read sortBy.Value.Length without a null check, once
             // OpenViewShowData has loaded the data.
-            this.sortBy.BlankMode = DropDownListBlankMode.Never;
+            this.sortBy.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.sortBy.Label = "Sort by";
             this.sortBy.ChangeDelegate = ChangeSortBy;
             this.show = new DropDownList<Show>(this);
-            this.show.BlankMode = DropDownListBlankMode.Never;
+            this.show.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.show.Label = "Show";
             this.show.ChangeDelegate = ChangeShow;
             this.show.SetDataDirect(CommonFunctions.GetEnumData<Show>(typeof(Show)));
             this.course = new DropDownList<Course>(this);
             // The blank entry is what leaves ValueSelected false, meaning no course filter. With a
             // single course it is always applied.
-            this.course.BlankMode = DropDownListBlankMode.WhenMultiple;
+            this.course.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.course.Label = "Course";
             this.course.ChangeDelegate = ChangeCourse;
             this.excludeAtControlMaster = new DropDownList<ControlMaster>(this);
             this.excludeAtControlMaster.Label = "Exclude those at";
-            this.excludeAtControlMaster.BlankMode = DropDownListBlankMode.WhenMultiple;
+            this.excludeAtControlMaster.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             this.excludeAtControlMaster.ChangeDelegate = ChangeExcludeAtControlMaster;
             this.showDeleted = new CheckBox(this);
             this.showDeleted.Text = "Include Deleted?";

@@ -4,6 +4,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System;
 using System.Collections.Generic;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -380,7 +381,7 @@ namespace GaldaVio.SiTiming
                 LayoutPanel bandRow = new LayoutPanel(this.scorePenaltyEditor.rowsPanel, true);
                 this.penaltyType = new DropDownList<PenaltyType>(bandRow);
                 // Never shows a blank entry, so a visible row always has a penalty type.
-                this.penaltyType.BlankMode = DropDownListBlankMode.Never;
+                this.penaltyType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 this.penaltyType.ChangeDelegate = ChangePenaltyType;
                 this.penaltyType.Data = new DropDownList<PenaltyType>.DropDownListData[]
                     {

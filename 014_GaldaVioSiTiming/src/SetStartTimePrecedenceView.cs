@@ -191,6 +191,11 @@ namespace GaldaVio.SiTiming
 		/// Editors are matched to starts by index, so this relies on the same variant order as when
 		/// the data was shown.
 		/// </summary>
+		public void Save()
+		{
+			RunTransactionShowErrorOrClose(SaveStartControls);
+		}
+
 		private void SaveStartControls(DataTransaction transaction)
 		{
 			CourseControl[] startsForDisplay = StartsForDisplay();

@@ -57,7 +57,7 @@ namespace GaldaVio.SiTiming
             this.combinedEventClassSelectionHelper = combinedEventClassSelectionHelper;
 
             courseClass = new DropDownList<CombinedEventClass>(view);
-            courseClass.BlankMode = DropDownListBlankMode.Never;
+            courseClass.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             courseClass.ChangeDelegate = ChangeCourseClassInternal;
 
             resultsSelectionSingleControl = new ResultsSelectionSingleControl(view);
@@ -316,7 +316,7 @@ namespace GaldaVio.SiTiming
             handicapResults.Text = "Handicap Results";
             handicapResults.ChangeDelegate = InternalChangeHandicapResults;
             eligibility = new DropDownList<EligibilityFieldResult>(view);
-            eligibility.BlankMode = DropDownListBlankMode.Always;
+            eligibility.BlankMode = DropDownListBlankMode.AddBlankOption;
             eligibility.Label = "Eligibility";
             eligibility.Required = false;
             eligibility.ChangeDelegate = InternalChangeEligibility;
@@ -432,7 +432,7 @@ namespace GaldaVio.SiTiming
         {
             base.CreatePanel();
 
-            CheckBoxList<ICourseClass> courseClass = new CheckBoxList<ICourseClass>(SelectorRow, CheckBoxListStyle.WithSelectAll);
+            CheckBoxList<ICourseClass> courseClass = new CheckBoxList<ICourseClass>(SelectorRow, CheckBoxListStyle.SelectAllExpanded);
             courseClass.ChangeDelegate = InternalChangeCourseClasses;
             courseClass.MaxHeight = 250;
             // New panels copy the list from panel 0 so they start with the same choices without

@@ -264,6 +264,17 @@ namespace GaldaVio.SiTiming
         }
 
         /// <summary>
+        /// Keeps what was entered for the next opening: the service URL and token in the ini
+        /// file, the event ID on the event.
+        /// </summary>
+        protected void RememberValues()
+        {
+            this.serviceUrl.WriteToIni();
+            this.Application.WriteIniSetting(SiCenterIniToken, this.token.Value);
+            this.RunTransactionShowError(this.SaveEventId, null);
+        }
+
+        /// <summary>
         /// Stores the entered event ID on the event so the next opening of the view fills it in.
         /// </summary>
         private void SaveEventId(Data.DataTransaction transaction)
@@ -514,7 +525,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "IOF XML 3.0 Course Data";
 
             Button button = new Button(this);
-            button.SetAction(WinAction.Upload);
+            button.SetAction(WinAction.WriteFile);
 
 
         }
@@ -522,6 +533,30 @@ namespace GaldaVio.SiTiming
         public override String GetName()
         {
             return "Orienteering Course Loader";
+        }
+
+        /// <summary>
+        /// Uploads the chosen IOF XML 3.0 course data file to the service's courses end point.
+        /// </summary>
+        public void WriteFile()
+        {
+            if (!this.ValidateView())
+            {
+                return;
+            }
+            this.Application.ClearMessages();
+            this.RememberValues();
+
+            XmlDocument xmlDocument = new XmlDocument();
+            List<string> messages = new List<string>();
+            this.Application.BackgroundProcess("Uploading", () =>
+            {
+                xmlDocument.Load(this.filename.Value);
+                this.UploadFile("courses", xmlDocument, new KeyValuePair<string, string>[0], (message, isError) => messages.Add(message));
+            }, () =>
+            {
+                this.Application.ShowMessage(String.Join("\r\n", messages.ToArray()));
+            }, this.Application.LogException);
         }
 
         DataTableCacheGetEvent ICourseTypeRestrictedView.DataTableCacheGet

@@ -26,7 +26,7 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             this.message = new DataLabel(this);
-            this.message.SetFont(Label.FontType.Bold);
+            this.message.SetFont(Label.FontType.Title);
         }
 
         public override String GetName()

@@ -5,7 +5,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.GPS;
-using GaldaVio.SiTimingBase.Licensing;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

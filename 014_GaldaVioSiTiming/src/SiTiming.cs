@@ -10,7 +10,7 @@ using System.Text;
 using System.Runtime.Serialization.Formatters.Binary;
 using GaldaVio.SiTimingBase.EventConfig;
 using PdfSharp.Drawing;
-using GaldaVio.SiTimingBase.SafetyCard;
+using static GaldaVio.SiTimingBase.SafetyCard;
 using System.Reflection;
 
 namespace GaldaVio.SiTiming {
@@ -395,7 +395,7 @@ namespace GaldaVio.SiTiming {
 			}
 			warningSb.Append("the help.");
 			Label label = new Label( view );
-			label.SetFont( Label.FontType.TextEmphasised, System.Drawing.Color.Red );
+			label.SetFont( Label.FontType.Title, System.Drawing.Color.Red );
 			label.Text = warningSb.ToString();
 			return label;
 		}

@@ -4,10 +4,8 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.DataTransfer;
-using GaldaVio.WinBase.DataTransfer.ResultList;
-using GaldaVio.WinBase.Forms;
-using GaldaVio.WinBase.DataTransfer.RunnerResult;
+using Label = GaldaVio.WinBase.Label;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

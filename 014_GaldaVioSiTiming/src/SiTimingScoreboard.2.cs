@@ -6,6 +6,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using Image = System.Drawing.Image;
 
 namespace GaldaVio.SiTiming
 {
@@ -26,9 +27,9 @@ namespace GaldaVio.SiTiming
             List<SerialPortConnectionControl> controls = new List<SerialPortConnectionControl>(base.CreateControls(changeResultsAt));
             this.courseBased = new CheckBox(view);
             this.courseBased.Text = "Only show course results?";
-            controls.Add(new SerialPortConnectionControl(courseBased, SerialPortConnectionControlEnabledType.Always, CourseBasedVisible));
+            controls.Add(new SerialPortConnectionControl(courseBased, SerialPortConnectionControlEnabledType.AlwaysEnabled, CourseBasedVisible));
             this.categoryResults = new CheckBox(view);
-            controls.Add(new SerialPortConnectionControl(categoryResults, SerialPortConnectionControlEnabledType.Always, CategoryResultsVisible));
+            controls.Add(new SerialPortConnectionControl(categoryResults, SerialPortConnectionControlEnabledType.AlwaysEnabled, CategoryResultsVisible));
             return controls.ToArray();
         }
 
@@ -219,7 +220,7 @@ namespace GaldaVio.SiTiming
                 this.ShowLastFinisherRow,
                 this.GetLogo);
 
-            this.showFields = new CheckBoxList<ShowFields>(view, CheckBoxListStyle.FlagEnum);
+            this.showFields = new CheckBoxList<ShowFields>(view, CheckBoxListStyle.Vertical);
             this.showFields.Label = "Show";
             this.showFields.ChangeDelegate = this.ChangeShowFields;
 

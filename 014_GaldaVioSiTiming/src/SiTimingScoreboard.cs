@@ -5,8 +5,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.DataTransfer;
-using GaldaVio.WinBase.Forms;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {

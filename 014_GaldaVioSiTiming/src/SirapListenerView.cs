@@ -24,10 +24,10 @@ namespace GaldaVio.SiTiming
 		/// Saving the punch and its link to a card happen in one transaction, so a retry repeats
 		/// both together. The link is only saved when a card can be worked out from the punch.
 		/// </summary>
-		protected override void ReceivedPunch(PunchData punchData)
+		protected override void SavePunch(PunchData punchData)
 		{
 			// put the punch into the database
-			DataTransaction.TryWithRetries(DataTableCacheGet.Database.ConnectionString, transaction =>
+			RunTransactionShowError(transaction =>
 			{
 				NonDownloadPunch punch = new NonDownloadPunch(DataTableCacheGet.Event, punchData);
 				punch.Save(transaction);
@@ -37,7 +37,7 @@ namespace GaldaVio.SiTiming
 					SiCardNonDownloadPunch siCardNonDownloadPunch = new SiCardNonDownloadPunch(siCard, punch);
 					siCardNonDownloadPunch.Save(transaction);
 				}
-			});
+			}, null);
 		}
 
 		#endregion

@@ -8,6 +8,8 @@ using GaldaVio.Base;
 using GaldaVio.WinBase;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
+using View = GaldaVio.WinBase.View;
+using SocialMedia = GaldaVio.SiTimingBase.SocialMedia;
 
 namespace GaldaVio.SiTiming
 {
@@ -152,6 +154,11 @@ namespace GaldaVio.SiTiming
 
                 for (int i = entry.Competitors.Length; i < socialMedia.Count; i++)
                     socialMedia[i].Visible = false;
+            }
+
+            public void Save()
+            {
+                RunTransactionShowErrorOrClose(SaveInt);
             }
 
             private void SaveInt(DataTransaction transaction)

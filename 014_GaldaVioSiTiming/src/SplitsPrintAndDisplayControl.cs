@@ -60,38 +60,38 @@ namespace GaldaVio.SiTiming
 
             splitsPrinter = new TextBoxBrowsePrinter(view, "SplitsPrinter");
             splitsPrinter.Label = "Splits Printer";
-            res.Add(new SerialPortConnectionControl(splitsPrinter, SerialPortConnectionControlEnabledType.Always));
+            res.Add(new SerialPortConnectionControl(splitsPrinter, SerialPortConnectionControlEnabledType.AlwaysEnabled));
 
-            splitsPrintOptions = new CheckBoxList<SplitsPrintOptions>(view, CheckBoxListStyle.Rows);
+            splitsPrintOptions = new CheckBoxList<SplitsPrintOptions>(view, CheckBoxListStyle.Horizontal);
             splitsPrintOptions.Label = "Splits Print Options";
             splitsPrintOptions.ChangeDelegate = ChangeSplitsPrintOptions;
-            res.Add(new SerialPortConnectionControl(splitsPrintOptions, SerialPortConnectionControlEnabledType.Always));
+            res.Add(new SerialPortConnectionControl(splitsPrintOptions, SerialPortConnectionControlEnabledType.AlwaysEnabled));
 
             courseClassSelectionHelper = new CourseClassSelectionHelper<DataTableCacheGetEvent>(view);
 
             interimResults = new InterimResultsControl(view, courseClassSelectionHelper, false);
-            res.Add(new SerialPortConnectionControl(interimResults, SerialPortConnectionControlEnabledType.Always));
+            res.Add(new SerialPortConnectionControl(interimResults, SerialPortConnectionControlEnabledType.AlwaysEnabled));
 
             certificatePrinter = new TextBoxBrowsePrinter(view, "CertificatePrinter");
             certificatePrinter.Label = "Certificate Printer";
-            res.Add(new SerialPortConnectionControl(certificatePrinter, SerialPortConnectionControlEnabledType.Always));
+            res.Add(new SerialPortConnectionControl(certificatePrinter, SerialPortConnectionControlEnabledType.AlwaysEnabled));
 
             LayoutPanel objPanel = new LayoutPanel(view, true);
 
             interactiveHireCard = new CheckBox(objPanel);
             interactiveHireCard.Text = "Interactively request hire cards to be returned?";
-            res.Add(new SerialPortConnectionControl(interactiveHireCard, SerialPortConnectionControlEnabledType.Always));
+            res.Add(new SerialPortConnectionControl(interactiveHireCard, SerialPortConnectionControlEnabledType.AlwaysEnabled));
 
             interactiveRegistrationNotes = new CheckBox(objPanel);
             interactiveRegistrationNotes.Text = "Interactively show Registration Notes?";
-            res.Add(new SerialPortConnectionControl(interactiveRegistrationNotes, SerialPortConnectionControlEnabledType.Always));
+            res.Add(new SerialPortConnectionControl(interactiveRegistrationNotes, SerialPortConnectionControlEnabledType.AlwaysEnabled));
 
             interactiveLostBroken = new CheckBox(objPanel);
             interactiveLostBroken.Text = "Interactively show cards flagged as Lost/Broken?";
             // A self-service station has no staff to clear a Lost/Broken flag, so this option is
             // disabled there. Configure only turns it on for staffed stations.
             res.Add(new SerialPortConnectionControl(interactiveLostBroken,
-                participantInteraction == ParticipantInteraction.SelfService ? SerialPortConnectionControlEnabledType.Disabled : SerialPortConnectionControlEnabledType.Always));
+                participantInteraction == ParticipantInteraction.SelfService ? SerialPortConnectionControlEnabledType.AlwaysDisabled : SerialPortConnectionControlEnabledType.AlwaysEnabled));
 
             return res.ToArray();
         }
@@ -106,11 +106,11 @@ namespace GaldaVio.SiTiming
             LayoutPanel objPanel = new LayoutPanel(view, true);
 
             cardStatusLabel = new DataLabel(objPanel);
-            cardStatusLabel.SetFont(Label.FontType.Bold, CardStatusColour);
+            cardStatusLabel.SetFont(Label.FontType.Title, CardStatusColour);
             if (createLabelDelegate != null) createLabelDelegate(cardStatusLabel);
 
             registrationNotesLabel = new DataLabel(objPanel);
-            registrationNotesLabel.SetFont(Label.FontType.Bold, SiTimingConstants.RegistrationNotesColour);
+            registrationNotesLabel.SetFont(Label.FontType.Title, SiTimingConstants.RegistrationNotesColour);
             if (createLabelDelegate != null) createLabelDelegate(registrationNotesLabel);
 
             Label blankLabel = new Label(view);
@@ -129,7 +129,7 @@ namespace GaldaVio.SiTiming
             }
 
             _objMessageLabel = new DataLabel(view);
-            _objMessageLabel.SetFont(Label.FontType.Bold);
+            _objMessageLabel.SetFont(Label.FontType.Title);
             if (createLabelDelegate != null) createLabelDelegate(_objMessageLabel);
 
             // Self-service stations get no ProcessedDataDisplayControl. displayControl stays null,

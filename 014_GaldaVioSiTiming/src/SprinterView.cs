@@ -119,7 +119,7 @@ namespace GaldaVio.SiTiming
             layoutPanel = new LayoutPanel(lastLayoutPanel, false);
             layoutPanel.Border = true;
             this.manualPunchGroupLabel = new Label(layoutPanel);
-            this.manualPunchGroupLabel.SetFont(Label.FontType.Header);
+            this.manualPunchGroupLabel.SetFont(Label.FontType.Title);
             this.manualPunchGroupLabel.Text = "Add Manual Punch by Bib Number";
 
             this.manualPunchControl = new ManualPunchControl(this, layoutPanel, CreateNonDownloadPunch);
@@ -134,7 +134,7 @@ namespace GaldaVio.SiTiming
             layoutPanel = new LayoutPanel(lastLayoutPanel, false);
             layoutPanel.Border = true;
             this.sprinterGroupTitle = new DataLabel(layoutPanel);
-            this.sprinterGroupTitle.SetFont(Label.FontType.Header);
+            this.sprinterGroupTitle.SetFont(Label.FontType.Title);
             this.sprinterDelete = CreateRadio(layoutPanel, "Delete", true);
             LayoutPanel insertBelowLayoutPanel = new LayoutPanel(layoutPanel, true);
             this.sprinterInsertBelow = CreateRadio(insertBelowLayoutPanel, "Insert Below", true);
@@ -162,7 +162,7 @@ namespace GaldaVio.SiTiming
             layoutPanel = new LayoutPanel(lastLayoutPanel, false);
             layoutPanel.Border = true;
             this.punchGroupTitle = new DataLabel(layoutPanel);
-            this.punchGroupTitle.SetFont(Label.FontType.Header);
+            this.punchGroupTitle.SetFont(Label.FontType.Title);
             this.punchDelete = CreateRadio(layoutPanel, "Delete", false);
             LayoutPanel insertBelowPanel = new LayoutPanel(layoutPanel, true);
             this.punchInsertBelow = CreateRadio(insertBelowPanel, "Insert Below", false);

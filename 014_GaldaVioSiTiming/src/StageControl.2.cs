@@ -45,7 +45,7 @@ namespace GaldaVio.SiTiming
             freeOrder.Text = "Stages to be able to be done in any order?";
             freeOrder.ChangeDelegate = ChangeFreeOrder;
             freeOrderExplain = new DataLabel(view);
-            freeOrderExplain.SetFont(Label.FontType.Explain);
+            freeOrderExplain.SetFont(Label.FontType.Default);
             multiRun = new CheckBox(view);
             multiRun.Text = "Allow stages to be done more than once?";
             multiRun.ChangeDelegate = ChangeMultiRun;
@@ -56,7 +56,7 @@ namespace GaldaVio.SiTiming
             startPunchWindow.Label = "Stage Start Window";
             startPunchWindowExplain = new Label(startPunchWindowPanel);
 
-            stageOptions = new CheckBoxList<StageOptions>(view, CheckBoxListStyle.FromTop);
+            stageOptions = new CheckBoxList<StageOptions>(view, CheckBoxListStyle.Vertical);
             var options = new List<CheckBoxList<StageOptions>.CheckBoxListData>();
             foreach (StageOptions option in Enum.GetValues(typeof(StageOptions)))
             {

@@ -109,7 +109,7 @@ namespace GaldaVio.SiTiming
       this.freeOrder.ChangeDelegate = ChangeFreeOrder;
 
       this.freeOrderExplain = new DataLabel(this.view);
-      this.freeOrderExplain.SetFont( GaldaVio.WinBase.Label.FontType.NormalGray );
+      this.freeOrderExplain.SetFont( GaldaVio.WinBase.Label.FontType.Default );
 
       this.multiRun = new CheckBox(this.view);
       this.multiRun.Text = "Allow stages to be done more than once?";

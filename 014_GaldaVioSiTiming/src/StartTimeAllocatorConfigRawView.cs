@@ -59,6 +59,11 @@ namespace GaldaVio.SiTiming
         }
 
 
+        public void Save()
+        {
+            RunTransactionShowErrorOrClose(Save);
+        }
+
         private void Save(DataTransaction transaction)
         {
             Event eventToSave = DataTableCacheGet.Event;

@@ -22,7 +22,7 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             configSetLabel = new DataLabel(this);
-            configSetLabel.SetFont(Label.FontType.LargeBold);
+            configSetLabel.SetFont(Label.FontType.Big);
         }
 
 

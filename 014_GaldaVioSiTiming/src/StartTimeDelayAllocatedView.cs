@@ -23,7 +23,7 @@ namespace GaldaVio.SiTiming
 
         protected override void DelayedBuild()
         {
-            this.starts = new CheckBoxList<ControlMaster>(this, CheckBoxListStyle.VerticalLeftToRight);
+            this.starts = new CheckBoxList<ControlMaster>(this, CheckBoxListStyle.Vertical);
             this.starts.Label = "Start Control Masters";
             base.DelayedBuild();
         }

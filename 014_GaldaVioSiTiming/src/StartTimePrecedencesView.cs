@@ -53,7 +53,12 @@ namespace GaldaVio.SiTiming
             return result;
         }
 
-        protected override void SaveView(DataTransaction transaction)
+        public void Save()
+        {
+            RunTransactionShowErrorOrClose(SaveView);
+        }
+
+        private void SaveView(DataTransaction transaction)
         {
             // Every variant's start control gets the same value, so mixed precedences are
             // overwritten.

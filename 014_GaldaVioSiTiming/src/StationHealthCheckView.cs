@@ -107,19 +107,19 @@ namespace GaldaVio.SiTiming
         {
             List<SerialPortConnectionControl> controls = new List<SerialPortConnectionControl>(base.CreateExtraConnectControls());
 
-            this.actions = new CheckBoxList<CheckActions>(this, CheckBoxListStyle.TwoLine);
+            this.actions = new CheckBoxList<CheckActions>(this, CheckBoxListStyle.Vertical);
             this.actions.Label = "Check";
             this.actions.ChangeDelegate = ChangeActions;
             this.actions.SetDataDirect((CheckActions[])Enum.GetValues(typeof(CheckActions)));
-            controls.Add(new SerialPortConnectionControl(this.actions, SerialPortConnectionControlEnabledType.ReadingSlaveBackupWriting));
+            controls.Add(new SerialPortConnectionControl(this.actions, SerialPortConnectionControlEnabledType.DisableOnConnect));
 
             this.checkPcTime = new Label(this);
-            this.checkPcTime.SetFont(Label.FontType.BoldLarge, System.Drawing.Color.Red);
+            this.checkPcTime.SetFont(Label.FontType.Big, System.Drawing.Color.Red);
             this.checkPcTime.Text = "Please check your PC has the correct time before proceeding!";
 
             this.offset = new TextBoxTime(this);
             this.offset.Label = "TimeZone Offset";
-            controls.Add(new SerialPortConnectionControl(this.offset, SerialPortConnectionControlEnabledType.ReadingSlaveBackupWriting));
+            controls.Add(new SerialPortConnectionControl(this.offset, SerialPortConnectionControlEnabledType.DisableOnConnect));
 
             return controls.ToArray();
         }
@@ -134,7 +134,7 @@ namespace GaldaVio.SiTiming
             foreach (CheckActions action in Enum.GetValues(typeof(CheckActions)))
             {
                 DataLabel l = new DataLabel(this);
-                l.SetFont(Label.FontType.BoldHeading);
+                l.SetFont(Label.FontType.Title);
                 this.results.Add(action, l);
             }
 
@@ -142,7 +142,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";
 
             this.write = new Button(this);
-            this.write.SetAction(WinAction.Write);
+            this.write.SetAction(WinAction.WriteFile);
 
             this.log = new List<LogLine>();
         }
@@ -549,7 +549,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";            
 
             Button write = new Button(this);
-            write.SetAction(WinAction.Write);
+            write.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()

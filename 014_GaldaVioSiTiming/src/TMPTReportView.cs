@@ -28,7 +28,7 @@ public class TMPTReportView : View<SiTiming, SiTimingDatabase, DataTableCacheGet
     {
         this.csvFile = new CsvControl(this, false, null) { Label = "Filename" };
         var export = new Button(this);
-        export.SetAction(WinAction.ExportReport);
+        export.SetAction(WinAction.WriteFile);
     }
 
     public override string GetName()

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 
@@ -45,7 +45,7 @@ namespace GaldaVio.SiTiming
             var result = true;
             // The views need downloads enabled, a control master RDO setting that is not off, and
             // at least one team-result-sheet class.
-            if (eventObj.NumberDownloads == NumberDownloads.None || eventObj.GetControlMasterRdoStatus() == ControlMasterRdoStatus.Off)
+            if (eventObj.NumberDownloads == NumberDownloads.Zero || eventObj.GetControlMasterRdoStatus() == ControlMasterRdoStatus.None)
             {
                 result = false;
             }
@@ -88,7 +88,7 @@ namespace GaldaVio.SiTiming
                 printAutomatically.Text = "Print Automatically on Download?";
 
                 unidentified = new DataLabel(this);
-                unidentified.SetFont(Label.FontType.BoldText, Color.Red);
+                unidentified.SetFont(Label.FontType.Title, Color.Red);
                 unidentified.Visible = false;
 
                 teams = new Grid<EntryEvent>(this, GridColumns);
@@ -342,7 +342,7 @@ namespace GaldaVio.SiTiming
                 var sortAndShow = new LayoutPanel(this, true);
 
                 sortOrder = new DropDownList<SortOrder>(sortAndShow);
-                sortOrder.BlankMode = DropDownListBlankMode.AlwaysSelected;
+                sortOrder.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 sortOrder.SetDataDirect((SortOrder[])Enum.GetValues(typeof (SortOrder)));
                 sortOrder.ChangeDelegate = SortOrderChange;
 
@@ -390,7 +390,7 @@ namespace GaldaVio.SiTiming
                 }
                 // With exactly one class, it is always selected and the list is hidden. Otherwise
                 // a blank choice is offered, and nothing is shown until a class is picked.
-                classObj.BlankMode = classDataList.Count == 1 ? DropDownListBlankMode.AlwaysSelected : DropDownListBlankMode.AlwaysAvailable;
+                classObj.BlankMode = classDataList.Count == 1 ? DropDownListBlankMode.PickFirstOnClear : DropDownListBlankMode.AddBlankOption;
                 classObj.Visible = classDataList.Count != 1;
                 classObj.Data = classDataList.ToArray();
 

@@ -36,7 +36,7 @@ namespace GaldaVio.SiTiming
             telemetryDeviceReceiver.CreateConnectControls();
 
             deviceDescription = new DataLabel(this);
-            deviceDescription.SetFont(Label.FontType.Label, System.Drawing.Color.Red);
+            deviceDescription.SetFont(Label.FontType.Default, System.Drawing.Color.Red);
 
             startStop = new Button(this);
             startStop.ClickDelegate = StartStop;

@@ -4,7 +4,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.TelemetryReceipt;
+using static GaldaVio.SiTimingBase.TelemetryReceipt;
 using GaldaVio.WinBase;
 using DeviceType = GaldaVio.SiTimingBase.TelemetryDevice.DeviceType;
 

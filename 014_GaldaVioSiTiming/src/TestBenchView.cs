@@ -121,7 +121,7 @@ namespace GaldaVio.SiTiming
                 columns.Label = "Columns";
                 columns.ClearValue = 1;
                 Button start = new Button(this);
-                start.SetAction(WinAction.Log);
+                start.SetAction(WinAction.ReadFile);
                 log = new LogWindow(this, false);
             }
 
@@ -290,7 +290,7 @@ namespace GaldaVio.SiTiming
                 download.Text = "Download";
 
                 read = new Button(this);
-                read.SetAction(WinAction.Log);
+                read.SetAction(WinAction.ReadFile);
 
                 LayoutPanel selectedLayoutPanel = new LayoutPanel(this, true);
 
@@ -305,7 +305,7 @@ namespace GaldaVio.SiTiming
                 lapSelector = new DropDownList<CalculatedSession>(this);
                 // Manual blank mode together with the Clear call in RefreshLaps leaves nothing
                 // selected after a reload, so no track is drawn until a lap is picked.
-                lapSelector.BlankMode = DropDownListBlankMode.Manual;
+                lapSelector.BlankMode = DropDownListBlankMode.AddBlankOption;
                 lapSelector.Required = false;
                 lapSelector.Label = "Lap";
                 lapSelector.ChangeDelegate = ChangeLap;
@@ -317,7 +317,7 @@ namespace GaldaVio.SiTiming
                 notes.Enabled = false;
 
                 trackDisplayType = new DropDownList<TrackDisplayType>(this);
-                trackDisplayType.BlankMode = DropDownListBlankMode.Manual;
+                trackDisplayType.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 trackDisplayType.Label = "Track Style";
                 trackDisplayType.ChangeDelegate = ChangeDisplayType;
                 trackDisplayType.SetDataDirect((TrackDisplayType[])Enum.GetValues(typeof(TrackDisplayType)));
@@ -1778,7 +1778,7 @@ namespace GaldaVio.SiTiming
 
                 // trigger ReadFile() immediately
                 Button action = new Button(this);
-                action.SetAction(WinAction.Log);
+                action.SetAction(WinAction.ReadFile);
             }
 
             public override string GetName() {

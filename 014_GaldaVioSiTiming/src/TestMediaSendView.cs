@@ -3,6 +3,7 @@ using GaldaVio.WinBase;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SocialMedia = GaldaVio.SiTimingBase.SocialMedia;
 
 namespace GaldaVio.SiTiming
 {
@@ -59,7 +60,7 @@ namespace GaldaVio.SiTiming
             secretKey.Required = false;
 
             Button btnSend = new Button(this);
-            btnSend.SetAction(WinAction.Write);
+            btnSend.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()

@@ -14,7 +14,7 @@ namespace GaldaVio.SiTiming
             preview = new DataLabel(panel);
             preview.Label = DefaultLabel;
 
-            hoursMinutesSeconds = new CheckBoxList<TimeFormatParts>(panel, CheckBoxListStyle.XY);
+            hoursMinutesSeconds = new CheckBoxList<TimeFormatParts>(panel, CheckBoxListStyle.Vertical);
             hoursMinutesSeconds.EachCheckBoxWidth = 50;
             hoursMinutesSeconds.ChangeDelegate = ChangeHoursMinutesSeconds;
             var data = new List<CheckBoxList<TimeFormatParts>.CheckBoxListData>();
@@ -23,7 +23,7 @@ namespace GaldaVio.SiTiming
             hoursMinutesSeconds.Data = data.ToArray();
 
             subSecond = new DropDownList<int>(panel);
-            subSecond.BlankMode = DropDownListBlankMode.NotAllowed;
+            subSecond.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             subSecond.ChangeDelegate = ChangeSubSecond;
         }
 

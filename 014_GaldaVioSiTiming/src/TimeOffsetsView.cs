@@ -3,6 +3,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using TimeOffsetConfig = GaldaVio.SiTimingBase.TimeOffsetConfig;
 
 namespace GaldaVio.SiTiming;
 
@@ -144,7 +145,7 @@ public partial class TimeOffsetsView(SiTiming application, View parentView)
                 new DropDownList<StationMode>(panel)
                 {
                     Label = "Station Mode",
-                    BlankMode = DropDownListBlankMode.WithBlankText,
+                    BlankMode = DropDownListBlankMode.AddBlankOption,
                     Required = false
                 };
             this.stationMode.SetDataDirect(StationModeConstants.StandardOrder);

@@ -351,7 +351,7 @@ namespace GaldaVio.SiTiming
                 timePrecedenceSource.ChangeDelegate = ChangeTimePrecedence;
 
                 priority = new DropDownList<SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority>(panel);
-                priority.BlankMode = DropDownListBlankMode.BlankNointeraction;
+                priority.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                 priority.SetDataDirect((SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority[])Enum.GetValues(typeof(SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority)));
 
                 priorityPlaceholder = new Label(panel);

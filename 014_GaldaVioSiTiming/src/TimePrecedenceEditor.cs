@@ -638,7 +638,7 @@ namespace GaldaVio.SiTiming
 
                 priority = new DropDownList<TimePrecedencePriority>(panel);
                     // The priority list starts blank until a value is chosen.
-                    priority.BlankMode = DropDownListBlankMode.Init;
+                    priority.BlankMode = DropDownListBlankMode.PickFirstOnClear;
                     priority.SetDataDirect((TimePrecedencePriority[])Enum.GetValues(typeof(TimePrecedencePriority)));
 
                 priorityPlaceholder = new Label(panel);

@@ -25,13 +25,13 @@ namespace GaldaVio.SiTiming
         {
             format = new DropDownList<Format>(this);
             format.Label = "Format";
-            format.BlankMode = DropDownListBlankMode.BlankUntilSelected;
+            format.BlankMode = DropDownListBlankMode.PickFirstOnClear;
             format.ChangeDelegate = ChangeFormat;
             format.SetDataDirect(Enum.GetValues(typeof(Format)).Cast<Format>().ToArray());
 
             membershipType = new DropDownList<MembershipTypeConfig>(this);
             membershipType.Label = "ITRA Membership ID";
-            membershipType.BlankMode = DropDownListBlankMode.Blank;
+            membershipType.BlankMode = DropDownListBlankMode.AddBlankOption;
             membershipType.Required = false;
 
             course = new DropDownList<GaldaVio.SiTimingBase.Course>(this);
@@ -42,7 +42,7 @@ namespace GaldaVio.SiTiming
             file.SetFileExtension(new string[] { ".xlsx" });
 
             Button saveButton = new Button(this);
-            saveButton.SetAction(WinAction.SaveFile);
+            saveButton.SetAction(WinAction.WriteFile);
         }
 
         public override string GetName()
@@ -76,7 +76,7 @@ namespace GaldaVio.SiTiming
                 courses.Add(new DropDownList<GaldaVio.SiTimingBase.Course>.DropDownListData(c.Name, c));
             // With exactly one course the list is hidden and set to NotBlank, so that course is
             // selected without the user choosing it.
-            course.BlankMode = (courses.Count == 1) ? GaldaVio.WinBase.DropDownListBlankMode.NotBlank : GaldaVio.WinBase.DropDownListBlankMode.BlankUntilSelected;
+            course.BlankMode = (courses.Count == 1) ? GaldaVio.WinBase.DropDownListBlankMode.PickFirstOnClear : GaldaVio.WinBase.DropDownListBlankMode.PickFirstOnClear;
             course.Data = courses.ToArray();
             course.Visible = (courses.Count != 1);
 
@@ -93,6 +93,14 @@ namespace GaldaVio.SiTiming
             // The membership list applies only to the ITRA layout, and it stays hidden until a
             // format has been selected.
             membershipType.Visible = format.ValueSelected && (format.Value == Format.ITRA);
+        }
+
+        public void WriteFile()
+        {
+            if (ValidateView())
+            {
+                Application.BackgroundProcess("Exporting", DoStuff, Final, Application.LogException);
+            }
         }
 
         private void DoStuff()

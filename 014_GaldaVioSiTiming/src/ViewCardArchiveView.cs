@@ -6,7 +6,6 @@ using GaldaVio.WinBase;
 using GaldaVio.Data;
 using GaldaVio.Constants;
 using GaldaVio.SiTimingBase;
-using GaldaVio.SiTimingBase.CardArchiveKey;
 
 namespace GaldaVio.SiTiming
 {

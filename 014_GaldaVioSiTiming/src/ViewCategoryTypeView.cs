@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
 			category_ResultsType = new TextBoxText(this);
 			category_ResultsType.Label = "Category Results";
 			category_ResultsType.Enabled = false;
-			splitsPrintOptions = new CheckBoxList<SplitsPrintOptions>(this, CheckBoxListStyle.Square);
+			splitsPrintOptions = new CheckBoxList<SplitsPrintOptions>(this, CheckBoxListStyle.Vertical);
 			splitsPrintOptions.Label = "Category Splits Print Options";
 			splitsPrintOptions.Enabled = false;
 		}

@@ -38,7 +38,7 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             this.noClubs = new Label(this);
-            this.noClubs.SetFont(Label.FontType.BoldLarge);
+            this.noClubs.SetFont(Label.FontType.Big);
             // Shown in place of the other controls when the event has no club type.
             this.noClubs.Text = this.GetName() + " not configured.";
 

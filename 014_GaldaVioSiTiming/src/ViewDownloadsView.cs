@@ -5,9 +5,13 @@ using System.Text;
 using System.Windows.Forms;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.Data.Database;
+using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using Button = GaldaVio.WinBase.Button;
+using CheckBox = GaldaVio.WinBase.CheckBox;
+using Label = GaldaVio.WinBase.Label;
+using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
 {
@@ -78,7 +82,7 @@ namespace GaldaVio.SiTiming
 
             // With NoData the event keeps no readouts, so there is nothing to list and the view is
             // not offered.
-            if (this.DataTableCacheGet.EntryEvent.Event.NumberDownloads == NumberDownloads.NoData)
+            if (this.DataTableCacheGet.EntryEvent.Event.NumberDownloads == NumberDownloads.Zero)
             {
                 rc = false;
             }
@@ -631,7 +635,7 @@ namespace GaldaVio.SiTiming
 
                     // With one readout per card allowed, the add row appears only when every
                     // existing readout is deleted or there are none.
-                    if (siCard.EntryEvent.Event.NumberDownloads != NumberDownloads.OneDownloadFromSiCard || !downloadsNonDeleted)
+                    if (siCard.EntryEvent.Event.NumberDownloads != NumberDownloads.One || !downloadsNonDeleted)
                     {
                         data.Add(new DownloadDetailsData(null, null));
                     }
@@ -986,7 +990,7 @@ namespace GaldaVio.SiTiming
                 {
                     get
                     {
-                        return this.panel.siCard.EntryEvent.Event.NumberDownloads == NumberDownloads.OneDownloadFromSiCard &&  this.data.Download != null && this.data.SiCardDownload == null && this.panel.siCard.Downloads(false).Length > 0;
+                        return this.panel.siCard.EntryEvent.Event.NumberDownloads == NumberDownloads.One &&  this.data.Download != null && this.data.SiCardDownload == null && this.panel.siCard.Downloads(false).Length > 0;
                     }
                 }
                 /// <summary>

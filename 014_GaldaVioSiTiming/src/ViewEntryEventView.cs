@@ -5,7 +5,6 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.SiTimingBase.ManualValue;
 using GaldaVio.WinBase;
-using GaldaVio.WinBase.Exceptions;
 
 namespace GaldaVio.SiTiming
 {

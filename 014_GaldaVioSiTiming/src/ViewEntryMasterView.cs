@@ -3,7 +3,6 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using GaldaVio.Data;
 using GaldaVio.Constants;
-using GaldaVio.Constants.Extensions;
 
 namespace GaldaVio.SiTiming
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GaldaVio.Base.SiData;
 using GaldaVio.Data;
-using GaldaVio.SiTimingBase.Events;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;

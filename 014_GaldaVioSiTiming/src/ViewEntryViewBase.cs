@@ -3,7 +3,6 @@ using System.Linq;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
 using GaldaVio.Constants;
-using GaldaVio.Constants.Extensions;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.SiTimingBase.CustomFieldsConfig;

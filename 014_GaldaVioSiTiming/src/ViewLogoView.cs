@@ -4,6 +4,7 @@ using GaldaVio.Base;
 using GaldaVio.WinBase;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
+using Image = System.Drawing.Image;
 
 namespace GaldaVio.SiTiming
 {
@@ -86,10 +87,10 @@ namespace GaldaVio.SiTiming
 
         protected override void DelayedBuild()
         {
-            specificUses = new CheckBoxList<EventLogo.LogoSpecificUse?>(this, CheckBoxListStyle.AllowMultiple);
+            specificUses = new CheckBoxList<EventLogo.LogoSpecificUse?>(this, CheckBoxListStyle.Vertical);
             specificUses.Label = "Uses";
 
-            events = new CheckBoxList<Event>(this, CheckBoxListStyle.AllowMultipleWithAll);
+            events = new CheckBoxList<Event>(this, CheckBoxListStyle.SelectAllExpanded);
             events.Label = "Events";
 
             // The base build runs after the two lists are created so they sit above the base
@@ -244,7 +245,7 @@ namespace GaldaVio.SiTiming
         {
             logoType = new DropDownList<EventLogo.LogoType>(this);
             logoType.Label = "Logo Type";
-            logoType.BlankMode = DropDownListBlankMode.ForceChooseBlank;
+            logoType.BlankMode = DropDownListBlankMode.AddBlankOption;
             logoType.ChangeDelegate = ChangeLogoType;
             List<EventLogo.LogoType> data = new List<EventLogo.LogoType>();
             // Only single-instance types are offered here, so the duplicate check in validation

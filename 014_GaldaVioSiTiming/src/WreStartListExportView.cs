@@ -27,7 +27,7 @@ namespace GaldaVio.SiTiming
             this.filename.Label = "Filename";
             this.filename.SetFileExtension(".xml");
 
-            new WinBase.Button(this).SetAction(WinBase.WinAction.Write);
+            new WinBase.Button(this).SetAction(WinBase.WinAction.WriteFile);
         }
 
         public override string GetName()

@@ -4,14 +4,18 @@ namespace GaldaVio.SiTimingBase.NameStyleConfig
     // from their callers (NameStyleType, EventTemplateHelper).
 
     /// <summary>
-    /// How an entry's name is made: typed in, or generated from its competitors' names.
+    /// How an entry's name is made: typed in, or generated from its competitors' names. The
+    /// settings view (014) names the same two styles IndividualName and FromCompetitorName; those
+    /// names share the values, and the XML keeps the first names.
     /// </summary>
     [System.SerializableAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
     public enum EntryNameStyleType
     {
         FreeFormat,
-        AutomaticallyGenerateFromCompetitorNames
+        AutomaticallyGenerateFromCompetitorNames,
+        IndividualName = FreeFormat,
+        FromCompetitorName = AutomaticallyGenerateFromCompetitorNames
     }
 
     /// <summary>

@@ -1,12 +1,14 @@
-using GaldaVio.RalteRelBase;
+using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using GaldaVio.Base;
 using GaldaVio.Constants;
+using RalteRel = GaldaVio.SiTiming.SiTiming;
+using RalteRelDatabase = GaldaVio.SiTimingBase.SiTimingDatabase;
 
-namespace GaldaVio.RalteRel {
+namespace GaldaVio.SiTiming {
 	/// <summary>
 	/// Reads a ranking CSV, keeps entries with a gender of M or F, a numeric birth year and a
 	/// positive score, groups them by the age class worked out for the event year, and writes the
@@ -70,7 +72,7 @@ namespace GaldaVio.RalteRel {
 			yearOfEvent = new TextBoxInteger( this );
 			yearOfEvent.Label = "Year of Event";
 			scoreToUse = new DropDownList<ScoreToUse>( this );
-			scoreToUse.BlankMode = DropDownListBlankMode.NotAllowed;
+			scoreToUse.BlankMode = DropDownListBlankMode.PickFirstOnClear;
 			scoreToUse.Label = "Ranking Score to Use";
 			scoreToUse.SetDataDirect( (ScoreToUse[]) Enum.GetValues( typeof( ScoreToUse ) ) );
 			outputFile = new CsvControl( this, false );

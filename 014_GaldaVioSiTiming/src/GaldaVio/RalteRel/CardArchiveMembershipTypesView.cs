@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using GaldaVio.RalteRelBase;
-using GaldaVio.RalteRelBase.MembershipTypeConfig;
+using GaldaVio.SiTimingBase;
+using GaldaVio.SiTimingBase.MembershipTypeConfig;
 using GaldaVio.WinBase;
+using RalteRel = GaldaVio.SiTiming.SiTiming;
+using RalteRelDatabase = GaldaVio.SiTimingBase.SiTimingDatabase;
+using RalteRelBase = GaldaVio.SiTimingBase;
 
-namespace GaldaVio.RalteRel {
+namespace GaldaVio.SiTiming {
 	public class CardArchiveMembershipTypesView : View<RalteRel, RalteRelDatabase, DataTableCacheGetSingleton>, ISaveView {
 		/// <summary>
 		/// Pairs a stored custom membership type with its edited form and the card archive records

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using GaldaVio.Base;
-using GaldaVio.RalteRelBase;
+using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using RalteRel = GaldaVio.SiTiming.SiTiming;
+using RalteRelDatabase = GaldaVio.SiTimingBase.SiTimingDatabase;
 
-namespace GaldaVio.RalteRel {
+namespace GaldaVio.SiTiming {
 	/// <summary>
 	/// Lists each event's normal-mode control stations with their code range, count and longest
 	/// label, and sums the counts for all events and for those the user has selected.

@@ -1,10 +1,12 @@
 using System;
 using GaldaVio.WinBase;
-using GaldaVio.RalteRelBase;
+using GaldaVio.SiTimingBase;
 using GaldaVio.Data;
 using GaldaVio.Base;
+using RalteRel = GaldaVio.SiTiming.SiTiming;
+using RalteRelDatabase = GaldaVio.SiTimingBase.SiTimingDatabase;
 
-namespace GaldaVio.RalteRel
+namespace GaldaVio.SiTiming
 {
     public abstract class EventResultsViewBase : View<RalteRel, RalteRelDatabase, DataTableCacheGetEvent>, IRefreshView
     {

@@ -1,19 +1,16 @@
 #region using
 
-using ExtensionMethods;
-using SIPackages;
 using GaldaVio.Base;
-using GaldaVio.Net;
-using GaldaVio.RalteRel.Configuration.Sequence;
-using GaldaVio.RalteRelBase;
+using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using RalteRel = GaldaVio.SiTiming.SiTiming;
 
 #endregion
 
-namespace GaldaVio.RalteRel {
+namespace GaldaVio.SiTiming {
   /// <summary>
   /// Base for monitor views that list passes at radio controls. Subclasses supply which controls
   /// exist, what is selected and the rows to show; this class builds the grid cells, titles, widths
@@ -32,12 +29,12 @@ namespace GaldaVio.RalteRel {
     protected override void CreateSelectionControls() {
       // radio controls
       LayoutPanel pControl = new LayoutPanel(this, true);
-      radioControls = new CheckBoxList<ControlMasterInterimResultVisit>(pControl, CheckBoxListStyle.InSplitPanel);
+      radioControls = new CheckBoxList<ControlMasterInterimResultVisit>(pControl, CheckBoxListStyle.Vertical);
       radioControls.Label = "Controls";
       radioControls.GetData = GetRadioControlData;
       radioControls.ChangeDelegate = ChangeRadioControls;
       noRadioControlsDefinedWarning = new Label(pControl);
-      noRadioControlsDefinedWarning.SetFont(Label.FontType.BasicModified, Color.Red);
+      noRadioControlsDefinedWarning.SetFont(Label.FontType.Default, Color.Red);
       noRadioControlsDefinedWarning.Text = "No radio controls defined!";
     } // CreateSelectionControls()
 
@@ -445,4 +442,4 @@ namespace GaldaVio.RalteRel {
     } // ColumnApplies()
 
   } // MonitorControlViewIndividualBase
-} // GaldaVio.RalteRel
+} // GaldaVio.SiTiming

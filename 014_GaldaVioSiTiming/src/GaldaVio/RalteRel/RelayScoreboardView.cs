@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using GaldaVio.Base;
-using GaldaVio.RalteRelBase;
+using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using RalteRel = GaldaVio.SiTiming.SiTiming;
+using RalteRelScoreboard = GaldaVio.SiTiming.SiTimingScoreboard;
 
-namespace GaldaVio.RalteRel
+namespace GaldaVio.SiTiming
 {
 	/// <summary>
 	/// Live relay scoreboard showing team results per class and leg, with one class/leg selector
@@ -121,7 +123,7 @@ namespace GaldaVio.RalteRel
 				// panel, which keeps the list index equal to the panel number.
 				if (relayClassesAndLegNumbers.Count == panelNo)
 				{
-					CheckBoxList<RelayClassResultsSet> classes = new CheckBoxList<RelayClassResultsSet>(relayClassesRow, CheckBoxListStyle.StandardSelect);
+					CheckBoxList<RelayClassResultsSet> classes = new CheckBoxList<RelayClassResultsSet>(relayClassesRow, CheckBoxListStyle.SelectAllExpanded);
 					if (panelNo > 0)
 					{
 						// Extra panels copy the item set of panel 0 so that all panels offer the

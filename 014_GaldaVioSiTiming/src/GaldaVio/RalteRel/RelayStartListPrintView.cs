@@ -1,9 +1,12 @@
 using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
-using GaldaVio.RalteRelBase;
+using GaldaVio.SiTimingBase;
+using RalteRel = GaldaVio.SiTiming.SiTiming;
+using RalteRelDatabase = GaldaVio.SiTimingBase.SiTimingDatabase;
+using RalteRelPrintJobEvent = GaldaVio.SiTimingBase.SiTimingPrintJobEvent;
 
-namespace GaldaVio.RalteRel
+namespace GaldaVio.SiTiming
 {
 	/// <summary>
 	/// Printable relay start list with one group per relay class, optionally starting a new page
