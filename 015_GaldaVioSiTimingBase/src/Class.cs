@@ -210,6 +210,19 @@ namespace GaldaVio.SiTimingBase
             get { return null; }
         }
 
+        /// <summary>
+        /// The patches of these numbers are lost (they altered tables whose code was missing, such
+        /// as this one and Entry). A new database builds its tables whole from their fields, so
+        /// here they only keep the database's patch sequence unbroken.
+        /// </summary>
+        protected override Database.Patch[] GetPatches()
+        {
+            List<Database.Patch> patches = new List<Database.Patch>(base.GetPatches());
+            foreach (int patchNumber in new int[] { 249, 250, 257, 258, 259, 260, 285, 288, 289, 290, 297, 350, 356, 357, 358 })
+                patches.Add(CreatePatch(patchNumber));
+            return patches.ToArray();
+        }
+
         protected override DataTable ParentObject
         {
             get { return eventObj; }

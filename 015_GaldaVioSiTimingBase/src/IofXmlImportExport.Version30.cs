@@ -168,15 +168,106 @@ namespace GaldaVio.SiTimingBase
                                 result.AddProcessed(ProcessingResultWithCount.CountType.Update);
                             }
                         };
-                        // The delegate is assigned on first use, so the transaction always runs
-                        // entryMaster.Save.
+                        // The transaction writes the entry master (made when none was found), its
+                        // competitor, the entry event with its class, and its cards.
                         entryEventKey.Event.Database.RunTransaction(transactionChangesDelegate ??
-                            (transactionChangesDelegate = t => entryMaster.Save(t)), successCallback, ex =>
+                            (transactionChangesDelegate = t => SaveEntry(t, entryEventKey, modeExtended, entryManager.personEntry, entryMaster, entryEvent, bibNumber, forenameSurname, memberIds, cardNumbers, commit.importedCardNumbers, result)), successCallback, ex =>
                             {
                                 result.AddError(ex);
                                 result.AddProcessed(ProcessingResultWithCount.CountType.Error);
                             });
                     }
+                }
+            }
+
+            /// <summary>
+            /// Saves one person entry in the order CreateEntry (version 2.0.3) does: entry master and
+            /// competitor (only when masters may be updated), then the entry event with its class,
+            /// then its cards, which then look for downloads already read.
+            /// </summary>
+            private static void SaveEntry(DataTransaction transaction, EntryEventKey entryEventKey, EntriesImportModeExtended modeExtended, PersonEntry personEntry,
+                Entry entryMaster, EntryEvent entryEvent, BibNumberAndColour bibNumber, ForenameSurname forenameSurname,
+                Dictionary<MembershipTypeConfig.MembershipTypeConfig, string> memberIds, List<int> cardNumbers, List<int> importedCardNumbers, ProcessingResultWithCount result)
+            {
+                CombinedEvent combinedEvent = entryEventKey.Event.CombinedEvent;
+                if (entryMaster == null)
+                {
+                    entryMaster = new Entry(combinedEvent);
+                }
+                if (modeExtended.ShouldUpdateEntryMasters)
+                {
+                    EntriesImportHelper.EnsureNumberCompetitors(transaction, entryEventKey.Event, entryMaster, 1, entryEvent);
+                    entryMaster.BibNumberAndColour = bibNumber;
+                    EntriesImportHelper.ImportSoloName(entryMaster, forenameSurname);
+                    ImportGenderDateOfBirthAndCategory(result, entryMaster, personEntry.Person);
+                    foreach (var membershipType in memberIds.Keys)
+                    {
+                        entryMaster.Competitors[0].SetMembershipNumber(membershipType, memberIds[membershipType]);
+                    }
+                    entryMaster.Club = string.Empty;
+                    if (combinedEvent.ClubType != null && personEntry.Organisation != null && !string.IsNullOrEmpty(personEntry.Organisation.Name))
+                    {
+                        string club = personEntry.Organisation.Name;
+                        if (club.Length > combinedEvent.ClubType.MaxLength)
+                        {
+                            result.AddError(combinedEvent.ClubType.Label + " is too long and has been truncated: " + club);
+                            club = club.Substring(0, combinedEvent.ClubType.MaxLength);
+                        }
+                        if (combinedEvent.ClubType.CapsLock)
+                        {
+                            club = club.ToUpper();
+                        }
+                        if (!ClubTypeConfigHelper.ValidateClub(combinedEvent.ClubType, club))
+                        {
+                            result.AddError(combinedEvent.ClubType.Label + " is invalid: " + club);
+                            club = string.Empty;
+                        }
+                        entryMaster.Club = club;
+                    }
+                    entryMaster.Country = string.Empty;
+                    if (combinedEvent.UseCountry && personEntry.Person.Nationality != null)
+                    {
+                        entryMaster.Country = ConvertCountryCode(personEntry.Person.Nationality.code);
+                    }
+                    entryMaster.Save(transaction);
+                    foreach (var competitor in entryMaster.Competitors)
+                    {
+                        competitor.Save(transaction);
+                    }
+                }
+                if (entryEvent == null)
+                {
+                    entryEvent = new EntryEvent(entryMaster, entryEventKey);
+                }
+                if (personEntry.Class != null && personEntry.Class.Length > 0)
+                {
+                    Class classObj = Class.GetByName(entryEventKey.Event, personEntry.Class[0].Name);
+                    if (classObj == null)
+                    {
+                        result.AddError("Cannot find class: " + personEntry.Class[0].Name);
+                    }
+                    else
+                    {
+                        entryEvent.Class = classObj;
+                    }
+                }
+                foreach (var cardNumber in cardNumbers)
+                {
+                    if (!entryEvent.SiCards.Any(siCard => siCard.CardNumber == cardNumber))
+                    {
+                        SiCard siCard = new SiCard(entryEvent, cardNumber);
+                        if (combinedEvent.CardAllocation.SpecificCompetitor)
+                        {
+                            siCard.Competitor = entryMaster.Competitors[0];
+                        }
+                    }
+                    importedCardNumbers.Add(cardNumber);
+                }
+                entryEvent.Save(transaction, false, false);
+                foreach (SiCard siCard in entryEvent.SiCards)
+                {
+                    siCard.Save(transaction, false, false);
+                    siCard.FindDownloads(transaction);
                 }
             }
 

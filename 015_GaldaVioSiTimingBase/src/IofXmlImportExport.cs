@@ -707,6 +707,7 @@ namespace GaldaVio.SiTimingBase
             CreateDefaultClasses = 0,
             ImportFromFile = 1,
             DoNotCreateClasses = 2,
+            CreateClassWithCourseName = 3,
         }
 
         /// <summary>

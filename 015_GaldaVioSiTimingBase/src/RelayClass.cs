@@ -615,6 +615,8 @@ namespace GaldaVio.SiTimingBase
 
             patches.AddRange(retiredFields.GetPatches());
 
+            patches.Add(CreatePatch(248, config.CreateField));
+
             patches.Add(CreatePatch(293, startTime.CreateField));
 
             patches.Add(CreatePatch(392, this.sortIndex.CreateField));

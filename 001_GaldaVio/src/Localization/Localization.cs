@@ -721,6 +721,49 @@ namespace GaldaVio.Localization
         }
 
         /// <summary>
+        /// Überträgt eine durch '|' getrennte Werteliste vom Language File in eine Combobox. Hat die
+        /// Übersetzung nicht so viele Werte wie die Vorgabe, gelten die Werte der Vorgabe.
+        /// </summary>
+        /// <param name="control">Das zu übersetzende ComboBox-Steuerelement</param>
+        /// <param name="text">Die Liste von Werten, welche vom Languagefile kommen</param>
+        /// <param name="defaultText">Die Liste der Vorgabewerte</param>
+        public static void GetLocalizationToComboBox(ComboBox control, string text, string defaultText)
+        {
+            var selectedIdx = control.SelectedIndex;
+            control.Items.Clear();
+            control.Items.AddRange(_getComboBoxItems(text, defaultText));
+            if (selectedIdx < control.Items.Count)
+            {
+                control.SelectedIndex = selectedIdx;
+            }
+        }
+
+        /// <summary>
+        /// Überträgt eine durch '|' getrennte Werteliste vom Language File in eine Combobox. Hat die
+        /// Übersetzung nicht so viele Werte wie die Vorgabe, gelten die Werte der Vorgabe.
+        /// </summary>
+        /// <param name="control">Das zu übersetzende ComboBox-Steuerelement</param>
+        /// <param name="text">Die Liste von Werten, welche vom Languagefile kommen</param>
+        /// <param name="defaultText">Die Liste der Vorgabewerte</param>
+        public static void GetLocalizationToComboBox(ToolStripComboBox control, string text, string defaultText)
+        {
+            var selectedIdx = control.SelectedIndex;
+            control.Items.Clear();
+            control.Items.AddRange(_getComboBoxItems(text, defaultText));
+            if (selectedIdx < control.Items.Count)
+            {
+                control.SelectedIndex = selectedIdx;
+            }
+        }
+
+        private static string[] _getComboBoxItems(string text, string defaultText)
+        {
+            var defaults = defaultText.Split('|');
+            var items = (text ?? defaultText).Split('|');
+            return items.Length == defaults.Length ? items : defaults;
+        }
+
+        /// <summary>
         /// Weist einem bestimmten Steuerelement einen Localization Wert aus der Resource zu.
         /// </summary>
         /// <param name="item">Das zu übersetzende Steuerelement</param>

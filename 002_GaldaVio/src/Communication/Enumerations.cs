@@ -11,33 +11,31 @@ namespace GaldaVio.Communication
     /// </summary>
     public enum ProductType
     {
+        // The configuration program's names for these products (its device panels, product
+        // pictures, device protocol headers and hardware configuration matrix switch on them)
+        // stand beside them; each product's own name stands where the runtime's search of the
+        // sorted names lands, so that ToString gives it.
         NotSet = 0,
-        SimSrr = 0x0021,
-        GsmDn = 0x1B9D,
-        Bs8SiMaster = 0x8188,
-        Bsf8Ostarter = 0x8190,
-        Bsf7 = 0x8197,
-        Bsf8 = 0x8198,
-        Bsf9 = 0x819E,
-        Bs11LoopAntenna = 0x8D99,
-        Galnera = 0x9072,
-        GalneraDn = 0x90F1,
-        Bsm7 = 0x9197,
-        Bsm8 = 0x9198,
-        Bsm9 = 0x919F,
-        Bs7S = 0x9597,
-        Bs11Large = 0x9D9A,
-        Bs7P = 0xB197,
-        Bs11Small = 0xCD9B,
+        SRR = SimSrr, PC_SRR_Dongle = SimSrr, SimSrr = 0x0021, SRR_Dongle = SimSrr, SerialInterfaceModem = SimSrr,
+        GsmDongle = GsmDn, BS12 = GsmDn, GsmDn = 0x1B9D, Reserved3 = GsmDn,
+        BasicStationV2 = Bs8SiMaster, BSS = Bs8SiMaster, dConnectv3 = Bs8SiMaster, Bs8SiMaster = 0x8188,
+        MediumStationV2UsbHid = Bsf8Ostarter, Bsf8Ostarter = 0x8190, BSF8oStartStorage = Bsf8Ostarter, BSF9a = Bsf8Ostarter,
+        Bsf7 = 0x8197, ControlUnit = Bsf7, BSF7 = Bsf7, BSF8 = Bsf7,
+        PointUnit = Bsf8, Bsf8 = 0x8198,
+        UplinkUnit = Bsf9, BSF89 = Bsf9, BSF_PS = Bsf9, BSF9a2 = Bsf9, Bsf9 = 0x819E,
+        SIM = Bs11LoopAntenna, Bs11LoopAntenna = 0x8D99, BSS_M1L = Bs11LoopAntenna, BC = Bs11LoopAntenna,
+        Galnera = 0x9072, GalneRa = Galnera, SiGalneRa = Galnera,
+        GsmUnit = GalneraDn, GalneRa_small = GalneraDn, GalneraDn = 0x90F1, GalneRaRx = GalneraDn,
+        BeaconControlUnit = Bsm7, BSmicro = Bsm7, Bsm7 = 0x9197, BS7 = Bsm7, FUNKY = Bsm7,
+        AirPlusAutoControlStation = Bsm8, BSM8 = Bsm8, Bsm8 = 0x9198, BS8 = Bsm8, BSF8a = Bsm8,
+        ControlUnitPlus = Bsm9, BSM9 = Bsm9, Bsm9 = 0x919F, BS_PS = Bsm9,
+        SlimBCU = Bs7S, BSM = Bs7S, dConnect = Bs7S, Bs7S = 0x9597,
+        SIMplus = Bs11Large, Bs11Large = 0x9D9A, BSS_M1 = Bs11Large, BS11_Loop = Bs11Large,
+        Bs7P = 0xB197, Air = Bs7P, BSM_Perf = Bs7P, BS7_Sprint = Bs7P, dConnectv2 = Bs7P,
+        Bs11Small = 0xCD9B, GolfUnit = Bs11Small, BSS_M2 = Bs11Small, BS11_Large = Bs11Small,
 
-        // Names of the configuration program.
-        Air = 0x10000, AirPlusAutoControlStation, BC, BS11_Large, BS11_Loop, BS12, BS7, BS7_Sprint, BS8,
-        BSF7, BSF8, BSF89, BSF8a, BSF8oStartStorage, BSF9a, BSF9a2, BSF_PS, BSM, BSM8, BSM9, BSM_Perf, BSS,
-        BSS_M1, BSS_M1L, BSS_M2, BS_PS, BSmicro, BasicStationV2, BeaconControlUnit, ControlUnit,
-        ControlUnitPlus, FUNKY, GalneRa, GalneRaRx, GalneRa_small, GolfUnit, GsmDn_Appliance, GsmDn_CT,
-        GsmDongle, GsmUnit, MediumStationV2UsbHid, PC_SRR_Dongle, PointUnit, Reserved3, SIAC, SIAC45,
-        SIAC46, SIM, SIMplus, SRR, SRR_Dongle, SerialInterfaceModem, SiGalneRa, SlimBCU, Unit, UplinkUnit,
-        dConnect, dConnectv2, dConnectv3,
+        // Names of the configuration program without a product number of their own.
+        GsmDn_Appliance = 0x10000, GsmDn_CT, SIAC, SIAC45, SIAC46, Unit,
     }
 
     /// <summary>

@@ -5562,7 +5562,63 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public partial class MissionCompletedBonusControl {
-
+        
+        /// <remarks/>
+        public MissionCompletedBonusControl() {
+            this.mustBeDoneBeforeAnotherMissionStartsField = false;
+        }
+        
+        private MissionBonus missionBonusField;
+        
+        private int missionNumberField;
+        
+        private string noteField;
+        
+        private bool mustBeDoneBeforeAnotherMissionStartsField;
+        
+        /// <remarks/>
+        public MissionBonus MissionBonus {
+            get {
+                return this.missionBonusField;
+            }
+            set {
+                this.missionBonusField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int MissionNumber {
+            get {
+                return this.missionNumberField;
+            }
+            set {
+                this.missionNumberField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Note {
+            get {
+                return this.noteField;
+            }
+            set {
+                this.noteField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.ComponentModel.DefaultValueAttribute(false)]
+        public bool MustBeDoneBeforeAnotherMissionStarts {
+            get {
+                return this.mustBeDoneBeforeAnotherMissionStartsField;
+            }
+            set {
+                this.mustBeDoneBeforeAnotherMissionStartsField = value;
+            }
+        }
     }
     
     /// <remarks/>
@@ -5594,7 +5650,19 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public partial class MissionFinishControl {
-
+        
+        private int missionNumberField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int MissionNumber {
+            get {
+                return this.missionNumberField;
+            }
+            set {
+                this.missionNumberField = value;
+            }
+        }
     }
     
     /// <remarks/>
@@ -5626,7 +5694,18 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public partial class MissionPointControl {
-
+        
+        private MissionPoint missionPointField;
+        
+        /// <remarks/>
+        public MissionPoint MissionPoint {
+            get {
+                return this.missionPointField;
+            }
+            set {
+                this.missionPointField = value;
+            }
+        }
     }
     
     /// <remarks/>
@@ -5636,6 +5715,11 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public partial class MissionSettings {
+        
+        /// <remarks/>
+        public MissionSettings() {
+            this.allowReattemptMissionsField = true;
+        }
         
         private MissionSettingsMission[] missionField;
         
@@ -5647,6 +5731,33 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             }
             set {
                 this.missionField = value;
+            }
+        }
+        
+        private BonusPenaltyRange[] bonusPenaltyRangeField;
+        
+        private bool allowReattemptMissionsField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("BonusPenaltyRange")]
+        public BonusPenaltyRange[] BonusPenaltyRange {
+            get {
+                return this.bonusPenaltyRangeField;
+            }
+            set {
+                this.bonusPenaltyRangeField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.ComponentModel.DefaultValueAttribute(true)]
+        public bool AllowReattemptMissions {
+            get {
+                return this.allowReattemptMissionsField;
+            }
+            set {
+                this.allowReattemptMissionsField = value;
             }
         }
     }
@@ -5684,6 +5795,81 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 this.startAutomaticallyField = value;
             }
         }
+        
+        private MissionSettingsMissionMissionStart missionStartField;
+        
+        private MissionSettingsMissionMissionPointRequired[] missionPointRequiredField;
+        
+        private MissionSettingsMissionMissionPointsInOrder missionPointsInOrderField;
+        
+        private MissionSettingsMissionComplete completeField;
+        
+        private OpenBand[] openBandField;
+        
+        private string missionNameField;
+        
+        /// <remarks/>
+        public MissionSettingsMissionMissionStart MissionStart {
+            get {
+                return this.missionStartField;
+            }
+            set {
+                this.missionStartField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("MissionPointRequired")]
+        public MissionSettingsMissionMissionPointRequired[] MissionPointRequired {
+            get {
+                return this.missionPointRequiredField;
+            }
+            set {
+                this.missionPointRequiredField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public MissionSettingsMissionMissionPointsInOrder MissionPointsInOrder {
+            get {
+                return this.missionPointsInOrderField;
+            }
+            set {
+                this.missionPointsInOrderField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public MissionSettingsMissionComplete Complete {
+            get {
+                return this.completeField;
+            }
+            set {
+                this.completeField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("OpenBand")]
+        public OpenBand[] OpenBand {
+            get {
+                return this.openBandField;
+            }
+            set {
+                this.openBandField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string MissionName {
+            get {
+                return this.missionNameField;
+            }
+            set {
+                this.missionNameField = value;
+            }
+        }
     }
     
     /// <remarks/>
@@ -5693,7 +5879,250 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public partial class MissionStartControl {
-
+        
+        private int missionNumberField;
+        
+        private bool dummyField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int MissionNumber {
+            get {
+                return this.missionNumberField;
+            }
+            set {
+                this.missionNumberField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool Dummy {
+            get {
+                return this.dummyField;
+            }
+            set {
+                this.dummyField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public partial class MissionSettingsMissionMissionStart {
+        
+        private MissionNumberPunchedBonus missionNumberPunchedBonusField;
+        
+        /// <remarks/>
+        public MissionNumberPunchedBonus MissionNumberPunchedBonus {
+            get {
+                return this.missionNumberPunchedBonusField;
+            }
+            set {
+                this.missionNumberPunchedBonusField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public partial class MissionSettingsMissionMissionPointRequired {
+        
+        private MissionPoint missionPointField;
+        
+        private MissionNumberPunchedBonus missionNumberPunchedBonusField;
+        
+        private string noteField;
+        
+        /// <remarks/>
+        public MissionPoint MissionPoint {
+            get {
+                return this.missionPointField;
+            }
+            set {
+                this.missionPointField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public MissionNumberPunchedBonus MissionNumberPunchedBonus {
+            get {
+                return this.missionNumberPunchedBonusField;
+            }
+            set {
+                this.missionNumberPunchedBonusField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Note {
+            get {
+                return this.noteField;
+            }
+            set {
+                this.noteField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public partial class MissionSettingsMissionMissionPointsInOrder {
+        
+        private MissionBonus missionBonusField;
+        
+        /// <remarks/>
+        public MissionBonus MissionBonus {
+            get {
+                return this.missionBonusField;
+            }
+            set {
+                this.missionBonusField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public partial class MissionSettingsMissionComplete {
+        
+        private MissionBonus missionBonusField;
+        
+        /// <remarks/>
+        public MissionBonus MissionBonus {
+            get {
+                return this.missionBonusField;
+            }
+            set {
+                this.missionBonusField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public partial class MissionNumberPunchedBonus {
+        
+        private MissionBonus missionBonusField;
+        
+        private int numberPunchedField;
+        
+        /// <remarks/>
+        public MissionBonus MissionBonus {
+            get {
+                return this.missionBonusField;
+            }
+            set {
+                this.missionBonusField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int NumberPunched {
+            get {
+                return this.numberPunchedField;
+            }
+            set {
+                this.numberPunchedField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public partial class MissionBonus {
+        
+        private MissionBonusDummyStart dummyStartField;
+        
+        private MissionBonusCorrectStart correctStartField;
+        
+        /// <remarks/>
+        public MissionBonusDummyStart DummyStart {
+            get {
+                return this.dummyStartField;
+            }
+            set {
+                this.dummyStartField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public MissionBonusCorrectStart CorrectStart {
+            get {
+                return this.correctStartField;
+            }
+            set {
+                this.correctStartField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public partial class MissionBonusDummyStart {
+        
+        private BonusPenaltyTimeOrPoints bonusPenaltyTimeOrPointsField;
+        
+        /// <remarks/>
+        public BonusPenaltyTimeOrPoints BonusPenaltyTimeOrPoints {
+            get {
+                return this.bonusPenaltyTimeOrPointsField;
+            }
+            set {
+                this.bonusPenaltyTimeOrPointsField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.18020")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public partial class MissionBonusCorrectStart {
+        
+        private BonusPenaltyTimeOrPoints bonusPenaltyTimeOrPointsField;
+        
+        /// <remarks/>
+        public BonusPenaltyTimeOrPoints BonusPenaltyTimeOrPoints {
+            get {
+                return this.bonusPenaltyTimeOrPointsField;
+            }
+            set {
+                this.bonusPenaltyTimeOrPointsField = value;
+            }
+        }
     }
     
     /// <remarks/>
@@ -6189,7 +6618,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         
         private bool changeInPercentageFieldSpecified;
         
-        private decimal changeInPercentageSecondVisitField;
+        private int changeInPercentageSecondVisitField;
         
         private bool changeInPercentageSecondVisitFieldSpecified;
         
@@ -6261,7 +6690,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         
         /// <remarks/>
         [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public decimal? ChangeInPercentageSecondVisit {
+        public int? ChangeInPercentageSecondVisit {
             get {
                 if ((this.ChangeInPercentageSecondVisitForXmlSerialiserSpecified == false)) {
                     return null;
@@ -6283,7 +6712,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute("ChangeInPercentageSecondVisit")]
-        public decimal ChangeInPercentageSecondVisitForXmlSerialiser {
+        public int ChangeInPercentageSecondVisitForXmlSerialiser {
             get {
                 return this.changeInPercentageSecondVisitField;
             }
@@ -7949,6 +8378,19 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         
         private string portfolioRoleField;
         
+        private decimal buyPercentageField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal BuyPercentage {
+            get {
+                return this.buyPercentageField;
+            }
+            set {
+                this.buyPercentageField = value;
+            }
+        }
+        
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute()]
         public string PortfolioRole {
@@ -8195,7 +8637,51 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public partial class PortfolioRoleMultiplier {
-
+        
+        /// <remarks/>
+        public PortfolioRoleMultiplier() {
+            this.onlyOwnerRolesField = false;
+        }
+        
+        private Role[] roleField;
+        
+        private decimal multiplierField;
+        
+        private bool onlyOwnerRolesField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("Role")]
+        public Role[] Role {
+            get {
+                return this.roleField;
+            }
+            set {
+                this.roleField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal Multiplier {
+            get {
+                return this.multiplierField;
+            }
+            set {
+                this.multiplierField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.ComponentModel.DefaultValueAttribute(false)]
+        public bool OnlyOwnerRoles {
+            get {
+                return this.onlyOwnerRolesField;
+            }
+            set {
+                this.onlyOwnerRolesField = value;
+            }
+        }
     }
     
     /// <remarks/>
@@ -9632,7 +10118,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         
         private decimal profitLossPercentageField;
         
-        private SandwichSettingsNumberSandwichTypesSandwichSetsUnsold[] sandwichSetsUnsoldField;
+        private SandwichSettingsNumberSandwichTypesSandwichSetsUnsold sandwichSetsUnsoldField;
         
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute()]
@@ -9657,8 +10143,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         }
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute("SandwichSetsUnsold")]
-        public SandwichSettingsNumberSandwichTypesSandwichSetsUnsold[] SandwichSetsUnsold {
+        public SandwichSettingsNumberSandwichTypesSandwichSetsUnsold SandwichSetsUnsold {
             get {
                 return this.sandwichSetsUnsoldField;
             }
@@ -17111,6 +17596,54 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             }
             set {
                 this.portfolioRoleToBuyPercentageField = value;
+            }
+        }
+        
+        private int jVCoordinationNumberField;
+        
+        private bool jVCoordinationNumberFieldSpecified;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public int? JVCoordinationNumber {
+            get {
+                if ((this.JVCoordinationNumberForXmlSerialiserSpecified == false)) {
+                    return null;
+                }
+                else {
+                    return this.JVCoordinationNumberForXmlSerialiser;
+                }
+            }
+            set {
+                if ((value == null)) {
+                    this.JVCoordinationNumberForXmlSerialiserSpecified = false;
+                }
+                else {
+                    this.JVCoordinationNumberForXmlSerialiser = value.Value;
+                    this.JVCoordinationNumberForXmlSerialiserSpecified = true;
+                }
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute("JVCoordinationNumber")]
+        public int JVCoordinationNumberForXmlSerialiser {
+            get {
+                return this.jVCoordinationNumberField;
+            }
+            set {
+                this.jVCoordinationNumberField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool JVCoordinationNumberForXmlSerialiserSpecified {
+            get {
+                return this.jVCoordinationNumberFieldSpecified;
+            }
+            set {
+                this.jVCoordinationNumberFieldSpecified = value;
             }
         }
     }

@@ -570,7 +570,11 @@ namespace GaldaVio.ConfigPlus
                         return false;
                     break;
 
-                // The settings formats are written as the stored text, whatever it contains.
+                // The settings and raw memory formats are written as the stored text, whatever it
+                // contains.
+                case ExportFormat.RawSysMem:
+                case ExportFormat.RawBackupMem:
+                case ExportFormat.RawCardMem:
                 case ExportFormat.CpSettings:
                 case ExportFormat.CmpSettings:
                 case ExportFormat.DmpSettings:

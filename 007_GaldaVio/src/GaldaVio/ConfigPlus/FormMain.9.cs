@@ -532,7 +532,7 @@ namespace GaldaVio.ConfigPlus
                 case ProductType.BSS: picProduct.Image = Resources.bs8_master_48px; break;
                 case ProductType.BSF7: picProduct.Image = Resources.bsf7_48px; break;
                 // For BSF8 the picture depends on whether an SRR module is attached.
-                case ProductType.BSF8: picProduct.Image = Program.SiComm.Device.AttachedSrrModule ? Resources.bsf8_srr_48px : Resources.bsf8_48px; break;
+                case ProductType.Bsf8: picProduct.Image = Program.SiComm.Device.AttachedSrrModule ? Resources.bsf8_srr_48px : Resources.bsf8_48px; break;
                 case ProductType.BSF89: picProduct.Image = Resources.bsf9_48px; break;
                 case ProductType.BSF8oStartStorage: picProduct.Image = Resources.bsf8_o_starter_48px; break;
                 case ProductType.BSM: picProduct.Image = Resources.bs7_s_48px; break;

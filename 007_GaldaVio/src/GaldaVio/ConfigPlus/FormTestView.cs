@@ -235,13 +235,16 @@ namespace GaldaVio.ConfigPlus
         private void _settingsChanged(object sender, EventArgs e)
         {
             // An off-screen stored location is ignored and the window keeps its default position.
-            // Size and state are always applied.
+            // The state is always applied, the size when one is stored.
             if (Helper.IsValidScreenLocation(Program.Settings.DebugLocation))
             {
                 Location = Program.Settings.DebugLocation;
             }
 
-            Size = Program.Settings.DebugWindowSize;
+            if (!Program.Settings.DebugWindowSize.IsEmpty)
+            {
+                Size = Program.Settings.DebugWindowSize;
+            }
             WindowState = Program.Settings.DebugIsFullScreen
                 ? FormWindowState.Maximized
                 : FormWindowState.Normal;

@@ -1004,7 +1004,7 @@ namespace GaldaVio.ConfigPlus
                     {
                         case ProductType.Unit:
                         case ProductType.BSF7:
-                        case ProductType.BSF8:
+                        case ProductType.Bsf8:
                         case ProductType.BSF_PS:
                         case ProductType.BC:
                         case ProductType.BS7:
