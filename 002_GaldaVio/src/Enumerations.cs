@@ -29,7 +29,7 @@ namespace GaldaVio
         Finish = 4,
         NoCardTwoControl_BC = Finish,
         Readout = 5,
-        NoCardRadio_BC = Readout,
+        NoCardRadio_BC = Readout, SiAc = Readout,
         ClearAccess = 6,
         Clear = 7,
         NoCardRadioThreeControl_BC = Clear,
@@ -69,7 +69,7 @@ namespace GaldaVio
         Automatic = 65, BC, BeaconControl, BeaconFinish, BeaconSlave, BeaconStart,
         EventmodeCardlog78, ExtendedMaster, ExtendedPermanent, ExtractionMode, FinishTimeTrigger,
         Gate, Master, PunchOnly, Reaction, Read, ReadOut, ReadOutPro, ReadoutLegacy,
-        SR6, SRRDL, SiAc, SiCard6Beac, SiDummy, SiacCheck, SiacMini, Slave, Sleep,
+        SR6, SRRDL, SiCard6Beac, SiDummy, SiacCheck, SiacMini, Slave, Sleep,
         SpmDataLogging, SpmReport, SrdOnly, StartTimeTrigger, TimeSettings, Undefined,
     }
 

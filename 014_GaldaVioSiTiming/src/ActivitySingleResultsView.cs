@@ -39,7 +39,7 @@ namespace GaldaVio.SiTiming
 		{
 			bool canShow = base.CanShowView();
 
-			if (!DataTableCacheGet.Event.GetActivityOption(ActivityOptions.CountedInCombinedEvent))
+			if (!DataTableCacheGet.Event.GetActivityOption(ActivityOptions.UseActivityReporting))
 				canShow = false;
 
 			return canShow;
@@ -53,7 +53,7 @@ namespace GaldaVio.SiTiming
 		protected override void SortResultsThings(string[] resultsThings, bool multipleCourses)
 		{
 			// Sorting depends on the event option, not on how many courses are shown.
-			if (DataTableCacheGet.Event.GetActivityOption(ActivityOptions.SortAlphabeticallyForDisplay))
+			if (DataTableCacheGet.Event.GetActivityOption(ActivityOptions.SortActivitiesAlphabetically))
 			{
 				Array.Sort(resultsThings);
 			}
@@ -70,7 +70,7 @@ namespace GaldaVio.SiTiming
 			TimeSpan? time = result.GetActivityTime(resultThing).TotalTime;
 			// An entry with no total time shows as an empty cell rather than a zero time.
 			if (time != null)
-				return result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.ToMinutesSeconds, time);
+				return result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, time);
 			
 			return String.Empty;
 		}

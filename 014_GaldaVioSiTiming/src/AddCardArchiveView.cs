@@ -38,7 +38,7 @@ namespace GaldaVio.SiTiming
             // A Lost card is saved with a null number; otherwise validation has made the number
             // required, so reading .Value.Value here is reached only with a number present.
             int? cardNumberToSave = null;
-            if (status.Value != CardArchiveStatus.Lost) {
+            if (status.Value != CardArchiveStatus.LostOwned) {
                cardNumberToSave = cardNumber.Value.Value;
             }
 

@@ -5,6 +5,7 @@ using GaldaVio.Data;
 using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -38,12 +39,12 @@ namespace GaldaVio.SiTiming
 			// Control number 0 is the start, so a new variant with no controls yet is offered the
 			// Start type first.
 			if (objNumber == 0)
-				controlType.Value = ControlType.Start;
+				controlType.Value = ControlType.None;
 			else
 				controlType.Value = controlType.Data[0].Data;
 
 			// defaults for start
-			timePrecedenceEditor.Value = new CourseControlConfig.CourseControlTimePrecedence[] { TimePrecedenceHelper.CreatePunchingPrecedence(CourseControlConfig.TimePrecedencePriority.First) };
+			timePrecedenceEditor.Value = new CourseControlConfig.CourseControlTimePrecedence[] { TimePrecedenceHelper.CreatePunchingPrecedence(CourseControlConfig.TimePrecedencePriority.Never) };
 
 			if (objNumber == 0)
 			{

@@ -147,9 +147,9 @@ namespace GaldaVio.SiTiming
         {
             get
             {
-                return eventType.ValueSelected && (eventType.Value == EventTemplateHelper.EventType.BirminghamAreaBMBO) && bmboEventType.ValueSelected && (
-                    (bmboEventType.Value == EventTemplateHelper.BMBOEventType.ThreeMan) || 
-                    (bmboEventType.Value == EventTemplateHelper.BMBOEventType.InterClub));
+                return eventType.ValueSelected && (eventType.Value == EventTemplateHelper.EventType.BMBO) && bmboEventType.ValueSelected && (
+                    (bmboEventType.Value == EventTemplateHelper.BMBOEventType.MBOScore) || 
+                    (bmboEventType.Value == EventTemplateHelper.BMBOEventType.MBOScore));
             }
         }
 
@@ -159,7 +159,7 @@ namespace GaldaVio.SiTiming
             {
                 // Range is shown only alongside the time limit and only while the option
                 // suppressing the standard range is unticked.
-                return DisplayBMBOCourseCreationTimeLimit && ((checkBoxOptions.ValueFlags & EventTemplateHelper.Options.NoStandardCourseControlNumberRange) == 0);
+                return DisplayBMBOCourseCreationTimeLimit && ((checkBoxOptions.ValueFlags & (EventTemplateHelper.Options)0) == 0);
             }
         }
 
@@ -195,7 +195,7 @@ namespace GaldaVio.SiTiming
         {
             get
             {
-                return eventType.ValueSelected && (eventType.Value == EventTemplateHelper.EventType.Rogaining);
+                return eventType.ValueSelected && (eventType.Value == EventTemplateHelper.EventType.MountainMarathon);
             }
         }
 
@@ -225,7 +225,7 @@ namespace GaldaVio.SiTiming
                 safetyControlCode.Visible = ShowCreateSafetyControl && createSafetyControl.Value;
                 safetyControlCode.Required = ShowCreateSafetyControl && createSafetyControl.Value;
                 
-                bmboEventType.Visible = eventType.ValueSelected && (eventType.Value == EventTemplateHelper.EventType.BirminghamAreaBMBO);
+                bmboEventType.Visible = eventType.ValueSelected && (eventType.Value == EventTemplateHelper.EventType.BMBO);
                 bmboEventType.Required = bmboEventType.Visible;
 
                 timeLimit.Visible = DisplayBMBOCourseCreationTimeLimit;
@@ -267,7 +267,7 @@ namespace GaldaVio.SiTiming
                 // Ticked options are carried over only when still applicable to the new event type
                 // and BMBO type; others are cleared.
                 EventTemplateHelper.Options options = checkBoxOptions.ValueFlags;
-                EventTemplateHelper.Options newOptions = EventTemplateHelper.Options.None;
+                EventTemplateHelper.Options newOptions = (EventTemplateHelper.Options)0;
                 List<CheckBoxList<EventTemplateHelper.Options>.CheckBoxListData> optionsData = new List<CheckBoxList<EventTemplateHelper.Options>.CheckBoxListData>();
                 if (eventType.ValueSelected)
                 {

@@ -24,14 +24,14 @@ namespace GaldaVio.SiTiming
     public bool CourseAllowed(Course course)
     {
       // Only courses whose start takes its time from the start list may use this view.
-      return course.StartContainsPrecedence(TimePrecedence.StartList);
+      return course.StartContainsPrecedence(TimePrecedence.MiniMass);
     }
 
     protected override bool CanShowView()
     {
       bool returnValue = base.CanShowView();
       // Manual punches are only offered when the event accepts non-download data.
-      if (this.DataTableCacheGet<Event>().UseNonDownloadData != UseNonDownloadData.Yes)
+      if (DataTableCacheGet.Event.UseNonDownloadData != UseNonDownloadData.Yes)
         returnValue = false;
       return returnValue;
     }
@@ -55,7 +55,7 @@ namespace GaldaVio.SiTiming
 
     protected override NonDownloadPunch CreateNonDownloadPunch(int cardNumber)
     {
-      Event eventObj = this.DataTableCacheGet<Event>();
+      Event eventObj = DataTableCacheGet.Event;
       // Every card gets the same punch time, the mass start time, which makes each entry a
       // mass-start punch.
       PunchData punchData = new PunchData(cardNumber, PunchDateTime.ParseManualEntry(miniMassStart.MassStartTime, eventObj), miniMassStart.ControlMaster.Stations[0].ControlCode, miniMassStart.ControlMaster.Stations[0].StationMode);

@@ -99,7 +99,7 @@ namespace GaldaVio.SiTiming
       /// only required when it is shown.
       /// </summary>
       private void Configure() {
-         cardNumber.Visible = status.ValueSelected && status.Value != CardArchiveStatus.Lost;
+         cardNumber.Visible = status.ValueSelected && status.Value != CardArchiveStatus.LostOwned;
          cardNumber.Required = cardNumber.Visible;
          cardLabel.Visible = cardNumber.Visible;
 
@@ -145,7 +145,7 @@ namespace GaldaVio.SiTiming
          cardArchive.Status = status.Value;
 
          // The label is left untouched for a Lost card because its field was hidden.
-         if (status.Value != CardArchiveStatus.Lost) {
+         if (status.Value != CardArchiveStatus.LostOwned) {
             cardArchive.CardLabel = cardLabel.Value;
          }
 

@@ -38,7 +38,7 @@ namespace GaldaVio.SiTiming
 
          // The time format comes from the event, so the event must be loaded before the field can
          // show times.
-         massStartTime.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Race);
+         massStartTime.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
       }
 
       protected DropDownList<Course>.DropDownListData[] GetCourseData() {

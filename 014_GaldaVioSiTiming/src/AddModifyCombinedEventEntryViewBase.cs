@@ -440,7 +440,7 @@ namespace GaldaVio.SiTiming
                     gotEntry.Text = entryEventKey.Title;
                     EnableControlsBasedOnEntry();
                     startTime.Enabled = entryEventKey.Event.UseAllocatedStartTimes;
-                    startTime.TimeFormat = combinedEvent.TimeFormatTimeOfDay(TimeFormatType.PreferedFormatWithDateWhenMoreThanADayUsed);
+                    startTime.TimeFormat = combinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 
                     RefreshClassList();
                 }

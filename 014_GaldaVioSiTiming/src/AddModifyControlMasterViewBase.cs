@@ -93,8 +93,8 @@ namespace GaldaVio.SiTiming
             Event @event = DataTableCacheGet.Event;
             basicDetails.Configure();
             basicDetails.ClearStationRows();
-            punchWindow.TimeFormat = @event.CombinedEvent.TimeFormat(TimeFormatType.Seconds);
-            beaconMiniMassStartWindow.TimeFormat = @event.CombinedEvent.TimeFormat(TimeFormatType.Seconds);
+            punchWindow.TimeFormat = @event.CombinedEvent.TimeFormat(TimeFormatType.Display);
+            beaconMiniMassStartWindow.TimeFormat = @event.CombinedEvent.TimeFormat(TimeFormatType.Display);
             x.Visible = Application.Database.ActiveLicence.LicenceDetails.LicensedProduct(Base.LicenceDetails.Products.ControlMasterGPSReference);
             y.Visible = Application.Database.ActiveLicence.LicenceDetails.LicensedProduct(Base.LicenceDetails.Products.ControlMasterGPSReference);
         }

@@ -19,6 +19,9 @@ using System.IO.Compression;
 
 using System.Runtime.InteropServices;
 using ComplexScoringConfig = GaldaVio.SiTimingBase.ComplexScoringConfig;
+using ControlMasterConfig = GaldaVio.SiTimingBase.ControlMasterConfig;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
+using CourseVariantConfig = GaldaVio.SiTimingBase.CourseVariantConfig;
 
 
 namespace GaldaVio.SiTiming
@@ -182,7 +185,7 @@ namespace GaldaVio.SiTiming
                     }
                     if (enterControlNumberValue != _objNumber.Value)
                     {
-                        controlType.Value = ControlType.SwitchIn;
+                        controlType.Value = ControlType.Transition;
                     }
                 }
             }
@@ -260,12 +263,12 @@ namespace GaldaVio.SiTiming
             RefreshControlTypes();
 
             List<DropDownList<CourseControl.LegTimeExcluded>.DropDownListData> excludes = new List<DropDownList<CourseControl.LegTimeExcluded>.DropDownListData>();
-            excludes.Add(new DropDownList<CourseControl.LegTimeExcluded>.DropDownListData(CourseControl.LegTimeExcluded.Included));
+            excludes.Add(new DropDownList<CourseControl.LegTimeExcluded>.DropDownListData(CourseControl.LegTimeExcluded.No));
             excludes.Add(new DropDownList<CourseControl.LegTimeExcluded>.DropDownListData(CourseControl.LegTimeExcluded.Excluded));
             // The maximum excluded option is only offered on courses that use stages.
             if (courseVariant.Course.UseStages)
             {
-                excludes.Add(new DropDownList<CourseControl.LegTimeExcluded>.DropDownListData(CourseControl.LegTimeExcluded.MaximumExcluded));
+                excludes.Add(new DropDownList<CourseControl.LegTimeExcluded>.DropDownListData(CourseControl.LegTimeExcluded.LiaisonWithLimit));
             }
             exclude.Data = excludes.ToArray();
 
@@ -279,16 +282,16 @@ namespace GaldaVio.SiTiming
             }
             discipline.SetDataDirect(discs.ToArray());
 
-            excludedLimit.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.AllowSeconds);
-            missedPenalty.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.AllowSeconds);
-            visitedBonus.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.AllowSeconds);
-            minLegTime.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.AllowSeconds);
-            blockPunchesBefore.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.AllowSeconds);
-            blockPunchesAfter.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.AllowSeconds);
+            excludedLimit.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
+            missedPenalty.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
+            visitedBonus.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
+            minLegTime.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
+            blockPunchesBefore.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
+            blockPunchesAfter.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 
             overrideDescription.Visible = courseVariant.Course.Event.ControlNamingModel.AllowCourseControlDescription;
             discipline.Visible = courseVariant.CourseVariantConfig.MultiDisciplineScoreConfig != null;
-            activities.Visible = courseVariant.Course.Event.GetActivityOption(ActivityOptions.AllowActivities);
+            activities.Visible = courseVariant.Course.Event.GetActivityOption(ActivityOptions.UseActivityReporting);
             liveUpdates.Visible = Application.Database.ActiveLicence.LicenceDetails.LicensedProduct(LicenceDetails.Products.Web);
             numberToPunch.Visible = courseVariant.Course.Event.LazyPunching;
             complexScoringConfig.Visible = courseVariant.Course.ComplexScoring;
@@ -307,11 +310,11 @@ namespace GaldaVio.SiTiming
         {
             CourseVariant courseVariant = DataTableCacheGet.CourseVariant;
 
-            excludedLimit.Enabled = exclude.Value != CourseControl.LegTimeExcluded.Included;
-            excludedLimit.Required = exclude.Value == CourseControl.LegTimeExcluded.MaximumExcluded;
+            excludedLimit.Enabled = exclude.Value != CourseControl.LegTimeExcluded.No;
+            excludedLimit.Required = exclude.Value == CourseControl.LegTimeExcluded.LiaisonWithLimit;
 
             // Stage start and finish controls never carry a published number.
-            publishedNumber.Enabled = controlType.ValueSelected && ((controlType.Value & (ControlType.StageFinish | ControlType.StageStart)) == 0);
+            publishedNumber.Enabled = controlType.ValueSelected && ((controlType.Value & (ControlType.Segment | ControlType.Segment)) == 0);
             if (!publishedNumber.Enabled)
             {
                 publishedNumber.Value = default(int?);
@@ -319,27 +322,27 @@ namespace GaldaVio.SiTiming
 
             // The penalty and bonus fields are shown if any listed type supports them, but they
             // are only enabled, and then required, when the selected type does.
-            missedPenalty.Visible = Array.Find<DropDownList<ControlType>.DropDownListData>(controlType.Data, delegate(DropDownList<ControlType>.DropDownListData data) { return (data.Data & ControlType.PenaltyForMissing) > 0; }) != null;
-            missedPenalty.Enabled = missedPenalty.Visible && (controlType.ValueSelected && (controlType.Value & ControlType.PenaltyForMissing) > 0);
+            missedPenalty.Visible = Array.Find<DropDownList<ControlType>.DropDownListData>(controlType.Data, delegate(DropDownList<ControlType>.DropDownListData data) { return (data.Data & ControlType.TimePenalty) > 0; }) != null;
+            missedPenalty.Enabled = missedPenalty.Visible && (controlType.ValueSelected && (controlType.Value & ControlType.TimePenalty) > 0);
             missedPenalty.Required = missedPenalty.Enabled;
             if (!missedPenalty.Enabled)
             {
                 missedPenalty.Value = default(TimeSpan?);
             }
 
-            visitedBonus.Visible = Array.Find<DropDownList<ControlType>.DropDownListData>(controlType.Data, delegate(DropDownList<ControlType>.DropDownListData data) { return (data.Data & ControlType.BonusForVisiting) > 0; }) != null;
-            visitedBonus.Enabled = visitedBonus.Visible && (controlType.ValueSelected && (controlType.Value & ControlType.BonusForVisiting) > 0);
+            visitedBonus.Visible = Array.Find<DropDownList<ControlType>.DropDownListData>(controlType.Data, delegate(DropDownList<ControlType>.DropDownListData data) { return (data.Data & ControlType.TimeBonus) > 0; }) != null;
+            visitedBonus.Enabled = visitedBonus.Visible && (controlType.ValueSelected && (controlType.Value & ControlType.TimeBonus) > 0);
             visitedBonus.Required = visitedBonus.Enabled;
             if (!visitedBonus.Enabled)
             {
                 visitedBonus.Value = default(TimeSpan?);
             }
 
-            scorePoints.Visible = courseVariant.Course.ResultMethod == ResultMethod.Score;
+            scorePoints.Visible = courseVariant.Course.ResultMethod == ResultMethod.Points;
             scorePoints.Enabled = scorePoints.Visible && (controlType.ValueSelected && CourseControl.CanHavePoints(controlType.Value));
             scorePoints.Required = scorePoints.Visible && scorePoints.Enabled;
 
-            bool stageRunsVisible = courseVariant.Course.UseStages && (controlType.ValueSelected && (controlType.Value & ControlType.StageFinish) > 0);
+            bool stageRunsVisible = courseVariant.Course.UseStages && (controlType.ValueSelected && (controlType.Value & ControlType.Segment) > 0);
             stageRunsToCount.Visible = stageRunsVisible;
             stageMaximumRuns.Visible = stageRunsVisible;
         }
@@ -359,7 +362,7 @@ namespace GaldaVio.SiTiming
             foreach (ControlType controlType in DataTableCacheGet.CourseVariant.AllowedControlTypes)
             {
                 bool add = true;
-                if ((controlType & (ControlType.PenaltyForMissing | ControlType.BonusForVisiting | ControlType.Optional)) > 0)
+                if ((controlType & (ControlType.TimePenalty | ControlType.TimeBonus | ControlType.Optional)) > 0)
                 {
                     if (number == null || number >= 1000)
                     {
@@ -451,7 +454,7 @@ namespace GaldaVio.SiTiming
                 }
             }
 
-            if (!controlMaster.Validate())
+            if (!controlMaster.Validate(null))
             {
                 flag = false;
             }
@@ -496,7 +499,7 @@ namespace GaldaVio.SiTiming
 
             // The time precedence check only runs when both the number and the type are known.
             // Stage finish controls pass false for the second argument.
-            if (num1 != null && controlType.ValueSelected && !timePrecedenceEditor.Validate(num1.Value, ((controlType.Value & ControlType.StageFinish) == 0)))
+            if (num1 != null && controlType.ValueSelected && !timePrecedenceEditor.Validate(num1.Value, ((controlType.Value & ControlType.Segment) == 0)))
             {
                 flag = false;
             }
@@ -597,7 +600,7 @@ namespace GaldaVio.SiTiming
                     {
                         // When there is no common precedence among the other start controls, the
                         // result is null and no mismatch question is raised.
-                        TimePrecedence[] timePrecedence = TimePrecedenceHelper.CommonPrecedence(otherStartControls);
+                        CourseControlConfig.CourseControlTimePrecedence[] timePrecedence = TimePrecedenceHelper.CommonPrecedence(otherStartControls);
 
                 if ((timePrecedence != null) && (!TimePrecedenceHelper.PrecedencesEqual(timePrecedence, timePrecedenceEditor.Value)))
                 {

@@ -139,7 +139,7 @@ namespace GaldaVio.SiTiming
             {
                 // Distance and climb apply only to methods that support measurements; when no
                 // method is selected every option field stays hidden.
-                bool resultMethodSelectedAndCanDoMeasurements = resultMethod.ValueSelected && resultMethod.Value.Method.CanDoMeasurements();
+                bool resultMethodSelectedAndCanDoMeasurements = resultMethod.ValueSelected && CanDoMeasurements(resultMethod.Value.Method);
                 distance.Visible = resultMethodSelectedAndCanDoMeasurements;
                 distanceUOM.Visible = resultMethodSelectedAndCanDoMeasurements;
                 climb.Visible = resultMethodSelectedAndCanDoMeasurements;

@@ -6,6 +6,9 @@ using GaldaVio.WinBase;
 using Constants = GaldaVio.Constants;
 using Data = GaldaVio.Data;
 using BibNumberTypeConfig = GaldaVio.SiTimingBase.BibNumberTypeConfig;
+using EligibilityConfig = GaldaVio.SiTimingBase.EligibilityConfig;
+using ManualValue = GaldaVio.SiTimingBase.ManualValue;
+using MembershipTypeConfig = GaldaVio.SiTimingBase.MembershipTypeConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -1078,7 +1081,7 @@ namespace GaldaVio.SiTiming
                     {
                         // Only types marked Question ask about a blank number; blank numbers never
                         // fail Validate.
-                        if (ce.MembershipTypes[memTypePtr].MembershipNumberRequired == RequiredField.Question && String.IsNullOrEmpty(this.membershipNumbers[memTypePtr].Value))
+                        if (ce.MembershipTypes[memTypePtr].MembershipNumberRequired == RequiredField.ShouldHave && String.IsNullOrEmpty(this.membershipNumbers[memTypePtr].Value))
                         {
                             ret.Add(new MultipleQuestion(MembershipTypeHelper.MembershipNumberName(ce.MembershipTypes[memTypePtr]) + " has been left blank. Continue?", true, null, null));
                         }

@@ -457,7 +457,7 @@ namespace GaldaVio.SiTiming
             CardArchive cardArchive = CardArchive.FindByCardNumber(this.view.Application.Database, cardNumbersIn[compNo].Value);
             // Card-number matches are used only for current records. Other statuses fall through
             // to the membership and name searches.
-            if(cardArchive != null && cardArchive.Status == CardArchiveStatus.Current)
+            if(cardArchive != null && cardArchive.Status == CardArchiveStatus.Owned)
             {
               this.cardArchives[compNo] = cardArchive;
             }

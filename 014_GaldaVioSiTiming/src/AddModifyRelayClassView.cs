@@ -98,7 +98,7 @@ namespace GaldaVio.SiTiming
         {
             base.OpenViewShowData();
             this.massStartTime.TimeFormat =
-                this.DataTableCacheGet<Event>().CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Normal);
+                this.DataTableCacheGet<Event>().CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 
             if (!this.isModify)
             {

@@ -67,7 +67,7 @@ namespace GaldaVio.SiTiming
 		{
 			base.OpenViewShowData();
 
-			massStartTime.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay();
+			massStartTime.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 
 			Configure();
 		}

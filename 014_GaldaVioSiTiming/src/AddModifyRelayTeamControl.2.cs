@@ -103,12 +103,12 @@ namespace GaldaVio.SiTiming
 			protected override void Configure(bool active)
 			{
 				entryMasterControl.Configure(active);
-				if (active) entryMasterControl.RefreshData(null, false);
+				if (active) entryMasterControl.RefreshData(null, false, false);
 			}
 
 			protected override void ShowEntryMaster(RelayTeam relayTeam, Entry entryMaster)
 			{
-				entryMasterControl.RefreshData(entryMaster, false);
+				entryMasterControl.RefreshData(entryMaster, false, false);
 			}
 
 			protected override bool ExtraValidate(Entry existingEntryMaster)

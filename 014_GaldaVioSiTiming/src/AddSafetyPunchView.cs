@@ -62,7 +62,7 @@ namespace GaldaVio.SiTiming
 
             // Time entry uses the combined event's time-of-day format so the typed value matches
             // how ParseManualEntry reads it.
-            timeOfDay.TimeFormat = DataTableCacheGet.EntryEvent.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.TimeOfDay);
+            timeOfDay.TimeFormat = DataTableCacheGet.EntryEvent.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
         }
 
         private DropDownList<SiCard>.DropDownListData[] GetSiCardData()

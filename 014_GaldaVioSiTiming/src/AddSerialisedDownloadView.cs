@@ -61,7 +61,7 @@ namespace GaldaVio.SiTiming
         {
             // Saving goes through the application action rather than calling Save directly, so the
             // button follows the same path as the action does elsewhere.
-            Application.DoAction(DownloadingListView.ActionAddSerialisedDownload);
+            Application.DoAction(WinAction.Save);
         }
 
         public void Save()

@@ -47,7 +47,7 @@ namespace GaldaVio.SiTiming
 		{
 			base.OpenViewShowData();
 
-			timeDifference.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Default);
+			timeDifference.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 		}
 
 		private void Start()

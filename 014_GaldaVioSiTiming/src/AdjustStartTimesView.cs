@@ -52,14 +52,14 @@ namespace GaldaVio.SiTiming
 		}
 
 		protected override StartTimeAllocatorHelper.Mode AllocatorMode
-		{ get { return StartTimeAllocatorHelper.Mode.Adjusting; } }
+		{ get { return StartTimeAllocatorHelper.Mode.Adjust; } }
 
 		protected override int ColumnCount
 		{ get { return 2; } }
 
 		protected override string EntryLegend(EntryEvent entryEvent)
 		{
-			return entryEvent.FormatForStartMatrix(StartMatrixDetailLevel.FirstReg) + " :: " + allocator.UnitLegend(entryEvent);
+			return entryEvent.FormatForStartMatrix(StartMatrixDetailLevel.FullDetails) + " :: " + allocator.UnitLegend(entryEvent);
 		}
 
 		protected override void OpenViewShowData()

@@ -114,7 +114,7 @@ namespace GaldaVio.SiTiming
 				var rows = new List<Grid<CompetitorAssignTo>.GridRow>();
 				foreach (var hireCard in entriesToAllocate)
 				{
-					rows.Add (new Grid<CompetitorAssignTo>.GridRow (hireCard, new GridCell (hireCard.EntryDetailsForDisplay, colour: hireCard.BibColour)));
+					rows.Add (new Grid<CompetitorAssignTo>.GridRow (hireCard, new GridCell (hireCard.EntryDetailsForDisplay, statusColour: hireCard.BibColour)));
 				}
 				queue.SetData (rows.ToArray());
 			}

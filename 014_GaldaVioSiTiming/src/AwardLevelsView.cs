@@ -52,7 +52,7 @@ namespace GaldaVio.SiTiming
 
             // Award levels compare against a time, so they make no sense for other result methods
             // or team entries.
-            if (course.ResultMethod != ResultMethod.Times || course.Event.CombinedEvent.MaxNumberCompetitors != 1)
+            if (course.ResultMethod != ResultMethod.Time || course.Event.CombinedEvent.MaxNumberCompetitors != 1)
             {
                 can = false;
             }
@@ -74,7 +74,7 @@ namespace GaldaVio.SiTiming
             {
                 string[] data = new string[_objAwardLevels.getColumnCount()];
                 data[0] = awardLevel.RecordRepresentation;
-                data[1] = course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.GaldaVio, awardLevel.Time);
+                data[1] = course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, awardLevel.Time);
                 data[2] = awardLevel.Standard;
                 rows.Add(new Grid<AwardLevel>.GridRow(data, awardLevel));
             }

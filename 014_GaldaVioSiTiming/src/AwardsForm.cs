@@ -43,7 +43,7 @@ namespace GaldaVio.SiTiming {
         protected override bool CanShowView() {
             bool result = base.CanShowView();
             // A combined event allowing more than one competitor per entry hides this view.
-            if(this.DataTableCacheGet.Course.ResultMethod != ResultMethod.Award || this.DataTableCacheGet.Course.Event.CombinedEvent.MaxNumberCompetitors != 1) {
+            if(this.DataTableCacheGet.Course.ResultMethod != ResultMethod.Time || this.DataTableCacheGet.Course.Event.CombinedEvent.MaxNumberCompetitors != 1) {
                 result = false;
             }
             return result;

@@ -69,7 +69,7 @@ namespace GaldaVio.SiTiming
                     {
                         badgeCalcApplies = true;
                     }
-                    if (ColourCalcHelper.EventApplies(c.Event) && ColourCalcHelper.CourseClassTypeToUse(c) != ColourCalcHelper.CourseClassType.None)
+                    if (ColourCalcHelper.EventApplies(c.Event) && ColourCalcHelper.CourseClassTypeToUse(c) != ColourCalcHelper.CourseClassType.NotColour)
                     {
                         colourCalcApplies = true;
                     }
@@ -77,7 +77,7 @@ namespace GaldaVio.SiTiming
                 // Colour standards can also apply through courses, but badge calculation cannot.
                 foreach (Course c in courseClassSelectionHelper.AllCourses)
                 {
-                    if (ColourCalcHelper.EventApplies(c.Event) && ColourCalcHelper.CourseClassTypeToUse(c) != ColourCalcHelper.CourseClassType.None)
+                    if (ColourCalcHelper.EventApplies(c.Event) && ColourCalcHelper.CourseClassTypeToUse(c) != ColourCalcHelper.CourseClassType.NotColour)
                     {
                         colourCalcApplies = true;
                     }
@@ -103,7 +103,7 @@ namespace GaldaVio.SiTiming
                 }
                 else
                 {
-                    return BadgeStandardsExport.Standard;
+                    return BadgeStandardsExport.LevelA;
                 }
             }
             set
@@ -125,17 +125,17 @@ namespace GaldaVio.SiTiming
                 }
                 else if (colourCalcMenAndWomens.Value)
                 {
-                    return ColourStandardsExport.MenAndWomens;
+                    return ColourStandardsExport.SeparateMensAndWomensStandards;
                 }
                 else
                 {
-                    return ColourStandardsExport.Standard;
+                    return ColourStandardsExport.SingleStandard;
                 }
             }
             set
             {
                 colourCalc.Value = value != ColourStandardsExport.None;
-                colourCalcMenAndWomens.Value = value == ColourStandardsExport.MenAndWomens;
+                colourCalcMenAndWomens.Value = value == ColourStandardsExport.SeparateMensAndWomensStandards;
             }
         }
         

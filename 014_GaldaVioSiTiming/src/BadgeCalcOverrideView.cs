@@ -35,11 +35,11 @@ namespace GaldaVio.SiTiming
             return new List<BadgeCalcHelper.ClassType?>()
             {
                 BadgeCalcHelper.ClassType.None,
-                BadgeCalcHelper.ClassType.Standard,
-                BadgeCalcHelper.ClassType.SeparateMensAndWomensGaldaVio,
-                BadgeCalcHelper.ClassType.StandardWithEloMedalCategories,
-                BadgeCalcHelper.ClassType.Improver,
-                BadgeCalcHelper.ClassType.Novice
+                BadgeCalcHelper.ClassType.E,
+                BadgeCalcHelper.ClassType.L,
+                BadgeCalcHelper.ClassType.A,
+                BadgeCalcHelper.ClassType.B,
+                BadgeCalcHelper.ClassType.S
             }.ToArray();
         }
 

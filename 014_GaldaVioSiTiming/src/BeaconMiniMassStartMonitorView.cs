@@ -124,7 +124,7 @@ namespace GaldaVio.SiTiming
                         // that wave. A lone punch shows only its own punch time.
                         if (punchWave.PunchesInWave.Length >= 2)
                         {
-                            line[0] = new GridCell(evt.FormatTimespanTimeOfDay(TimeFormatType.hhmmss, punchWave.PunchesInWave[0].CalculatedTimeOfDay), punchColour, backColour, null, null);
+                            line[0] = new GridCell(evt.FormatTimespanTimeOfDay(TimeFormatType.Display, punchWave.PunchesInWave[0].CalculatedTimeOfDay), punchColour, backColour, null, null);
                         }
                         else
                         {
@@ -132,7 +132,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (nonDownloadPunch.CalculatedTimeOfDay.HasValue)
                         {
-                            line[1] = new GridCell(evt.FormatTimespanTimeOfDay(TimeFormatType.hhmmss, nonDownloadPunch.CalculatedTimeOfDay), punchColour, backColour, null, null);
+                            line[1] = new GridCell(evt.FormatTimespanTimeOfDay(TimeFormatType.Display, nonDownloadPunch.CalculatedTimeOfDay), punchColour, backColour, null, null);
                         }
                         else
                         {

@@ -4,6 +4,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System;
 using System.Collections.Generic;
+using MembershipTypeConfig = GaldaVio.SiTimingBase.MembershipTypeConfig;
 
 namespace GaldaVio.SiTiming
 {

@@ -66,7 +66,7 @@ namespace GaldaVio.SiTiming
                     {
                         switch (cardArchive.Status)
                         {
-                            case CardArchiveStatus.BelongsToOrganisation:
+                            case CardArchiveStatus.Hire:
                                 // Cards of an organisation that the event does not collect as hire
                                 // cards are lumped into one total; the rest are counted per
                                 // organisation.
@@ -86,7 +86,7 @@ namespace GaldaVio.SiTiming
                                     hiredCardsFromOrganisations[cardArchive.OrganisationName]++;
                                 }
                                 break;
-                            case CardArchiveStatus.Personal:
+                            case CardArchiveStatus.Owned:
                                 personalCards++;
                                 break;
                         }

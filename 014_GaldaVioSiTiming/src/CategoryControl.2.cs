@@ -122,7 +122,7 @@ namespace GaldaVio.SiTiming
                 {
                     // A blank required category raises a confirmation question rather than a
                     // validation error, so the user can still save.
-                    if ( this.categoryType.CategoryRequired == RequiredField.Yes && string.IsNullOrEmpty( this.Value ) )
+                    if ( this.categoryType.CategoryRequired == RequiredField.ShouldHave && string.IsNullOrEmpty( this.Value ) )
                     {
                         questions.Add( new MultipleQuestion( this.categoryType.Label + " has been left blank. Continue?", true, null, null ) );
                     }

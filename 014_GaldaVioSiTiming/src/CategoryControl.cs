@@ -132,7 +132,7 @@ namespace GaldaVio.SiTiming
             List<MultipleQuestion> ret = new List<MultipleQuestion>();
 
             // Warn mode allows a blank category after the user confirms.
-            if (categoryType != null && categoryType.CategoryRequired == SiTimingBase.RequiredField.Warn && string.IsNullOrEmpty(Value)) {
+            if (categoryType != null && categoryType.CategoryRequired == SiTimingBase.RequiredField.ShouldHave && string.IsNullOrEmpty(Value)) {
                ret.Add(new MultipleQuestion(categoryType.Label + " has been left blank. Continue?", true));
             }
 

@@ -388,13 +388,13 @@ namespace GaldaVio.SiTiming
                         }
                         else if (columnNo == Group.Allocated.Number)
                         {
-                            return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.HoursMinutesSeconds, entry.AllocatedStartTime, false);
+                            return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, entry.AllocatedStartTime, false);
                         }
                         else if (columnNo == Group.CheckEarlierBy.Number)
                         {
                             if (maxDifference != null)
                             {
-                                return Group.PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.HoursMinutesSeconds, maxDifference);
+                                return Group.PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, maxDifference);
                             }
                             else
                             {

@@ -40,22 +40,15 @@ namespace GaldaVio.SiTiming
          // cached class.
          Course oldCourse = DataTableCacheGet.Class.Course;
          TimeSpan? oldMassStartTime = DataTableCacheGet.Class.MassStartTime;
-         // The second action runs after the class is saved, so recalculation sees the new course
-         // and start time.
-         RunTransactionShowError(transaction => UpdateClass(transaction, DataTableCacheGet.Class), transaction => {
-            // Corrections depend on the course, so they are only recalculated when the course
-            // changes.
-            if (Course != oldCourse) {
-               Base.Event.RecalcCorrectionsByClass(transaction, DataTableCacheGet.Class);
-            }
-
-            // All entries in the class are recalculated, because both values feed their search
-            // start and mass start results.
+         // The recalculation runs after the class is saved in the same transaction, so it sees the
+         // new course and start time.
+         RunTransactionShowErrorOrClose(transaction => {
+            UpdateClass(transaction, DataTableCacheGet.Class);
+            // All entries in the class are recalculated, because the course and start time feed their
+            // results.
             if (Course != oldCourse || massStartTime.Value != oldMassStartTime) {
-               // Need to recalculate out of search start positions and out of competition positions if course or mass start time have changed.
                foreach (EntryEvent entryEvent in EntryEvent.GetEntriesByClass(DataTableCacheGet.Class, null)) {
-                  entryEvent.RecalcGotSearchStart(transaction);
-                  entryEvent.StoredResultUpdateMassStart(transaction, entryEvent.StoredResult);
+                  entryEvent.Recalc(transaction);
                }
             }
          });

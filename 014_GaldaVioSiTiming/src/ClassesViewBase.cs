@@ -141,7 +141,7 @@ namespace GaldaVio.SiTiming
             {
                 if (classObj.MassStartTime.HasValue)
                 {
-                    return classObj.Event.FormatTimespanTimeOfDay(TimeFormatType.WithStatus, classObj.MassStartTime, false);
+                    return classObj.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, classObj.MassStartTime, false);
                 }
                 return string.Empty;
             }

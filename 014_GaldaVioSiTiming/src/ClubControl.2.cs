@@ -148,7 +148,7 @@ namespace GaldaVio.SiTiming
                 {
                     // A blank required club raises a confirmation question rather than a
                     // validation error, so the user can still save.
-                    if ( this.clubType.ClubRequired == RequiredField.Yes && string.IsNullOrEmpty( this.Value ) )
+                    if ( this.clubType.ClubRequired == RequiredField.ShouldHave && string.IsNullOrEmpty( this.Value ) )
                     {
                         questions.Add( new MultipleQuestion( this.clubType.Label + " has been left blank. Continue?", true, null, null ) );
                     }

@@ -194,7 +194,7 @@ namespace GaldaVio.SiTiming
 				List<MultipleQuestion> saveQuestions = new List<MultipleQuestion>();
 
 				// club?
-				if (ClubType != null && ClubType.ClubRequired == RequiredField.Yes && string.IsNullOrEmpty(Value))
+				if (ClubType != null && ClubType.ClubRequired == RequiredField.ShouldHave && string.IsNullOrEmpty(Value))
 				{
 					saveQuestions.Add(new MultipleQuestion(ClubType.Label + " has been left blank. Continue?", true, null, null));
 				}

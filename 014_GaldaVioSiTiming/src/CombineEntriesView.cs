@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using GaldaVio.Data;
 using GaldaVio.Base;
@@ -84,7 +85,7 @@ namespace GaldaVio.SiTiming
 			List<Grid<Entry>.GridRow> rows = new List<Grid<Entry>.GridRow>();
 			// Candidates are entries with exactly the same entry and competitor names in the same
 			// combined event; the current entry is skipped so it cannot be combined with itself.
-			foreach (Entry otherEntry in EntriesImportHelper.FindEntriesByNameExact(entry.CombinedEvent, entry.EntryName, entry.CompetitorNames)) {
+			foreach (Entry otherEntry in EntriesImportHelper.FindEntriesByNameExact(entry.CombinedEvent, entry.EntryName, Array.ConvertAll(entry.Competitors, competitor => competitor.ForenameSurname))) {
 				if (otherEntry != entry) {
 					// Sized from the grid rather than from columns so the cell array matches what
 					// the grid was redimensioned to.
@@ -252,6 +253,11 @@ namespace GaldaVio.SiTiming
 					ConfirmCombine(entry, otherEntry, otherEntryEventsToNewEntryOrder);
 				}, null);
 			}
+		}
+
+		private void ConfirmCombine(Entry entry, Entry otherEntry, Dictionary<EntryEvent, int> otherEntryEventsToNewEntryOrder)
+		{
+			RunTransactionShowErrorOrClose(transaction => CombineEntries(transaction, entry, otherEntry, otherEntryEventsToNewEntryOrder));
 		}
 
 		/// <summary>

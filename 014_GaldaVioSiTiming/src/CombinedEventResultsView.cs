@@ -142,7 +142,7 @@ namespace GaldaVio.SiTiming
                         false,
                         null,
                         null,
-                        CompetitiveFlags.CompetitiveOnly,
+                        CompetitiveFlags.Results,
                         null,
                         false).ReturnValue;
 
@@ -500,7 +500,7 @@ namespace GaldaVio.SiTiming
                         return new GridCell(result.EventResultDisplay(false, pointers.RepeatPtr), null, null, fontStyle, null);
 
                     case 1:
-                        CombinedEventPosition combinedEventPosition = result.EventPosition(pointers.RepeatPtr);
+                        Position combinedEventPosition = result.EventPosition(pointers.RepeatPtr);
 
                         // A place is shown in brackets, for example "(3rd)", only when the
                         // competitor has a result in that race. A missing or empty position leaves
@@ -552,7 +552,7 @@ namespace GaldaVio.SiTiming
             {
                 // The total time is computed twice, once to check it and once to format it.
                 if (result.TotalTime().HasValue)
-                    return new GridCell(result.CombinedEventClass.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Default, result.TotalTime()));
+                    return new GridCell(result.CombinedEventClass.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, result.TotalTime()));
                 else
                     return GridCell.Empty;
             }

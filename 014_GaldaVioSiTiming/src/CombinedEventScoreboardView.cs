@@ -230,7 +230,7 @@ namespace GaldaVio.SiTiming
                 {
                     return "Handicap";
                 }
-                else if (HandicapTypeHelper.HandicapResultsApply(combinedEventClass) == HandicapTypeHelper.HandicapResultType.Non)
+                else if (HandicapTypeHelper.HandicapResultsApply(combinedEventClass) == HandicapTypeHelper.HandicapResultType.None)
                 {
                     return String.Empty;
                 }
@@ -245,7 +245,7 @@ namespace GaldaVio.SiTiming
                 {
                     return "Handicap Total";
                 }
-                else if (HandicapTypeHelper.HandicapResultsApply(combinedEventClass) == HandicapTypeHelper.HandicapResultType.Non)
+                else if (HandicapTypeHelper.HandicapResultsApply(combinedEventClass) == HandicapTypeHelper.HandicapResultType.None)
                 {
                     return String.Empty;
                 }
@@ -556,7 +556,7 @@ namespace GaldaVio.SiTiming
             }
             if (columnNo == this.columns.TotalTime.Number)
             {
-                return result.CombinedEventClass.CombinedEvent.FormatTimespanElapsed(TimeFormatType.HoursAndMinutes, result.TotalTime());
+                return result.CombinedEventClass.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, result.TotalTime());
             }
             if (columnNo == this.columns.Handicap.Number)
             {
@@ -633,7 +633,7 @@ namespace GaldaVio.SiTiming
             {
                 enabledColumns.Add(this.columns.Country.Number);
             }
-            if (HandicapTypeHelper.HandicapResultsApply(combinedEventClass) != HandicapTypeHelper.HandicapResultType.Non)
+            if (HandicapTypeHelper.HandicapResultsApply(combinedEventClass) != HandicapTypeHelper.HandicapResultType.None)
             {
                 enabledColumns.Add(this.columns.Handicap.Number);
                 enabledColumns.Add(this.columns.HandicapTotal.Number);
@@ -681,7 +681,7 @@ namespace GaldaVio.SiTiming
         {
             get
             {
-                return EventLogo.LogoSpecificUse.CombinedEventScoreboard;
+                return EventLogo.LogoSpecificUse.CombinedEvent;
             }
         }
 

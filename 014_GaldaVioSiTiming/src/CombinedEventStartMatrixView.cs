@@ -185,17 +185,17 @@ namespace GaldaVio.SiTiming
             {
                 switch (this.detailsLevel.Value)
                 {
-                    case StartMatrixDetailLevel.Basic:
+                    case StartMatrixDetailLevel.FullDetails:
                     default:
                         widths[i] = 120;
                         break;
-                    case StartMatrixDetailLevel.Index:
+                    case StartMatrixDetailLevel.ClassAndClub:
                         widths[i] = 80;
                         break;
                     case StartMatrixDetailLevel.Club:
                         widths[i] = 50;
                         break;
-                    case StartMatrixDetailLevel.SiCards:
+                    case StartMatrixDetailLevel.X:
                         widths[i] = 12;
                         break;
                 }
@@ -381,7 +381,7 @@ namespace GaldaVio.SiTiming
                     // blank cells in the grid and the CSV.
                     string[] row = new string[this.matrix.ColumnCount];
 
-                    row[0] = TimeFunctions.TimeSpanToTime(this.startTime, this.matrix.combinedEventClass.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.ExactTime), false);
+                    row[0] = TimeFunctions.TimeSpanToTime(this.startTime, this.matrix.combinedEventClass.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display), false);
 
                     for (int i = 0; i < this.entries.Length; i++)
                     {

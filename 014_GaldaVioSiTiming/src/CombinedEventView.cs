@@ -193,7 +193,7 @@ namespace GaldaVio.SiTiming
                 row[1] = eventObj.Date.ToSmartString();
                 row[2] = eventObj.StatusMessage();
                 // Entries counts everyone at entry level; finishers counts those at result level.
-                row[3] = EntryEvent.EntryCount(eventObj, null, ResultLevel.Entry).ToString();
+                row[3] = EntryEvent.EntryCount(eventObj, null, ResultLevel.NoData).ToString();
                 row[4] = EntryEvent.EntryCount(eventObj, null, ResultLevel.Result).ToString();
                 gridRows.Add(new Grid<GaldaVio.SiTimingBase.Event>.GridRow(row, eventObj));
             }

@@ -290,7 +290,7 @@ namespace GaldaVio.SiTiming
 
             private Image GetLogo()
             {
-                return EventLogo.GetLogoImage(DataTableCacheGet.Event, EventLogo.LogoType.RunningTimingScreen, null);
+                return EventLogo.GetLogoImage(DataTableCacheGet.Event, EventLogo.LogoType.Scoreboard, null);
             }
 
             protected override RecentScoreboardResultsTransfer GetResults(TimeSpan refreshTime, TimeSpan recentIsAfter)

@@ -116,7 +116,7 @@ namespace GaldaVio.SiTiming
                     // only after a successful import.
                     if (!result.Failed)
                     {
-                        Recalculator.RecalcCheckCourse(this);
+                        Recalculator.RecalcCheckCourse(this, null);
                     }
 
                 }

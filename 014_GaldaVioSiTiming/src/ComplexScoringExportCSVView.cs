@@ -78,7 +78,7 @@ namespace GaldaVio.SiTiming
 		{
 			get {
 				Event evt = DataTableCacheGet.Event;
-				return evt.CombinedEvent.TimeFormat(TimeFormatType.Calculated) != evt.CombinedEvent.TimeFormat(TimeFormatType.Recorded);
+				return evt.CombinedEvent.TimeFormat(TimeFormatType.Calculation) != evt.CombinedEvent.TimeFormat(TimeFormatType.Display);
 			}
 		}
 		
@@ -93,7 +93,7 @@ namespace GaldaVio.SiTiming
 		{
 			csvFile.WriteFile(GetName(), delegate
 			{
-				TimeFormatType timeFormatType = calculatedTimeFormat.Visible && calculatedTimeFormat.Value ? TimeFormatType.Calculated : TimeFormatType.Recorded;
+				TimeFormatType timeFormatType = calculatedTimeFormat.Visible && calculatedTimeFormat.Value ? TimeFormatType.Calculation : TimeFormatType.Display;
 				CSV csv = CalculatedResult.ExportComplexScoringCsv(courseClass.CourseClass, timeFormatType, includePositions.Visible && includePositions.Value);
 				if (csv == null)
 				{

@@ -710,7 +710,7 @@ namespace GaldaVio.SiTiming
                 result.Format = format.Value;
                 // The checkbox reads as "blank allowed", the inverse of required: ticked gives
                 // Optional.
-                result.MembershipNumberRequired = blankOK.Value ? RequiredField.Optional : RequiredField.Required;
+                result.MembershipNumberRequired = blankOK.Value ? RequiredField.BlankOK : RequiredField.ShouldHave;
                 result.IofXmlType = iofXmlType.Value;
                 // Levels stay null when unticked, so any separator or codes still typed are
                 // discarded on save.
@@ -738,7 +738,7 @@ namespace GaldaVio.SiTiming
                 {
                     name.Value = value.Name;
                     format.Value = value.Format;
-                    blankOK.Value = value.MembershipNumberRequired == RequiredField.Optional;
+                    blankOK.Value = value.MembershipNumberRequired == RequiredField.BlankOK;
                     iofXmlType.Value = value.IofXmlType;
                     // Levels being present is what ticks the checkbox; the separator and codes
                     // keep their previous text when Levels is null.

@@ -232,7 +232,7 @@ namespace GaldaVio.SiTiming
 						}
 						else if (columnNo == Group.StartTime.Number)
 						{
-							return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.HHMMSS_24, startTime, false);
+							return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, startTime, false);
 						}
 						else if (columnNo == Group.Control.Number)
 						{
@@ -240,7 +240,7 @@ namespace GaldaVio.SiTiming
 						}
 						else if (columnNo == Group.PunchTime.Number)
 						{
-							return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.HHMMSS_24, split.TimeOfDay, false);
+							return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, split.TimeOfDay, false);
 						}
 						return string.Empty;
 					}
@@ -262,7 +262,7 @@ namespace GaldaVio.SiTiming
 		/// </summary>
 		public bool CourseAllowed(Course course)
 		{
-			return ! course.StartOnlyContainsPrecedence(TimePrecedence.Fixed);
+			return ! course.StartOnlyContainsPrecedence(TimePrecedence.Allocated);
 		}
 
 		protected override void OpenViewShowData()
@@ -276,7 +276,7 @@ namespace GaldaVio.SiTiming
 			{
 				data.Add(new DropDownList<EntryEvent.SortOrder>.DropDownListData(EntryEvent.BibNumberTypeLabel(e, false), EntryEvent.SortOrder.BibNumber));
 			}
-			data.Add(new DropDownList<EntryEvent.SortOrder>.DropDownListData("SI-Card", EntryEvent.SortOrder.SiCard));
+			data.Add(new DropDownList<EntryEvent.SortOrder>.DropDownListData("SI-Card", EntryEvent.SortOrder.CardNumber));
 			data.Add(new DropDownList<EntryEvent.SortOrder>.DropDownListData("Name", EntryEvent.SortOrder.Name));
 			data.Add(new DropDownList<EntryEvent.SortOrder>.DropDownListData("Class", EntryEvent.SortOrder.Class));
 			data.Add(new DropDownList<EntryEvent.SortOrder>.DropDownListData("Course", EntryEvent.SortOrder.Course));

@@ -176,7 +176,7 @@ namespace GaldaVio.SiTiming
             {
                 // Any mode other than NotUsed triggers the warning for each station without a
                 // code.
-                if (theEvent.UseNonDownloadData != UseNonDownloadData.NotUsed)
+                if (theEvent.UseNonDownloadData != UseNonDownloadData.No)
                 {
                     if (stationConfig.ElectronicCode == null)
                     {

@@ -113,7 +113,7 @@ namespace GaldaVio.SiTiming
 				}
 				if (cm.PunchWindow != null)
 				{
-					settings.Add("Window: " + eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Seconds, cm.PunchWindow.Value));
+					settings.Add("Window: " + eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, cm.PunchWindow.Value));
 				}
 				// A null override leaves the event default, so nothing is shown; true means the
 				// first punch is used and false the last.
@@ -123,7 +123,7 @@ namespace GaldaVio.SiTiming
 				}
 				if (cm.BeaconMiniMassStartWindow != null)
 				{
-					settings.Add("Beacon MMS: " + eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Seconds, cm.BeaconMiniMassStartWindow.Value));
+					settings.Add("Beacon MMS: " + eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, cm.BeaconMiniMassStartWindow.Value));
 				}
 				row[4] = string.Join(", ", settings.ToArray());
 				List<string> usedOnCourses = new List<string>();

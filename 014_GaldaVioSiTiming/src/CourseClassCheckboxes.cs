@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
+using ClassGroupConfig = GaldaVio.SiTimingBase.ClassGroupConfig;
 
 namespace GaldaVio.SiTiming
 {

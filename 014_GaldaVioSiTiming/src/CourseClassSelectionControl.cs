@@ -3,6 +3,7 @@ using GaldaVio.Data;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
+using EligibilityConfig = GaldaVio.SiTimingBase.EligibilityConfig;
 
 namespace GaldaVio.SiTiming
 {

@@ -39,7 +39,7 @@ namespace GaldaVio.SiTiming
         public void ShowData(CourseVariant courseVariant)
         {
             // Kept so Configure can hide the points total for courses that are not point-score.
-            this.showPoints = courseVariant.Course.ResultMethod == ResultMethod.ResultMethodPointScore;
+            this.showPoints = courseVariant.Course.ResultMethod == ResultMethod.Points;
             grid.setColumnHide(5, !courseVariant.Course.UseStages);
             // Two lists are fetched once per call: the first marks controls as Interim, and those
             // also in the second get "Latest".
@@ -60,7 +60,7 @@ namespace GaldaVio.SiTiming
 
                 // Points are filled in and totalled only for point-score courses; otherwise the
                 // column is left blank and the total stays 0.
-                if (courseVariant.Course.ResultMethod == ResultMethod.ResultMethodPointScore)
+                if (courseVariant.Course.ResultMethod == ResultMethod.Points)
                 {
                     int points = control.ScorePoints;
                     totalPointsNum += points;
@@ -81,7 +81,7 @@ namespace GaldaVio.SiTiming
                     {
                         // The free-order flag is a bit within ControlType, so it is tested with a
                         // mask.
-                        stageType = "Stage Start (" + ((control.ControlType & ControlType.ControlTypeFreeOrder) > 0 ? "Free Order)" : "Linear)");
+                        stageType = "Stage Start (" + ((control.ControlType & ControlType.FreeOrder) > 0 ? "Free Order)" : "Linear)");
                     }
                     else if (control.IsStageFinish)
                     {
@@ -104,7 +104,7 @@ namespace GaldaVio.SiTiming
                         stageType = "Stage Intermediate";
                     }
 
-                    if ((control.ControlType & ControlType.ControlTypeOptionalControl) > 0)
+                    if ((control.ControlType & ControlType.Optional) > 0)
                     {
                         stageType += " (Optional)";
                     }
@@ -112,12 +112,12 @@ namespace GaldaVio.SiTiming
                     extra.Add(stageType);
                 }
 
-                if (control.ExcludeFromTime != CourseControl.LegTimeExcluded.Normal)
+                if (control.ExcludeFromTime != CourseControl.LegTimeExcluded.No)
                 {
                     string str = CommonFunctions.FormatEnumName(control.ExcludeFromTime.ToString());
                     if (control.ExcludedLimit != null)
                     {
-                        str += " (" + courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.TimeFormatTypeShort, control.ExcludedLimit) + ")";
+                        str += " (" + courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, control.ExcludedLimit) + ")";
                     }
                     extra.Add(str);
                 }
@@ -129,22 +129,22 @@ namespace GaldaVio.SiTiming
 
                 if (control.BlockPunchesBefore != null)
                 {
-                    extra.Add("Block Punches Before: " + courseVariant.Course.Event.FormatTimespanTimeOfDay(TimeFormatType.TimeFormatTypeShort, control.BlockPunchesBefore, false));
+                    extra.Add("Block Punches Before: " + courseVariant.Course.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, control.BlockPunchesBefore, false));
                 }
 
                 if (control.BlockPunchesAfter != null)
                 {
-                    extra.Add("Block Punches After: " + courseVariant.Course.Event.FormatTimespanTimeOfDay(TimeFormatType.TimeFormatTypeShort, control.BlockPunchesAfter, false));
+                    extra.Add("Block Punches After: " + courseVariant.Course.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, control.BlockPunchesAfter, false));
                 }
 
                 if (control.MissedPenalty != null)
                 {
-                    extra.Add("Penalty: " + courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.TimeFormatTypeShort, control.MissedPenalty));
+                    extra.Add("Penalty: " + courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, control.MissedPenalty));
                 }
 
                 if (control.VisitedBonus != null)
                 {
-                    extra.Add("Bonus: " + courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.TimeFormatTypeShort, control.VisitedBonus));
+                    extra.Add("Bonus: " + courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, control.VisitedBonus));
                 }
 
                 if (!string.IsNullOrEmpty(control.Discipline))
@@ -154,7 +154,7 @@ namespace GaldaVio.SiTiming
 
                 // The time precedence is listed unless it is exactly one SI source, which is left
                 // unlabelled.
-                if (control.TimePrecedence.Length != 1 || control.TimePrecedence[0].Source != TimePrecedence.TimePrecedenceSource.SI)
+                if (control.TimePrecedence.Length != 1 || control.TimePrecedence[0].Source != TimePrecedence.Punching)
                 {
                     extra.Add(TimePrecedenceHelper.ToString(courseVariant.Course.Event, control.TimePrecedence));
                 }
@@ -166,11 +166,11 @@ namespace GaldaVio.SiTiming
                     // uses the combined event's elapsed format.
                     if (control.TimeLimitConfig.TimeLimitIsTimeOfDay)
                     {
-                        limitStr += courseVariant.Course.Event.FormatTimespanTimeOfDay(TimeFormatType.TimeFormatTypeShort, control.TimeLimitConfig.TimeLimit, false);
+                        limitStr += courseVariant.Course.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, control.TimeLimitConfig.TimeLimit, false);
                     }
                     else
                     {
-                        limitStr += courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.TimeFormatTypeShort, control.TimeLimitConfig.TimeLimit);
+                        limitStr += courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, control.TimeLimitConfig.TimeLimit);
                     }
                     if (control.TimeLimitConfig.CourseControlScorePenalty != null && control.TimeLimitConfig.CourseControlScorePenalty.Length > 0)
                     {
@@ -181,7 +181,7 @@ namespace GaldaVio.SiTiming
 
                 if (control.MinLegTime != null)
                 {
-                    extra.Add("Min: " + courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.TimeFormatTypeShort, control.MinLegTime));
+                    extra.Add("Min: " + courseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, control.MinLegTime));
                 }
 
                 // Staged courses mark cumulative stage finishes; courses without stages mark
@@ -223,7 +223,7 @@ namespace GaldaVio.SiTiming
                     extra.Add("Stop");
                 }
 
-                if (courseVariant.Course.Event.GetActivityOption(ActivityOptions.ActivityField1))
+                if (courseVariant.Course.Event.GetActivityOption(ActivityOptions.UseActivityReporting))
                 {
                     foreach (string activity in control.Activities)
                     {

@@ -80,7 +80,7 @@ namespace GaldaVio.SiTiming
                                 line[1] = legTime.EntryEvent.Entry.NameForDisplay;
                                 line[2] = string.Join("/", leg.PublishedCodeFrom);
                                 line[3] = string.Join("/", leg.PublishedCodeTo);
-                                line[4] = course.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.HoursMinutesSeconds, legTime.Split.Leg);
+                                line[4] = course.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, legTime.Split.Leg);
                                 line[5] = legTime.Position.ToString();
                                 csv.AddLine(line);
                             }

@@ -24,8 +24,8 @@ namespace GaldaVio.SiTiming
 			if (anyTrueClasses)
 			{
 				if (eventObj.BibNumberApplies(false))
-					sortOrderData.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Class, " + SiTimingBase.EntryEvent.BibNumberTypeLabel(eventObj, false), new SiTimingBase.EntryEvent.SortOrder[] { SiTimingBase.EntryEvent.SortOrder.ClassDisplayOrder, SiTimingBase.EntryEvent.SortOrder.BibNumber }));
-				sortOrderData.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Class, Name", new SiTimingBase.EntryEvent.SortOrder[] { SiTimingBase.EntryEvent.SortOrder.ClassDisplayOrder, SiTimingBase.EntryEvent.SortOrder.Name }));
+					sortOrderData.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Class, " + SiTimingBase.EntryEvent.BibNumberTypeLabel(eventObj, false), new SiTimingBase.EntryEvent.SortOrder[] { SiTimingBase.EntryEvent.SortOrder.Class, SiTimingBase.EntryEvent.SortOrder.BibNumber }));
+				sortOrderData.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Class, Name", new SiTimingBase.EntryEvent.SortOrder[] { SiTimingBase.EntryEvent.SortOrder.Class, SiTimingBase.EntryEvent.SortOrder.Name }));
 			}
 			return sortOrderData.ToArray();
 		}
@@ -129,8 +129,8 @@ namespace GaldaVio.SiTiming
 					// since the report is about which variant was run, not placings.
 					SiTimingBase.EntryEvent[] entries = SiTimingBase.EntryEvent.GetResults(courseClass.CourseClass,
 						null, null, null,
-						false, false, false, null, SiTimingBase.CalcLegPositions.NoLegPositions,
-						false, false, null, false, false, null, false, null, null, SiTimingBase.CompetitiveFlags.IncludeAll,
+						false, false, false, null, SiTimingBase.CalcLegPositions.No,
+						false, false, null, false, false, null, false, null, null, SiTimingBase.CompetitiveFlags.Results,
 						null).ReturnValue;
 					Array.Sort(entries, new SiTimingBase.EntryEvent.EntryEventSorter(eventObj, sortOrder.Value));
 					foreach (SiTimingBase.EntryEvent entry in entries)
@@ -277,8 +277,8 @@ namespace GaldaVio.SiTiming
 						this.course = course;
 						entries = SiTimingBase.EntryEvent.GetResults(this.course,
 							null, null, null,
-							false, false, false, null, SiTimingBase.CalcLegPositions.NoLegPositions,
-							false, false, null, false, false, null, false, null, null, SiTimingBase.CompetitiveFlags.IncludeAll,
+							false, false, false, null, SiTimingBase.CalcLegPositions.No,
+							false, false, null, false, false, null, false, null, null, SiTimingBase.CompetitiveFlags.Results,
 							null).ReturnValue;
 						Array.Sort(entries, PrintJob.sorter);
 						// The class column follows the first sorted entry's class setting; a

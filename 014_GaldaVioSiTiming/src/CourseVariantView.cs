@@ -251,6 +251,14 @@ namespace GaldaVio.SiTiming {
 		}
 
 		partial class DeleteVariantView : View<SiTiming, SiTimingDatabase, DataTableCacheGetCourseVariant> {
+
+			/// <summary>
+			/// The deleted variant is cleared from the cache before the view closes.
+			/// </summary>
+			void VoidAndClose() {
+				DataTableCacheGet.CourseVariantDeleted();
+				Application.CloseView();
+			}
 			
 			CheckBox deleteControlMasters;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
 
 namespace GaldaVio.SiTiming {
 	public abstract partial class CourseViewBase<T> : View<SiTiming, SiTimingDatabase, T> where T : DataTableCacheGetCourse {
@@ -43,6 +44,17 @@ namespace GaldaVio.SiTiming {
 			Recalculator.RecalcForceCourse(Application, DataTableCacheGet.Course, null);
 		}
 
+		/// <summary>
+		/// The copy is made by restoring a backup of the course (with its variants and controls)
+		/// into the same event as new records.
+		/// </summary>
+		void CopyCourseConfirmed() {
+			RunTransactionShowError(delegate(DataTransaction transaction) {
+				Course course = DataTableCacheGet.Course;
+				DataTable.RestoreExistingTransaction(Application.Database, course.Event.Collections, new GaldaVio.Data.Replication.ReplicationRecord[] { course.Backup() }, transaction, true);
+			}, CopyCourseDone);
+		}
+
 		void CopyCourseDone() {
 			Application.ShowMessage("Course copied.");
 			Application.CloseView();
@@ -78,14 +90,14 @@ namespace GaldaVio.SiTiming {
 
 			public void ShowData(Course course) {
 				method.Value = course.ResultMethodExtraOptions.Legend;
-				distance.Value = MeasurementsHelper.MeasurementToString(course.Distance);
-				climb.Value = MeasurementsHelper.MeasurementToString(course.Climb);
+				distance.Value = GaldaVio.Base.MeasurementsHelper.MeasurementToString(course.Distance);
+				climb.Value = GaldaVio.Base.MeasurementsHelper.MeasurementToString(course.Climb);
 				startPrecedence.Value = course.StartPrecedenceForDisplay;
 				options.Value = course.OptionsSummary;
 
 				// Only show time limit and penalities if the course has only one variant.
 				shouldShowTimeLimit = false;
-				if(course.ResultMethod == ResultMethod.TimeTrial && course.Variants.Length == 1) {
+				if(course.ResultMethod == ResultMethod.Time && course.Variants.Length == 1) {
 					shouldShowTimeLimit = true;
 					CourseControl finish = course.Variants[0].FinishControl;
 					if(finish != null && finish.TimeLimitConfig != null) {
@@ -97,7 +109,7 @@ namespace GaldaVio.SiTiming {
 							}
 							penalties = " [Penalties: " + string.Join("; ", values.ToArray()) + "]";
 						}
-						timeLimitAndPenalties.Value = course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Short, finish.TimeLimitConfig.TimeLimit) + penalties;
+						timeLimitAndPenalties.Value = course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, finish.TimeLimitConfig.TimeLimit) + penalties;
 					} else {
 						timeLimitAndPenalties.Value = string.Empty;
 					}

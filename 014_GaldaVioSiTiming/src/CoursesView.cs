@@ -99,8 +99,8 @@ namespace GaldaVio.SiTiming
                     }
                     // Entries count Ranked results and finishers count Finished results, summed
                     // over every class on the course, whether or not its name is printed.
-                    entryCount += EntryEvent.EntryCount(course.Event, cls, ResultLevel.Ranked);
-                    finisherCount += EntryEvent.EntryCount(course.Event, cls, ResultLevel.Finished);
+                    entryCount += EntryEvent.EntryCount(course.Event, cls, ResultLevel.Result);
+                    finisherCount += EntryEvent.EntryCount(course.Event, cls, ResultLevel.Result);
                 }
 
                 string[] fields = new string[_objCourseList.getColumnCount()];
@@ -178,7 +178,7 @@ namespace GaldaVio.SiTiming
                         foreach (Class cls in classes)
                         {
                             // A course with no classes at all counts as unused and is deleted.
-                            if (EntryEvent.EntryCount(cls.Event, cls, ResultLevel.Ranked) > 0)
+                            if (EntryEvent.EntryCount(cls.Event, cls, ResultLevel.Result) > 0)
                             {
                                 hasEntries = true;
                                 break;

@@ -106,7 +106,7 @@ namespace GaldaVio.SiTiming
 			this.cardTypes = new CheckBoxList<CardType>(this, CheckBoxListStyle.Horizontal);
 			this.cardTypes.Label = "SI-Card Types";
 			if(this.siacRadioTest)
-				this.cardTypes.SetDataDirect(CardType.SiAC);
+				this.cardTypes.SetDataDirect(new[] { CardType.SiAC });
 			else
 				this.cardTypes.SetDataDirect((CardType[])System.Enum.GetValues(typeof(CardType)));
 
@@ -386,7 +386,7 @@ namespace GaldaVio.SiTiming
 					}
 
 					// A card of an unselected type, or with no known type, fails validation.
-					if(!punch.CardType.HasValue || !this.cardTypes.ValueFlags.HasFlag(punch.CardType.Value))
+					if(!GaldaVio.Base.CardNumber.CardType(punch.CardNumber).HasValue || !this.cardTypes.ValueFlags.HasFlag(GaldaVio.Base.CardNumber.CardType(punch.CardNumber).Value))
 						valid = false;
 					if(punch.SiacLowBattery || CardBatteryLevel.ClearCountBad(punch) || this.VoltageBad(punch) || this.DateBad(punch))
 						valid = false;

@@ -129,7 +129,7 @@ namespace GaldaVio.SiTiming
                 // the latest saved data.
                 DataTableCacheRefresh();
                 Event ev = DataTableCacheGet.Event;
-                coursesLabel.View.Visible = (Class.ClassCount(ev) == 0);
+                coursesLabel.Visible = (Class.GetClassesForEvent(ev).Length == 0);
                 ControlMasterSet set = new ControlMasterSet(ev, new StationMode[] { StationMode.RDO, StationMode.PRN });
                 // Raised as a popup each time the data is shown, not as a label, because data may
                 // be attached to the wrong control master.
@@ -155,14 +155,14 @@ namespace GaldaVio.SiTiming
                 }                
                 // The label is visible only when one of the two RDO problems applies, and both
                 // create buttons are shown only alongside it.
-                noRDOLabel.View.Visible = !string.IsNullOrEmpty(noRDOLabel.Text);
-                createRDO.View.Visible = noRDOLabel.View.Visible;
+                noRDOLabel.Visible = !string.IsNullOrEmpty(noRDOLabel.Text);
+                createRDO.Visible = noRDOLabel.Visible;
                 // The button reads "Create RDOs" when the event downloads both individuals and
                 // relays.
                 createRDO.Text = @"Create RDO" + (ev.NumberDownloads == NumberDownloads.Multiple ? @"s" : string.Empty);
                 // PRN creation is offered only for individual-only downloads, even when the RDO
                 // warning is showing.
-                createPRN.View.Visible = noRDOLabel.View.Visible && ev.NumberDownloads == NumberDownloads.One;
+                createPRN.Visible = noRDOLabel.Visible && ev.NumberDownloads == NumberDownloads.One;
             }
             private void CreateRDO()
             {
@@ -179,7 +179,7 @@ namespace GaldaVio.SiTiming
             private void CreateRdoInternal(StationMode mode)
             {
                 Application.ShowQuestion(
-                    "Recreate default " + mode.GetStationModeShort() + " control master(s)?",
+                    "Recreate default " + StationModeConstants.GetStationModeShort(mode) + " control master(s)?",
                     delegate ()
                     {
                         // The cache is refreshed again inside the confirmation because data may
@@ -192,7 +192,7 @@ namespace GaldaVio.SiTiming
                             },
                             delegate ()
                             {
-                                Application.ShowMessage(mode.GetStationModeShort() + "(s) created.");
+                                Application.ShowMessage(StationModeConstants.GetStationModeShort(mode) + "(s) created.");
                                 // After a successful create, both the warnings and the navigation
                                 // are refreshed, since the new masters can change the RDO status
                                 // and which views are available.

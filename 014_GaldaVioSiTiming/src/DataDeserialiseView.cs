@@ -114,10 +114,10 @@ namespace GaldaVio.SiTiming
 
                     // Show the details
                     Application.ShowQuestion(message.ToString(),
-                        (y) =>
+                        () =>
                         {
                             // Save the data
-                            data.ToSiData().Deserialise(Database, DataTableCacheGet.Event);
+                            DataTableCacheGet.Event.SaveSiDataFromDeserialise(data.Config, Application.LogException);
 
                             Application.ShowMessage("GaldaVio data saved.");
                         });

@@ -53,15 +53,15 @@ namespace GaldaVio.SiTiming
             // The prompt comes from CommonFunctions.FullDeleteQuestion, and deletion starts only
             // after the user confirms it.
             Application.ShowSuperQuestion(CommonFunctions.FullDeleteQuestion("Delete all download and non-download punches in this event?"),
-                (y) =>
+                () =>
                 {
                     // Do the deletion
                     IReportable results = null;
 
                     // The deletion runs in the first delegate; the second shows its report, so
                     // results is assigned before the log reads it.
-                    Application.ShowInterruptionWhile
-                    (
+                    Application.BackgroundProcess
+                    (GetName(),
                         () => 
                         {
                             // The event is read when the user confirms, not when the View was
@@ -73,7 +73,7 @@ namespace GaldaVio.SiTiming
                             // Show log window
                             log.ShowReport(results);
                         }
-                    );
+                    , Application.LogException);
                 }
             );
         }

@@ -141,6 +141,19 @@ namespace GaldaVio.SiTiming
 				});
 		}
 
+		/// <summary>
+		/// Runs the deletions in the background; afterwards the collected errors are reported, or
+		/// the view finishes when there were none.
+		/// </summary>
+		protected void BackgroundProcess(WinApplication.WorkerDelegate deletions)
+		{
+			this.Application.BackgroundProcess(this.GetName(), deletions, this.FinishedDeletingReports, delegate(System.Exception ex)
+			{
+				this.exceptions.AddError(ex);
+				this.FinishedDeletingReports();
+			});
+		}
+
 		protected virtual void FinishedDeleting()
 		{
 			((WinApplication)this.Application).CloseView();

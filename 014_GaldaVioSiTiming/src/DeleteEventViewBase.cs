@@ -87,13 +87,13 @@ namespace GaldaVio.SiTiming
         private void StartDelete()
         {
             Application.ShowSuperQuestion(CommonFunctions.FullDeleteQuestion(this.GetName() + "?"),
-                (y) =>
+                () =>
                 {
                     System.Exception[] exceptions = null;
 
                     // Do the deletion
-                    Application.ShowInterruptionWhile
-                    (
+                    Application.BackgroundProcess
+                    (GetName(),
                         () => 
                         {
                             // DoDelete collects failures instead of throwing, so exceptions is
@@ -111,7 +111,7 @@ namespace GaldaVio.SiTiming
                                 foreach (var exception in exceptions)
                                     Application.LogException(exception);
                         }
-                    );
+                    , Application.LogException);
                 }
             );
         }

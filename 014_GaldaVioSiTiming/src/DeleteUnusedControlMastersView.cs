@@ -33,7 +33,7 @@ namespace GaldaVio.SiTiming
         private void Delete()
         {
             // All deletions run in one transaction.
-            Database.RunTransaction((DataTransaction transaction) =>
+            RunTransactionShowError((DataTransaction transaction) =>
             {
                 foreach (ControlMaster controlMaster in DataTableCacheGet.Event.ControlMasters)
                 {

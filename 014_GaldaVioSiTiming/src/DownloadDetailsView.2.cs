@@ -102,7 +102,7 @@ namespace GaldaVio.SiTiming
 				}
 				// Column 2 is the calculated time of day; column 1 keeps the raw punch time and
 				// stays empty when that time is missing.
-				columns[2] = download.Event.FormatTimespanTimeOfDay(TimeFormatType.StartTime, punch.CalculatedTimeOfDay, false);
+				columns[2] = download.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, punch.CalculatedTimeOfDay, false);
 				String ord = String.Empty;
 				if (punch.VisitedOrder != null)
 				{

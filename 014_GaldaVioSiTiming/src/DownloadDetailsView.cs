@@ -83,7 +83,7 @@ namespace GaldaVio.SiTiming
                 string code = "";
                 if (punchView.PunchStationMode != null)
                 {
-                    code += punchView.PunchStationMode.Value.GetStationModeShort();
+                    code += StationModeConstants.GetStationModeShort(punchView.PunchStationMode.Value);
                 }
                 if (punchView.ControlCode != null)
                 {
@@ -98,7 +98,7 @@ namespace GaldaVio.SiTiming
                 {
                     punchStr[1] = punchView.PunchDateTime.ToString();
                 }
-                punchStr[2] = download.Event.FormatTimespanTimeOfDay(TimeFormatType.ExtraAccurate, punchView.CalculatedTimeOfDay, false);
+                punchStr[2] = download.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, punchView.CalculatedTimeOfDay, false);
 
                 string order = String.Empty;
                 if (punchView.VisitedOrder != null)
@@ -118,7 +118,7 @@ namespace GaldaVio.SiTiming
                     statusColour = download.DownloadStatus.StatusColour();
                 }
 
-                rows.Add(new GridNoData.GridNoDataRow(punchStr, statusColour));
+                rows.Add(new GridNoData.GridNoDataRow(punchStr, statusColour, null));
             }
             punches.SetData(rows.ToArray());
 

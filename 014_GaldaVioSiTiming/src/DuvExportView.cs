@@ -39,7 +39,7 @@ namespace GaldaVio.SiTiming
             bool canShow = base.CanShowView();
 
             // not if it's not combined with DUV
-            if (!DataTableCacheGet.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.DuvRaceData))
+            if (!DataTableCacheGet.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.DUV))
                 canShow = false;
 
             return canShow;
@@ -150,7 +150,7 @@ namespace GaldaVio.SiTiming
                             if (eventNow.CombinedEvent.ClubType != null)
                                 worksheet.Cells[rowNow, cols.Club.Number].Value = entryEvent.Entry.Club;
 
-                            worksheet.Cells[rowNow, cols.Residence.Number].Value = entryEvent.Entry.GetManualValueAsString(TimeFormatType.FullPrecision, ManualValuePrototype.CustomFieldName("City"));
+                            worksheet.Cells[rowNow, cols.Residence.Number].Value = entryEvent.Entry.GetManualValueAsString(TimeFormatType.Display, ManualValuePrototype.CustomFieldName("City"));
 
                             worksheet.Cells[rowNow, cols.LengthDuration.Number].Value = CourseName(course);
                         }

@@ -84,13 +84,13 @@ namespace GaldaVio.SiTiming
                                             cells[1] = entry.BibNumberForDisplay(false).Number;
                                             cells[2] = entry.Entry.NameForDisplay;
                                             cells[3] = split.ControlNameLong;
-                                            cells[4] = rc.FormatTimespanTimeOfDay(TimeFormatType.HoursMinutesSeconds, split.ETALower, true);
-                                            cells[5] = rc.FormatTimespanTimeOfDay(TimeFormatType.HoursMinutesSeconds, split.ETAUpper, true);
+                                            cells[4] = rc.FormatTimespanTimeOfDay(TimeFormatType.Display, split.ETALower, true);
+                                            cells[5] = rc.FormatTimespanTimeOfDay(TimeFormatType.Display, split.ETAUpper, true);
                                             // With no punch time, the Actual cell stays as the
                                             // template value.
                                             if (split.TimeOfDay != null)
                                             {
-                                                cells[6] = rc.FormatTimespanTimeOfDay(TimeFormatType.HoursMinutesSeconds, split.TimeOfDay, true);
+                                                cells[6] = rc.FormatTimespanTimeOfDay(TimeFormatType.Display, split.TimeOfDay, true);
                                             }
                                             csvData.AddLine(cells);
                                         }

@@ -7,6 +7,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Text;
 using MembershipTypeConfig = GaldaVio.SiTimingBase.MembershipTypeConfig;
+using InterClubConfig = GaldaVio.SiTimingBase.InterClubConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -356,6 +357,14 @@ namespace GaldaVio.SiTiming
             logWindow.LogMessage(message.ToString());
             refreshController.EndAsyncronousRefresh();
         }
+        /// <summary>
+        /// Keeps the entered service URL and token on the event before results are uploaded.
+        /// </summary>
+        void StartExporting()
+        {
+            RunTransactionShowError(SaveParameters, null);
+        }
+
         void SaveParameters(DataTransaction transaction)
         {
             Event sEvent = DataTableCacheGet.Event;
@@ -466,7 +475,7 @@ namespace GaldaVio.SiTiming
                                     {
                                         Application.LogException(e);
                                     }
-                                })
+                                }), Application.LogException
                             );
                         }
                     ),

@@ -97,15 +97,13 @@ namespace GaldaVio.SiTiming
             startTimePref = new DropDownList<StartTimePreference?>(this);
             startTimePref.Label = "Start Preference";
             startTimePref.Required = false;
-            startTimePref.SetDataDirect(
-                StartTimePreference.NoPreference, 
-                StartTimePreference.EarlyStart,
-                StartTimePreference.MiddleStart, 
-                StartTimePreference.LateStart, 
-                StartTimePreference.EarlierThanAllocated,
-                StartTimePreference.LaterThanAllocated, 
-                StartTimePreference.EarlierThanPreferences,
-                StartTimePreference.LaterThanPreferences);
+            startTimePref.SetDataDirect(new StartTimePreference?[] {
+                StartTimePreference.Any, 
+                StartTimePreference.VeryEarly,
+                StartTimePreference.Early,
+                StartTimePreference.Middle, 
+                StartTimePreference.Late, 
+                StartTimePreference.VeryLate });
 
             seeded = new CheckBox(this);
             seeded.Text = "Seeded";
@@ -180,7 +178,7 @@ namespace GaldaVio.SiTiming
 
             startTime.Visible = evt.UseAllocatedStartTimes;
             startTime.Enabled = startTime.Visible;
-            startTime.TimeFormat = evt.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Standard);
+            startTime.TimeFormat = evt.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 
             _objNonComp.Configure();
             _objNonComp.Visible = _objNonComp.Enabled = !evt.IsRelay;

@@ -215,8 +215,7 @@ namespace GaldaVio.SiTiming
 
                     switch (course.ResultMethod)
                     {
-                        case ResultMethod.SplitOrMaxSplit:
-                        case ResultMethod.Score:
+                        case ResultMethod.Time:
                             // The match percentage is shown only when no interim result settings
                             // are supplied.
                             if (interimResultSettings == null)

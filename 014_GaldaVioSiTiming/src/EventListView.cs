@@ -251,24 +251,21 @@ namespace GaldaVio.SiTiming
 
         private void RecalcAll()
         {
-            Recalculator.RecalcForceAllEvents(this.Application);
+            Recalculator.RecalcForceAllEvents(this.Application, null);
         }
 
         private void RebuildIndexes()
         {
             this.Application.ShowQuestion("This will rebuild indexes which may improve performance.\r\nHowever during this process it may hang or even deadlock other processes e.g. data collection.\r\n\r\nContinue?", () =>
             {
-                this.Application.ShowWaitMessage("Recompiling Indexes...", () =>
+                this.Application.BackgroundProcess("Recompiling Indexes...", () =>
                 {
-                    // Runs inside the wait callback, so the message after it is sent back to the
-                    // user thread.
-                    this.Application.Database.RebuildIndexes();
-
-                    this.Application.ExecuteDelegateOnUserThread(() =>
-                    {
-                        this.Application.ShowMessage("Index rebuild complete.");
-                    });
-                });
+                    // Runs in the background; the message follows on the user thread.
+                    this.Application.Database.RunTransaction(this.Application.Database.RebuildIndexes, null, e => throw e);
+                }, () =>
+                {
+                    this.Application.ShowMessage("Index rebuild complete.");
+                }, this.Application.LogException);
             }, null);
         }
 
@@ -277,7 +274,7 @@ namespace GaldaVio.SiTiming
             this.Application.ShowSuperQuestion("Within any finalised event this will remove any social media which were only held for the purposes of sending out messages during the event. Continue?", () =>
             {
                 MultipleProcessingResult result = new MultipleProcessingResult();
-                this.Application.Wait("Removing sensitive social media ...", () =>
+                this.Application.BackgroundProcess("Removing sensitive social media ...", () =>
                 {
                     // Results from each combined event are collected into one report.
                     foreach (CombinedEvent combinedEvent in CombinedEvent.GetAllFast(this.Application.Database))
@@ -288,11 +285,10 @@ namespace GaldaVio.SiTiming
                             result.AddResult(combinedEvent.RemoveSensitiveSocialMedia(this.Application));
                         }
                     }
-                    this.Application.ExecuteDelegateOnUserThread(() =>
-                    {
-                        this.Application.ShowMessage(result.Report());
-                    });
-                });
+                }, () =>
+                {
+                    this.Application.ShowMessage(result.Report());
+                }, this.Application.LogException);
             }, null);
         }
 
@@ -300,16 +296,15 @@ namespace GaldaVio.SiTiming
         {
             this.Application.ShowSuperQuestion(CommonFunctions.FullDeleteQuestion("Clear down the entire message queue?"), () =>
             {
-                // Assigned inside the wait callback and reported from there on the user thread.
+                // Assigned in the background and reported on the user thread.
                 ProcessingResultWithCount result = null;
-                this.Application.Wait("Clearing down the message queue...", () =>
+                this.Application.BackgroundProcess("Clearing down the message queue...", () =>
                 {
                     result = MessageQueue.ClearQueue(this.Application, this.Application.Database);
-                    this.Application.ExecuteDelegateOnUserThread(() =>
-                    {
-                        this.Application.ShowMessage(result.Report());
-                    });
-                });
+                }, () =>
+                {
+                    this.Application.ShowMessage(result.Report());
+                }, this.Application.LogException);
             }, null);
         }
 

@@ -318,7 +318,7 @@ namespace GaldaVio.SiTiming
                 // returned. A partial or empty grid is shown rather than a crash.
                 try
                 {
-                    EntryEventResults returnValueWithErrors = EntryEvent.GetResults(this.courseClassSelector.CourseClass, this.courseClassSelector.Selections.Categories, this.courseClassSelector.Selections.Eligibility, null, this.courseClassSelector.Selections.Handicap, false, false, interimResults.Value, CalcLegPositions.Never, false, this.DataTableCacheGet.Event.GetActivityOption(ActivityOptions.RelayReadyTimes) , keysDelegate, true, false, null);
+                    EntryEventResults returnValueWithErrors = EntryEvent.GetResults(this.courseClassSelector.CourseClass, this.courseClassSelector.Selections.Categories, this.courseClassSelector.Selections.Eligibility, null, this.courseClassSelector.Selections.Handicap, false, false, interimResults.Value, CalcLegPositions.No, false, this.DataTableCacheGet.Event.GetActivityOption(ActivityOptions.UseActivityReporting) , keysDelegate, true, false, null);
                     // Time-behind is allowed only where the course details permit it. The check is
                     // told whether interim settings are in effect.
                     this.columnsAndSelectionData = new ColumnsExtendedAndSelectionData(this.courseClassSelector.CourseClass.Event, returnValueWithErrors.InterimResultSettings, this.courseClassSelector.CourseClass.CourseDetails.CanDoTimeBehind(returnValueWithErrors.InterimResultSettings != null), returnValueWithErrors.StageTimeKeys, returnValueWithErrors.Activities, this.courseClassSelector.CourseClass.CourseDetails.TimeLimitControls);
@@ -371,7 +371,7 @@ namespace GaldaVio.SiTiming
                 ActivityTime activityTime = result.GetActivityTime(this.columnsAndSelectionData.ActivitiesToUse[pointers.RepeatPtr]);
                 switch (pointers.PatternPtr)
                 {
-                    case 0: return activityTime.TotalTime == null ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Centiseconds, activityTime.TotalTime);
+                    case 0: return activityTime.TotalTime == null ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, activityTime.TotalTime);
                     case 1: return activityTime.Position == null ? String.Empty : activityTime.Position.ToString();
                     default: return String.Empty;
                 }
@@ -388,7 +388,7 @@ namespace GaldaVio.SiTiming
                     // The net score is Score minus Penalty. For example, a score of 10 with a
                     // penalty of 3 shows 7. This can be negative.
                     case 0: return (timeLimitStats.Score - timeLimitStats.Penalty).ToString();
-                    case 1: return timeLimitStats.TimeTaken == null ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Centiseconds, timeLimitStats.TimeTaken);
+                    case 1: return timeLimitStats.TimeTaken == null ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, timeLimitStats.TimeTaken);
                     case 2: return timeLimitStats.Position == null ? String.Empty : timeLimitStats.Position.ToString();
                     default: return String.Empty;
                 }
@@ -402,12 +402,12 @@ namespace GaldaVio.SiTiming
 
             if (columnNo == this.columnsAndSelectionData.StartWave.Number) return resultAt.StartWaveName;
             // A zero excess shows as an empty cell rather than a zero time.
-            if (columnNo == this.columnsAndSelectionData.ExcludedExcess.Number) return resultAt.ExcludedExcess == TimeSpan.Zero ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Centiseconds, resultAt.ExcludedExcess);
-            if (columnNo == this.columnsAndSelectionData.LiaisonExcess.Number) return resultAt.LiaisonExcess == TimeSpan.Zero ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Centiseconds, resultAt.LiaisonExcess);
+            if (columnNo == this.columnsAndSelectionData.ExcludedExcess.Number) return resultAt.ExcludedExcess == TimeSpan.Zero ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, resultAt.ExcludedExcess);
+            if (columnNo == this.columnsAndSelectionData.LiaisonExcess.Number) return resultAt.LiaisonExcess == TimeSpan.Zero ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, resultAt.LiaisonExcess);
             // Penalty and bonus cells are blank when the value is zero or when the course uses
             // complex scoring. Either condition suppresses the time.
-            if (columnNo == this.columnsAndSelectionData.TotalPenalty.Number) return resultAt.TotalTimePenalty == TimeSpan.Zero || this.courseClassSelector.CourseClass.CourseDetails.ComplexScoring ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Centiseconds, resultAt.TotalTimePenalty);
-            if (columnNo == this.columnsAndSelectionData.TotalBonus.Number) return resultAt.TotalTimeBonus == TimeSpan.Zero || this.courseClassSelector.CourseClass.CourseDetails.ComplexScoring ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Centiseconds, resultAt.TotalTimeBonus);
+            if (columnNo == this.columnsAndSelectionData.TotalPenalty.Number) return resultAt.TotalTimePenalty == TimeSpan.Zero || this.courseClassSelector.CourseClass.CourseDetails.ComplexScoring ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, resultAt.TotalTimePenalty);
+            if (columnNo == this.columnsAndSelectionData.TotalBonus.Number) return resultAt.TotalTimeBonus == TimeSpan.Zero || this.courseClassSelector.CourseClass.CourseDetails.ComplexScoring ? String.Empty : result.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, resultAt.TotalTimeBonus);
 
             return ColumnValue(result, columnNo);
         }

@@ -526,7 +526,7 @@ namespace GaldaVio.SiTiming
 			}
 			// Status is shown unless non-downloaded entries are penalised as over limit and any
 			// number of downloads is allowed.
-			if (course.Event.UseNonDownloadData != SIBase.UseNonDownloadData.PenalisedAsOverLimit || course.Event.NumberDownloads != SIBase.NumberDownloads.Multiple)
+			if (course.Event.UseNonDownloadData != SIBase.UseNonDownloadData.Yes || course.Event.NumberDownloads != SIBase.NumberDownloads.Multiple)
 			{ 
 				enabledNumbers.Add(columns.Active.Number);
 			}
@@ -537,14 +537,14 @@ namespace GaldaVio.SiTiming
 			}
 
 			// Add Laps after Score. so column ordering stays the same when updated.
-			if (course.ResultMethod == SIBase.ResultMethod.Score)
+			if (course.ResultMethod == SIBase.ResultMethod.Points)
 			{
 				enabledNumbers.Add(columns.Score.Number);
 			}
 			
 			// Last location and time of day come from split-time courses, or from interim results
 			// at a start that uses a first-check precedence.
-			if (course.ResultMethod == SIBase.ResultMethod.SplitTimes || (interimResults.Value != null && (course.StartContainsPrecedence(SIBase.TimePrecedence.FirstCheck) || course.StartContainsPrecedence(SIBase.TimePrecedence.FirstLastCheck))))
+			if (course.ResultMethod == SIBase.ResultMethod.Time || (interimResults.Value != null && (course.StartContainsPrecedence(SIBase.TimePrecedence.Punching) || course.StartContainsPrecedence(SIBase.TimePrecedence.Sprinter))))
 			{
 				enabledNumbers.Add(columns.LastLocation.Number);
 				enabledNumbers.Add(columns.TimeOfDay.Number);
@@ -667,13 +667,13 @@ namespace GaldaVio.SiTiming
 				if (sra.LastSplitInterimResults != null)
 				{
 					row[columns.LastLocation.Number] = new WinBase.ScoreboardResult(sra.LastSplitInterimResults.Value.ControlNameShort, null, overallInverseBackColour);
-					row[columns.TimeOfDay.Number] = new WinBase.ScoreboardResult(entryEvent.Event.FormatTimespanTimeOfDay(SIBase.TimeFormatType.HoursMinutesSeconds, sra.LastSplitInterimResults.Value.TimeOfDay, false), null, overallInverseBackColour);
+					row[columns.TimeOfDay.Number] = new WinBase.ScoreboardResult(entryEvent.Event.FormatTimespanTimeOfDay(SIBase.TimeFormatType.Display, sra.LastSplitInterimResults.Value.TimeOfDay, false), null, overallInverseBackColour);
 				}
 				if (entryEvent.Class.Course.GotAwards)
 				{
 					row[columns.AwardLevel.Number] = new WinBase.ScoreboardResult(SIBase.AwardLevel.GetAwardLevel(entryEvent), null, overallInverseBackColour);
 				}
-				if (entryEvent.Class.Course.ResultMethod == SIBase.ResultMethod.Score)
+				if (entryEvent.Class.Course.ResultMethod == SIBase.ResultMethod.Points)
 				{
 					row[columns.Score.Number] = new WinBase.ScoreboardResult(entryEvent.Class.Course.FormatPoints(sra.FinalScore, false), null, overallInverseBackColour);
 				}
@@ -688,7 +688,7 @@ namespace GaldaVio.SiTiming
 						// A section with no fastest lap or no lap time leaves its cell blank.
 						if (fastestLap != null && fastestLap.Value.LapTime != null)
 						{
-							row[columns.FastestLap.Columns[x].Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.HoursMinutesSeconds, fastestLap.Value.LapTime.Value), null, overallInverseBackColour);
+							row[columns.FastestLap.Columns[x].Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.Display, fastestLap.Value.LapTime.Value), null, overallInverseBackColour);
 						}
 					}
 					// The last lap may be in any section. Its name is shown even when the lap time
@@ -698,7 +698,7 @@ namespace GaldaVio.SiTiming
 					{
 						if (lastLap.Value.LapTime != null)
 						{
-							row[columns.LastLap.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.HoursMinutesSeconds, lastLap.Value.LapTime.Value), null, overallInverseBackColour);
+							row[columns.LastLap.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.Display, lastLap.Value.LapTime.Value), null, overallInverseBackColour);
 						}
 						row[columns.LastLapSectionName.Number] = new WinBase.ScoreboardResult(lastLap.Value.LapSectionName, null, overallInverseBackColour);
 					}
@@ -707,19 +707,19 @@ namespace GaldaVio.SiTiming
 				// liaison excess, penalty and bonus below.
 				if (sra.ExcludedExcess != TimeSpan.Zero)
 				{
-					row[columns.ExcludedExcess.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.HoursMinutesSeconds, sra.ExcludedExcess), null, overallInverseBackColour);
+					row[columns.ExcludedExcess.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.Display, sra.ExcludedExcess), null, overallInverseBackColour);
 				}
 				if (sra.LiaisonExcess != TimeSpan.Zero)
 				{
-					row[columns.LiaisonExcess.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.HoursMinutesSeconds, sra.LiaisonExcess), null, overallInverseBackColour);
+					row[columns.LiaisonExcess.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.Display, sra.LiaisonExcess), null, overallInverseBackColour);
 				}
 				if (sra.TotalTimePenalty != TimeSpan.Zero)
 				{
-					row[columns.TotalPenalty.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.HoursMinutesSeconds, sra.TotalTimePenalty), null, overallInverseBackColour);
+					row[columns.TotalPenalty.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.Display, sra.TotalTimePenalty), null, overallInverseBackColour);
 				}
 				if (sra.TotalTimeBonus != TimeSpan.Zero)
 				{
-					row[columns.TotalBonus.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.HoursMinutesSeconds, sra.TotalTimeBonus), null, overallInverseBackColour);
+					row[columns.TotalBonus.Number] = new WinBase.ScoreboardResult(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(SIBase.TimeFormatType.Display, sra.TotalTimeBonus), null, overallInverseBackColour);
 				}
 			}
 		}

@@ -203,7 +203,7 @@ namespace GaldaVio.SiTiming
                             // Only export columns flagged for the WinSplits export type are shown.
                             // The same type is passed when fetching values in RefreshResults, so
                             // the titles line up with the data.
-                            if (ExportColumnForPublishing.IncludeColumnExportType(exportColumn, ComplexScoringConfig.ExportTypes.WinSplits))
+                            if (ExportColumnForPublishing.IncludeColumnExportType(exportColumn, ComplexScoringConfig.ExportTypes.Scoreboard))
                                 exportColumnForPublishingExportColumnList.Add(exportColumn);
                         }
 
@@ -350,7 +350,7 @@ namespace GaldaVio.SiTiming
         {
             Event eventObj = DataTableCacheGet.Event;
 
-            if (!eventObj.GetActivityOption(ActivityOptions.ShowActivityTimes))
+            if (!eventObj.GetActivityOption(ActivityOptions.UseActivityReporting))
                 return new string[0];
 
             InterimResultSettings interimResultSettings = null;
@@ -368,7 +368,7 @@ namespace GaldaVio.SiTiming
             }
 
             var activitiesArray = activities.ToArray();
-            if (eventObj.GetActivityOption(ActivityOptions.ActivitiesSortAZ))
+            if (eventObj.GetActivityOption(ActivityOptions.SortActivitiesAlphabetically))
                 Array.Sort(activitiesArray);
 
             return activitiesArray;
@@ -647,8 +647,8 @@ namespace GaldaVio.SiTiming
                             EntryEventResults results = EntryEvent.GetResults(courseClass,
                                 courseClassResultsSet.Categories,
                                 this.courseClasses.Selections.Eligibility, topN, this.courseClasses.Selections.HandicapResults,
-                                false, false, eventScoreboardControl.InterimResults.Value, CalcLegPositions.Automatic,
-                                coursesToShow.Length > 0, eventObj.GetActivityOption(ActivityOptions.ShowActivityTimes),
+                                false, false, eventScoreboardControl.InterimResults.Value, CalcLegPositions.LegPositions,
+                                coursesToShow.Length > 0, eventObj.GetActivityOption(ActivityOptions.UseActivityReporting),
                                 getStageTimeKeys, true, storedResultCache: this.storedResultCache, includeComplexScoringResults: includeComplexScoringColumns.Value);
                             EntryEvent[] entryEvents = results.ReturnValue;
                             InterimResultSettings interimResultSettings = results.InterimResultSettings;
@@ -662,12 +662,12 @@ namespace GaldaVio.SiTiming
                                 if (eventObj.BibNumberApplies(true))
                                 {
                                     Array.Sort(entryEvents, new EntryEvent.EntryEventSorter(eventObj,
-                                        EntryEvent.SortOrder.BibNumberAsc));
+                                        EntryEvent.SortOrder.BibNumber));
                                 }
                                 else
                                     Array.Sort(entryEvents,
                                               new EntryEvent.EntryEventSorter(eventObj,
-                                                                              EntryEvent.SortOrder.SurnameForenameAsc));
+                                                                              EntryEvent.SortOrder.Name));
                             }
 
                             var columnTitles = new List<string>();
@@ -724,7 +724,7 @@ namespace GaldaVio.SiTiming
                                                             resultRow[columns.Controls.GetColumn(courseControlNo, 0).Number] =
                                                                 new ScoreboardResult(
                                                                     eventObj.CombinedEvent.FormatTimespanElapsed(
-                                                                        TimeFormatType.Automatic, splitTotalTime.TotalTime));
+                                                                        TimeFormatType.Display, splitTotalTime.TotalTime));
                                                         if (splitTotalTime.Position != null)
                                                             resultRow[columns.Controls.GetColumn(courseControlNo, 1).Number] =
                                                                 new ScoreboardResult(
@@ -763,7 +763,7 @@ namespace GaldaVio.SiTiming
                                                 resultRow[columns.Activity.GetColumn(activityNo, 0).Number] =
                                                     new ScoreboardResult(
                                                         eventObj.CombinedEvent.FormatTimespanElapsed(
-                                                            TimeFormatType.Automatic, activityTime.TotalTime));
+                                                            TimeFormatType.Display, activityTime.TotalTime));
                                             if (activityTime.Position != null)
                                             {
                                                 resultRow[columns.Activity.GetColumn(activityNo, 1).Number] =
@@ -780,7 +780,7 @@ namespace GaldaVio.SiTiming
                                             resultRow[columns.TimeLimits.GetColumn(timeLimitNo, 0).Number] =
                                                 new ScoreboardResult(
                                                     courseClass.Event.CombinedEvent.FormatTimespanElapsed(
-                                                        TimeFormatType.Automatic, timeLimitStats.TimeTaken));
+                                                        TimeFormatType.Display, timeLimitStats.TimeTaken));
                                         // The score is always written, even when no time was
                                         // taken.
                                         resultRow[columns.TimeLimits.GetColumn(timeLimitNo, 1).Number] =
@@ -795,7 +795,7 @@ namespace GaldaVio.SiTiming
                                     if (courseClass.CourseDetails.ComplexScoring && includeComplexScoringColumns.Value)
                                     {
                                         ExportColumnForPublishing[] exportColumnForPublishings = courseClass.CourseDetails.GetComplexScoringResultExportColumnsForPublishing(
-                                            ComplexScoringConfig.ExportTypes.WinSplits, entryEvent);
+                                            ComplexScoringConfig.ExportTypes.Scoreboard, entryEvent);
                                         if (exportColumnForPublishings != null)
                                         {
                                             // Values are joined with "/". A course not included in

@@ -197,7 +197,7 @@ namespace GaldaVio.SiTiming
             {
                 // The question reuses the current label, so the text matches the direction of the
                 // change.
-                base.Application.ShowSuperQuestion(this.ChangeToCombinedEventLabel + "?", new WinApplication.YesOrNoDelegate(this.ChangeToCombinedEventRunTransaction), null);
+                base.Application.ShowSuperQuestion(this.ChangeToCombinedEventLabel + "?", delegate { this.RunTransactionShowError(this.ChangeToCombinedEventRunTransaction, this.Application.RefreshNavigationPanelAndToolbar); }, null);
             }
         }
 
@@ -251,8 +251,8 @@ namespace GaldaVio.SiTiming
             this.eventStatus.Visible = !string.IsNullOrEmpty(this.eventStatus.Text);
             // The ALL-level count is kept because the licence check below compares it with the
             // limit.
-            int num = GaldaVio.SiTimingBase.EntryEvent.EntryCount(event2, null, GaldaVio.SiTimingBase.ResultLevel.ALL);
-            this.statsEntryEvent.Text = num.ToString() + " entries/" + GaldaVio.SiTimingBase.EntryEvent.EntryCount(event2, null, GaldaVio.SiTimingBase.ResultLevel.FINISHER).ToString() + " finishers";
+            int num = GaldaVio.SiTimingBase.EntryEvent.EntryCount(event2, null, GaldaVio.SiTimingBase.ResultLevel.NoData);
+            this.statsEntryEvent.Text = num.ToString() + " entries/" + GaldaVio.SiTimingBase.EntryEvent.EntryCount(event2, null, GaldaVio.SiTimingBase.ResultLevel.Result).ToString() + " finishers";
             this.statsSiCard.Text = GaldaVio.SiTimingBase.SafetyCard.OutstandingCount(event2).ToString() + " outstanding SI-Cards";
             // Shown only above 1500 entries and without a PROFESSIONAL licence, so exactly 1500
             // entries gives no warning. This limit is also written into the label text in
@@ -267,8 +267,8 @@ namespace GaldaVio.SiTiming
             // Flips the flag whichever way it is set; ChangeToCombinedEvent has already refused
             // events with more than one event and relays.
             combinedEvent.IsSingleEvent = !combinedEvent.IsSingleEvent;
-            // Runs inside the transaction passed in by the confirmation question, so it is only
-            // reached after the user answers yes.
+            // Runs inside the transaction started once the user answers yes to the confirmation
+            // question.
             combinedEvent.Save(transaction, false, false);
         }
     }

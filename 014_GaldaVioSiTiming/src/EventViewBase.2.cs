@@ -71,7 +71,7 @@ namespace GaldaVio.SiTiming
                     // The copy is a backup restored as new tables; the question text states that
                     // entries, downloads, punch data and telemetry data are excluded.
                     ReplicationRecord sourceRecord = combinedEvent.Backup();
-                    DataTable[] restoredTables = DataTable.Restore( Application.Database, Application.Database.GetCollections( CombinedEvent.RestoreType.CombinedEvent ), new ReplicationRecord[1] { sourceRecord }, importResult.AddError, true );
+                    DataTable[] restoredTables = DataTable.Restore( Application.Database, Application.Database.GetCollections( CombinedEvent.RestoreType.WholeEvent ), new ReplicationRecord[1] { sourceRecord }, importResult.AddError, true );
                     if( afterCopyDelegate != null )
                     {
                         // Runs on the background thread with the restored tables so a subclass can

@@ -75,7 +75,7 @@ namespace GaldaVio.SiTiming
                 // telemetry data.
                 ReplicationRecord record = combinedEvent.Backup();
                 ProcessingResult importResult = new ProcessingResult();
-                DataTable[] restored = DataTable.Restore(this.Application.Database, this.Application.Database.GetCollections(CombinedEvent.RestoreType.New), new ReplicationRecord[] { record }, importResult.AddError);
+                DataTable[] restored = DataTable.Restore(this.Application.Database, this.Application.Database.GetCollections(CombinedEvent.RestoreType.WholeEvent), new ReplicationRecord[] { record }, importResult.AddError);
                 // The callback gets the restored tables even when the restore reported errors.
                 if (this.afterCopyDelegate != null)
                 {

@@ -163,7 +163,7 @@ namespace GaldaVio.SiTiming
                     LicenceDetails licenceDetails = GetLicenceDetails();
                     data.Add("club", licenceDetails.Club);
                     data.Add("key", licenceDetails.Key);
-                    data.Add("messagetype", AdminMessageType.Exception.ToString());
+                    data.Add("messagetype", AdminMessageType.ExceptionReport.ToString());
                     // The timestamp is sent as stored in the log file, so it can be matched to the
                     // entry.
                     data.Add("datetime", row.Contents[0]);

@@ -36,7 +36,7 @@ namespace GaldaVio.SiTiming
 		{
 			// Shows a warning that this export's file format changed; the date marks that change.
 			Application.CreateFileFormatChangedWarning(this, new Date(2025, 8, 1), false);
-			filename = new CsvControl(this);
+			filename = new CsvControl(this, false);
 			filename.Label = Application.Name + " CSV File";
 			combinedEventClassSelectionHelper = new CombinedEventClassSelectionHelper<DataTableCacheGetEvent>(this);
 			courseClasses = new CombinedEventClassResultsMultiSelectControl(this, combinedEventClassSelectionHelper);

@@ -33,7 +33,7 @@ namespace GaldaVio.SiTiming
 		/// </summary>
 		protected override void DelayedBuild()
 		{
-			filename = new CsvControl(this);
+			filename = new CsvControl(this, false);
 			filename.Label = Application.Name + " CSV File";
 			relayClasses = new CheckBoxList<RelayClass>(this, CheckBoxListStyle.SelectAllCollapsed);
 			relayClasses.Label = "Relay Classes";

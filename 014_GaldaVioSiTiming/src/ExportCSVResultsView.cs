@@ -81,7 +81,7 @@ namespace GaldaVio.SiTiming
 
         private bool ActivitiesAllowed
         {
-            get { return DataTableCacheGet.Event.GetActivityOption(ActivityOptions.IndividualPerformances); }
+            get { return DataTableCacheGet.Event.GetActivityOption(ActivityOptions.UseActivityReporting); }
         }
 
         #region IWriteFileView Members

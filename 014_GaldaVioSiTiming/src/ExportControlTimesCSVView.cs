@@ -159,11 +159,11 @@ namespace GaldaVio.SiTiming
                             // again before the next counted control.
                             if (pmin != null)
                             {
-                                line[4 + (i * 2)] = entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.HoursMinutesMultWithSecondsIfRequired, pmin, true);
+                                line[4 + (i * 2)] = entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, pmin, true);
                             }
                             if (pmax != null)
                             {
-                                line[5 + (i * 2)] = entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.HoursMinutesMultWithSecondsIfRequired, pmax, true);
+                                line[5 + (i * 2)] = entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, pmax, true);
                             }
                         }
                         csv.AddLine(line);

@@ -55,7 +55,7 @@ namespace GaldaVio.SiTiming
                         // Assumes every class has a course; a class without one would throw here.
                         csvLine[columns.CourseName.Number] = classObj.Course.Name;
                         if (classObj.MassStartTime != null)
-                            csvLine[columns.MassStartTime.Number] = classObj.Event.FormatTimespanTimeOfDay(TimeFormatType.HhmmCommaSpaceampm, classObj.MassStartTime.Value, true);
+                            csvLine[columns.MassStartTime.Number] = classObj.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, classObj.MassStartTime.Value, true);
 
                         if (classObj.Requirements != null)
                         {

@@ -27,7 +27,7 @@ namespace GaldaVio.SiTiming
 		/// </summary>
 		protected override void DelayedBuild()
 		{
-			csvControl = new CsvControl(this);
+			csvControl = new CsvControl(this, false);
 			csvControl.Label = "File";
 
 			Button back = new Button(this);

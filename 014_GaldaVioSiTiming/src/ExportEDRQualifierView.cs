@@ -149,7 +149,7 @@ namespace GaldaVio.SiTiming
 
 							// Email custom field is written first so that an Email social media
 							// entry on the first competitor, found below, overwrites it.
-							cells[9] = new CSVPlus.Cell(entry.Entry.GetManualValueAsString(TimeFormatType.TimeOfDay, ManualValuePrototype.CustomFieldName(EmailCustomFieldName)));
+							cells[9] = new CSVPlus.Cell(entry.Entry.GetManualValueAsString(TimeFormatType.Display, ManualValuePrototype.CustomFieldName(EmailCustomFieldName)));
 
 
 							// Names, gender, date of birth, social media and membership number
@@ -195,7 +195,7 @@ namespace GaldaVio.SiTiming
 										continue;
 									}
 
-									if (socialMedia.TypeAsType == SocialMediaType.Email)
+									if (socialMedia.TypeAsType == SocialMediaType.EMail)
 									{
 										cells[9] = new CSVPlus.Cell(socialMedia.AccountId);
 										break;

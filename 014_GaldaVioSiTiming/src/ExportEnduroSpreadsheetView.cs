@@ -148,7 +148,7 @@ namespace GaldaVio.SiTiming {
                 // When a membership type is chosen, the column header uses its own number name
                 // instead of the enum name.
                 if (bc == BasicColumns.MembershipNumber && membershipType.ValueSelected) {
-                    headerText = membershipType.Value.MembershipNumberName();
+                    headerText = MembershipTypeHelper.MembershipNumberName(membershipType.Value);
                 }
                 basicHeaderLine.Add(new CSVPlus.Cell(headerText));
             }
@@ -164,7 +164,7 @@ namespace GaldaVio.SiTiming {
             foreach (StageTimeKey key in keys) {
                 // The overall sheet leaves out LAST_STAGE keys. The same filter is used again for
                 // legKeys further down.
-                if (key.KeyType != StageTimeKeyType.LAST_STAGE) {
+                if (key.KeyType != StageTimeKeyType.Total) {
                     extendedKeysList.Add(key);
                 }
             }
@@ -183,7 +183,7 @@ namespace GaldaVio.SiTiming {
             foreach (Class class_ in Class.GetClassesForCourse(course.Value)) {
                 // The callback hands back the full key set, so each EntryEvent carries stage times
                 // for every key the sheets read later.
-                EntryEvent[] results = EntryEvent.GetResults(class_, null, null, null, false, false, false, null, CalcLegPositions.Never, false, false, (InterimResultSettings irs) => {
+                EntryEvent[] results = EntryEvent.GetResults(class_, null, null, null, false, false, false, null, CalcLegPositions.No, false, false, (InterimResultSettings irs) => {
                     return keys;
                 }).ReturnValue;
                 // Results are kept per class so the stage sheets reuse them instead of querying
@@ -202,16 +202,16 @@ namespace GaldaVio.SiTiming {
                     }
                     // Disqualified riders get no time, even if a total time exists.
                     if (entryEvent.Result.TotalTime != null && !entryEvent.Result.Disq) {
-                        line[(int)BasicColumns.Time] = new CSVPlus.Cell(entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.NORMAL, entryEvent.Result.TotalTime));
+                        line[(int)BasicColumns.Time] = new CSVPlus.Cell(entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, entryEvent.Result.TotalTime));
                     }
                     if (entryEvent.TimeBehind != null) {
                         if (entryEvent.TimeBehind.Time() != null) {
-                            line[(int)BasicColumns.Gap] = new CSVPlus.Cell("+" + entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.NORMAL, entryEvent.TimeBehind.Time().Value));
+                            line[(int)BasicColumns.Gap] = new CSVPlus.Cell("+" + entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, entryEvent.TimeBehind.Time().Value));
                         }
                     }
                     // Penalties are shown only when they are greater than zero.
                     if (entryEvent.Result.TotalTimePenalty > TimeSpan.Zero) {
-                        line[(int)BasicColumns.Penalties] = new CSVPlus.Cell(entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.NORMAL, entryEvent.Result.TotalTimePenalty));
+                        line[(int)BasicColumns.Penalties] = new CSVPlus.Cell(entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, entryEvent.Result.TotalTimePenalty));
                     }
                     AddStageResults(entryEvent, extendedKeysList.ToArray(), line);
                     overall.AddLine(line);
@@ -225,11 +225,11 @@ namespace GaldaVio.SiTiming {
             // stageKeys and become the stage columns of the next sheet that is written, and then
             // stageKeys is cleared.
             foreach (StageTimeKey key in keys) {
-                if (key.KeyType != StageTimeKeyType.LAST_STAGE) {
+                if (key.KeyType != StageTimeKeyType.Total) {
                     legKeys.Add(key);
                 }
                 // The continue skips building a sheet, so legKeys must already hold this key.
-                if (key.KeyType == StageTimeKeyType.STAGE_RESULT_FROM_START) {
+                if (key.KeyType == StageTimeKeyType.Cumulative) {
                     stageKeys.Add(key);
                     continue;
                 }
@@ -238,7 +238,7 @@ namespace GaldaVio.SiTiming {
                 StageTimeKey[] keysForHeader;
                 // A LAST_STAGE sheet shows every non-LAST_STAGE key seen so far, not just the keys
                 // since the last sheet.
-                if (key.KeyType == StageTimeKeyType.LAST_STAGE) {
+                if (key.KeyType == StageTimeKeyType.Total) {
                     keysForHeader = legKeys.ToArray();
                 } else {
                     keysForHeader = stageKeys.ToArray();
@@ -250,7 +250,7 @@ namespace GaldaVio.SiTiming {
                 string id;
                 // Sheet names are "O" or "S" plus the 1-based position of the stage name. A name
                 // missing from StageNames gives IndexOf of -1, so the sheet is named "O0" or "S0".
-                if (key.KeyType == StageTimeKeyType.LAST_STAGE) {
+                if (key.KeyType == StageTimeKeyType.Total) {
                     id = "O";
                 } else {
                     id = "S";
@@ -281,15 +281,15 @@ namespace GaldaVio.SiTiming {
                             line[(int)BasicColumns.Pos] = new CSVPlus.Cell(entryEvent.StageTimes.DisqReason(key));
                         }
                         if (entryEvent.StageTimes.TimeTaken(key) != null && !entryEvent.StageTimes.Disq(key)) {
-                            line[(int)BasicColumns.Time] = new CSVPlus.Cell(entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.NORMAL, entryEvent.StageTimes.TimeTaken(key)));
+                            line[(int)BasicColumns.Time] = new CSVPlus.Cell(entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, entryEvent.StageTimes.TimeTaken(key)));
                         }
                         if (entryEvent.StageTimes.GetTimeBehind(key) != null) {
                             if (entryEvent.StageTimes.GetTimeBehind(key).Time() != null) {
-                                line[(int)BasicColumns.Gap] = new CSVPlus.Cell("+" + entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.NORMAL, entryEvent.StageTimes.GetTimeBehind(key).Time().Value));
+                                line[(int)BasicColumns.Gap] = new CSVPlus.Cell("+" + entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, entryEvent.StageTimes.GetTimeBehind(key).Time().Value));
                             }
                         }
                         if (entryEvent.StageTimes.Penalty(key) > TimeSpan.Zero) {
-                            line[(int)BasicColumns.Penalties] = new CSVPlus.Cell(entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.NORMAL, entryEvent.StageTimes.Penalty(key)));
+                            line[(int)BasicColumns.Penalties] = new CSVPlus.Cell(entryEvent.Event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, entryEvent.StageTimes.Penalty(key)));
                         }
                         AddStageResults(entryEvent, keysForHeader, line);
                         stageCSV.AddLine(line);

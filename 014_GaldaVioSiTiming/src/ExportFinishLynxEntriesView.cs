@@ -133,7 +133,7 @@ namespace GaldaVio.SiTiming
 			{
 				// Entries are sorted with the NoStartTime order, so rows come out in a fixed order
 				// within each class.
-				EntryEvent.EntryEventSorter sorter = new EntryEvent.EntryEventSorter(eventHere, EntryEvent.SortOrder.NoStartTime);
+				EntryEvent.EntryEventSorter sorter = new EntryEvent.EntryEventSorter(eventHere, EntryEvent.SortOrder.StartListTime);
 
 				foreach (SiTimingBase.Class classHere in SiTimingBase.Class.GetClassesForEvent(eventHere))
 				{

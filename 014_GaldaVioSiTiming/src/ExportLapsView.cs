@@ -35,7 +35,7 @@ namespace GaldaVio.SiTiming
 		{
 			// Shows a warning that the lap file format changed; the date marks that change.
 			Application.CreateFileFormatChangedWarning(this, new Date(2025, 7, 1), false);
-			file = new CsvControl(this);
+			file = new CsvControl(this, false);
 			file.Label = "Filename";
 
 			includeCustomFields = new CheckBox(this);
@@ -76,7 +76,7 @@ namespace GaldaVio.SiTiming
 		/// </summary>
 		public bool CourseAllowed(Course course)
 		{
-			return course.ResultMethod == ResultMethod.SplitTimes;
+			return course.ResultMethod == ResultMethod.Time;
 		}
 
 		DataTableCacheGetEvent ICourseTypeRestrictedView.DataTableCacheGet

@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using View = GaldaVio.WinBase.View;
+using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 namespace GaldaVio.SiTiming
 {
@@ -80,11 +81,11 @@ namespace GaldaVio.SiTiming
 
 				if (anEvent.BibNumberApplies(false))
 				{
-					Array.Sort(entries, new EntryEvent.EntryEventSorter(anEvent, EntryEvent.SortOrder.BibNumberExport));
+					Array.Sort(entries, new EntryEvent.EntryEventSorter(anEvent, EntryEvent.SortOrder.BibNumber));
 				}
 				else
 				{
-					Array.Sort(entries, new EntryEvent.EntryEventSorter(anEvent, EntryEvent.SortOrder.Catagory));
+					Array.Sort(entries, new EntryEvent.EntryEventSorter(anEvent, EntryEvent.SortOrder.Category));
 				}
 
 				foreach (EntryEvent entryEvent in entries)
@@ -109,7 +110,7 @@ namespace GaldaVio.SiTiming
 						if (mv != null)
 						{
 							lineHasManualValues = true;
-							line[cs.Fields.GetColumn(i).Number] = mv.StringValue(TimeFormatType.All, anEvent, true);
+							line[cs.Fields.GetColumn(i).Number] = mv.StringValue(TimeFormatType.Display, anEvent, true);
 							if (descriptions.Value)
 							{
 								line[cs.Fields.GetColumn(i, true).Number] = mv.Description;

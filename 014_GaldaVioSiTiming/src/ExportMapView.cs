@@ -190,7 +190,7 @@ namespace GaldaVio.SiTiming
 			// without an overlay.
 			if (!String.IsNullOrEmpty(overlayMap.Value) && File.Exists(overlayMap.Value))
 			{
-				MapFromFile overlayMapFromFile = MapFromFile.LoadMap(overlayMap.Value, MapFromFile.WorldFileUnits.Metres);
+				MapFromFile overlayMapFromFile = MapFromFile.LoadMap(overlayMap.Value, MapFromFile.WorldFileUnits.OSGridRef);
 				overlayMaps = new IMap[] {overlayMapFromFile};
 			}
 

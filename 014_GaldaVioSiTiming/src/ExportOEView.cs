@@ -65,8 +65,8 @@ namespace GaldaVio.SiTiming
 
             // Either membership type can be null; the ranking and urban league choices are offered
             // only when the BOF type exists.
-            this.britishOrienteeringMembershipType = e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.BOF);
-            this.scottishOrienteeringMembershipType = e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.SOA);
+            this.britishOrienteeringMembershipType = e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.BritishOrienteering);
+            this.scottishOrienteeringMembershipType = e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.ScottishOrienteering);
 
             this.RefillExportOEFileTypes();
 
@@ -191,16 +191,16 @@ namespace GaldaVio.SiTiming
                                 }
                                 else
                                 {
-                                    csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Competitive, true, byCourse, true, false, null, false);
+                                    csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Results, true, byCourse, true, false, null, false);
                                 }
                                 break;
                             case ExportOEFileType.Winsplits:
-                                csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Competitive, false, byCourse, false, false, null, false);
+                                csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Results, false, byCourse, false, false, null, false);
                                 break;
                             case ExportOEFileType.BritishOrienteeringRankings:
                                 // Rankings are always exported by class, with only ranking runs
                                 // and BOF members.
-                                csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Ranking, false, false, false, true, new MembershipTypeConfig[] { this.britishOrienteeringMembershipType }, this.ukolCourseNameSwap.Value);
+                                csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Rankings, false, false, false, true, new MembershipTypeConfig[] { this.britishOrienteeringMembershipType }, this.ukolCourseNameSwap.Value);
                                 break;
                             case ExportOEFileType.UKUrbanLeague:
                                 // The BOF type is always included, since this choice is offered
@@ -211,10 +211,10 @@ namespace GaldaVio.SiTiming
                                 {
                                     membershipTypes.Add(this.scottishOrienteeringMembershipType);
                                 }
-                                csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Competitive, false, false, false, false, membershipTypes.ToArray(), false);
+                                csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Results, false, false, false, false, membershipTypes.ToArray(), false);
                                 break;
                             case ExportOEFileType.OEStandard:
-                                csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Competitive, false, false, false, false, null, false);
+                                csv = ImportExportOEFunctions.ExportOE(this.DataTableCacheGet.Event, CompetitiveFlags.Results, false, false, false, false, null, false);
                                 break;
                             default:
                                 throw new System.NotSupportedException("Unknown file type: " + this.exportOEFileType.Value.ToString());

@@ -195,7 +195,7 @@ namespace GaldaVio.SiTiming {
                                 }
                             }
                             if (total != null) {
-                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Normal, total));
+                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, total));
                             }
                             else {
                                 rowData.Add(string.Empty);
@@ -205,25 +205,25 @@ namespace GaldaVio.SiTiming {
                             // A zero exclusion, bonus or penalty is written as an empty cell
                             // rather than a zero time.
                             if (result.Result.TimeToExclude != TimeSpan.Zero) {
-                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Normal, result.Result.TimeToExclude));
+                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, result.Result.TimeToExclude));
                             }
                             else {
                                 rowData.Add(string.Empty);
                             }
                             if (result.Result.TotalTimeBonus != TimeSpan.Zero) {
-                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Normal, result.Result.TotalTimeBonus));
+                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, result.Result.TotalTimeBonus));
                             }
                             else {
                                 rowData.Add(string.Empty);
                             }
                             if (result.Result.TotalTimePenalty != TimeSpan.Zero) {
-                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Normal, result.Result.TotalTimePenalty));
+                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, result.Result.TotalTimePenalty));
                             }
                             else {
                                 rowData.Add(string.Empty);
                             }
                             if (result.Result.TotalTime != null) {
-                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Normal, result.Result.TotalTime));
+                                rowData.Add(theEvent.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, result.Result.TotalTime));
                             }
                             else {
                                 rowData.Add(string.Empty);

@@ -172,7 +172,7 @@ namespace GaldaVio.SiTiming
                         // The time of day is formatted with the event's own time settings, so
                         // exports from different events can differ in layout.
                         if (punch.CalculatedTimeOfDay != null)
-                        { line[(int)PunchDataColumns.PunchTime] = theEvent.FormatTimespanTimeOfDay(TimeFormatType.Default, punch.CalculatedTimeOfDay.Value, true); }
+                        { line[(int)PunchDataColumns.PunchTime] = theEvent.FormatTimespanTimeOfDay(TimeFormatType.Display, punch.CalculatedTimeOfDay.Value, true); }
                         csv.AddLine(line);
                     }
                     filename.Save(csv);

@@ -121,7 +121,7 @@ namespace GaldaVio.SiTiming
         string Value(SafetyCard outstanding, Columns columns, int columnNo)
         {
             if (columnNo == columns.CardNumber.Number) { return outstanding.CardNumber.ToString(); }
-            else if (columnNo == columns.PunchTime.Number) { return DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Default, outstanding.LastPunch.CalculatedTimeOfDayApproxIfNull, true); }
+            else if (columnNo == columns.PunchTime.Number) { return DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, outstanding.LastPunch.CalculatedTimeOfDayApproxIfNull, true); }
             else if (columnNo == columns.Control.Number) { return SafetyCard.ControlLegend(outstanding.LastPunch, DataTableCacheGet.Event); }
             else if (columnNo == columns.Source.Number) { return outstanding.Source; }
             else if (columnNo == columns.BibNumber.Number) { return DataTableCacheGet.Event.BibNumberApplies(false) ? outstanding.BibNumberForDisplay(false).Number : string.Empty; }

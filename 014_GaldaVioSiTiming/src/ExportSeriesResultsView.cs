@@ -188,7 +188,7 @@ namespace GaldaVio.SiTiming
             }
             else if (colNo == columns.Class.Number) { return seriesClass.Name; }
             else if (colNo == columns.Position.Number) { return result.Position.GotResult ? result.Position.PositionOrdinal.ToString() : string.Empty; }
-            else if (colNo == columns.MembershipNumber.Number) { return string.Join("~", result.Entry.MemberNos); }
+            else if (colNo == columns.MembershipNumber.Number) { return string.Join("~", (object[])result.Entry.MemberNos); }
             else if (colNo == columns.Name.Number) { return result.Entry.NameForDisplay; }
             else if (colNo == columns.Club.Number) { return seriesCalculator.ClubInfoAvailable(seriesClass) ? result.Entry.Club : string.Empty; }
             else if (colNo == columns.Country.Number) { return seriesCalculator.CountryInfoAvailable(seriesClass) ? result.Entry.Country : string.Empty; }

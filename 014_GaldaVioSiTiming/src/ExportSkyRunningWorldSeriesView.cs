@@ -38,7 +38,7 @@ namespace GaldaVio.SiTiming
 			bool canShowView = base.CanShowView();
 			// The screen is hidden unless the combined event has this special results format
 			// switched on, even when the base checks allow it.
-			if (!DataTableCacheGet.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.SKY_RUNNING_WORLD_SERIES))
+			if (!DataTableCacheGet.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.SkyRunningWorldSeries))
 			{
 				canShowView = false;
 			}
@@ -260,7 +260,7 @@ namespace GaldaVio.SiTiming
 			{
 				// City is read from a custom field called "City" and is blank when the entry has
 				// none.
-				return result.Entry.GetManualValueAsString(TimeFormatType.NORMAL, ManualValuePrototype.CustomFieldName("City"));
+				return result.Entry.GetManualValueAsString(TimeFormatType.Display, ManualValuePrototype.CustomFieldName("City"));
 			}
 
 			// Club / Team
@@ -278,7 +278,7 @@ namespace GaldaVio.SiTiming
 			// Country
 			if (colNo == columns.Country.Number)
 			{
-				return result.Entry.GetManualValueAsString(TimeFormatType.NORMAL, ManualValuePrototype.CustomFieldName(CountryCustomFieldName));
+				return result.Entry.GetManualValueAsString(TimeFormatType.Display, ManualValuePrototype.CustomFieldName(CountryCustomFieldName));
 			}
 
 			// Nationality (aka Club Country)
@@ -362,7 +362,7 @@ namespace GaldaVio.SiTiming
 			// E-mail address
 			if (colNo == columns.Email.Number)
 			{
-				return result.Entry.GetManualValueAsString(TimeFormatType.NORMAL, ManualValuePrototype.CustomFieldName(EmailCustomFieldName));
+				return result.Entry.GetManualValueAsString(TimeFormatType.Display, ManualValuePrototype.CustomFieldName(EmailCustomFieldName));
 			}
 
 			// Gender

@@ -135,7 +135,7 @@ namespace GaldaVio.SiTiming
 					for(Int32 lineIndex = 0;lineIndex < lines;lineIndex++)
 					{
 						string[] line = result.CreateLineTemplate();
-						line[0] = eventObj.FormatTimespanTimeOfDay(TimeFormatType.HHMMSS_24,eventMinTime.Value.Add(TimeSpan.FromMinutes(lineIndex)),true);
+						line[0] = eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display,eventMinTime.Value.Add(TimeSpan.FromMinutes(lineIndex)),true);
 						for(Int32 i = 0;i < courses.Length;i++)
 						{
 							line[1+i] = allocation[lineIndex][i];

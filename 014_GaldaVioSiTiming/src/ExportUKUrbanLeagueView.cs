@@ -37,7 +37,7 @@ namespace GaldaVio.SiTiming
 		{
 			bool canShowView = base.CanShowView();
 			Event e = DataTableCacheGet.Event;
-			if (e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.OUIM) == null)
+			if (e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.BritishOrienteering) == null)
 			{
 				canShowView = false;
 			}
@@ -65,7 +65,7 @@ namespace GaldaVio.SiTiming
 			filename.WriteFile(GetName(), delegate
 			{
 				Event e = DataTableCacheGet.Event;
-				SiTimingBase.MembershipTypeConfig.MembershipTypeConfig[] membershipTypes = { e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.OUIM) };
+				SiTimingBase.MembershipTypeConfig.MembershipTypeConfig[] membershipTypes = { e.CombinedEvent.GetStandardMembershipType(MembershipTypeHelper.Standard.BritishOrienteering) };
 				CSV csv = new CSV(7);
 				foreach (Class @class in e.ClassCache)
 				{

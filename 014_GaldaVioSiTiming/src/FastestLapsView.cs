@@ -77,7 +77,7 @@ namespace GaldaVio.SiTiming
         /// </summary>
         public bool CourseAllowed(Course course)
         {
-            return course.ResultMethod == ResultMethod.FastestSplitOrLapTimes ||
+            return course.ResultMethod == ResultMethod.Laps ||
                    course.GotLapControls;
         }
 
@@ -177,7 +177,7 @@ namespace GaldaVio.SiTiming
             {
                 // The checkbox switches between each competitor's single best lap and every lap.
                 // The selection filters and topN.Value are passed straight through.
-                IEnumerable<Lap> laps = EntryEvent.GetFastestLaps(courseClass.CourseClass, lapSectionPtr.Value, onePerCompetitor.Value ? FastestLapsType.OnePerCompetitor : FastestLapsType.AllLaps,
+                IEnumerable<Lap> laps = EntryEvent.GetFastestLaps(courseClass.CourseClass, lapSectionPtr.Value, onePerCompetitor.Value ? FastestLapsType.OnePerCompetitor : FastestLapsType.All,
                                                        courseClass.Selections.Categories, courseClass.Selections.Handicap, courseClass.Selections.Eligibility, topN.Value, null);
                 foreach (Lap lap in laps)
                 {
@@ -377,7 +377,7 @@ namespace GaldaVio.SiTiming
             }
             if (columnNo == columns.LapTime.Number)
             {
-                return DataTableCacheGet.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.HhMmSs, lap.LapTime);
+                return DataTableCacheGet.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, lap.LapTime);
             }
             if (columnNo == columns.Competitor.Number)
             {

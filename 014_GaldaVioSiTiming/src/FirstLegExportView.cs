@@ -8,6 +8,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using GaldaVio.Constants;
 using View = GaldaVio.WinBase.View;
+using Button = GaldaVio.WinBase.Button;
 
 
 namespace GaldaVio.SiTiming
@@ -148,7 +149,7 @@ namespace GaldaVio.SiTiming
                                     line[5] = lt.EntryEvent.Entry.Category;
                                 }
                                 line[6] = lt.EntryEvent.Class.Name;
-                                line[7] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.ExportTimeOnly, lt.Split.Leg);
+                                line[7] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, lt.Split.Leg);
                                 // A leg's control codes are joined with "/", so a code list of 101
                                 // and 102 is written as "101/102".
                                 line[8] = String.Join("/", leg.PublishedCodeFrom);

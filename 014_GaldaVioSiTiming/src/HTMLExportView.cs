@@ -748,7 +748,7 @@ namespace GaldaVio.SiTiming
         seriesHideMembershipNumbers = new CheckBox(innerLayoutPanel);
         seriesHideMembershipNumbers.Text = "Hide membership numbers?";
 
-        seriesClasses = new CheckBoxList<ISeriesResultCalculatorClass>(layoutPanel, CheckBoxListStyle.Classic2Rows);
+        seriesClasses = new CheckBoxList<ISeriesResultCalculatorClass>(layoutPanel, CheckBoxListStyle.Vertical);
         seriesClasses.Label = "Series Classes";
       }
 
@@ -969,13 +969,13 @@ namespace GaldaVio.SiTiming
         CreateResultsControls();
         CreateSeriesControls();
 
-        combinedEventClasses = new CheckBoxList<CombinedEventClass>(layoutBase, CheckBoxListStyle.Classic2Rows);
+        combinedEventClasses = new CheckBoxList<CombinedEventClass>(layoutBase, CheckBoxListStyle.Vertical);
         combinedEventClasses.Label = "Combined Event Classes";
         combinedEventClasses.ChangeDelegate = View.ShowHide;
 
         combinedEventClassesResultsControl = new EventPanel.CourseClassResultsControl(this);
 
-        combinedEventCourses = new CheckBoxList<CombinedEventClass>(layoutBase, CheckBoxListStyle.Classic2Rows);
+        combinedEventCourses = new CheckBoxList<CombinedEventClass>(layoutBase, CheckBoxListStyle.Vertical);
         combinedEventCourses.Label = "Combined Event Courses";
         combinedEventCourses.ChangeDelegate = View.ShowHide;
 
@@ -990,7 +990,7 @@ namespace GaldaVio.SiTiming
 
         List<CheckBoxList<CombinedEventClass>.CheckBoxListData> data = new List<CheckBoxList<CombinedEventClass>.CheckBoxListData>();
 
-        Result<CombinedEventClass[]> combinedEventClassesResult = CombinedEventClass.GetCoursesClassesForResults(eventObj, false);
+        ReturnValueWithErrors<CombinedEventClass> combinedEventClassesResult = CombinedEventClass.GetCoursesClassesForResults(eventObj, false);
 
         CombinedEventClass[] combinedEventClassesObj = combinedEventClassesResult.ReturnValue;
 
@@ -1009,7 +1009,7 @@ namespace GaldaVio.SiTiming
         {
           List<CheckBoxList<CombinedEventClass>.CheckBoxListData> data2 = new List<CheckBoxList<CombinedEventClass>.CheckBoxListData>();
 
-          Result<CombinedEventClass[]> combinedEventCoursesResult = CombinedEventClass.GetCoursesClassesForResults(eventObj, true);
+          ReturnValueWithErrors<CombinedEventClass> combinedEventCoursesResult = CombinedEventClass.GetCoursesClassesForResults(eventObj, true);
 
           CombinedEventClass[] combinedEventCoursesList = combinedEventCoursesResult.ReturnValue;
 
@@ -1293,7 +1293,7 @@ namespace GaldaVio.SiTiming
         relayInterim.Text = "Interim Relay Results? (Shows results at the end of each leg and hides gaffle information)";
         relayInterim.ChangeDelegate = View.ShowHide;
 
-        relayClasses = new CheckBoxList<RelayClass>(layoutBase, CheckBoxListStyle.Classic2Rows);
+        relayClasses = new CheckBoxList<RelayClass>(layoutBase, CheckBoxListStyle.Vertical);
         relayClasses.Label = "Relay Classes";
         relayClasses.ChangeDelegate = View.ShowHide;
 
@@ -1348,13 +1348,13 @@ namespace GaldaVio.SiTiming
         interimResults = new InterimResultsControl(layoutBase, courseClassSelectionHelper, true);
         interimResults.ChangeResultsAtDelegate = ChangeResultsAt;
 
-        classes = new CheckBoxList<Class>(layoutBase, CheckBoxListStyle.Classic2Rows);
+        classes = new CheckBoxList<Class>(layoutBase, CheckBoxListStyle.Vertical);
         classes.Label = "Classes";
         classes.ChangeDelegate = View.ShowHide;
 
         classesResultsControl = new EventPanel.CourseClassResultsControl(this);
 
-        courses = new CheckBoxList<Course>(layoutBase, CheckBoxListStyle.Classic2Rows);
+        courses = new CheckBoxList<Course>(layoutBase, CheckBoxListStyle.Vertical);
         courses.Label = "Courses";
         courses.ChangeDelegate = View.ShowHide;
 
@@ -1372,7 +1372,7 @@ namespace GaldaVio.SiTiming
         interClubClassBreakdown = new CheckBox(innerLayoutPanel4);
         interClubClassBreakdown.Text = "Class Breakdown?";
 
-        interClubTrophies = new CheckBoxList<InterClubCalculator.InterClubTrophyResult>(layoutBase, CheckBoxListStyle.Classic2Rows);
+        interClubTrophies = new CheckBoxList<InterClubCalculator.InterClubTrophyResult>(layoutBase, CheckBoxListStyle.Vertical);
         interClubTrophies.Label = "Inter-Club Trophies";
 
         singleLegTimeContainer = new LayoutPanel(layoutBase, false);
@@ -1436,8 +1436,8 @@ namespace GaldaVio.SiTiming
 
         startTimes.Visible = IsSelected && eventObj.StartListApplies;
         stageTimes.Text = "Stage Times";
-        stageTimes.Visible = SimpleResults && gotStages != HTMLExportConfig.HTMLExportStageTimes.No;
-        stageSectorTimes.Visible = SimpleResults && gotStages == HTMLExportConfig.HTMLExportStageTimes.Sector && stageTimes.Value;
+        stageTimes.Visible = SimpleResults && gotStages != HTMLExportConfig.HTMLExportStageTimes.None;
+        stageSectorTimes.Visible = SimpleResults && gotStages == HTMLExportConfig.HTMLExportStageTimes.StageTimesAndSectors && stageTimes.Value;
         activityTimes.Visible = SimpleResults && gotActivities;
         timeLimits.Visible = SimpleResults && gotTimeLimits;
         pointsMatrices.Visible = SimpleResults && gotPointsCourses;
@@ -1574,7 +1574,7 @@ namespace GaldaVio.SiTiming
 
         interClubTeamBreakdown.Value = true;
 
-        gotStages = HTMLExportConfig.HTMLExportStageTimes.No;
+        gotStages = HTMLExportConfig.HTMLExportStageTimes.None;
         gotActivities = false;
         gotTimeLimits = false;
         gotPointsCourses = false;
@@ -1592,18 +1592,18 @@ namespace GaldaVio.SiTiming
           {
             if (course.UseStages)
             {
-              if (gotStages == HTMLExportConfig.HTMLExportStageTimes.No)
+              if (gotStages == HTMLExportConfig.HTMLExportStageTimes.None)
               {
-                gotStages = HTMLExportConfig.HTMLExportStageTimes.Yes;
+                gotStages = HTMLExportConfig.HTMLExportStageTimes.StageTimes;
               }
 
               if (course.GotStageSectorControls)
               {
-                gotStages = HTMLExportConfig.HTMLExportStageTimes.Sector;
+                gotStages = HTMLExportConfig.HTMLExportStageTimes.StageTimesAndSectors;
               }
             }
 
-            if (course.Activities(null).Length > 0 && eventObj.GetActivityOption(ActivityOptions.ShowReading))
+            if (course.Activities(null).Length > 0 && eventObj.GetActivityOption(ActivityOptions.UseActivityReporting))
             {
               gotActivities = true;
             }
@@ -1695,17 +1695,17 @@ namespace GaldaVio.SiTiming
 
         config.Settings.StartTimes = eventObj.StartListApplies && startTimes.Value;
 
-        config.Settings.StageTimes = HTMLExportConfig.HTMLExportStageTimes.No;
+        config.Settings.StageTimes = HTMLExportConfig.HTMLExportStageTimes.None;
 
-        if (SimpleResults && gotStages != HTMLExportConfig.HTMLExportStageTimes.No && stageTimes.Value)
+        if (SimpleResults && gotStages != HTMLExportConfig.HTMLExportStageTimes.None && stageTimes.Value)
         {
-          if (gotStages == HTMLExportConfig.HTMLExportStageTimes.Sector && stageSectorTimes.Value)
+          if (gotStages == HTMLExportConfig.HTMLExportStageTimes.StageTimesAndSectors && stageSectorTimes.Value)
           {
-            config.Settings.StageTimes = HTMLExportConfig.HTMLExportStageTimes.Sector;
+            config.Settings.StageTimes = HTMLExportConfig.HTMLExportStageTimes.StageTimesAndSectors;
           }
           else
           {
-            config.Settings.StageTimes = HTMLExportConfig.HTMLExportStageTimes.Yes;
+            config.Settings.StageTimes = HTMLExportConfig.HTMLExportStageTimes.StageTimes;
           }
         }
 
@@ -1719,21 +1719,21 @@ namespace GaldaVio.SiTiming
 
         config.Settings.FastestLaps = SimpleResults && gotLaps && fastestLaps.Value;
 
-        config.Settings.SplitTimes = HTMLExportSplits.No;
+        config.Settings.SplitTimes = HTMLExportSplits.None;
 
         if (SimpleResults && canDoSplits && splitTimes.Value)
         {
-          config.Settings.SplitTimes = HTMLExportSplits.Plain;
+          config.Settings.SplitTimes = HTMLExportSplits.Splits;
         }
 
         if (SimpleResults && canDoSplits && splitTimes.Value && courses.Value.Length > 0 && splitTimeLoss.Value)
         {
-          config.Settings.SplitTimes = HTMLExportSplits.Loss;
+          config.Settings.SplitTimes = HTMLExportSplits.SplitsAndTimeLoss;
         }
 
-        config.Settings.BadgeStandards = SimpleResults ? badgeAndColourCalcControl.BadgeCalc : BadgeStandardsExport.No;
+        config.Settings.BadgeStandards = SimpleResults ? badgeAndColourCalcControl.BadgeCalc : BadgeStandardsExport.None;
 
-        config.Settings.ColourStandards = SimpleResults ? badgeAndColourCalcControl.ColourCalc : ColourStandardsExport.No;
+        config.Settings.ColourStandards = SimpleResults ? badgeAndColourCalcControl.ColourCalc : ColourStandardsExport.None;
 
         config.Settings.InterimResults = HTMLExport.InterimResultSelectionValueToConfig(interimResults.Value);
 
@@ -1811,8 +1811,8 @@ namespace GaldaVio.SiTiming
 
           startTimes.Value = eventConfig.Settings.StartTimes;
 
-          stageTimes.Value = eventConfig.Settings.StageTimes == HTMLExportConfig.HTMLExportStageTimes.Yes || eventConfig.Settings.StageTimes == HTMLExportConfig.HTMLExportStageTimes.Sector;
-          stageSectorTimes.Value = eventConfig.Settings.StageTimes == HTMLExportConfig.HTMLExportStageTimes.Sector;
+          stageTimes.Value = eventConfig.Settings.StageTimes == HTMLExportConfig.HTMLExportStageTimes.StageTimes || eventConfig.Settings.StageTimes == HTMLExportConfig.HTMLExportStageTimes.StageTimesAndSectors;
+          stageSectorTimes.Value = eventConfig.Settings.StageTimes == HTMLExportConfig.HTMLExportStageTimes.StageTimesAndSectors;
 
           activityTimes.Value = eventConfig.Settings.ActivityTimes;
 
@@ -1824,8 +1824,8 @@ namespace GaldaVio.SiTiming
 
           fastestLaps.Value = eventConfig.Settings.FastestLaps;
 
-          splitTimes.Value = eventConfig.Settings.SplitTimes != HTMLExportConfig.HTMLExportSplits.No;
-          splitTimeLoss.Value = eventConfig.Settings.SplitTimes == HTMLExportConfig.HTMLExportSplits.Loss;
+          splitTimes.Value = eventConfig.Settings.SplitTimes != HTMLExportConfig.HTMLExportSplits.None;
+          splitTimeLoss.Value = eventConfig.Settings.SplitTimes == HTMLExportConfig.HTMLExportSplits.SplitsAndTimeLoss;
 
           badgeAndColourCalcControl.BadgeCalc = eventConfig.Settings.BadgeStandards;
           badgeAndColourCalcControl.ColourCalc = eventConfig.Settings.ColourStandards;
@@ -2351,7 +2351,7 @@ namespace GaldaVio.SiTiming
 
       foreach (LoadOnlineControl<DataTableCacheGetEvent>.FolderData folderDatum in folderData)
       {
-        string idMetaTag = folderDatum.GetMetaTag(OnlineResultsMetaTag.CombinedEventID);
+        string idMetaTag = folderDatum.GetMetaTag(OnlineResultsMetaTag.EventID);
 
         if (!string.IsNullOrEmpty(idMetaTag))
         {
@@ -2625,7 +2625,7 @@ namespace GaldaVio.SiTiming
               };
             }
 
-            if (loadOnlineControl.CallWebService(OnlineResultsCommand.UploadResultsFile, onlineFoldersYear.Value.Folder, formValues, fileWriter, null))
+            if (loadOnlineControl.CallWebService(OnlineResultsCommand.UploadFile, onlineFoldersYear.Value.Folder, formValues, fileWriter, null))
             {
               outputLog.LogMessage(file.FilenameNoPath + " loaded to " + onlineFoldersYear.Value.FullUrl);
 
@@ -2718,6 +2718,28 @@ namespace GaldaVio.SiTiming
       {
         onlineRebuildIndexFilesNextRun = true;
       }
+    }
+
+    /// <summary>
+    /// Saves the settings under the name given; a name already used by another saved
+    /// configuration is refused.
+    /// </summary>
+    private void ConfigurationSave()
+    {
+      if (configurationSelector.Value != configurationName.Value && Array.Exists(DataTableCacheGet.Event.CombinedEvent.HtmlExportConfig, MatchesConfigurationName))
+      {
+        Application.ShowError("A configuration with this name already exists.");
+        return;
+      }
+      RunTransactionShowError(SaveConfiguration, ConfigurationSaveCompleted);
+    }
+
+    private void ConfigurationDelete()
+    {
+      Application.ShowQuestion("Delete configuration " + configurationSelector.Value + "?", delegate
+      {
+        RunTransactionShowError(DeleteConfiguration, ConfigurationDeleteCompleted);
+      });
     }
 
     private bool MatchesConfigurationName(HTMLExportConfig.HTMLExportConfig findName)

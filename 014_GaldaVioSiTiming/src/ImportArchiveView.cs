@@ -185,7 +185,7 @@ namespace GaldaVio.SiTiming
                 {
                     questions.Add(new MultipleQuestion("Import Archive file?", true, null, null));
                 }
-                Application.MultipleQuestions(questions.ToArray(), rf);
+                Application.MultipleQuestions(questions.ToArray(), () => rf());
             }
         }
 
@@ -207,7 +207,7 @@ namespace GaldaVio.SiTiming
                 serviceUrlControl.WriteToIni();
                 Application.WriteIniSetting(IniPassword, password.Value);
 
-                MembershipTypeConfig membershipType = MembershipTypeHelper.GetStandardType(MembershipTypeHelper.Standard.None);
+                MembershipTypeConfig membershipType = MembershipTypeHelper.GetStandardType(MembershipTypeHelper.Standard.BritishOrienteering);
 
                 string serviceUri = serviceUrlControl.Value;
                 // Both query values are URL-encoded, so spaces or '&' in the club name or password
@@ -230,7 +230,7 @@ namespace GaldaVio.SiTiming
                     {
                         // The downloaded data is read as comma-separated, with double quotes as
                         // the text qualifier.
-                        result = (ImportExportCSVArchive.ImportArchive(Application, Application.Database, membershipType, progress, responseStream, new FileDetails(",", "\"")));
+                        result = (ImportExportCSVArchive.ImportArchive(Application, Application.Database, membershipType, progress, responseStream, new CSV.FileDetails(",", "\"")));
                     }
 
                 }

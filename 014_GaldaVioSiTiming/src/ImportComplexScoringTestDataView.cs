@@ -175,7 +175,7 @@ namespace GaldaVio.SiTiming {
                                 // When punches are matched as we go, a class is only queued if
                                 // this entry's result calculation came out Valid. Otherwise every
                                 // matched class is queued.
-                                if (!doRecalcsAsWeGo || siCardDownload.SiCard.EntryEvent.ResultCalculationError == EntryEvent.ResultCalculationErrorType.Valid) {
+                                if (!doRecalcsAsWeGo || siCardDownload.SiCard.EntryEvent.ResultCalculationError == EntryEvent.ResultCalculationErrorType.None) {
                                     // Each class is queued once, however many of its cards are
                                     // imported.
                                     if (!classesToRecalc.Contains(siCardDownload.SiCard.EntryEvent.Class)) {

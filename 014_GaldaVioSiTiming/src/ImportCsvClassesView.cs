@@ -92,7 +92,7 @@ namespace GaldaVio.SiTiming
                 if (DataTableCacheGet.Event.EventStarted)
                     questions.Add(new MultipleQuestion("The event has started! Continue anyway?", true));
 
-                Application.MultipleQuestions(questions.ToArray(), answers =>
+                Application.MultipleQuestions(questions.ToArray(), () =>
                 {
                     bool canImportFile = true;
                     ProcessingResultWithCount result = new ProcessingResultWithCount(Application, GetName(), ProcessingResultWithCount.CountType.New, ProcessingResultWithCount.CountType.Update, ProcessingResultWithCount.CountType.Error, ProcessingResultWithCount.CountType.Deleted);
@@ -152,7 +152,7 @@ namespace GaldaVio.SiTiming
                     {
                         // Only classes with no entries may be deleted; one class with entries
                         // blocks the whole import, including adds and updates.
-                        if (EntryEvent.EntryCount(eventObj, classObj, ResultLevel.No) > 0)
+                        if (EntryEvent.EntryCount(eventObj, classObj, ResultLevel.NoData) > 0)
                         {
                             result.AddError(classObj.Name + " is not in the file but has entries so cannot be deleted.");
                             canImportFile = false;

@@ -74,11 +74,11 @@ namespace GaldaVio.SiTiming
                     // replaces the per-course check for just the imported courses.
                     if (DataTableCacheGet.Event.RecalcRequired)
                     {
-                        Recalculator.RecalcCheckEvent(this);
+                        Recalculator.RecalcCheckEvent(this, null);
                     }
                     else
                     {
-                        Recalculator.RecalcCheckCourses(Application, returnValue.CoursesImported);
+                        Recalculator.RecalcCheckCourses(Application, returnValue.CoursesImported, null);
                     }
                 });
             }

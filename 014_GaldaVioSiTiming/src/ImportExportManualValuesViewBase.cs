@@ -4,6 +4,7 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System.Collections.Generic;
+using ComplexScoringConfig = GaldaVio.SiTimingBase.ComplexScoringConfig;
 namespace GaldaVio.SiTiming
 {
     /// <summary>

@@ -286,7 +286,7 @@ namespace GaldaVio.SiTiming
                 Columns columns = new Columns(prototypes.Length, descriptions.Value);
                 CSV reader = new CSV(columns.NumberColumns);
 
-                ImportManualValues result = new ImportManualValues(this, prototypes, replace.Value);
+                ImportManualValues result = new ImportManualValues(this, prototypes, !replace.Value);
                 
                 foreach (CSV.Row row in reader.Rows)
                 {
@@ -468,7 +468,7 @@ namespace GaldaVio.SiTiming
                         }
                         else
                         {
-                            Array.Sort<EntryEvent>(entries, new EntryEvent.EntryEventSorter(evt, EntryEvent.SortOrder.SiCardNumber));
+                            Array.Sort<EntryEvent>(entries, new EntryEvent.EntryEventSorter(evt, EntryEvent.SortOrder.CardNumber));
                         }
 
                         foreach (EntryEvent entry in entries)
@@ -491,7 +491,7 @@ namespace GaldaVio.SiTiming
                                 {
                                     anyManualValues = true;
 
-                                    lineToAdd[columns.Fields.GetColumn(i, 0).Number] = mv.StringValue(TimeFormatType.MinutesSeconds, evt, true);
+                                    lineToAdd[columns.Fields.GetColumn(i, 0).Number] = mv.StringValue(TimeFormatType.Display, evt, true);
                                     if (descriptions.Value)
                                     {
                                         lineToAdd[columns.Fields.GetColumn(i, 1).Number] = mv.Description;
@@ -674,7 +674,7 @@ namespace GaldaVio.SiTiming
                                             // null like an empty cell, so that field is cleared.
                                             continue;
                                         }
-                                        values[i] = exportColumn.Value(TimeFormatType.MinutesSeconds, false);
+                                        values[i] = exportColumn.Value(TimeFormatType.Display, false);
                                     }
 
                                     rowResult = result.ImportEntry(entryThisEvent, values, null);
@@ -807,7 +807,7 @@ namespace GaldaVio.SiTiming
 
                         // Classes needing a coordinated recalc are collected without duplicates
                         // and recalculated once in DoCoordinatedRecalcs.
-                        if (entryEvent.ResultCalculationError == EntryEvent.ResultCalculationErrorType.RequireCoordinatedClassRecalc)
+                        if (entryEvent.ResultCalculationError == EntryEvent.ResultCalculationErrorType.ComplexScoringCoordinationRequired)
                         {
                             if (!classesForCoordinatedRecalc.Contains(entryEvent.Class))
                             {

@@ -5,6 +5,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using static GaldaVio.WinBase.View;
 using System;
+using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 namespace GaldaVio.SiTiming {
     /// <summary>

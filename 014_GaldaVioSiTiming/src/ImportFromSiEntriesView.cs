@@ -98,7 +98,7 @@ namespace GaldaVio.SiTiming {
                         case HttpStatusCode.OK: using (Stream stream=CommonFunctions.ReadWebResponseAllowForGzip(response)) {
                             // Entries in the CSV are read in the StartTime column order and the
                             // count report is logged.
-                            ProcessingResultWithCount procRes=ImportExportCSVEntries.ImportEntriesSiEntries(Application,DataTableCacheGet.Event,ImportExportCSVEntries.ColumnOrder.StartTime,stream);
+                            ProcessingResultWithCount procRes=ImportExportCSVEntries.ImportEntriesSiEntries(Application,DataTableCacheGet.Event,ImportExportCSVEntries.ColumnOrder.New,stream);
                             logWindow.LogMessage(procRes.Report());
                         } break;
                         // The service may explain a bad request or bad key in the response body;
@@ -136,7 +136,7 @@ namespace GaldaVio.SiTiming {
                 ev.SiEntriesEventId=siEntriesEventId.Value;
                 ev.SiEntriesReportKey=reportKey.Value;
                 ev.Save(transaction);
-            },null,LogException);
+            },null,Application.LogException);
         }
     }
 }

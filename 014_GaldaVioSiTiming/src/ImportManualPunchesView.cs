@@ -7,6 +7,7 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using View = GaldaVio.WinBase.View;
+using Button = GaldaVio.WinBase.Button;
 
 namespace GaldaVio.SiTiming
 {

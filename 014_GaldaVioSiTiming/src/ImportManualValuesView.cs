@@ -291,7 +291,7 @@ namespace GaldaVio.SiTiming
                                                     // calculation error trigger a class recalculation.
                                                     // Each class is collected once and recalculated
                                                     // after all rows are processed.
-                                                    if (entries[0].ResultCalculationError == EntryEvent.ResultCalculationErrorType.OriginIndependent && !classesForCoordinatedRecalc.Contains(entries[0].Class))
+                                                    if (entries[0].ResultCalculationError == EntryEvent.ResultCalculationErrorType.ComplexScoringCoordinationRequired && !classesForCoordinatedRecalc.Contains(entries[0].Class))
                                                     {
                                                         classesForCoordinatedRecalc.Add(entries[0].Class);
                                                     }

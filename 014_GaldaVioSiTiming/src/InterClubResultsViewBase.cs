@@ -289,7 +289,7 @@ namespace GaldaVio.SiTiming
 			{
 				// ScoreForDisplay(false) is called twice here, once to test for null and once to
 				// format.
-				return team.ScoreForDisplay(false).Time == null ? String.Empty : DataTableCacheGet.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Hours, team.ScoreForDisplay(false).Time);
+				return team.ScoreForDisplay(false).Time == null ? String.Empty : DataTableCacheGet.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, team.ScoreForDisplay(false).Time);
 			}
 			
 			return String.Empty;
@@ -433,7 +433,7 @@ namespace GaldaVio.SiTiming
 			{
 				var theEvent = DataTableCacheGet.Event;
 				var recordTime = theEvent.TimeNowTimeOfDay(testing);
-				lastRefreshTime.Text = "Last Refreshed: " + theEvent.FormatTimespanTimeOfDay(TimeFormatType.Hours, recordTime, false);
+				lastRefreshTime.Text = "Last Refreshed: " + theEvent.FormatTimespanTimeOfDay(TimeFormatType.Display, recordTime, false);
 
 				return new CommentaryData.TickingTime(recordTime, false);
 			}

@@ -566,7 +566,7 @@ namespace GaldaVio.SiTiming
                 }
                 // Elapsed times use the combined event's format while time of day below uses the
                 // event's own.
-                return team.Trophy.Calculator.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.DefaultTimeFormat, scoreForDisplay.Time);
+                return team.Trophy.Calculator.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, scoreForDisplay.Time);
             }
             else if (columnNo == this.columns.TimeOfDay.Number)
             {
@@ -578,7 +578,7 @@ namespace GaldaVio.SiTiming
                 {
                     return string.Empty;
                 }
-                return team.Trophy.Calculator.Event.FormatTimespanTimeOfDay(TimeFormatType.DefaultTimeFormat, scoreForDisplay.LastLocationTimeOfDay, false);
+                return team.Trophy.Calculator.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, scoreForDisplay.LastLocationTimeOfDay, false);
             }
             else
             {

@@ -87,7 +87,7 @@ namespace GaldaVio.SiTiming
 		{
 			var canShowView = base.CanShowView();
 
-			if (eventorVersion && !DataTableCacheGet.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.EventorCombinedEventDossier))
+			if (eventorVersion && !DataTableCacheGet.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.Eventor))
 			{
 				canShowView = false;
 			}
@@ -114,7 +114,7 @@ namespace GaldaVio.SiTiming
 			{
 				// Eventor export is fixed at Version 3, and ConfigureControls keeps the version
 				// list disabled for it.
-				version.Value = IofXmlImportExport.Version.Version3;
+				version.Value = IofXmlImportExport.Version.ThreePointZero;
 			}
 
 			includeCombinedEventDetails.Visible = ShowIncludeCombinedEventDetails;
@@ -160,7 +160,7 @@ namespace GaldaVio.SiTiming
 			if (eventorVersion && version.ValueSelected)
 			{
 				var the_version = version.Value;
-				if (the_version != IofXmlImportExport.Version.Version3)
+				if (the_version != IofXmlImportExport.Version.ThreePointZero)
 				{
 					version.ValidationError = "Eventor Export not possible on this version.";
 					valid = false;

@@ -64,7 +64,8 @@ namespace GaldaVio.SiTiming
                 {
                     // The report is only shown when the transaction succeeds.
                     this.log.ShowReport(result);
-                }
+                },
+                this.Application.LogException
             );
         }
     }

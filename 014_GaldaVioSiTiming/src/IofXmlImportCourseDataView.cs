@@ -6,6 +6,7 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using static GaldaVio.SiTimingBase.IofXmlImportExport;
 using GaldaVio.WinBase;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -62,13 +63,13 @@ namespace GaldaVio.SiTiming
 
 			switch(mode)
 			{
-				case ClassesImport.CreateClassWithCourseName:
+				case ClassesImport.CreateDefaultClasses:
 					str += " (This will create a class with the same name as the course - use this option if you are running an event which is course based)";
 					break;
-				case ClassesImport.UseClassDefinedInPlanningSoftware:
+				case ClassesImport.ImportFromFile:
 					str += " (This will use create classes present in the file which the course planner has put in to the course planning software)";
 					break;
-				case ClassesImport.CreateNoClasses:
+				case ClassesImport.DoNotCreateClasses:
 					str += " (This will create no classes at all - you must create them manually after import)";
 					break;
 			}
@@ -112,7 +113,7 @@ namespace GaldaVio.SiTiming
 			}
 			else
 			{
-				this.startTimePrecedence.Value = new[] {TimePrecedenceHelper.CreatePunchingPrecedence(CourseControlConfig.TimePrecedencePriority.Low)};
+				this.startTimePrecedence.Value = new[] {TimePrecedenceHelper.CreatePunchingPrecedence(CourseControlConfig.TimePrecedencePriority.Never)};
 			}
 
 			// Variants without a start control are skipped so they do not take part in the common
@@ -185,7 +186,7 @@ namespace GaldaVio.SiTiming
 					// Assigned on the worker delegate and read in the completion delegate, which
 					// runs after the work finishes.
 					IReportable result = null;
-					this.Application.ThreadedWorking(
+					this.Application.BackgroundProcess(this.GetName(),
 						delegate
 						{
 							ClassesImport classImports;
@@ -207,7 +208,7 @@ namespace GaldaVio.SiTiming
 							// Imported courses change what results depend on, so the event is
 							// rechecked after the log is shown.
 							Recalculator.RecalcCheckEvent(this, null);
-						});
+						}, this.Application.LogException);
 				});
 			}
 		}

@@ -104,7 +104,7 @@ namespace GaldaVio.SiTiming
 				{
 					// Set by the background import and read only in the completion delegate.
 					IReportable result = null;
-					this.Application.ThreadedWorking(
+					this.Application.BackgroundProcess(this.GetName(),
 						delegate
 						{
 							result = IofXmlImportExport.ImportCourseDataGaffles(this.Application, this.DataTableCacheGet.Event, this.filename.Value,
@@ -116,7 +116,7 @@ namespace GaldaVio.SiTiming
 							// Results depend on the imported gaffles, so the event is rechecked
 							// once the report is shown.
 							Recalculator.RecalcCheckEvent(this, null);
-						});
+						}, this.Application.LogException);
 				}, null);
 			}
 		}

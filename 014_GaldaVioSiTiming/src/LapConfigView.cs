@@ -79,9 +79,9 @@ namespace GaldaVio.SiTiming
 
 			CourseVariant variant = this.DataTableCacheGet.CourseVariant;
 
-			this.numberLapsLabel.Visible = variant.Course.ResultMethod != ResultMethod.FastestLaps;
-			this.fastestLapsDontIncludeFirstLabelPlaceholder.Visible = variant.Course.ResultMethod == ResultMethod.FastestLaps;
-			this.lapScoreLabel.Visible = variant.Course.ResultMethod == ResultMethod.FastestLaps;
+			this.numberLapsLabel.Visible = variant.Course.ResultMethod != ResultMethod.Laps;
+			this.fastestLapsDontIncludeFirstLabelPlaceholder.Visible = variant.Course.ResultMethod == ResultMethod.Laps;
+			this.lapScoreLabel.Visible = variant.Course.ResultMethod == ResultMethod.Laps;
 
 			int numberSections = variant.NumberLapSections;
 			for(int a = 0; a < numberSections; a++)
@@ -154,14 +154,14 @@ namespace GaldaVio.SiTiming
 					// Required follows visibility so hidden rows and fields never block
 					// validation.
 					this.sectionName.Required = this.sectionName.Visible;
-					this.numberLaps.Visible = value && variant.Course.ResultMethod != ResultMethod.FastestLaps;
+					this.numberLaps.Visible = value && variant.Course.ResultMethod != ResultMethod.Laps;
 					this.numberLaps.Required = this.numberLaps.Visible;
-					this.fastestLapsDontIncludeFirst.Visible = value && variant.Course.ResultMethod == ResultMethod.FastestLaps;
+					this.fastestLapsDontIncludeFirst.Visible = value && variant.Course.ResultMethod == ResultMethod.Laps;
 					this.minLapTime.Visible = value;
 					// Refreshed on each show so the time format follows the event's current
 					// punching format.
-					this.minLapTime.TimeFormat = variant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Punching);
-					this.lapScore.Visible = value && variant.Course.ResultMethod == ResultMethod.FastestLaps;
+					this.minLapTime.TimeFormat = variant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
+					this.lapScore.Visible = value && variant.Course.ResultMethod == ResultMethod.Laps;
 					this.lapScore.Required = this.lapScore.Visible;
 				}
 			}

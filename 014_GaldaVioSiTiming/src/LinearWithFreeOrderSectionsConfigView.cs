@@ -61,10 +61,10 @@ namespace GaldaVio.SiTiming
                 this.view = view;
                 sectionName = new TextBoxText(this);
                 totalControls = new TextBoxInteger(this);
-                totalControls.View.Enabled = false;
+                totalControls.Enabled = false;
                 totalControls.Required = false;
                 totalFreeOrderControls = new TextBoxInteger(this);
-                totalFreeOrderControls.View.Enabled = false;
+                totalFreeOrderControls.Enabled = false;
                 totalFreeOrderControls.Required = false;
                 minFreeOrderControls = new TextBoxInteger(this);
                 penaltyPerMissing = new TextBoxTime(this);
@@ -102,20 +102,20 @@ namespace GaldaVio.SiTiming
             {
                 set
                 {
-                    sectionName.View.Visible = value;
+                    sectionName.Visible = value;
                     sectionName.Required = value;
-                    totalControls.View.Visible = value;
-                    totalFreeOrderControls.View.Visible = value;
-                    minFreeOrderControls.View.Visible = value;
+                    totalControls.Visible = value;
+                    totalFreeOrderControls.Visible = value;
+                    minFreeOrderControls.Visible = value;
                     minFreeOrderControls.Required = value;
-                    penaltyPerMissing.View.Visible = value;
-                    bonusPerExtra.View.Visible = value;
+                    penaltyPerMissing.Visible = value;
+                    bonusPerExtra.Visible = value;
                 }
                 get
                 {
                     // The section name's visibility is the row's marker for whether it belongs to
                     // the current course; saving reads only this.
-                    return sectionName.View.Visible;
+                    return sectionName.Visible;
                 }
             }
 
@@ -166,7 +166,7 @@ namespace GaldaVio.SiTiming
             int iterator = 0;
             foreach (CourseControl[] section in sections)
             {
-                if ((section[0].ControlType & ControlType.BeginFreeSection) > 0)
+                if ((section[0].ControlType & ControlType.FreeOrder) > 0)
                 {
                     // The index can run at most one past the existing rows, so one new row is
                     // added each time the course has more free-order sections than before.

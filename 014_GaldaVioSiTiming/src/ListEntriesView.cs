@@ -196,7 +196,7 @@ namespace GaldaVio.SiTiming
                     case ListEntriesView.SortOrder.RelayClass:
                         if (eventObj.IsRelay)
                         {
-                            this.relayTeamComparer = new RelayTeam.RelayTeamSorter(eventObj, RelayTeam.SortOrder.Class, RelayTeam.SortOrder.TeamNumber);
+                            this.relayTeamComparer = new RelayTeam.RelayTeamSorter(eventObj, RelayTeam.SortOrder.RelayClass, RelayTeam.SortOrder.TeamNumber);
                             this.canCompare = true;
                         }
                         break;
@@ -428,7 +428,7 @@ namespace GaldaVio.SiTiming
         private static CheckBoxList<EventFilterOptions>.CheckBoxListData CreateEventFilterOptionCategoryType(CategoryType categoryType)
         {
             string value = string.Empty;
-            if (categoryType.CategoryRequired != RequiredField.Optional)
+            if (categoryType.CategoryRequired != RequiredField.BlankOK)
             {
                 value = "Missing/";
             }
@@ -811,7 +811,7 @@ namespace GaldaVio.SiTiming
             if (eventObj.CombinedEvent.ClubType != null)
             {
                 List<string> vals = new List<string>();
-                if (eventObj.CombinedEvent.ClubType.ClubRequired != RequiredField.Optional)
+                if (eventObj.CombinedEvent.ClubType.ClubRequired != RequiredField.BlankOK)
                 {
                     vals.Add("Missing");
                 }
@@ -1108,13 +1108,13 @@ namespace GaldaVio.SiTiming
                                     {
                                         switch (eventObj.RelayCategoryType.CategoryRequired)
                                         {
-                                            case RequiredField.Mandatory:
+                                            case RequiredField.ShouldHave:
                                                 if (!string.IsNullOrEmpty(relayTeam.Category) && eventObj.RelayCategoryType.ValidCategory(relayTeam.Category))
                                                 {
                                                     add = false;
                                                 }
                                                 break;
-                                            case RequiredField.Optional:
+                                            case RequiredField.BlankOK:
                                                 if (string.IsNullOrEmpty(relayTeam.Category) || eventObj.RelayCategoryType.ValidCategory(relayTeam.Category))
                                                 {
                                                     add = false;
@@ -1133,13 +1133,13 @@ namespace GaldaVio.SiTiming
                                     {
                                         switch (eventObj.CombinedEvent.ClubType.ClubRequired)
                                         {
-                                            case RequiredField.Mandatory:
+                                            case RequiredField.ShouldHave:
                                                 if (!string.IsNullOrEmpty(relayTeam.Club) && ClubTypeConfigHelper.ValidateClub(eventObj.CombinedEvent.ClubType, relayTeam.Club))
                                                 {
                                                     add = false;
                                                 }
                                                 break;
-                                            case RequiredField.Optional:
+                                            case RequiredField.BlankOK:
                                                 if (string.IsNullOrEmpty(relayTeam.Club) || ClubTypeConfigHelper.ValidateClub(eventObj.CombinedEvent.ClubType, relayTeam.Club))
                                                 {
                                                     add = false;
@@ -1755,13 +1755,13 @@ namespace GaldaVio.SiTiming
                             {
                                 // Mandatory: keep the entry when the category is blank or invalid.
                                 // Optional: keep it only when a non-blank category is invalid.
-                                case RequiredField.Mandatory:
+                                case RequiredField.ShouldHave:
                                     if (!string.IsNullOrEmpty(entryEvent.Entry.Category) && entryEvent.Event.CombinedEvent.CategoryType.ValidCategory(entryEvent.Entry.Category))
                                     {
                                         include = false;
                                     }
                                     break;
-                                case RequiredField.Optional:
+                                case RequiredField.BlankOK:
                                     if (string.IsNullOrEmpty(entryEvent.Entry.Category) || entryEvent.Event.CombinedEvent.CategoryType.ValidCategory(entryEvent.Entry.Category))
                                     {
                                         include = false;
@@ -1780,13 +1780,13 @@ namespace GaldaVio.SiTiming
                         {
                             switch (entryEvent.Event.CombinedEvent.ClubType.ClubRequired)
                             {
-                                case RequiredField.Mandatory:
+                                case RequiredField.ShouldHave:
                                     if (!string.IsNullOrEmpty(entryEvent.Entry.Club) && ClubTypeConfigHelper.ValidateClub(entryEvent.Event.CombinedEvent.ClubType, entryEvent.Entry.Club))
                                     {
                                         include = false;
                                     }
                                     break;
-                                case RequiredField.Optional:
+                                case RequiredField.BlankOK:
                                     if (string.IsNullOrEmpty(entryEvent.Entry.Club) || ClubTypeConfigHelper.ValidateClub(entryEvent.Event.CombinedEvent.ClubType, entryEvent.Entry.Club))
                                     {
                                         include = false;
@@ -1956,10 +1956,10 @@ namespace GaldaVio.SiTiming
                     return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.Name);
 
                 case ListEntriesView.SortOrder.SiCard:
-                    return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.SiCard, EntryEvent.SortOrder.Name);
+                    return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.CardNumber, EntryEvent.SortOrder.Name);
 
                 case ListEntriesView.SortOrder.Course:
-                    return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.CourseClass, EntryEvent.SortOrder.Class, EntryEvent.SortOrder.Name);
+                    return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.Course, EntryEvent.SortOrder.Class, EntryEvent.SortOrder.Name);
 
                 case ListEntriesView.SortOrder.Class:
                     return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.Class, EntryEvent.SortOrder.Name);
@@ -1997,7 +1997,7 @@ namespace GaldaVio.SiTiming
                 case ListEntriesView.SortOrder.StartTime:
                     if (this.DataTableCacheGet.Event.UseAllocatedStartTimes)
                     {
-                        return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.StartTime, EntryEvent.SortOrder.Name);
+                        return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.StartListTime, EntryEvent.SortOrder.Name);
                     }
                     else
                     {
@@ -2005,7 +2005,7 @@ namespace GaldaVio.SiTiming
                     }
 
                 case ListEntriesView.SortOrder.DownloadTime:
-                    return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.DownloadTime, EntryEvent.SortOrder.Name);
+                    return new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, EntryEvent.SortOrder.DownloadedDateTime, EntryEvent.SortOrder.Name);
 
                 default:
                     return null;
@@ -2027,7 +2027,7 @@ namespace GaldaVio.SiTiming
                     return new RelayTeam.RelayTeamSorter(this.DataTableCacheGet.Event, RelayTeam.SortOrder.TeamName, RelayTeam.SortOrder.TeamNumber);
 
                 case ListEntriesView.SortOrder.RelayClass:
-                    return new RelayTeam.RelayTeamSorter(this.DataTableCacheGet.Event, RelayTeam.SortOrder.Class, RelayTeam.SortOrder.TeamNumber);
+                    return new RelayTeam.RelayTeamSorter(this.DataTableCacheGet.Event, RelayTeam.SortOrder.RelayClass, RelayTeam.SortOrder.TeamNumber);
 
                 case ListEntriesView.SortOrder.Club:
                     if (this.DataTableCacheGet.Event.CombinedEvent.ClubType != null)
@@ -2615,7 +2615,7 @@ namespace GaldaVio.SiTiming
             {
                 if (entryEvent.AllocatedStartTime != null)
                 {
-                    return new GridCell(entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.NoSeconds, entryEvent.AllocatedStartTime, false));
+                    return new GridCell(entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, entryEvent.AllocatedStartTime, false));
                 }
                 else
                 {

@@ -161,7 +161,7 @@ namespace GaldaVio.SiTiming
             tryAgain.ClickDelegate = () => { ListFolders(); };
 
             upgradeLicence = new Label(view);
-            upgradeLicence.SetFont(Label.FontType.Header1, Color.Red);
+            upgradeLicence.SetFont(Label.FontType.Big, Color.Red);
             upgradeLicence.Text = "This feature is not available with your current licence. To automatically load results online please visit www.results-vendor.example to upgrade your licence.";
 
             clubs = new DropDownList<string>(view);
@@ -246,7 +246,7 @@ namespace GaldaVio.SiTiming
             // listed on later calls, and only once a club is selected.
             if (clubs.Data.Length == 0)
             {
-                clubs.SetDataDirect(ListFoldersInternal(OnlineResultsCommand.List));
+                clubs.SetDataDirect(ListFoldersInternal(OnlineResultsCommand.ListClubs));
             }
 
             else if (clubs.ValueSelected)
@@ -326,7 +326,7 @@ namespace GaldaVio.SiTiming
 
             // The club home folder is sent for every command except the club list request, since
             // that request runs before any club can be chosen.
-            if (view.Application.Database.ActiveLicence.LicenceDetails.LicensedProduct(LicenceDetails.Products.MultipleResultsOnline) && (command != OnlineResultsCommand.List))
+            if (view.Application.Database.ActiveLicence.LicenceDetails.LicensedProduct(LicenceDetails.Products.MultipleResultsOnline) && (command != OnlineResultsCommand.ListClubs))
             {
                 webParameters.Add("clubhomefolder", clubs.Value);
             }

@@ -44,7 +44,7 @@ namespace GaldaVio.SiTiming {
             this.timeoutMins = new SpinBox(view);
             this.timeoutMins.Text = "Timeout (mins)";
             // The timeout runs from 1 to 20 minutes and is passed to every web service call.
-            this.timeoutMins.SetRange(1, 1, 20);
+            this.timeoutMins.SetRange(1, 1, 20, 1);
 
             this.yearSelector = new DropDownList<int>(view);
             this.yearSelector.Label = "Year";
@@ -111,7 +111,7 @@ namespace GaldaVio.SiTiming {
                 // Club-permissioned flow in two stages: an empty club list fetches the clubs, and
                 // folders are fetched only once a club is selected. Until then nothing is shown.
                 if (this.clubs.Data.Length == 0) {
-                    this.clubs.SetDataDirect(this.ListFoldersInternal(OnlineResultsCommand.Clubs));
+                    this.clubs.SetDataDirect(this.ListFoldersInternal(OnlineResultsCommand.ListClubs));
                 }
                 else {
                     if (this.clubs.ValueSelected) {
@@ -149,7 +149,7 @@ namespace GaldaVio.SiTiming {
         }
 
         private void DoShowFoldersYear() {
-            string[] folders = this.ListFoldersInternal(OnlineResultsCommand.FoldersYear);
+            string[] folders = this.ListFoldersInternal(OnlineResultsCommand.ListFolders);
             List<FolderData> folderDatas = new List<FolderData>();
             // every 4 items is another folder
             const int elementsPerFolder = 4;
@@ -173,7 +173,7 @@ namespace GaldaVio.SiTiming {
             // chosen before folders can be requested.
             if (this.view.Application.Database.ActiveLicence.LicenceDetails.LicensedProduct(LicenceDetails.Products.ResultsUploadingAndDownloadingClubPermissioning)) {
                 switch (command) {
-                    case OnlineResultsCommand.Clubs:
+                    case OnlineResultsCommand.ListClubs:
                         // no parameters
                         break;
                     default:

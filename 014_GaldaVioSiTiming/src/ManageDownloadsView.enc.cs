@@ -168,7 +168,7 @@ namespace GaldaVio.SiTiming
 			{
 				// Columns 3 to 5 stay null when the read-out punch or its field is missing.
 				if( rdoPunch.CalculatedTimeOfDay != null )
-					row[ 3 ] = record.Event.FormatTimespanTimeOfDay( TimeFormatType.Hms, rdoPunch.CalculatedTimeOfDay.Value );
+					row[ 3 ] = record.Event.FormatTimespanTimeOfDay( TimeFormatType.Display, rdoPunch.CalculatedTimeOfDay.Value );
 				if( rdoPunch.StationConfig != null )
 					row[ 4 ] = rdoPunch.StationConfig.ToString( true );
 				if( rdoPunch.SerialNumber != null )

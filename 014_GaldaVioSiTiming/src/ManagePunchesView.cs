@@ -149,7 +149,7 @@ namespace GaldaVio.SiTiming
             string[] cols = new string[numColumns];
             cols[0] = "Delete";
             cols[1] = record.CardNumber.ToString();
-            cols[2] = record.CalculatedTimeOfDaySafety(TimeFormatType.Seconds, false);
+            cols[2] = record.CalculatedTimeOfDaySafety(TimeFormatType.Display, false);
             if (record.PunchDateTime != null)
                 cols[3] = record.PunchDateTime.ToString();
             // Unlike the other optional fields, StationConfig is used here without a null check.

@@ -32,7 +32,7 @@ namespace GaldaVio.SiTiming
 		private Button savePunch;
 		private Button cancel;
 
-		public ManualPunchControl( View< SiTiming, SiTimingBase.SiTimingDatabase, DataTableCacheGetEvent > view, LayoutBase layoutBase, CreateNonDownloadPunchDelegate createNonDownloadPunch, AddToHistoryDelegate addToHistory )
+		public ManualPunchControl( View< SiTiming, SiTimingBase.SiTimingDatabase, DataTableCacheGetEvent > view, LayoutBase layoutBase, CreateNonDownloadPunchDelegate createNonDownloadPunch, AddToHistoryDelegate addToHistory = null )
 		{
 			this.view = view;
 			this.createNonDownloadPunch = createNonDownloadPunch;
@@ -83,7 +83,7 @@ namespace GaldaVio.SiTiming
 			entryFound = null;
 			// The label follows the event's bib number type, so it is read again on every
 			// configure.
-			bibNumber.Label = SiTimingBase.SiCard.BibNumberTypeLabel( view.DataTableCacheGet.Event );
+			bibNumber.Label = SiTimingBase.SiCard.BibNumberTypeLabel( view.DataTableCacheGet.Event, false );
 			bibNumber.Enabled = false;
 			search.Enabled = false;
 			savePunch.Enabled = false;

@@ -99,7 +99,7 @@ namespace GaldaVio.SiTiming {
 
         private void DeletePunch(SiCardNonDownloadPunch punch) {
             this.Application.ShowQuestion("Delete this manual punch?", delegate() {
-                this.Application.Database.RunTransactionShowError(delegate(DataTransaction transaction) {
+                this.RunTransactionShowError(delegate(DataTransaction transaction) {
                     // Both the card link and the punch itself are deleted in one transaction so
                     // neither is left behind if the other fails.
                     punch.Delete(transaction, false);
@@ -109,7 +109,7 @@ namespace GaldaVio.SiTiming {
                     // leaves the row in place.
                     this.history.Remove(punch);
                     this.DisplayHistory();
-                }, null);
+                });
             }, null);
         }
     }

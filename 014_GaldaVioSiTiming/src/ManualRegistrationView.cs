@@ -7,6 +7,7 @@ using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using CustomFieldsConfig = GaldaVio.SiTimingBase.CustomFieldsConfig;
+using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 namespace GaldaVio.SiTiming
 {
@@ -341,6 +342,11 @@ namespace GaldaVio.SiTiming
             {
                 return registrationInProgress != null;
             }
+        }
+
+        private void Register()
+        {
+            RunTransactionShowError(SaveRegistration, RegistrationSaved);
         }
 
         private void Cancel()

@@ -67,7 +67,7 @@ namespace GaldaVio.SiTiming
             // columns left blank.
             if (value != null)
             {
-                row[1] = value.StringValue(TimeFormatType.Seconds, this.DataTableCacheGet.EntryEvent.Event, false);
+                row[1] = value.StringValue(TimeFormatType.Display, this.DataTableCacheGet.EntryEvent.Event, false);
                 row[2] = value.Description;
             }
             return new Grid<ManualValuePrototype>.GridRow(row, proto);

@@ -146,7 +146,7 @@ namespace GaldaVio.SiTiming
 					}
 					else
 					{
-						cells[3] = new GridCell(manualValue.StringValue(SiTimingBase.TimeFormatType.Optime, theEvent, false));
+						cells[3] = new GridCell(manualValue.StringValue(SiTimingBase.TimeFormatType.Display, theEvent, false));
 						cells[4] = new GridCell(manualValue.Description);
 					}
 					

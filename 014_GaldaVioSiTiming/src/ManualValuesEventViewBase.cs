@@ -1,9 +1,11 @@
 namespace GaldaVio.SiTiming {
 	using System;
 	using System.Collections.Generic;
+	using GaldaVio.Base;
 	using GaldaVio.Data;
 	using GaldaVio.SiTimingBase;
 	using GaldaVio.WinBase;
+	using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 	/// <summary>
 	/// Base for the additional-values screens; T is the object a prototype is limited to (a course,
@@ -136,7 +138,7 @@ namespace GaldaVio.SiTiming {
 						rowValues[3] = GridCell.Empty;
 						rowValues[4] = GridCell.Empty;
 					} else {
-						rowValues[3] = new GridCell(manualValue.StringValue(TimeFormatType.Default, evt, false));
+						rowValues[3] = new GridCell(manualValue.StringValue(TimeFormatType.Display, evt, false));
 						rowValues[4] = new GridCell(manualValue.Description);
 					}
 
@@ -176,14 +178,14 @@ namespace GaldaVio.SiTiming {
 						if(manualValue != null) {
 							// Each removal is saved in its own transaction, so an earlier removal
 							// is kept even if a later save fails.
-							this.RunTransaction(delegate(DataTransaction transaction) {
+							this.RunTransactionShowError(delegate(DataTransaction transaction) {
 								mvt.RemoveManualValue(manualValue);
 								mvt.Save(transaction);
-							 });
+							 }, null);
 							 number++;
 						}
 					}
-					this.ShowMessage("Removed " + number, false);
+					this.Application.ShowMessage("Removed " + number);
 				}, null);
 			}
 		}

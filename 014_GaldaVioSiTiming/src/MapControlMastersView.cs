@@ -59,7 +59,7 @@ namespace GaldaVio.SiTiming {
 		private void RightClick(PointDouble lonLat) {
 			this.Application.ShowQuestion("Add a new control master with code "+(this.maxCode+1)+"?", delegate(){
 				ControlMaster newMaster = null;
-				this.RunTransaction(delegate(DataTransaction transaction) {
+				this.RunTransactionShowError(delegate(DataTransaction transaction) {
 					//ControlMaster
 					newMaster = new ControlMaster(this.DataTableCacheGet.Event);
 					// Uses maxCode+1, the same number shown in the question.

@@ -98,7 +98,7 @@ namespace GaldaVio.SiTiming {
 			if(map != null) {
 				// Turns the percentage into a fraction, so 40% becomes 0.4.
 				float transparentFraction = this.opacity.Value/100F;
-				this.mapControl.SetMaps(transparentFraction, map);
+				this.mapControl.SetMaps(transparentFraction, new GaldaVio.GPS.IMap[] { map });
 			}
 
 			//Update

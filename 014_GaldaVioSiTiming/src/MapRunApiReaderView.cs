@@ -56,7 +56,7 @@ namespace GaldaVio.SiTiming
             // name to a single card.
             var result = base.CanShowView();
             Event eventMaster = DataTableCacheGet.Event;
-            if (eventMaster.UseNonDownloadData != UseNonDownloadData.Station)
+            if (eventMaster.UseNonDownloadData != UseNonDownloadData.Yes)
                 result = false;
             if (!eventMaster.CombinedEvent.CardAllocation.SpecificCompetitor)
                 result = false;
@@ -363,7 +363,7 @@ namespace GaldaVio.SiTiming
                                                 punchNonDownload.NonDownloadPunch.ControlCode.HasValue != punch.ControlCode.HasValue ||
                                                 punchNonDownload.NonDownloadPunch.ControlCode.HasValue && punch.ControlCode.HasValue &&
                                                 punchNonDownload.NonDownloadPunch.ControlCode.Value != punch.ControlCode.Value ||
-                                                CommonFunctions.CompareTimes(punchNonDownload.NonDownloadPunch.ResolvedPunchTimeSpan(eventMaster), punch.ResolvedPunchTimeSpan(eventMaster), false) != 0)
+                                                CommonFunctions.CompareTimes(PunchDataHelper.ResolvedPunchTimeSpan(punchNonDownload.NonDownloadPunch, eventMaster), PunchDataHelper.ResolvedPunchTimeSpan(punch, eventMaster), false) != 0)
                                                 matches = false;
                                             if (matches)
                                             {
@@ -442,7 +442,7 @@ namespace GaldaVio.SiTiming
                         var m = DataTableCacheGet.Event;
                         m.Config.MapRunEventName = mapRunEventName.Value;
                         m.Save(transaction, false, false);
-                    });
+                    }, null);
         }
     }
 }

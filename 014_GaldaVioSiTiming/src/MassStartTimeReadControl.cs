@@ -6,6 +6,7 @@ using GaldaVio.Data;
 using System.Linq;
 using System.Collections.Generic;
 using static GaldaVio.Data.Database;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -42,7 +43,7 @@ namespace GaldaVio.SiTiming
             {
                 foreach (Course course in Course.GetCoursesForEvent(view.DataTableCacheGet.Event))
                 {
-                    if (course.StartContainsPrecedence(TimePrecedence.MassStart))
+                    if (course.StartContainsPrecedence(TimePrecedence.Mass))
                     {
                         // Courses are listed unchecked, so the operator must choose each course
                         // explicitly.
@@ -112,7 +113,7 @@ namespace GaldaVio.SiTiming
                         {
                             foreach (CourseControlConfig.CourseControlTimePrecedence precedence in startControl.TimePrecedence)
                             {
-                                if (precedence.Source == TimePrecedence.MassStart)
+                                if (precedence.Source == TimePrecedence.Mass)
                                 {
                                     precedence.MassStartTime = massStartTimeLoc;
 

@@ -234,7 +234,7 @@ namespace GaldaVio.SiTiming
 
             // Exact name matches are sorted by name so several archive records for the same name
             // show in a stable order.
-            Array.Sort(archives, new CardArchive.CardArchiveSorter(CardArchive.SortOrder.SortByNameCase));
+            Array.Sort(archives, new CardArchive.CardArchiveSorter(CardArchive.SortOrder.Name));
 
             foreach (var archive in archives)
             {

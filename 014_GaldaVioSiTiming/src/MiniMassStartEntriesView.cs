@@ -77,7 +77,7 @@ namespace GaldaVio.SiTiming
 		/// </summary>
 		public bool CourseAllowed(Course course)
 		{
-			return course.StartContainsPrecedence(TimePrecedence.MiniMassStart);
+			return course.StartContainsPrecedence(TimePrecedence.MiniMass);
 		}
 
 		#endregion
@@ -94,7 +94,7 @@ namespace GaldaVio.SiTiming
 
 			var choices = new List<DropDownList<EntryEvent.SortOrder>.DropDownListData>();
 
-			if(e.BibNumberApplies())
+			if(e.BibNumberApplies(false))
 			{
 				choices.Add(new DropDownList<EntryEvent.SortOrder>.DropDownListData(EntryEvent.BibNumberTypeLabel(e, false), EntryEvent.SortOrder.BibNumber));
 			}
@@ -185,7 +185,7 @@ namespace GaldaVio.SiTiming
 		private bool ColumnApplicable(int columnNo)
 		{
 			if(columnNo == MiniMassStartEntriesView.columns.Name.Number)         return true;
-			if(columnNo == MiniMassStartEntriesView.columns.BibNumber.Number)    return DataTableCacheGet.Event.BibNumberApplies();
+			if(columnNo == MiniMassStartEntriesView.columns.BibNumber.Number)    return DataTableCacheGet.Event.BibNumberApplies(false);
 			if(columnNo == MiniMassStartEntriesView.columns.RelayTeam.Number)    return DataTableCacheGet.Event.IsRelay;
 			if(columnNo == MiniMassStartEntriesView.columns.Club.Number)         return (DataTableCacheGet.Event.CombinedEvent.ClubType != null);
 			if(columnNo == MiniMassStartEntriesView.columns.Country.Number)      return DataTableCacheGet.Event.CombinedEvent.UseCountry;
@@ -196,7 +196,7 @@ namespace GaldaVio.SiTiming
 		private GridCell ColumnValue(MiniMassStartEntry starter, Color foreColour, int columnNo)
 		{
 			if(columnNo == MiniMassStartEntriesView.columns.Name.Number)         return new GridCell(starter.EntryEvent.Entry.NameForDisplay, foreColour);
-			if(columnNo == MiniMassStartEntriesView.columns.BibNumber.Number)    return Application.GridCellDisplayBibNumber(starter.EntryEvent.BibNumberForDisplay(), foreColour);
+			if(columnNo == MiniMassStartEntriesView.columns.BibNumber.Number)    return Application.GridCellDisplayBibNumber(starter.EntryEvent.BibNumberForDisplay(false), foreColour);
 			// Relay team is read only for relay events, where RelayTeam is expected to be set;
 			// otherwise the cell is empty.
 			if(columnNo == MiniMassStartEntriesView.columns.RelayTeam.Number)    return (DataTableCacheGet.Event.IsRelay ? new GridCell(starter.EntryEvent.RelayTeam.TeamName, foreColour) : GridCell.Empty);

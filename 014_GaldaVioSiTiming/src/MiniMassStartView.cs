@@ -40,7 +40,7 @@ namespace GaldaVio.SiTiming
 
         public bool CourseAllowed(Course course)
         {
-            return course.StartContainsPrecedence(TimePrecedence.DatabaseDefault);
+            return course.StartContainsPrecedence(TimePrecedence.MiniMass);
         }
 
         protected override bool OpenViewFromChildReshowData
@@ -57,7 +57,7 @@ namespace GaldaVio.SiTiming
             Event e = this.DataTableCacheGet.Event;
             // The start must be set through the MiniMassStart property before opening, because
             // there is no null check on it here.
-            this.massStartTime.Text = e.FormatTimespanTimeOfDay(TimeFormatType.SecondsPrecedence, this.miniMassStart.MassStartTime, false);
+            this.massStartTime.Text = e.FormatTimespanTimeOfDay(TimeFormatType.Display, this.miniMassStart.MassStartTime, false);
             this.controlMaster.Text = e.ControlNamingModel.ControlMasterNameLong(this.miniMassStart.ControlMaster);
             this.name.Text = string.Join(", ", this.miniMassStart.WaveNames);
             // The starter count is fetched fresh on each show. Together with the reshow flag, this

@@ -35,7 +35,7 @@ namespace GaldaVio.SiTiming
         public bool CourseAllowed(Course course)
         {
             // Only courses whose start time precedence includes DatabaseDefault are allowed here.
-            return course.StartContainsPrecedence(TimePrecedence.DatabaseDefault);
+            return course.StartContainsPrecedence(TimePrecedence.MiniMass);
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace GaldaVio.SiTiming
                 // The three cells must line up with the 3 columns passed to the grid in
                 // DelayedBuild. Wave names are joined with ", ".
                 rows.Add(new Grid<MiniMassStart>.GridRow(new string[] { 
-                            curMiniMassStart.ControlMaster.Event.FormatTimespanTimeOfDay(TimeFormatType.SecondsPrecedence, curMiniMassStart.MassStartTime, false),
+                            curMiniMassStart.ControlMaster.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, curMiniMassStart.MassStartTime, false),
                             curMiniMassStart.ControlMaster.Event.ControlNamingModel.ControlMasterNameShort(curMiniMassStart.ControlMaster),
                             string.Join(", ", curMiniMassStart.WaveNames)
                         }, curMiniMassStart));

@@ -238,7 +238,7 @@ namespace GaldaVio.SiTiming
                             // always receives a number.
                             int vetAgeFrom = vetStartAt.Visible && vetStartAt.Value != null ? vetStartAt.Value.Value : 40;
                             int? vetAgeTo = vetFinshAt.Visible ? vetFinshAt.Value : null;
-                            VetPrefixSuffix vetPrefixSuffixEnum = vetPrefixSuffix.Visible ? vetPrefixSuffix.Value : VetPrefixSuffix.No;
+                            VetPrefixSuffix vetPrefixSuffixEnum = vetPrefixSuffix.Visible ? vetPrefixSuffix.Value : VetPrefixSuffix.None;
                             config = CreateGenderAgeConfig(male, female, mixed, ageBandNullable, vetAgeFrom, vetAgeTo, vetPrefixSuffixEnum, seniorCode.Visible ? seniorCode.Value : null, juniorAgeArray);
                             break;
 
@@ -249,7 +249,7 @@ namespace GaldaVio.SiTiming
                             config = CreateNoRestrictionConfig(capsLock.Value);
                             // The checkbox asks whether blank is allowed, so ticking it makes the
                             // category optional.
-                            config.CategoryRequired = blankOK.Value ? RequiredField.OptionalField : RequiredField.RequiredField;
+                            config.CategoryRequired = blankOK.Value ? RequiredField.BlankOK : RequiredField.ShouldHave;
                             break;
                     }
                 }

@@ -49,6 +49,14 @@ namespace GaldaVio.SiTiming
             }
         }
 
+        /// <summary>
+        /// After the save the results are recalculated if the change needs it, then the view closes.
+        /// </summary>
+        private void SaveSucceeded()
+        {
+            Recalculator.RecalcCheckEvent(this, Application.CloseView);
+        }
+
         public void Save()
         {
             this.RunTransactionShowError(delegate (DataTransaction transaction)

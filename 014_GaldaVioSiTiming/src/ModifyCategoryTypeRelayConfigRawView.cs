@@ -36,6 +36,14 @@ namespace GaldaVio.SiTiming
             get { return DataTableCacheGet.Event.RelayCategoryTypeConfigRaw; }
         }
 
+        /// <summary>
+        /// After the save the results are recalculated if the change needs it, then the view closes.
+        /// </summary>
+        private void SaveSucceeded()
+        {
+            Recalculator.RecalcCheckEvent(this, Application.CloseView);
+        }
+
         public void Save()
         {
             // Unlike the individual view, this runs SaveSucceeded afterwards instead of closing.

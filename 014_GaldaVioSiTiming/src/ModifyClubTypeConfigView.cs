@@ -86,7 +86,7 @@ namespace GaldaVio.SiTiming
                 this.capsLock.Value = eventr.ClubType.CapsLock;
                 // The "blank OK" checkbox is true only for Free; every other required value shows
                 // it unticked.
-                this.blankOK.Value = eventr.ClubType.ClubRequired == RequiredField.Free;
+                this.blankOK.Value = eventr.ClubType.ClubRequired == RequiredField.BlankOK;
                 this.maxLength.Value = eventr.ClubType.MaxLength;
                 this.print.Value = eventr.ClubType.Print;
                 if (eventr.ClubType.ClubList != null)
@@ -141,7 +141,7 @@ namespace GaldaVio.SiTiming
                     clubTypeConfig = new ClubTypeConfig();
                     clubTypeConfig.Label = this.label.Value;
                     clubTypeConfig.CapsLock = this.capsLock.Value;
-                    clubTypeConfig.ClubRequired = this.blankOK.Value ? RequiredField.Free : RequiredField.Mandatory;
+                    clubTypeConfig.ClubRequired = this.blankOK.Value ? RequiredField.BlankOK : RequiredField.ShouldHave;
                     // Value.Value relies on validation: maxLength is required while clubs are
                     // used, so it is not null here.
                     clubTypeConfig.MaxLength = this.maxLength.Value.Value;

@@ -59,7 +59,7 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             resultsStatus = new DataLabel(this);
-            resultsStatus.SetFont(Label.FontType.Header2);
+            resultsStatus.SetFont(Label.FontType.Big);
 
             toggleResultsStatus = new Button(this);
             toggleResultsStatus.ClickDelegate = delegate

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WinBase = GaldaVio.WinBase;
+using ControlMasterConfig = GaldaVio.SiTimingBase.ControlMasterConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -149,7 +150,7 @@ namespace GaldaVio.SiTiming
                 // Losing the last RDO station matters only when the event downloads SI-Cards
                 // (NumberDownloads is not None).
                 Base.StationConfigCourse matchToTest = new Base.StationConfigCourse(Base.StationMode.RDO);
-                if (controlMaster.ContainsStationCourseMatch(matchToTest) && controlMaster.Event.NumberDownloads != SiTimingBase.NumberDownloads.None)
+                if (controlMaster.ContainsStationCourseMatch(matchToTest) && controlMaster.Event.NumberDownloads != SiTimingBase.NumberDownloads.Zero)
                 {
                     bool exists = false;
                     foreach (ControlMaster testControlMaster in controlMaster.Event.ControlMasters)
@@ -264,7 +265,7 @@ namespace GaldaVio.SiTiming
                 if (coursesAffected.Count == 0)
                     Application.ShowError("This control is not used on any courses.");
                 else
-                    Application.ShowInformation("Updated control to be optional/mandatory on " + coursesAffected.Count + " courses.");
+                    Application.ShowMessage("Updated control to be optional/mandatory on " + coursesAffected.Count + " courses.");
             });
         }
     }

@@ -102,7 +102,7 @@ namespace GaldaVio.SiTiming
 				},
 				delegate
 				{
-					Recalc();
+					Recalc(((WinApplication)Application).CloseView);
 				});
 		}
 
@@ -168,7 +168,7 @@ namespace GaldaVio.SiTiming
 				},
 				delegate
 				{
-					Recalc();
+					Recalc(((WinApplication)Application).CloseView);
 				});
 		}
 	}

@@ -15,6 +15,16 @@ namespace GaldaVio.SiTiming
         private List<MultipleQuestion> questions = new List<MultipleQuestion>();
         private List<SiCard> duplicateSiCardsToRemove = new List<SiCard>();
 
+        /// <summary>
+        /// The entry already holding the card, when the event does not allow a card to be used by
+        /// more than one entry; null when the card is free or reuse is allowed.
+        /// </summary>
+        private static SiCard FindDuplicateCardNumber(Event eventObj, int cardNumber)
+        {
+            SiCard[] uses = EntryEvent.GetByCardNumber(eventObj, cardNumber);
+            return (eventObj.AllowCardReuse || uses.Length == 0) ? null : uses[0];
+        }
+
         public ModifyEntryEventSiCardCheckResult(Event eventObj, EntryEvent entryEvent, int[] cardNumbersProposed)
         {
             List<SiCard> siCardsRemoved = new List<SiCard>();
@@ -53,7 +63,7 @@ namespace GaldaVio.SiTiming
 
             foreach (int cardNumber in cardNumbersInsert)
             {
-                SiCard siCardDuplicate = EntryEvent.FindDuplicateCardNumber(eventObj, cardNumber);
+                SiCard siCardDuplicate = FindDuplicateCardNumber(eventObj, cardNumber);
                 if (siCardDuplicate != null)
                 {
                     string sMessage = "An entry already exists for SI-Card " + cardNumber.ToString();

@@ -303,7 +303,7 @@ namespace GaldaVio.SiTiming
                 // No entry object, either new entry or anonymous competitor
                 for (int competitorNo = 1; competitorNo <= this.eventObj.CombinedEvent.MinNumberCompetitors; competitorNo++)
                 {
-                    competitorReps.Add(Competitor.CompetitorRepresentation(this.eventObj.CombinedEvent, null, BibNumberAndColour.NoBib, competitorNo));
+                    competitorReps.Add(Competitor.CompetitorRepresentation(this.eventObj.CombinedEvent, null, BibNumberAndColour.NoBib, competitorNo, false));
                 }
             }
             else
@@ -311,7 +311,7 @@ namespace GaldaVio.SiTiming
                 // Get list from the entry's competitors
                 foreach (Competitor competitorObj in entryMaster.Competitors)
                 {
-                    competitorReps.Add(competitorObj.CompetitorRepresentation());
+                    competitorReps.Add(competitorObj.CompetitorRepresentation(false));
                 }
             }
             this.SetCompetitors(competitorReps.ToArray());

@@ -168,9 +168,9 @@ namespace GaldaVio.SiTiming
             }, 
             delegate() 
             {
-                // Runs after a successful save to reopen the event, so views that show its name
+                // Runs after a successful save to return to the event, so views that show its name
                 // and date pick up the changes.
-                RunGlobalAction(GlobalActions.ViewOpenEvent, DataTableCacheGet.Event);
+                Application.CloseView();
             });
         }
     }

@@ -93,9 +93,9 @@ namespace GaldaVio.SiTiming
             base.OpenViewShowData();
 
             var evt = DataTableCacheGet.Event;
-            punchingWindow.TimeFormat = evt.CombinedEvent.TimeFormat(TimeFormatType.Clock);
-            earliestPunch.TimeFormat = evt.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Clock);
-            blockPunchesBefore.TimeFormat = evt.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Clock);
+            punchingWindow.TimeFormat = evt.CombinedEvent.TimeFormat(TimeFormatType.Display);
+            earliestPunch.TimeFormat = evt.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
+            blockPunchesBefore.TimeFormat = evt.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 
             // The list is rebuilt on every open, before maxDuration.Value is set, so the stored
             // value always has an entry to select.
@@ -320,9 +320,9 @@ namespace GaldaVio.SiTiming
                 evt.ExternalSourceTimes = externalSourceTimes.Value;
                 evt.Save(transaction);
             },
-                (result) =>
+                () =>
                 {
-                    EndViewReturnToUri();
+                    Application.CloseView();
                 }
                 );
         }

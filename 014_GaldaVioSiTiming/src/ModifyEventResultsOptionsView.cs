@@ -72,7 +72,7 @@ namespace GaldaVio.SiTiming
                 RunTransactionShowError(transaction =>
                 {
                     timeFormatChanged = combinedEventControl.UpdateCombinedEvent(transaction);
-                });
+                }, null);
             }
         }
 
@@ -141,7 +141,7 @@ namespace GaldaVio.SiTiming
                 {
                     timeFormatChanged = combinedEventControl.UpdateCombinedEvent(transaction);
                     eventControl.UpdateEvent(transaction);
-                });
+                }, null);
             }
         }
 
@@ -190,7 +190,7 @@ namespace GaldaVio.SiTiming
                 RunTransactionShowError(transaction =>
                 {
                     eventControl.UpdateEvent(transaction);
-                });
+                }, null);
             }
         }
 
@@ -241,10 +241,10 @@ namespace GaldaVio.SiTiming
                 CategoryResultsType[] displayOnlyTypes = new CategoryResultsType[]
                 {
                      default(CategoryResultsType)
-                    ,CategoryResultsType.FullWithAllCategoryColumns
-                    ,CategoryResultsType.FullAsSingleEvent
-                    ,CategoryResultsType.GroupedByClubOrCategoryWithSummary
-                    ,CategoryResultsType.FullWithSeparateCategoryColumns
+                    ,CategoryResultsType.Strict
+                    ,CategoryResultsType.AgePlus
+                    ,CategoryResultsType.AgeOpenAndStrict
+                    ,CategoryResultsType.GenderOpenPlusStrict
                 };
 
                 List<DropDownList<CategoryResultsType?>.DropDownListData> data = new List<DropDownList<CategoryResultsType?>.DropDownListData>();
@@ -318,7 +318,7 @@ namespace GaldaVio.SiTiming
                 {
                     // NotSpecified and unlicensed formats are never offered as boxes; the stored
                     // flags are still applied below as they are.
-                    if (flag == SpecialResultsFormats.NotSpecified || !view.Application.Database.SpecialResultsFormatIsLicensed(flag))
+                    if (flag == SpecialResultsFormats.None || !view.Application.Database.SpecialResultsFormatIsLicensed(flag))
                     {
                         continue;
                     }
@@ -328,7 +328,7 @@ namespace GaldaVio.SiTiming
                     {
                         // This format is shown with an extra "/ITRA" suffix on its label; the
                         // stored flag stays the same.
-                        case SpecialResultsFormats.SummaryNonCompetitiveWithTimeBehind: option += "/ITRA"; break;
+                        case SpecialResultsFormats.UTMB: option += "/ITRA"; break;
                     }
 
                     data.Add(new CheckBoxList<SpecialResultsFormats>.CheckBoxListData(option, flag, false));
@@ -385,7 +385,7 @@ namespace GaldaVio.SiTiming
             /// NonCompetitiveWithPositionFromResults flag is ticked; every other flag leaves a
             /// single "Time Format" field.
             /// </summary>
-            private bool ShowTimeFormatForCalculation => ((specialResultsFormats.ValueFlags & SpecialResultsFormats.NonCompetitiveWithPositionFromResults) > 0);
+            private bool ShowTimeFormatForCalculation => ((specialResultsFormats.ValueFlags & SpecialResultsFormats.IOFSubSecond) > 0);
 
             public bool Validate()
             {
@@ -583,7 +583,7 @@ namespace GaldaVio.SiTiming
                     bool include;
                     switch (activityOption)
                     {
-                        case ActivityOptions.None:
+                        case ActivityOptions.Off:
                             {
                                 include = false;
                                 break;

@@ -13,7 +13,7 @@ namespace GaldaVio.SiTiming
     {
         private TextBoxText skinCss;
 
-        public ModifyHtmlSkinCssView(SiTiming application, View parentView, bool combinedEvent) : base(application, parentView, combinedEvent ? HtmlSkinTextType.CssCombinedEvent : HtmlSkinTextType.Css)
+        public ModifyHtmlSkinCssView(SiTiming application, View parentView, bool combinedEvent) : base(application, parentView, combinedEvent ? HtmlSkinTextType.CSSCombinedEvent : HtmlSkinTextType.CSS)
         {
 
         }

@@ -1,3 +1,4 @@
+using GaldaVio.Base;
 using GaldaVio.Base.SkinLinks;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;

@@ -50,7 +50,7 @@ namespace GaldaVio.SiTiming
 
         public void Save()
         {
-            this.RunTransactionShowError(SaveTransaction, this.SaveSuccessOrReject);
+            this.RunTransactionShowErrorOrClose(SaveTransaction);
         }
 
         private void SaveTransaction(DataTransaction transaction)

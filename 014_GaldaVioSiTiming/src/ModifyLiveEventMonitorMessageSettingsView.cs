@@ -56,7 +56,7 @@ namespace GaldaVio.SiTiming
 
         public void Save()
         {
-            this.RunTransactionShowError(SaveTransaction, this.SaveSuccessOrReject);
+            this.RunTransactionShowErrorOrClose(SaveTransaction);
         }
 
         /// <summary>

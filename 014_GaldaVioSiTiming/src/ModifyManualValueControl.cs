@@ -135,8 +135,8 @@ namespace GaldaVio.SiTiming
 						choices.Label = valueLabel;
 					}
 
-					elapsedTimeValue.TimeFormat = view.DataTableCacheGet.CombinedEvent.TimeFormat(TimeFormatType.WithHundredths);
-					timeOfDayValue.TimeFormat = view.DataTableCacheGet.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.WithHundredths);
+					elapsedTimeValue.TimeFormat = view.DataTableCacheGet.CombinedEvent.TimeFormat(TimeFormatType.Display);
+					timeOfDayValue.TimeFormat = view.DataTableCacheGet.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 
 					if (prototype.GotChoices)
 					{

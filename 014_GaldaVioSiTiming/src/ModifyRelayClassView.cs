@@ -6,6 +6,7 @@ using GaldaVio.Data;
 using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using RelayClassConfig = GaldaVio.SiTimingBase.RelayClassConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -101,9 +102,9 @@ namespace GaldaVio.SiTiming
 					// A full team recalculation is needed when entries, changeover or start time
 					// changed; otherwise recalculating results is enough.
 					if (changeNumEntries || changeChangeover || changeStartTime)
-						RelayTeam.RecalcAllTeamsInClass(DataTableCacheGet.RelayClass);
+						Recalculator.RecalcCheckRelayClass(Application, DataTableCacheGet.RelayClass, true, null);
 					else
-						DataTableCacheGet.RelayClass.RecalculateAllRelayResults();
+						Recalculator.RecalcCheckRelayClass(Application, DataTableCacheGet.RelayClass, true, null);
 				});
 		}
 	}

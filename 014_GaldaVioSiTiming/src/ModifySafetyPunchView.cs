@@ -106,7 +106,7 @@ namespace GaldaVio.SiTiming
                         controlMaster);
             }
             //
-            timeOfDay.TimeFormat = DataTableCacheGet.SiCardNonDownloadPunch.NonDownloadPunch.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Decimals);
+            timeOfDay.TimeFormat = DataTableCacheGet.SiCardNonDownloadPunch.NonDownloadPunch.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
             // The time is shown in the combined event's time-of-day format with decimals.
             timeOfDay.Value = punch.NonDownloadPunch.CalculatedTimeOfDay;
             //

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GaldaVio.SiTimingBase;
+using GaldaVio.Base;
 using static GaldaVio.SiTimingBase.CommentaryData;
 
 namespace GaldaVio.SiTiming
@@ -264,16 +265,16 @@ namespace GaldaVio.SiTiming
             {
                 if (combinedEventResults.Value)
                 {
-                    combinedEventOptions |= CommentaryData.CombinedEventOptions.Results;
+                    combinedEventOptions |= CommentaryData.CombinedEventOptions.CalcResults;
                 }
                 if (combinedEventPreviousResults.Value)
                 {
-                    combinedEventOptions |= CommentaryData.CombinedEventOptions.ResultsPrevious;
+                    combinedEventOptions |= CommentaryData.CombinedEventOptions.CalcPreviousResults;
                 }
                 if (CanOfferSortByCombinedResults
                     && combinedEventSortByCombined.Value)
                 {
-                    combinedEventOptions |= CommentaryData.CombinedEventOptions.SortByCombined;
+                    combinedEventOptions |= CommentaryData.CombinedEventOptions.SortByResults;
                 }
             }
 
@@ -288,7 +289,7 @@ namespace GaldaVio.SiTiming
             {
                 // In the sorted view the preconditions guarantee exactly one radio control and one
                 // course/class, so index 0 is used, and category results are not passed.
-                return new CommentaryData[] { CommentaryData.GetDataCourseClass(refreshTime, this.storedResultCache, this.combinedEventHelper, combinedEventOptions, this.radioControls.Value[0], this.courseClasses.Value[0], null, this.courseClasses.Selections.HandicapResults, this.courseClasses.Selections.Eligibility, true).ReturnValue };
+                return CommentaryData.GetDataCourseClass(refreshTime, this.storedResultCache, this.combinedEventHelper, combinedEventOptions, this.radioControls.Value[0], this.courseClasses.Value[0], null, this.courseClasses.Selections.HandicapResults, this.courseClasses.Selections.Eligibility, true).ReturnValue;
             }
         }
 

@@ -252,7 +252,7 @@ namespace GaldaVio.SiTiming
 
             labels.Add(
                 "Last Refreshed: " + 
-                e.FormatTimespanTimeOfDay(TimeFormatType.OneDpHhMm, refreshTime, false));
+                e.FormatTimespanTimeOfDay(TimeFormatType.Display, refreshTime, false));
 
             // In full screen the selection controls are hidden, so their summary is put on the
             // refresh line.

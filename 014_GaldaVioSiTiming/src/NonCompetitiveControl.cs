@@ -63,7 +63,7 @@ namespace GaldaVio.SiTiming
 				CompetitiveFlags eventOptions = CompetitiveHelper.ApplicableToEvent(ev);
 				// When the event only makes competing optional, a single checkbox is enough and
 				// the list is hidden.
-				isSimple = (eventOptions == CompetitiveFlags.CompIsOptional); // Simple presented as a checkbox
+				isSimple = (eventOptions == CompetitiveFlags.Results); // Simple presented as a checkbox
 
 				ushort hash = 0;
 				// Sums every flag value to get the loop bound; for single-bit flags this is the

@@ -2,6 +2,7 @@ namespace GaldaVio.SiTiming
 {
     using GaldaVio.Base;
     using GaldaVio.Constants;
+    using SiTimingToAdminConstants = GaldaVio.Constants.RalteRelToAdminConstants;
     using GaldaVio.WinBase;
     using System;
     using System.Collections.Generic;
@@ -73,7 +74,7 @@ namespace GaldaVio.SiTiming
             {
                 // The Hidden column is filled only when the Hide meta tag equals bool.TrueString
                 // ("True") exactly. A value of "true" or "yes" shows blank.
-                rows.Add(new Grid<LoadOnlineControl<DataTableCacheGetSingleton>.FolderData>.GridRow(folder, new string[] { folder.Folder, folder.GetMetaTag(OnlineResultsMetaTag.Hide) == bool.TrueString ? "Hidden" : string.Empty, folder.Title }));
+                rows.Add(new Grid<LoadOnlineControl<DataTableCacheGetSingleton>.FolderData>.GridRow(folder, new string[] { folder.Folder, folder.GetMetaTag(OnlineResultsMetaTag.Hidden) == bool.TrueString ? "Hidden" : string.Empty, folder.Title }));
             }
             this.folders.SetData(rows.ToArray());
         }
@@ -353,7 +354,7 @@ namespace GaldaVio.SiTiming
                         // treated as the old format. If it does not parse, the status is unknown.
                         // Holding asks plainly; Results and any other parsed value warn about
                         // overwriting results.
-                        string status = this.folder.GetMetaTag(OnlineResultsMetaTag.Status);
+                        string status = this.folder.GetMetaTag(OnlineResultsMetaTag.PageStatus);
                         OnlineResultsPageStatus statusEnum;
                         if (string.IsNullOrEmpty(status))
                         {
@@ -370,7 +371,7 @@ namespace GaldaVio.SiTiming
                                 case OnlineResultsPageStatus.Holding:
                                     question = "Write new holding page?";
                                     break;
-                                case OnlineResultsPageStatus.Results:
+                                case OnlineResultsPageStatus.Final:
                                 default:
                                     question = "The current index page contains results. Continue with overwrite?";
                                     break;
@@ -400,7 +401,7 @@ namespace GaldaVio.SiTiming
                         parameters.Add("hide", this.hide.Value.ToString());
                         // The same CreateFolder command serves both modes. When overwriting,
                         // folderName holds the existing folder's name.
-                        if (this.onlineResultsMaintenanceView.loadOnlineControl.CallWebService(OnlineResultsCommand.CreateFolder, this.folderName.Value, parameters, null, null))
+                        if (this.onlineResultsMaintenanceView.loadOnlineControl.CallWebService(OnlineResultsCommand.CreateHoldingPage, this.folderName.Value, parameters, null, null))
                         {
                             this.Application.CloseView();
                         }

@@ -251,7 +251,7 @@ namespace GaldaVio.SiTiming
 			{
 				if (punch.SiCardNonDownloadPunch.SiCard.EntryEvent.AllocatedStartTime.HasValue)
 				{
-					return this.DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.HoursMinsSecs, punch.SiCardNonDownloadPunch.SiCard.EntryEvent.AllocatedStartTime.Value, false);
+					return this.DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, punch.SiCardNonDownloadPunch.SiCard.EntryEvent.AllocatedStartTime.Value, false);
 				}
 				return "Punching";
 			}
@@ -339,7 +339,7 @@ namespace GaldaVio.SiTiming
 
 		protected virtual CustomControl<DisplayRow> CreateCustomControl(LayoutBase layoutBase)
 		{
-			CustomControl<DisplayRow> row = new CustomControl<DisplayRow>(layoutBase, new DisplayRow());
+			CustomControl<DisplayRow> row = new CustomControl<DisplayRow>(layoutBase, new DisplayRow(), false);
 			row.ClearDelegate = row.InnerControl.Clear;
 			return row;
 		}

@@ -28,7 +28,7 @@ namespace GaldaVio.SiTiming
             secondsToDisplayFor = new SpinBox(view);
             secondsToDisplayFor.Text = "Seconds to Display Messages";
             // Default 10 seconds, range 1 to 100.
-            secondsToDisplayFor.SetRange(10, 1, 100);
+            secondsToDisplayFor.SetRange(10, 1, 100, 1);
         }
 
         private void ChangeFontSize()

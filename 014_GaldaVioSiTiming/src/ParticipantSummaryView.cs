@@ -100,7 +100,7 @@ namespace GaldaVio.SiTiming
                 string[] rowValues = new string[((GridNoData)this.grid).getColumnCount()];
                 rowValues[0] = @event.ControlNamingModel.ControlMasterNameLong(summary.Master);
                 if (summary.LastPunchTime.HasValue)
-                    rowValues[1] = @event.FormatTimespanTimeOfDay(TimeFormatType.HoursMins, summary.LastPunchTime, false);
+                    rowValues[1] = @event.FormatTimespanTimeOfDay(TimeFormatType.Display, summary.LastPunchTime, false);
                 rowValues[2] = summary.Visited.ToString();
                 int? nullable1 = summary.Outstanding;
                 if (nullable1.HasValue)
@@ -120,7 +120,7 @@ namespace GaldaVio.SiTiming
         /// </summary>
         private void DrillDown(ControlDataSummary control)
         {
-            new DataTableCacheSetControlMaster<DataTableCacheGetEvent>((View)this, control.Master);
+            new DataTableCacheSetControlMaster<DataTableCacheGetEvent>(this, control.Master);
             // A null Outstanding count sends the drill-down to the stopped list instead of the
             // outstanding one.
             if (control.Outstanding.HasValue)
@@ -153,7 +153,7 @@ namespace GaldaVio.SiTiming
 
             protected override void DelayedBuild()
             {
-                this.courseClassSelectionHelper = new CourseClassSelectionHelper<DataTableCacheGetControlMaster>((View)this);
+                this.courseClassSelectionHelper = new CourseClassSelectionHelper<DataTableCacheGetControlMaster>(this);
                 // Only courses with a variant that passes through the selected control are offered
                 // for selection.
                 this.courseClassSelectionHelper.AppliesDelegate = new CourseClassSelectionHelper<DataTableCacheGetControlMaster>.CourseAppliesDelegate(this.CourseApplies);
@@ -332,7 +332,7 @@ namespace GaldaVio.SiTiming
                 if (columnNo == this.columns.TimeOfDay.Number)
                 {
                     if (entry.Split.HasValue)
-                        return new GridCell(entry.SiCard.EntryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.HoursMins, entry.Split.Value.TimeOfDay, false));
+                        return new GridCell(entry.SiCard.EntryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, entry.Split.Value.TimeOfDay, false));
                     return GridCell.Empty;
                 }
                 if (columnNo == this.columns.EtaLower.Number)
@@ -355,7 +355,7 @@ namespace GaldaVio.SiTiming
 
             private void ShowEntry(EntryEvent entry)
             {
-                DataTableCacheSetEntryAndEntryEvent<DataTableCacheGetControlMaster>.SetEntryAndEntryEvent((View)this, entry);
+                DataTableCacheSetEntryAndEntryEvent<DataTableCacheGetControlMaster>.SetEntryAndEntryEvent(this, entry);
                 ((WinApplication)this.Application).OpenView((View)this.entryView);
             }
         }

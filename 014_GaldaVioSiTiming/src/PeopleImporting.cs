@@ -309,7 +309,7 @@ namespace GaldaVio.SiTiming
 
             if (CourseClass != null)
             {
-                if (HandicapTypeHelper.HandicapResultsApply(CourseClass) == HandicapTypeHelper.HandicapResultType.Delivered)
+                if (HandicapTypeHelper.HandicapResultsApply(CourseClass) == HandicapTypeHelper.HandicapResultType.Standard)
                 {
                     resultsSelectionSingleControl.ConfigureHandicapResults(HandicapTypeHelper.HandicapName(CourseClass));
                 }

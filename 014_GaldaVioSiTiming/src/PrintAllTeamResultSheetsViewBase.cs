@@ -20,6 +20,14 @@ namespace GaldaVio.SiTiming
 
         protected abstract void PrintSheets();
 
+        /// <summary>
+        /// Prints the sheets in the background; a message follows once all are done.
+        /// </summary>
+        protected void StartPrintSheets()
+        {
+            ((WinApplication)this.Application).BackgroundProcess(GetName(), PrintSheets, delegate { PrintSheetsFinished(null); }, this.Application.LogException);
+        }
+
         public LicenceDetails.Products LicenceProductRequired()
         {
             return LicenceDetails.Products.Mail;
@@ -39,7 +47,7 @@ namespace GaldaVio.SiTiming
             EntryEvent[] entryArray = EntryEvent.GetAllEntriesOnEventSiCardJoin(this.DataTableCacheGet.Event);
             Array.Sort<EntryEvent>(entryArray, (System.Collections.Generic.IComparer<EntryEvent>)new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, new EntryEvent.SortOrder[1]
             {
-        EntryEvent.SortOrder.Competitor
+        EntryEvent.SortOrder.Name
             }));
             return entryArray;
         }

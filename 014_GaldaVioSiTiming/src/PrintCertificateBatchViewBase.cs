@@ -71,6 +71,14 @@ namespace GaldaVio.SiTiming
 
         protected abstract void PrintBatch();
 
+        /// <summary>
+        /// Prints the batch in the background; a message follows once it is done.
+        /// </summary>
+        private void PerformPrintBatch()
+        {
+            ((WinApplication)this.Application).BackgroundProcess(GetName(), PrintBatch, PrintBatchFinished, this.Application.LogException);
+        }
+
         private void PrintBatchFinished()
         {
             ((WinApplication)this.Application).ShowMessage("Batch printed.");

@@ -131,7 +131,7 @@ namespace GaldaVio.SiTiming
 				// selection gives false.
 				foreach (CombinedEventClass combinedClass in courseClasses.Value)
 				{
-					if (HandicapTypeHelper.HandicapResultsApply(combinedClass) == HandicapTypeHelper.HandicapResultType.ExactFastest)
+					if (HandicapTypeHelper.HandicapResultsApply(combinedClass) == HandicapTypeHelper.HandicapResultType.HandicapOnly)
 					{
 						return true;
 					}
@@ -184,7 +184,7 @@ namespace GaldaVio.SiTiming
 					thisEvent.Config.PrintCombinedEventResultsLandscape = Landscape;
 
 					thisEvent.Save(transaction);
-				});
+				}, null);
 
 				return percentageFontSize.Value.Value;
 			}

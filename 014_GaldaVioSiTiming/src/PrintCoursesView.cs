@@ -2,6 +2,7 @@ using GaldaVio.Base;
 using System.Collections.Generic;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -107,11 +108,11 @@ namespace GaldaVio.SiTiming
                         {
                             resultMethod += " (";
                             if (finishControl.TimeLimitConfig.TimeLimitIsTimeOfDay)
-                                resultMethod += PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Short, 
+                                resultMethod += PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, 
                                     finishControl.TimeLimitConfig.TimeLimit, false);
                             else
                                 resultMethod += PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(
-                                    TimeFormatType.Short, finishControl.TimeLimitConfig.TimeLimit);
+                                    TimeFormatType.Display, finishControl.TimeLimitConfig.TimeLimit);
                             resultMethod += ")";
                         }
                         rows.Add(new CourseGroupRow(this, resultMethod));
@@ -151,7 +152,7 @@ namespace GaldaVio.SiTiming
                             rows.Add(new CourseGroupRow(this, "Awards:"));
                             foreach (AwardLevel awardLevel in awardLevels)
                                 rows.Add(new CourseGroupRow(this, awardLevel.RecordRepresentation + "     " 
-                                    + PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Standard, 
+                                    + PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, 
                                     awardLevel.Time) + "     " + awardLevel.Standard));
                         }
                         foreach (CourseVariant variant in course.Variants)

@@ -34,7 +34,7 @@ namespace GaldaVio.SiTiming
             if (anyTrueClasses)
                 data.Add(new DropDownList<EntryEvent.SortOrder>.DropDownListData(EntryEvent.SortOrder.Class));
             data.Add(new DropDownList<EntryEvent.SortOrder>
-                .DropDownListData(EntryEvent.SortOrder.StartCategory));
+                .DropDownListData(EntryEvent.SortOrder.Category));
             if (eventObj.BibNumberApplies(true))
                 data.Add(new DropDownList<EntryEvent.SortOrder>
                     .DropDownListData(EntryEvent.SortOrder.BibNumber));
@@ -45,7 +45,7 @@ namespace GaldaVio.SiTiming
             // type's name.
             if (eventObj.CombinedEvent.ClubType != null)
                 data.Add(new DropDownList<EntryEvent.SortOrder>
-                    .DropDownListData(eventObj.CombinedEvent.ClubType.Label, EntryEvent.SortOrder.Team));
+                    .DropDownListData(eventObj.CombinedEvent.ClubType.Label, EntryEvent.SortOrder.Club));
             data.Add(new DropDownList<EntryEvent.SortOrder>
                 .DropDownListData(EntryEvent.SortOrder.Name));
             // Data is rebuilt on every open so the choices follow the event's current bib, start

@@ -50,7 +50,7 @@ namespace GaldaVio.SiTiming
 		/// </summary>
 		public bool CourseAllowed(Course course)
 		{
-			return course.ResultMethod == ResultMethod.LineO || course.GotLapControls;
+			return course.ResultMethod == ResultMethod.Laps || course.GotLapControls;
 		}
 
 		protected override void OpenViewShowData()
@@ -139,7 +139,7 @@ namespace GaldaVio.SiTiming
 				courseClasses.Selections.HandicapResults,
 				courseClasses.Selections.Eligibility,
 				lapSections.Value,
-				onePerCompetitor.Value ? FastestLapsType.BestLapEachCompetitor : FastestLapsType.AllLaps
+				onePerCompetitor.Value ? FastestLapsType.OnePerCompetitor : FastestLapsType.All
 			);
 		}
 

@@ -65,8 +65,8 @@ namespace GaldaVio.SiTiming
 
             List<DropDownList<SiTimingBase.PrintHireCards.SortOrder>.DropDownListData> sortData
                 = new List<DropDownList<SiTimingBase.PrintHireCards.SortOrder>.DropDownListData>();
-            sortData.Add(new DropDownList<SiTimingBase.PrintHireCards.SortOrder>.DropDownListData(SiTimingBase.PrintHireCards.SortOrder.CardNumber));
-            sortData.Add(new DropDownList<SiTimingBase.PrintHireCards.SortOrder>.DropDownListData(SiTimingBase.PrintHireCards.SortOrder.EntryDate));
+            sortData.Add(new DropDownList<SiTimingBase.PrintHireCards.SortOrder>.DropDownListData(SiTimingBase.PrintHireCards.SortOrder.SiCard));
+            sortData.Add(new DropDownList<SiTimingBase.PrintHireCards.SortOrder>.DropDownListData(SiTimingBase.PrintHireCards.SortOrder.Owner));
 
             // Bib number sorting is offered only when the event uses bib numbers; its label
             // follows the event's bib number type.
@@ -90,7 +90,7 @@ namespace GaldaVio.SiTiming
             bool ret = base.ExtraValidation();
 
             // At least one include flag is required, otherwise the report would print no data.
-            if (dataInclude.ValueFlags == SiTimingBase.PrintHireCards.DataInclude.None)
+            if (dataInclude.ValueFlags == (SiTimingBase.PrintHireCards.DataInclude)0)
             {
                 dataInclude.ValidationError = "Please select at least one value.";
                 ret = false;

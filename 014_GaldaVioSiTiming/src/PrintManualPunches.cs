@@ -75,11 +75,11 @@ namespace GaldaVio.SiTiming
                     // number.
                     if (PrintJob.eventObj.BibNumberApplies(false))
                     {
-                        sortOrder = EntryEvent.SortOrder.BibNumberIfSetElseCard;
+                        sortOrder = EntryEvent.SortOrder.BibNumber;
                     }
                     else
                     {
-                        sortOrder = EntryEvent.SortOrder.Card;
+                        sortOrder = EntryEvent.SortOrder.CardNumber;
                     }
 
                     Array.Sort<EntryEvent>(entries, new EntryEvent.EntryEventSorter(PrintJob.eventObj, sortOrder));
@@ -246,7 +246,7 @@ namespace GaldaVio.SiTiming
                             // A punch with no calculated time of day is printed as "Credit".
                             if (punch.Punch.CalculatedTimeOfDay != null)
                             {
-                                return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.HMS,
+                                return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display,
                                     punch.Punch.CalculatedTimeOfDay.Value, false);
                             }
                             else

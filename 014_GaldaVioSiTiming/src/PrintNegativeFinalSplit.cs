@@ -119,11 +119,11 @@ namespace GaldaVio.SiTiming
                         // card number.
                         if (PrintJob.eventObj.BibNumberApplies(false))
                         {
-                            sortOrder = EntryEvent.SortOrder.BibNumberIfSetElseCard;
+                            sortOrder = EntryEvent.SortOrder.BibNumber;
                         }
                         else
                         {
-                            sortOrder = EntryEvent.SortOrder.Card;
+                            sortOrder = EntryEvent.SortOrder.CardNumber;
                         }
 
                         Array.Sort<EntryEvent>(entries, new EntryEvent.EntryEventSorter(PrintJob.eventObj, sortOrder));
@@ -184,7 +184,7 @@ namespace GaldaVio.SiTiming
                         {
                             // Leg is non-null here because only splits with a negative Leg become
                             // rows.
-                            return this.Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.MS, split.Leg.Value, false);
+                            return this.Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, split.Leg.Value, false);
                         }
                         else
                         {

@@ -69,7 +69,7 @@ namespace GaldaVio.SiTiming {
 
           // With bib numbers in use the sheet runs in bib order, so it can be searched by number;
           // otherwise it runs in entry id order.
-          EntryEvent.SortOrder primarySortOrder = PrintJob.eventObj.BibNumberApplies(true) ? EntryEvent.SortOrder.BibNumberAsc : EntryEvent.SortOrder.EntryIdAsc;
+          EntryEvent.SortOrder primarySortOrder = PrintJob.eventObj.BibNumberApplies(true) ? EntryEvent.SortOrder.BibNumber : EntryEvent.SortOrder.Name;
           Array.Sort(entries, new EntryEvent.EntryEventSorter(PrintJob.eventObj, new EntryEvent.SortOrder[] { primarySortOrder }));
 
           // The class column prints only if at least one entry has a class whose name should be

@@ -154,7 +154,7 @@ namespace GaldaVio.SiTiming
 					thisEvent.Config.PrintRelayResultsLandscape = Landscape;
 
 					thisEvent.Save(transaction);
-				});
+				}, null);
 
 				return percentageFontSize.Value.Value;
 			}

@@ -179,7 +179,7 @@ namespace GaldaVio.SiTiming
             Event evt = DataTableCacheGet.Event;
             // Inline positions only make sense for runner-based category results, and they are
             // exclusive with full category results.
-            return (CanDoInlineResults && !CategoryResultsFullSelected && evt.CombinedEvent.CategoryType != null && evt.CombinedEvent.CategoryResultsType != null && evt.CombinedEvent.CategoryResultsType.Value == GaldaVio.SiTimingBase.CategoryResultsType.RunnerBased) ? true : false;
+            return (CanDoInlineResults && !CategoryResultsFullSelected && evt.CombinedEvent.CategoryType != null && evt.CombinedEvent.CategoryResultsType != null && evt.CombinedEvent.CategoryResultsType.Value == GaldaVio.SiTimingBase.CategoryResultsType.Strict) ? true : false;
         }
 
         protected PrintIndividualResultsBase.CategoryResultsFormat CategoryResultsFormat
@@ -197,16 +197,16 @@ namespace GaldaVio.SiTiming
                     }
                     else
                     {
-                        return new PrintIndividualResultsBase.CategoryResultsFormat(PrintIndividualResultsBase.CategoryResultsFormat.Option.SeparatePage);
+                        return new PrintIndividualResultsBase.CategoryResultsFormat(PrintIndividualResultsBase.CategoryResultsFormat.Full);
                     }
                 }
                 else if (InlineCategoryResultsVisible() && inlineCategoryResults.Value)
                 {
-                    return new PrintIndividualResultsBase.CategoryResultsFormat(PrintIndividualResultsBase.CategoryResultsFormat.Option.PlusInline);
+                    return new PrintIndividualResultsBase.CategoryResultsFormat(PrintIndividualResultsBase.CategoryResultsFormat.Inline);
                 }
                 else
                 {
-                    return new PrintIndividualResultsBase.CategoryResultsFormat(PrintIndividualResultsBase.CategoryResultsFormat.Option.OverallOnly);
+                    return new PrintIndividualResultsBase.CategoryResultsFormat(PrintIndividualResultsBase.CategoryResultsFormat.None);
                 }
             }
         }
@@ -229,15 +229,15 @@ namespace GaldaVio.SiTiming
             {
                 if (HandicapResultsFullSelected)
                 {
-                    return new PrintIndividualResultsBase.ExtraResultsFormat(PrintIndividualResultsBase.ExtraResultsFormat.Option.SeparatePage);
+                    return new PrintIndividualResultsBase.ExtraResultsFormat(PrintIndividualResultsBase.ExtraResultsFormat.Full);
                 }
                 else if (InlineHandicapResultsVisible() && inlineHandicapResults.Value)
                 {
-                    return new PrintIndividualResultsBase.ExtraResultsFormat(PrintIndividualResultsBase.ExtraResultsFormat.Option.PlusInline);
+                    return new PrintIndividualResultsBase.ExtraResultsFormat(PrintIndividualResultsBase.ExtraResultsFormat.Inline);
                 }
                 else
                 {
-                    return new PrintIndividualResultsBase.ExtraResultsFormat(PrintIndividualResultsBase.ExtraResultsFormat.Option.OverallOnly);
+                    return new PrintIndividualResultsBase.ExtraResultsFormat(PrintIndividualResultsBase.ExtraResultsFormat.None);
                 }
             }
         }
@@ -332,7 +332,7 @@ namespace GaldaVio.SiTiming
                 foreach (ICourseClass courseClass in courseClasses.Value)
                 {
                     HandicapTypeHelper.HandicapResultType hrt = HandicapTypeHelper.HandicapResultsApply(courseClass);
-                    if (hrt == HandicapTypeHelper.HandicapResultType.Inline)
+                    if (hrt == HandicapTypeHelper.HandicapResultType.Standard)
                     {
                         return true;
                     }
@@ -491,11 +491,11 @@ namespace GaldaVio.SiTiming
                 Boolean doOption = false;
                 switch (exCol)
                 {
-                    case PrintEventResults.ExtraColumns.NextEvent:
+                    case PrintEventResults.ExtraColumns.NextEventStartTime:
                         Event nextEvent = evt.CombinedEvent.NextEvent(evt);
                         if (nextEvent != null && nextEvent.StartListApplies) doOption = true;
                         break;
-                    case PrintEventResults.ExtraColumns.Splits:
+                    case PrintEventResults.ExtraColumns.ControlTimes:
                         foreach (ICourseClass courseClass in courseClasses.Value)
                         {
                             // Splits are offered only for courses without stages, so a selection
@@ -517,7 +517,7 @@ namespace GaldaVio.SiTiming
                             }
                         }
                         break;
-                    case PrintEventResults.ExtraColumns.Stages:
+                    case PrintEventResults.ExtraColumns.StageTimes:
                         foreach (ICourseClass courseClass in courseClasses.Value)
                         {
                             if (courseClass.CourseDetails.UseStages)
@@ -527,7 +527,7 @@ namespace GaldaVio.SiTiming
                             }
                         }
                         break;
-                    case PrintEventResults.ExtraColumns.MultipleClassPunches:
+                    case PrintEventResults.ExtraColumns.ComplexScoringColumns:
                         foreach (ICourseClass courseClass in courseClasses.Value)
                         {
                             if (courseClass.CourseDetails.ComplexScoring)
@@ -798,7 +798,7 @@ namespace GaldaVio.SiTiming
             Boolean canShow = base.CanShowView();
             // The view is hidden when activity results are switched off for the event, even if the
             // base allows it.
-            if (!DataTableCacheGet.Event.GetActivityOption(ActivityOptions.Results))
+            if (!DataTableCacheGet.Event.GetActivityOption(ActivityOptions.UseActivityReporting))
             {
                 canShow = false;
             }
@@ -813,7 +813,7 @@ namespace GaldaVio.SiTiming
         protected override void SortResultsThings(String[] resultsThings)
         {
             // Activities stay in course order unless the event asks for alphabetical menus.
-            if (DataTableCacheGet.Event.GetActivityOption(ActivityOptions.SortMenusAlphabetically))
+            if (DataTableCacheGet.Event.GetActivityOption(ActivityOptions.SortActivitiesAlphabetically))
             {
                 Array.Sort(resultsThings);
             }

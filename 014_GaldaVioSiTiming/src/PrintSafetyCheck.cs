@@ -296,7 +296,7 @@ namespace GaldaVio.SiTiming {
             if (columnNo == Group.SiCard.Number) {
               return outstanding.CardNumber.ToString();
             } else if (columnNo == Group.Time.Number) {
-              return outstanding.LastPunch.CalculatedTimeOfDaySafety(TimeFormatType.Default, false);
+              return outstanding.LastPunch.CalculatedTimeOfDaySafety(TimeFormatType.Display, false);
             } else if (columnNo == Group.Station.Number) {
               return SafetyCard.ControlLegend(outstanding.LastPunch, Group.PrintJob.eventObj);
             } else if (columnNo == Group.Source.Number) {

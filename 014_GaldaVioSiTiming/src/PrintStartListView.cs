@@ -21,8 +21,8 @@ namespace GaldaVio.SiTiming
 		{
 			switch (startListFormat) 
 			{
-			case PrintStartList.StartListFormat.CompactCourseStartPunchingStart:
-			case PrintStartList.StartListFormat.CompactCourseStartPunchingStartStartPunchNotAssigned:
+			case PrintStartList.StartListFormat.ForStartOfficial:
+			case PrintStartList.StartListFormat.ForEnquiries:
 				return false;
 			}
 			return true;
@@ -78,7 +78,7 @@ namespace GaldaVio.SiTiming
 		{
 			base.OpenViewShowData();
 			// Reset on every open so an earlier punching-start filter doesn't silently carry over.
-			punchingStarts.Value = PrintStartList.PunchingStarts.NoFilter;
+			punchingStarts.Value = PrintStartList.PunchingStarts.AllStarters;
 			RefreshSortOrders();
 			// Courses must be loaded before start names are refreshed, since the start list is
 			// drawn from them.
@@ -166,7 +166,7 @@ namespace GaldaVio.SiTiming
 			// choose from.
 			if(starts.Count > 1)
 			{
-				startNameTitle = string.Join(", ",startsSelected);
+				startNameTitle = string.Join(", ",(object[])startsSelected);
 			}
 
 			// Page breaks are sent only when the checkbox is visible, so a value left ticked from

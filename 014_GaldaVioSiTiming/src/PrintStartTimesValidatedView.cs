@@ -57,7 +57,7 @@ namespace GaldaVio.SiTiming
 		}
 
 		protected override StartTimeAllocatorHelper.Mode AllocatorMode
-		{ get { return StartTimeAllocatorHelper.Mode.Printing; } }
+		{ get { return StartTimeAllocatorHelper.Mode.Validate; } }
 
 		protected override string EntryLegend(EntryEvent entryEvent)
 		{

@@ -266,11 +266,11 @@ namespace GaldaVio.SiTiming
         // The same time of day drives both the refresh label and the data, so they always agree.
         // In test mode the testing flag is passed to the event's clock.
         TimeSpan timeOfDay = eventObj.TimeNowTimeOfDay(testing);
-        lastRefreshTime.Text = "Last Refreshed: " + eventObj.FormatTimespanTimeOfDay(TimeFormatType.Normal, timeOfDay, false);
+        lastRefreshTime.Text = "Last Refreshed: " + eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, timeOfDay, false);
         CommentaryData.CombinedEventOptions combinedEventOptions = CommentaryData.CombinedEventOptions.None;
         if (CombinedResult)
         {
-          combinedEventOptions = CommentaryData.CombinedEventOptions.All;
+          combinedEventOptions = CommentaryData.CombinedEventOptions.CalcResults | CommentaryData.CombinedEventOptions.CalcPreviousResults | CommentaryData.CombinedEventOptions.SortByResults;
         }
         // The options are either None or All. There is no partial set.
         var dataResult = CommentaryData.GetDataCourseClass(timeOfDay, null, combinedEventHelper, combinedEventOptions, interimResults.Value, courseClassSelector.CourseClass, courseClassSelector.Selections.Categories, courseClassSelector.Selections.Handicap, courseClassSelector.Selections.Eligibility, false);
@@ -384,8 +384,8 @@ namespace GaldaVio.SiTiming
         if (courseClassSelector.CourseClass == null) { return false; }
         switch (courseClassSelector.CourseClass.CourseDetails.ResultMethod)
         {
-          case ResultMethod.TotalTime:
-          case ResultMethod.TotalTimeRogaining:
+          case ResultMethod.Time:
+          case ResultMethod.Points:
             return true;
           default:
             return false;
@@ -393,7 +393,7 @@ namespace GaldaVio.SiTiming
       }
       // The handicap column shows only when a course class is chosen and it has a handicap result
       // type.
-      if (columnNo == columns.Handicap.Number) { return courseClassSelector.CourseClass != null && HandicapTypeHelper.HandicapResultsApply(courseClassSelector.CourseClass) != HandicapTypeHelper.HandicapResultType.NoHandicap; }
+      if (columnNo == columns.Handicap.Number) { return courseClassSelector.CourseClass != null && HandicapTypeHelper.HandicapResultsApply(courseClassSelector.CourseClass) != HandicapTypeHelper.HandicapResultType.None; }
       return base.ColumnApplies(columnNo);
     }
 
@@ -465,7 +465,7 @@ namespace GaldaVio.SiTiming
       if (columnNo == columns.EventTime.Number)
       {
         // A null total time gives a blank cell.
-        return data.TotalTime != null ? data.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Normal, data.TotalTime) : string.Empty;
+        return data.TotalTime != null ? data.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, data.TotalTime) : string.Empty;
       }
       // Columns not handled here fall to the base, which takes the entry rather than the
       // commentary data.

@@ -94,7 +94,7 @@ namespace GaldaVio.SiTiming
                 // Newlines are replaced so a multi-line message stays on one grid row.
                 var data = new string[] { dp.Message.Replace(Environment.NewLine, "  ") };
                 // The row colour comes from the level; None and any unlisted level show black.
-                entries.Add(new GridNoData.GridNoDataRow(data, new Color[] { ReportMessageLevelColour(dp.Level) }));
+                entries.Add(new GridNoData.GridNoDataRow(data, new Color[] { ReportMessageLevelColour(dp.Level) }, null));
             }
 
             var data2 = entries.ToArray();       

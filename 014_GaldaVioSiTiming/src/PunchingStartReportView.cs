@@ -32,7 +32,7 @@ namespace GaldaVio.SiTiming
 			// A course is allowed only if its start can come from WindowsControl and also from at
 			// least one other precedence. With no alternative source, there would be nothing to
 			// compare the punch against.
-			return (course.StartContainsPrecedence(SiTimingBase.TimePrecedence.WindowsControl) && !course.StartOnlyContainsPrecedence(SiTimingBase.TimePrecedence.WindowsControl));
+			return (course.StartContainsPrecedence(SiTimingBase.TimePrecedence.Punching) && !course.StartOnlyContainsPrecedence(SiTimingBase.TimePrecedence.Punching));
 		}
 
 		protected override void OpenViewShowData()
@@ -50,21 +50,21 @@ namespace GaldaVio.SiTiming
 
 			// The bib option is offered only when bib numbers apply, matching the bib column being
 			// hidden in that case.
-			if (@event.BibNumberApplies(false)) data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData(SiTimingBase.EntryEvent.BibNumberTypeLabel(@event, false), SiTimingBase.EntryEvent.SortOrder.BibNumber));
+			if (@event.BibNumberApplies(false)) data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData(SiTimingBase.EntryEvent.BibNumberTypeLabel(@event, false), new[] { SiTimingBase.EntryEvent.SortOrder.BibNumber }));
 
-			data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Name", SiTimingBase.EntryEvent.SortOrder.LastNameFirstName));
+			data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Name", new[] { SiTimingBase.EntryEvent.SortOrder.Name }));
 			
 			if (SiTimingBase.Class.AreAnyTrueClasses(SiTimingBase.Class.GetClassesForEvent(@event)))
 			{
 				// Bib number is the tie-breaker within a class when bibs apply. Otherwise name is
 				// used, so entries in the same class still sort in a stable, readable order.
-				if (@event.BibNumberApplies(false)) data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Class", SiTimingBase.EntryEvent.SortOrder.Class, SiTimingBase.EntryEvent.SortOrder.BibNumber));
-				else data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Class", SiTimingBase.EntryEvent.SortOrder.Class, SiTimingBase.EntryEvent.SortOrder.LastNameFirstName));
+				if (@event.BibNumberApplies(false)) data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Class", new[] { SiTimingBase.EntryEvent.SortOrder.Class, SiTimingBase.EntryEvent.SortOrder.BibNumber }));
+				else data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Class", new[] { SiTimingBase.EntryEvent.SortOrder.Class, SiTimingBase.EntryEvent.SortOrder.Name }));
 			}
 
 			// The course option is always offered, with the same tie-breaker rule as class.
-			if (@event.BibNumberApplies(false)) data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Course", SiTimingBase.EntryEvent.SortOrder.CourseName, SiTimingBase.EntryEvent.SortOrder.BibNumber));
-			else data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Course", SiTimingBase.EntryEvent.SortOrder.CourseName, SiTimingBase.EntryEvent.SortOrder.LastNameFirstName));
+			if (@event.BibNumberApplies(false)) data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Course", new[] { SiTimingBase.EntryEvent.SortOrder.Course, SiTimingBase.EntryEvent.SortOrder.BibNumber }));
+			else data.Add(new WinBase.DropDownList<SiTimingBase.EntryEvent.SortOrder[]>.DropDownListData("Course", new[] { SiTimingBase.EntryEvent.SortOrder.Course, SiTimingBase.EntryEvent.SortOrder.Name }));
 
 			this.sortOrder.Data = data.ToArray();
 		}
@@ -211,7 +211,7 @@ namespace GaldaVio.SiTiming
 												// replace it.
 												if (timeSource.Found && (usedSource == null)) usedSource = timeSource.Source;
 
-												if (timeSource.Source == SiTimingBase.TimePrecedence.WindowsControl) {
+												if (timeSource.Source == SiTimingBase.TimePrecedence.Punching) {
 													startTime = timeSource.Time;
 													break;
 												}
@@ -256,10 +256,10 @@ namespace GaldaVio.SiTiming
 						if (columnNo == this.Group.Name.Number) return this.entry.Entry.NameForDisplay;
 						if (columnNo == this.Group.CourseClass.Number) return SiTimingBase.Class.CourseClassFormat(this.entry.Class);
 
-						if (columnNo == this.Group.Punching.Number) return this.Group.PrintJob.eventObj.FormatTimespanTimeOfDay(SiTimingBase.TimeFormatType.ResultPrinting, this.punchStartTime);
+						if (columnNo == this.Group.Punching.Number) return this.Group.PrintJob.eventObj.FormatTimespanTimeOfDay(SiTimingBase.TimeFormatType.Display, this.punchStartTime);
 						// A blank cell, rather than a formatted null, marks an entry with no
 						// allocated start.
-						if (columnNo == this.Group.Allocated.Number) return (this.entry.AllocatedStartTime.HasValue ? this.Group.PrintJob.eventObj.FormatTimespanTimeOfDay(SiTimingBase.TimeFormatType.ResultPrinting, this.entry.AllocatedStartTime) : string.Empty);
+						if (columnNo == this.Group.Allocated.Number) return (this.entry.AllocatedStartTime.HasValue ? this.Group.PrintJob.eventObj.FormatTimespanTimeOfDay(SiTimingBase.TimeFormatType.Display, this.entry.AllocatedStartTime) : string.Empty);
 
 						if (columnNo == this.Group.Used.Number) {
 							// With no used time the whole cell is blank, even if a source was
@@ -267,7 +267,7 @@ namespace GaldaVio.SiTiming
 							if (this.timeUsed.HasValue) {
 								List<string> strings = new List<string>();
 
-								strings.Add(this.Group.PrintJob.eventObj.FormatTimespanTimeOfDay(SiTimingBase.TimeFormatType.ResultPrinting, this.timeUsed));
+								strings.Add(this.Group.PrintJob.eventObj.FormatTimespanTimeOfDay(SiTimingBase.TimeFormatType.Display, this.timeUsed));
 
 								if (this.usedSource.HasValue) {
 									// The source name is shown after the time so the reader can

@@ -19,7 +19,7 @@ namespace GaldaVio.SiTiming
 
 			this.RunTransactionShowError(delegate(DataTransaction transaction) {
 				NonDownloadPunchSave.Save(transaction, this.DataTableCacheGet.Event, punchData);
-				});
+				}, null);
 		}
 
 		protected override StationConfigCourse[] GetAllowedStationConfig()

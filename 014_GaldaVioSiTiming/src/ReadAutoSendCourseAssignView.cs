@@ -92,11 +92,11 @@ namespace GaldaVio.SiTiming
         if ( siCard != null )
         {
           (new SiCardNonDownloadPunch( siCard, nonDownloadPunch )).Save( transaction, false, false );
-          ControlMaster controlMaster = eventObj.GetControlMasterForStation( punchData.GetStationConfigCourse() );
+          ControlMaster controlMaster = eventObj.GetControlMasterForStation( PunchDataHelper.GetStationConfigCourse(punchData) );
           if ( controlMaster != null && identifierControls.ContainsKey( controlMaster ) )
           {
             // If no class matches the course and competitors, the entry's current class is kept.
-            Class @class = Class.MatchClass( identifierControls[controlMaster], siCard.EntryEvent.Entry.CompetitorGenderDOBs );
+            Class @class = System.Array.Find( Class.GetClassesForCourse( identifierControls[controlMaster] ), c => c.RequirementsMet( siCard.EntryEvent.Entry.CompetitorGenderDOBs ) );
             if ( @class != null )
             {
               siCard.EntryEvent.Class = @class;

@@ -138,7 +138,7 @@ namespace GaldaVio.SiTiming
         {
             // Asks only when the caller says a recalculation is needed and the class has at least
             // one entry at event level.
-            Recalculator recalc = new Recalculator(application, needRecalculate && EntryEvent.EntryCount(classObj.Event, classObj, ResultLevel.Event) > 0, successDelegate, "This change requires a recalculation of all results on this class. Perform a recalculation now?");
+            Recalculator recalc = new Recalculator(application, needRecalculate && EntryEvent.EntryCount(classObj.Event, classObj, ResultLevel.NoData) > 0, successDelegate, "This change requires a recalculation of all results on this class. Perform a recalculation now?");
             recalc.Recalculate(delegate {
                 classObj.Recalc(recalc.LogException);
             });

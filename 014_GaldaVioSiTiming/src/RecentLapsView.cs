@@ -67,7 +67,7 @@ namespace GaldaVio.SiTiming {
 					CourseControl startControl = courseVariant.StartControl;
 					// Elapsed time only means something when some start is not taken from the card
 					// alone; if every start is card start, the column stays hidden.
-					if (startControl != null && !TimePrecedenceHelper.OnlyContainsSource(startControl.TimePrecedence, TimePrecedence.CardStart)) {
+					if (startControl != null && !TimePrecedenceHelper.OnlyContainsSource(startControl.TimePrecedence, TimePrecedence.Punching)) {
 						this.showElapsed = true;
 					}
 
@@ -75,7 +75,7 @@ namespace GaldaVio.SiTiming {
 					foreach (CourseControl[] section in CalculatedResult.SplitCourseIntoSections(courseVariant.Controls)) {
 						// Only sections that begin at a split control count as laps; the last
 						// control of such a section is where the lap ends.
-						if ((section[0].ControlType & ControlType.SplitControl) > 0) {
+						if ((section[0].ControlType & ControlType.None) > 0) {
 							splitCount++;
 							if (section[section.Length - 1].TimeLimitConfig != null) {
 								this.showRemaining = true;
@@ -181,14 +181,14 @@ namespace GaldaVio.SiTiming {
 				if (!lastSplit.HasValue) {
 					result = null;
 				} else {
-					result[columns.LastLap.Number] = new ScoreboardResult(punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Long3Dec, lastSplit.Value.LapTime));
+					result[columns.LastLap.Number] = new ScoreboardResult(punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, lastSplit.Value.LapTime));
 					result[columns.LapNumber.Number] = new ScoreboardResult(CommonFunctions.SmartPosition(lastSplit.Value.Laps.Value));
 					// The fastest lap is looked up within the same lap section as the last lap, so
 					// laps of different sections are not compared.
 					StoredSplit? fastestSplit = LapSectionHelper.GetFastestLapEntry(punch.SiCard.EntryEvent.Result, lastSplit.Value.LapSectionName);
-					result[columns.FastestLap.Number] = new ScoreboardResult(fastestSplit.HasValue ? punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Long3Dec, fastestSplit.Value.LapTime) : string.Empty);
+					result[columns.FastestLap.Number] = new ScoreboardResult(fastestSplit.HasValue ? punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, fastestSplit.Value.LapTime) : string.Empty);
 					result[columns.LapSectionName.Number] = new ScoreboardResult(lastSplit.Value.LapSectionName ?? string.Empty);
-					result[columns.Elapsed.Number] = new ScoreboardResult(punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Long3Dec, lastSplit.Value.Elapsed));
+					result[columns.Elapsed.Number] = new ScoreboardResult(punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, lastSplit.Value.Elapsed));
 
 					string remaining = string.Empty;
 					// Remaining time is only worked out when some course has a time limit;
@@ -204,11 +204,11 @@ namespace GaldaVio.SiTiming {
 									if (courseControl.Number == lastSplit.Value.CourseControlNumber.Value && courseControl.TimeLimitConfig != null) {
 										if (courseControl.TimeLimitConfig.TimeLimitIsTimeOfDay) {
 											if (lastSplit.Value.TimeOfDay.HasValue) {
-												remaining = punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Long3Dec, courseControl.TimeLimitConfig.TimeLimit - lastSplit.Value.TimeOfDay.Value);
+												remaining = punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, courseControl.TimeLimitConfig.TimeLimit - lastSplit.Value.TimeOfDay.Value);
 											}
 										} else {
 											if (lastSplit.Value.Elapsed.HasValue) {
-												remaining = punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Long3Dec, courseControl.TimeLimitConfig.TimeLimit - lastSplit.Value.Elapsed.Value);
+												remaining = punch.SiCard.EntryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, courseControl.TimeLimitConfig.TimeLimit - lastSplit.Value.Elapsed.Value);
 											}
 										}
 									}

@@ -991,7 +991,7 @@ namespace GaldaVio.SiTiming
 				if (cardArchive[0] != null)
 				{
 					if (cardArchive[0].CardLabel != null)
-						bibNumberToAssign = new BibNumberAndColour(cardArchive[0].CardLabel.Value.ToString());
+						bibNumberToAssign = new BibNumberAndColour(cardArchive[0].CardLabel.Value.ToString(), null);
 				}
 			}
 

@@ -188,7 +188,7 @@ namespace GaldaVio.SiTiming {
             // control master filter.
             Configure();
 
-            minimumSiacBatteryLevel.Value = CardBatteryLevel.BatteryStatus.Low;
+            minimumSiacBatteryLevel.Value = CardBatteryLevel.BatteryStatus.Poor;
         }
 
         void ChangeStationMode() {
@@ -469,7 +469,7 @@ namespace GaldaVio.SiTiming {
                                         // Dereferences the selected control master without a null
                                         // test; Configure makes this selector list Control and
                                         // Finish stations only while the check is on.
-                                        if (punchRegMasterSiacRadioTest.Value.ContainsStationCourseMatch(punchData.GetStationConfigCourse())) {
+                                        if (punchRegMasterSiacRadioTest.Value.ContainsStationCourseMatch(PunchDataHelper.GetStationConfigCourse(punchData))) {
                                             hasClearRadioStation = true;
                                         }
                                         if (!hasClearRadioStation) {

@@ -3,6 +3,7 @@ using System.Drawing;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using RelayClassConfig = GaldaVio.SiTimingBase.RelayClassConfig;
 
 namespace GaldaVio.SiTiming {
 	/// <summary>
@@ -62,7 +63,7 @@ namespace GaldaVio.SiTiming {
 		protected override void OpenViewShowData() {
 			base.OpenViewShowData();
 			RelayClass relayClass = this.DataTableCacheGet.RelayClass;
-			this.massStartTime.TimeFormat = relayClass.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.FullTime2Dec);
+			this.massStartTime.TimeFormat = relayClass.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 			this.className.Value = relayClass.Name;
 			this.massStartTime.Value = relayClass.MassStartTime;
 

@@ -68,7 +68,7 @@ namespace GaldaVio.SiTiming
 				values[1] = ec.NumLegs.ToString();
 				if (ec.MassStartTime != null)
 				{
-					values[2] = ec.Event.FormatTimespanTimeOfDay(TimeFormatType.HoursMins, ec.MassStartTime, false);
+					values[2] = ec.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, ec.MassStartTime, false);
 				}
 				values[3] = RelayTeam.TeamCount(ec.Event, ec).ToString();
 				gridRows.Add(new Grid<RelayClass>.GridRow(values, ec));

@@ -109,13 +109,13 @@ namespace GaldaVio.SiTiming
 
             // Ordering
             List<DropDownList<RelayTeam.SortOrder[]>.DropDownListData> ddlDataOrder = new List<DropDownList<RelayTeam.SortOrder[]>.DropDownListData>();
-            ddlDataOrder.Add(new DropDownList<RelayTeam.SortOrder[]>.DropDownListData("Relay Class", new RelayTeam.SortOrder[] { RelayTeam.SortOrder.ByClass, RelayTeam.SortOrder.ByTeamNumber }));
-            ddlDataOrder.Add(new DropDownList<RelayTeam.SortOrder[]>.DropDownListData("Team Number", new RelayTeam.SortOrder[] { RelayTeam.SortOrder.ByTeamNumber }));
+            ddlDataOrder.Add(new DropDownList<RelayTeam.SortOrder[]>.DropDownListData("Relay Class", new RelayTeam.SortOrder[] { RelayTeam.SortOrder.RelayClass, RelayTeam.SortOrder.TeamNumber }));
+            ddlDataOrder.Add(new DropDownList<RelayTeam.SortOrder[]>.DropDownListData("Team Number", new RelayTeam.SortOrder[] { RelayTeam.SortOrder.TeamNumber }));
             // Sorting by club is offered only when the event has a club type. The label of that
             // type is used as the choice text.
             if (objEvent.CombinedEvent.ClubType != null)
             {
-                ddlDataOrder.Add(new DropDownList<RelayTeam.SortOrder[]>.DropDownListData(objEvent.CombinedEvent.ClubType.Label, new RelayTeam.SortOrder[] { RelayTeam.SortOrder.ByClub, RelayTeam.SortOrder.ByClass, RelayTeam.SortOrder.ByTeamNumber }));
+                ddlDataOrder.Add(new DropDownList<RelayTeam.SortOrder[]>.DropDownListData(objEvent.CombinedEvent.ClubType.Label, new RelayTeam.SortOrder[] { RelayTeam.SortOrder.Club, RelayTeam.SortOrder.RelayClass, RelayTeam.SortOrder.TeamNumber }));
             }
             sortOrder.Data = ddlDataOrder.ToArray();
 

@@ -295,7 +295,7 @@ namespace GaldaVio.SiTiming {
 						if (!result.GotResultData)
 							return string.Empty;
 						if (!result.Result.Disq)
-							return teamResult.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.SkipLeadingZeroHMS, result.Result.TotalTime);
+							return teamResult.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, result.Result.TotalTime);
 						else
 							return result.Result.DisqReason;
 					case 2:
@@ -310,10 +310,10 @@ namespace GaldaVio.SiTiming {
 				return teamResult.Position.ToString(false);
 			else if (columnNo == this.columns.Result.Number) {
 				// Any team status other than OK is shown as its name in place of a time.
-				if (teamResult.GetTeamStatus(interimResultSettings) != RelayTeam.Status.OK)
+				if (teamResult.GetTeamStatus(interimResultSettings) != RelayTeam.Status.ok)
 					return teamResult.GetTeamStatus(interimResultSettings).ToString();
 				if (teamResult.GetResultTime(interimResultSettings) != null)
-					return teamResult.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.SkipLeadingZeroHMS, teamResult.GetResultTime(interimResultSettings));
+					return teamResult.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, teamResult.GetResultTime(interimResultSettings));
 				return string.Empty;
 			}
 			else if (columnNo == this.columns.TeamNumber.Number)

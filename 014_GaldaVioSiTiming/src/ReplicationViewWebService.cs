@@ -5,6 +5,7 @@ using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.Data.Replication;
 using GaldaVio.WinBase;
+using GaldaVio.SiTimingBase;
 
 namespace GaldaVio.SiTiming
 {
@@ -67,7 +68,7 @@ namespace GaldaVio.SiTiming
 		{
 			NameValueCollection parameters = new NameValueCollection();
 			parameters.Add("combinedeventid", DataTableCacheGet.CombinedEvent.ID.ToString());
-			parameters.Add("replicationdirection", ReplicationHelper.Direction.Push.ToString());
+			parameters.Add("replicationdirection", ReplicationHelper.Direction.up.ToString());
 
 			ReplicationQueueMessage pushUpMessage = nextPush.MessageToSend;
 			bool ok = true;
@@ -105,7 +106,7 @@ namespace GaldaVio.SiTiming
 
 			NameValueCollection parameters = new NameValueCollection();
 			parameters.Add("combinedeventid", combinedEvent.ID.ToString());
-			parameters.Add("replicationdirection", ReplicationHelper.Direction.Pull.ToString());
+			parameters.Add("replicationdirection", ReplicationHelper.Direction.down.ToString());
 			parameters.Add("sourcedatabaseid", Application.Database.DatabaseId.ToString());
 			// Sending the last queue order held locally lets the service return only newer
 			// messages.

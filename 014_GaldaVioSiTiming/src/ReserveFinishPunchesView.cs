@@ -120,9 +120,9 @@ namespace GaldaVio.SiTiming
             // Without race numbers, entries fall back to class and time order so the report still
             // has a stable order.
             if (PrintJob.eventObj.RaceNumberType != null)
-              sortOrder = EntryEvent.SortOrder.ByRaceNumber;
+              sortOrder = EntryEvent.SortOrder.BibNumber;
             else
-              sortOrder = EntryEvent.SortOrder.ByClassAndTime;
+              sortOrder = EntryEvent.SortOrder.Class;
             EntryEvent[] entryEvents = EntryEvent.GetAllEntriesOnEventSiCardJoin(PrintJob.eventObj);
             Array.Sort(entryEvents, new EntryEvent.EntryEventSorter(PrintJob.eventObj, new EntryEvent.SortOrder[] { sortOrder }));
             foreach (EntryEvent entryEvent in entryEvents)
@@ -200,10 +200,10 @@ namespace GaldaVio.SiTiming
               return sicard.CardNumber.ToString();
             // Assumes the reserve punch has a calculated time of day; Value throws if it is null.
             if (columnNo == Group.ReserveTime.Number)
-              return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Normal, finishReserve.CalculatedTimeOfDay.Value, false);
+              return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, finishReserve.CalculatedTimeOfDay.Value, false);
             // Same assumption for the normal finish punch.
             if (columnNo == Group.FinishTime.Number)
-              return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Normal, finishPunch.CalculatedTimeOfDay.Value, false);
+              return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, finishPunch.CalculatedTimeOfDay.Value, false);
             return String.Empty;
           }
         }

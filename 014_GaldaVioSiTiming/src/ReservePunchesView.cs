@@ -195,7 +195,7 @@ namespace GaldaVio.SiTiming
                         {
                             foreach (SiCard siCard in entryEvent.SiCards)
                             {
-                                foreach (SiCardDownload siCardDownload in siCard.Downloads())
+                                foreach (SiCardDownload siCardDownload in siCard.Downloads(false))
                                 {
                                     DownloadPunch reservePunch = null;
                                     DownloadPunch mainPunch = null;
@@ -311,15 +311,15 @@ namespace GaldaVio.SiTiming
                         }
                         else if (columnNo == Group.ReserveTime.Number)
                         {
-                            return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.HHMMSS, reservePunch.CalculatedTimeOfDay.Value, false);
+                            return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, reservePunch.CalculatedTimeOfDay.Value, false);
                         }
                         else if (columnNo == Group.MainTime.Number)
                         {
-                            return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.HHMMSS, mainPunch.CalculatedTimeOfDay.Value, false);
+                            return Group.PrintJob.eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, mainPunch.CalculatedTimeOfDay.Value, false);
                         }
                         else if (columnNo == Group.Difference.Number)
                         {
-                            return Group.PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.HHMMSS, Difference);
+                            return Group.PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, Difference);
                         }
                         
                         return string.Empty;

@@ -32,11 +32,11 @@ namespace GaldaVio.SiTiming
 			CombinedEvent.RestoreType collectionExtentToRestore;
 
 			if (CanIncludeReplicationRecords() && includeReplicationRecords.Value)
-				collectionExtentToRestore = CombinedEvent.RestoreType.DataOnlyWithCommonReplication;
+				collectionExtentToRestore = CombinedEvent.RestoreType.FullIncludeReplicationRecords;
 			else if (wholeEvent.Value)
-				collectionExtentToRestore = CombinedEvent.RestoreType.DataOnlyWithEventDownloadsPunches;
+				collectionExtentToRestore = CombinedEvent.RestoreType.WholeEvent;
 			else
-				collectionExtentToRestore = CombinedEvent.RestoreType.DataOnly;
+				collectionExtentToRestore = CombinedEvent.RestoreType.Skeleton;
 
 			return Application.Database.GetCollections(collectionExtentToRestore);
 		}
@@ -98,7 +98,7 @@ namespace GaldaVio.SiTiming
 			if (Application.Database.ActiveLicence.LicenceDetails.LicensedProduct(Base.LicenceDetails.Products.Licence))
 			{
 				return new List<RestoreSource>(base.AllowedSources()) { 
-					RestoreSource.GolvaaDownload
+					RestoreSource.WebServiceDownload
 				}.ToArray();
 			}
 
@@ -136,7 +136,7 @@ namespace GaldaVio.SiTiming
 			{
 				// Restoring as a new event inserts a copy rather than replacing the existing
 				// record.
-				return restoreType.Value == DeleteHelper.RestoreType.NewEvent;
+				return restoreType.Value == DeleteHelper.RestoreType.Insert;
 			}
 		}
 

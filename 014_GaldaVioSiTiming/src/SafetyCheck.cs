@@ -236,7 +236,7 @@ namespace GaldaVio.SiTiming
                 return Class.CourseClassFormat(safetyCard.Class);
             // ForCsv lets the same time value be formatted for the screen or for a file.
             if (columnNo == columns.TimeOfDay.Number)
-                return safetyCard.LastPunch.CalculatedTimeOfDaySafety(TimeFormatType.Clock, ForCsv);
+                return safetyCard.LastPunch.CalculatedTimeOfDaySafety(TimeFormatType.Display, ForCsv);
             if (columnNo == columns.Source.Number)
                 return safetyCard.Source;
             return string.Empty;

@@ -296,7 +296,7 @@ namespace GaldaVio.SiTiming
             }
             this.outstanding.SetData(rows.ToArray());
             this.outstandingCount.Text = outstandingCount + " Outstanding Participants";
-            this.lastRefreshTime.Text = "Last Refreshed: " + this.DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.HundrethsPrecedence, refreshTime, false);
+            this.lastRefreshTime.Text = "Last Refreshed: " + this.DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, refreshTime, false);
         }
 
         /// <summary>
@@ -340,7 +340,7 @@ namespace GaldaVio.SiTiming
             }
             else if (columnNo == this.columns.Club.Number)
             {
-                ClubType clubType = this.DataTableCacheGet.Event.CombinedEvent.ClubType;
+                SiTimingBase.ClubTypeConfig.ClubTypeConfig clubType = this.DataTableCacheGet.Event.CombinedEvent.ClubType;
                 if (clubType != null)
                 {
                     return clubType.Label;
@@ -519,7 +519,7 @@ namespace GaldaVio.SiTiming
             }
             else if (columnNo == this.columns.Time.Number)
             {
-                return new GridCell(outstanding.LastPunch.CalculatedTimeOfDaySafety(TimeFormatType.HundrethsPrecedence, false), defaultForeColour);
+                return new GridCell(outstanding.LastPunch.CalculatedTimeOfDaySafety(TimeFormatType.Display, false), defaultForeColour);
             }
             else if (columnNo == this.columns.Control.Number)
             {
@@ -572,7 +572,7 @@ namespace GaldaVio.SiTiming
                 {
                     // The text is the start time's source, then its time of day, e.g. a source
                     // name followed by the formatted clock time.
-                    return new GridCell(CommonFunctions.FormatEnumName(startTime.Value.Source.ToString()) + " " + DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.HundrethsPrecedence, startTime.Value.Time, false), defaultForeColour);
+                    return new GridCell(CommonFunctions.FormatEnumName(startTime.Value.Source.ToString()) + " " + DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, startTime.Value.Time, false), defaultForeColour);
                 }
                 return GridCell.Empty;
             }
@@ -583,7 +583,7 @@ namespace GaldaVio.SiTiming
                 {
                     // Elapsed time is formatted like a time of day. For example, a start at 10:00
                     // with a refresh at 11:25:30 displays as 1:25:30.
-                    return new GridCell(DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.HundrethsPrecedence, elapsedTime, false), defaultForeColour);
+                    return new GridCell(DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, elapsedTime, false), defaultForeColour);
                 }
                 return GridCell.Empty;
             }

@@ -62,7 +62,7 @@ namespace GaldaVio.SiTiming
             private TextBoxText notes;
 
             public EditSafetyPunchNoteView(SiTiming application, View parentView)
-                : base(application, parentView, noNavigation: false)
+                : base(application, parentView, horizontalFlow: false)
             {
             }
 
@@ -143,7 +143,7 @@ namespace GaldaVio.SiTiming
             get
             {
                 List<MultipleQuestion> list = new List<MultipleQuestion>(base.DeleteQuestions);
-                list.Add(new MultipleQuestion("Delete all safety punches shown?", allowNo: true));
+                list.Add(new MultipleQuestion("Delete all safety punches shown?", noAnswerStops: true));
                 return list.ToArray();
             }
         }
@@ -157,7 +157,7 @@ namespace GaldaVio.SiTiming
         {
             // Shape: card number, time of day in hours and minutes, then the control legend. The
             // status is appended only when it is nonzero.
-            string text = punch.CardNumber + " - " + eventObj.FormatTimespanTimeOfDay(TimeFormatType.HoursAndMinutes, punch.CalculatedTimeOfDayApproxIfNull) + " - " + SafetyCard.ControlLegend(punch, eventObj);
+            string text = punch.CardNumber + " - " + eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, punch.CalculatedTimeOfDayApproxIfNull) + " - " + SafetyCard.ControlLegend(punch, eventObj);
             if (punch.PunchStatus != 0)
             {
                 text = text + " (" + punch.PunchStatus.ToString() + ")";
@@ -166,7 +166,7 @@ namespace GaldaVio.SiTiming
         }
 
         public SafetyPunchDetailsView(SiTiming application, View parentView)
-            : base(application, parentView, noNavigation: false)
+            : base(application, parentView, horizontalFlow: false)
         {
             // Both editors are built once here and reused. EditNote picks one by the punch's
             // runtime type.
@@ -238,8 +238,8 @@ namespace GaldaVio.SiTiming
             Event result = base.DataTableCacheGet.Event;
             // Field visibility and labels depend only on event configuration, so they are set once
             // on open and not on every refresh.
-            this.bibNumber.Visible = result.BibNumberApplies(talliesAlso: false);
-            this.bibNumber.Label = SiCard.BibNumberTypeLabel(result, talliesAlso: false);
+            this.bibNumber.Visible = result.BibNumberApplies(forPublic: false);
+            this.bibNumber.Label = SiCard.BibNumberTypeLabel(result, forPublic: false);
             this.category.Visible = result.CombinedEvent.CategoryType != null;
             if (result.CombinedEvent.CategoryType != null)
             {
@@ -271,7 +271,7 @@ namespace GaldaVio.SiTiming
         {
             // Must be non-null on entry, since the loop reads this.safetyCard.CardNumber.
             SafetyCard safetyCard = null;
-            SafetyCard[] outstandingCards = SafetyCard.GetOutstandingCards(base.DataTableCacheGet.Event, lateFinishersFirst: true);
+            SafetyCard[] outstandingCards = SafetyCard.GetOutstandingCards(base.DataTableCacheGet.Event, false);
             foreach (SafetyCard safetyCard2 in outstandingCards)
             {
                 if (safetyCard2.CardNumber == this.safetyCard.CardNumber)
@@ -315,7 +315,7 @@ namespace GaldaVio.SiTiming
             Event result = base.DataTableCacheGet.Event;
             this.punchDetails.Value = SafetyPunchLegend(this.safetyCard.LastPunch, result);
             this.detailsSource.Value = this.safetyCard.Source;
-            base.Application.TextBoxStatusDisplayBibNumber(this.bibNumber, this.safetyCard.BibNumberForDisplay(talliesAlso: false));
+            base.Application.TextBoxStatusDisplayBibNumber(this.bibNumber, this.safetyCard.BibNumberForDisplay(forPublic: false));
             this.name.Value = this.safetyCard.NameForDisplay;
             this.category.Value = this.safetyCard.Category;
             this.club.Value = this.safetyCard.Club;
@@ -332,7 +332,7 @@ namespace GaldaVio.SiTiming
             {
                 PunchDataStatus punchDataStatus = SafetyCard.PunchStatus(allOutstandingPunch);
                 string[] strings = new string[this.history.getColumnCount()];
-                strings[0] = allOutstandingPunch.CalculatedTimeOfDaySafety(TimeFormatType.Full);
+                strings[0] = allOutstandingPunch.CalculatedTimeOfDaySafety(TimeFormatType.Display);
                 if (allOutstandingPunch.PunchDateTime != null)
                 {
                     strings[1] = allOutstandingPunch.PunchDateTime.ToString();

@@ -3,6 +3,7 @@ using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using System.Collections.Generic;
+using GaldaVio.Data;
 
 namespace GaldaVio.SiTiming
 {
@@ -13,25 +14,25 @@ namespace GaldaVio.SiTiming
 	public class ScoreBoardsView : View<SiTiming, SiTimingDatabase, DataTableCacheGetEvent>
 	{
 		public ScoreBoardsView(SiTiming application, View parentView)
-			: base(application, parentView, noNavigation: false)
+			: base(application, parentView, horizontalFlow: false)
 		{
 			AddToNavigationPanel(new RelayScoreboardView(application, this));
 			AddToNavigationPanel(new EventScoreboardView(application, this));
 			AddToNavigationPanel(new CombinedEventScoreboardView(application, this));
-			AddToNavigationPanel(new LastFinisherScoreboardView(application, this, outOnCourse: false));
-			AddToNavigationPanel(new LastFinisherScoreboardView(application, this, outOnCourse: true));
-			AddToNavigationPanel(new LastFinisherScoreboardFastView(application, this, outOnCourse: false));
-			AddToNavigationPanel(new LastFinisherScoreboardFastView(application, this, outOnCourse: true));
+			AddToNavigationPanel(new LastFinisherScoreboardView(application, this, false));
+			AddToNavigationPanel(new LastFinisherScoreboardView(application, this, true));
+			AddToNavigationPanel(new LastFinisherScoreboardFastView(application, this, false));
+			AddToNavigationPanel(new LastFinisherScoreboardFastView(application, this, true));
 			AddToNavigationPanel(new InterClubScoreboardView(application, this));
 			AddToNavigationPanel(new SeriesScoreboardView(application, this));
-			AddToNavigationPanel(new RecentLapsView(application, this, split: false));
-			AddToNavigationPanel(new RecentLapsView(application, this, split: true));
-			AddToNavigationPanel(new PreWarningScoreboardView(application, this, outOnCourse: false));
-			AddToNavigationPanel(new PreWarningScoreboardView(application, this, outOnCourse: true));
-			AddToNavigationPanel(new RecentDownloadsScoreboardView(application, this, useMarker: false));
-			AddToNavigationPanel(new RecentDownloadsScoreboardView(application, this, useMarker: true));
-			AddToNavigationPanel(new CommentaryStageRunViews.RecentStageRunsScoreboardView(application, this, includeExpected: false));
-			AddToNavigationPanel(new CommentaryStageRunViews.RecentStageRunsScoreboardView(application, this, includeExpected: true));
+			AddToNavigationPanel(new RecentLapsView(application, this, false));
+			AddToNavigationPanel(new RecentLapsView(application, this, true));
+			AddToNavigationPanel(new PreWarningScoreboardView(application, this, false));
+			AddToNavigationPanel(new PreWarningScoreboardView(application, this, true));
+			AddToNavigationPanel(new RecentDownloadsScoreboardView(application, this, false));
+			AddToNavigationPanel(new RecentDownloadsScoreboardView(application, this, true));
+			AddToNavigationPanel(new CommentaryStageRunViews.RecentStageRunsScoreboardView(application, this, false));
+			AddToNavigationPanel(new CommentaryStageRunViews.RecentStageRunsScoreboardView(application, this, true));
 		}
 
 		protected override Action[] Actions

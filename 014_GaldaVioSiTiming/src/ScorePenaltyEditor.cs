@@ -146,8 +146,8 @@ namespace GaldaVio.SiTiming
         private void ConfigureTimeLimitTimeOfDay()
         {
             this.timeLimit.TimeFormat = (this.timeLimitCanApply & TimeLimitApplicable.CanBeTimeOfDay) > 0 && this.timeLimitIsTimeOfDay.Value
-                                            ? this.view.DataTableCacheGet.CourseVariant.Course.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Resolve)
-                                            : this.view.DataTableCacheGet.CourseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Resolve);
+                                            ? this.view.DataTableCacheGet.CourseVariant.Course.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display)
+                                            : this.view.DataTableCacheGet.CourseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
         }
 
         private void ApplyStandardPenalties()
@@ -444,9 +444,9 @@ namespace GaldaVio.SiTiming
             public void Configure()
             {
                 CourseVariant courseVariant = this.scorePenaltyEditor.view.DataTableCacheGet.CourseVariant;
-                this.timeFrom.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Resolve);
-                this.timeTo.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Resolve);
-                this.repeat.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Resolve);
+                this.timeFrom.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
+                this.timeTo.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
+                this.repeat.TimeFormat = courseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
             }
 
             private void EnableControls()

@@ -1,6 +1,7 @@
 using static GaldaVio.Data.Database;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
+using GaldaVio.Data;
 
 namespace GaldaVio.SiTiming
 {
@@ -14,7 +15,7 @@ namespace GaldaVio.SiTiming
 		private ScorePenaltyEditor<DataTableCacheGetCourseVariant> scorePenaltyEditor;
 
 		public ScorePenaltyView(SiTiming application, View parentView)
-			: base(application, parentView, noNavigation: false)
+			: base(application, parentView, horizontalFlow: false)
 		{
 		}
 
@@ -38,7 +39,7 @@ namespace GaldaVio.SiTiming
 			CourseVariant courseVariant = base.DataTableCacheGet.CourseVariant;
 			// Shown only for split-time-or-score courses with exactly one variant and a finish
 			// control. OpenViewShowData and Save dereference FinishControl without a check.
-			if (courseVariant.Course.ResultMethod != ResultMethod.SplitTimeOrScore || courseVariant.Course.Variants.Length != 1 || courseVariant.FinishControl == null)
+			if (courseVariant.Course.ResultMethod != ResultMethod.Time || courseVariant.Course.Variants.Length != 1 || courseVariant.FinishControl == null)
 			{
 				result = false;
 			}

@@ -168,7 +168,7 @@ namespace GaldaVio.SiTiming
 			for (int i = 0; i < startsForDisplay.Length; i++)
 			{
 				// The second argument is true unless the start control carries the ExitOnly flag.
-				if (!timePrecedenceEditors[i].Validate(startsForDisplay[i].Number, !((startsForDisplay[i].ControlType & ControlType.ExitOnly) == ControlType.ExitOnly)))
+				if (!timePrecedenceEditors[i].Validate(startsForDisplay[i].Number, !((startsForDisplay[i].ControlType & ControlType.Rejoin) == ControlType.Rejoin)))
 					result = false;
 			}
 

@@ -120,7 +120,7 @@ namespace GaldaVio.SiTiming
                 resultsSelectionSingleControl.RefreshCategories(new CategoryResultsCategories[] { });
             }
 
-            if (CombinedEventClass != null && HandicapTypeHelper.HandicapResultsApply(CombinedEventClass) == HandicapTypeHelper.HandicapResultType.Delivered)
+            if (CombinedEventClass != null && HandicapTypeHelper.HandicapResultsApply(CombinedEventClass) == HandicapTypeHelper.HandicapResultType.Standard)
             {
                 resultsSelectionSingleControl.ConfigureHandicapResults(HandicapTypeHelper.HandicapName(CombinedEventClass));
             }

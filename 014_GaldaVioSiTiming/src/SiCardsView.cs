@@ -55,17 +55,17 @@ namespace GaldaVio.SiTiming
             moveUp = new Button(layoutPanelInstructions);
             moveUp.SetImage("ToggleUp.gif");
             moveUp.Text = "Move Up";
-            moveUp.ClickDelegate += new Button.ButtonClickDelegate(MoveUp);
+            moveUp.ClickDelegate = new Button.ButtonClickDelegate(MoveUp);
 
             moveDown = new Button(layoutPanelInstructions);
             moveDown.SetImage("ToggleDown.gif");
             moveDown.Text = "Move Down";
-            moveDown.ClickDelegate += new Button.ButtonClickDelegate(MoveDown);
+            moveDown.ClickDelegate = new Button.ButtonClickDelegate(MoveDown);
 
             grid = new Grid<int>(this, 2);
             grid.setColumnWidths(30, 500);
             grid.DrillDownImage = "Reorder.gif";
-            grid.DrillDownDelegate += new Grid<int>.GridDrillDownDelegate(SelectRow);
+            grid.DrillDownDelegate = new Grid<int>.GridDrillDownDelegate(SelectRow);
         }
 
         protected override Action[] Actions
@@ -175,6 +175,23 @@ namespace GaldaVio.SiTiming
         private void RemoveAll()
         {
             DoSave(true);
+        }
+
+        /// <summary>
+        /// All items are saved in one transaction and the view closes. Clearing sets every
+        /// SortIndex to 0, otherwise rows get 1..n in grid order.
+        /// </summary>
+        private void DoSave(bool isRemoveAll)
+        {
+            RunTransactionShowErrorOrClose(delegate (DataTransaction transaction)
+            {
+                for (int rowPtr = 0; rowPtr < itemsSorted.Length; rowPtr++)
+                {
+                    ISortIndex item = itemsSorted[rowPtr];
+                    item.SortIndex = isRemoveAll ? 0 : rowPtr + 1;
+                    SaveItem(transaction, item);
+                }
+            });
         }
 
         protected abstract ISortIndex[] GetItems();

@@ -12,6 +12,7 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using MembershipTypeConfig = GaldaVio.SiTimingBase.MembershipTypeConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -388,9 +389,9 @@ namespace GaldaVio.SiTiming
                 {
                     XmlDocument xmlDocument = IofXmlImportExport.ExportResultList(this.Application,
                         this.DataTableCacheGet.Event,
-                        IofXmlImportExport.Version.V30,
+                        IofXmlImportExport.Version.ThreePointZero,
                         new MembershipTypeConfig.MembershipTypeConfig[] { },
-                        CompetitiveFlags.CompetitiveStatuses, this.coursesClasses.Value, null, false, false, false, false).Xml;
+                        CompetitiveFlags.Results, this.coursesClasses.Value, null, false, false, false, false).Xml;
 
                     this.UploadFile("results", xmlDocument, this.Parameters(this.coursesClasses.Value), this.ReportUploadMessage);
 
@@ -468,12 +469,12 @@ namespace GaldaVio.SiTiming
         {
             get
             {
-                return ResultMethod.PointsTimeDependent;
+                return ResultMethod.Points;
             }
         }
 
         /// <summary>
-        /// Example: if any selected course breaks draws by controls yet to clear, this gives
+        /// Example: if any selected course breaks draws by time, this gives
         /// raceType=scoreO and displayMetrics=score,time; otherwise just displayMetrics=score.
         /// </summary>
         protected override KeyValuePair<String, String>[] Parameters(ICourseClass[] selectedCourseClasses)
@@ -487,7 +488,7 @@ namespace GaldaVio.SiTiming
 
             foreach (ICourseClass cc in selectedCourseClasses)
             {
-                if (cc.CourseDetails.PointsOptions.DrawResolution == CourseConfig.PointsDrawResolution.NumControlsYetToClear)
+                if (cc.CourseDetails.PointsOptions.DrawResolution == SiTimingBase.CourseConfig.PointsDrawResolution.Time)
                 {
                     metrics.Add("time");
                     break;

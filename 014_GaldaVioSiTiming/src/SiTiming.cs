@@ -190,7 +190,7 @@ namespace GaldaVio.SiTiming {
 							parameters.Add("softwareversion", Version.ToString());
 							WebServiceResult.RequestStreamWriteDelegate requestStream = null;
 							if( !manualCheck ) {
-								AdminMessageType messageType = AdminMessageType.Update;
+								AdminMessageType messageType = AdminMessageType.UsageReport;
 								StringBuilder usageMessage = new StringBuilder();
 								usageMessage.Append( Name );
 								usageMessage.Append(" v" );
@@ -210,7 +210,7 @@ namespace GaldaVio.SiTiming {
 									if (!Database.ActiveLicence.LicenceDetails.LicensedProduct( LicenceDetails.Products.ProfessionalPlus ) ) {
 										foreach( Event eventObj in combinedEvent.EventsForEventsList ) {
 											if( Date.Today - eventObj.Date < 30 && eventObj.EntryCountForEventsList > 1500 ) {
-												messageType = AdminMessageType.LimitCount;
+												messageType = AdminMessageType.LicenceViolation;
 											}
 										}
 									}
@@ -280,20 +280,20 @@ namespace GaldaVio.SiTiming {
 			List<DropDownList<SafetyCard.SortOrder[]>.DropDownListData> dropDownListDataList=new List<DropDownList<SafetyCard.SortOrder[]>.DropDownListData>();
 
 			dropDownListDataList.Add(CreateSortOrderData("Punch Time", SafetyCard.SortOrder.PunchTime));
-			dropDownListDataList.Add(CreateSortOrderData("SI-Card Number", SafetyCard.SortOrder.SICardNumber));
+			dropDownListDataList.Add(CreateSortOrderData("SI-Card Number", SafetyCard.SortOrder.CardNumber));
 			if (eventObj.BibNumberApplies(false)) {
 				dropDownListDataList.Add(CreateSortOrderData(SiCard.BibNumberTypeLabel(eventObj, false), SafetyCard.SortOrder.BibNumber));
 			}
-			dropDownListDataList.Add(CreateSortOrderData("Name", SafetyCard.SortOrder.PersonName));
+			dropDownListDataList.Add(CreateSortOrderData("Name", SafetyCard.SortOrder.Name));
 			dropDownListDataList.Add(CreateSortOrderData("Age", SafetyCard.SortOrder.Age, SafetyCard.SortOrder.PunchTime));
-			dropDownListDataList.Add(CreateSortOrderData("Course", SafetyCard.SortOrder.CourseName, SafetyCard.SortOrder.PunchTime));
+			dropDownListDataList.Add(CreateSortOrderData("Course", SafetyCard.SortOrder.Course, SafetyCard.SortOrder.PunchTime));
 			if (Class.AreAnyTrueClasses(eventObj.ClassCache))  {
-				dropDownListDataList.Add(CreateSortOrderData("Class", SafetyCard.SortOrder.ClassName, SafetyCard.SortOrder.PunchTime));
+				dropDownListDataList.Add(CreateSortOrderData("Class", SafetyCard.SortOrder.Class, SafetyCard.SortOrder.PunchTime));
 			}
-			dropDownListDataList.Add(CreateSortOrderData("Control", SafetyCard.SortOrder.ControlCode, SafetyCard.SortOrder.PunchTime));
+			dropDownListDataList.Add(CreateSortOrderData("Control", SafetyCard.SortOrder.Control, SafetyCard.SortOrder.PunchTime));
 
 			if( eventObj.IsRelay ) {
-				dropDownListDataList.Add(CreateSortOrderData("Leg", SafetyCard.SortOrder.LegCourseName, SafetyCard.SortOrder.PunchTime));
+				dropDownListDataList.Add(CreateSortOrderData("Leg", SafetyCard.SortOrder.RelayLeg, SafetyCard.SortOrder.PunchTime));
 			}
 
 			return dropDownListDataList.ToArray();
@@ -307,7 +307,7 @@ namespace GaldaVio.SiTiming {
 			return new List<DropDownList<Gender?>.DropDownListData> {
 				new DropDownList<Gender?>.DropDownListData(Gender.Male),
 				new DropDownList<Gender?>.DropDownListData(Gender.Female),
-				new DropDownList<Gender?>.DropDownListData(Gender.Unknown)
+				new DropDownList<Gender?>.DropDownListData(Gender.NONE)
 			}.ToArray();
 		}
 
@@ -420,7 +420,7 @@ namespace GaldaVio.SiTiming {
 		}
 
 		public GridCell GridCellDisplayBibNumber( BibNumberAndColour bibNumber, System.Drawing.Color? foreColour = null, System.Drawing.Color? backColour = null ) {
-			return new GridCell( bibNumber.Number, foreColour: foreColour, backColour: backColour, boxColour: bibNumber.Colour );
+			return new GridCell( bibNumber.Number, foreColour: foreColour, backColour: backColour, statusColour: bibNumber.Colour );
 		}
 
 		public EntryEvent GetEntryEventSingle<T>( View<SiTiming, SiTimingDatabase, T> view ) where T: DataTableCacheGetEventAndEntry {

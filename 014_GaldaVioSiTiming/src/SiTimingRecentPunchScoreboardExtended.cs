@@ -142,7 +142,7 @@ namespace GaldaVio.SiTiming
 			// shows a warning.
 			if( punch.SiCard == null ) return null;
 			ScoreboardResult[] newLine = new ScoreboardResult[columns.NumberColumns];
-			newLine[columns.TimeOfDay.Number] = new ScoreboardResult( punch.SiCard.EntryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Compact,punch.Punch.CalculatedTimeOfDay,false) );
+			newLine[columns.TimeOfDay.Number] = new ScoreboardResult( punch.SiCard.EntryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display,punch.Punch.CalculatedTimeOfDay,false) );
 			newLine[columns.BibNumber.Number] = new ScoreboardResult( punch.SiCard.BibNumberForDisplay(true).Number );
 			// Relay cells stay null for non-relay events; EnabledColumns does not enable those
 			// columns then.

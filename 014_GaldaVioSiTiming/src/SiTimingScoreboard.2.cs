@@ -60,7 +60,7 @@ namespace GaldaVio.SiTiming
             CombinedEvent combinedEvent = view.DataTableCacheGet.Event.CombinedEvent;
             if (combinedEvent.CategoryType != null && combinedEvent.CategoryResultsType.HasValue)
             {
-                return combinedEvent.CategoryResultsType.Value == CategoryResultsType.Show;
+                return combinedEvent.CategoryResultsType.Value == CategoryResultsType.Strict;
             }
             return false;
         }
@@ -144,7 +144,7 @@ namespace GaldaVio.SiTiming
                 null,
                 null, false, false, false,
                 irs,
-                CalcLegPositions.None,
+                CalcLegPositions.No,
                 false, false, null, false, false, null, false,
                 this.storedResultCache);
         }
@@ -352,7 +352,7 @@ namespace GaldaVio.SiTiming
 
         private Image GetLogo()
         {
-            return EventLogo.GetLogoImage(view.DataTableCacheGet.Event, EventLogo.LogoType.WebPageLogo);
+            return EventLogo.GetLogoImage(view.DataTableCacheGet.Event, EventLogo.LogoType.HtmlSkin);
         }
 
         public ScoreboardResultsSetsTransfer Results(CourseClassResultsSet resultsSet, InterimResultSettings irs, EntryEvent[] results, EntryEvent lastFinisher, int? topN)
@@ -465,12 +465,12 @@ namespace GaldaVio.SiTiming
             if ((showFields & ShowFields.StageTimes) > 0 &&
                 lastFinisher.Class != null)
             {
-                List<StageTimeKey> stageTimeKeys = StageTimeKey.GetKeysDetail(lastFinisher, irs);
+                List<StageTimeKey> stageTimeKeys = new List<StageTimeKey>(StageTimeKey.GetKeysDetail(lastFinisher, irs));
                 foreach (StageTimeKey stageTimeKey in stageTimeKeys)
                 {
                     // Non-stage keys are always listed; stage keys only when Sector Times is
                     // ticked as well.
-                    if (stageTimeKey.KeyType != StageTimeKeyType.Stage ||
+                    if (stageTimeKey.KeyType != StageTimeKeyType.Run ||
                         (showFields & ShowFields.SectorTimes) > 0)
                     {
                         stages.Add(stageTimeKey.Title + ": " + lastFinisher.StageTimes.ResultForDisplay(stageTimeKey));
@@ -491,7 +491,7 @@ namespace GaldaVio.SiTiming
 
             // The default logo is shown only when the event has no web page logo.
             parameters.DefaultShowLogo = this.GetLogo() == null;
-            parameters.CustomLogo = EventLogo.GetLogoImage(evt, EventLogo.LogoType.ScoreboardLogo);
+            parameters.CustomLogo = EventLogo.GetLogoImage(evt, EventLogo.LogoType.Scoreboard);
             parameters.AllowMultiPanel = false;
             parameters.AllowRepeatsOfColumns = false;
             parameters.DefaultPodiumPlaces = 0;

@@ -65,7 +65,8 @@ namespace GaldaVio.SiTiming
             // Card number 8000000 is the only one whose signal strength is shown.
             if (punch != null && punch.CardNumber == 8000000)
 			{
-				log.LogMessage(punch.SignalStrength);
+				// The strength is shown as the radio packet's punch number out of the punches it counted.
+				log.LogMessage(punch.VisitedOrder + " / " + punch.TotalPunches);
 			}
         }
     }

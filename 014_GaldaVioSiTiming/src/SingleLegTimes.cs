@@ -133,7 +133,7 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             // Shows the notice that this file format has changed.
-            Application.CreateFileFormatChangedWarning(this, new Date(2023, 7, 1));
+            Application.CreateFileFormatChangedWarning(this, new Date(2023, 7, 1), false);
             new Label(this);
             singleLegTimeControl = new SingleLegTimeControl(this, false);
             filename = new CsvControl(this, false);
@@ -160,7 +160,8 @@ namespace GaldaVio.SiTiming
             // The CSV is declared outside the first delegate so the second one can tell "no rows"
             // (null) from a built file.
             Base.CSV csv = null;
-            filename.WriteFile("Single Leg Times", delegate
+            if (ValidateView())
+            Application.BackgroundProcess("Exporting", delegate
             {
                 Event @event = DataTableCacheGet.Event;
                 LegTimeHelper.LegTime[] legTimes = LegTimeHelper.GetLegTimes(singleLegTimeControl.Leg, @event, singleLegTimeControl.ExcludeUnclassified);
@@ -171,7 +172,7 @@ namespace GaldaVio.SiTiming
                     csv = new Base.CSV(9);
                     string[] titles = csv.CreateLineTemplate();
                     titles[0] = "Pos";
-                    titles[1] = EntryEvent.BibNumberTypeLabel(@event);
+                    titles[1] = EntryEvent.BibNumberTypeLabel(@event, false);
                     titles[2] = "Name";
                     // Optional headings stay blank when the event lacks that feature, but the file
                     // always keeps nine columns.
@@ -191,7 +192,7 @@ namespace GaldaVio.SiTiming
                         // stays empty.
                         if (legTime.Position != null && legTime.Position.GotResult)
                             line[0] = legTime.Position.PositionOrdinal.ToString();
-                        if (@event.BibNumberApplies())
+                        if (@event.BibNumberApplies(false))
                             line[1] = legTime.EntryEvent.BibNumberForDisplay(false).Number;
                         line[2] = legTime.EntryEvent.Entry.NameForDisplay;
                         if (@event.CanShowCompetitorRepresentationOnSplit)
@@ -203,7 +204,7 @@ namespace GaldaVio.SiTiming
                         if (@event.CombinedEvent.CategoryType != null)
                             line[6] = legTime.EntryEvent.Entry.Category;
                         line[7] = legTime.EntryEvent.Class.Name;
-                        line[8] = @event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Clock, legTime.Split.Leg);
+                        line[8] = @event.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, legTime.Split.Leg);
                         csv.AddLine(line);
                     }
                 }
@@ -216,7 +217,7 @@ namespace GaldaVio.SiTiming
                     filename.Save(csv);
                     Application.ShowMessage("Single leg times exported.");
                 }
-            });
+            }, Application.LogException);
         }
     }
 }

@@ -103,7 +103,7 @@ namespace GaldaVio.SiTiming
 					strings[5] = legTime.EntryEvent.Country;
 					strings[6] = legTime.EntryEvent.Entry.Category;
 					strings[7] = legTime.EntryEvent.Class.Name;
-					strings[8] = e.CombinedEvent.FormatTimespanElapsed(TimeFormatType.NoLeadingZerosNoTenths, legTime.Split.Leg);
+					strings[8] = e.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, legTime.Split.Leg);
 					rows.Add(new GridNoData.GridNoDataRow(strings));
 				}
 			}

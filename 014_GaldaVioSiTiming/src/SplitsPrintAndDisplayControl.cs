@@ -202,7 +202,7 @@ namespace GaldaVio.SiTiming
         {
             // The certificate printer is shown and required only while the PrinterLaser option is
             // ticked. ChangeSplitsPrintOptions re-runs this on every change.
-            certificatePrinter.Visible = (splitsPrintOptions.ValueFlags & SplitsPrintOptions.PrinterLaser) > 0;
+            certificatePrinter.Visible = (splitsPrintOptions.ValueFlags & SplitsPrintOptions.PrintCertificate) > 0;
             certificatePrinter.Required = certificatePrinter.Visible;
         }
 
@@ -317,7 +317,7 @@ namespace GaldaVio.SiTiming
                     new MessageAcknowledgeView.MarkAsDone("Remove Lost/Broken flag?", () =>
                     {
                         data.SiCard.CardLostBroken = false;
-                        data.SiCard.Save();
+                        view.RunTransactionShowError(transaction => data.SiCard.Save(transaction), null);
                     })));
             }
 
@@ -327,7 +327,7 @@ namespace GaldaVio.SiTiming
             // straight away.
             messageAcknowledgeView.AcknowledgeIfNeeded(messages.ToArray(), () =>
             {
-                if ((splitsPrintOptions.ValueFlags & SplitsPrintOptions.Printer) > 0 &&
+                if ((splitsPrintOptions.ValueFlags & SplitsPrintOptions.AutomaticOnDownload) > 0 &&
                     splitsPrinter.Value != null)
                 {
                     // For an unidentified card, a sheet is printed only at self-service stations
@@ -359,7 +359,7 @@ namespace GaldaVio.SiTiming
                 // DownloadsRemaining, because that method throws when there is no SiCard, and
                 // short-circuit evaluation keeps it from being reached. Certificates are printed
                 // only for a final, non-disqualified result with no downloads left.
-                if ((splitsPrintOptions.ValueFlags & SplitsPrintOptions.PrinterLaser) > 0 &&
+                if ((splitsPrintOptions.ValueFlags & SplitsPrintOptions.PrintCertificate) > 0 &&
                     certificatePrinter.Value != null &&
                     view.DataTableCacheGet.Event.CertificateLayout != null &&
                     entry != null && entry.GotResultData && !entry.Result.Disq &&
@@ -567,7 +567,7 @@ namespace GaldaVio.SiTiming
                         level = ProcessedDataDisplayControl.ReportMessageLevel.OK;
                         switch (data.SiCard.EntryEvent.Class.Course.ResultMethod)
                         {
-                            case ResultMethod.RaidScore:
+                            case ResultMethod.Points:
                                 sb.Append("Score: ");
                                 sb.AppendLine(data.SiCard.EntryEvent.Class.Course.FormatPoints(result.FinalScore, true));
                                 break;
@@ -575,7 +575,7 @@ namespace GaldaVio.SiTiming
                                 sb.Append("Laps: ");
                                 sb.AppendLine(data.SiCard.EntryEvent.Class.Course.FormatLaps(result.LapsScore));
                                 break;
-                            case ResultMethod.PursuitRelay:
+                            case ResultMethod.Time:
                                 if (result.LastSplitInterimResults.HasValue)
                                 {
                                     sb.Append("Location: ");
@@ -585,7 +585,7 @@ namespace GaldaVio.SiTiming
                         }
 
                         sb.Append("Time: ");
-                        sb.AppendLine(ev.CombinedEvent.FormatTimespanElapsed(TimeFormatType.HelpfullyFormattedWithDays, result.TotalTime));
+                        sb.AppendLine(ev.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, result.TotalTime));
 
                         if (data.SiCard.EntryEvent.Class.Course.GotAwards)
                         {

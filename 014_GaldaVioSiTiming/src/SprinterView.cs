@@ -65,8 +65,8 @@ namespace GaldaVio.SiTiming
             EntryEvent entry = sprinterPunch.Entry;
             if (null != entry)
             {
-                if (entry.Event.BibNumberApplies())
-                    result += "(" + entry.BibNumberForDisplay().Number + ")";
+                if (entry.Event.BibNumberApplies(false))
+                    result += "(" + entry.BibNumberForDisplay(false).Number + ")";
 
                 result += " - " + entry.Entry.NameForDisplay;
             }
@@ -285,10 +285,10 @@ namespace GaldaVio.SiTiming
 
             ShowManualPunchControl(false);
 
-            this.sprinterInsertBelowTime.TimeFormat = theEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Manual);
-            this.sprinterInsertAboveTime.TimeFormat = theEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Manual);
-            this.sprinterModifyTime.TimeFormat = theEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Manual);
-            this.punchManualTimeEdit.TimeFormat = theEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Manual);
+            this.sprinterInsertBelowTime.TimeFormat = theEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
+            this.sprinterInsertAboveTime.TimeFormat = theEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
+            this.sprinterModifyTime.TimeFormat = theEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
+            this.punchManualTimeEdit.TimeFormat = theEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 
             this.punchInsertBelowCardNumber.CardTypesAllowed = theEvent.CardTypesAllowed;
             this.punchInsertAboveCardNumber.CardTypesAllowed = theEvent.CardTypesAllowed;
@@ -335,7 +335,7 @@ namespace GaldaVio.SiTiming
 
             // A manual punch is stamped with the current time of day and takes the code and mode
             // of the master's first station, so that master must have at least one station.
-            punch = new PunchData(cardNumber, PunchDateTime.ParseManualEntry(theEvent.TimeNowTimeOfDay(), theEvent), this.sprinterMaster.Value.Stations[0].ControlCode, this.sprinterMaster.Value.Stations[0].StationMode);
+            punch = new PunchData(cardNumber, PunchDateTime.ParseManualEntry(theEvent.TimeNowTimeOfDay(this.testing), theEvent), this.sprinterMaster.Value.Stations[0].ControlCode, this.sprinterMaster.Value.Stations[0].StationMode);
             // Marking the punch as inserted sets it apart from punches read off the device, which
             // are kept as normal and only ever flagged as deleted.
             punch.PunchStatus = PunchDataStatus.Inserted;
@@ -358,7 +358,7 @@ namespace GaldaVio.SiTiming
         /// </summary>
         private void ShowManualPunchControl(bool visible)
         {
-            bool manualVisible = visible && this.DataTableCacheGet.Event.BibNumberApplies();
+            bool manualVisible = visible && this.DataTableCacheGet.Event.BibNumberApplies(false);
             this.manualPunchGroupLabel.Visible = manualVisible;
             if (!manualVisible)
                 this.manualPunchControl.Configure(false);
@@ -430,7 +430,7 @@ namespace GaldaVio.SiTiming
                 theEvent = this.DataTableCacheGet.Event;
                 this.sprinterGroupTitle.Text = "Sprinter Time";
                 if ((this.actionPunch != null) && (this.actionPunch.SprinterTime != null))
-                    this.sprinterGroupTitle.Text += " - " + theEvent.FormatTimespanTimeOfDay(TimeFormatType.Manual, this.actionPunch.SprinterTime.PunchesInWave[0].CalculatedTimeOfDay, false);
+                    this.sprinterGroupTitle.Text += " - " + theEvent.FormatTimespanTimeOfDay(TimeFormatType.Display, this.actionPunch.SprinterTime.PunchesInWave[0].CalculatedTimeOfDay, false);
 
                 // Delete, Insert and Modify need a sprinter time that is not deleted, and Restore
                 // needs one that is deleted. The state of the first punch in the wave stands for
@@ -443,7 +443,7 @@ namespace GaldaVio.SiTiming
 
                 this.punchGroupTitle.Text = "Entry";
                 if ((this.actionPunch != null) && (this.actionPunch.PunchTime != null))
-                    this.punchGroupTitle.Text += " - " + theEvent.FormatTimespanTimeOfDay(TimeFormatType.Manual, this.actionPunch.PunchTime.PunchesInWave[0].CalculatedTimeOfDay, false)+ " - " + this.actionPunch.PunchTime.PunchesInWave[0].CardNumber +" " + EntryToString(this.actionPunch);
+                    this.punchGroupTitle.Text += " - " + theEvent.FormatTimespanTimeOfDay(TimeFormatType.Display, this.actionPunch.PunchTime.PunchesInWave[0].CalculatedTimeOfDay, false)+ " - " + this.actionPunch.PunchTime.PunchesInWave[0].CardNumber +" " + EntryToString(this.actionPunch);
 
                 this.punchDelete.Enabled = (this.actionPunch != null) && (this.actionPunch.PunchTime != null) && (this.actionPunch.PunchTime.PunchesInWave[0].PunchStatus != PunchDataStatus.Deleted);
                 // Inserting a card punch is allowed whether or not the selected punch is deleted.
@@ -790,7 +790,7 @@ namespace GaldaVio.SiTiming
                 startTime = theEvent.TimeNowTimeOfDay(this.testing);
                 SprinterPunch[] sprinterPunches;
 
-                sprinterPunches = NonDownloadPunch.GetAllSprinterTimes(this.sprinterMaster.Value, this.showDeleted.Value);
+                sprinterPunches = NonDownloadPunch.GetAllSprinterTimes(this.sprinterMaster.Value, this.showDeleted.Value, null);
 
                 // The list is reversed so the newest times come first, which means the row limit
                 // keeps the most recent rows.
@@ -816,12 +816,12 @@ namespace GaldaVio.SiTiming
                     columns[0] = "Actions";
                     if (sprinterPunch.SprinterTime != null)
                     {
-                        columns[2] = theEvent.FormatTimespanTimeOfDay(TimeFormatType.Manual, sprinterPunch.SprinterTime.PunchesInWave[0].CalculatedTimeOfDay, false);
+                        columns[2] = theEvent.FormatTimespanTimeOfDay(TimeFormatType.Display, sprinterPunch.SprinterTime.PunchesInWave[0].CalculatedTimeOfDay, false);
                         foreColours[2] = PunchDataHelper.StatusColour(sprinterPunch.SprinterTime.PunchesInWave[0].PunchStatus);
                     }
                     if (sprinterPunch.PunchTime != null)
                     {
-                        columns[3] = theEvent.FormatTimespanTimeOfDay(TimeFormatType.Manual, sprinterPunch.PunchTime.PunchesInWave[0].CalculatedTimeOfDay, false);
+                        columns[3] = theEvent.FormatTimespanTimeOfDay(TimeFormatType.Display, sprinterPunch.PunchTime.PunchesInWave[0].CalculatedTimeOfDay, false);
                         foreColours[3] = PunchDataHelper.StatusColour(sprinterPunch.PunchTime.PunchesInWave[0].PunchStatus);
 
                         columns[4] = sprinterPunch.PunchTime.PunchesInWave[0].CardNumber + " " + EntryToString(sprinterPunch);
@@ -856,7 +856,7 @@ namespace GaldaVio.SiTiming
                                             sources.Add(CommonFunctions.FormatEnumName(storedTimeSource.Source.ToString())+" "+ entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, storedTimeSource.Time, false));
                                             // If any of the time sources is manual, the result
                                             // column is coloured like an inserted punch.
-                                            if (storedTimeSource.Source == StoredTimeSource.Sources.Manual)
+                                            if (storedTimeSource.Source == TimePrecedence.Manual)
                                                 foreColours[5] = PunchDataHelper.StatusColour(PunchDataStatus.Inserted);
                                         }
                                     columns[5] = string.Join("; ", sources.ToArray());
@@ -1103,6 +1103,13 @@ namespace GaldaVio.SiTiming
             // is only enabled when both a punch and a sprinter time exist.
             if (this.punchManualTimeFromSprinter.Value)
                 SetManualTime(transaction, this.actionPunch.SprinterTime.PunchesInWave[0].CalculatedTimeOfDay);
+        }
+        /// <summary>
+        /// The checked action is saved in one transaction; afterwards the action panels close.
+        /// </summary>
+        private void UpdateActionPunch()
+        {
+            RunTransactionShowError(DoDatabaseActions, ActionPunchUpdated);
         }
         private void ActionPunchUpdated()
         {

@@ -6,6 +6,7 @@ using GaldaVio.WinBase;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -363,7 +364,7 @@ namespace GaldaVio.SiTiming
     /// </summary>
     public void ShowData(Course course)
     {
-      this.startPunchWindow.TimeFormat = this.view.DataTableCacheGet.Event.CombinedEvent.TimeFormat(TimeFormatType.mmss);
+      this.startPunchWindow.TimeFormat = this.view.DataTableCacheGet.Event.CombinedEvent.TimeFormat(TimeFormatType.Display);
 
       this.existingStartPunchWindowMismatch = false;
       this.freeOrder.Value = true;
@@ -725,7 +726,7 @@ namespace GaldaVio.SiTiming
           {
             if (eventRecord.ControlNamingModel.UseDescription && !eventRecord.ControlNamingModel.AllowCourseControlDescription)
             {
-              eventRecord.ControlNamingModel = ControlNamingModel.GetControlNamingModel(ControlNamingModel.ControlNamingModelEnum.CourseCode);
+              eventRecord.ControlNamingModel = ControlNamingModel.GetControlNamingModel(ControlNamingModel.ControlNamingModelEnum.CodeOnly);
               eventRecord.Save(transaction, false, false);
               this.stageControl.saveWarnings.Add("Course Control descriptions have been turned ON because the same Control Master has been used more than once.");
             }
@@ -848,9 +849,9 @@ namespace GaldaVio.SiTiming
       private string CourseControlLegend(CourseControl courseControl)
       {
         string legend = courseControl.CourseVariant.Course.Event.ControlNamingModel.CourseControlNameLong(courseControl);
-        if (courseControl.ExcludeFromTime == CourseControl.LegTimeExcluded.AddTimeLimit)
+        if (courseControl.ExcludeFromTime == CourseControl.LegTimeExcluded.LiaisonWithLimit)
         {
-          legend += " (Limit: " + courseControl.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.mmss, courseControl.ExcludedLimit) + ")";
+          legend += " (Limit: " + courseControl.CourseVariant.Course.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, courseControl.ExcludedLimit) + ")";
         }
 
         return legend;
@@ -972,7 +973,7 @@ namespace GaldaVio.SiTiming
         }
         if (controls[0].IsNewRecord || (controls[0].ControlType & ControlType.FreeOrder) > 0)
         {
-          controls[0].ControlType = ControlType.Mandatory;
+          controls[0].ControlType = ControlType.None;
         }
         // The fixed numbers 0 and 1000 are how CutUpCourse recognises journey start and finish
         // when loading.
@@ -1039,7 +1040,7 @@ namespace GaldaVio.SiTiming
         if (controls.Length > 0)
         {
           this.shouldShow = true;
-          if (controls[0].ExcludeFromTime == CourseControl.LegTimeExcluded.AddTimeLimit)
+          if (controls[0].ExcludeFromTime == CourseControl.LegTimeExcluded.LiaisonWithLimit)
           {
             this.liaisonLimitInfo.Value = controls[0].ExcludedLimit;
           }
@@ -1223,7 +1224,7 @@ namespace GaldaVio.SiTiming
           }
           else if (courseControl.IsNewRecord || (courseControl.ControlType & ControlType.FreeOrder) > 0)
           {
-            courseControl.ControlType = ControlType.Normal;
+            courseControl.ControlType = ControlType.None;
           }
         }
 

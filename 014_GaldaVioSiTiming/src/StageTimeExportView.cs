@@ -194,12 +194,12 @@ namespace GaldaVio.SiTiming
                         (ShowSectorTimes && includeSectorTimes.Value));
                     filename.Save(csvContents);
                 },
-                succeeded: delegate ()
+                successDelegate: delegate ()
                 {
                     log.LogMessage("Data exported.");
                     write.EndAsyncronousRefresh();
                 },
-                failed: delegate (System.Exception exc)
+                failedDelegate: delegate (System.Exception exc)
                 {
                     Application.LogExceptionNonVocal(exc);
                     // Line breaks are flattened so each failure takes up one log line.

@@ -64,6 +64,14 @@ namespace GaldaVio.SiTiming
         }
 
 
+        /// <summary>
+        /// After the save the results are recalculated if the change needs it, then the view closes.
+        /// </summary>
+        private void SaveSucceeded()
+        {
+            Recalculator.RecalcCheckCourse(this, Application.CloseView);
+        }
+
         public void Save()
         {
             RunTransactionShowError(

@@ -48,8 +48,8 @@ namespace GaldaVio.SiTiming
             base.OpenViewShowData();
 
             // Both boxes use the event's time-of-day output format.
-            firstTime.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Output);
-            lastTime.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Output);
+            firstTime.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
+            lastTime.TimeFormat = DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
         }
 
 

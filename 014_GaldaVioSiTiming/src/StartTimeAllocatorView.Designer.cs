@@ -6,6 +6,7 @@ using System.Linq;
 using GaldaVio.WinBase;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
+using System.Threading.Tasks;
 
 namespace GaldaVio.SiTiming
 {
@@ -92,7 +93,7 @@ namespace GaldaVio.SiTiming
                     {
                         StartTimeAllocatorHelper startAllocator = null;
                         string[] strErrors = null;
-                        Task task = new Task("Allocate start times.",
+                        Application.BackgroundProcess("Allocate start times.",
                             delegate ()
                             {
                                 startAllocator = new StartTimeAllocatorHelper(Application.Database, this.DataTableCacheGet.Event,
@@ -114,8 +115,7 @@ namespace GaldaVio.SiTiming
                                 this.results.Value = strText;
                                 this.provisionalStartTimes = startAllocator;
                                 this.saveTimes.Visible = true;
-                            });
-                        Application.BackgroundTaskPerform(task);
+                            }, Application.LogException);
                     });
             }
         }

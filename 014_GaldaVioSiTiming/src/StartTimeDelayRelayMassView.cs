@@ -68,7 +68,7 @@ namespace GaldaVio.SiTiming
         {
             // Rechecks only the classes that have a mass start, which are the same ones the delay
             // changed.
-            Recalculator.RecalcCheckRelayClasses(base.Application, GetRelayClassesWithMassStartTime());
+            Recalculator.RecalcCheckRelayClasses(base.Application, GetRelayClassesWithMassStartTime(), null);
         }
 
         private void ChangeRelayClass(DataTransaction transaction, DataTableCacheGetRelayClass getRelayClass)

@@ -52,7 +52,7 @@ namespace GaldaVio.SiTiming
 			base.OpenViewShowData();
 			Event emetEvent = this.DataTableCacheGet.Event;
 			// The delay is entered in the event's precise time-of-day format.
-			this.timeAdjustment.TimeFormat = emetEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Precise);
+			this.timeAdjustment.TimeFormat = emetEvent.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 			// This is only a warning; the view still opens and allows changes.
 			if (emetEvent.EventStarted)
 				this.Application.ShowError("The Event has started. Changing start times will affect any existing results.");

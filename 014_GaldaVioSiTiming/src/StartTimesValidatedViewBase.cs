@@ -108,7 +108,7 @@ namespace GaldaVio.SiTiming
 			if (columnNo == 0)
 			{
 				if (startTime.StartTimeIfNotPunching != null)
-					return DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Default, startTime.StartTimeIfNotPunching.Value, false);
+					return DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, startTime.StartTimeIfNotPunching.Value, false);
 				else
 					return "Punching";
 			}

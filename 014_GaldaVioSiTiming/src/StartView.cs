@@ -116,7 +116,7 @@ namespace GaldaVio.SiTiming
 			Date lastUsed = new Date();
 			if (!String.IsNullOrEmpty(SiTiming.LastEventIniFileName.LastEventLabel.ToString())
 				&& Date.TryParse(Application.GetIniSetting(SiTiming.LastEventIniFileName.LastEventLastUsedDate.ToString()),
-					ref lastUsed)
+					out lastUsed)
 				&& Date.Today - lastUsed < 5)
 			{
 				openLastEvent.Visible = true;

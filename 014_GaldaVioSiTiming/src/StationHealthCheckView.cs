@@ -138,7 +138,7 @@ namespace GaldaVio.SiTiming
                 this.results.Add(action, l);
             }
 
-            this.filename = new CsvControl(this);
+            this.filename = new CsvControl(this, false);
             this.filename.Label = "Filename";
 
             this.write = new Button(this);
@@ -545,7 +545,7 @@ namespace GaldaVio.SiTiming
 
         protected override void DelayedBuild()
         {
-            this.filename = new CsvControl(this);
+            this.filename = new CsvControl(this, false);
             this.filename.Label = "Filename";            
 
             Button write = new Button(this);

@@ -47,7 +47,7 @@ public class TMPTReportView : View<SiTiming, SiTimingDatabase, DataTableCacheGet
 
         var evt = this.DataTableCacheGet.Event.CombinedEvent;
         // The view is offered only when the combined event has the Tmpt special results format.
-        if (!evt.GetSpecialResultsFormat(SpecialResultsFormats.Tmpt))
+        if (!evt.GetSpecialResultsFormat(SpecialResultsFormats.TMPT))
             ok = false;
 
         return ok;
@@ -134,15 +134,15 @@ public class TMPTReportView : View<SiTiming, SiTimingDatabase, DataTableCacheGet
                             if (result.LastSplitCourse.HasValue)
                                 if (result.LastSplitCourse.Value.CourseControlNumber.Value == (int)SpecialCourseCode.FinishB)
                                     row[4 + leg * 6 + 1] =
-                                        eventsToInclude[leg].FormatTimespanTimeOfDay(TimeFormatType.ForDisplay,
+                                        eventsToInclude[leg].FormatTimespanTimeOfDay(TimeFormatType.Display,
                                                                                      result.LastSplitCourse.Value.Elapsed,
                                                                                      true);
 
                             row[4 + leg * 6 + 2] =
-                                eventsToInclude[leg].FormatTimespanTimeOfDay(TimeFormatType.ForDisplay,
+                                eventsToInclude[leg].FormatTimespanTimeOfDay(TimeFormatType.Display,
                                                                              result.TotalTimePenalty, true);
                             row[4 + leg * 6 + 3] =
-                                eventsToInclude[leg].FormatTimespanTimeOfDay(TimeFormatType.ForDisplay,
+                                eventsToInclude[leg].FormatTimespanTimeOfDay(TimeFormatType.Display,
                                                                              result.TotalTime,
                                                                              true);
 
@@ -161,7 +161,7 @@ public class TMPTReportView : View<SiTiming, SiTimingDatabase, DataTableCacheGet
 
                             // sections
                             row[4 + leg * 6 + 5] =
-                                ees[0].GetManualValueAsString(TimeFormatType.ForDisplay, "Sections");
+                                ees[0].GetManualValueAsString(TimeFormatType.Display, "Sections");
                         }
 
                         row[3] = overallStatus;

@@ -8,6 +8,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using GaldaVio.Constants;
 using View = GaldaVio.WinBase.View;
+using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 
 namespace GaldaVio.SiTiming
@@ -130,12 +131,12 @@ namespace GaldaVio.SiTiming
                                             // stage's start and finish columns.
                                             if (split.CourseControlNumber.Value == 0)
                                             {
-                                                line[columns.Stages.GetColumn(i, 0).Number] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.ExportTimeOnly, split.TimeOfDay);
+                                                line[columns.Stages.GetColumn(i, 0).Number] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, split.TimeOfDay);
                                             }
 
                                             if (split.CourseControlNumber.Value == 1000)
                                             {
-                                                line[columns.Stages.GetColumn(i, 1).Number] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.ExportTimeOnly, split.TimeOfDay);
+                                                line[columns.Stages.GetColumn(i, 1).Number] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, split.TimeOfDay);
                                             }
                                         }
                                     }
@@ -171,7 +172,7 @@ namespace GaldaVio.SiTiming
                     {
                         line[columns.overall.Number] = result.OverallResultDisplay(false);
                     }
-                    line[columns.penalty.Number] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.ExportTimeOnly, penalty);
+                    line[columns.penalty.Number] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, penalty);
 
                     string status;
 

@@ -438,7 +438,7 @@ namespace GaldaVio.SiTiming
                     {
                         foreach (var currConfig in startConfig.TimePrecedence)
                         {
-                            if (currConfig.Source == TimePrecedence.MassStart)
+                            if (currConfig.Source == TimePrecedence.Mass)
                             {
                                 // Stage mass start source
                                 TimeSpan? massStart = currConfig.MassStartTime;
@@ -486,8 +486,8 @@ namespace GaldaVio.SiTiming
                     }
                 }
 
-                elapsedAndRemainingTime.Text = "Elapsed: " + eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.MinutesSeconds, timeElapsed) +
-                                               "     Remaining: " + eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.MinutesSeconds, timeRemaining);
+                elapsedAndRemainingTime.Text = "Elapsed: " + eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, timeElapsed) +
+                                               "     Remaining: " + eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, timeRemaining);
             }
 
             public void Refresh()
@@ -523,7 +523,7 @@ namespace GaldaVio.SiTiming
                         }
                     }
                 }
-                lastRefresh.Text = "Last Refreshed: " + eventObj.FormatTimespanTimeOfDay(TimeFormatType.MinutesSeconds, eventObj.TimeNowTimeOfDay(false));
+                lastRefresh.Text = "Last Refreshed: " + eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, eventObj.TimeNowTimeOfDay(false));
                 outstandingTeams.Text = "Outstanding Teams: " + outstanding;
                 downloadedTeams.Text = "Stopped Teams: " + downloaded;
                 teams.SetData(rows.ToArray());
@@ -540,7 +540,7 @@ namespace GaldaVio.SiTiming
                         switch (sortOrder.Value)
                         {
                             case SortOrder.LastDownload:
-                                var lastDownloadSorter = new EntryEvent.EntryEventSorter(DataTableCacheGet.Event, EntryEvent.SortOrder.LastDownload);
+                                var lastDownloadSorter = new EntryEvent.EntryEventSorter(DataTableCacheGet.Event, EntryEvent.SortOrder.DownloadedDateTime);
                                 return lastDownloadSorter.Compare(x, y);
 
                             case SortOrder.CountStopped:
@@ -630,7 +630,7 @@ namespace GaldaVio.SiTiming
 
             var lastDataLoad = entryEvent.LastDownload;
             // With no download yet, the cell is left empty.
-            row[2] = lastDataLoad == null ? GridCell.Empty : new GridCell(entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.MinutesSeconds, lastDataLoad.Value));
+            row[2] = lastDataLoad == null ? GridCell.Empty : new GridCell(entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, lastDataLoad.Value));
 
             row[3] = new GridCell(StoppedCount(entryEvent).ToString());
             row[4] = new GridCell(entryEvent.SiCards.Length.ToString());

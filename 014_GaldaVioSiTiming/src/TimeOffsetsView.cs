@@ -103,6 +103,14 @@ public partial class TimeOffsetsView(SiTiming application, View parentView)
         }
     }
 
+    /// <summary>
+    /// After the save the results are recalculated if the change needs it, then the view closes.
+    /// </summary>
+    private void SaveSucceeded()
+    {
+        Recalculator.RecalcCheckEvent(this, Application.CloseView);
+    }
+
     public void Save()
     {
         RunTransactionShowError(
@@ -195,7 +203,7 @@ public partial class TimeOffsetsView(SiTiming application, View parentView)
         public void Configure()
         {
             this.timeOffset.TimeFormat =
-                this.view.DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.ForConfig);
+                this.view.DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
         }
 
         /// <summary>

@@ -179,7 +179,7 @@ namespace GaldaVio.SiTiming
                     {
                         CourseControlTimePrecedence controlTimePrecedence = control.Value;
 
-                        if (controlTimePrecedence.Source != TimePrecedence.MiniMassStart)
+                        if (controlTimePrecedence.Source != TimePrecedence.MiniMass)
                             controlTimePrecedences.Add(controlTimePrecedence);
                         else
                         {
@@ -238,7 +238,7 @@ namespace GaldaVio.SiTiming
                     // A Mini-Mass Start entry with a null or empty wave list still gets one row,
                     // and that row's setter clears its wave fields.
                     foreach (CourseControlTimePrecedence controlTimePrecedence in value)
-                        if (controlTimePrecedence.Source != TimePrecedence.MiniMassStart ||
+                        if (controlTimePrecedence.Source != TimePrecedence.MiniMass ||
                             controlTimePrecedence.MiniMassStart == null ||
                             controlTimePrecedence.MiniMassStart.Length == 0)
                             controlTimePrecedences.Add(controlTimePrecedence);
@@ -249,7 +249,7 @@ namespace GaldaVio.SiTiming
                                 // Each split row gets a fresh precedence that holds only one wave;
                                 // any other fields on the original entry are not copied to it.
                                 CourseControlTimePrecedence temp =
-                                    TimePrecedenceHelper.CreatePrecedence(TimePrecedence.MiniMassStart);
+                                    TimePrecedenceHelper.CreatePrecedence(TimePrecedence.MiniMass);
 
                                 temp.MiniMassStart = new[] {miniMassStart};
 
@@ -368,13 +368,13 @@ namespace GaldaVio.SiTiming
                         if (control.timePrecedenceSource.ValueSelected)
                             switch (control.timePrecedenceSource.Value)
                             {
-                                case TimePrecedence.MassStart:
+                                case TimePrecedence.Mass:
                                     massStartActive = true;
                                     break;
-                                case TimePrecedence.MiniMassStart:
+                                case TimePrecedence.MiniMass:
                                     miniMassStartActive = true;
                                     break;
-                                case TimePrecedence.AllocatedTimes:
+                                case TimePrecedence.Allocated:
                                     uniqueActive = true;
                                     break;
                             }
@@ -434,29 +434,29 @@ namespace GaldaVio.SiTiming
                     control.priorityPlaceholder.Visible = editor.visible && control.Active && !control.ShouldShowPriority &&
                                                           titleBarActive;
                     control.massStartTime.Visible = editor.visible && control.Active && control.timePrecedenceSource.ValueSelected &&
-                                                    (control.timePrecedenceSource.Value == TimePrecedence.MassStart ||
-                                                     control.timePrecedenceSource.Value == TimePrecedence.MiniMassStart);
+                                                    (control.timePrecedenceSource.Value == TimePrecedence.Mass ||
+                                                     control.timePrecedenceSource.Value == TimePrecedence.MiniMass);
                     control.massStartTimePlaceholder.Visible = editor.visible && control.Active && !control.massStartTime.Visible &&
                                                                (massStartActive || miniMassStartActive);
                     control.waveName.Visible = editor.visible && control.Active && control.timePrecedenceSource.ValueSelected &&
-                                               control.timePrecedenceSource.Value == TimePrecedence.MiniMassStart;
+                                               control.timePrecedenceSource.Value == TimePrecedence.MiniMass;
                     control.waveNamePlaceholder.Visible = editor.visible && control.Active && !(control.timePrecedenceSource.ValueSelected &&
-                                                          control.timePrecedenceSource.Value == TimePrecedence.MiniMassStart) &&
+                                                          control.timePrecedenceSource.Value == TimePrecedence.MiniMass) &&
                                                           miniMassStartActive;
                     control.windowFrom.Visible = editor.visible && control.Active && control.timePrecedenceSource.ValueSelected &&
-                                                 control.timePrecedenceSource.Value == TimePrecedence.MiniMassStart;
+                                                 control.timePrecedenceSource.Value == TimePrecedence.MiniMass;
                     control.windowFromPlaceholder.Visible = editor.visible && control.Active && !(control.timePrecedenceSource.ValueSelected &&
-                                                            control.timePrecedenceSource.Value == TimePrecedence.MiniMassStart) &&
+                                                            control.timePrecedenceSource.Value == TimePrecedence.MiniMass) &&
                                                             miniMassStartActive;
                     control.windowTo.Visible = editor.visible && control.Active && control.timePrecedenceSource.ValueSelected &&
-                                               control.timePrecedenceSource.Value == TimePrecedence.MiniMassStart;
+                                               control.timePrecedenceSource.Value == TimePrecedence.MiniMass;
                     control.windowToPlaceholder.Visible = editor.visible && control.Active && !(control.timePrecedenceSource.ValueSelected &&
-                                                          control.timePrecedenceSource.Value == TimePrecedence.MiniMassStart) &&
+                                                          control.timePrecedenceSource.Value == TimePrecedence.MiniMass) &&
                                                           miniMassStartActive;
                     control.unique.Visible = editor.visible && control.Active && control.timePrecedenceSource.ValueSelected &&
-                                             control.timePrecedenceSource.Value == TimePrecedence.AllocatedTimes;
+                                             control.timePrecedenceSource.Value == TimePrecedence.Allocated;
                     control.uniquePlaceholder.Visible = editor.visible && control.Active && !(control.timePrecedenceSource.ValueSelected &&
-                                                        control.timePrecedenceSource.Value == TimePrecedence.AllocatedTimes) &&
+                                                        control.timePrecedenceSource.Value == TimePrecedence.Allocated) &&
                                                         uniqueActive;
                     // With one row it shows its own Add button and no Remove or Move buttons, and
                     // the editor-level Add button is hidden; that one is shown for zero rows or
@@ -520,7 +520,7 @@ namespace GaldaVio.SiTiming
                             else
                             {
                                 // Only Mini-Mass Start may repeat, once per wave.
-                                if (control.timePrecedenceSource.Value != TimePrecedence.MiniMassStart)
+                                if (control.timePrecedenceSource.Value != TimePrecedence.MiniMass)
                                 {
                                     control.timePrecedenceSource.ValidationError = "Duplicates not allowed.";
                                     valid = false;
@@ -534,7 +534,7 @@ namespace GaldaVio.SiTiming
 
                             // Set on every selected row, so a non-Mini-Mass Start row between two
                             // Mini-Mass Start rows marks the second one as split from the group.
-                            miniMassStartGapSoFar = control.timePrecedenceSource.Value != TimePrecedence.MiniMassStart;
+                            miniMassStartGapSoFar = control.timePrecedenceSource.Value != TimePrecedence.MiniMass;
 
                             // A control number of 0 and of 1000 are treated as special cases here:
                             // 0 skips these checks, and 1000 uses the Finish rules.
@@ -567,7 +567,7 @@ namespace GaldaVio.SiTiming
                                 valid = false;
                             }
 
-                            if (control.timePrecedenceSource.Value == TimePrecedence.MiniMassStart)
+                            if (control.timePrecedenceSource.Value == TimePrecedence.MiniMass)
                             {
                                 TimeSpan? miniMassStartTime = control.massStartTime.Value;
 
@@ -767,10 +767,10 @@ namespace GaldaVio.SiTiming
                     if (TimePrecedenceHelper.PriorityApplies(timePrecedenceSource.Value, controlPtr))
                         controlTimePrecedence.Priority = priority.Value;
 
-                    if (timePrecedenceSource.Value == TimePrecedence.MassStart)
+                    if (timePrecedenceSource.Value == TimePrecedence.Mass)
                         controlTimePrecedence.MassStartTime = massStartTime.Value;
 
-                    if (timePrecedenceSource.Value == TimePrecedence.MiniMassStart)
+                    if (timePrecedenceSource.Value == TimePrecedence.MiniMass)
                     {
                         controlTimePrecedence.MiniMassStart = new CourseControlTimePrecedenceMiniMassStart[1];
                         controlTimePrecedence.MiniMassStart[0] = new CourseControlTimePrecedenceMiniMassStart();
@@ -781,7 +781,7 @@ namespace GaldaVio.SiTiming
                         controlTimePrecedence.MiniMassStart[0].WindowTo = windowTo.Value;
                     }
 
-                    if (timePrecedenceSource.Value == TimePrecedence.AllocatedTimes)
+                    if (timePrecedenceSource.Value == TimePrecedence.Allocated)
                         controlTimePrecedence.AllocatedTimesUnique = unique.Value;
 
                     return controlTimePrecedence;
@@ -794,12 +794,12 @@ namespace GaldaVio.SiTiming
                     // position.
                     priority.Value = value.Priority;
 
-                    if (value.Source == TimePrecedence.MassStart)
+                    if (value.Source == TimePrecedence.Mass)
                         massStartTime.Value = value.MassStartTime;
 
                     // A Mini-Mass Start value shows only its first wave; the editor's setter
                     // splits the waves first, so each row holds only one.
-                    if (value.Source == TimePrecedence.MiniMassStart)
+                    if (value.Source == TimePrecedence.MiniMass)
                         if (value.MiniMassStart != null && value.MiniMassStart.Length > 0)
                         {
                             massStartTime.Value = value.MiniMassStart[0].MassStartTime;
@@ -815,7 +815,7 @@ namespace GaldaVio.SiTiming
                             windowTo.Clear();
                         }
 
-                    if (value.Source == TimePrecedence.AllocatedTimes)
+                    if (value.Source == TimePrecedence.Allocated)
                         unique.Value = value.AllocatedTimesUnique;
                 }
             }

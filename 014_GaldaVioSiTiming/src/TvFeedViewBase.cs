@@ -100,7 +100,7 @@ namespace GaldaVio.SiTiming
             EnableControls(true);
             this.timeFormat.Configure(true);
             var evt = this.DataTableCacheGet.Event;
-            this.timeFormat.Value = evt.CombinedEvent.TimeFormat(TimeFormatType.ForDisplay);
+            this.timeFormat.Value = evt.CombinedEvent.TimeFormat(TimeFormatType.Display);
             this.sendFinishPosition.Value = true;
         }
 
@@ -132,7 +132,7 @@ namespace GaldaVio.SiTiming
 
             if (
                 !this.timeFormat.Validate(null,
-                                          this.DataTableCacheGet.Event.CombinedEvent.TimeFormat(TimeFormatType.ForConfig))
+                                          this.DataTableCacheGet.Event.CombinedEvent.TimeFormat(TimeFormatType.Display))
             )
                 ok = false;
 

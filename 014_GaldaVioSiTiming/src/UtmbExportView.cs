@@ -55,7 +55,7 @@ namespace GaldaVio.SiTiming
             bool result = base.CanShowView();
             // The view is offered only when the combined event has the UTMB export results format
             // switched on.
-            if (!DataTableCacheGet.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.UtmbExport))
+            if (!DataTableCacheGet.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.UTMB))
                 result = false;
             return result;
         }
@@ -155,8 +155,8 @@ namespace GaldaVio.SiTiming
                     if (ee.Entry.Competitors[i].Gender != null)
                         switch (ee.Entry.Competitors[i].Gender)
                         {
-                            case Gender.M: line[c.Gender.Number] = new CSVPlus.Cell("M"); break;
-                            case Gender.F: line[c.Gender.Number] = new CSVPlus.Cell("F"); break;
+                            case Gender.Male: line[c.Gender.Number] = new CSVPlus.Cell("M"); break;
+                            case Gender.Female: line[c.Gender.Number] = new CSVPlus.Cell("F"); break;
                         }
 
                     if (ee.Entry.Competitors[i].DateOfBirth.HasValue)
@@ -170,7 +170,7 @@ namespace GaldaVio.SiTiming
 
                     // City is read from a manual custom field named "City", so events without that
                     // field give whatever GetManualValueAsString returns when it is absent.
-                    line[c.City.Number] = new CSVPlus.Cell(ee.Entry.GetManualValueAsString(TimeFormatType.TimeOnly, ManualValuePrototype.CustomFieldName("City")));
+                    line[c.City.Number] = new CSVPlus.Cell(ee.Entry.GetManualValueAsString(TimeFormatType.Display, ManualValuePrototype.CustomFieldName("City")));
 
                     // The team column is filled only when the event defines a club type.
                     if (evt.CombinedEvent.ClubType != null)

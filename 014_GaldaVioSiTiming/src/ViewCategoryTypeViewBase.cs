@@ -29,7 +29,7 @@ namespace GaldaVio.SiTiming
 		protected sealed override void DelayedBuild()
 		{
 			noCategories = new Label(this);
-			noCategories.SetFont(Label.FontType.Heading2);
+			noCategories.SetFont(Label.FontType.Big);
 			// Uses GetName, so subclasses must have their name available at build time.
 			noCategories.Text = GetName() + @" not configured.";
 

@@ -730,7 +730,7 @@ namespace GaldaVio.SiTiming
                             {
                                 if (downloadPunch.CalculatedTimeOfDay != null)
                                 {
-                                    extraLabels.Add("Download: " + this.data.Download.Event.FormatTimespanTimeOfDay(TimeFormatType.hhmm, downloadPunch.CalculatedTimeOfDay, false));
+                                    extraLabels.Add("Download: " + this.data.Download.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, downloadPunch.CalculatedTimeOfDay, false));
                                 }
                             }
 

@@ -202,7 +202,7 @@ namespace GaldaVio.SiTiming
 				relayTeam.Value = entryEvent.RelayTeam.TeamName;
 			}
 
-			startTime.TimeFormat = entryEvent.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Section);
+			startTime.TimeFormat = entryEvent.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
 			startTime.Visible = entryEvent.Event.UseAllocatedStartTimes;
 			startTime.Value = entryEvent.AllocatedStartTime;
 
@@ -226,7 +226,7 @@ namespace GaldaVio.SiTiming
 			}
 
 			manualValues.Value = CommonFunctions.GenericJoin("; ", entryEvent.ManualValues,
-				value => CommonFunctions.FormatEnumName(value.Name) + ": " + value.StringValue(TimeFormatType.Section,
+				value => CommonFunctions.FormatEnumName(value.Name) + ": " + value.StringValue(TimeFormatType.Display,
 					entryEvent.Event, false));
 
 			// The seventh grid column is titled only for points or laps courses; otherwise it
@@ -303,9 +303,9 @@ namespace GaldaVio.SiTiming
 						strings.Add(split.PublishedSequence);
 						strings.Add(split.PublishedCode);
 						strings.Add(split.ControlNameLong);
-						strings.Add(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Section, split.Leg));
-						strings.Add(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Section, split.Elapsed));
-						strings.Add(entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Section, split.TimeOfDay, false));
+						strings.Add(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, split.Leg));
+						strings.Add(entryEvent.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, split.Elapsed));
+						strings.Add(entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, split.TimeOfDay, false));
 						switch (entryEvent.Class.Course.ResultMethod)
 						{
 							case ResultMethod.Points:

@@ -162,7 +162,7 @@ namespace GaldaVio.SiTiming
 					if (cardNumbers[i] != punch.NonDownloadPunch.CardNumber)
 						continue;
 					values[3 + i] = punch.NonDownloadPunch
-						.CalculatedTimeOfDaySafety(TimeFormatType.Hms, false);
+						.CalculatedTimeOfDaySafety(TimeFormatType.Display, false);
 				}
 
 				// The raw time column is left blank when the punch has no date time.

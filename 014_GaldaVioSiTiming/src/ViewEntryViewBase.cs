@@ -589,7 +589,7 @@ namespace GaldaVio.SiTiming
         // Entries with no allocated start time get an empty cell, not a formatted zero.
         if (entryEvent.AllocatedStartTime != null)
         {
-          return new GridCell(entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.AbsoluteTime, entryEvent.AllocatedStartTime));
+          return new GridCell(entryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, entryEvent.AllocatedStartTime));
         }
         else
         {

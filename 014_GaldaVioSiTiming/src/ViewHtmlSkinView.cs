@@ -34,13 +34,13 @@ namespace GaldaVio.SiTiming
                     case HtmlSkinTextType.Links:
                         modifyView = new ModifyHtmlSkinLinksView(application, this, false);
                         break;
-                    case HtmlSkinTextType.Css:
+                    case HtmlSkinTextType.CSS:
                         modifyView = new ModifyHtmlSkinCssView(application, this, false);
                         break;
                     case HtmlSkinTextType.LinksCombinedEvent:
                         modifyView = new ModifyHtmlSkinLinksView(application, this, true);
                         break;
-                    case HtmlSkinTextType.CssCombinedEvent:
+                    case HtmlSkinTextType.CSSCombinedEvent:
                         modifyView = new ModifyHtmlSkinCssView(application, this, true);
                         break;
                     default:
@@ -81,19 +81,19 @@ namespace GaldaVio.SiTiming
             base.OpenViewShowData();
             List<Grid<SkinGridData>.GridRow> gridRows = new List<Grid<SkinGridData>.GridRow>();
             gridRows.Add(this.CreateTextTypeRow(HtmlSkinTextType.Links));
-            gridRows.Add(this.CreateTextTypeRow(HtmlSkinTextType.Css));
+            gridRows.Add(this.CreateTextTypeRow(HtmlSkinTextType.CSS));
             // The combined-event rows appear only when the event is part of a combined event.
             // Their edit views exist either way.
             if (!this.DataTableCacheGet.Event.CombinedEvent.IsSingleEvent)
             {
                 gridRows.Add(this.CreateTextTypeRow(HtmlSkinTextType.LinksCombinedEvent));
-                gridRows.Add(this.CreateTextTypeRow(HtmlSkinTextType.CssCombinedEvent));
+                gridRows.Add(this.CreateTextTypeRow(HtmlSkinTextType.CSSCombinedEvent));
             }
             foreach (EventLogo logo in EventLogo.GetAllLogos(this.DataTableCacheGet.Event))
             {
                 // Only logos of type Force are listed here; other logo types are not shown in this
                 // grid.
-                if (logo.Type == EventLogo.LogoType.Force)
+                if (logo.Type == EventLogo.LogoType.HtmlSkin)
                 {
                     string name = "Logo";
                     if (logo.SpecificUse != null)

@@ -4,6 +4,7 @@ using GaldaVio.Base;
 using GaldaVio.WinBase;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
+using System.Collections.Generic;
 using Image = System.Drawing.Image;
 
 namespace GaldaVio.SiTiming

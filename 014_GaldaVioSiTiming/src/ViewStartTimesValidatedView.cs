@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
 		/// Uses the same mode as the print screen, so both show the same allocation.
 		/// </summary>
 		protected override StartTimeAllocatorHelper.Mode AllocatorMode
-		{ get { return StartTimeAllocatorHelper.Mode.Printing; } }
+		{ get { return StartTimeAllocatorHelper.Mode.Validate; } }
 
 		protected override int ColumnCount
 		{ get { return 3; } }

@@ -284,7 +284,7 @@ namespace GaldaVio.SiTiming
           if (timeSource.Value.Time != null)
             return
               CommonFunctions.FormatEnumName(timeSource.Value.Source.ToString()) + " " +
-              DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Full, timeSource.Value.Time, false);
+              DataTableCacheGet.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, timeSource.Value.Time, false);
         }
         return "Punching";
       }

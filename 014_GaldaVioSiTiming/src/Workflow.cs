@@ -4,6 +4,11 @@ using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using GaldaVio.Data;
+using ClubTypeConfig = GaldaVio.SiTimingBase.ClubTypeConfig;
+using CourseControlConfig = GaldaVio.SiTimingBase.CourseControlConfig;
+using EventConfig = GaldaVio.SiTimingBase.EventConfig;
+using MembershipTypeConfig = GaldaVio.SiTimingBase.MembershipTypeConfig;
+using StartTimeAllocatorConfig = GaldaVio.SiTimingBase.StartTimeAllocatorConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -534,7 +539,7 @@ namespace GaldaVio.SiTiming
                         }
                         // The special results format named Eventor2016Ertix needs a fixed club
                         // list in which every club has an ID.
-                        if (workflowData.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.Eventor2016Ertix))
+                        if (workflowData.Event.CombinedEvent.GetSpecialResultsFormat(SpecialResultsFormats.Eventor))
                         {
                             if (workflowData.Event.CombinedEvent.ClubType.ClubList == null || workflowData.Event.CombinedEvent.ClubType.ClubList.Club == null)
                             {
@@ -645,7 +650,7 @@ namespace GaldaVio.SiTiming
                                 if (entryEvent.Entry.Handicap.HasValue)
                                 {
                                     gotHandicap = true;
-                                    if (entryEvent.Class != null && workflowData.Event.HandicapTypeConfig != null && HandicapTypeHelper.HandicapResultsApply(entryEvent.Class) == HandicapTypeHelper.HandicapResultType.No && HandicapTypeHelper.HandicapResultsApply(entryEvent.Class.Course) == HandicapTypeHelper.HandicapResultType.No)
+                                    if (entryEvent.Class != null && workflowData.Event.HandicapTypeConfig != null && HandicapTypeHelper.HandicapResultsApply(entryEvent.Class) == HandicapTypeHelper.HandicapResultType.None && HandicapTypeHelper.HandicapResultsApply(entryEvent.Class.Course) == HandicapTypeHelper.HandicapResultType.None)
                                     {
                                         addError(new WorkflowItemError("Handicap on entry for not applicable course/class", "6917840F-56E5-42B8-9573-CD4589C81CCB", entryEvent.RecordRepresentationLong));
                                     }
@@ -766,7 +771,7 @@ namespace GaldaVio.SiTiming
                     WorkflowRun(parentNode, workflowData, null, null, certificatesTask = delegate (WorkflowAddError addError)
                     {
                         // Validate certificate layout if needed
-                        if (String.IsNullOrEmpty(workflowData.Event.CertificateLayoutRaw) && !workflowData.Event.GetSplitsPrintOption(SplitsPrintOptions.Download) && workflowData.Event.CertificateBackground == null)
+                        if (String.IsNullOrEmpty(workflowData.Event.CertificateLayoutRaw) && !workflowData.Event.GetSplitsPrintOption(SplitsPrintOptions.AutomaticOnDownload) && workflowData.Event.CertificateBackground == null)
                         {
                             return (string)null;
                         }
@@ -779,7 +784,7 @@ namespace GaldaVio.SiTiming
                         }
                         else
                         {
-                            if (workflowData.Event.GetSplitsPrintOption(SplitsPrintOptions.Download))
+                            if (workflowData.Event.GetSplitsPrintOption(SplitsPrintOptions.AutomaticOnDownload))
                             {
                                 addError(new WorkflowItemError("You cannot print on download without a layout.", "F0AD5BF2-BCD9-4622-8599-D78C92CC9FE6"));
                             }
@@ -794,7 +799,7 @@ namespace GaldaVio.SiTiming
                     WorkflowRun(parentNode, workflowData, null, null, activityReportingTask = delegate (WorkflowAddError addError)
                     {
                         // Validate activity reporting usage
-                        if (!workflowData.Event.GetActivityOption(ActivityOptions.ShowLegInResults))
+                        if (!workflowData.Event.GetActivityOption(ActivityOptions.UseActivityReporting))
                         {
                             return (string)null;
                         }
@@ -853,7 +858,7 @@ namespace GaldaVio.SiTiming
                     WorkflowRun(parentNode, workflowData, null, null, autoDownloadCardMatchTask = delegate (WorkflowAddError addError)
                     {
                         // Validate option usable
-                        if (workflowData.Event.AutoDownloadCardMatch == CardMatchMode.Off)
+                        if (workflowData.Event.AutoDownloadCardMatch == CardMatchMode.None)
                         {
                             return (string)null;
                         }
@@ -1010,7 +1015,7 @@ namespace GaldaVio.SiTiming
                                 foreach (CourseControl courseControl in courseVariant.Controls)
                                 {
                                     // Check for controls used in course that do not have a code assigned for non-download use
-                                    if (workflowData.Event.UseNonDownloadData != UseNonDownloadData.Off)
+                                    if (workflowData.Event.UseNonDownloadData != UseNonDownloadData.No)
                                     {
                                         if (!bothUsedController.Contains(courseControl.ControlMaster))
                                         {
@@ -1126,7 +1131,7 @@ namespace GaldaVio.SiTiming
                                         {
                                             switch (courseControlTimePrecedence.Source)
                                             {
-                                                case TimePrecedence.Config:
+                                                case TimePrecedence.Mass:
                                                     {
                                                         // Class start time precedence still within course must have a start time entered
                                                         if (courseControlTimePrecedence.MassStartTime == null)
@@ -1135,7 +1140,7 @@ namespace GaldaVio.SiTiming
                                                         }
                                                     }
                                                     break;
-                                                case TimePrecedence.MiniMassStart:
+                                                case TimePrecedence.MiniMass:
                                                     {
                                                         // Stays failed when the list is null or empty, and
                                                         // becomes failed again at the first entry with no
@@ -1159,7 +1164,7 @@ namespace GaldaVio.SiTiming
                                                         }
                                                     }
                                                     break;
-                                                case TimePrecedence.Class:
+                                                case TimePrecedence.ClassMass:
                                                     {
                                                         // Class start time precedence still within course but all classes must have a start time entered
                                                         foreach(Class classCheck in courseClasses)
@@ -1209,13 +1214,11 @@ namespace GaldaVio.SiTiming
                                         bool okForStage = course.UseStages && (String.IsNullOrEmpty(courseControl.StageName) || courseControl.IsStageStart);
                                         switch (courseControl.ExcludeFromTime)
                                         {
-                                            case CourseControl.LegTimeExcluded.Exclude:
+                                            case CourseControl.LegTimeExcluded.Excluded:
                                                 // Inverting here means that, for Exclude on a course
                                                 // without stages, okForStage starts false and
                                                 // becomes true.
                                                 okForStage = !okForStage;
-                                                break;
-                                            case CourseControl.LegTimeExcluded.IncludedButImprovements:
                                                 break;
                                             default:
                                                 okForStage = true;
@@ -1261,7 +1264,7 @@ namespace GaldaVio.SiTiming
                                         }
 
                                         // Linear / Free Order Cut off precedence
-                                        if ((courseControl.ControlType & ControlType.ControlPunch) > 0)
+                                        if ((courseControl.ControlType & ControlType.None) > 0)
                                         {
                                             if (!afterFreeOrderType)
                                             {
@@ -1442,7 +1445,7 @@ namespace GaldaVio.SiTiming
                         {
                             addError(new WorkflowItemError("Invalid " + workflowData.Event.CombinedEvent.CategoryType.Label, "BDE63FD6-1ECE-4297-9A68-356313D2740A", key + " (" + invalidCategories[key].ToString() + ")"));
                         }
-                        if (missingCategory > 0 && workflowData.Event.CombinedEvent.CategoryType.CategoryRequired != RequiredField.No)
+                        if (missingCategory > 0 && workflowData.Event.CombinedEvent.CategoryType.CategoryRequired != RequiredField.BlankOK)
                         {
                             addError(new WorkflowItemError(missingCategory.ToString() + " missing " + workflowData.Event.CombinedEvent.CategoryType.Label, "BDE63FD6-1ECE-4297-9A68-356313D2740A"));
                         }
@@ -1482,7 +1485,7 @@ namespace GaldaVio.SiTiming
                         {
                             addError(new WorkflowItemError("Invalid " + workflowData.Event.RelayCategoryType.Label, "D55D70E9-C536-4592-B02B-94B2584ED863", key + " (" + invalidCategories[key].ToString() + ")"));
                         }
-                        if (missingCategory > 0 && workflowData.Event.RelayCategoryType.CategoryRequired != RequiredField.No)
+                        if (missingCategory > 0 && workflowData.Event.RelayCategoryType.CategoryRequired != RequiredField.BlankOK)
                         {
                             addError(new WorkflowItemError(missingCategory.ToString() + " missing " + workflowData.Event.RelayCategoryType.Label, "D55D70E9-C536-4592-B02B-94B2584ED863"));
                         }
@@ -1507,7 +1510,7 @@ namespace GaldaVio.SiTiming
                         {
                             checkValidity = true;
                         }
-                        if (workflowData.Event.CombinedEvent.ClubType.ClubRequired != RequiredField.No)
+                        if (workflowData.Event.CombinedEvent.ClubType.ClubRequired != RequiredField.BlankOK)
                         {
                             checkValidity = true;
                         }
@@ -1561,7 +1564,7 @@ namespace GaldaVio.SiTiming
                         }
                         // An invalid club is always reported. A missing club only counts when a
                         // club is not RequiredField.No.
-                        if (missingClubCount > 0 && workflowData.Event.CombinedEvent.ClubType.ClubRequired != RequiredField.No)
+                        if (missingClubCount > 0 && workflowData.Event.CombinedEvent.ClubType.ClubRequired != RequiredField.BlankOK)
                         {
                             addError(new WorkflowItemError(missingClubCount.ToString() + " missing " + workflowData.Event.CombinedEvent.ClubType.Label,
                                 "0BB9D1C0-C42E-4B4F-A637-0A143E33EF7C"));
@@ -1642,7 +1645,7 @@ namespace GaldaVio.SiTiming
                         }
                         foreach (MembershipTypeConfig.MembershipTypeConfig membershipType in workflowData.Event.CombinedEvent.MembershipTypes)
                         {
-                            if (membershipType.MembershipNumberRequired != RequiredField.No)
+                            if (membershipType.MembershipNumberRequired != RequiredField.BlankOK)
                             {
                                 int errorCountMembershipNumberMissing = 0;
                                 foreach (EntryEvent entryEvent in workflowData.AllEntries)
@@ -1716,7 +1719,7 @@ namespace GaldaVio.SiTiming
                     WorkflowRun(parentNode, workflowData, null, null, downloadTask = delegate (WorkflowAddError addError)
                     {
                         // Validate punches collected
-                        if (workflowData.Event.UseNonDownloadData == UseNonDownloadData.Off)
+                        if (workflowData.Event.UseNonDownloadData == UseNonDownloadData.No)
                         {
                             return (string)null;
                         }
@@ -1948,7 +1951,7 @@ namespace GaldaVio.SiTiming
                         {
                             // Each class is listed once, however many of its entries need further
                             // complex scoring assessment.
-                            if (entryEvent.Class != null && entryEvent.Class.Course.ComplexScoring && entryEvent.ResultCalculationError == EntryEvent.ResultCalculationErrorType.ComplexScoringFurtherAssessmentRequired && !complexScore.Contains(entryEvent.Class))
+                            if (entryEvent.Class != null && entryEvent.Class.Course.ComplexScoring && entryEvent.ResultCalculationError == EntryEvent.ResultCalculationErrorType.ComplexScoringCoordinationRequired && !complexScore.Contains(entryEvent.Class))
                             {
                                 complexScore.Add(entryEvent.Class);
                             }
@@ -1972,7 +1975,7 @@ namespace GaldaVio.SiTiming
                         {
                             // Only the AnyOther error type is counted here. The complex scoring
                             // case is reported separately by the item above.
-                            if (entryEvent.ResultCalculationError == EntryEvent.ResultCalculationErrorType.AnyOther)
+                            if (entryEvent.ResultCalculationError == EntryEvent.ResultCalculationErrorType.GeneralException)
                             {
                                 noResult++;
                             }

@@ -155,6 +155,7 @@ namespace GaldaVio.SiTimingBase {
                                         // second and later ones.
                                         ImportClasses(transaction, result, courseElement, objCourse);
                                         break;
+                                    case ClassesImport.CreateClassWithCourseName:
                                     case ClassesImport.CreateDefaultClasses:
                                         Class.CreateDefaultClass(objCourse).Save(transaction, false, false);
                                         break;
@@ -187,6 +188,7 @@ namespace GaldaVio.SiTimingBase {
                                 case ClassesImport.ImportFromFile:
                                     ImportClasses(transaction, result, courseElement, objCourse);
                                     break;
+                                case ClassesImport.CreateClassWithCourseName:
                                 case ClassesImport.CreateDefaultClasses:
                                     Class.CreateDefaultClass(objCourse).Save(transaction, false, false);
                                     break;

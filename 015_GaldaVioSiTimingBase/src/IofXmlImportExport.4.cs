@@ -758,6 +758,7 @@ namespace GaldaVio.SiTimingBase
                                 case ClassesImport.ImportFromFile:
                                     ImportClasses(transaction, importContext.result, courseElement, course);
                                     break;
+                                case ClassesImport.CreateClassWithCourseName:
                                 case ClassesImport.CreateDefaultClasses:
                                     Class.CreateDefaultClass(course).Save(transaction, false, false);
                                     break;
@@ -797,6 +798,7 @@ namespace GaldaVio.SiTimingBase
                             case ClassesImport.ImportFromFile:
                                 ImportClasses(transaction, importContext.result, courseElement, courseObj);
                                 break;
+                            case ClassesImport.CreateClassWithCourseName:
                             case ClassesImport.CreateDefaultClasses:
                                 Class.CreateDefaultClass(courseObj).Save(transaction, false, false);
                                 break;

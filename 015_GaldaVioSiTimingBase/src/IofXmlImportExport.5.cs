@@ -609,7 +609,7 @@ namespace GaldaVio.SiTimingBase
                                 // only for courses that this import created.
                                 bool createClass = courseObj.IsNewRecord;
                                 courseObj.SaveAndVariants(transaction);
-                                if (createClass && classesImport == ClassesImport.CreateDefaultClasses) Class.CreateDefaultClass(courseObj).Save(transaction, false, false);
+                                if (createClass && (classesImport == ClassesImport.CreateDefaultClasses || classesImport == ClassesImport.CreateClassWithCourseName)) Class.CreateDefaultClass(courseObj).Save(transaction, false, false);
 
                                 lastCourse = courseObj;
                                 lastCourseFamily = courseNode.CourseFamily;

@@ -707,6 +707,8 @@ namespace GaldaVio.SiTimingBase
             CreateDefaultClasses = 0,
             ImportFromFile = 1,
             DoNotCreateClasses = 2,
+            // Relay events: a class named as each course, as default classes are; the gaffle
+            // import needs exactly one class per course.
             CreateClassWithCourseName = 3,
         }
 

@@ -508,6 +508,49 @@ namespace GaldaVio.SiTimingBase
 				{
 					this.entry = entry;
 				}
+
+				public override string ColumnValue(int colNo)
+				{
+					if (Group.Competitors.ContainsColumnNo(colNo))
+					{
+						RepeatingColumnPattern.Pointers pointers = Group.Competitors.GetPointersFromColumnNumber(colNo);
+						Competitor[] competitors = entry.Entry.Competitors;
+						if (pointers.RepeatPtr >= competitors.Length)
+							return string.Empty;
+						Competitor competitor = competitors[pointers.RepeatPtr];
+						switch (pointers.PatternPtr)
+						{
+							case 0:
+								return competitor.NameForDisplay;
+							case 1:
+								List<string> cardNumbers = new List<string>();
+								foreach (SiCard siCard in entry.SiCards)
+									if (siCard.Competitor == competitor)
+										cardNumbers.Add(siCard.CardNumber.ToString());
+								return cardNumbers.Count == 0 ? "Hire" : string.Join(", ", cardNumbers);
+							case 2:
+								return competitor.BibNumberForDisplay(true).Number;
+							default:
+								return string.Empty;
+						}
+					}
+					else if (Group.CustomFields.ContainsColumnNo(colNo))
+						return entry.Entry.GetManualValueAsString(Group.entriesParameters.CustomFieldsToPrint[Group.CustomFields.GetRepeatPtrFromColumnNumber(colNo)]);
+					else if (colNo == Group.BibNumber.Number)
+						return entry.BibNumberForDisplay(true).Number;
+					else if (colNo == Group.Name.Number)
+						return entry.Entry.NameForDisplay;
+					else if (colNo == Group.Category.Number)
+						return entry.Entry.Category;
+					else if (colNo == Group.SiCards.Number)
+						return string.Join(", ", entry.CardNumbersForDisplay);
+					else if (colNo == Group.Class.Number)
+						return entry.Class != null ? entry.Class.Name : string.Empty;
+					else if (colNo == Group.Course.Number)
+						return entry.Class != null ? entry.Class.Course.Name : string.Empty;
+					else
+						return base.ColumnValue(colNo);
+				}
 			}
 		}
 	}

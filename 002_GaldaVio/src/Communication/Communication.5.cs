@@ -91,9 +91,14 @@ namespace GaldaVio.Communication
             {
                 if (IsOpen)
                     throw new InvalidOperationException("The device connection cannot be changed while it is open.");
+                // Reopening the same device keeps what was read from it (the clock's view shows
+                // it); another device starts unread.
+                if (_deviceConnection?.DeviceName != value?.DeviceName)
+                {
+                    _device = new GaldavioDevice();
+                    _systemData = null;
+                }
                 _deviceConnection = value;
-                _device = new GaldavioDevice();
-                _systemData = null;
             }
         }
 

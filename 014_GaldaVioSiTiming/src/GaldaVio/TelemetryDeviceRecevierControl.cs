@@ -162,10 +162,10 @@ namespace GaldaVio
           // to, for example, "Gpp2ServiceUrlPush" when pushing.
           switch(deviceType)
           {
-            case SiTimingBase.TelemetryDevice.DeviceType.Roc3e:
+            case SiTimingBase.TelemetryDevice.DeviceType.ROC:
               result = "RocServiceUrl";
               break;
-            case SiTimingBase.TelemetryDevice.DeviceType.Eider:
+            case SiTimingBase.TelemetryDevice.DeviceType.EiderNewServer:
               if(isPush)
               {
                 result = "EiderPushServiceUrl";
@@ -175,9 +175,9 @@ namespace GaldaVio
                 result = "EiderPullServiceUrl";
               }
               break;
-            case SiTimingBase.TelemetryDevice.DeviceType.LTEModem:
-            case SiTimingBase.TelemetryDevice.DeviceType.LTEModemOnPack:
-            case SiTimingBase.TelemetryDevice.DeviceType.LTEModemOnBcu:
+            case SiTimingBase.TelemetryDevice.DeviceType.SiCenterLteModem:
+            case SiTimingBase.TelemetryDevice.DeviceType.SiCenterEventID:
+            case SiTimingBase.TelemetryDevice.DeviceType.SiCenterUsername:
               result = "LTEModemServiceUrl";
               break;
           }
@@ -196,10 +196,10 @@ namespace GaldaVio
 
           switch(deviceType)
           {
-            case SiTimingBase.TelemetryDevice.DeviceType.Gpp2:
+            case SiTimingBase.TelemetryDevice.DeviceType.Osprey:
               result = "GPPApiKey";
               break;
-            case SiTimingBase.TelemetryDevice.DeviceType.Eider:
+            case SiTimingBase.TelemetryDevice.DeviceType.EiderNewServer:
               result = "EiderApiKey";
               break;
           }

@@ -90,11 +90,11 @@ namespace GaldaVio.SiTiming {
 				customType = new MembershipTypeCustomControl( this );
 				LayoutPanel panel = new LayoutPanel( this, true );
 				hideShow = new Button( panel );
-				hideShow.ClickDelegate += HideShow;
+				hideShow.ClickDelegate = HideShow;
 				removeMembershipType = new Button( panel );
 				removeMembershipType.SetImage( "Minus.gif" );
 				removeMembershipType.Text = "Remove Membership Type";
-				removeMembershipType.ClickDelegate += RemoveMembershipType;
+				removeMembershipType.ClickDelegate = RemoveMembershipType;
 				labelForHidden = new DataLabel( panel );
 				blankRow = new Label( view.membershipPanel ); //Row between the different membership types so that they're easy to differentiate.
 			}
@@ -174,7 +174,7 @@ namespace GaldaVio.SiTiming {
 			Button addMembershipType = new Button( this );
 			addMembershipType.SetImage( "Plus.gif" );
 			addMembershipType.Text = "Add Membership Type";
-			addMembershipType.ClickDelegate += AddMembershipType;
+			addMembershipType.ClickDelegate = AddMembershipType;
 		}
 
 		public override String GetName() {
@@ -284,7 +284,7 @@ namespace GaldaVio.SiTiming {
 							// A card archive with Board status is deleted whole with its
 							// memberships; for any other status only the affected membership is
 							// deleted.
-							if ( cardArchive.Status == CardArchiveStatus.Board ) {
+							if ( cardArchive.Status == CardArchiveStatus.Hire ) {
 								cardArchive.DeleteAndMemberships( transaction );
 							}
 							else {

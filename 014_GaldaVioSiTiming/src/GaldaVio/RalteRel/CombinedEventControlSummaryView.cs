@@ -53,7 +53,7 @@ namespace GaldaVio.SiTiming {
 			totalSelected = new DataLabel( this );
 			totalSelected.Label = "Total Selected";
 			grid = new Grid<Event>( this, columns.NumberColumns );
-			grid.DrillDownDelegate += ToggleSelected;
+			grid.DrillDownDelegate = ToggleSelected;
 			grid.Titles = columns.Titles;
 			int[] columnWidths = new int[ columns.NumberColumns ];
 			Boolean[] rightAligns = new Boolean[ columns.NumberColumns ];

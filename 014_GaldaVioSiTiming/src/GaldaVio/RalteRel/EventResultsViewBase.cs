@@ -5,6 +5,8 @@ using GaldaVio.Data;
 using GaldaVio.Base;
 using RalteRel = GaldaVio.SiTiming.SiTiming;
 using RalteRelDatabase = GaldaVio.SiTimingBase.SiTimingDatabase;
+using ClubTypeConfig = GaldaVio.SiTimingBase.ClubTypeConfig;
+using EligibilityConfig = GaldaVio.SiTimingBase.EligibilityConfig;
 
 namespace GaldaVio.SiTiming
 {
@@ -199,7 +201,7 @@ namespace GaldaVio.SiTiming
                 return result.Entry.GetManualValueAsString(result.Event.CombinedEvent.VisibleCustomFields[Columns.CustomFields.GetRepeatPtrFromColumnNumber(columnNo)]);
             else if (columnNo == Columns.BibNumber.Number)
             {
-                EntryEvent.BibNumberForDisplayInfo bibNumberInfo = result.BibNumberForDisplay(true);
+                BibNumberAndColour bibNumberInfo = result.BibNumberForDisplay(true);
                 return bibNumberInfo.Number;
             }
             else if (columnNo == Columns.Name.Number)

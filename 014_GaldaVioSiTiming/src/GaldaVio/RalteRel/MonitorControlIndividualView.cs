@@ -213,7 +213,7 @@ namespace GaldaVio.SiTiming {
     protected override int ColumnWidth(int columnNo) {
       if (columns.CustomFields.ContainsColumnNo(columnNo)) return 15;
       // Numbered controls need a narrow column of 6, while named controls get 15.
-      if (columnNo==columns.Control.Number) return DataTableCacheGet.Event.ControlNamingModel.ControlNamingModelValue==ControlNamingModel.ControlNamingModelEnum.Numbered?6:15;
+      if (columnNo==columns.Control.Number) return DataTableCacheGet.Event.ControlNamingModel.ControlNamingModelValue==ControlNamingModel.ControlNamingModelEnum.CodeOnly?6:15;
       if (columnNo==columns.BibNumber.Number) return 8;
       if (columnNo==columns.NonCompetitive.Number) return 4;
       if (columnNo==columns.TeamName.Number) return 25;
@@ -269,7 +269,7 @@ namespace GaldaVio.SiTiming {
       if (columnNo==columns.Variant.Number) if (data.EntryEvent.GotResultData) return data.EntryEvent.Result.VariantName; else return string.Empty;
       if (columnNo==columns.StartTime.Number) {
         TimeSpan? startTime=CommentaryData.GetStartTime(data.EntryEvent);
-        if (startTime!=null) return data.EntryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Normal, startTime, false);
+        if (startTime!=null) return data.EntryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, startTime, false);
         return string.Empty;
       } // if
       if (columnNo==columns.StartWave.Number) if (data.EntryEvent.GotResultData) return data.EntryEvent.Result.StartWaveName; else return string.Empty;
@@ -277,7 +277,7 @@ namespace GaldaVio.SiTiming {
         // While the competitor's time is still ticking there is no fixed time of day, so the cell
         // is left blank.
         if (data.Ticking) return string.Empty;
-        return data.EntryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Normal, data.TimeOfDay, false);
+        return data.EntryEvent.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, data.TimeOfDay, false);
       } // if
       if (columnNo==columns.Result.Number) return data.ResultString;
       return string.Empty;

@@ -370,7 +370,7 @@ namespace GaldaVio.SiTiming
 							}
 							List<string[]> values = new List<string[]>();
 
-							CachedServerResult<RelayTeam[]> cachedTeamResults = RelayTeam.GetResults(
+							ReturnValueWithErrors<RelayTeam> cachedTeamResults = RelayTeam.GetResults(
 								resultsSet.RelayClass,
 								resultsSet.Categories,
 								topN,
@@ -440,7 +440,7 @@ namespace GaldaVio.SiTiming
 					if (resultAt.HasValue)
 					{
 						// A disqualified leg shows its reason text in place of a time.
-						return (resultAt.Value.Disq) ? resultAt.Value.DisqReason : teamResult.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Full, resultAt.Value.TotalTime);
+						return (resultAt.Value.Disq) ? resultAt.Value.DisqReason : teamResult.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, resultAt.Value.TotalTime);
 					}
 					else
 					{
@@ -453,13 +453,13 @@ namespace GaldaVio.SiTiming
 				case Columns.TotalTime:
 					// A team status other than OK is printed by its enum name instead of a total
 					// time.
-					if (teamResult.GetTeamStatus(interimResultSettings) != RelayTeam.Status.OK)
+					if (teamResult.GetTeamStatus(interimResultSettings) != RelayTeam.Status.ok)
 					{
 						return teamResult.GetTeamStatus(interimResultSettings).ToString();
 					}
 					else
 					{
-						return (teamResult.GetResultTime(interimResultSettings).HasValue) ? teamResult.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Full, teamResult.GetResultTime(interimResultSettings)) : string.Empty;
+						return (teamResult.GetResultTime(interimResultSettings).HasValue) ? teamResult.Event.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, teamResult.GetResultTime(interimResultSettings)) : string.Empty;
 					}
 			}
 			return string.Empty;

@@ -140,7 +140,7 @@ namespace GaldaVio.SiTiming
 						// The start time line is added only for classes with a mass start time.
 						if (relayClass.MassStartTime != null)
 						{
-							titles.Add(Item.CreateFullWidthText(PrintJob.GridFont, "Start Time: " + relayClass.Event.FormatTimespanTimeOfDay(TimeFormatType.Full, relayClass.MassStartTime.Value, false), Alignment.Left, false));
+							titles.Add(Item.CreateFullWidthText(PrintJob.GridFont, "Start Time: " + relayClass.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, relayClass.MassStartTime.Value, false), Alignment.Left, false));
 						}
 						return titles.ToArray();
 					}
