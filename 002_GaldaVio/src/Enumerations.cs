@@ -13,9 +13,9 @@ namespace GaldaVio
     public enum OperatingMode
     {
         // The configuration program's names for these modes (its operating mode list, the
-        // hardware configuration matrix, the special functions by code number) stand beside
-        // them; each mode's own name stands where the runtime's search of the sorted names lands,
-        // so that ToString gives it.
+        // hardware configuration matrix, the special functions by code number, the card reading
+        // check) stand beside them; each mode's own name stands where the runtime's search of the
+        // sorted names lands, so that ToString gives it.
         NotSet = -1,
         None = Unknown,
         Unknown = 0,

@@ -6,6 +6,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.Data;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
+using GaldaVio.SiTimingBase.CourseConfig;
 
 namespace GaldaVio.SiTiming
 {

@@ -70,7 +70,7 @@ namespace GaldaVio.SiTiming
                 }
 
                 if (image != null)
-                    Application.DataBase.Transaction(transaction => SaveImage(transaction, Path.GetFileName(logoRead.Value), image));
+                    Application.Database.RunTransaction(transaction => SaveImage(transaction, Path.GetFileName(logoRead.Value), image), null, Application.LogException);
 
             }
 

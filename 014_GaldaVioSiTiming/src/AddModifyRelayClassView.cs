@@ -326,8 +326,8 @@ namespace GaldaVio.SiTiming
                 delegate
                 {
                     // force recalculating this class's results
-                    Recalculator.RecalcRelayClass(
-                        this.Application,
+                    Recalculator.RecalcCheckRelayClass(
+                        this.Application, classForSave,
                         this.isModify && (changeNumEntries || changeChangeover || changeStartTime) &&
                         this.DataTableCacheGet<Event>().EventStarted,
                         delegate
@@ -342,8 +342,7 @@ namespace GaldaVio.SiTiming
                             {
                                 this.Application.CloseView();
                             }
-                        },
-                        classForSave);
+                        });
                 },
                 this.Application.LogException);
         }

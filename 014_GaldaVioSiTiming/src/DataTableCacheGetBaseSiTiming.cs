@@ -16,7 +16,7 @@ namespace GaldaVio.SiTiming
         {
             get
             {
-                return DataTableCacheGet<Singleton>();
+                return GetDataTable<Singleton>();
             }
         }
     }

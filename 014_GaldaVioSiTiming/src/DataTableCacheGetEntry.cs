@@ -27,7 +27,7 @@ namespace GaldaVio.SiTiming
         {
             get
             {
-                return DataTableCacheGet<Entry>();
+                return GetDataTable<Entry>();
             }
         }
     }

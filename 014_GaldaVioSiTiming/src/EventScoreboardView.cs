@@ -257,7 +257,7 @@ namespace GaldaVio.SiTiming
             sortByParticipant.Text = "Sort by " +
                                      (eventObj.BibNumberApplies(true)
                                          ? EntryEvent.BibNumberTypeLabel(eventObj, true)
-                                         : TableRow.EntryTerms(eventObj).Name);
+                                         : "Name");
             // The checkbox is hidden when no course defines a publishable complex scoring column.
             includeComplexScoringColumns.Visible = this.complexScoringColumnsScoreboard.Length > 0;
 
@@ -310,13 +310,13 @@ namespace GaldaVio.SiTiming
 
         private bool FilterControlVisible()
         {
-            return User.UserTypeAdmin(User.CurrentUser) &&
-                    !DataTableCacheGet.Event.FinalForResults;
+            // The operator of the desktop program is its administrator.
+            return !DataTableCacheGet.Event.FinalForResults;
         }
 
         private bool SortByParticipantVisible()
         {
-            return User.UserTypeAdmin(User.CurrentUser);
+            return true;
         }
 
         private void ChangeIncludeComplexScoringColumns()
@@ -649,7 +649,7 @@ namespace GaldaVio.SiTiming
                                 this.courseClasses.Selections.Eligibility, topN, this.courseClasses.Selections.HandicapResults,
                                 false, false, eventScoreboardControl.InterimResults.Value, CalcLegPositions.LegPositions,
                                 coursesToShow.Length > 0, eventObj.GetActivityOption(ActivityOptions.UseActivityReporting),
-                                getStageTimeKeys, true, storedResultCache: this.storedResultCache, includeComplexScoringResults: includeComplexScoringColumns.Value);
+                                getStageTimeKeys, true, storedResultCache: this.storedResultCache, complexScoringExportColumns: includeComplexScoringColumns.Value);
                             EntryEvent[] entryEvents = results.ReturnValue;
                             InterimResultSettings interimResultSettings = results.InterimResultSettings;
                             

@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using View = GaldaVio.WinBase.View;
+using Button = GaldaVio.WinBase.Button;
 using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 namespace GaldaVio.SiTiming

@@ -588,18 +588,18 @@ namespace GaldaVio.SiTiming
                                 include = false;
                                 break;
                             }
-                        case ActivityOptions.NotSpecified:
+                        case ActivityOptions.UseActivityReporting:
                             {
                                 include = true;
                                 break;
                             }
                         default:
                             {
-                                // Every real option is listed only while the NotSpecified bit is
-                                // set in the current flags; with it cleared, only the NotSpecified
+                                // Every real option is listed only while the UseActivityReporting bit is
+                                // set in the current flags; with it cleared, only the UseActivityReporting
                                 // box remains, so unticking it hides the rest until it is ticked
-                                // again. None is never listed.
-                                include = ((refreshOptions & ActivityOptions.NotSpecified) > 0);
+                                // again. Off is never listed.
+                                include = ((refreshOptions & ActivityOptions.UseActivityReporting) > 0);
                                 break;
                             }
                     }

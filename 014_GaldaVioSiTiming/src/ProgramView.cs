@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Linq;
 using System.Windows.Forms;
 using GaldaVio.Base;
 using GaldaVio.WinBase;
@@ -42,15 +43,15 @@ namespace GaldaVio.SiTiming
       {
         CreateControls();
 
-        ret.Add(new ConnectionControl(stationMode, 1));
-        ret.Add(new ConnectionControl(code, 1));
-        ret.Add(new ConnectionControl(beacon, 1));
-        ret.Add(new ConnectionControl(timingMode, 1));
-        ret.Add(new ConnectionControl(radio, 1));
-        ret.Add(new ConnectionControl(legacyProtocol, 1));
-        ret.Add(new ConnectionControl(autoSend, 1));
-        ret.Add(new ConnectionControl(mode192, 1));
-        ret.Add(new ConnectionControl(workingTimeHours, 1));
+        ret.Add(new ConnectionControl(stationMode, ConnectionControlEnabledType.DisableOnConnect));
+        ret.Add(new ConnectionControl(code, ConnectionControlEnabledType.DisableOnConnect));
+        ret.Add(new ConnectionControl(beacon, ConnectionControlEnabledType.DisableOnConnect));
+        ret.Add(new ConnectionControl(timingMode, ConnectionControlEnabledType.DisableOnConnect));
+        ret.Add(new ConnectionControl(radio, ConnectionControlEnabledType.DisableOnConnect));
+        ret.Add(new ConnectionControl(legacyProtocol, ConnectionControlEnabledType.DisableOnConnect));
+        ret.Add(new ConnectionControl(autoSend, ConnectionControlEnabledType.DisableOnConnect));
+        ret.Add(new ConnectionControl(mode192, ConnectionControlEnabledType.DisableOnConnect));
+        ret.Add(new ConnectionControl(workingTimeHours, ConnectionControlEnabledType.DisableOnConnect));
       }
       return ret.ToArray();
     }
@@ -81,7 +82,7 @@ namespace GaldaVio.SiTiming
       stationMode = new DropDownList<StationMode>(this);
       stationMode.Label = "Mode";
       stationMode.BlankMode = DropDownListBlankMode.PickFirstOnClear;
-      stationMode.SetDataDirect((StationMode[])Enum.GetValues(typeof(StationMode)));
+      stationMode.SetDataDirect(StationModeConstants.StandardOrder);
 
       code = new TextBoxInteger(this);
       code.Label = "Code";
@@ -95,7 +96,7 @@ namespace GaldaVio.SiTiming
       radio = new DropDownList<BackChannelRadio>(this);
       radio.BlankMode = DropDownListBlankMode.PickFirstOnClear;
       radio.Label = "Radio";
-      radio.SetDataDirect((BackChannelRadio[])Enum.GetValues(typeof(BackChannelRadio)));
+      radio.SetDataDirect(((BackChannelRadio[])Enum.GetValues(typeof(BackChannelRadio))).Distinct().ToArray());
 
       legacyProtocol = new CheckBox(this);
       legacyProtocol.Text = "Legacy Protocol";

@@ -224,14 +224,13 @@ namespace GaldaVio.SiTiming
 					"Delete this record? (NO UNDO POSSIBLE)\r\n\r\n" + sb.ToString(),
 					delegate()
 					{
-						Application.Database.RunTransaction(top1.Database,
+						RunTransactionShowError(
 							delegate(DataTransaction transaction)
 							{
 								// Runs inside a transaction on the record's own database; the
 								// statistics refresh only in the success callback.
 								top1.Delete(transaction, false);
 							},
-							null,
 							delegate()
 							{
 								ShowStatistics();
@@ -252,12 +251,11 @@ namespace GaldaVio.SiTiming
 				"Clear down the queue for this Event? (NO UNDO POSSIBLE)",
 				delegate()
 				{
-					Application.Database.RunTransaction(DataTableCacheGet.CombinedEvent.Database,
+					RunTransactionShowError(
 						delegate(DataTransaction transaction)
 						{
 							ReplicationQueue.ClearQueue(DataTableCacheGet.CombinedEvent, transaction);
 						},
-						null,
 						delegate()
 						{
 							ShowStatistics();
@@ -278,12 +276,11 @@ namespace GaldaVio.SiTiming
 				"Reset the queue for this Event?",
 				delegate()
 				{
-					Application.Database.RunTransaction(DataTableCacheGet.CombinedEvent.Database,
+					RunTransactionShowError(
 						delegate(DataTransaction transaction)
 						{
 							ReplicationQueue.ResetQueue(DataTableCacheGet.CombinedEvent, transaction);
 						},
-						null,
 						delegate()
 						{
 							ShowStatistics();

@@ -65,7 +65,7 @@ namespace GaldaVio.SiTiming
       {
         // The clear runs in one transaction; statistics refresh only on success, and failures go
         // to the exception log.
-        Database.RunTransaction(
+        Application.Database.RunTransaction(
           //TRANSACTION
           (DataTransaction transaction) =>
           {
@@ -90,7 +90,7 @@ namespace GaldaVio.SiTiming
       {
         // Same pattern as clearing: the reset runs in a transaction and statistics refresh only
         // when it commits.
-        Database.RunTransaction(
+        Application.Database.RunTransaction(
           //TRANSACTION
           (DataTransaction transaction) =>
           {

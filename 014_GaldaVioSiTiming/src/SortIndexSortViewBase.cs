@@ -170,7 +170,7 @@ namespace GaldaVio.SiTiming
 		/// </summary>
 		private void DoSave(bool isRemoveAll)
 		{
-			Application.DataTransact(delegate(DataTransaction transaction)
+			Application.Database.RunTransaction(delegate(DataTransaction transaction)
 				{
 					for (int rowPtr = 0; rowPtr < itemsSorted.Length; rowPtr++)
 					{
@@ -186,7 +186,7 @@ namespace GaldaVio.SiTiming
 						}
 						SaveItem(transaction, item);
 					}
-				});
+				}, null, Application.LogException);
 		}
 		
 		

@@ -97,7 +97,7 @@ namespace GaldaVio.SiTiming
                             delegate ()
                             {
                                 startAllocator = new StartTimeAllocatorHelper(Application.Database, this.DataTableCacheGet.Event,
-                                    StartTimeAllocatorHelper.Mode.COUNT_SCORE_ALLOCATION);
+                                    StartTimeAllocatorHelper.Mode.Allocate);
                                 strErrors = startAllocator.Allocate();
                             },
                             delegate ()

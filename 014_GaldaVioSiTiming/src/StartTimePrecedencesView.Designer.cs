@@ -50,7 +50,7 @@ namespace GaldaVio.SiTiming
 
             foreach (var control in AllStartControls())
             {
-                if ((control.ControlType & CourseControl.ControlTypeEnum.NO_ORDER) > 0)
+                if ((control.ControlType & ControlType.FreeOrder) > 0)
                 {
                     result = "One or more starts are Free Order so cannot have their Time Precedence set here.";
                     break;

@@ -62,7 +62,7 @@ public class TMPTReportView : View<SiTiming, SiTimingDatabase, DataTableCacheGet
                 delegate
                 {
                     var combinedEvent = DataTableCacheGet.Event.CombinedEvent;
-                    var eventsToInclude = combinedEvent.GetEvents();
+                    var eventsToInclude = combinedEvent.Events;
 
                     // Four fixed columns, then six per leg: status, finish, penalty, stage time,
                     // loops and sections. With 3 legs that is 4 + 18 = 22 columns.
@@ -132,7 +132,7 @@ public class TMPTReportView : View<SiTiming, SiTimingDatabase, DataTableCacheGet
 
                             // finish time?
                             if (result.LastSplitCourse.HasValue)
-                                if (result.LastSplitCourse.Value.CourseControlNumber.Value == (int)SpecialCourseCode.FinishB)
+                                if (result.LastSplitCourse.Value.CourseControlNumber.Value == CourseControl.FinishControlNumber)
                                     row[4 + leg * 6 + 1] =
                                         eventsToInclude[leg].FormatTimespanTimeOfDay(TimeFormatType.Display,
                                                                                      result.LastSplitCourse.Value.Elapsed,

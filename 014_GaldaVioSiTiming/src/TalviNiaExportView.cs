@@ -8,6 +8,7 @@ using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
 using GaldaVio.Constants;
 using View = GaldaVio.WinBase.View;
+using Button = GaldaVio.WinBase.Button;
 using ManualValue = GaldaVio.SiTimingBase.ManualValue;
 
 
@@ -80,7 +81,11 @@ namespace GaldaVio.SiTiming
             {
                 Event eventObj = this.DataTableCacheGet.Event;
 
-                CombinedEventResult[] results = CombinedEventResult.GetResults(null, eventObj.CombinedEvent, true, ExceptionIn.Positions);
+                // Results of every class of the combined event, up to this event.
+                List<CombinedEventResult> allResults = new List<CombinedEventResult>();
+                foreach (CombinedEventClass combinedEventClass in CombinedEventClass.GetCoursesClassesForResults(eventObj, false).ReturnValue)
+                    allResults.AddRange(CombinedEventResult.CalcResults(combinedEventClass, null, null, false, false, null).ReturnValue);
+                CombinedEventResult[] results = allResults.ToArray();
                 Columns columns = new Columns(eventObj.CombinedEvent.Events.Length);
 
                 CSV csv = new CSV(columns.NumberColumns);

@@ -134,7 +134,7 @@ namespace GaldaVio.SiTiming
 
                 // Auto-print is turned back on each time the view opens, whatever was set before.
                 printAutomatically.Value = true;
-                downloadControlMaster.Configure(this, StationMode.CheckControl);
+                downloadControlMaster.Configure(this, new[] { StationMode.CheckControl });
                 downloadControlMaster.ChangeControlMaster = ChangeDownloadControlMaster;
                 SetDefaultSwitchOffSiac();
 

@@ -350,9 +350,9 @@ namespace GaldaVio.SiTiming
                 timePrecedenceSource = new DropDownList<TimePrecedence>(panel);
                 timePrecedenceSource.ChangeDelegate = ChangeTimePrecedence;
 
-                priority = new DropDownList<SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority>(panel);
+                priority = new DropDownList<SiTimingBase.CourseControlConfig.TimePrecedencePriority>(panel);
                 priority.BlankMode = DropDownListBlankMode.PickFirstOnClear;
-                priority.SetDataDirect((SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority[])Enum.GetValues(typeof(SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority)));
+                priority.SetDataDirect((SiTimingBase.CourseControlConfig.TimePrecedencePriority[])Enum.GetValues(typeof(SiTimingBase.CourseControlConfig.TimePrecedencePriority)));
 
                 priorityPlaceholder = new Label(panel);
 
@@ -414,7 +414,7 @@ namespace GaldaVio.SiTiming
             }
 
             DropDownList<TimePrecedence> timePrecedenceSource;
-            DropDownList<SiTimingBase.CourseControlCheckingConfig.TimePrecedencePriority> priority;
+            DropDownList<SiTimingBase.CourseControlConfig.TimePrecedencePriority> priority;
             Label priorityPlaceholder;
             TextBoxTime massStartTime;
             Label massStartTimePlaceholder;
@@ -494,11 +494,11 @@ namespace GaldaVio.SiTiming
 
             #region Value Prop
 
-            public SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence Value
+            public SiTimingBase.CourseControlConfig.CourseControlTimePrecedence Value
             {
                 get
                 {
-                    SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence value = new SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence();
+                    SiTimingBase.CourseControlConfig.CourseControlTimePrecedence value = new SiTimingBase.CourseControlConfig.CourseControlTimePrecedence();
                     value.Source = timePrecedenceSource.Value;
                     // Fields are only written for the chosen source, so values left in hidden
                     // fields from an earlier source are not saved.
@@ -514,8 +514,8 @@ namespace GaldaVio.SiTiming
                     {
                         // Each row holds one wave. The editor's Value getter merges the waves of
                         // several rows into one entry.
-                        value.MiniMassStart = new SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart[1];
-                        value.MiniMassStart[0] = new SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart();
+                        value.MiniMassStart = new SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart[1];
+                        value.MiniMassStart[0] = new SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart();
                         value.MiniMassStart[0].MassStartTime = massStartTime.Value;
                         value.MiniMassStart[0].WaveName = waveName.Value;
                         value.MiniMassStart[0].WindowFrom = windowFrom.Value;
@@ -589,7 +589,7 @@ namespace GaldaVio.SiTiming
             int increment = up ? -1 : 1;
             // Rows are reordered by swapping their values, not the row objects, so each row keeps
             // its controlPtr and its place in the layout panel.
-            SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence temp = controls[controlPtr].Value;
+            SiTimingBase.CourseControlConfig.CourseControlTimePrecedence temp = controls[controlPtr].Value;
             controls[controlPtr].Value = controls[controlPtr + increment].Value;
             controls[controlPtr + increment].Value = temp;
         }
@@ -647,18 +647,18 @@ namespace GaldaVio.SiTiming
             });
         }
 
-        public SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence[] Value
+        public SiTimingBase.CourseControlConfig.CourseControlTimePrecedence[] Value
         {
             get
             {
-                List<SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence> vals = new List<SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence>();
-                SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence miniStart = null;
-                List<SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart> miniMass = new List<SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart>();
+                List<SiTimingBase.CourseControlConfig.CourseControlTimePrecedence> vals = new List<SiTimingBase.CourseControlConfig.CourseControlTimePrecedence>();
+                SiTimingBase.CourseControlConfig.CourseControlTimePrecedence miniStart = null;
+                List<SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart> miniMass = new List<SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart>();
                 foreach (TimePrecedenceControl control in controls)
                 {
                     if (control.Active)
                     {
-                        SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence value = control.Value;
+                        SiTimingBase.CourseControlConfig.CourseControlTimePrecedence value = control.Value;
                         if (value.Source != TimePrecedence.MiniMassStart)
                         {
                             vals.Add(value);
@@ -683,10 +683,10 @@ namespace GaldaVio.SiTiming
                 {
                     if (miniMass.Count > 0)
                     {
-                        SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart[] all = miniMass.ToArray();
+                        SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart[] all = miniMass.ToArray();
                         // Waves are sorted by mass start time, so the saved order does not depend
                         // on the row order.
-                        Array.Sort<SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart>(all, delegate(SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart x, SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart y)
+                        Array.Sort<SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart>(all, delegate(SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart x, SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart y)
                         {
                             return CommonFunctions.CompareTimes(x.MassStartTime, y.MassStartTime, false);
                         });
@@ -709,8 +709,8 @@ namespace GaldaVio.SiTiming
                 }
                 else
                 {
-                    List<SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence> precedences = new List<SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence>();
-                    foreach (SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence precedence in value)
+                    List<SiTimingBase.CourseControlConfig.CourseControlTimePrecedence> precedences = new List<SiTimingBase.CourseControlConfig.CourseControlTimePrecedence>();
+                    foreach (SiTimingBase.CourseControlConfig.CourseControlTimePrecedence precedence in value)
                     {
                         // A Mini-Mass Start entry holding several waves is split into one row per
                         // wave, the reverse of the merge in the getter. An entry with no waves
@@ -721,10 +721,10 @@ namespace GaldaVio.SiTiming
                         }
                         else
                         {
-                            foreach (SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart mini in precedence.MiniMassStart)
+                            foreach (SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart mini in precedence.MiniMassStart)
                             {
-                                SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedence miniPrecedence = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.MiniMassStart);
-                                miniPrecedence.MiniMassStart = new SiTimingBase.CourseControlCheckingConfig.CourseControlTimePrecedenceMiniMassStart[] { mini };
+                                SiTimingBase.CourseControlConfig.CourseControlTimePrecedence miniPrecedence = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.MiniMassStart);
+                                miniPrecedence.MiniMassStart = new SiTimingBase.CourseControlConfig.CourseControlTimePrecedenceMiniMassStart[] { mini };
                                 precedences.Add(miniPrecedence);
                             }
                         }

@@ -725,9 +725,9 @@ namespace GaldaVio.SiTiming
                         timePrecedenceSource.SetDataDirect(
                             TimePrecedenceHelper.SourcesAllowedEvent(editor.view.DataTableCacheGet.Event));
 
-                        massStartTime.TimeFormat = editor.view.DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay();
-                        windowFrom.TimeFormat = editor.view.DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay();
-                        windowTo.TimeFormat = editor.view.DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay();
+                        massStartTime.TimeFormat = editor.view.DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
+                        windowFrom.TimeFormat = editor.view.DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
+                        windowTo.TimeFormat = editor.view.DataTableCacheGet.Event.CombinedEvent.TimeFormatTimeOfDay(TimeFormatType.Display);
                     }
 
                     timePrecedenceSource.Visible = value;

@@ -549,6 +549,11 @@ namespace GaldaVio.SiTiming
 			}
 		}
 
+		private void RecalcConfirmed()
+		{
+			RunTransactionShowError(RecalcInTransaction, RecalcCompleted);
+		}
+
 		private void RecalcInTransaction(DataTransaction transaction)
 		{
 			DataTableCacheGet.EntryEvent.Recalc(transaction);

@@ -367,7 +367,7 @@ namespace GaldaVio.SiTiming
 
             // The View action is added only when the application allows the drill-down view to be
             // shown or opened. Otherwise the node has no link.
-            if (drillDownView != null && view.Application.CheckViewForShowOrOpen(drillDownView))
+            if (drillDownView != null && view.Application.CheckViewForShowOrOpen(drillDownView, false))
             {
                 processNode.AddAction(new Tree.TreeAction("View", "Forward.gif", delegate()
                 {
