@@ -313,8 +313,9 @@ namespace GaldaVio.SiTiming
             excludedLimit.Enabled = exclude.Value != CourseControl.LegTimeExcluded.No;
             excludedLimit.Required = exclude.Value == CourseControl.LegTimeExcluded.LiaisonWithLimit;
 
-            // Stage start and finish controls never carry a published number.
-            publishedNumber.Enabled = controlType.ValueSelected && ((controlType.Value & (ControlType.Segment | ControlType.Segment)) == 0);
+            // Stages are marked by stage name, not by a control type, so every type carries a
+            // published number.
+            publishedNumber.Enabled = controlType.ValueSelected;
             if (!publishedNumber.Enabled)
             {
                 publishedNumber.Value = default(int?);

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Collections.Generic;
+using System.Linq;
 
 using GaldaVio.Constants;
 using GaldaVio.Base;
@@ -108,7 +109,7 @@ namespace GaldaVio.SiTiming
 			if(this.siacRadioTest)
 				this.cardTypes.SetDataDirect(new[] { CardType.SiAC });
 			else
-				this.cardTypes.SetDataDirect((CardType[])System.Enum.GetValues(typeof(CardType)));
+				this.cardTypes.SetDataDirect(((CardType[])System.Enum.GetValues(typeof(CardType))).Distinct().ToArray());
 
 			connectControls.Add(new SerialPortConnectionControl(this.cardTypes));
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
@@ -74,7 +75,7 @@ namespace GaldaVio.SiTiming
 
             cardTypesAllowed = new CheckBoxList<CardType>(this, CheckBoxListStyle.Horizontal);
             cardTypesAllowed.Label = "SI-Card Types Allowed";
-            cardTypesAllowed.SetDataDirect((CardType[])Enum.GetValues(typeof(CardType)));
+            cardTypesAllowed.SetDataDirect(((CardType[])Enum.GetValues(typeof(CardType))).Distinct().ToArray());
 
             ignorePunchesNotFromThisEvent = new CheckBox(this);
             ignorePunchesNotFromThisEvent.Text = "Ignore punches not at controls on this Event?";

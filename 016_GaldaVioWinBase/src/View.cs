@@ -557,6 +557,11 @@ namespace GaldaVio.WinBase
 			View view;
 
 			public delegate void DeletedDelegate();
+
+			protected T GetDataTable<T>() where T : DataTable
+			{
+				return (T)view.DataTableCacheGet(typeof(T)).Table;
+			}
 			protected void Deleted<T>() where T : DataTable
 			{
 				view.DataTableCacheGet(typeof(T)).Deleted();

@@ -5487,6 +5487,15 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         }
         
         /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.ComponentModel.DefaultValueAttribute(false)]
+        public bool DoNotImportOnFile { get; set; }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string AutoImportFromPreviousEvent { get; set; }
+        
+        /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("ManualValueChoice")]
         public string[] ManualValueChoice {
             get {

@@ -23,7 +23,7 @@ namespace GaldaVio.SiTimingBase.NameStyleConfig
     /// </summary>
     public interface ICompetitorNamePart
     {
-        bool CapsLock { get; }
-        bool InitialOnly { get; }
+        bool CapsLock { get; set; }
+        bool InitialOnly { get; set; }
     }
 }
