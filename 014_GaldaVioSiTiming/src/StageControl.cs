@@ -616,8 +616,8 @@ namespace GaldaVio.SiTiming
         if (controlMaster.IsNewRecord)
         {
           // Station information is only generated for new masters with a numeric code of at most
-          // 511. With SIAC cards allowed, codes 256 to 511 also get a second station at code minus
-          // 256. Example: 300 adds stations 300 and 44.
+          // 511. With SI-Card 5 allowed (it holds codes only up to 255), codes 256 to 511 also get a
+          // second station at code minus 256. Example: 300 adds stations 300 and 44.
           int intValue;
           if (!Int32.TryParse(this.codeOrDescription.Value, out intValue))
           {
@@ -630,7 +630,7 @@ namespace GaldaVio.SiTiming
           else
           {
             controlMaster.AddStation(new StationConfigCourse(StationMode.Control, intValue));
-            if (eventRecord.CardTypesAllowed.HasFlag(CardType.SIAC) && intValue > 255)
+            if (eventRecord.CardTypesAllowed.HasFlag(CardType.Card5) && intValue > 255)
             {
               controlMaster.AddStation(new StationConfigCourse(StationMode.Control, intValue - 256));
             }
