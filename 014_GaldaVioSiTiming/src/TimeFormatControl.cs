@@ -14,7 +14,7 @@ namespace GaldaVio.SiTiming
             preview = new DataLabel(panel);
             preview.Label = DefaultLabel;
 
-            hoursMinutesSeconds = new CheckBoxList<TimeFormatParts>(panel, CheckBoxListStyle.Vertical);
+            hoursMinutesSeconds = new CheckBoxList<TimeFormatParts>(panel, CheckBoxListStyle.Horizontal);
             hoursMinutesSeconds.EachCheckBoxWidth = 50;
             hoursMinutesSeconds.ChangeDelegate = ChangeHoursMinutesSeconds;
             var data = new List<CheckBoxList<TimeFormatParts>.CheckBoxListData>();
