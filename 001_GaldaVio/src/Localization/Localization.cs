@@ -747,13 +747,7 @@ namespace GaldaVio.Localization
         /// <param name="defaultText">Die Liste der Vorgabewerte</param>
         public static void GetLocalizationToComboBox(ToolStripComboBox control, string text, string defaultText)
         {
-            var selectedIdx = control.SelectedIndex;
-            control.Items.Clear();
-            control.Items.AddRange(_getComboBoxItems(text, defaultText));
-            if (selectedIdx < control.Items.Count)
-            {
-                control.SelectedIndex = selectedIdx;
-            }
+            GetLocalizationToComboBox(control.ComboBox, text, defaultText);
         }
 
         private static string[] _getComboBoxItems(string text, string defaultText)
