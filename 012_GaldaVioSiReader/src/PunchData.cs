@@ -1062,6 +1062,14 @@ namespace GaldaVio.Base
             set { totalPunches = value; }
         }
 
+        /// <summary>
+        /// A beacon check's reception: the punch number of its radio packet out of the punches that packet counted.
+        /// </summary>
+        public string SignalStrength
+        {
+            get { return visitedOrder + " / " + totalPunches; }
+        }
+
         public SiacStatusPunches SiacStatusPunch
         {
             get { return siacStatusPunch; }

@@ -65,8 +65,7 @@ namespace GaldaVio.SiTiming
             // Card number 8000000 is the only one whose signal strength is shown.
             if (punch != null && punch.CardNumber == 8000000)
 			{
-				// The strength is shown as the radio packet's punch number out of the punches it counted.
-				log.LogMessage(punch.VisitedOrder + " / " + punch.TotalPunches);
+				log.LogMessage(punch.SignalStrength);
 			}
         }
     }
