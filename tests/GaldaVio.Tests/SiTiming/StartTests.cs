@@ -130,9 +130,13 @@ namespace GaldaVio.Tests.SiTiming
 
                 // Created, its tables built, and the event list opened, with no events yet.
                 Assert.True(WaitFor(() => application.CurrentOpenView is GaldaVio.SiTiming.EventListView, 60000), "the event list did not open: " + File.ReadAllText(application.LogFile));
-                Assert.True(application.Database.IsOpen);
-                Assert.False(application.Database.DatabaseNeedsUpdating());
-                Assert.Empty(GaldaVio.SiTimingBase.CombinedEvent.GetAll(application.Database));
+                // On the program's thread: the event list reads through the same connection.
+                OnWindow(() =>
+                {
+                    Assert.True(application.Database.IsOpen);
+                    Assert.False(application.Database.DatabaseNeedsUpdating());
+                    Assert.Empty(GaldaVio.SiTimingBase.CombinedEvent.GetAll(application.Database));
+                });
                 Assert.True(WaitFor(() => Shows("Database not licensed yet!"), 5000), "no licence warning");
 
                 // Database Settings > Licensing: a club and a key; the key is refused.
