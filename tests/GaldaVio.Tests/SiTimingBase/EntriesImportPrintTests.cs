@@ -1,5 +1,4 @@
 using System;
-using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -28,8 +27,8 @@ namespace GaldaVioTests
             protected override void LogException(Exception e, bool vocal) { throw e; }
         }
 
-        private readonly ConnectionString connectionString = new ConnectionString(
-            "server=127.0.0.1,5432;database=GaldaVioTest_" + Guid.NewGuid().ToString("N").Substring(0, 8) + ";uid=galdavio;pwd=galdavio");
+        private readonly string databaseName = "GaldaVioTest_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly ConnectionString connectionString;
         private readonly SiTimingDatabase database = new SiTimingDatabase(false);
         private readonly string folder = Path.Combine(Path.GetTempPath(), "sitiming_" + Guid.NewGuid().ToString("N"));
         private readonly CombinedEvent combinedEvent;
@@ -37,6 +36,7 @@ namespace GaldaVioTests
 
         public EntriesImportPrintTests()
         {
+            connectionString = new ConnectionString("server=127.0.0.1,5432;database=" + databaseName + ";uid=galdavio;pwd=galdavio");
             Directory.CreateDirectory(folder);
             Assert.Null(Database.CreateDatabase(connectionString));
             Assert.True(database.Open(connectionString).HasOpened);
@@ -68,9 +68,7 @@ namespace GaldaVioTests
                 created.Save(t);
             });
 
-            int allCardTypes = Enum.GetValues(typeof(CardType)).Cast<int>().Aggregate(0, (a, b) => a | b);
-            Sql("INSERT INTO Event (ID, CombinedEventID, CombinedEventOrder, Name, Date, FinalForResults, ControlNamingModel, LazyPunching, AutoDownloadCourseMatch, AutoDownloadCardMatch, IsRelay, RelayResultsSortOrder, UseAllocatedStartTimes, MaxDuration, ActivityOptions, SplitsPrintOptions, EnableForceValidResult, NumberDownloads, UseNonDownloadData, AllowCardReuse, ClosedOnline, IgnorePunchesNotFromThisEvent, ExternalSourceTimes, LiveEventSms, PunchWindow, MaximumCoursesPerEntry, CardTypesAllowed, ResultsInclude, EarliestPunchTime) VALUES ('"
-                + Guid.NewGuid() + "', '" + created.ID + "', 1, 'Spring Cup', '2025-04-05', 0, 0, 0, 1, 1, 0, 0, 0, 0, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, " + allCardTypes + ", 0, 0)");
+            LicenceCheckedRows.InsertEvent(databaseName, created.ID, "Spring Cup", new DateTime(2025, 4, 5), 0);
             combinedEvent = CombinedEvent.GetById(database, created.ID);
             eventObj = combinedEvent.Events.Single();
 
@@ -101,21 +99,6 @@ namespace GaldaVioTests
             Exception failure = null;
             database.RunTransaction(changes, null, e => failure = e);
             Assert.Null(failure);
-        }
-
-        /// <summary>SQL written straight into the stand-in database through the stand-in's own connection.</summary>
-        private void Sql(string sql)
-        {
-            Type type = typeof(Database).Assembly.GetType("System.Data.SqlClient.SqlConnection", true);
-            using (DbConnection connection = (DbConnection)Activator.CreateInstance(type, connectionString.ToString()))
-            {
-                connection.Open();
-                using (DbCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = sql;
-                    command.ExecuteNonQuery();
-                }
-            }
         }
 
         private ProcessingResultWithCount Import(EntriesImportMode mode, params string[] rows)

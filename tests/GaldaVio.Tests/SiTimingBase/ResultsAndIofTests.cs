@@ -3,9 +3,8 @@
 // entries imported from an IOF XML 3.0 entry list, card readouts stored and allocated as the download job does,
 // then each course's result (time, score, laps), class positions with ties and time behind, the IOF XML 3.0
 // result list, and the result of a readout that has no entry.
-// The event row and the punch rows are saves that the licence check guards (CheckDateForSave); no licence can be
-// had, so the test writes those rows straight into the database (PostgreSQL, through Npgsql) as the model's Save
-// writes them, loads them back through the model, and does everything else through the code's own jobs.
+// The event row and the punch rows are saves that the licence check guards; the test writes them with
+// LicenceCheckedRows, loads them back through the model, and does everything else through the code's own jobs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +15,7 @@ using GaldaVio.Constants;
 using GaldaVio.Data;
 using GaldaVio.SiTimingBase;
 using GaldaVio.SiTimingBase.NameStyleConfig;
-using Npgsql;
+using GaldaVioTests;
 using Xunit;
 
 namespace GaldaVio.Tests.SiTimingBase
@@ -104,14 +103,14 @@ namespace GaldaVio.Tests.SiTimingBase
             combinedEvent.CardAllocation = CardAllocation.GetApplicable(1).First(allocation => allocation.OneOnly); // one card per competitor
             database.RunTransaction(transaction => combinedEvent.Save(transaction), null, e => failure = e);
             Assert.Null(failure);
-            Insert("Event", "ID", Guid.NewGuid(), "CombinedEventID", combinedEvent.ID, "CombinedEventOrder", 1, "Name", "Club Night",
+            LicenceCheckedRows.Insert(databaseName, "Event", "ID", Guid.NewGuid(), "CombinedEventID", combinedEvent.ID, "CombinedEventOrder", 1, "Name", "Club Night",
                 "Date", Day.ToDateTime(), "FinalForResults", 0, "ControlNamingModel", (int)ControlNamingModel.ControlNamingModelEnum.CodeOnly,
                 "LazyPunching", 0, "AutoDownloadCourseMatch", 1, "AutoDownloadCardMatch", (int)CardMatchMode.Archive, "IsRelay", 0,
                 "RelayResultsSortOrder", (int)RelayTeam.ResultsSort.TotalTimeOnly, "UseAllocatedStartTimes", 0, "MaxDuration", (int)MaxDuration._12h,
                 "ActivityOptions", 0, "SplitsPrintOptions", (int)SplitsPrintOptions.None, "EnableForceValidResult", 0,
                 "NumberDownloads", (int)NumberDownloads.One, "UseNonDownloadData", (int)UseNonDownloadData.No, "AllowCardReuse", 1,
                 "ClosedOnline", 0, "IgnorePunchesNotFromThisEvent", 0, "ExternalSourceTimes", 0, "LiveEventSms", 0, "PunchWindow", 1000,
-                "MaximumCoursesPerEntry", 1, "CardTypesAllowed", Enum.GetValues(typeof(CardType)).Cast<int>().Aggregate((a, b) => a | b),
+                "MaximumCoursesPerEntry", 1, "CardTypesAllowed", LicenceCheckedRows.AllCardTypes,
                 "ResultsInclude", (int)ResultsInclude.ThosePresentAtAnyCourseControl, "EarliestPunchTime", 6 * 3600000);
             eventObj = CombinedEvent.GetById(database, combinedEvent.ID).Events.Single();
 
@@ -174,31 +173,6 @@ namespace GaldaVio.Tests.SiTimingBase
             File.Delete(file);
         }
 
-        /// <summary>
-        /// Writes one row straight into the test's database as the model's Save does: the named columns with
-        /// their values as parameters, null values left out.
-        /// </summary>
-        private void Insert(string table, params object[] columnsAndValues)
-        {
-            using (NpgsqlConnection connection = new NpgsqlConnection(
-                "Host=127.0.0.1;Port=5432;Pooling=false;Username=galdavio;Password=galdavio;Database=" + databaseName))
-            using (NpgsqlCommand command = connection.CreateCommand())
-            {
-                List<string> columns = new List<string>();
-                for (int i = 0; i < columnsAndValues.Length; i += 2)
-                {
-                    if (columnsAndValues[i + 1] == null)
-                        continue;
-                    columns.Add((string)columnsAndValues[i]);
-                    command.Parameters.AddWithValue("p" + i, columnsAndValues[i + 1]);
-                }
-                command.CommandText = "INSERT INTO " + table + " (" + string.Join(", ", columns) + ") VALUES (" +
-                    string.Join(", ", command.Parameters.Cast<NpgsqlParameter>().Select(parameter => "@" + parameter.ParameterName)) + ")";
-                connection.Open();
-                Assert.Equal(1, command.ExecuteNonQuery());
-            }
-        }
-
         private ControlMaster Master(string publishedCode)
         {
             return eventObj.ControlMasters.Single(master => master.PublishedCode == publishedCode);
@@ -234,11 +208,7 @@ namespace GaldaVio.Tests.SiTimingBase
             Download read = new Download(eventObj, Readout(card, start, codes, times, finish));
             database.RunTransaction(transaction => read.Save(transaction), null, e => failure = e);
             Assert.Null(failure);
-            foreach (DownloadPunch punch in read.AllPunchesAsPunch)
-                Insert("DownloadPunch", "ID", punch.ID, "DownloadID", read.ID, "CardNumber", punch.CardNumber, "ControlCode", punch.ControlCode,
-                    "Date", punch.PunchDateTime.Date.Value.ToDateTime(), "Time", (int)punch.PunchDateTime.TimeOfDay.TotalMilliseconds,
-                    "CalculatedTime", (int)PunchDataHelper.ResolvedPunchTimeSpan(punch, eventObj).Value.TotalMilliseconds,
-                    "StationMode", (int?)punch.PunchStationMode, "Status", (int)punch.PunchStatus, "Reserve", 0, "SiacLowBattery", 0);
+            LicenceCheckedRows.InsertPunches(databaseName, read);
             Download download = Download.GetById(eventObj, read.ID);
             database.RunTransaction(transaction =>
             {

@@ -4,15 +4,13 @@
 // opens a new event database on the SQL Server stand-in (stubs/SqlServer -> PostgreSQL, role
 // galdavio/galdavio as .ci/start-servers makes it), and opens a view the way the application does
 // (WinApplication.DoOpenView) but without SiTiming.CheckViewForShowOrOpen: the licence check stays in
-// force in the program, and the tests work behind it. The database holds no licence, so, as in
-// SiTimingBase/ResultsAndIofTests, the rows whose save is licence-checked (the event, download punches) are
-// written straight into the database; every other row goes through the model as the program writes it.
+// force in the program, and the tests work behind it. The database holds no licence, so the rows whose
+// save is licence-checked (the event, download punches) are written straight into the database (LicenceCheckedRows); every other row goes through the model as the program writes it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -22,7 +20,6 @@ using GaldaVio.Data;
 using GaldaVio.SiTiming;
 using GaldaVio.SiTimingBase;
 using GaldaVio.WinBase;
-using Npgsql;
 using Xunit;
 using View = GaldaVio.WinBase.View;
 
@@ -196,10 +193,7 @@ namespace GaldaVioTests.SiTimingViews
 
             // Saving an event asks for a licence (CheckDateForSave), so its row is written directly: one
             // download per card, all card types, punches of the day, as the event templates leave a new event.
-            int allCardTypes = 0;
-            foreach (int cardType in Enum.GetValues(typeof(CardType))) allCardTypes |= cardType;
-            Sql("INSERT INTO Event (ID, CombinedEventID, CombinedEventOrder, Name, Date, FinalForResults, ControlNamingModel, LazyPunching, AutoDownloadCourseMatch, AutoDownloadCardMatch, IsRelay, RelayResultsSortOrder, UseAllocatedStartTimes, MaxDuration, ActivityOptions, SplitsPrintOptions, EnableForceValidResult, NumberDownloads, UseNonDownloadData, AllowCardReuse, ClosedOnline, IgnorePunchesNotFromThisEvent, ExternalSourceTimes, LiveEventSms, PunchWindow, MaximumCoursesPerEntry, CardTypesAllowed, ResultsInclude, EarliestPunchTime) VALUES ('"
-                + Guid.NewGuid() + "', '" + combinedEvent.ID + "', 1, '" + name + "', '" + DateTime.Today.ToString("yyyy-MM-dd") + "', 0, 0, 0, 1, 1, " + (isRelay ? 1 : 0) + ", 0, " + (useAllocatedStartTimes ? 1 : 0) + ", 1, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, " + allCardTypes + ", 0, 0)");
+            LicenceCheckedRows.InsertEvent(databaseName, combinedEvent.ID, name, DateTime.Today, MaxDuration.Hour12, isRelay, useAllocatedStartTimes);
             return CombinedEvent.GetById(Db, combinedEvent.ID).Events[0];
         }
 
@@ -309,35 +303,9 @@ namespace GaldaVioTests.SiTimingViews
             foreach (PunchData punch in punches) data.AddPunch(punch);
             Download read = new Download(entryEvent.Event, data);
             Run(t => read.Save(t));
-            foreach (DownloadPunch punch in read.AllPunchesAsPunch)
-            {
-                Insert("DownloadPunch", "ID", punch.ID, "DownloadID", read.ID, "CardNumber", punch.CardNumber, "ControlCode", punch.ControlCode,
-                    "Date", punch.PunchDateTime.Date.Value.ToDateTime(), "Time", (int)punch.PunchDateTime.TimeOfDay.TotalMilliseconds,
-                    "CalculatedTime", (int)PunchDataHelper.ResolvedPunchTimeSpan(punch, entryEvent.Event).Value.TotalMilliseconds,
-                    "StationMode", (int?)punch.PunchStationMode, "Status", (int)punch.PunchStatus, "Reserve", 0, "SiacLowBattery", 0);
-            }
+            LicenceCheckedRows.InsertPunches(databaseName, read);
             Download download = Download.GetById(entryEvent.Event, read.ID);
             Run(t => new SiCardDownload(siCard, download).Save(t));
-        }
-
-        /// <summary>One row written straight into the stand-in's PostgreSQL database, its values as parameters.</summary>
-        private void Insert(string table, params object[] columnsAndValues)
-        {
-            using (NpgsqlConnection connection = new NpgsqlConnection("Host=127.0.0.1;Port=5432;Pooling=false;Username=galdavio;Password=galdavio;Database=" + databaseName))
-            using (NpgsqlCommand command = connection.CreateCommand())
-            {
-                List<string> columns = new List<string>();
-                for (int i = 0; i < columnsAndValues.Length; i += 2)
-                {
-                    if (columnsAndValues[i + 1] == null) continue;
-                    columns.Add((string)columnsAndValues[i]);
-                    command.Parameters.AddWithValue("p" + i, columnsAndValues[i + 1]);
-                }
-                command.CommandText = "INSERT INTO " + table + " (" + string.Join(", ", columns) + ") VALUES (@"
-                    + string.Join(", @", command.Parameters.Cast<NpgsqlParameter>().Select(parameter => parameter.ParameterName)) + ")";
-                connection.Open();
-                Assert.Equal(1, command.ExecuteNonQuery());
-            }
         }
 
         #endregion
