@@ -93,6 +93,20 @@ namespace GaldaVioTests.SiTimingViews
 
         public SiTiming App { get; private set; }
 
+        /// <summary>
+        /// Writes the active licence row directly, with a key that LicenceDetails refuses (nothing makes it valid), and
+        /// reopens the database so the program loads it as on any open: for the jobs that read the licence's club and key.
+        /// </summary>
+        public Licence WriteLicence(string club, string key = "NOT-A-VALID-KEY")
+        {
+            LicenceCheckedRows.Insert(databaseName, "Licence", "ID", Guid.NewGuid(), "Club", club, "LicenceKey", key, "Active", (short)1);
+            Db.Close();
+            Assert.True(Db.Open(connectionString).HasOpened);
+            Assert.False(Db.ActiveLicence.LicenceDetails.IsValidLicence);
+            return Db.ActiveLicence;
+        }
+
+
         public SiTimingDatabase Db
         {
             get { return App.Database; }
