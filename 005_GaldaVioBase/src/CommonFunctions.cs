@@ -379,14 +379,12 @@ namespace GaldaVio.Base
             }
             if (expectedStatus != null && response.StatusCode != expectedStatus.Value)
             {
-                string body;
                 using (response)
                 using (StreamReader reader = new StreamReader(ReadWebResponseAllowForGzip(response)))
                 {
-                    body = reader.ReadToEnd();
+                    throw new WebException("Unexpected response " + (int)response.StatusCode + " " + response.StatusDescription + " from " + request.RequestUri + ": " + reader.ReadToEnd(),
+                        WebExceptionStatus.ProtocolError);
                 }
-                throw new WebException("Unexpected response " + (int)response.StatusCode + " " + response.StatusDescription + " from " + request.RequestUri + ": " + body,
-                    WebExceptionStatus.ProtocolError);
             }
             return response;
         }
