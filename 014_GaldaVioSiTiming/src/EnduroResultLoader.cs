@@ -333,8 +333,9 @@ namespace GaldaVio.SiTiming
                 {
                     EnduroResultHelper enduroResult = GetResults();
                     // Runs on both timer and manual writes, so pressing Write Now with unchanged
-                    // results logs "No new results" rather than uploading again.
-                    if (!enduroResult.GotNewResults(resultIdsLastRun))
+                    // results logs "No new results" rather than uploading again; the first run
+                    // always uploads.
+                    if (resultIdsLastRun != null && !enduroResult.GotNewResults(resultIdsLastRun))
                     {
                         message = "No new results";
                         return;

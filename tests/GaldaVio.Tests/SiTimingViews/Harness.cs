@@ -326,6 +326,17 @@ namespace GaldaVioTests.SiTimingViews
 
         #region views
 
+        /// <summary>The singleton record above the views that need no event (the card archive import).</summary>
+        public Host<DataTableCacheGetSingleton> SingletonHost()
+        {
+            return Ui(() =>
+            {
+                var noDatabase = new Host<DataTableCacheGetNoDatabase>(App, null);
+                new DataTableCacheSetSingleton(noDatabase, Singleton.GetSingleton(Db));
+                return new Host<DataTableCacheGetSingleton>(App, noDatabase);
+            });
+        }
+
         /// <summary>The record chain above an event's views: singleton, combined event, event.</summary>
         public Host<DataTableCacheGetEvent> EventHost(Event eventObj)
         {
@@ -399,6 +410,23 @@ namespace GaldaVioTests.SiTimingViews
                 log.Seek(before, SeekOrigin.Begin);
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// Waits until a view's background job shows the expected text (read on the UI thread, e.g. its log window),
+        /// and returns what it shows; fails when it does not within the time.
+        /// </summary>
+        public string WaitForText(Func<string> shown, string expected, int timeoutMs = 30000)
+        {
+            DateTime deadline = DateTime.Now.AddMilliseconds(timeoutMs);
+            string text = Ui(shown) ?? string.Empty;
+            while (!text.Contains(expected))
+            {
+                if (DateTime.Now > deadline) Assert.Fail("\"" + expected + "\" not shown; shown: " + text);
+                Thread.Sleep(100);
+                text = Ui(shown) ?? string.Empty;
+            }
+            return text;
         }
 
         /// <summary>A private field of the view (its controls), read on the UI thread.</summary>
