@@ -65,7 +65,7 @@ namespace GaldaVioTests.OnlineServices
 
         /// <summary>
         /// The results of the chosen stage course are posted as JSON to the Service URL typed in the view, and the
-        /// service stores them under the race and answers what it stored.
+        /// service stores them under the race and answers what it stored; written again unchanged, nothing is posted.
         /// </summary>
         [Fact]
         public void EnduroLoaderPostsTheStageCourseResultsThatTheServiceStores()
@@ -99,6 +99,11 @@ namespace GaldaVioTests.OnlineServices
             string stored = web.State.Read("enduro", eventObj.CombinedEvent.ID + ".json");
             Assert.Contains("\"lastname\":\"Lee\"", stored);
             Assert.Contains("\"lastname\":\"Hay\"", stored);
+
+            // Written again with no result changed since: nothing is posted.
+            h.Call(view, "Export", false);
+            h.WaitForText(() => log.Value, "No new results");
+            Assert.Single(web.Requests);
         }
     }
 }
