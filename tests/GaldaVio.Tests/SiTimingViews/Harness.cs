@@ -443,6 +443,37 @@ namespace GaldaVioTests.SiTimingViews
             });
         }
 
+        /// <summary>
+        /// Waits until the application's background process (BackgroundProcess) has ended and its completion has run on
+        /// the application's thread.
+        /// </summary>
+        public void WaitForBackground(int seconds = 60)
+        {
+            FieldInfo worker = typeof(WinApplication).GetField("backgroundWorker", Internal);
+            DateTime deadline = DateTime.Now.AddSeconds(seconds);
+            while (Ui(() => worker.GetValue(App) != null))
+            {
+                if (DateTime.Now > deadline) throw new TimeoutException("The background process did not end.");
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>As the user answering Yes to the question the toolbar shows.</summary>
+        public void AnswerYes()
+        {
+            Ui(() =>
+            {
+                object toolbar = Field(App, "toolbar");
+                toolbar.GetType().GetMethod("Yes", Internal).Invoke(toolbar, null);
+            });
+        }
+
+        /// <summary>The info and error messages the toolbar has shown, oldest first.</summary>
+        public List<string> Messages()
+        {
+            return Ui(() => new List<string>((List<string>)Field(Field(App, "toolbar"), "previousMessages")));
+        }
+
         /// <summary>The cells of a grid control as shown, row by row.</summary>
         public List<string[]> GridRows(GridNoData grid)
         {
