@@ -41,13 +41,13 @@ namespace WebServices
             HttpListenerRequest request = context.Request;
             string command = request.QueryString["command"];
             string home = Checked(request.QueryString["clubhomefolder"] ?? club, "club home folder");
+            string[] others = Lines(state.Read("resultsloader", Checked(club, "club"), "clubs.txt") ?? "").ToArray();
             if (command == "ListClubs")
             {
-                string others = state.Read("resultsloader", Checked(club, "club"), "clubs.txt") ?? "";
-                Http.Reply(context, 200, "text/plain", string.Join("\r\n", new[] { club }.Concat(Lines(others)).Distinct()));
+                Http.Reply(context, 200, "text/plain", string.Join("\r\n", new[] { club }.Concat(others).Distinct()));
                 return;
             }
-            if (home != club && !Lines(state.Read("resultsloader", club, "clubs.txt") ?? "").Contains(home))
+            if (home != club && !others.Contains(home))
             {
                 Http.Reply(context, 403, "text/plain", "Club '" + club + "' may not load results to '" + home + "'.");
                 return;
