@@ -79,9 +79,18 @@ namespace GaldaVio.Base
             }
         }
 
+        /// <summary>An xsi:nil root (e.g. a service's "no message") is read as null, as the framework's serialiser reads it.</summary>
         public static T Deserialise<T>(TextReader textReader)
         {
-            return (T)new XmlSerializer(typeof(T)).Deserialize(textReader);
+            using (XmlReader reader = XmlReader.Create(textReader))
+            {
+                reader.MoveToContent();
+                if (XmlConvert.ToBoolean(reader.GetAttribute("nil", XmlSchema.InstanceNamespace) ?? "false"))
+                {
+                    return default(T);
+                }
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
         }
 
         public static T Deserialise<T>(Stream stream)

@@ -116,10 +116,7 @@ namespace GaldaVio.SiTiming
 			WebServiceResult result = WebServiceResult.CallGaldaVioWebService(serviceUrl.Value, timeOut.Value, parameters, null, null,
 				delegate(StreamReader responseStream)
 				{
-					// "Nothing to pull" is the nil message (an xsi:nil root), which the serialiser reads as an empty message, not as null.
-					string response = responseStream.ReadToEnd();
-					if (System.Xml.Linq.XDocument.Parse(response).Root.Attribute(System.Xml.Linq.XName.Get("nil", System.Xml.Schema.XmlSchema.InstanceNamespace)) == null)
-						message = XmlSerialisationHelper.Deserialise<ReplicationQueueMessage>(response);
+					message = XmlSerialisationHelper.Deserialise<ReplicationQueueMessage>(responseStream);
 				});
 
 			ReportWebServiceResult(result);
