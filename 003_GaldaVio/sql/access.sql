@@ -1,0 +1,70 @@
+-- GaldaVio.Reader database output: tables for Microsoft Access (the database file is the host
+-- name). Run each statement in the Access file, where the output finds the tables by name.
+CREATE TABLE lcevents (
+  id_event COUNTER NOT NULL PRIMARY KEY,
+  id_country LONG,
+  event_foreign_id TEXT(50),
+  event_name TEXT(255) NOT NULL,
+  event_begin DATETIME,
+  event_end DATETIME,
+  event_discipline TEXT(50),
+  event_form TEXT(50),
+  event_organiser TEXT(255),
+  event_picture TEXT(255),
+  event_url TEXT(255),
+  event_location TEXT(255),
+  last_modification DATETIME NOT NULL DEFAULT Now()
+);
+
+CREATE TABLE lccards (
+  id_card COUNTER NOT NULL PRIMARY KEY,
+  id_event LONG NOT NULL,
+  card_number TEXT(20) NOT NULL,
+  card_readout_datetime DATETIME NOT NULL,
+  card_start_no TEXT(50),
+  card_first_name TEXT(100),
+  card_last_name TEXT(100),
+  card_club TEXT(100),
+  card_country TEXT(50),
+  card_sex TEXT(10),
+  card_date_of_birth TEXT(20),
+  card_email TEXT(100),
+  card_phone TEXT(50),
+  card_street TEXT(100),
+  card_zip_code TEXT(20),
+  card_city TEXT(100),
+  card_params TEXT(255),
+  card_hardware_version TEXT(20),
+  card_software_version TEXT(20),
+  card_battery_date TEXT(10),
+  card_battery_voltage LONG,
+  card_clear_counter LONG,
+  card_character_set TEXT(20),
+  card_feedback TEXT(50),
+  last_modification DATETIME NOT NULL DEFAULT Now()
+);
+
+CREATE TABLE stamps (
+  id_stamp COUNTER NOT NULL PRIMARY KEY,
+  id_event LONG NOT NULL,
+  id_card LONG,
+  stamp_card_id TEXT(20) NOT NULL,
+  stamp_control_code LONG NOT NULL,
+  stamp_control_mode LONG NOT NULL,
+  stamp_station_serial LONG NOT NULL,
+  stamp_pointer LONG NOT NULL,
+  stamp_type LONG NOT NULL,
+  stamp_readout_datetime DATETIME NOT NULL,
+  stamp_punch_timesi LONG NOT NULL,
+  stamp_punch_datetime DATETIME NOT NULL,
+  stamp_punch_wday LONG NOT NULL,
+  stamp_punch_ms_valid LONG NOT NULL,
+  stamp_record_no LONG NOT NULL,
+  stamp_record_count LONG NOT NULL,
+  stamp_radio_flags LONG NOT NULL,
+  stamp_low_battery LONG NOT NULL,
+  stamp_card_full LONG NOT NULL,
+  stamp_beacon_timing_mode LONG NOT NULL,
+  stamp_gate_mode LONG NOT NULL,
+  last_modification DATETIME NOT NULL DEFAULT Now()
+);
