@@ -319,6 +319,18 @@ namespace GaldaVio.Tests
         public void DoEvents() => Ui(() => { Application.DoEvents(); return true; });
 
         /// <summary>
+        /// Runs what FormMain does when its window closes (File > Exit, the close box) without
+        /// closing it (ConfigPlus's closing ends the process), and tells whether the station's
+        /// connection is still open afterwards.
+        /// </summary>
+        public bool DeviceOpenAfterClosing() => Ui(() =>
+        {
+            MainForm.GetType().GetMethod("FormMain_FormClosing", Any).Invoke(MainForm, new object[] { MainForm, new FormClosingEventArgs(CloseReason.UserClosing, false) });
+            dynamic comm = StaticField("SiComm");
+            return (bool)comm.IsOpen;
+        });
+
+        /// <summary>
         /// Starts a (private) FormMain method on the UI thread without waiting for it: a click
         /// handler, or a method that takes the current target device.
         /// </summary>

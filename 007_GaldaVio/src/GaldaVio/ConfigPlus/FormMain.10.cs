@@ -620,6 +620,7 @@ namespace GaldaVio.ConfigPlus
 			// The current window state is copied into Settings first, then written to disk.
 			_applySettingsToFile();
 			Program.SaveSettings();
+			_closeSiComm();
 		}
 
 		private void cmbLanguage_SelectedIndexChanged(object sender, EventArgs e)

@@ -72,11 +72,11 @@ namespace GaldaVio.ConfigPlus
             {
                 if ((byte)row.OperatingMode < 0x10 || row.OperatingMode == OperatingMode.SiDummy)
                 {
-                    // Among modes below 0x10 and SiDummy, only Control with code number 123 shows
-                    // a voltage. Up to 2.44 V is red, above that up to 2.71 V is light yellow, and
+                    // Among modes below 0x10 and SiDummy, only the SIAC battery test (DControl with
+                    // code number 123) shows a voltage. Up to 2.44 V is red, above that up to 2.71 V is light yellow, and
                     // above 2.71 V is light green. A voltage of 0 or below leaves the cell empty
                     // and uncoloured. Example: 2.60 V shows "2.60 V" on light yellow.
-                    if (row.OperatingMode == OperatingMode.Control && row.CodeNumber == 123)
+                    if (row.OperatingMode == OperatingMode.DControl && row.CodeNumber == 123)
                     {
                         e.SubItem.Text = row.SiacBatteryVoltage > 0 ? string.Format("{0:0.00} V", row.SiacBatteryVoltage) : string.Empty;
                         if (row.SiacBatteryVoltage > 0 && row.SiacBatteryVoltage <= 2.44) e.SubItem.BackColor = Common.Colors.HighlightRed;
@@ -450,7 +450,7 @@ namespace GaldaVio.ConfigPlus
                         {
                             switch (Program.SiComm.Device.OperatingMode)
                             {
-                                case OperatingMode.Control:
+                                case OperatingMode.DControl:
                                 case OperatingMode.Start:
                                 case OperatingMode.Finish:
                                 case OperatingMode.Read:
@@ -463,16 +463,16 @@ namespace GaldaVio.ConfigPlus
                                 case OperatingMode.BeaconFinish:
                                 case OperatingMode.BeaconSlave:
                                     // BeaconControl is only accepted with code number 124, and
-                                    // Control only with code numbers 123 to 127. The break inside
-                                    // the Control check leaves the mode switch with canViewPunches
-                                    // still false.
+                                    // DControl (the SIAC special functions) only with code numbers
+                                    // 123 to 127. The break inside the DControl check leaves the
+                                    // mode switch with canViewPunches still false.
                                     if (Program.SiComm.Device.OperatingMode == OperatingMode.BeaconControl && Program.SiComm.Device.CodeNumber != 124)
                                     {
                                         canViewPunches = false;
                                     }
                                     else
                                     {
-                                        if (Program.SiComm.Device.OperatingMode == OperatingMode.Control)
+                                        if (Program.SiComm.Device.OperatingMode == OperatingMode.DControl)
                                         {
                                             if (Program.SiComm.Device.CodeNumber < 123 || Program.SiComm.Device.CodeNumber > 127)
                                             {
