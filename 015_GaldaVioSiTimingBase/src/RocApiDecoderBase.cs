@@ -157,7 +157,9 @@ namespace GaldaVio.SiTimingBase
 			DateTime orTime = DateTime.Parse(input);
 			
 			// https://msdn.microsoft.com/en-us/library/ms912391(v=winembedded.11).aspx
-			TimeZoneInfo swedishTimezone = TimeZoneInfo.FindSystemTimeZoneById("W. Europe Standard Time");
+			TimeZoneInfo swedishTimezone;
+			try { swedishTimezone = TimeZoneInfo.FindSystemTimeZoneById("W. Europe Standard Time"); }
+			catch (TimeZoneNotFoundException) { swedishTimezone = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin"); }
 
 			// Service times are taken as W. Europe time and converted to the machine's local zone
 			// before use.
