@@ -1,0 +1,149 @@
+// Issue 21, job 9: SiTiming's telemetry receivers (TelemetryReceiverPullView, TelemetryReceiverPushView and the
+// decoders of TelemetryReceipt) against the online services stand-in (stubs/WebServices), reached through the Service
+// URL and API key the views keep in the ini. The views are opened behind the licence check (Harness.cs); the
+// database's licence row holds a key that LicenceDetails refuses, so each punch a pull brings is decoded and then
+// refused by the punch save's licence check (CheckDateForSave), as the program does without a licence.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using GaldaVio.Base;
+using GaldaVio.SiTiming;
+using GaldaVio.SiTimingBase;
+using GaldaVio.WinBase;
+using GaldaVioTests.SiTimingViews;
+using WebServices;
+using Xunit;
+
+namespace GaldaVioTests.OnlineServices
+{
+    [Collection("Database")]
+    public class OnlineServices_TelemetryTests : IDisposable
+    {
+        private readonly SiTimingViewHarness h = new SiTimingViewHarness();
+        private readonly string state = Path.Combine(Path.GetTempPath(), "telemetry_" + Guid.NewGuid().ToString("N"));
+        private readonly Server server;
+        private readonly List<string> requests = new List<string>();
+
+        public OnlineServices_TelemetryTests()
+        {
+            server = new Server(state, FreePort());
+            server.Log += line => { lock (requests) requests.Add(line); };
+            server.Start();
+        }
+
+        public void Dispose()
+        {
+            server.RunCommand("telemetry", new[] { "push", "stop" });
+            server.Stop();
+            h.Dispose();
+            Directory.Delete(state, true);
+        }
+
+        private static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// An event with control 31 on a course, Ann on card 5001, and a device of this type and serial that collects
+        /// from 10:00 today.
+        /// </summary>
+        private TelemetryDevice Fixture(TelemetryDevice.DeviceType type, string serial, bool push = false)
+        {
+            h.WriteLicence("Telemetry Club");
+            Event eventObj = h.CreateEvent("Telemetry");
+            Class classObj = h.AddCourse(eventObj, "Blue");
+            h.AddCourseControl(Course.GetById(eventObj, classObj.Course.ID).Variants[0], h.AddControlMaster(eventObj, 31), 1);
+            h.AddEntry(eventObj, classObj, "Ann", "Lee", 5001);
+            TelemetryDevice device = null;
+            h.Run(t =>
+            {
+                device = new TelemetryDevice(eventObj);
+                device.Type = type;
+                device.SerialNumber = serial;
+                device.Description = "Radio 31";
+                device.FromDateTime = DateTime.Today.AddHours(10);
+                device.Push = push;
+                device.Save(t);
+            });
+            return device;
+        }
+
+        private void Send(params string[] args)
+        {
+            Assert.True(server.RunCommand("telemetry", args));
+        }
+
+        /// <summary>Opens the pull view of the type, as Data Collection lists it, and refreshes it once by hand.</summary>
+        private TelemetryReceiverPullView Pull(TelemetryDevice device)
+        {
+            var view = h.Make(() => new TelemetryReceiverPullView(h.App, h.EventHost(device.Event), device.Type));
+            h.Open(view);
+            h.Call(view, "CheckForMessages", false);
+            return view;
+        }
+
+        private string Log(View view, string name)
+        {
+            object receiver = SiTimingViewHarness.Field(view, "telemetryDeviceReceiver");
+            return h.Ui(() => ((LogWindow)SiTimingViewHarness.Field(receiver, name)).Value);
+        }
+
+        /// <summary>The errors a pull logged, without their times: one line each.</summary>
+        private string[] Errors(View view)
+        {
+            return Log(view, "errorWindow").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(line => line.Substring(line.IndexOf(": ") + 2)).ToArray();
+        }
+
+        private string[] Requests(string path)
+        {
+            lock (requests) return requests.Where(r => r.StartsWith("GET " + path)).ToArray();
+        }
+
+        /// <summary>
+        /// Each punch the service holds after the last one kept is decoded into a punch for the event, whose save the
+        /// licence check refuses (no receipt is kept either, so the next pull asks from the same id).
+        /// </summary>
+        private static void AssertPunchesRefused(string serial, int count, string[] errors)
+        {
+            Assert.Equal(Enumerable.Repeat(serial + ": Cannot save NonDownloadPunch as no licence expiry.", count), errors);
+        }
+
+        [Fact]
+        public void EiderNewServerPullDecodesThePunchesHeldForTheSerialAndRefusesAWrongKey()
+        {
+            const string Serial = "356938035643809";
+            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.EiderNewServer, Serial);
+            Send("key", "eider", "secret");
+            Send("eider", Serial, "5001", "31", "Control", "10:15:30.500");
+            Send("eider", Serial, "5002", "31", "Control", "14:16:00");
+            Send("eider", "356938035643810", "5003", "31", "Control", "10:17:00");
+            h.App.WriteIniSetting("EiderPullServiceUrl", server.Url);
+
+            // The refusal reaches the error log as one error, and nothing is decoded.
+            h.App.WriteIniSetting("EiderApiKey", "wrong");
+            string refused = Log(Pull(device), "errorWindow");
+            Assert.NotEmpty(refused);
+            Assert.DoesNotContain("NonDownloadPunch", refused);
+            Assert.EndsWith("-> 401", Requests("/?").Single());
+
+            h.App.WriteIniSetting("EiderApiKey", "secret");
+            var view = Pull(device);
+
+            AssertPunchesRefused(Serial, 2, Errors(view));
+            Assert.Equal(0, TelemetryReceipt.ReceiptCount(device, false));
+            string request = Requests("/?")[1];
+            Assert.Contains("serial=" + Serial + "&startid=1&starttime=" + Uri.EscapeDataString(DateTime.Today.AddHours(10).ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")), request);
+            Assert.EndsWith("-> 200", request);
+        }
+    }
+}
