@@ -145,5 +145,68 @@ namespace GaldaVioTests.OnlineServices
             Assert.Contains("serial=" + Serial + "&startid=1&starttime=" + Uri.EscapeDataString(DateTime.Today.AddHours(10).ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")), request);
             Assert.EndsWith("-> 200", request);
         }
+
+        /// <summary>
+        /// ROC family (o-Results BlueBox): the punches since the device's from-time, their BlueBox receive time in
+        /// Swedish time converted by the W. Europe zone, which Mono knows only by its IANA id.
+        /// </summary>
+        [Fact]
+        public void BlueBoxPullDecodesThePunchesSinceTheFromTimeWithTheirSwedishReceiveTime()
+        {
+            const string Serial = "4711";
+            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.OResultsBlueBox, Serial);
+            Send("bluebox", Serial, "5001", "31", "Control", "09:30:00");
+            Send("bluebox", Serial, "5001", "31", "Control", "10:15:30");
+            Send("bluebox", Serial, "5002", "100", "Finish", "10:45:00");
+            h.App.WriteIniSetting("OResultsBlueBoxServiceUrl", server.Url + "roc");
+
+            var view = Pull(device);
+
+            AssertPunchesRefused(Serial, 2, Errors(view));
+            Assert.Contains("/roc?unitId=4711&lastId=0&date=" + DateTime.Today.ToString("yyyy-MM-dd") + "&time=10:00:00&rawpunchdata=1", Requests("/roc").Single());
+        }
+
+        /// <summary>
+        /// SI Center LTE modem: the punches held for the modem since the from-time, and the modem's status, kept as a
+        /// status receipt whose battery and signal the device grid shows.
+        /// </summary>
+        [Fact]
+        public void SiCenterLteModemPullDecodesThePunchesAndKeepsTheModemStatus()
+        {
+            const string Serial = "9123456";
+            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.SiCenterLteModem, Serial);
+            Send("sicenter", Serial, "5001", "31", "Control", "09:59:59");
+            Send("sicenter", Serial, "5001", "31", "Control", "10:15:30");
+            Send("modem", Serial, "80", "65", "Telia");
+            h.App.WriteIniSetting("LTEModemServiceUrl", server.Url + "api/rest/v1/punches");
+
+            var view = Pull(device);
+
+            AssertPunchesRefused(Serial, 1, Errors(view));
+            Assert.Equal(1, TelemetryReceipt.ReceiptCount(device, true));
+            Assert.Equal("80% Signal:65% Telia", TelemetryReceipt.GetReceiptInfo(device).BatteryInfo);
+            string[] row = h.GridRows((GridNoData)SiTimingViewHarness.Field(SiTimingViewHarness.Field(view, "devices"), "devices")).Single();
+            Assert.Contains("80% Signal:65% Telia", row);
+            Assert.Contains("?modem=" + Serial + "&afterId=0&after=", Requests("/api/rest/v1/punches").Single());
+        }
+
+        /// <summary>Zhanlong Sports: the punches held for the event id, asked with the API key; a wrong key is refused.</summary>
+        [Fact]
+        public void ZhanlongSportsPullDecodesThePunchesOfTheEventAndRefusesAWrongKey()
+        {
+            const string Serial = "2024";
+            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.ZhanlongSports, Serial);
+            Send("key", "zhanlong", "zl-key");
+            Send("zhanlong", Serial, "5001", "31", "Control", "10:15:30");
+            Send("zhanlong", Serial, "5001", "100", "Finish", "10:45:00");
+            h.App.WriteIniSetting("ZhanlongSportsServiceUrl", server.Url + "api/match/raw");
+
+            h.App.WriteIniSetting("ZhanlongSportsApiKey", "wrong");
+            Assert.Equal(new[] { "Error received from remote service: Invalid API key" }, Errors(Pull(device)));
+
+            h.App.WriteIniSetting("ZhanlongSportsApiKey", "zl-key");
+            AssertPunchesRefused(Serial, 2, Errors(Pull(device)));
+            Assert.Contains("?EventId=" + Serial + "&LastId=0", Requests("/api/match/raw").Last());
+        }
     }
 }
