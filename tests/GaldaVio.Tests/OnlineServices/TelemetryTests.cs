@@ -208,5 +208,64 @@ namespace GaldaVioTests.OnlineServices
             AssertPunchesRefused(Serial, 2, Errors(Pull(device)));
             Assert.Contains("?EventId=" + Serial + "&LastId=0", Requests("/api/match/raw").Last());
         }
+
+        /// <summary>
+        /// Eider new server push: the view's WebSocket gets the punches held after the last one kept, and those sent
+        /// while it is connected; a wrong key is refused at the handshake, and collecting stops with the error logged.
+        /// </summary>
+        [Fact]
+        public void EiderNewServerPushReceivesThePunchesAsTheyComeAndStopsOnAWrongKey()
+        {
+            const string Serial = "356938035643809";
+            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.EiderNewServer, Serial, push: true);
+            Send("key", "eider", "secret");
+            Send("eider", Serial, "5001", "31", "Control", "10:15:30");
+            int port = FreePort();
+            Send("push", port.ToString());
+            h.App.WriteIniSetting("EiderPushServiceUrl", "ws://127.0.0.1:" + port + "/");
+            Host<DataTableCacheGetTelemetryDevice> host = h.Ui(() =>
+            {
+                Host<DataTableCacheGetEvent> eventHost = h.EventHost(device.Event);
+                new DataTableCacheSetTelemetryDevice(eventHost, device);
+                return new Host<DataTableCacheGetTelemetryDevice>(h.App, eventHost);
+            });
+            var view = h.Make(() => new TelemetryReceiverPushView(h.App, host, TelemetryDevice.DeviceType.EiderNewServer));
+            h.Open(view);
+            object receiver = SiTimingViewHarness.Field(view, "telemetryDeviceReceiver");
+            Func<bool> running = () => h.Ui(() => (bool)SiTimingViewHarness.Field(view, "running"));
+
+            // Start, answering Yes to the question about the Service URL that is not the default.
+            Action start = () =>
+            {
+                h.Call(view, "StartStop");
+                h.Call(SiTimingViewHarness.Field(h.App, "toolbar"), "Yes");
+            };
+            h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(receiver, "apiKey")).Value = "wrong");
+            string log = h.LogWrittenBy(() =>
+            {
+                start();
+                Assert.True(WaitFor(() => !running()), "collecting did not stop");
+            });
+            Assert.Contains("WebSocketException", log);
+
+            h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(receiver, "apiKey")).Value = "secret");
+            start();
+            Assert.True(WaitFor(() => { h.Call(view, "PollForData"); return Errors(view).Length == 1; }), "no punch pushed");
+            Send("eider", Serial, "5001", "100", "Finish", "10:45:00");
+            Assert.True(WaitFor(() => { h.Call(view, "PollForData"); return Errors(view).Length == 2; }), "no punch pushed while connected");
+            h.Call(view, "StartStop");
+
+            AssertPunchesRefused(Serial, 2, Errors(view));
+            Assert.False(running());
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (DateTime deadline = DateTime.Now.AddSeconds(15); DateTime.Now < deadline; Thread.Sleep(200))
+            {
+                if (condition()) return true;
+            }
+            return false;
+        }
     }
 }
