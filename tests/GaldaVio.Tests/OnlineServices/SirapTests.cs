@@ -1,0 +1,95 @@
+// Issue 21, job 12: SiTiming's SIRAP listener (SirapListenerView) receiving punches that the online services
+// stand-in's "sirap" command sends (stubs/WebServices/SirapCommand.cs), in the OLA, ROC and raw SI record layouts.
+// The view is opened behind the licence check (Harness.cs); the licence row holds a key that LicenceDetails refuses,
+// so each punch is shown in the view's log and its save is then refused by the licence check.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using GaldaVio.Base;
+using GaldaVio.SiTiming;
+using GaldaVio.SiTimingBase;
+using GaldaVio.WinBase;
+using GaldaVioTests.SiTimingViews;
+using WebServices;
+using Xunit;
+
+namespace GaldaVioTests.OnlineServices
+{
+    [Collection("Database")]
+    public class OnlineServices_SirapTests : IDisposable
+    {
+        private readonly SiTimingViewHarness h = new SiTimingViewHarness();
+        private readonly string state = Path.Combine(Path.GetTempPath(), "sirap_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            h.Dispose();
+            Directory.Delete(state, true);
+        }
+
+        [Fact]
+        public void SirapListenerShowsThePunchesSentInEachLayoutAndTheLicenceRefusesTheirSave()
+        {
+            h.WriteLicence("Sirap Club");
+            Event eventObj = h.CreateEvent("Sirap");
+            Class classObj = h.AddCourse(eventObj, "Blue");
+            h.AddCourseControl(Course.GetById(eventObj, classObj.Course.ID).Variants[0], h.AddControlMaster(eventObj, 31), 1);
+            h.AddEntry(eventObj, classObj, "Ann", "Lee", 5001);
+            var view = h.Make(() => new SirapListenerView(h.App, h.EventHost(eventObj)));
+            h.Open(view);
+
+            // The listener offers the machine's own addresses other than 127.0.0.1; the port is a free one.
+            TcpListener probe = new TcpListener(IPAddress.Any, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string address = h.Ui(() =>
+            {
+                var ipAddress = (DropDownList<string>)SiTimingViewHarness.Field(view, "ipAddress");
+                ((TextBoxInteger)SiTimingViewHarness.Field(view, "port")).Value = port;
+                return ipAddress.Value;
+            });
+            Assert.False(string.IsNullOrEmpty(address), "no local address offered");
+            h.Call(view, "StartStop");
+
+            State senderState = new State(state);
+            string log = h.LogWrittenBy(() =>
+            {
+                foreach (string[] punch in new[] { new[] { "ola", "5001", "31", "10:15:30" }, new[] { "roc", "5001", "32", "10:20:00.250" }, new[] { "raw", "5001", "33", "14:05:10" } })
+                {
+                    WaitFor(() => { try { new SirapCommand().Run(new[] { address, port.ToString() }.Concat(punch).ToArray(), senderState); return true; } catch (SocketException) { return false; } });
+                }
+                Assert.True(WaitFor(() => { h.Call(view, "PollForData"); return Lines(view).Length == 3; }), "punches not shown");
+            });
+            h.Call(view, "StartStop");
+
+            // Newest first: card, code and time as sent (OLA in tenths, ROC in milliseconds, the SI record's weekday).
+            string[] lines = Lines(view);
+            Assert.Equal("5001 33 " + DateTime.Today.DayOfWeek + " 14:05:10.000", lines[0]);
+            Assert.StartsWith("5001 32 ", lines[1]);
+            Assert.EndsWith(" 10:20:00.250", lines[1]);
+            Assert.StartsWith("5001 31 ", lines[2]);
+            Assert.EndsWith(" 10:15:30.000", lines[2]);
+            Assert.Equal(3, log.Split(new[] { "Cannot save NonDownloadPunch as no licence expiry." }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(3, File.ReadAllLines(Path.Combine(state, "sirap", "sent.csv")).Length);
+        }
+
+        private string[] Lines(SirapListenerView view)
+        {
+            return h.Ui(() => ((LogWindow)SiTimingViewHarness.Field(view, "log")).Value)
+                .Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (DateTime deadline = DateTime.Now.AddSeconds(15); DateTime.Now < deadline; Thread.Sleep(200))
+            {
+                if (condition()) return true;
+            }
+            return false;
+        }
+    }
+}
