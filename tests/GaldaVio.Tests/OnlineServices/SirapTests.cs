@@ -41,8 +41,9 @@ namespace GaldaVioTests.OnlineServices
             var view = h.Make(() => new SirapListenerView(h.App, h.EventHost(eventObj)));
             h.Open(view);
 
-            // The listener offers the machine's own addresses other than 127.0.0.1; the port is a free one.
-            TcpListener probe = new TcpListener(IPAddress.Any, 0);
+            // The listener offers the machine's own addresses other than 127.0.0.1: .ci/start-servers gives the loopback
+            // interface 127.0.0.2 as well, so the punches stay on loopback. The port is a free one.
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
@@ -50,9 +51,10 @@ namespace GaldaVioTests.OnlineServices
             {
                 var ipAddress = (DropDownList<string>)SiTimingViewHarness.Field(view, "ipAddress");
                 ((TextBoxInteger)SiTimingViewHarness.Field(view, "port")).Value = port;
+                ipAddress.Value = "127.0.0.2";
                 return ipAddress.Value;
             });
-            Assert.False(string.IsNullOrEmpty(address), "no local address offered");
+            Assert.Equal("127.0.0.2", address);
             h.Call(view, "StartStop");
 
             State senderState = new State(state);
