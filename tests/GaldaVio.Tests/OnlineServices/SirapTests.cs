@@ -41,8 +41,8 @@ namespace GaldaVioTests.OnlineServices
             var view = h.Make(() => new SirapListenerView(h.App, h.EventHost(eventObj)));
             h.Open(view);
 
-            // The listener offers the machine's own addresses other than 127.0.0.1: .ci/start-servers gives the loopback
-            // interface 127.0.0.2 as well, so the punches stay on loopback. The port is a free one.
+            // The listener offers the up interfaces' addresses other than 127.0.0.1: .ci/start-servers puts 127.0.0.2 on a
+            // veth pair, so the punches stay on loopback. The port is a free one.
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
