@@ -46,9 +46,13 @@ namespace GaldaVio.UpdateCheck {
 		/// </summary>
 		ExperimentalVersionFound = 2,
 		ErrorConvertDataToXml = -8,
-		// Names of the configuration and reader programs.
-		Current = 16, Experimental, FailedErrorOnWeb, FailedErrorParsingData, FailedErrorProcessingData, FailedNoDataFoundOnWeb,
-		FailedNoInternetConnection, FailedNotDownloadAbleOnWeb, FailedWinhttpLibraryFailed, InstalledVersionNewer, NewAvailable,
-		NoUpdateFound, NoUpdateNecessary, Successful, UpdateAvailable, UpdateCouldNotBeChecked, UpdateFound
+		// Names of the configuration and reader programs for the results above.
+		Current = NoNewVersionFound, Experimental = ExperimentalVersionFound, FailedErrorOnWeb = ErrorServerFailure, FailedErrorParsingData = ErrorWrongData,
+		FailedErrorProcessingData = ErrorConvertDataToXml, FailedNoDataFoundOnWeb = ErrorDataMissing, FailedNoInternetConnection = ErrorNoConnection,
+		FailedNotDownloadAbleOnWeb = ErrorNoResponse, FailedWinhttpLibraryFailed = ErrorUnknownError, NewAvailable = NewVersionFound,
+		NoUpdateFound = NoNewVersionFound, NoUpdateNecessary = NoNewVersionFound, Successful = NoNewVersionFound, UpdateAvailable = NewVersionFound,
+		UpdateFound = NewVersionFound,
+		// ConfigPlus's own firmware comparisons, which the engine doesn't make.
+		InstalledVersionNewer = 25, UpdateCouldNotBeChecked = 31
 	}
 }
