@@ -206,6 +206,7 @@ namespace GaldaVio.UpdateCheck{
                      break;
                   sb.Append(new string(buffer, 0, charsRead));
                }
+               response.Close();
             }
             catch (WebException ex){
                var errorResponse = (HttpWebResponse) ex.Response;
