@@ -29,6 +29,14 @@ namespace WebServices
             "stamp_punch_ms", "stamp_punch_wday", "last_modification"
         };
 
+        /// <summary>The requests the programs send: the downloader's count and list queries, the uploader's insert.</summary>
+        private static readonly string[] Operations =
+        {
+            "SelectStampsCountRequest", "SelectStampsCountBtwTimeRequest", "SelectStampsCountControlRequest", "SelectStampsCountControlBtwTimeRequest",
+            "SelectStampListFromEventRequest", "SelectStampListFromEventBtwTimeRequest", "SelectStampListByControlRequest",
+            "SelectStampListByControlBtwTimeRequest", "InsertStampListRequest"
+        };
+
         public bool Answers(HttpListenerRequest request)
         {
             return request.Url.AbsolutePath.TrimEnd('/').Equals("/stamps/soap", StringComparison.OrdinalIgnoreCase);
@@ -42,7 +50,7 @@ namespace WebServices
             XmlElement header = Child(envelope.DocumentElement, "Header");
             XmlElement key = header == null ? null : header.GetElementsByTagName("*").Cast<XmlElement>().FirstOrDefault(e => e.LocalName == "apikey");
             string operation = call == null ? "" : call.LocalName;
-            if (!operation.EndsWith("Request") || !operation.StartsWith("Select") && operation != "InsertStampListRequest")
+            if (!Operations.Contains(operation))
             {
                 Http.Reply(context, 500, "text/xml; charset=utf-8", Envelope("<soap:Fault><faultcode>soap:Client</faultcode><faultstring>Unknown operation "
                     + SecurityElement.Escape(operation) + "</faultstring></soap:Fault>"));
