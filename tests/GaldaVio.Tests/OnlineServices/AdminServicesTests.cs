@@ -2,7 +2,7 @@
 // against the online services stand-in (stubs/WebServices), reached through the development build's admin URL
 // override (ini AdminBaseUrlOverride, as LocalOptionsView writes it). The licence row is written with a key that
 // LicenceDetails refuses and the views are opened behind the licence check (Harness.cs); the stand-in's clubs list
-// holds that club and key. Also the stand-in's start for the tests of this folder.
+// holds that club and key.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,55 +19,6 @@ using Xunit;
 
 namespace GaldaVioTests.OnlineServices
 {
-    /// <summary>The online services stand-in, in-process on a free port with a state folder of its own.</summary>
-    internal sealed class StandIn : IDisposable
-    {
-        private readonly WebServices.Server server;
-
-        public StandIn(string club, string key)
-        {
-            Folder = Path.Combine(Path.GetTempPath(), "webservices-" + Guid.NewGuid().ToString("N"));
-            server = new WebServices.Server(Folder, FreePort());
-            server.State.Write(club + "\t" + key + "\n", "clubs", "keys.txt");
-            server.Start();
-        }
-
-        public string Folder { get; private set; }
-        public string Url { get { return server.Url; } }
-
-        public void Write(string text, params string[] parts)
-        {
-            server.State.Write(text, parts);
-        }
-
-        /// <summary>The files of a folder of the state, by name, sorted.</summary>
-        public string[] Files(params string[] parts)
-        {
-            string folder = Path.Combine(new[] { Folder }.Concat(parts).ToArray());
-            return Directory.Exists(folder) ? Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal).ToArray() : new string[0];
-        }
-
-        public string Read(params string[] parts)
-        {
-            return File.ReadAllText(Path.Combine(new[] { Folder }.Concat(parts).ToArray()));
-        }
-
-        public static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        public void Dispose()
-        {
-            server.Stop();
-            try { Directory.Delete(Folder, true); } catch (IOException) { }
-        }
-    }
-
     [Collection("Database")]
     public class OnlineServices_AdminServicesTests : IDisposable
     {

@@ -19,43 +19,11 @@ using Xunit;
 namespace GaldaVioTests.OnlineServices
 {
     /// <summary>The online services stand-in on a free port of 127.0.0.1, with a state folder of the test's own.</summary>
-    internal sealed class ImportServicesStandIn : IDisposable
-    {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "webservices-" + Guid.NewGuid().ToString("N"));
-
-        public ImportServicesStandIn()
-        {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Server = new Server(folder, port);
-            Server.Log += line => { lock (Requests) Requests.Add(line); };
-            Server.Start();
-        }
-
-        public Server Server { get; private set; }
-
-        /// <summary>The stand-in's log: one line a request, with the status it answered.</summary>
-        public readonly List<string> Requests = new List<string>();
-
-        public State State
-        {
-            get { return Server.State; }
-        }
-
-        public void Dispose()
-        {
-            Server.Stop();
-            try { Directory.Delete(folder, true); } catch (IOException) { }
-        }
-    }
-
     [Collection("Database")]
     public class OnlineServices_ImportServicesTests : IDisposable
     {
         private readonly SiTimingViewHarness h = new SiTimingViewHarness();
-        private readonly ImportServicesStandIn web = new ImportServicesStandIn();
+        private readonly StandIn web = new StandIn();
 
         public void Dispose()
         {

@@ -17,7 +17,7 @@ namespace GaldaVioTests.OnlineServices
     public class OnlineServices_ResultLoaderServicesTests : IDisposable
     {
         private readonly SiTimingViewHarness h = new SiTimingViewHarness();
-        private readonly ImportServicesStandIn web = new ImportServicesStandIn();
+        private readonly StandIn web = new StandIn();
 
         public void Dispose()
         {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using GaldaVioTests.OnlineServices;
 using Xunit;
 
 namespace GaldaVio.Tests
@@ -19,24 +20,16 @@ namespace GaldaVio.Tests
     public class SiLiveTests : IDisposable
     {
         private const string ApiKey = "3f2504e0-4f89-41d3-9a0c-0305e82c3301";
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "silive-" + Guid.NewGuid().ToString("N"));
-        private readonly WebServices.Server _server;
+        private readonly StandIn _server = new StandIn();
 
         public SiLiveTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _server = new WebServices.Server(Path.Combine(_folder, "state"), port);
-            _server.State.Write(ApiKey + "\n", "silive", "apikey.txt");
-            _server.Start();
+            _server.Write(ApiKey + "\n", "silive", "apikey.txt");
         }
 
         public void Dispose()
         {
-            _server.Stop();
-            Directory.Delete(_folder, true);
+            _server.Dispose();
         }
 
         private string Url => _server.Url + "stamps/soap";
@@ -92,7 +85,7 @@ namespace GaldaVio.Tests
         /// its output until the file holds the expected punches (or a few polls went by), and returns them.</summary>
         private List<string[]> Download(string apiKey, long eventId, int expected, out List<string> errors, out List<int> errorCodes)
         {
-            string file = Path.Combine(_folder, "download-" + Guid.NewGuid().ToString("N") + ".csv");
+            string file = Path.Combine(_server.Folder, "download-" + Guid.NewGuid().ToString("N") + ".csv");
             var reader = new Reader
             {
                 InputDevice = new ReaderDeviceInfo(ReaderDeviceType.SiLiveSoapService, "SiLiveSoapService") { SiLiveSoapUrl = Url, SiLiveSoapApiKey = apiKey, SiLiveSoapEventId = eventId },

@@ -43,10 +43,7 @@ namespace GaldaVioTests.OnlineServices
 
             // The listener offers the up interfaces' addresses other than 127.0.0.1: .ci/start-servers puts 127.0.0.2 on a
             // veth pair, so the punches stay on loopback. The port is a free one.
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = StandIn.FreePort();
             string address = h.Ui(() =>
             {
                 var ipAddress = (DropDownList<string>)SiTimingViewHarness.Field(view, "ipAddress");

@@ -24,32 +24,13 @@ namespace GaldaVioTests.OnlineServices
     public class OnlineServices_TelemetryTests : IDisposable
     {
         private readonly SiTimingViewHarness h = new SiTimingViewHarness();
-        private readonly string state = Path.Combine(Path.GetTempPath(), "telemetry_" + Guid.NewGuid().ToString("N"));
-        private readonly Server server;
-        private readonly List<string> requests = new List<string>();
-
-        public OnlineServices_TelemetryTests()
-        {
-            server = new Server(state, FreePort());
-            server.Log += line => { lock (requests) requests.Add(line); };
-            server.Start();
-        }
+        private readonly StandIn web = new StandIn();
 
         public void Dispose()
         {
-            server.RunCommand("telemetry", new[] { "push", "stop" });
-            server.Stop();
+            web.Server.RunCommand("telemetry", new[] { "push", "stop" });
+            web.Dispose();
             h.Dispose();
-            Directory.Delete(state, true);
-        }
-
-        private static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         /// <summary>
@@ -79,7 +60,7 @@ namespace GaldaVioTests.OnlineServices
 
         private void Send(params string[] args)
         {
-            Assert.True(server.RunCommand("telemetry", args));
+            Assert.True(web.Server.RunCommand("telemetry", args));
         }
 
         /// <summary>Opens the pull view of the type, as Data Collection lists it, and refreshes it once by hand.</summary>
@@ -106,7 +87,7 @@ namespace GaldaVioTests.OnlineServices
 
         private string[] Requests(string path)
         {
-            lock (requests) return requests.Where(r => r.StartsWith("GET " + path)).ToArray();
+            lock (web.Requests) return web.Requests.Where(r => r.StartsWith("GET " + path)).ToArray();
         }
 
         /// <summary>
@@ -127,7 +108,7 @@ namespace GaldaVioTests.OnlineServices
             Send("eider", Serial, "5001", "31", "Control", "10:15:30.500");
             Send("eider", Serial, "5002", "31", "Control", "14:16:00");
             Send("eider", "356938035643810", "5003", "31", "Control", "10:17:00");
-            h.App.WriteIniSetting("EiderPullServiceUrl", server.Url);
+            h.App.WriteIniSetting("EiderPullServiceUrl", web.Url);
 
             // The refusal reaches the error log as one error, and nothing is decoded.
             h.App.WriteIniSetting("EiderApiKey", "wrong");
@@ -158,7 +139,7 @@ namespace GaldaVioTests.OnlineServices
             Send("bluebox", Serial, "5001", "31", "Control", "09:30:00");
             Send("bluebox", Serial, "5001", "31", "Control", "10:15:30");
             Send("bluebox", Serial, "5002", "100", "Finish", "10:45:00");
-            h.App.WriteIniSetting("OResultsBlueBoxServiceUrl", server.Url + "roc");
+            h.App.WriteIniSetting("OResultsBlueBoxServiceUrl", web.Url + "roc");
 
             var view = Pull(device);
 
@@ -178,7 +159,7 @@ namespace GaldaVioTests.OnlineServices
             Send("sicenter", Serial, "5001", "31", "Control", "09:59:59");
             Send("sicenter", Serial, "5001", "31", "Control", "10:15:30");
             Send("modem", Serial, "80", "65", "Telia");
-            h.App.WriteIniSetting("LTEModemServiceUrl", server.Url + "api/rest/v1/punches");
+            h.App.WriteIniSetting("LTEModemServiceUrl", web.Url + "api/rest/v1/punches");
 
             var view = Pull(device);
 
@@ -199,7 +180,7 @@ namespace GaldaVioTests.OnlineServices
             Send("key", "zhanlong", "zl-key");
             Send("zhanlong", Serial, "5001", "31", "Control", "10:15:30");
             Send("zhanlong", Serial, "5001", "100", "Finish", "10:45:00");
-            h.App.WriteIniSetting("ZhanlongSportsServiceUrl", server.Url + "api/match/raw");
+            h.App.WriteIniSetting("ZhanlongSportsServiceUrl", web.Url + "api/match/raw");
 
             h.App.WriteIniSetting("ZhanlongSportsApiKey", "wrong");
             Assert.Equal(new[] { "Error received from remote service: Invalid API key" }, Errors(Pull(device)));
@@ -220,7 +201,7 @@ namespace GaldaVioTests.OnlineServices
             TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.EiderNewServer, Serial, push: true);
             Send("key", "eider", "secret");
             Send("eider", Serial, "5001", "31", "Control", "10:15:30");
-            int port = FreePort();
+            int port = StandIn.FreePort();
             Send("push", port.ToString());
             h.App.WriteIniSetting("EiderPushServiceUrl", "ws://127.0.0.1:" + port + "/");
             Host<DataTableCacheGetTelemetryDevice> host = h.Ui(() =>

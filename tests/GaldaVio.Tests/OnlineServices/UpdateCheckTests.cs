@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using GaldaVioTests.OnlineServices;
 using Xunit;
 
 namespace GaldaVio.Tests
@@ -19,19 +20,13 @@ namespace GaldaVio.Tests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "updates-" + Guid.NewGuid().ToString("N"));
         private readonly string _currentDirectory = Environment.CurrentDirectory;
-        private readonly WebServices.Server _server;
+        private readonly StandIn _server = new StandIn();
 
         /// <summary>Starts the stand-in and makes a new folder the current one, the update files in it.</summary>
         public UpdateServer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _server = new WebServices.Server(Path.Combine(_folder, "state"), port);
-            _server.Start();
-            Directory.CreateDirectory(Path.Combine(_folder, "cwd"));
-            Environment.CurrentDirectory = Path.Combine(_folder, "cwd");
+            Directory.CreateDirectory(_folder);
+            Environment.CurrentDirectory = _folder;
         }
 
         public WebServices.State State => _server.State;
@@ -46,7 +41,7 @@ namespace GaldaVio.Tests
         public void Dispose()
         {
             Environment.CurrentDirectory = _currentDirectory;
-            _server.Stop();
+            _server.Dispose();
             Directory.Delete(_folder, true);
         }
     }
