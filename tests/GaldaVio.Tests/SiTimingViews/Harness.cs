@@ -340,11 +340,9 @@ namespace GaldaVioTests.SiTimingViews
         /// <summary>The record chain above an event's views: singleton, combined event, event.</summary>
         public Host<DataTableCacheGetEvent> EventHost(Event eventObj)
         {
+            Host<DataTableCacheGetSingleton> singleton = SingletonHost();
             return Ui(() =>
             {
-                var noDatabase = new Host<DataTableCacheGetNoDatabase>(App, null);
-                new DataTableCacheSetSingleton(noDatabase, Singleton.GetSingleton(Db));
-                var singleton = new Host<DataTableCacheGetSingleton>(App, noDatabase);
                 new DataTableCacheSetCombinedEvent(singleton, eventObj.CombinedEvent);
                 var combinedEvent = new Host<DataTableCacheGetCombinedEvent>(App, singleton);
                 new DataTableCacheSetEvent<DataTableCacheGetCombinedEvent>(combinedEvent, eventObj);
