@@ -60,7 +60,6 @@ namespace GaldaVio.SiTiming
 			starts = new CheckBoxList<ControlMaster>(this,CheckBoxListStyle.Horizontal);
 			starts.Label = "Start Names";
 			starts.ChangeDelegate = ChangeStarts;
-			starts.MaxHeight = 100;
 			courseClasses = new CourseClassMultiSelectControl(this,courseClassSelectionHelper,false);
 		}
 

@@ -1,7 +1,7 @@
 // SQL Server stand-in (part of stubs/SqlServer, not Microsoft's code): SqlDataReader over what
 // PostgreSQL returns, with the CLR types SqlClient gives: int, bigint, float (double), datetime
 // (DateTime), uniqueidentifier (Guid), varbinary (byte[]), nvarchar (string) come through as they
-// are, and a bit column (a smallint here) reads as bool.
+// are, a bit column (a smallint here) reads as bool and a tinyint (PostgreSQL's one-byte "char") as byte.
 using System.Collections;
 using System.Data.Common;
 using Npgsql;
@@ -131,7 +131,8 @@ namespace System.Data.SqlClient
 
 		public override Type GetFieldType(int ordinal)
 		{
-			return IsBit(ordinal) ? typeof(bool) : reader.GetFieldType(ordinal);
+			Type type = reader.GetFieldType(ordinal);
+			return IsBit(ordinal) ? typeof(bool) : type == typeof(char) ? typeof(byte) : type;
 		}
 
 		public override bool IsDBNull(int ordinal)
@@ -144,6 +145,8 @@ namespace System.Data.SqlClient
 			object value = reader.GetValue(ordinal);
 			if (value is short)
 				return (short)value != 0;
+			if (value is char)
+				return (byte)(char)value;
 			return value;
 		}
 

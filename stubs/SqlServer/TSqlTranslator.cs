@@ -3,8 +3,9 @@
 // [names], N'..', data types where a type stands (CREATE TABLE, ALTER TABLE ADD/ALTER COLUMN, CAST,
 // CONVERT), IDENTITY, CLUSTERED/NONCLUSTERED, TOP, Count(..) as int, table-qualified SET columns,
 // DROP INDEX T.IX, LIKE patterns (with [..] classes, case-insensitive), NULLs sorting first, the
-// built-in functions (ISNULL, GETDATE, NEWID, LEN, SCOPE_IDENTITY, SYSTEM_USER, SERVERPROPERTY..)
-// and the database statements (CREATE/DROP/ALTER DATABASE). Strings stay case-insensitive through
+// built-in functions (ISNULL, GETDATE, NEWID, LEN, SCOPE_IDENTITY, SYSTEM_USER, SERVERPROPERTY..),
+// INFORMATION_SCHEMA.COLUMNS (with SQL Server's type names, PostgresCatalog) and the database
+// statements (CREATE/DROP/ALTER DATABASE). Strings stay case-insensitive through
 // the citext type; bit is the 0/1 number PostgreSQL calls smallint.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -639,6 +640,11 @@ namespace System.Data.SqlClient
 					}
 					if (word == "DBO" && IsPunct(t, i + 1, "."))
 						token.Text = "public";
+					else if (word == "INFORMATION_SCHEMA" && IsPunct(t, i + 1, ".") && Is(t, i + 2, "COLUMNS"))
+					{
+						token.Text = "sys";
+						t[i + 2].Text = "information_schema_columns";
+					}
 					else if (word == "SYSTEM_USER" || (word == "SUSER_SNAME" && call))
 					{
 						if (call)

@@ -308,9 +308,33 @@ namespace GaldaVioTests.SiTimingViews
             Run(t => new SiCardDownload(siCard, download).Save(t));
         }
 
+        /// <summary>
+        /// An active licence row for this club, written directly with a key that LicenceDetails refuses (no key can
+        /// be had; the check stays in force), then the database opened again, as the start view opens it, so the
+        /// program reads it as its active licence (a view that reads the licence's club and key needs one).
+        /// </summary>
+        public void WriteRefusedLicence(string club)
+        {
+            LicenceCheckedRows.Insert(databaseName, "Licence", "ID", Guid.NewGuid(), "Club", club, "LicenceKey", "REFUSED-KEY", "Active", 1);
+            Db.Close();
+            Assert.True(Db.Open(connectionString).HasOpened);
+            Assert.False(Db.ActiveLicence.LicenceDetails.IsValidLicence);
+        }
+
         #endregion
 
         #region views
+
+        /// <summary>The record chain above the database's own views: the singleton.</summary>
+        public Host<DataTableCacheGetSingleton> SingletonHost()
+        {
+            return Ui(() =>
+            {
+                var noDatabase = new Host<DataTableCacheGetNoDatabase>(App, null);
+                new DataTableCacheSetSingleton(noDatabase, Singleton.GetSingleton(Db));
+                return new Host<DataTableCacheGetSingleton>(App, noDatabase);
+            });
+        }
 
         /// <summary>The record chain above an event's views: singleton, combined event, event.</summary>
         public Host<DataTableCacheGetEvent> EventHost(Event eventObj)

@@ -1,0 +1,119 @@
+// 014 SiTiming (issue 18): Print Start List on entries with allocated start times (behind the licence check),
+// the files the program opens that ship with it (Install SQL Server's licence-terms text, Database Settings'
+// software agreement) and Database Health's file sizes from the SQL Server stand-in. Uses Harness.cs.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using GaldaVio.Base;
+using GaldaVio.SiTiming;
+using GaldaVio.SiTimingBase;
+using GaldaVio.WinBase;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
+using Xunit;
+
+namespace GaldaVioTests.SiTimingViews
+{
+    [Collection("Database")]
+    public class SiTimingViews_PrintAndHealthTests : IDisposable
+    {
+        private readonly SiTimingViewHarness h = new SiTimingViewHarness();
+
+        public void Dispose()
+        {
+            h.Dispose();
+        }
+
+        /// <summary>The info and error messages the toolbar has shown, as its message history holds them.</summary>
+        private List<string> Messages()
+        {
+            return h.Ui(() => new List<string>((List<string>)SiTimingViewHarness.Field(SiTimingViewHarness.Field(h.App, "toolbar"), "previousMessages")));
+        }
+
+        [Fact]
+        public void PrintStartListPrintsEachEntryAtItsAllocatedStartTime()
+        {
+            Event eventObj = h.CreateEvent("Start Times", useAllocatedStartTimes: true);
+            Class blue = h.AddCourse(eventObj, "Blue");
+            h.AddCourseControl(Course.GetById(eventObj, blue.Course.ID).Variants[0], h.AddControlMaster(eventObj, 1, StationMode.Start), 0);
+            EntryEvent ann = h.AddEntry(eventObj, blue, "Ann", "Lee", 1001);
+            EntryEvent bob = h.AddEntry(eventObj, blue, "Bob", "Hay", 1002);
+            h.Run(t =>
+            {
+                ann.AllocatedStartTime = new TimeSpan(10, 2, 0);
+                ann.Save(t);
+                bob.AllocatedStartTime = new TimeSpan(10, 0, 0);
+                bob.Save(t);
+            });
+            eventObj = CombinedEvent.GetById(h.Db, eventObj.CombinedEvent.ID).Events[0];
+            var view = h.Make(() => new PrintStartListView(h.App, h.EventHost(eventObj)));
+            h.Open(view);
+            // All courses ticked, as Select All ticks them.
+            h.Ui(() => ((List<CheckBoxList<ICourseClass>>)SiTimingViewHarness.Field(SiTimingViewHarness.Field(view, "courseClasses"), "courseClasses"))[0].SetAllValues(true));
+
+            string text;
+            using (MemoryStream pdf = new MemoryStream())
+            {
+                PrintJobBase job = (PrintJobBase)h.Call(view, "Print", PrintJobParameters.CreateForPdfStream(h.App, pdf, false));
+                job.Print();
+                Assert.Empty(job.Errors);
+                pdf.Position = 0;
+                StringBuilder content = new StringBuilder();
+                using (PdfDocument document = PdfReader.Open(pdf, PdfDocumentOpenMode.Import))
+                {
+                    foreach (PdfPage page in document.Pages)
+                        for (int i = 0; i < page.Contents.Elements.Count; i++)
+                            content.Append(Encoding.ASCII.GetString(page.Contents.Elements.GetDictionary(i).Stream.UnfilteredValue));
+                }
+                text = content.ToString();
+            }
+
+            // For the start official: in start time order, each start time with its entry.
+            int bobAt = text.IndexOf("(Bob Hay)");
+            int annAt = text.IndexOf("(Ann Lee)");
+            Assert.True(bobAt >= 0 && annAt > bobAt, text);
+            Assert.True(text.IndexOf("(10:00:00)") >= 0 && text.IndexOf("(10:00:00)") < bobAt, text);
+            Assert.True(text.IndexOf("(10:02:00)") > bobAt && text.IndexOf("(10:02:00)") < annAt, text);
+        }
+
+        [Fact]
+        public void InstallSqlServerShowsItsLicenceTermsAndTheSoftwareAgreementShipsBesideTheProgram()
+        {
+            var view = h.Make(() => new InstallSQLServerView<SiTiming, SiTimingDatabase, DataTableCacheGetNoDatabase>(h.App, new Host<DataTableCacheGetNoDatabase>(h.App, null)));
+            // A view the program opens without a database or licence: opened as the start view's link opens it.
+            h.Ui(() => h.App.OpenView(view));
+
+            Assert.Same(view, h.App.CurrentOpenView);
+            string terms = h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(view, "eula")).Value);
+            Assert.Contains("SQL Server", terms);
+            Assert.Contains("licence terms", terms);
+
+            // View Software Agreement opens Licence.rtf from the program's folder.
+            string agreement = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Licence.rtf");
+            Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SiTiming.exe")));
+            Assert.StartsWith("{\\rtf1", File.ReadAllText(agreement));
+        }
+
+        [Fact]
+        public void DatabaseHealthShowsTheDataAndLogFileSizes()
+        {
+            var view = h.Make(() => new DatabaseConfigurationView(h.App, h.SingletonHost()));
+            h.Ui(() => h.App.OpenView(view));
+
+            Assert.Same(view, h.App.CurrentOpenView);
+            Assert.DoesNotContain(Messages(), message => message.Contains("ERROR"));
+            var rows = (System.Collections.IDictionary)SiTimingViewHarness.Field(view, "sqlServerFileRows");
+            foreach (bool isLog in new[] { false, true })
+            {
+                object row = rows[isLog];
+                Assert.Equal(isLog ? "Log" : "Data", h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(row, "type")).Value));
+                double size = double.Parse(h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(row, "size")).Value));
+                double used = double.Parse(h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(row, "used")).Value));
+                Assert.True(size > 0 && used >= 0 && used < size, (isLog ? "log " : "data ") + used + " of " + size + " MB");
+            }
+            // The health the settings show agrees.
+            Assert.False(h.Db.DatabaseInformation.NearlyFull);
+        }
+    }
+}
