@@ -176,5 +176,35 @@ namespace GaldaVio.Tests
                     Execute(connection, "DROP DATABASE " + database);
             }
         }
+
+        /// <summary>
+        /// Issue 19: connecting the SQL Server output checks the tables' columns against mssql_*_rows_result, with
+        /// the SQL Server type names that INFORMATION_SCHEMA.COLUMNS answers; ReaderUI logs each issue the check raises.
+        /// </summary>
+        [Fact]
+        public void TheSqlServerOutputsIntegrityCheckPassesOnADatabaseMadeFromTheScript()
+        {
+            string database = "lcgaldavio_t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (DbConnection connection = SqlServerConnection(null))
+                Execute(connection, "CREATE DATABASE " + database);
+            try
+            {
+                using (DbConnection connection = SqlServerConnection(database))
+                    Execute(connection, ReaderUiStationRun.SqlScript("mssql.sql"));
+
+                var issues = new List<string>();
+                var reader = new Reader { OutputDevice = Output(DatabaseType.MsSql, "localhost", database) };
+                reader.DatabaseIntegrityFailure += (s, e) => issues.AddRange(e.Items.ConvertAll(item => item.ToString()));
+                Assert.True(reader.OpenOutputDevice());
+                Assert.True(reader.CloseOutputDevice());
+
+                Assert.Empty(issues);
+            }
+            finally
+            {
+                using (DbConnection connection = SqlServerConnection(null))
+                    Execute(connection, "DROP DATABASE " + database);
+            }
+        }
     }
 }
