@@ -326,7 +326,7 @@ namespace GaldaVioTests.SiTimingViews
 
         #region views
 
-        /// <summary>The singleton record above the views that need no event (the card archive import).</summary>
+        /// <summary>The singleton record above the views that need no event (the card archive import, Database Health).</summary>
         public Host<DataTableCacheGetSingleton> SingletonHost()
         {
             return Ui(() =>
