@@ -844,7 +844,8 @@ namespace GaldaVio.Base {
 
         /// <summary>
         /// Ignores the day-of-week bits. The seconds are decoded as high*256+low by BitConverter on
-        /// little-endian hosts. An invalid date returns default(DateTime) with no error.
+        /// little-endian hosts. The sub-second byte counts 4 ms, as TimeNowSetTimeFormat writes it.
+        /// An invalid date returns default(DateTime) with no error.
         /// </summary>
         private DateTime CreateGetTimeFormat(byte year, byte month, byte day, byte dayOfWeekAmPm, byte timeHigh, byte timeLow, byte millis = 0) {
             DateTime toReturn = new DateTime();
@@ -854,6 +855,7 @@ namespace GaldaVio.Base {
                     toReturn += TimeSpan.FromHours(12);
                 }
                 toReturn += TimeSpan.FromSeconds(BitConverter.ToUInt16(new byte[] { timeLow, timeHigh }, 0));
+                toReturn += TimeSpan.FromMilliseconds(millis * 4);
             } catch (Exception) {
 
             }

@@ -271,6 +271,10 @@ namespace GaldaVio.WinBase
             OnDropDown();
             listBoxControl.SelectedIndex = selectedIndex;
             Rectangle allowedArea = BrowsePanelBounds();
+            // Shown before the list is sized, so the list is sized with the item height it is
+            // drawn with; the host is then given the list's size, which puts the list at the top
+            // of the popup.
+            popupControl.Show(allowedArea.Location);
             listBoxControl.Width = allowedArea.Width;
             // The list is capped to the allowed area and otherwise shrinks to fit its items.
             if (listBoxControl.PreferredHeight < allowedArea.Height)
@@ -278,8 +282,8 @@ namespace GaldaVio.WinBase
             else
                 listBoxControl.Height = allowedArea.Height;
             popupControl.Width = allowedArea.Width;
+            popupControl.Items[0].Size = listBoxControl.Size;
             popupControl.Height = listBoxControl.Height - 2;
-            popupControl.Show(allowedArea.Location);
             // The width is set again after Show, apparently because showing the popup can change
             // its width.
             popupControl.Width = allowedArea.Width;

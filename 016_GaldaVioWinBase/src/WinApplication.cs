@@ -477,6 +477,7 @@ namespace GaldaVio.WinBase
 				messagePanel.BorderStyle = BorderStyle.FixedSingle;
 				messagePanel.Visible = false;
 				messagePanel.Top = 50; messagePanel.Height = 31;
+				messagePanel.HandleCreated += messagePanel_HandleCreated;
 				Controls.Add(messagePanel);
 				message = new System.Windows.Forms.Label();
 				message.AutoSize = false;
@@ -546,13 +547,12 @@ namespace GaldaVio.WinBase
 			const int UISF_HIDEACCEL = 0x2;
 			const int UIS_CLEAR = 2;
 
-			protected override void OnHandleCreated(EventArgs e)
+			void messagePanel_HandleCreated(object sender, EventArgs e)
 			{
-				base.OnHandleCreated(e);
-
 				// Clearing the hide-accelerator and hide-focus UI state makes the Y and N
 				// underlines show at all times, not only after Alt is pressed. The wParam high
-				// word holds the flags and the low word holds UIS_CLEAR.
+				// word holds the flags and the low word holds UIS_CLEAR. The buttons' handles are
+				// made here, once the panel has its own, so that they are made inside it.
 				SendMessage(yes.Handle, WM_UPDATEUISTATE, (UISF_HIDEFOCUS | UISF_HIDEACCEL) << 16 | UIS_CLEAR, 0);
 				SendMessage(no.Handle, WM_UPDATEUISTATE, (UISF_HIDEFOCUS | UISF_HIDEACCEL) << 16 | UIS_CLEAR, 0);
 			}
