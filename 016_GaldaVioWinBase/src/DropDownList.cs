@@ -276,9 +276,11 @@ namespace GaldaVio.WinBase
             // of the popup.
             popupControl.Show(allowedArea.Location);
             listBoxControl.Width = allowedArea.Width;
-            // The list is capped to the allowed area and otherwise shrinks to fit its items.
+            // The list is capped to the allowed area and otherwise shrinks to fit its items. The
+            // border is added, as Mono's PreferredHeight leaves it out; where it is already
+            // counted, IntegralHeight takes the surplus off again.
             if (listBoxControl.PreferredHeight < allowedArea.Height)
-                listBoxControl.Height = listBoxControl.PreferredHeight;
+                listBoxControl.Height = listBoxControl.PreferredHeight + listBoxControl.Height - listBoxControl.ClientSize.Height;
             else
                 listBoxControl.Height = allowedArea.Height;
             popupControl.Width = allowedArea.Width;

@@ -143,14 +143,18 @@ namespace GaldaVio.Tests
                 Assert.True(WaitFor(() => OnWindow(() => popup.Visible), 5000), "the popup did not open");
                 Thread.Sleep(200);
 
-                // "Middle", as the list draws it, lies inside the popup, and the list is what the popup
-                // has at that point.
+                // Each item, as the list draws it, lies inside the popup, and the list is what the popup
+                // has at the middle of "Middle".
                 Point middle = OnWindow(() =>
                 {
                     Assert.Equal(3, list.Items.Count);
-                    Rectangle item = popup.RectangleToClient(list.RectangleToScreen(list.GetItemRectangle(1)));
-                    Assert.True(popup.ClientRectangle.Contains(item), "item " + item + " lies outside the popup " + popup.ClientRectangle);
-                    Point centre = new Point(item.X + item.Width / 2, item.Y + item.Height / 2);
+                    Rectangle[] items = new Rectangle[3];
+                    for (int i = 0; i < items.Length; i++)
+                    {
+                        items[i] = popup.RectangleToClient(list.RectangleToScreen(list.GetItemRectangle(i)));
+                        Assert.True(popup.ClientRectangle.Contains(items[i]) && list.ClientRectangle.Contains(list.GetItemRectangle(i)), list.Items[i] + " at " + items[i] + " lies outside the popup " + popup.ClientRectangle);
+                    }
+                    Point centre = new Point(items[1].X + items[1].Width / 2, items[1].Y + items[1].Height / 2);
                     Assert.Same(list, popup.GetChildAtPoint(centre));
                     return list.PointToClient(popup.PointToScreen(centre));
                 });
