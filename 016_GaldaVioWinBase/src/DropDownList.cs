@@ -271,15 +271,21 @@ namespace GaldaVio.WinBase
             OnDropDown();
             listBoxControl.SelectedIndex = selectedIndex;
             Rectangle allowedArea = BrowsePanelBounds();
+            // Shown before the list is sized, so the list is sized with the item height it is
+            // drawn with; the host is then given the list's size, which puts the list at the top
+            // of the popup.
+            popupControl.Show(allowedArea.Location);
             listBoxControl.Width = allowedArea.Width;
-            // The list is capped to the allowed area and otherwise shrinks to fit its items.
+            // The list is capped to the allowed area and otherwise shrinks to fit its items. The
+            // border is added, as Mono's PreferredHeight leaves it out; where it is already
+            // counted, IntegralHeight takes the surplus off again.
             if (listBoxControl.PreferredHeight < allowedArea.Height)
-                listBoxControl.Height = listBoxControl.PreferredHeight;
+                listBoxControl.Height = listBoxControl.PreferredHeight + listBoxControl.Height - listBoxControl.ClientSize.Height;
             else
                 listBoxControl.Height = allowedArea.Height;
             popupControl.Width = allowedArea.Width;
+            popupControl.Items[0].Size = listBoxControl.Size;
             popupControl.Height = listBoxControl.Height - 2;
-            popupControl.Show(allowedArea.Location);
             // The width is set again after Show, apparently because showing the popup can change
             // its width.
             popupControl.Width = allowedArea.Width;
