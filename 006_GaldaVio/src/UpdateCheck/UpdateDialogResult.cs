@@ -28,7 +28,9 @@ namespace GaldaVio.UpdateCheck {
 		///		The user decided to download the update only. By default, the downloader will open a folder containing the setup
 		/// </summary>
 		Download = 5,
-		DownloadComplete = 16, DownloadInstall, IgnoreVersion, Ignored, InstallNow, Postponed, VisitChangelog,
-		VisitDownloadsPage, VisitHistoryPage
+		// Names of the configuration and reader programs for the buttons above.
+		DownloadComplete = Download, DownloadInstall = DownloadAndInstall, IgnoreVersion = SkipThisVersion, Ignored = SkipThisVersion,
+		InstallNow = DownloadAndInstall, Postponed = RemindLater, VisitChangelog = ShowChangelog, VisitDownloadsPage = Download,
+		VisitHistoryPage = ShowChangelog
 	}
 }
