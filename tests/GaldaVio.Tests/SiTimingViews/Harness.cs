@@ -77,7 +77,8 @@ namespace GaldaVioTests.SiTimingViews
                 finally { closed.Set(); }
             });
             DateTime deadline = DateTime.Now.AddSeconds(60);
-            while (App.CurrentOpenView == null)
+            // Until the start view has opened: it closes any database open by then.
+            while (App.CurrentOpenView == null || App.CurrentOpenView.IsOpening)
             {
                 if (DateTime.Now > deadline || closed.WaitOne(0)) throw new TimeoutException("SiTiming did not open its start view: " + runFailure);
                 Thread.Sleep(100);
