@@ -59,9 +59,9 @@ namespace GaldaVioTests.OnlineServices
             {
                 foreach (string[] punch in new[] { new[] { "ola", "5001", "31", "10:15:30" }, new[] { "roc", "5001", "32", "10:20:00.250" }, new[] { "raw", "5001", "33", "14:05:10" } })
                 {
-                    WaitFor(() => { try { new SirapCommand().Run(new[] { address, port.ToString() }.Concat(punch).ToArray(), senderState); return true; } catch (SocketException) { return false; } });
+                    StandIn.WaitFor(() => { try { new SirapCommand().Run(new[] { address, port.ToString() }.Concat(punch).ToArray(), senderState); return true; } catch (SocketException) { return false; } });
                 }
-                Assert.True(WaitFor(() => { h.Call(view, "PollForData"); return Lines(view).Length == 3; }), "punches not shown");
+                Assert.True(StandIn.WaitFor(() => { h.Call(view, "PollForData"); return Lines(view).Length == 3; }), "punches not shown");
             });
             h.Call(view, "StartStop");
 
@@ -80,15 +80,6 @@ namespace GaldaVioTests.OnlineServices
         {
             return h.Ui(() => ((LogWindow)SiTimingViewHarness.Field(view, "log")).Value)
                 .Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (DateTime deadline = DateTime.Now.AddSeconds(15); DateTime.Now < deadline; Thread.Sleep(200))
-            {
-                if (condition()) return true;
-            }
-            return false;
         }
     }
 }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using WebServices;
 
 namespace GaldaVioTests.OnlineServices
@@ -58,6 +59,16 @@ namespace GaldaVioTests.OnlineServices
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>Asks again every 200 ms, for up to 15 s, until the condition holds.</summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            for (DateTime deadline = DateTime.Now.AddSeconds(15); DateTime.Now < deadline; Thread.Sleep(200))
+            {
+                if (condition()) return true;
+            }
+            return false;
         }
 
         public void Dispose()

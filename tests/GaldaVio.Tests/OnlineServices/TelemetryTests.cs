@@ -225,28 +225,19 @@ namespace GaldaVioTests.OnlineServices
             string log = h.LogWrittenBy(() =>
             {
                 start();
-                Assert.True(WaitFor(() => !running()), "collecting did not stop");
+                Assert.True(StandIn.WaitFor(() => !running()), "collecting did not stop");
             });
             Assert.Contains("WebSocketException", log);
 
             h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(receiver, "apiKey")).Value = "secret");
             start();
-            Assert.True(WaitFor(() => { h.Call(view, "PollForData"); return Errors(view).Length == 1; }), "no punch pushed");
+            Assert.True(StandIn.WaitFor(() => { h.Call(view, "PollForData"); return Errors(view).Length == 1; }), "no punch pushed");
             Send("eider", Serial, "5001", "100", "Finish", "10:45:00");
-            Assert.True(WaitFor(() => { h.Call(view, "PollForData"); return Errors(view).Length == 2; }), "no punch pushed while connected");
+            Assert.True(StandIn.WaitFor(() => { h.Call(view, "PollForData"); return Errors(view).Length == 2; }), "no punch pushed while connected");
             h.Call(view, "StartStop");
 
             AssertPunchesRefused(Serial, 2, Errors(view));
             Assert.False(running());
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (DateTime deadline = DateTime.Now.AddSeconds(15); DateTime.Now < deadline; Thread.Sleep(200))
-            {
-                if (condition()) return true;
-            }
-            return false;
         }
     }
 }

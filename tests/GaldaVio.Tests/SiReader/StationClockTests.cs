@@ -42,17 +42,6 @@ namespace GaldaVio.Tests
             try { Directory.Delete(appData, true); } catch (IOException) { }
         }
 
-        private static bool WaitFor(Func<bool> condition, int timeoutMs)
-        {
-            DateTime deadline = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (!condition())
-            {
-                if (DateTime.Now > deadline) return false;
-                Thread.Sleep(50);
-            }
-            return true;
-        }
-
         private static T OnWindow<T>(Func<T> function)
         {
             T result = default(T);
@@ -112,10 +101,10 @@ namespace GaldaVio.Tests
                 WindowThread.Post(() => { try { initialise.Invoke(application, null); } catch (Exception e) { failure = e; } finally { closed.Set(); } });
                 try
                 {
-                    Assert.True(WaitFor(() => Forms.Application.OpenForms.Count > 0 && application.CurrentOpenView is GaldaVio.SiTiming.StartView, 30000), "the start view did not open: " + failure);
+                    Assert.True(CommTestPty.WaitFor(() => Forms.Application.OpenForms.Count > 0 && application.CurrentOpenView is GaldaVio.SiTiming.StartView, 30000), "the start view did not open: " + failure);
                     Assert.True(Click("GaldaVio Utilities"));
-                    Assert.True(WaitFor(() => Click("Station Health Check (Master)"), 10000), "no Station Health Check (Master) on the menu");
-                    Assert.True(WaitFor(() => application.CurrentOpenView is GaldaVio.SiTiming.StationHealthCheckView, 10000));
+                    Assert.True(CommTestPty.WaitFor(() => Click("Station Health Check (Master)"), 10000), "no Station Health Check (Master) on the menu");
+                    Assert.True(CommTestPty.WaitFor(() => application.CurrentOpenView is GaldaVio.SiTiming.StationHealthCheckView, 10000));
 
                     // The checks Clock Accuracy and Set Clock, on the saved port.
                     OnWindow(() =>
@@ -127,7 +116,7 @@ namespace GaldaVio.Tests
                         return 0;
                     });
                     Assert.True(Click("Connect"));
-                    Assert.True(WaitFor(() => Shown("Set Clock: ") != null, 30000), "the checks did not finish: " + File.ReadAllText(application.LogFile));
+                    Assert.True(CommTestPty.WaitFor(() => Shown("Set Clock: ") != null, 30000), "the checks did not finish: " + File.ReadAllText(application.LogFile));
 
                     // Read before the set: the 0.4 s ahead, to within the 1/256 s steps the stand-in keeps.
                     string accuracy = Shown("Clock Accuracy: ");

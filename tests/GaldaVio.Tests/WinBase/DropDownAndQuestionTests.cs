@@ -60,17 +60,6 @@ namespace GaldaVio.Tests
             try { Directory.Delete(appData, true); } catch (IOException) { }
         }
 
-        private static bool WaitFor(Func<bool> condition, int timeoutMs)
-        {
-            DateTime deadline = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (!condition())
-            {
-                if (DateTime.Now > deadline) return false;
-                Thread.Sleep(25);
-            }
-            return true;
-        }
-
         private static T OnWindow<T>(Func<T> function)
         {
             T result = default(T);
@@ -107,7 +96,7 @@ namespace GaldaVio.Tests
             WindowThread.Post(() => { try { application.Run(); } catch (Exception e) { failure = e; } finally { closed.Set(); } });
             try
             {
-                Assert.True(WaitFor(() => application.CurrentOpenView == application.Picker && application.Picker.Course != null && Forms.Application.OpenForms.Count > 0, 20000), "the view did not open: " + failure);
+                Assert.True(CommTestPty.WaitFor(() => application.CurrentOpenView == application.Picker && application.Picker.Course != null && Forms.Application.OpenForms.Count > 0, 20000), "the view did not open: " + failure);
                 check(application);
             }
             finally
@@ -140,7 +129,7 @@ namespace GaldaVio.Tests
                 Assert.Equal("Long", course.Value);
 
                 OnWindow(() => { Click(text, new Point(5, 5)); return 0; });
-                Assert.True(WaitFor(() => OnWindow(() => popup.Visible), 5000), "the popup did not open");
+                Assert.True(CommTestPty.WaitFor(() => OnWindow(() => popup.Visible), 5000), "the popup did not open");
                 Thread.Sleep(200);
 
                 // Each item, as the list draws it, lies inside the popup, and the list is what the popup
@@ -160,7 +149,7 @@ namespace GaldaVio.Tests
                 });
 
                 OnWindow(() => { Click(list, middle); return 0; });
-                Assert.True(WaitFor(() => OnWindow(() => !popup.Visible), 5000), "the popup did not close");
+                Assert.True(CommTestPty.WaitFor(() => OnWindow(() => !popup.Visible), 5000), "the popup did not close");
                 Assert.Equal("Middle", OnWindow(() => course.Value));
                 Assert.Equal("Middle", OnWindow(() => text.Text));
             });
