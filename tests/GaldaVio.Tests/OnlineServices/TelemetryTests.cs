@@ -35,9 +35,9 @@ namespace GaldaVioTests.OnlineServices
 
         /// <summary>
         /// An event with control 31 on a course, Ann on card 5001, and a device of this type and serial that collects
-        /// from 10:00 today.
+        /// from 10:00 today, or from the time given.
         /// </summary>
-        private TelemetryDevice Fixture(TelemetryDevice.DeviceType type, string serial, bool push = false)
+        private TelemetryDevice Fixture(TelemetryDevice.DeviceType type, string serial, bool push = false, DateTime? from = null)
         {
             h.WriteLicence("Telemetry Club");
             Event eventObj = h.CreateEvent("Telemetry");
@@ -51,7 +51,7 @@ namespace GaldaVioTests.OnlineServices
                 device.Type = type;
                 device.SerialNumber = serial;
                 device.Description = "Radio 31";
-                device.FromDateTime = DateTime.Today.AddHours(10);
+                device.FromDateTime = from ?? DateTime.Today.AddHours(10);
                 device.Push = push;
                 device.Save(t);
             });
@@ -103,7 +103,10 @@ namespace GaldaVioTests.OnlineServices
         public void EiderNewServerPullDecodesThePunchesHeldForTheSerialAndRefusesAWrongKey()
         {
             const string Serial = "356938035643809";
-            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.EiderNewServer, Serial);
+            // The Eider server keeps the punches received since the device's from-time, and the stand-in receives them now.
+            DateTime from = DateTime.Now.AddHours(-1);
+            from = from.AddTicks(-(from.Ticks % TimeSpan.TicksPerSecond));
+            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.EiderNewServer, Serial, from: from);
             Send("key", "eider", "secret");
             Send("eider", Serial, "5001", "31", "Control", "10:15:30.500");
             Send("eider", Serial, "5002", "31", "Control", "14:16:00");
@@ -123,7 +126,7 @@ namespace GaldaVioTests.OnlineServices
             AssertPunchesRefused(Serial, 2, Errors(view));
             Assert.Equal(0, TelemetryReceipt.ReceiptCount(device, false));
             string request = Requests("/?")[1];
-            Assert.Contains("serial=" + Serial + "&startid=1&starttime=" + Uri.EscapeDataString(DateTime.Today.AddHours(10).ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")), request);
+            Assert.Contains("serial=" + Serial + "&startid=1&starttime=" + Uri.EscapeDataString(from.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")), request);
             Assert.EndsWith("-> 200", request);
         }
 
@@ -198,7 +201,7 @@ namespace GaldaVioTests.OnlineServices
         public void EiderNewServerPushReceivesThePunchesAsTheyComeAndStopsOnAWrongKey()
         {
             const string Serial = "356938035643809";
-            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.EiderNewServer, Serial, push: true);
+            TelemetryDevice device = Fixture(TelemetryDevice.DeviceType.EiderNewServer, Serial, true, DateTime.Now.AddHours(-1));
             Send("key", "eider", "secret");
             Send("eider", Serial, "5001", "31", "Control", "10:15:30");
             int port = StandIn.FreePort();
