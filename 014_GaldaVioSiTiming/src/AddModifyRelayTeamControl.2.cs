@@ -257,14 +257,14 @@ namespace GaldaVio.SiTiming
 		}
 
 		/// <summary>
-		/// The relay class list is filled before the leg controls are built from the selected
-		/// class. The base then loads the event classes and opens the team control.
+		/// The base first loads the event classes and opens the team control, so the leg controls,
+		/// built next from the selected relay class, offer the event classes.
 		/// </summary>
 		protected override void OpenViewShowData()
 		{
+			base.OpenViewShowData();
 			relayClass.RefreshData();
 			ConfigureLegNumberControls();
-			base.OpenViewShowData();
 		}
 
 		/// <summary>
