@@ -11,7 +11,7 @@ namespace StationSimulator
             "usage: StationSimulator.exe [--state FILE] [--link PATH] [--verbose] [--KEY VALUE]...\n" +
             "  KEY: serial, product, board, firmware, mode, code, extended, autosend, handshake,\n" +
             "       production-date, battery-date, clock-offset, backup, backup-card, card (see README.md)\n" +
-            "stdin: card NUMBER [PUNCHES] | out | punch NUMBER [TIME] | on | show | quit";
+            "stdin: card NUMBER [PUNCHES] | hold NUMBER [PUNCHES] | out | punch NUMBER [TIME] | on | show | quit";
 
         public static int Main(string[] args)
         {
@@ -48,6 +48,7 @@ namespace StationSimulator
                     switch (parts[0].ToLowerInvariant())
                     {
                         case "card": station.InsertCard(parts[1]); break;
+                        case "hold": station.InsertCard(parts[1], true); break;
                         case "out": station.RemoveCard(); break;
                         case "punch":
                             var p = parts[1].Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);

@@ -41,7 +41,7 @@ namespace StationSimulator
         private TimeSpan _clockOffset;
         private byte _msMode = 0x4D, _baud = 1;
         private Card _card;
-        private bool _cardFromQueue;
+        private bool _cardFromQueue, _cardHeld;
         private DateTime _cardInsertedAt, _cardAckedAt = DateTime.MaxValue, _nextQueued, _lastFrameAt;
         private bool _heardHost;
         private Pty _pty;
@@ -56,6 +56,21 @@ namespace StationSimulator
         public string LinkPath { get; set; }
         public bool IsOn { get; private set; } = true;
         public Card InsertedCard { get { return _card; } }
+        /// <summary>The memory of the card in the station, blocks 0-7 in a row as the program writes
+        /// them (EA, E0); null without a card.</summary>
+        public byte[] CardMemory
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    if (_card == null) return null;
+                    var memory = new byte[_cardBlocks.Length * 128];
+                    for (int i = 0; i < _cardBlocks.Length; i++) _cardBlocks[i].CopyTo(memory, i * 128);
+                    return memory;
+                }
+            }
+        }
 
         public Station()
         {
@@ -250,12 +265,12 @@ namespace StationSimulator
 
         /// <summary>Cards given in the state file or with --card go in one at a time once the program
         /// has talked to the station and then been quiet for a second; each comes out after the
-        /// program acknowledges it (or after 10 s).</summary>
+        /// program acknowledges it (or after 10 s). A held card stays until it is taken out.</summary>
         private void NextQueuedCard()
         {
             var now = DateTime.Now;
             if (_card != null && _cardFromQueue && (now - _cardInsertedAt).TotalSeconds > 10) RemoveCard();
-            if (_card != null && now - _cardAckedAt > TimeSpan.FromMilliseconds(300)) RemoveCard();
+            if (_card != null && !_cardHeld && now - _cardAckedAt > TimeSpan.FromMilliseconds(300)) RemoveCard();
             if (_card == null && _heardHost && _queued.Count > 0 && now >= _nextQueued && (now - _lastFrameAt).TotalSeconds >= 1 && IsOn)
             {
                 InsertCard(_queued.Dequeue());
@@ -294,24 +309,24 @@ namespace StationSimulator
 
         /// <summary>A card enters the station's field. A read-out station reports it (E5 Card5,
         /// E6 Card6, E8 others) and answers read-out commands from it; any other station takes it
-        /// as a punch.</summary>
-        public void InsertCard(Card card)
+        /// as a punch. A held card is not taken out by an acknowledgement, only by RemoveCard.</summary>
+        public void InsertCard(Card card, bool hold = false)
         {
             lock (_lock)
             {
                 if (!IsOn) return;
                 if (Mode != 5 && Mode != 11) { PunchCard(card, Clock); return; }
                 if (_card != null) RemoveCard();
-                _card = card; _cardBlocks = card.Blocks(Clock.DayOfWeek); _cardFromQueue = false; _cardInsertedAt = DateTime.Now; _cardAckedAt = DateTime.MaxValue;
+                _card = card; _cardBlocks = card.Blocks(Clock.DayOfWeek); _cardFromQueue = false; _cardHeld = hold; _cardInsertedAt = DateTime.Now; _cardAckedAt = DateTime.MaxValue;
                 StoreCard(card);
-                Say("card " + card.Number + " inserted (" + card.Kind + ", " + card.Punches.Count + " punches)");
+                Say("card " + card.Number + (hold ? " inserted and held (" : " inserted (") + card.Kind + ", " + card.Punches.Count + " punches)");
                 byte cmd = card.Kind == CardKind.Card5 ? (byte)0xE5 : card.Kind == CardKind.Card6 ? (byte)0xE6 : (byte)0xE8;
                 if (ExtendedProtocol) Reply(cmd, card.NumberBytes());
                 else Say("base protocol: the station sends no card-detected frame");
             }
         }
 
-        public void InsertCard(string spec) { InsertCard(Card.Parse(spec)); }
+        public void InsertCard(string spec, bool hold = false) { InsertCard(Card.Parse(spec), hold); }
 
         public void RemoveCard()
         {
