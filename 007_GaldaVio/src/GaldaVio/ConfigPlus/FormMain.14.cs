@@ -447,6 +447,16 @@ namespace GaldaVio.ConfigPlus
                         case ProductFamily.SIM7:
                         case ProductFamily.SIM8:
                         case ProductFamily.SIM9:
+                        // the families the communication library reports for the base stations
+                        case ProductFamily.Bsx7:
+                        case ProductFamily.Bsx8:
+                        case ProductFamily.Bs8SiMaster:
+                        case ProductFamily.Bsx8Ostarter:
+                        case ProductFamily.Bsf9:
+                        case ProductFamily.Bsm9:
+                        case ProductFamily.Bs11LoopAntenna:
+                        case ProductFamily.Bs11Large:
+                        case ProductFamily.Bs11Small:
                         {
                             switch (Program.SiComm.Device.OperatingMode)
                             {
