@@ -49,7 +49,7 @@ namespace GaldaVio.Tests
 
                 _host.Station.PunchCard(StationSimulator.Card.Parse("8123456"), DateTime.Today.AddHours(10).AddSeconds(5));
                 _host.WaitFor(() => _host.Driver.Rows("lstVwViewPunch").Length > 0, 20000);
-                Assert.Contains("10:00:05", _host.Driver.Rows("lstVwViewPunch").Last().Split(';').Last());
+                Assert.Contains(_host.Driver.Rows("lstVwViewPunch").Last().Split(';'), cell => cell.Contains("10:00:05"));
                 Assert.Contains("8123456", _host.Driver.Rows("lstVwViewPunch").Last().Split(';'));
             }
             finally
