@@ -124,13 +124,20 @@ namespace GaldaVio.WinBase
 			buttonControl.SetImageAndColour(image);
 		}
 		/// <summary>
-		/// Throws unless the containing view implements the interface the action needs; other
-		/// actions are rejected outright.
+		/// Throws unless the containing view implements the interface the action needs; Up goes
+		/// back from any view, and Save, or Print on a view that does not print, writes the file
+		/// of an IWriteFileView. Other actions are rejected outright.
 		/// </summary>
 		public void SetAction(WinAction action)
 		{
+			if ((action == WinAction.Save || (action == WinAction.Print && !(LayoutBase.ContainingView is IPrintView))) && LayoutBase.ContainingView is IWriteFileView)
+			{
+				action = WinAction.WriteFile;
+			}
 			switch (action)
 			{
+				case WinAction.Up:
+					break;
 				case WinAction.Print:
 					if (!(LayoutBase.ContainingView is IPrintView))
 					{
