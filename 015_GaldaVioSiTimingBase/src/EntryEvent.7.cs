@@ -120,7 +120,7 @@ namespace GaldaVio.SiTimingBase {
 
             public EntryEventSorter(Event eventObj, params SortOrder[] sortOrders) {
                 this.eventObj = eventObj;
-                this.sortOrders = sortOrders;
+                this.sortOrders = sortOrders ?? new SortOrder[0];
             }
 
             /// <summary>

@@ -52,7 +52,7 @@ namespace GaldaVio.SiTimingBase
 			public SafetyCardSorter(Event eventObj, params SortOrder[] sortOrders)
 			{
 				this.eventObj = eventObj;
-				this.sortOrders = sortOrders;
+				this.sortOrders = sortOrders ?? new SortOrder[0];
 			}
 
 			/// <summary>
