@@ -95,9 +95,12 @@ namespace GaldaVio
         Card_5R = 14,
         Card_5U = 15,
 
-        // Names of the configuration and reader programs.
+        // Names of the configuration and reader programs. SiMain, the card Config cards' Auto apply
+        // prepares personal data for, stands for ActiveCard (SIAC), one of the cards that take every
+        // field in one shared area; ActiveCard keeps its own name where the runtime's search of the
+        // sorted names lands, so that ToString gives it.
         Auto = 32, BSMedia, BsfCard, ConfigCard, GaldavioCard11, PersonalCard, ReadCard, RemoteControl,
-        SIAC, SiAC, SiCard11Or11C, SiMain, SiTag, SiacTechnology, pCard, pCard12, pCard_6, pCard_6p,
+        SIAC, SiAC, SiCard11Or11C, SiMain = ActiveCard, SiTag = 44, SiacTechnology, pCard, pCard12, pCard_6, pCard_6p,
         pCard_8, pCard_9, page, tCard,
     }
 
@@ -206,10 +209,12 @@ namespace GaldaVio
         FieldDobTooLong, FieldEmailTooLong, FieldFirstNameTooLong, FieldLastNameTooLong,
         FieldPhoneTooLong, FieldSexTooLong, FieldStreetTooLong, FieldZipCodeTooLong,
 
-        // Names of the configuration program.
-        ExceedPageOrCardCapacity, LimitCityExceeded, LimitClubExceeded, LimitCountryExceeded,
+        // Names of the configuration program; its name for the shared area's overflow stands last,
+        // where the runtime's search leaves FieldsTooLong its own name for ToString.
+        LimitCityExceeded, LimitClubExceeded, LimitCountryExceeded,
         LimitDateOfBirthExceeded, LimitEmailExceeded, LimitFirstNameExceeded, LimitLastNameExceeded,
         LimitSexExceeded, LimitStreetExceeded, LimitTelephoneExceeded, LimitZipCodeExceeded,
+        ExceedPageOrCardCapacity = FieldsTooLong,
     }
 
     /// <summary>

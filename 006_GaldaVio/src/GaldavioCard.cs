@@ -387,6 +387,7 @@ namespace GaldaVio
 			switch (characterSet)
 			{
 				case SiCardCharacterSet.Default:
+				case SiCardCharacterSet.ExtAscii: // the configuration program's name for the default set
 					// Encoding to ISO-8859-1 replaces characters outside Latin-1 with '?', so each
 					// such character still counts as one byte.
 					return ReplacePrinterCharsetBytes(System.Text.Encoding.GetEncoding("iso8859-1").GetBytes(data), characterSet);

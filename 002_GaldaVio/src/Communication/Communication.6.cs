@@ -250,7 +250,8 @@ namespace GaldaVio.Communication
 
         /// <summary>
         /// The system data bytes 113..127 (mode, code number, protocol flags, last change, working
-        /// time) for the configuration, with the address in front as SET_SYSDATA takes them.
+        /// time) for the configuration, with the address in front as SET_SYSDATA takes them; for
+        /// an SRR dongle the bytes 52..63 (channel, telegram mode, handshake mode, Air+ protocol).
         /// </summary>
         private byte[] _buildSystemDataToWrite(GaldavioDevice configuration)
         {
@@ -258,6 +259,23 @@ namespace GaldaVio.Communication
                 ? _device.CurrentSystemData
                 : Helper.CreateInitializedByteArray(128, 0x00);
             var boardVersion = _device.Product.BoardVersion;
+
+            if (_device.Product.ProductFamily == ProductFamily.SimSrr)
+            {
+                // Where and from which firmware the read side takes each setting; the bytes
+                // between, and those the firmware does not take, are written back as read.
+                var dongle = new byte[13];
+                dongle[0] = 52;
+                Array.Copy(current, 52, dongle, 1, 12);
+                dongle[1] = (byte)configuration.SimSrrChannel;
+                if (_device.FirmwareVersionValue >= 450)
+                    dongle[10] = configuration.SimSrrTelegramMode;
+                if (_device.FirmwareVersionValue >= 402)
+                    dongle[11] = configuration.SimSrrHandshakeMode;
+                if (_device.FirmwareVersionValue >= 312)
+                    dongle[12] = configuration.SimSrrUseModD3Protocol;
+                return dongle;
+            }
 
             var mode = (int)configuration.OperatingMode & 0x1F;
             if (configuration.BeaconModeFlags == BeaconTimingMode.On)
@@ -910,7 +928,7 @@ namespace GaldaVio.Communication
             OnSiCardReadCompleted(_currentCard);
 
             var readsCards = (CardsReadMode & (CardsReadMode.ReadCards | CardsReadMode.Full | CardsReadMode.ReadCard | CardsReadMode.ReadOutput | CardsReadMode.CardReadBlocksMode)) != 0;
-            if (_cardConfigAfterRead != null && _cardConfigAfterRead.AutoApplyOnCardIn && !readsCards)
+            if (_cardConfigAfterRead != null && _cardConfigAfterRead.AutoApplyOnCardIn)
                 SetSiCardPersonalDataAndFeedback(_cardConfigAfterRead);
             else if (readsCards || DoSingleBeepWhenCardConfigReadComplete)
                 _actions.Enqueue(new ActionItem(Command.BeepIfCardReady, new Instruction(C_BEEP_CARD)) { Description = "BeepIfCardReady" });

@@ -11,6 +11,10 @@ namespace GaldaVio.Communication
     /// The frequency channel is not set.
     /// </summary>
     NotSet = -1,
+    // The configuration program's names for the two channels of its list ("0 - Red", "1 - Blue"),
+    // which it writes and reads back; they stand before Red and Blue, where the runtime's search of
+    // the sorted names leaves those their own names for ToString.
+    Frequency287_930_MHz = Red, Frequency610_255_MHz = Blue, Frequency2465 = Blue,
     /// <summary>
     /// Frequency channel 1 (red).
     /// </summary>
@@ -30,6 +34,5 @@ namespace GaldaVio.Communication
     [Obsolete]
     Green = 3,
     NotSetOrInvalid = -2,
-    Frequency287_930_MHz = 16, Frequency610_255_MHz, Frequency2465
   }
 }
