@@ -416,6 +416,7 @@ namespace GaldaVio.ConfigPlus
                                 if (MessageBox.Show(Program.Localization.LoadStringResource("FormMain", "msgNotConfiguredSiGsmDn", "Your device is not configured optimally to view punches.\n\nI will fix this for you and:\nSet handshake mode to 'autosend'.\n\nDo you want to continue?"), Program.ProductName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel) return;
                                 cmbConfigGsmDnHandshake.SelectedIndex = 1;
                                 _writeDevice(Action.ViewPunch, false);
+                                return;
                             }
                             else
                             {
@@ -434,6 +435,7 @@ namespace GaldaVio.ConfigPlus
                                 if (MessageBox.Show(Program.Localization.LoadStringResource("FormMain", "msgNotConfiguredSrrDongle", "Your SRR dongle is not configured optimally to view punches.\n\nI will fix this for you and:\nSet handshake mode to 'autosend' - and - enabled Air+ protocol.\n\nDo you want to continue?"), Program.ProductName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel) return;
                                 cmbConfigSrrProtocol.SelectedIndex = 1;
                                 _writeDevice(Action.ViewPunch, false);
+                                return;
                             }
                             else
                             {
@@ -499,6 +501,7 @@ namespace GaldaVio.ConfigPlus
                                             chkConfigAutosend.Checked = true;
                                             chkConfigLegacyProtocol.Checked = false;
                                             _writeDevice(Action.ViewPunch, false);
+                                            return;
                                         }
                                         else
                                         {
@@ -532,6 +535,7 @@ namespace GaldaVio.ConfigPlus
                                         chkConfigAutosend.Checked = true;
                                         chkConfigLegacyProtocol.Checked = false;
                                         _writeDevice(Action.ViewPunch, false);
+                                        return;
                                     }
                                     else
                                     {
