@@ -356,6 +356,13 @@ namespace GaldaVio.Tests
         public void Set(string control, string property, object value) =>
             Ui(() => { var c = ControlOf(control); c.GetType().GetProperty(property).SetValue(c, value); return true; });
 
+        /// <summary>
+        /// Sets a control's property on the UI thread without waiting, for a change whose handler
+        /// may open a modal dialog.
+        /// </summary>
+        public void SetLater(string control, string property, object value) =>
+            MainForm.BeginInvoke(new System.Action(() => { var c = ControlOf(control); c.GetType().GetProperty(property).SetValue(c, value); }));
+
         public string[] Rows(string listView) => Ui(() => ((ListView)ControlOf(listView)).Items.Cast<ListViewItem>()
             .Select(item => string.Join(";", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray());
 
@@ -383,7 +390,9 @@ namespace GaldaVio.Tests
                     throw new TimeoutException("no dialog");
                 Thread.Sleep(100);
             }
-            var text = Ui(() => string.Join("\n", AllControls(dialog).Select(c => c.Text)));
+            // Mono's MessageBox draws its text itself (MessageBoxForm.msgbox_text), not in a control.
+            var text = Ui(() => string.Join("\n", AllControls(dialog).Select(c => c.Text)
+                .Prepend(dialog.GetType().GetField("msgbox_text", Any)?.GetValue(dialog) as string)));
             Ui(() => dialog.DialogResult = answer);
             return text;
         }
