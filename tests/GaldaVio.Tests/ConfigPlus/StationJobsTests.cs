@@ -244,6 +244,20 @@ namespace GaldaVio.Tests
             RunAndWait("_readDevice", () => ProtocolLines().Count > linesBefore);
         }
 
+        /// <summary>Clicks View punch from the home screen; true when the punch view opened within 10 s.</summary>
+        public bool ViewPunchesOpens()
+        {
+            Driver.CloseProgress();
+            WaitIdle();
+            Driver.Call("btnHomeScreen_Click");
+            WaitIdle();
+            Driver.Call("btnViewPunches_Click");
+            var end = DateTime.Now.AddSeconds(10);
+            while (DateTime.Now < end && !(bool)Driver.Get("btnViewPunches", "Checked"))
+                Thread.Sleep(200);
+            return (bool)Driver.Get("btnViewPunches", "Checked");
+        }
+
         public List<string> ProtocolLines()
         {
             if (!File.Exists(ProtocolFile))

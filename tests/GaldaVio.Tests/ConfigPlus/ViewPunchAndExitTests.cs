@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace GaldaVio.Tests
@@ -22,20 +21,6 @@ namespace GaldaVio.Tests
             _host = host;
         }
 
-        /// <summary>Clicks View punch from the home screen; true when the punch view opened within 10 s.</summary>
-        private bool ViewPunchesOpens()
-        {
-            _host.Driver.CloseProgress();
-            _host.WaitIdle();
-            _host.Driver.Call("btnHomeScreen_Click");
-            _host.WaitIdle();
-            _host.Driver.Call("btnViewPunches_Click");
-            var end = DateTime.Now.AddSeconds(10);
-            while (DateTime.Now < end && !(bool)_host.Driver.Get("btnViewPunches", "Checked"))
-                Thread.Sleep(200);
-            return (bool)_host.Driver.Get("btnViewPunches", "Checked");
-        }
-
         [Fact]
         public void AnSrrDongleShowsItsPunchesAndAStationInControlModeIsStillRefused()
         {
@@ -45,7 +30,7 @@ namespace GaldaVio.Tests
                 _host.Station.Apply("product", "0x0021");
                 _host.Station.Apply("firmware", "099");
                 _host.Station.Apply("autosend", "true");
-                Assert.True(ViewPunchesOpens(), "the punch view did not open");
+                Assert.True(_host.ViewPunchesOpens(), "the punch view did not open");
 
                 _host.Station.PunchCard(StationSimulator.Card.Parse("8123456"), DateTime.Today.AddHours(10).AddSeconds(5));
                 _host.WaitFor(() => _host.Driver.Rows("lstVwViewPunch").Length > 0, 20000);
@@ -63,7 +48,7 @@ namespace GaldaVio.Tests
 
             _host.Station.Apply("mode", "Control");
             _host.Station.Apply("code", "47");
-            Assert.False(ViewPunchesOpens(), "the punch view opened for a station in Control mode");
+            Assert.False(_host.ViewPunchesOpens(), "the punch view opened for a station in Control mode");
             _host.Driver.CloseProgress();
             _host.WaitIdle();
         }

@@ -24,12 +24,7 @@ namespace GaldaVio.Tests
         /// <summary>Clicks View punch from the home screen, waits for the punch view, and returns the row the card's punch shows in.</summary>
         private string PunchShown(string card, DateTime at)
         {
-            _host.Driver.CloseProgress();
-            _host.WaitIdle();
-            _host.Driver.Call("btnHomeScreen_Click");
-            _host.WaitIdle();
-            _host.Driver.Call("btnViewPunches_Click");
-            _host.WaitFor(() => (bool)_host.Driver.Get("btnViewPunches", "Checked"), 10000);
+            Assert.True(_host.ViewPunchesOpens(), "the punch view did not open");
             _host.WaitIdle();
             _host.Station.PunchCard(StationSimulator.Card.Parse(card), at);
             _host.WaitFor(() => _host.Driver.Rows("lstVwViewPunch").Any(row => row.Split(';').Contains(card)), 20000);

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using GaldaVio.WinBase;
+using GaldaVioTests.SiTimingViews;
 using Xunit;
 using SiTimingApplication = GaldaVio.SiTiming.SiTiming;
 using Forms = System.Windows.Forms;
@@ -49,27 +50,11 @@ namespace GaldaVio.Tests
             return result;
         }
 
-        private static IEnumerable<Forms.Control> AllControls(Forms.Control parent)
-        {
-            foreach (Forms.Control control in parent.Controls)
-            {
-                yield return control;
-                foreach (Forms.Control inner in AllControls(control)) yield return inner;
-            }
-        }
-
-        /// <summary>The full text of a button, which the menu's buttons shorten to fit.</summary>
-        private static string FullText(Forms.Button button)
-        {
-            MethodInfo getText = button.GetType().GetMethod("GetText", Type.EmptyTypes);
-            return (getText == null ? button.Text : (string)getText.Invoke(button, null)).Trim();
-        }
-
         private static bool Click(string text)
         {
             return OnWindow(() =>
             {
-                Forms.Button button = AllControls(Forms.Application.OpenForms[0]).OfType<Forms.Button>().FirstOrDefault(b => b.Visible && b.Enabled && FullText(b) == text);
+                Forms.Button button = SiTimingViewHarness.AllControls(Forms.Application.OpenForms[0]).OfType<Forms.Button>().FirstOrDefault(b => b.Visible && b.Enabled && SiTimingViewHarness.FullText(b) == text);
                 if (button == null) return false;
                 button.PerformClick();
                 return true;
@@ -79,7 +64,7 @@ namespace GaldaVio.Tests
         /// <summary>The text of the shown label that starts with this.</summary>
         private static string Shown(string start)
         {
-            return OnWindow(() => AllControls(Forms.Application.OpenForms[0]).OfType<Forms.Label>().Where(l => l.Visible && l.Text.StartsWith(start)).Select(l => l.Text).FirstOrDefault());
+            return OnWindow(() => SiTimingViewHarness.AllControls(Forms.Application.OpenForms[0]).OfType<Forms.Label>().Where(l => l.Visible && l.Text.StartsWith(start)).Select(l => l.Text).FirstOrDefault());
         }
 
         [Fact]
@@ -109,7 +94,7 @@ namespace GaldaVio.Tests
                     // The checks Clock Accuracy and Set Clock, on the saved port.
                     OnWindow(() =>
                     {
-                        foreach (Forms.CheckBox check in AllControls(Forms.Application.OpenForms[0]).OfType<Forms.CheckBox>())
+                        foreach (Forms.CheckBox check in SiTimingViewHarness.AllControls(Forms.Application.OpenForms[0]).OfType<Forms.CheckBox>())
                         {
                             if (check.Text == "Clock Accuracy" || check.Text == "Set Clock") check.Checked = true;
                         }

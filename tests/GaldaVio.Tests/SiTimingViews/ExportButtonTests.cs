@@ -66,7 +66,7 @@ namespace GaldaVioTests.SiTimingViews
                 View view = h.Make(create);
                 h.Open(view);
                 if (Click(view, "Up")) Assert.Same(view.ParentView, h.App.CurrentOpenView);
-                else Assert.Contains("Write File", Buttons(view).Select(FullText));
+                else Assert.Contains("Write File", Buttons(view).Select(SiTimingViewHarness.FullText));
             }
 
             // Export CSV Entries writes with the application's Write File (Alt+W): the entries.
@@ -94,7 +94,7 @@ namespace GaldaVioTests.SiTimingViews
                 h.Open(cards);
                 Assert.True(Click(cards, "Connect"));
                 // Hide is enabled once the station has been checked and connected.
-                h.WaitForText(() => string.Join("|", Buttons(cards).Select(FullText)), "Hide");
+                h.WaitForText(() => string.Join("|", Buttons(cards).Select(SiTimingViewHarness.FullText)), "Hide");
                 station.InsertCard("2001234 S,10:00:00;31,10:05:00;F,10:20:00");
                 h.WaitForText(() => string.Join("|", Labels(cards)), "Count: 1");
                 Assert.Contains("2001234", Write(cards, "filename", "Write File"));
@@ -144,36 +144,20 @@ namespace GaldaVioTests.SiTimingViews
             });
         }
 
-        private IEnumerable<Forms.Control> Controls(Forms.Control parent)
-        {
-            foreach (Forms.Control control in parent.Controls)
-            {
-                yield return control;
-                foreach (Forms.Control inner in Controls(control)) yield return inner;
-            }
-        }
-
         private List<Forms.Button> Buttons(View view)
         {
-            return h.Ui(() => Controls((Forms.Control)SiTimingViewHarness.Field(view, "viewPanel")).OfType<Forms.Button>().Where(b => b.Visible && b.Enabled).ToList());
+            return h.Ui(() => SiTimingViewHarness.AllControls((Forms.Control)SiTimingViewHarness.Field(view, "viewPanel")).OfType<Forms.Button>().Where(b => b.Visible && b.Enabled).ToList());
         }
 
         private List<string> Labels(View view)
         {
-            return h.Ui(() => Controls((Forms.Control)SiTimingViewHarness.Field(view, "viewPanel")).OfType<Forms.Label>().Select(l => l.Text).ToList());
-        }
-
-        /// <summary>The text the button was given (GetText), which the button shows shortened to fit.</summary>
-        private static string FullText(Forms.Button button)
-        {
-            System.Reflection.MethodInfo getText = button.GetType().GetMethod("GetText", Type.EmptyTypes);
-            return (getText == null ? button.Text : (string)getText.Invoke(button, null)).Trim();
+            return h.Ui(() => SiTimingViewHarness.AllControls((Forms.Control)SiTimingViewHarness.Field(view, "viewPanel")).OfType<Forms.Label>().Select(l => l.Text).ToList());
         }
 
         /// <summary>As the user clicks the shown button with this text; false when there is none.</summary>
         private bool Click(View view, string text)
         {
-            Forms.Button button = Buttons(view).FirstOrDefault(b => FullText(b) == text);
+            Forms.Button button = Buttons(view).FirstOrDefault(b => SiTimingViewHarness.FullText(b) == text);
             if (button != null) h.Ui(() => button.PerformClick());
             return button != null;
         }

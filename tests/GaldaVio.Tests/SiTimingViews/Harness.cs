@@ -428,6 +428,23 @@ namespace GaldaVioTests.SiTimingViews
             return text;
         }
 
+        /// <summary>Every control below the parent, at any depth.</summary>
+        public static IEnumerable<System.Windows.Forms.Control> AllControls(System.Windows.Forms.Control parent)
+        {
+            foreach (System.Windows.Forms.Control control in parent.Controls)
+            {
+                yield return control;
+                foreach (System.Windows.Forms.Control inner in AllControls(control)) yield return inner;
+            }
+        }
+
+        /// <summary>The full text of a button (GetText), which the buttons shorten to fit.</summary>
+        public static string FullText(System.Windows.Forms.Button button)
+        {
+            MethodInfo getText = button.GetType().GetMethod("GetText", Type.EmptyTypes);
+            return (getText == null ? button.Text : (string)getText.Invoke(button, null)).Trim();
+        }
+
         /// <summary>A private field of the view (its controls), read on the UI thread.</summary>
         public static object Field(object owner, string name)
         {
