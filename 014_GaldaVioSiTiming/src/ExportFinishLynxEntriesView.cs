@@ -150,7 +150,7 @@ namespace GaldaVio.SiTiming
 					foreach (EntryEvent entry in entries)
 					{
 						file.Append(",");
-						file.Append(entry.BibNumberForDisplay(true));
+						file.Append(entry.BibNumberForDisplay(true).Number);
 						file.Append(",");
 						file.Append(",");
 						// Surname and forename come from the first competitor only. When

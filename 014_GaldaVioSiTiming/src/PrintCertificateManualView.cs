@@ -55,7 +55,7 @@ namespace GaldaVio.SiTiming
 			// pass.
 			if(entry.Result.Disq)
 			{
-				ShowMessage(entry.BibNumberForDisplay(true) + " did not complete the course.", Color.Red);
+				ShowMessage(entry.BibNumberForDisplay(true).Number + " did not complete the course.", Color.Red);
 				result = false;
 			}
 			return result;

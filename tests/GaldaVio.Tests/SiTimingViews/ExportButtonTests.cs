@@ -39,12 +39,15 @@ namespace GaldaVioTests.SiTimingViews
         {
             // Create Card List names the licensed club as the cards' owner.
             h.WriteLicence("Test Club");
-            // Ann has been read out at the stop control; Bob has punched control 31 but not finished.
-            Event eventObj = h.CreateEvent("Spring Cup");
+            // Ann (bib 101) has been read out at the stop control; Bob (bib 102) has punched control 31 but not finished.
+            Event eventObj = h.CreateEvent("Spring Cup", configure: c => c.BibNumberTypeEntry =
+                new GaldaVio.SiTimingBase.BibNumberTypeConfig.BibNumberTypeConfig { Label = "Bib Number", ShortLabel = "Bib", Numeric = true });
             Class blue = h.AddCourse(eventObj, "Blue");
             h.AddDownloadControl(eventObj);
             EntryEvent ann = h.AddEntry(eventObj, blue, "Ann", "Lee", 1001);
             EntryEvent bob = h.AddEntry(eventObj, blue, "Bob", "Hay", 1002);
+            h.Run(t => { ann.Entry.BibNumberAndColour = new BibNumberAndColour("101", null); ann.Entry.Save(t); });
+            h.Run(t => { bob.Entry.BibNumberAndColour = new BibNumberAndColour("102", null); bob.Entry.Save(t); });
             h.AddReadout(ann, SiTimingViewHarness.Punch(1001, 10, StationMode.RDO, 10, 30));
             h.AddReadout(bob, SiTimingViewHarness.Punch(1002, 31, StationMode.Control, 10, 5));
             Event relay = h.CreateEvent("Relay", isRelay: true);
@@ -74,6 +77,12 @@ namespace GaldaVioTests.SiTimingViews
             Assert.Contains("Ann", entries);
             Assert.Contains("Hay", entries);
 
+            // Export FinishLynx Event File writes with Write File (Alt+W): each entry line (",bib,,surname,...") carries its own bib.
+            string lynx = Write(h.Make(() => new ExportFinishLynxEntriesView(h.App, h.EventHost(eventObj))), "filename", null);
+            Assert.DoesNotContain("BibNumberAndColour", lynx);
+            Assert.Equal(new[] { "101 Lee", "102 Hay" }, lynx.Split('\n').Where(l => l.StartsWith(","))
+                .Select(l => l.Split(',')).Select(c => c[1] + " " + c[3]).OrderBy(l => l));
+
             // Export Outstanding Participants (its button set Save): who has not finished.
             string outstanding = Write(h.Make(() => new ExportSafetyCheckOutstandingView(h.App, h.EventHost(eventObj))), "filename", "Write File");
             Assert.Contains("Bob", outstanding);
@@ -101,12 +110,19 @@ namespace GaldaVioTests.SiTimingViews
             }
         }
 
-        /// <summary>Opens the view (if not open), names the file of its CSV control, writes with the button (or Alt+W) and returns the file.</summary>
+        /// <summary>Opens the view (if not open), names the file of its CSV control (or file box), writes with the button (or Alt+W) and returns the file.</summary>
         private string Write(View view, string csvControl, string button)
         {
             if (h.App.CurrentOpenView != view) h.Open(view);
             string file = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".csv");
-            h.Ui(() => ((TextBoxBrowseFile)SiTimingViewHarness.Field(SiTimingViewHarness.Field(view, csvControl), "filename")).Value = file);
+            // The file box gives the name its own extension when it lacks one (FinishLynx: .evt).
+            file = h.Ui(() =>
+            {
+                object control = SiTimingViewHarness.Field(view, csvControl);
+                TextBoxBrowseFile box = control as TextBoxBrowseFile ?? (TextBoxBrowseFile)SiTimingViewHarness.Field(control, "filename");
+                box.Value = file;
+                return box.Value;
+            });
             if (button == null) h.Ui(() => h.App.DoAction(WinAction.WriteFile));
             else Assert.True(Click(view, button));
             h.WaitForBackground();
