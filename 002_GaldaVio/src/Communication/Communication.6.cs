@@ -919,7 +919,6 @@ namespace GaldaVio.Communication
         private void _completeSiCardRead()
         {
             _currentCard.ReadoutDateTime = DateTime.Now;
-            _currentCard.Id = _cardReadList.Count + 1;
             if (!string.IsNullOrEmpty(_currentCard.Siid) && !_cardReadList.Contains(_currentCard.Siid))
                 _cardReadList.Add(_currentCard.Siid);
             _connectionKeepAlive = false;
