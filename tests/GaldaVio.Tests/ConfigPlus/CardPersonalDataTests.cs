@@ -46,8 +46,10 @@ namespace GaldaVio.Tests
                     wordsWritten = 0;
                     _host.Station.InsertCard(number);
                     _host.WaitFor(() => wordsWritten > 0, 20000);
+                    // The write is done when the program lists the card.
+                    _host.WaitFor(() => _host.Driver.Rows("lstVwConfigReadCards").Any(row => row.Contains(number)), 20000);
 
-                    // Read back from the card still in the station (queued after the write).
+                    // Read back from the card still in the station.
                     foreach (var box in Boxes)
                         _host.Driver.Set(box, "Text", string.Empty);
                     _host.Driver.Call("btnConfigCardsRead_Click");
