@@ -132,6 +132,7 @@ namespace GaldaVio.Common
 			{
 				// The source is only deleted after the compressed copy has been written and
 				// closed.
+				System.IO.File.SetAttributes(fileName, System.IO.File.GetAttributes(fileName) & ~FileAttributes.ReadOnly);
 				System.IO.File.Delete(fileName);
 			}
 			catch (Exception exc)
@@ -184,7 +185,7 @@ namespace GaldaVio.Common
 		{
 			// The system event log is written even when events are disabled.
 			if (WriteLogFailuresToSystemEventLog)
-				_logToSysLog(new FileLoggerEventArgs(message, thrownException));
+				try { _logToSysLog(new FileLoggerEventArgs(message, thrownException)); } catch (Exception) { }
 
 			if (!EnableRaisingEvents) return;
 
@@ -485,7 +486,10 @@ namespace GaldaVio.Common
 						fileInfo = new FileInfo(file);
 
 						if (fileInfo.LastWriteTime < threshold)
+						{
+							fileInfo.Attributes = fileInfo.Attributes & ~FileAttributes.ReadOnly;
 							System.IO.File.Delete(file);
+						}
 					}
 					catch (Exception exc)
 					{
