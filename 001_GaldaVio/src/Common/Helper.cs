@@ -108,7 +108,7 @@ namespace GaldaVio.Common
                 node.WriteTo(objXmlTextWriter);
                 objXmlTextWriter.Close();
                 strOut.Close();
-                sXml = Encoding.Default.GetString(strOut.ToArray());
+                sXml = Encoding.UTF8.GetString(strOut.ToArray());
             }
             catch (Exception)
             {
@@ -1154,9 +1154,9 @@ namespace GaldaVio.Common
                 staticFormat = staticFormat.Replace("mm", "m");
                 staticFormat = staticFormat.Replace("ss", "s");
 
-                if (hh > 0) sFormat = staticFormat.Replace("h", "{0:" + new string('0', hh) + "}");
-                // Minutes and seconds are replaced in sFormat, which only holds text if the hours
-                // step ran. A format without 'h' therefore produces an empty string.
+                sFormat = hh > 0 ? staticFormat.Replace("h", "{0:" + new string('0', hh) + "}") : staticFormat;
+                // Minutes and seconds are replaced in sFormat, which starts from the format string
+                // whether or not it contains 'h'.
                 if (mm > 0) sFormat = sFormat.Replace("m", "{1:" + new string('0', mm) + "}");
                 if (ss > 0) sFormat = sFormat.Replace("s", "{2:" + new string('0', ss) + "}");
                 if (appendUnit) sFormat += " h";
