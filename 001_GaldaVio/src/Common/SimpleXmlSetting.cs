@@ -135,8 +135,9 @@ namespace GaldaVio.Common
             {
                 settingsNode = _xmlFile.SelectSingleNode("/settings");
                 sectionNode = _xmlFile.CreateElement(section);
-                if (settingsNode != null)
-                    settingsNode.AppendChild(sectionNode);
+                if (settingsNode == null)
+                    return false;
+                settingsNode.AppendChild(sectionNode);
             }
             catch(Exception exception)
             {
