@@ -407,6 +407,7 @@ namespace GaldaVio
 			Value = value;
 		}
 
+		[DataMember(IsRequired = false)]
 		public uint Value
 		{
 			get { return _isSet ? _value : GaldavioTime.INVALID_VALUE; }
