@@ -513,7 +513,7 @@ namespace GaldaVio.Localization
                 if (String.IsNullOrEmpty(dialog))
                 {
                     stringNode =
-                        _xmlCurrLang.SelectSingleNode(String.Format("/{0}/{1}/{2}[attribute::{3}={4}]", ROOT_TAG, STRINGS_ROOT, STRING_TAG, STRING_KEY_ATTRIBUTE, _toXPathLiteral(key)));
+                        _xmlCurrLang.SelectSingleNode(String.Format("/{0}/{1}/{2}[attribute::{3}={4} and (not(attribute::{5}) or attribute::{5}='')]", ROOT_TAG, STRINGS_ROOT, STRING_TAG, STRING_KEY_ATTRIBUTE, _toXPathLiteral(key), STRING_DIALOG_ATTRIBUTE));
                 }
                 else
                 {
@@ -618,13 +618,13 @@ namespace GaldaVio.Localization
             if (language != null)
             {
                 metaData = String.Format("<language><code>{0}</code><name>{1}</name><description>{2}</description><translator>{3}</translator><copyright>{4}</copyright><version>{5}</version><IsoAlphaCode>{6}</IsoAlphaCode><image/></language>",
-                language.Code,
-                language.Name,
-                language.Description,
-                language.Translator,
-                language.Copyright,
-                language.Version,
-                language.IsoAlphaCode
+                System.Security.SecurityElement.Escape(language.Code),
+                System.Security.SecurityElement.Escape(language.Name),
+                System.Security.SecurityElement.Escape(language.Description),
+                System.Security.SecurityElement.Escape(language.Translator),
+                System.Security.SecurityElement.Escape(language.Copyright),
+                System.Security.SecurityElement.Escape(language.Version),
+                System.Security.SecurityElement.Escape(language.IsoAlphaCode)
                 );
             }
 
