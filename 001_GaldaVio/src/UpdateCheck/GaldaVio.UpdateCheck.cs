@@ -316,6 +316,8 @@ namespace GaldaVio.UpdateCheck
                             continue;
                         }
                         
+                        sr.Close();
+                        webResponse.Close();
                         break;
                     }
                    
@@ -328,9 +330,10 @@ namespace GaldaVio.UpdateCheck
                     if (resp != null)
                     {
                         errBuf = resp.ToString();
+                        var statusCode = resp.StatusCode;
                         resp.Close();
 
-                        switch (resp.StatusCode)
+                        switch (statusCode)
                         {
                             case HttpStatusCode.NotFound: //404; file not found
                                 return false;
@@ -407,6 +410,7 @@ namespace GaldaVio.UpdateCheck
                                 if (frmAuthProxy.ShowDialog() == DialogResult.Cancel)
                                 {
                                     LastCheckResult = UpdateCheckResult.ErrorUserBreak;
+                                    IsRunning = false;
                                     return;
                                 }
 
@@ -433,6 +437,7 @@ namespace GaldaVio.UpdateCheck
                     OnDownloadProgressFailed(ex);
                     LastException = ex;
                     LastCheckResult = UpdateCheckResult.ErrorUnknownError;
+                    IsRunning = false;
                     return;
                 }
 
@@ -449,11 +454,13 @@ namespace GaldaVio.UpdateCheck
                     if (resp != null)
                     {
                         errBuf = resp.ToString();
+                        var statusCode = resp.StatusCode;
                         resp.Close();
 
-                        switch (resp.StatusCode)
+                        switch (statusCode)
                         {
                             case HttpStatusCode.NotFound: //404; not found 
+                                IsRunning = false;
                                 OnDownloadProgressFailed(ex);
                                 return;
                             case HttpStatusCode.ProxyAuthenticationRequired: //407 => proxy authentication required
@@ -466,6 +473,7 @@ namespace GaldaVio.UpdateCheck
 
                     LastException = new WebException(errBuf);
                     LastCheckResult = UpdateCheckResult.ErrorServerFailure;
+                    IsRunning = false;
                     return;
                 }
                 catch (Exception ex)
@@ -473,6 +481,7 @@ namespace GaldaVio.UpdateCheck
                     OnDownloadProgressFailed(ex);
                     LastException = ex;
                     LastCheckResult = UpdateCheckResult.ErrorUnknownError;
+                    IsRunning = false;
                     return;
                 }
                 break;
@@ -487,8 +496,9 @@ namespace GaldaVio.UpdateCheck
                 }
                 catch (Exception ex)
                 {
-                    OnDownloadProgressFailed(ex);
                     wres.Close();
+                    IsRunning = false;
+                    OnDownloadProgressFailed(ex);
                     return;
                 }
             }
@@ -500,6 +510,7 @@ namespace GaldaVio.UpdateCheck
 
             long total = 0;
             long fileSize = wres.ContentLength;
+            bool endOfStream = false;
 
             Stream stream = null;
 
@@ -534,10 +545,13 @@ namespace GaldaVio.UpdateCheck
                     bpsi = 0;
                 }
 
-                state = (int)((double)total / (double)fileSize * 100);
+                state = fileSize > 0 ? (int)((double)total / (double)fileSize * 100) : 0;
 
                 if (read == 0)
+                {
+                    endOfStream = true;
                     break;
+                }
 
                 if (fs != null)
                 {
@@ -570,13 +584,14 @@ namespace GaldaVio.UpdateCheck
                 }
                 catch (Exception)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                 }
                 OnDownloadProgressFailed(new Exception("User cancelled."));
                 return;
             }
 
-            if (total == fileSize)
+            if (total == fileSize || (fileSize < 0 && endOfStream))
             {
                 SetupReadyToInstall = true;
                 OnDownloadProgressCompleted(state, total, fileSize, bps);
