@@ -222,6 +222,8 @@ namespace GaldaVio.Communication
           case CardType.Card10:
           case CardType.Card11:
           case CardType.ActiveCard:
+          case CardType.ComCardPro:
+          case CardType.ComCardAir:
             // SIAC blocks 1 and 3 carry their own markers at offsets 44 and 112; other blocks are
             // numbered from the expected next block, or from last block + 1 when that is 8 or
             // above.
