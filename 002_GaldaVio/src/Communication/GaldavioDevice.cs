@@ -28,8 +28,7 @@ namespace GaldaVio.Communication
         }
 
         /// <summary>
-        /// Copy constructor. Attached modules are deep-copied at first, but the assignment further
-        /// down replaces them with the source array, so both objects end up sharing it. The byte
+        /// Copy constructor. Attached modules are deep-copied. The byte
         /// arrays, MassStartTime and the versions are also shared references, not copies.
         /// </summary>
         public GaldavioDevice(GaldavioDevice itemToClone)
@@ -85,8 +84,9 @@ namespace GaldaVio.Communication
             this.SimSrrTelegramMode = itemToClone.SimSrrTelegramMode;
             this.SimSrrUseModD3Protocol = itemToClone.SimSrrUseModD3Protocol;
 
-            // This overwrites the deep copy made above with the original array reference.
-            this.AttachedModules = itemToClone.AttachedModules;
+            // Keeps the deep copy made above; an empty or missing array is taken over as is.
+            if (this.AttachedModules == null)
+                this.AttachedModules = itemToClone.AttachedModules;
             this.Product = itemToClone.Product;
             this.SignalMaskFlags = itemToClone.SignalMaskFlags;
             this.DeviceTime = itemToClone.DeviceTime;
