@@ -90,6 +90,7 @@ namespace GaldaVio.Db
         private Timer _cardTimer;
         private TimeSpan _cardTimeSpan;
         private List<DbPendingCardItem> _pendingCards = new List<DbPendingCardItem>();
+        private readonly object _pendingCardsLock = new object();
 
         internal int PendingCardExpireTimeMs
         {
@@ -103,35 +104,45 @@ namespace GaldaVio.Db
         private TimerCallback _cardTimerDelegate;
         private void _cardTimer_Fired(object stateInfo)
         {
-            if (_pendingCards == null || _pendingCards.Count == 0)
-                return;
-
-            bool checkPendings = true;
-            while (checkPendings)
+            lock (_pendingCardsLock)
             {
-                checkPendings = false;
-                foreach (DbPendingCardItem item in _pendingCards)
+                if (_pendingCards == null || _pendingCards.Count == 0)
+                    return;
+
+                bool checkPendings = true;
+                while (checkPendings)
                 {
-                    if (item.LastModified.Add(_cardTimeSpan) <= DateTime.Now)
+                    checkPendings = false;
+                    foreach (DbPendingCardItem item in _pendingCards)
                     {
-                        if (!item.IsCardComplete)
+                        if (item.LastModified.Add(_cardTimeSpan) <= DateTime.Now)
                         {
-                            item.CardParameters.CardReadComplete = DbBool.True;
-                            Update_CardParameters(item.IdCard, item.CardParameters);
-                            if (item.LastModified.Add(
-                                  new TimeSpan(0, 0, 0, 0, (int)(_cardTimeSpan.TotalMilliseconds * 3))) > DateTime.Now)
-                                continue;
-                            OnLogEvent(
-                              string.Format(
-                                "Card #{0}, last active at {1:HH:mm:ss.ffff} has been forcefully completed because readout time span has expired!",
-                                item.CardNumber,
-                                item.LastModified),
-                              LogLevel.Warning);
-                            OnRadioReadoutCardIncomplete(item.CardNumber, item.LastModified);
+                            if (!item.IsCardComplete)
+                            {
+                                item.CardParameters.CardReadComplete = DbBool.True;
+                                try
+                                {
+                                    Update_CardParameters(item.IdCard, item.CardParameters);
+                                }
+                                catch (Exception ex)
+                                {
+                                    OnConnectionError("Failed to update pending card parameters.", ex);
+                                }
+                                if (item.LastModified.Add(
+                                      new TimeSpan(0, 0, 0, 0, (int)(_cardTimeSpan.TotalMilliseconds * 3))) > DateTime.Now)
+                                    continue;
+                                OnLogEvent(
+                                  string.Format(
+                                    "Card #{0}, last active at {1:HH:mm:ss.ffff} has been forcefully completed because readout time span has expired!",
+                                    item.CardNumber,
+                                    item.LastModified),
+                                  LogLevel.Warning);
+                                OnRadioReadoutCardIncomplete(item.CardNumber, item.LastModified);
+                            }
+                            _removePendingCard(item.CardNumber);
+                            checkPendings = true;
+                            break;
                         }
-                        _removePendingCard(item.CardNumber);
-                        checkPendings = true;
-                        break;
                     }
                 }
             }
@@ -150,28 +161,34 @@ namespace GaldaVio.Db
 
         private void _addPendingCard(DbPendingCardItem item)
         {
-            if (_pendingCards == null)
-                _pendingCards = new List<DbPendingCardItem>();
-            foreach (DbPendingCardItem testItem in _pendingCards)
+            lock (_pendingCardsLock)
             {
-                if (testItem.CardNumber == item.CardNumber)
+                if (_pendingCards == null)
+                    _pendingCards = new List<DbPendingCardItem>();
+                foreach (DbPendingCardItem testItem in _pendingCards)
                 {
-                    _pendingCards.Remove(testItem);
-                    break;
+                    if (testItem.CardNumber == item.CardNumber)
+                    {
+                        _pendingCards.Remove(testItem);
+                        break;
+                    }
                 }
+                _pendingCards.Add(new DbPendingCardItem(item));
             }
-            _pendingCards.Add(new DbPendingCardItem(item));
         }
 
         private void _updatePendingCard(string cardNumber, DateTime lastModification)
         {
-            if (_pendingCards == null || _pendingCards.Count == 0)
-                return;
-
-            foreach (var t in _pendingCards.Where(t => t.CardNumber == cardNumber))
+            lock (_pendingCardsLock)
             {
-                t.LastModified = lastModification;
-                return;
+                if (_pendingCards == null || _pendingCards.Count == 0)
+                    return;
+
+                foreach (var t in _pendingCards.Where(t => t.CardNumber == cardNumber))
+                {
+                    t.LastModified = lastModification;
+                    return;
+                }
             }
         }
 
@@ -869,31 +886,34 @@ namespace GaldaVio.Db
             long idCard = 0;
             long idStamp = 0;
 
-            int itemIndex = 0;
-            if (_findPendingCard(punchData.Siid, out itemIndex))
+            lock (_pendingCardsLock)
             {
-                idCard = _pendingCards[itemIndex].IdCard;
-            }
-            else
-            {
-                Insert_Card(new GaldavioCard()
+                int itemIndex = 0;
+                if (_findPendingCard(punchData.Siid, out itemIndex))
                 {
-                    Siid = punchData.Siid
-                }, eventId, readoutDateTime, out idCard, new DbCardParameters() { CardReadComplete = DbBool.False });
-                _addPendingCard(new DbPendingCardItem()
+                    idCard = _pendingCards[itemIndex].IdCard;
+                }
+                else
                 {
-                    CardNumber = punchData.Siid,
-                    IdCard = idCard,
-                    CardParameters = new DbCardParameters() { CardReadComplete = DbBool.False },
-                    LastModified = readoutDateTime,
-                    ReceivedRecords = new bool[punchData.SiacRecordCount],
-                });
+                    Insert_Card(new GaldavioCard()
+                    {
+                        Siid = punchData.Siid
+                    }, eventId, readoutDateTime, out idCard, new DbCardParameters() { CardReadComplete = DbBool.False });
+                    _addPendingCard(new DbPendingCardItem()
+                    {
+                        CardNumber = punchData.Siid,
+                        IdCard = idCard,
+                        CardParameters = new DbCardParameters() { CardReadComplete = DbBool.False },
+                        LastModified = readoutDateTime,
+                        ReceivedRecords = new bool[punchData.SiacRecordCount],
+                    });
+                }
+
+                if (Insert_Stamp(eventId, punchData, readoutDateTime, out idStamp))
+                    Link_CardToStamp(idCard, idStamp);
+
+                _updatePendingCard(punchData.Siid, punchData.SiacRecordNo, readoutDateTime);
             }
-
-            if (Insert_Stamp(eventId, punchData, readoutDateTime, out idStamp))
-                Link_CardToStamp(idCard, idStamp);
-
-            _updatePendingCard(punchData.Siid, punchData.SiacRecordNo, readoutDateTime);
         }
 
         public bool Insert_Stamp(ulong eventId, CardPunchData punchData, System.DateTime readoutDateTime,
@@ -1556,7 +1576,7 @@ namespace GaldaVio.Db
             if (parameters != null)
                 sbCardParamsString = parameters.ToString();
 
-            if (idCard == 0)
+            if (idCard == 0 && System.Diagnostics.Debugger.IsAttached)
                 System.Diagnostics.Debugger.Break();
 
             switch (_dbType)
