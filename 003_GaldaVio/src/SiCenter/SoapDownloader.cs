@@ -89,6 +89,7 @@ namespace GaldaVio.SiCenter
 		private void _siLiveSoapWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			DebugWatch watch = new DebugWatch();
+			var worker = (BackgroundWorker)sender;
 			int callId = 0;
 			string startDate = string.Empty,
 				endDate = string.Empty;
@@ -173,7 +174,7 @@ namespace GaldaVio.SiCenter
 								OnLogEvent($"SiLiveSoapService ::: SelectStampsCount({EventId}) ::: Exception occured when querying for stamps", excepSelectStampsCount);
 								// After Stop the cancel flag is set, so a failure while stopping
 								// ends the worker without a reconnect.
-								if (_siLiveSoapWorkerCancel)
+								if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 								{
 									return;
 								}
@@ -203,7 +204,7 @@ namespace GaldaVio.SiCenter
 							catch (Exception excepSelectStampsCountBtwTime)
 							{
 								OnLogEvent($"SiLiveSoapService ::: SelectStampsCountBtwTime({EventId}, '{startDate}', '{endDate}') ::: Exception occured when querying for stamps", excepSelectStampsCountBtwTime);
-								if (_siLiveSoapWorkerCancel)
+								if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 								{
 									return;
 								}
@@ -229,7 +230,7 @@ namespace GaldaVio.SiCenter
 							catch (Exception excepSelectStampsCountControl)
 							{
 								OnLogEvent($"SiLiveSoapService ::: SelectStampsCountControl({EventId}, {FilterCn}) ::: Exception occured when querying for stamps", excepSelectStampsCountControl);
-								if (_siLiveSoapWorkerCancel)
+								if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 								{
 									return;
 								}
@@ -257,7 +258,7 @@ namespace GaldaVio.SiCenter
 							catch (Exception excepSelectStampsCountControlBtwTime)
 							{
 								OnLogEvent($"SiLiveSoapService ::: SelectStampsCountControlBtwTime({EventId}, {FilterCn}, '{startDate}', '{endDate}') ::: Exception occured when querying for stamps", excepSelectStampsCountControlBtwTime);
-								if (_siLiveSoapWorkerCancel)
+								if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 								{
 									return;
 								}
@@ -308,7 +309,7 @@ namespace GaldaVio.SiCenter
 					OnErrorOccured(this, new FileLoggerEventArgs($"SiLiveSoapService ::: Server reported an error: {_siLiveSoapWorkerLastError} ({soapResult.errorCode}), giving up.", LogLevel.Error));
 					return;
 				}
-				if (_siLiveSoapWorkerCancel || e.Cancel)
+				if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 				{
 					_siLiveSoapWorkerReset.Set();
 					return;
@@ -326,7 +327,7 @@ namespace GaldaVio.SiCenter
 					}
 					Thread.Sleep(_SI_LIVE_SOAP_WORKER_SLEEP);
 				}
-				if (_siLiveSoapWorkerCancel || e.Cancel)
+				if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 				{
 					_siLiveSoapWorkerReset.Set();
 					return;
@@ -356,7 +357,7 @@ namespace GaldaVio.SiCenter
 								catch (Exception excepSelectStampListFromEvent)
 								{
 									OnLogEvent($"SiLiveSoapService ::: SelectStampListFromEvent({EventId}, {RecordOffset}, {_siLiveSoapWorkerChunkSize}) ::: query took {watch.ElapsedMilliseconds:###,###,###} ms ::: Exception occured when querying for stamps", excepSelectStampListFromEvent);
-									if (_siLiveSoapWorkerCancel)
+									if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 									{
 										return;
 									}
@@ -385,7 +386,7 @@ namespace GaldaVio.SiCenter
 								catch (Exception excepSelectStampListFromEventBtwTime)
 								{
 									OnLogEvent($"SiLiveSoapService ::: SelectStampListFromEventBtwTime({EventId}, {RecordOffset}, {_siLiveSoapWorkerChunkSize}, {startDate}, {endDate}) ::: query took {watch.ElapsedMilliseconds:###,###,###} ms ::: Exception occured when querying for stamps", excepSelectStampListFromEventBtwTime);
-									if (_siLiveSoapWorkerCancel)
+									if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 									{
 										return;
 									}
@@ -413,7 +414,7 @@ namespace GaldaVio.SiCenter
 								catch (Exception excepSelectStampListByControl)
 								{
 									OnLogEvent($"SiLiveSoapService ::: SelectStampListByControl({EventId}, {FilterCn}, {RecordOffset}, {_siLiveSoapWorkerChunkSize}) ::: query took {watch.ElapsedMilliseconds:###,###,###} ms ::: Exception occured when querying for stamps", excepSelectStampListByControl);
-									if (_siLiveSoapWorkerCancel)
+									if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 									{
 										return;
 									}
@@ -443,7 +444,7 @@ namespace GaldaVio.SiCenter
 								catch (Exception excepSelectStampListFromEventBtwTime)
 								{
 									OnLogEvent($"SiLiveSoapService ::: SelectStampListFromEventBtwTime({EventId}, {FilterCn}, {RecordOffset}, {_siLiveSoapWorkerChunkSize}, {startDate}, {endDate}) ::: query took {watch.ElapsedMilliseconds:###,###,###} ms ::: Exception occured when querying for stamps", excepSelectStampListFromEventBtwTime);
-									if (_siLiveSoapWorkerCancel)
+									if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 									{
 										return;
 									}
@@ -458,6 +459,11 @@ namespace GaldaVio.SiCenter
 							_siLiveSoapWorkerLastError = SiLiveSoapServiceError.ErrorInvalidFilters;
 							_siLiveSoapWorkerReset.Set();
 							return;
+					}
+					if (_siLiveSoapWorkerCancel || worker.CancellationPending)
+					{
+						_siLiveSoapWorkerReset.Set();
+						return;
 					}
 					OnLogEvent($"SiLiveSoapService ::: Server reply: (error code: {stampResult.errorCode}, result count: {stampResult.resultCount})", LogLevel.Debug);
 					OnSiLiveSoapQueryComplete(this, stampResult.errorCode, stampResult.resultCount);
@@ -499,7 +505,7 @@ namespace GaldaVio.SiCenter
                     {
 						for (var i = 0; i < 15; i++)
 						{
-							if (_siLiveSoapWorkerCancel || e.Cancel)
+							if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 							{
 								_siLiveSoapWorkerReset.Set();
 								return;
@@ -508,7 +514,7 @@ namespace GaldaVio.SiCenter
 						}
 						continue;
 					}
-					if (_siLiveSoapWorkerCancel || e.Cancel)
+					if (_siLiveSoapWorkerCancel || worker.CancellationPending)
 					{
 						_siLiveSoapWorkerReset.Set();
 						return;
@@ -595,13 +601,18 @@ namespace GaldaVio.SiCenter
 		/// <summary>
 		/// Runs on its own thread. Stop waits at most 1 s for the old worker, then after 5 s a new
 		/// worker starts from the current RecordOffset, so records already received are not asked
-		/// for again.
+		/// for again. If Stop is called during the wait, no new worker starts.
 		/// </summary>
 		private void _recover()
 		{
 			Stop();
+			_siLiveSoapWorkerCancel = false;
 			OnLogEvent("SiLiveSoapService ::: Previous execution failed due to an exception. Recovering connection in 5 seconds...", LogLevel.Debug);
 			Thread.Sleep(5000);
+			if (_siLiveSoapWorkerCancel)
+			{
+				return;
+			}
 			Start();
 		}
 
@@ -629,6 +640,7 @@ namespace GaldaVio.SiCenter
 
 		public void Stop()
 		{
+			_siLiveSoapWorkerCancel = true; // white flag
 			if (_siLiveSoapWorker == null)
 			{
 				return;
@@ -636,7 +648,6 @@ namespace GaldaVio.SiCenter
 			// The handler is detached before cancel, so a worker that is later run again does not
 			// call this DoWork.
 			_siLiveSoapWorker.DoWork -= _siLiveSoapWorker_DoWork;
-			_siLiveSoapWorkerCancel = true; // white flag
 			_siLiveSoapWorker.CancelAsync();
 			// Waits at most 1000 ms for the worker to signal. The worker reference is dropped
 			// either way, even if the old DoWork is still running.
