@@ -21,6 +21,7 @@ namespace GaldaVio.SiCenter
         public const int UPLOAD_TIME = 1;
         private List<byte[]> _pufferData;
         private List<CardPunchData> _pufferStamp;
+        private readonly object _stampLock = new object();
         private delegate void DataReadCompletedEventHandler(object sender, GaldavioDataEventArgs e);
         /// <summary>
         /// Volatile so the upload thread sees the flag that Stop sets from another thread without
@@ -140,6 +141,7 @@ namespace GaldaVio.SiCenter
             builder.Append(@"<si:param0>");
 
             /* Add content */
+            lock (_stampLock)
             while (_pufferStamp.Count >= 1)
             {
                 var punchData = _pufferStamp[0];
@@ -264,13 +266,15 @@ namespace GaldaVio.SiCenter
         private void _chipPufferAdd(IEnumerable<CardPunchData> items)
         {
             if (items != null)
-                _pufferStamp.AddRange(items);
+                lock (_stampLock)
+                    _pufferStamp.AddRange(items);
         }
 
         private void _chipPufferAdd(CardPunchData item)
         {
             if (item != null)
-                _pufferStamp.Add(item);
+                lock (_stampLock)
+                    _pufferStamp.Add(item);
         }
 
         private void _pufferAdd(byte[] data)
