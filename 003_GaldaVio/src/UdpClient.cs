@@ -17,6 +17,8 @@ namespace GaldaVio
 
         bool _cancel;
 
+        private Socket _socket;
+
         public IPEndPoint RemoteHost { get; }
 
         public bool Connected { get; private set; }
@@ -63,6 +65,7 @@ namespace GaldaVio
             try
             {
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                _socket = socket;
                 // Address reuse lets several listeners on this host share the multicast port.
                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
@@ -141,8 +144,9 @@ namespace GaldaVio
                 return;
             }
 
-            // Close only requests a stop; the worker keeps running until the next datagram.
+            // Close requests a stop and closes the socket so a pending receive ends at once.
             _cancel = true;
+            _socket?.Close();
         }
     }
 
