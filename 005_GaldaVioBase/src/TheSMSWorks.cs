@@ -129,8 +129,8 @@ namespace GaldaVio.Base
                                         flagAttention = true;
                                         break;
                                     case 4004:  // incorrect login details
-                                        needRetry = false;
-                                        flagAttention = false;
+                                        needRetry = true;
+                                        flagAttention = true;
                                         break;
                                     case 4005:  // system use only (concurrent request, try again)
                                         needRetry = true;
