@@ -129,7 +129,8 @@ namespace GaldaVio.Common
             {
                 var nodeToAppendTo = _xmlFile.SelectSingleNode("/settings");
                 XmlNode xmlNode = _xmlFile.CreateElement(section);
-                if (nodeToAppendTo != null) nodeToAppendTo.AppendChild(xmlNode);
+                if (nodeToAppendTo == null) return false;
+                nodeToAppendTo.AppendChild(xmlNode);
             }
             catch (Exception exception)
             {
