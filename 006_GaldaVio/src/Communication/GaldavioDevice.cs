@@ -402,7 +402,8 @@ namespace GaldaVio.Communication
             this.SimSrrHandshakeMode = itemToClone.SimSrrHandshakeMode;
             this.SimSrrTelegramMode = itemToClone.SimSrrTelegramMode;
             this.SimSrrUseModD3Protocol = itemToClone.SimSrrUseModD3Protocol;
-            this.AttachedModules = itemToClone.AttachedModules;
+            if (this.AttachedModules == null)
+                this.AttachedModules = itemToClone.AttachedModules;
             this.Product = itemToClone.Product;
             this.SignalMaskFlags = itemToClone.SignalMaskFlags;
             // DeviceTime is a field assigned as a whole, so all its timing members come over in
