@@ -143,7 +143,7 @@ namespace GaldaVio.Communication
                     value = value.Replace(" ", "");
                     value = value.Replace("\"", "");
                     // A value that matches no branch leaves the list empty, and keys that read the
-                    // first entry then throw instead of warning.
+                    // first entry then warn and skip the line.
                     if (Regex.IsMatch(value, @"^[\{]([0-9]{1,3},)+[0-9]{1,3}[\}]$"))
                     {
                         var args = value.Substring(1, value.Length - 2).Split(',');
@@ -176,6 +176,14 @@ namespace GaldaVio.Communication
                 if (!_keyOccurences.ContainsKey(key))
                     _keyOccurences.Add(key, 0);
                 _keyOccurences[key]++;
+
+                if (parsedHexValues.Count == 0 &&
+                    (key == "DCOURT_SIZE" || key == "DNUMBER_OF_TEES" || key == "DNUMBER_OF_COURSES" ||
+                     Regex.IsMatch(key, @"^DTC[0-7]$")))
+                {
+                    OnErrorOccured(string.Format("Line {0} contains invalid data.", i), LogLevel.Warning);
+                    continue;
+                }
 
                 switch (key)
                 {
