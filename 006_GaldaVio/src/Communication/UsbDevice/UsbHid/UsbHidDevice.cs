@@ -72,6 +72,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 		/// Null until Open or the first received chunk; BytesToRead throws while it is null.
 		/// </summary>
 		private List<byte> _receiveBuffer;
+		private readonly object _receiveLock = new object();
 		private uint _readBufferSize = 4096;
 		private uint _writeBufferSize = 2048;
 		/// <summary>
@@ -179,7 +180,8 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 				if (!this.IsOpen)
 					throw new InvalidOperationException("The specified device is not open.");
 
-				return (UInt32)_receiveBuffer.Count;
+				lock (_receiveLock)
+					return (UInt32)_receiveBuffer.Count;
 			}
 		}
 
@@ -572,7 +574,8 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 			if (SLAB_HID_TO_UART.CP2110_DLL.HidUart_FlushBuffers(_deviceHandle, 0, 1) != (int)HID_UART_DEVICE_CONFIG_STATUS.HID_UART_NO_ERROR)
 				throw new System.IO.IOException("The device is in an invalid state. - or - An attempt to set the state of the underlying device failed.");
 
-			_receiveBuffer = new List<byte>();
+			lock (_receiveLock)
+				_receiveBuffer = new List<byte>();
 		}
 
 		public void DiscardOutBuffer()
@@ -636,6 +639,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 			this._receiveWorker.WorkerReportsProgress = true;
 			this._receiveWorker.WorkerSupportsCancellation = true;
 			this._receiveWorker.DoWork += new DoWorkEventHandler(this._receiveWorker_DoWork);
+			this._receiveWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this._receiveWorker_RunWorkerCompleted);
 			this._receiveWorker.RunWorkerAsync();
 		}
 
@@ -712,7 +716,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 		}
 
 		/// <summary>
-		/// Runs on a worker thread, so all three events are raised on that thread, not the
+		/// Runs on a worker thread, so events raised here are raised on that thread, not the
 		/// caller's.
 		/// </summary>
 		private void _receiveWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -783,6 +787,14 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 			e.Cancel = true;
 		}
 
+		private void _receiveWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			if (e.Error is OverflowException)
+				OnErrorReceived(UsbHidError.RxOver);
+			else if (e.Error != null)
+				OnDisconnected();
+		}
+
 		private void _addBufferToReceiveBuffer(IList<byte> buffer, uint bytesRead)
 		{
 			if (bytesRead == 0)
@@ -791,17 +803,20 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 			if (buffer == null || buffer.Count == 0)
 				return;
 
-			if (_receiveBuffer == null)
-				_receiveBuffer = new List<byte>();
-
-			for (int i = (int)0; i < (int)bytesRead; i++)
+			lock (_receiveLock)
 			{
-				_receiveBuffer.Add(buffer[i]);
-				// Overflow is reported when the count reaches the size, e.g. 4096 buffered bytes
-				// with the default size already throws.
-				if (_receiveBuffer.Count >= _readBufferSize)
+				if (_receiveBuffer == null)
+					_receiveBuffer = new List<byte>();
+
+				for (int i = (int)0; i < (int)bytesRead; i++)
 				{
-					throw new OverflowException("The read buffer is full.");
+					_receiveBuffer.Add(buffer[i]);
+					// Overflow is reported when the count reaches the size, e.g. 4096 buffered bytes
+					// with the default size already throws.
+					if (_receiveBuffer.Count >= _readBufferSize)
+					{
+						throw new OverflowException("The read buffer is full.");
+					}
 				}
 			}
 		}
@@ -816,6 +831,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 				throw new ArgumentOutOfRangeException("Count is larger than the length of the buffer.");
 
 			uint bytesRead = 0;
+			lock (_receiveLock)
 			try
 			{
 				for (var i = (uint)0; i < count; i++)
@@ -851,6 +867,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 
 			byte[] readBuffer = new byte[count];
 			uint bytesRead = 0;
+			lock (_receiveLock)
 			try
 			{
 				for (var i = (uint)0; i < count; i++)
@@ -884,9 +901,13 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 			string text = string.Empty;
 			try
 			{
-				// Decodes all buffered bytes but does not remove them, so repeated calls return
-				// the same text.
-				text = _encoding.GetString(_receiveBuffer.ToArray());
+				// Decodes all buffered bytes and removes them, so each call returns only new
+				// text.
+				lock (_receiveLock)
+				{
+					text = _encoding.GetString(_receiveBuffer.ToArray());
+					_receiveBuffer.Clear();
+				}
 			}
 			catch (Exception ex)
 			{
