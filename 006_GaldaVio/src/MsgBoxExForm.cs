@@ -279,17 +279,20 @@ namespace GaldaVio
                     _enableButton (1, MsgBoxEx.ButtonTextIgnore, DialogResult.Ignore, (_defaultButton == MessageBoxDefaultButton.Button3));
                     _disableCloseButton();
                     _allowCancel = false;
+                    _defaultButton = (MessageBoxDefaultButton) ((int) MessageBoxDefaultButton.Button3 - (int) _defaultButton);
                     break;
                 case MessageBoxButtons.YesNoCancel:
                     _enableButton (3, MsgBoxEx.ButtonTextYes, DialogResult.Yes, (_defaultButton == MessageBoxDefaultButton.Button1));
                     _enableButton (2, MsgBoxEx.ButtonTextNo, DialogResult.No, (_defaultButton == MessageBoxDefaultButton.Button2));
                     _enableButton (1, MsgBoxEx.ButtonTextCancel, DialogResult.Cancel, false, true);
+                    _defaultButton = (MessageBoxDefaultButton) ((int) MessageBoxDefaultButton.Button3 - (int) _defaultButton);
                     break;
                 case MessageBoxButtons.YesNo:
                     _enableButton (2, MsgBoxEx.ButtonTextYes, DialogResult.Yes, true);
                     _enableButton (1, MsgBoxEx.ButtonTextNo, DialogResult.No, false, true);
                     if (_defaultButton == MessageBoxDefaultButton.Button3)
                         _defaultButton = MessageBoxDefaultButton.Button1;
+                    _defaultButton = (MessageBoxDefaultButton) ((int) MessageBoxDefaultButton.Button2 - (int) _defaultButton);
                     break;
                 case MessageBoxButtons.RetryCancel:
                     _enableButton (2, MsgBoxEx.ButtonTextRetry, DialogResult.Retry, true);
@@ -416,7 +419,7 @@ namespace GaldaVio
             }
 
             var maxWidth = _maxLayoutWidth;
-            if (_icon != MessageBoxIcon.None)
+            // The message always starts to the right of the icon slot, whether or not an icon is shown.
             {
                 maxWidth -= _panelIcon.Size.Width + ICON_MESSAGE_PADDING;
             }
@@ -482,10 +485,12 @@ namespace GaldaVio
             var reqHeight = TOP_PADDING + Math.Max (_rtbMessage.Height, _panelIcon.Height) + chkHeight + TOP_PADDING + _pnlBottom.Height + borderHeight;
 
             // When the content is too tall, the message box shrinks by the excess and its own
-            // scroll bar takes over. The checkbox was already placed, so its Top is not moved up.
+            // scroll bar takes over. The checkbox is moved up to stay below the message.
             if (reqHeight > _maxHeight)
             {
                 _rtbMessage.Height -= (reqHeight - _maxHeight);
+                if (_chkCheckBox.Visible)
+                    _chkCheckBox.Top = _rtbMessage.Top + ITEM_PADDING + _rtbMessage.Height;
             }
 
             var heightExcludingBorderWidth = Math.Min (reqHeight, _maxHeight);
