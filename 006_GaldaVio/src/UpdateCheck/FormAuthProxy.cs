@@ -99,7 +99,7 @@ namespace GaldaVio.UpdateCheck
             // 
             btnOk.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             btnOk.DialogResult = DialogResult.OK;
-            btnOk.Enabled = false;
+            btnOk.Enabled = true;
             btnOk.FlatStyle = FlatStyle.System;
             btnOk.Location = new Point(124, 6);
             btnOk.Name = "btnOk";
