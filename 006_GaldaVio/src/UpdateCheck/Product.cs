@@ -43,7 +43,15 @@ namespace GaldaVio.UpdateCheck
                 };
             }
             // Attributes missing from the XML stay zero, so major 1 and minor 2 give 1.2.0.0.
-            set { Version = new System.Version(value.Major, value.Minor, value.Build, value.Revision); }
+            set
+            {
+                if (value.Build < 0)
+                    Version = new System.Version(value.Major, value.Minor);
+                else if (value.Revision < 0)
+                    Version = new System.Version(value.Major, value.Minor, value.Build);
+                else
+                    Version = new System.Version(value.Major, value.Minor, value.Build, value.Revision);
+            }
         }
 
         [XmlElement("date")]
