@@ -166,7 +166,7 @@ namespace GaldaVio.UpdateCheck{
                      break;
                   case UpdateCheckConnectionType.Manual:
                      if (enterCredentials){
-                        var dlg = new FormAuthProxy(_proxyCredentials);
+                        var dlg = new FormAuthProxy(ProxyCredentials);
                         if (dlg.ShowDialog() == DialogResult.Cancel){
                            LastCheckResult = UpdateCheckResult.ErrorUserBreak;
                            return false;
@@ -179,7 +179,7 @@ namespace GaldaVio.UpdateCheck{
                      if (newCredential != null)
                         webProxy.Credentials = newCredential;
                      else
-                        webProxy.Credentials = null;
+                        webProxy.Credentials = ProxyCredentials;
                      break;
                }
             }
@@ -220,6 +220,8 @@ namespace GaldaVio.UpdateCheck{
                      case HttpStatusCode.NotFound:
                         return false;
                      case HttpStatusCode.ProxyAuthenticationRequired:
+                        if (ConnectionType != UpdateCheckConnectionType.Manual)
+                           break;
                         enterCredentials = true;
                         // continue loop and get credentials
                         continue;
@@ -274,6 +276,7 @@ namespace GaldaVio.UpdateCheck{
          int percent;
          long totalBytesRead;
          long fileSize;
+         bool endOfStream = false;
          Stream responseStream = null;
 
          while (true){
@@ -288,9 +291,10 @@ namespace GaldaVio.UpdateCheck{
                      break;
                   case UpdateCheckConnectionType.Manual:
                      if (enterCredentials){
-                        var dlg = new FormAuthProxy(_proxyCredentials);
+                        var dlg = new FormAuthProxy(ProxyCredentials);
                         if (dlg.ShowDialog() == DialogResult.Cancel){
                            LastCheckResult = UpdateCheckResult.ErrorUserBreak;
+                           IsRunning = false;
                            return;
                         }
                         newCredential = dlg.Credentials;
@@ -301,11 +305,12 @@ namespace GaldaVio.UpdateCheck{
                      if (newCredential != null)
                         webProxy.Credentials = newCredential;
                      else
-                        webProxy.Credentials = null;
+                        webProxy.Credentials = ProxyCredentials;
                      break;
                }
             }
             catch (Exception ex){
+               IsRunning = false;
                OnDownloadProgressFailed(ex);
                LastException = ex;
                LastCheckResult = UpdateCheckResult.ErrorUnknownError;
@@ -325,9 +330,12 @@ namespace GaldaVio.UpdateCheck{
 
                   switch (errorResponse.StatusCode){
                      case HttpStatusCode.NotFound:
+                        IsRunning = false;
                         OnDownloadProgressFailed(ex);
                         return;
                      case HttpStatusCode.ProxyAuthenticationRequired:
+                        if (ConnectionType != UpdateCheckConnectionType.Manual)
+                           break;
                         enterCredentials = true;
                         //continue loop and get credentials
                         continue;
@@ -340,9 +348,12 @@ namespace GaldaVio.UpdateCheck{
 
                LastException = new WebException(exceptionmessage);
                LastCheckResult = UpdateCheckResult.ErrorServerFailure;
+               IsRunning = false;
+               OnDownloadProgressFailed(LastException);
                return;
             }
             catch (Exception ex){
+               IsRunning = false;
                OnDownloadProgressFailed(ex);
                LastException = ex;
                LastCheckResult = UpdateCheckResult.ErrorUnknownError;
@@ -361,6 +372,7 @@ namespace GaldaVio.UpdateCheck{
                fs = new FileStream(SetupDownloadFileName, FileMode.Create);
             }
             catch (Exception ex){
+               IsRunning = false;
                OnDownloadProgressFailed(ex);
                response.Close();
                return;
@@ -425,8 +437,10 @@ namespace GaldaVio.UpdateCheck{
             }
 
             // zero bytes read= EOF
-            if (bytesRead == 0)
+            if (bytesRead == 0){
+               endOfStream = true;
                break;
+            }
 
             // write to file
             if (fs != null)
@@ -456,11 +470,12 @@ namespace GaldaVio.UpdateCheck{
                File.Delete(SetupDownloadFileName);
             }
             catch (Exception){
-               Debugger.Break();
+               if (Debugger.IsAttached)
+                  Debugger.Break();
             }
             OnDownloadProgressFailed(new Exception("User cancelled."));
          }
-         else if (totalBytesRead == fileSize){
+         else if (totalBytesRead == fileSize || (fileSize < 0 && endOfStream)){
             SetupReadyToInstall = true;
             OnDownloadProgressCompleted(percent, totalBytesRead, fileSize, bytesPerSecond);
          }
@@ -648,7 +663,7 @@ namespace GaldaVio.UpdateCheck{
          UpdateCheckResult result = UpdateCheckResult.ErrorDataMissing;
 
          // iterate all uri's
-         foreach (string uri in UpdateUriList){
+         foreach (string uri in UpdateUriList ?? new List<string>()){
             var checkresult = _checkForUpdateEx(uri);
             if (checkresult == UpdateCheckResult.NewVersionFound || checkresult == UpdateCheckResult.ExperimentalVersionFound){
                result = checkresult;
