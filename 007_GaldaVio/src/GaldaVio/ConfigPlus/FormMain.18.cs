@@ -157,10 +157,10 @@ namespace GaldaVio.ConfigPlus
       // Tag carries the percentage as text. An unparsable Tag leaves value at 0, and the bar is
       // still drawn.
       double.TryParse(panel.Tag.ToString(), out value);
-      // Values outside 0..100 leave the panel unpainted; otherwise value only decides whether
-      // anything is drawn.
+      // Values outside 0..100 leave the panel unpainted; otherwise value sets the filled width of
+      // the bar.
       if (value < 0.0 | value > 100.0) return;
-      Rectangle rect = new Rectangle(1, 1, panel.Width - 2, panel.Height - 2);
+      Rectangle rect = new Rectangle(1, 1, (int)((panel.Width - 2) * value / 100.0), panel.Height - 2);
       Pen borderPen = new Pen(SystemColors.ControlDark);
       Color barColor = GaldaVio.Common.Colors.HighlightGreen;
       // Statuses other than High, Medium and Low keep the green default.
