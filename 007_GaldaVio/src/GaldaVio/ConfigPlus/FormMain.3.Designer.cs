@@ -789,7 +789,7 @@ namespace GaldaVio.ConfigPlus
             this.tableLayoutPanel4.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 35F));
             this.tableLayoutPanel4.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 100F));
             this.tableLayoutPanel4.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 65F));
-            this.tableLayoutPanel4.Controls.Add(this.panel9, 0, 0);
+            this.tableLayoutPanel4.Controls.Add(this.panel9, 1, 0);
             this.tableLayoutPanel4.Controls.Add(this.lblConfigCardNat, 0, 0);
             this.tableLayoutPanel4.Controls.Add(this.lblConfigCardPhone, 2, 0);
             this.tableLayoutPanel4.Controls.Add(this.panel8, 3, 0);
