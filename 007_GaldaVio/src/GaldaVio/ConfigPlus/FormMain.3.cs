@@ -143,8 +143,8 @@ namespace GaldaVio.ConfigPlus
             hdrMemPunBeaconMode.Text = hdrViewPunchBeaconMode.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchBeaconMode", "Beacon mode");
             hdrMemPunCardFull.Text = hdrViewPunchCardFull.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchCardFull", "SI-Card");
             hdrMemPunCodeNo.Text = hdrViewPunchCodeNo.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchCodeNo", "CN");
-            // Punch time and Read at below are set only on the view-punch list.
-            hdrViewPunchDateTime.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchDateTime", "Punch time");
+            // Read at below is set only on the view-punch list.
+            hdrMemPunDateTime.Text = hdrViewPunchDateTime.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchDateTime", "Punch time");
             hdrMemPunDow.Text = hdrViewPunchDow.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchDow", "DOW");
             hdrMemPunGateMode.Text = hdrViewPunchGateMode.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchGateMode", "Gate");
             hdrMemPunOpMode.Text = hdrViewPunchOpMode.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchOpMode", "Mode");
@@ -152,7 +152,7 @@ namespace GaldaVio.ConfigPlus
             hdrViewPunchReadAt.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchReadAt", "Read at");
             hdrMemPunSiacCount.Text = hdrViewPunchSiacCount.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchSiacCount", "Count");
             hdrMemPunSiacNo.Text = hdrViewPunchSiacNo.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchSiacNo", "No");
-            hdrMemPunDateTime.Text = hdrViewPunchSiid.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchSiid", "SIID");
+            hdrViewPunchSiid.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchSiid", "SIID");
             hdrViewPunchRssi.Text = Program.Localization.LoadStringResource ("FormMain", "hdrViewPunchRssi", "RSSI Information");
             mnuMemoryExportRaw.Text = Program.Localization.LoadStringResource ("FormMain", "mnuMemoryExportRaw", "Export raw backup data...");
             mnuMemoryExportView.Text = Program.Localization.LoadStringResource ("FormMain", "mnuMemoryExportView", "Export current view...");
