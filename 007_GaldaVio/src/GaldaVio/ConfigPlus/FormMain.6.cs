@@ -162,7 +162,7 @@ namespace GaldaVio.ConfigPlus
                                 }
                         }
 
-                        chkConfigGsmDnModemEnabled.Enabled = Program.ExpertMode;
+                        chkConfigGsmDnModemEnabled.Enabled = chkConfigGsmDnModemEnabled.Enabled && Program.ExpertMode;
                         if (!Program.SiComm.Device.GsmDnModemEnabled)
                         {
                             _gsmDnValid = false;
@@ -210,7 +210,7 @@ namespace GaldaVio.ConfigPlus
                                 }
                         }
 
-                        cmbConfigGsmDnHandshake.Enabled = Program.ExpertMode;
+                        cmbConfigGsmDnHandshake.Enabled = cmbConfigGsmDnHandshake.Enabled && Program.ExpertMode;
                         // Every handshake value except 1 counts as a custom configuration.
                         if (Program.SiComm.Device.GsmDnHandshakeMode != 1)
                         {
