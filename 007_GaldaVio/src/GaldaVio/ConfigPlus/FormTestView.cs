@@ -82,7 +82,7 @@ namespace GaldaVio.ConfigPlus
             // The handler is detached while the items are rebuilt, so refilling the list cannot
             // change the zoom.
             cmbZoom.SelectedIndexChanged -= cmbZoom_SelectedIndexChanged;
-            Localization.Localization.GetLocalizationToComboBox(this.cmbZoom, Program.Localization.LoadStringResource("FormPrintListView", "cmbZoom", "Auto|50%|100%|200%"), "Auto|50%|100%|200%");
+            Localization.Localization.GetLocalizationToComboBox(this.cmbZoom, Program.Localization.LoadStringResource("FormTestView", "cmbZoom", "50%|75%|100%|150%|200%"), "50%|75%|100%|150%|200%");
             cmbZoom.SelectedIndexChanged += cmbZoom_SelectedIndexChanged;
             btnCopyHexView.ToolTipText = Program.Localization.LoadStringResource("FormTestView", "btnCopyHexViewToolTip",
                 "Copy to clipboard");
