@@ -164,9 +164,9 @@ namespace GaldaVio.ConfigPlus {
 
             // Only one radio mode is applied: the first MustBeSet in this order. If none is
             // MustBeSet, SrRadioFlags is left unchanged.
-            if (SrRadioSendUnsent == FlagValues.MustBeSet) device.SrRadioFlags = AirPlusRadioMode.SendAll;
+            if (SrRadioSendUnsent == FlagValues.MustBeSet) device.SrRadioFlags = AirPlusRadioMode.SendUnsent;
             else if (SrRadioSendLast == FlagValues.MustBeSet) device.SrRadioFlags = AirPlusRadioMode.SendLast;
-            else if (SrRadioSendAll == FlagValues.MustBeSet) device.SrRadioFlags = AirPlusRadioMode.SendUnsent;
+            else if (SrRadioSendAll == FlagValues.MustBeSet) device.SrRadioFlags = AirPlusRadioMode.SendAll;
 
             switch (AirPlusTimingMode) {
                 case FlagValues.MustBeSet: device.BeaconModeFlags = BeaconTimingMode.AirplusTiming; break;
@@ -195,7 +195,7 @@ namespace GaldaVio.ConfigPlus {
 
             switch (GsmDnModemEnable) {
                 case FlagValues.MustBeSet: device.GsmDnModemEnabled = true; break;
-                case FlagValues.MustNotBeSet: device.GsmDnModemEnabled = true; break;
+                case FlagValues.MustNotBeSet: device.GsmDnModemEnabled = false; break;
                 case FlagValues.NotAllowed: device.GsmDnModemEnabled = true; break;
             }
 
