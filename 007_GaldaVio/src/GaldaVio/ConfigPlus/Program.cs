@@ -1616,11 +1616,10 @@ namespace GaldaVio.ConfigPlus
             try
             {
                 // CreateNew fails if the file appeared again since the delete, which gives exit
-                // code 3. The stream is closed right away, and the file itself stays until
-                // shutdown removes it.
+                // code 3. The stream stays open until shutdown, which closes it and removes the
+                // file.
                 _appLockStream = File.Open(_appLockFileName, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None);
                 File.SetAttributes(_appLockFileName, FileAttributes.Hidden);
-                _appLockStream.Close();
             }
             catch (Exception)
             {
@@ -1754,6 +1753,7 @@ namespace GaldaVio.ConfigPlus
             // Clean up application lock
             try
             {
+                _appLockStream?.Close();
                 File.Delete(_appLockFileName);
             }
             catch (Exception ex)
