@@ -268,7 +268,7 @@ namespace GaldaVio.Data
 			if (IsRefField)
 			{
 				string fkName = DataTable.FKName(table.TableName, refTable.TableName);
-				table.Database.ExecuteSQL(transaction, "ALTER TABLE " + table.TableName + " DROP CONSTRAINT " + fkName);
+				table.Database.ExecuteSQL(transaction, "IF OBJECT_ID(" + table.Database.Parameter("FKName") + ", 'F') IS NOT NULL ALTER TABLE " + table.TableName + " DROP CONSTRAINT " + fkName, new DataParameter("FKName", fkName));
 				table.Database.AddObjectDroppedThisSession(table, fkName);
 			}
 		}
