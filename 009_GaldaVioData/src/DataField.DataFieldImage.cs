@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 
@@ -31,6 +32,7 @@ namespace GaldaVio.Data
 			{
 				MemoryStream fileMemoryStream = new MemoryStream();
 				fileMemoryStream.Write(value, 0, value.Length);
+				fileMemoryStream.Position = 0;
 				Image result = Image.FromStream(fileMemoryStream);
 				return result;
 			}
@@ -38,7 +40,7 @@ namespace GaldaVio.Data
 			{
 				using (MemoryStream fileMemoryStream = new MemoryStream())
 				{
-					value.Save(fileMemoryStream, value.RawFormat);
+					value.Save(fileMemoryStream, value.RawFormat.Equals(ImageFormat.MemoryBmp) ? ImageFormat.Png : value.RawFormat);
 					this.value = fileMemoryStream.ToArray();
 				}
 			}
