@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 
 namespace GaldaVio.Data
@@ -40,6 +41,7 @@ namespace GaldaVio.Data
                 if (value == null) return null;
                 MemoryStream memoryStream = new MemoryStream();
                 memoryStream.Write(value, 0, value.Length);
+                memoryStream.Position = 0;
                 Image img = Image.FromStream(memoryStream);
                 return img;
             }
@@ -53,8 +55,8 @@ namespace GaldaVio.Data
                 }
                 using (MemoryStream oStream = new MemoryStream()) 
                 {
-                    // We want a img. Save it in raw format.
-                    value.Save(oStream, value.RawFormat);
+                    // We want a img. Save it in raw format, or PNG for in-memory bitmaps.
+                    value.Save(oStream, value.RawFormat.Equals(ImageFormat.MemoryBmp) ? ImageFormat.Png : value.RawFormat);
                     this.value = oStream.ToArray();
                 }
             }
