@@ -29,10 +29,13 @@ namespace GaldaVio.GPS
 			var splitTimes = new List<DateTime>();
             var gpx = (gpxType)gpxSerialiser.Deserialize(stream);
 
+			if (gpx.trk != null)
 			foreach (var gpxTrack in gpx.trk)
 			{
+				if (gpxTrack.trkseg == null) continue;
 				foreach (var gpxTrackSegment in gpxTrack.trkseg)
 				{
+					if (gpxTrackSegment.trkpt == null) continue;
 					foreach (var trkpt in gpxTrackSegment.trkpt)
 					{
                         // Points without a timestamp are skipped completely.
@@ -80,7 +83,8 @@ namespace GaldaVio.GPS
 				}
 			}
             // ASSUMPTION: use end time of track as split time
-            splitTimes.Add(trackpoints[trackpoints.Count - 1].DateTime);
+            if (trackpoints.Count > 0)
+                splitTimes.Add(trackpoints[trackpoints.Count - 1].DateTime);
 			return new RouteData(trackpoints.ToArray(), splitTimes.ToArray());
 		}
     }
