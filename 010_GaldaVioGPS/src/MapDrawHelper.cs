@@ -245,6 +245,7 @@ namespace GaldaVio.GPS
                             // Shifting by the margin puts the requested corner at pixel (0, 0);
                             // tiles beyond the edge are clipped by the Graphics.
                             graphics.DrawImage(img, x * 256 - nwTileMarginX, y * 256 - nwTileMarginY, 256, 256);
+                            img.Dispose();
                         }
                     }
                 }
