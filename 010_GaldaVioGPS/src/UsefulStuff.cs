@@ -145,7 +145,7 @@ namespace GaldaVio.GPS
 			double rz = Deg2Rad(rzAS);
 
 			// x-coordinate in WGS-Ellipsoid - easting
-			var xWGS = tx + (x * (1.0 + s)) + (-rx * y) + (ry * z);
+			var xWGS = tx + (x * (1.0 + s)) + (-rz * y) + (ry * z);
 
 			// y-coordinate in WGS-Ellipsoid - northing
 			var yWGS = ty + (rz * x) + (y * (1.0 + s)) + (-rx * z);
