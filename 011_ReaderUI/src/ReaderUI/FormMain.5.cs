@@ -80,6 +80,7 @@ namespace ReaderUI
 			rc = new Rectangle(0, 0, (sender as Panel).Width, (sender as Panel).Height);
 			lb = new LinearGradientBrush(rc, Color.Red, SystemColors.Control, LinearGradientMode.Horizontal);
 			e.Graphics.FillRectangle(lb, rc);
+			lb.Dispose();
 		}
 		
 		private void lstVwLanguages_ItemChecked(object sender, ItemCheckedEventArgs e) 
@@ -174,6 +175,7 @@ namespace ReaderUI
 		{
 			// Configuring is offered only when an entry after the first one is selected.
 			lnkLblPluginConfigure2.Enabled = cmbOutputPlugins.SelectedIndex > 0;
+			lnkLblOutputApply.Enabled = true;
 		}
 		
 		private void btnOutputSQLite_Click(object sender, EventArgs e) 
@@ -288,14 +290,15 @@ namespace ReaderUI
 				return;
 			
 			// Clear
+			string currentHost = cmbOutputDatabase.Text;
 			Program.Settings.DatabaseHosts = new List<string>();
 			cmbOutputDatabase.Items.Clear();
 			
 			// Re-apply the currently selected output host to the settings
-			if (string.IsNullOrEmpty(cmbOutputDatabase.Text))
+			if (string.IsNullOrEmpty(currentHost))
 				return;
-			Program.Settings.DatabaseHosts.Add(cmbOutputDatabase.Text);
-			cmbOutputDatabase.Items.Add(cmbOutputDatabase.Text);
+			Program.Settings.DatabaseHosts.Add(currentHost);
+			cmbOutputDatabase.Items.Add(currentHost);
 			cmbOutputDatabase.SelectedIndex = 0;
 		}
 
