@@ -187,6 +187,9 @@ namespace GaldaVio.Base
                 }
 
                 XTimeOfDay = value.TimeOfDay.ToString();
+                XDay = null;
+                XWeekCounterSpecified = false;
+                XDateSpecified = false;
 
                 if (value.Day != null)
                 {
