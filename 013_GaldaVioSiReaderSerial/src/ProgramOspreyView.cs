@@ -32,6 +32,7 @@ namespace GaldaVio.SiReaderSerial
 			// The 0 to 255 range keeps the code within one byte.
 			this.code.SetMinValue(0);
 			this.code.SetMaxValue(255);
+			this.code.Required = true;
 			ret.Add(new ConnectionControl(this.code, SerialPortReaderView<T>.ConnectionControlEnabledType.DisableOnConnect, null));
 
 			return ret.ToArray();
@@ -63,7 +64,7 @@ namespace GaldaVio.SiReaderSerial
 			bs789config.ExtendedProtocol = false;
 			bs789config.AutoSend = true;
 			bs789config.WorkingTime = WorkingTime;
-			// Assumes the code box holds a value; an empty box throws here.
+			// The code box is required, so it holds a value here.
 			bs789config.ControlCode = this.code.Value.Value;
 
 			return bs789config;
