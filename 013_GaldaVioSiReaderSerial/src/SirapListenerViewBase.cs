@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -177,7 +178,18 @@ namespace GaldaVio.SiReaderSerial
 			{
 				if (dataRead.Count > 0)
 				{
-					PunchData punchData = ProcessInput(dataRead.Dequeue());
+					byte[] input;
+					lock (dataRead)
+						input = dataRead.Dequeue();
+					PunchData punchData = null;
+					try
+					{
+						punchData = ProcessInput(input);
+					}
+					catch (Exception ex)
+					{
+						Application.LogException(ex);
+					}
 					if (punchData != null && punchData.SiacStatusPunch == SiacStatusPunches.None)
 					{
 						log.LogMessage(punchData.ToString());
@@ -283,15 +295,24 @@ namespace GaldaVio.SiReaderSerial
 					
 					List<byte> dataStream = new List<byte>();
 					int length;
-					while((length = stream.Read(data, 0, data.Length)) != 0)
+					try
 					{
-						for (int i = 0; i < length; i++)
+						while((length = stream.Read(data, 0, data.Length)) != 0)
 						{
-							dataStream.Add(data[i]);
+							for (int i = 0; i < length; i++)
+							{
+								dataStream.Add(data[i]);
+							}
 						}
 					}
+					catch (IOException)
+					{
+						tcpClient.Close();
+						continue;
+					}
 					tcpClient.Close();
-					dataRead.Enqueue(dataStream.ToArray());
+					lock (dataRead)
+						dataRead.Enqueue(dataStream.ToArray());
 				}
 			}
 			catch (Exception ex)
