@@ -21,7 +21,7 @@ namespace GaldaVio.SiTiming
          bool ret = base.ExtraValidation();
 
          // A blank number is not checked for duplicates; it can only be blank when the status is
-         // Lost.
+         // No Card.
          if (cardNumber.Value.HasValue) {
             if (CardArchive.FindByCardNumber(Application.Database, cardNumber.Value.Value) != null) {
                cardNumber.ValidationError = "This SI-Card number is already in the Archive.";
@@ -35,10 +35,10 @@ namespace GaldaVio.SiTiming
 // methods implementing ISaveView
       public void Save() {
          RunTransactionShowErrorOrClose(transaction => {
-            // A Lost card is saved with a null number; otherwise validation has made the number
+            // A No Card record is saved with a null number; otherwise validation has made the number
             // required, so reading .Value.Value here is reached only with a number present.
             int? cardNumberToSave = null;
-            if (status.Value != CardArchiveStatus.LostOwned) {
+            if (status.Value != CardArchiveStatus.NoCard) {
                cardNumberToSave = cardNumber.Value.Value;
             }
 
