@@ -481,6 +481,7 @@ namespace GaldaVio.SiTiming
 
                 if (entryEvent != null)
                 {
+                    cardSingle.Value = null;
                     if (cardSingle.Visible && entryEvent.SiCards.Length > 0)
                     {
                         cardSingle.Value = entryEvent.SiCards[0].CardNumber;
