@@ -307,6 +307,7 @@ namespace GaldaVio.SiTiming {
                     }, delegate {
                         ClearView();
                         basicDetails.ClearStationRows();
+                        Application.CloseView();
                     }, Application.LogException);
                 }
             } else {
@@ -371,6 +372,10 @@ namespace GaldaVio.SiTiming {
                         }
                     }
                 }, delegate {
+                    if (coursesAffectedWithFinishers.Count > 0) {
+                        Recalculator.RecalcEvent(Application, DataTableCacheGet<Event>().EventStarted, delegate {
+                        }, Recalculator.RecalcEventType.WithTimes, DataTableCacheGet<Event>());
+                    }
                 }, Application.LogException);
             }
         }
