@@ -519,7 +519,7 @@ namespace GaldaVio.SiTiming
               {
                 // When a card number was passed in for this competitor, the first match is taken
                 // without asking, even if the membership number matches several archive records.
-                if(cardArchives.Length == 1 || this.cardNumbersIn[compNo] != null)
+                if(cardArchives.Length == 1 || (compNo < this.cardNumbersIn.Length && this.cardNumbersIn[compNo] != null))
                 {
                   this.cardArchives[compNo] = cardArchives[0];
                 }
