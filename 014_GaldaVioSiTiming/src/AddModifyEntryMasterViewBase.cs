@@ -606,7 +606,7 @@ namespace GaldaVio.SiTiming
                                     // Several matches are only offered to the user when no card
                                     // number came in for this competitor. If one did come in, the
                                     // first match is taken without asking.
-                                    if (cardArchives.Length == 1 || this.cardNumbersIn[compNo].HasValue)
+                                    if (cardArchives.Length == 1 || (compNo < this.cardNumbersIn.Length && this.cardNumbersIn[compNo].HasValue))
                                     {
                                         this.cardArchives[compNo] = cardArchives[0];
                                     }
