@@ -129,6 +129,7 @@ namespace GaldaVio.SiTiming
                 RelayClass relayClass = this.DataTableCacheGet<RelayClass>();
                 this.className.Value = relayClass.Name;
                 this.massStartTime.Value = relayClass.MassStartTime;
+                this.relayStyle.Value = RelayStyleType.Conventional;
 
                 for (int legNumber = 1; legNumber <= relayClass.NumLegs; legNumber++)
                 {
