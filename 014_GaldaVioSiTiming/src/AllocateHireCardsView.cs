@@ -135,7 +135,7 @@ namespace GaldaVio.SiTiming
 			{
 				// Entries ahead of jumpTo are dropped from the queue for good, so they get no card
 				// in this pass. The loop stops on the first match found by Equals.
-				while (!entriesToAllocate.Peek().Equals (jumpTo))
+				while (entriesToAllocate.Count > 0 && !entriesToAllocate.Peek().Equals (jumpTo))
 				{
 					entriesToAllocate.Dequeue();
 				}
