@@ -313,7 +313,7 @@ namespace GaldaVio.SiTiming
                             // always listed, shown as "No Check"; otherwise a check at least the
                             // threshold before start is fine, so with threshold 1 a check 90
                             // seconds early is skipped and one 30 seconds early is listed.
-                            if (maxDifference != null && maxDifference <= TimeSpan.FromMinutes(this.PrintJob.lastCheckMinutesBefore))
+                            if (maxDifference != null && maxDifference >= TimeSpan.FromMinutes(this.PrintJob.lastCheckMinutesBefore))
                             {
                                 continue;
                             }
