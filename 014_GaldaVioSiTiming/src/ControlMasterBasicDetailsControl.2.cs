@@ -144,6 +144,7 @@ namespace GaldaVio.SiTiming
             if (!String.IsNullOrEmpty(publishedCodeValidationError))
             {
                 publishedCode.ValidationError = publishedCodeValidationError;
+                result = false;
             }
             // Each row is checked only against the active rows before it, so of two duplicates
             // only the later one gets the error.
