@@ -36,6 +36,7 @@ namespace GaldaVio.SiTiming
         private LayoutPanel stationsPanel;
         private List<StationRow> stationRows;
         private Button addStation;
+        private bool enabled = true;
 
         // CONSTRUCTOR
 
@@ -152,6 +153,7 @@ namespace GaldaVio.SiTiming
                 if (i == stationRows.Count)
                 {
                     stationRows.Add(new StationRow(stationsPanel));
+                    stationRows[i].Enabled = enabled;
                 }
                 stationRows[i].Value = stations[i];
                 stationRows[i].Active = true;
@@ -322,6 +324,7 @@ namespace GaldaVio.SiTiming
         {
             set
             {
+                enabled = value;
                 publishedCode.Enabled = value;
                 description.Enabled = value;
                 shortDescription.Enabled = value;
