@@ -96,9 +96,9 @@ namespace GaldaVio.SiTiming
 		protected override bool ExtraValidation()
 		{
 			bool valid = base.ExtraValidation();
-			// Refuses a further download once any station has been matched, so a check cannot run
+			// Refuses a further download once every station has been matched, so a check cannot run
 			// twice into the same state.
-			if (this.currentStationPtr > 0)
+			if (this.currentStationPtr > 0 && this.currentStationPtr >= this.controlMasterStationsForProgramming.Length)
 			{
 				this.remaining.ValidationError = "Already complete.";
 				valid = false;
