@@ -5,7 +5,7 @@ using GaldaVio.WinBase;
 using GaldaVio.SiTimingBase;
 using GaldaVio.Base;
 using GaldaVio.Data;
-using System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 using View = GaldaVio.WinBase.View;
 
 namespace GaldaVio.SiTiming
