@@ -42,6 +42,9 @@ namespace GaldaVio.SiTiming
                 if (!check.Active)
                 {
                     check.Active = true;
+                    GaldaVio.SiTimingBase.CustomFieldsConfig.CustomFieldEvent empty = new SiTimingBase.CustomFieldsConfig.CustomFieldEvent();
+                    empty.CustomFieldName = String.Empty;
+                    check.Value = empty;
                     return;
                 }
             }
@@ -263,6 +266,8 @@ namespace GaldaVio.SiTiming
                     this.useValues.Value = value.CustomFieldValue != null && value.CustomFieldValue.Length != 0;
                     if (this.useValues.Value)
                         this.values.Value = value.CustomFieldValue;
+                    else
+                        this.values.Clear();
                     
                 }
             }
