@@ -86,7 +86,7 @@ namespace GaldaVio.SiTiming {
       SqlServerInfo.SqlServerFileInfo[] fileInfo = Application.Database.DatabaseInformation.FileInfo;
       // Sizes can only be edited when there are exactly two files, the data file first and then
       // the log file. Otherwise both rows are cleared and the button is disabled.
-      if (fileInfo != null && (2 != fileInfo.Length || fileInfo[0].IsLog || !fileInfo[1].IsLog)) {
+      if (fileInfo == null || 2 != fileInfo.Length || fileInfo[0].IsLog || !fileInfo[1].IsLog) {
         Application.ShowError("Unexpected file strucutre! Cannot show or modify the file sizes.");
         foreach (SqlServerFileRow ssfr in sqlServerFileRows.Values) {
           ssfr.FileInfo = null;
