@@ -197,14 +197,16 @@ namespace GaldaVio.SiTiming
                 base.OpenViewShowData();
                 SiTimingBase.CourseControl control = this.DataTableCacheGet.CourseControl;
                 this.controlLegend.Value = CourseControl.ConvertNumberForPresentation(control.Number) + " - " + control.CourseVariant.Course.Event.ControlNamingModel.CourseControlNameLong(control);
-                if (control.ETAConfig != null)
+                // A control with no ETA config shows empty boxes, so no box keeps a value from the
+                // control shown before.
+                CourseControlConfig.CourseControlETA etaConfig = control.ETAConfig;
                 {
                     PropertyInfo[] props = GetEtaFields();
                     for (int n=0; n< this.etaBoxes.Length; n++)
                     {
                         // Fills box n from property n. This relies on the same order used when the
                         // boxes were built.
-                        this.etaBoxes[n].ValueAsDouble = (double)props[n].GetValue(control.ETAConfig);
+                        this.etaBoxes[n].ValueAsDouble = etaConfig == null ? (double?)null : (double)props[n].GetValue(etaConfig);
                     }
                 }
             }
