@@ -734,11 +734,12 @@ namespace GaldaVio.SiTiming
                                             }
                                         }
                                     }
-                                    // The stage keys come from the results themselves, so this
-                                    // loop can run past the repeats sized in OpenViewShowData.
-                                    // EnabledColumnsPerCourse clamps the count, but this loop does
-                                    // not.
-                                    for (int stageTimeKey = 0; stageTimeKey < stageTimeKeys.Length; stageTimeKey++)
+                                    // The stage keys come from the results themselves, so they
+                                    // can outnumber the repeats sized in OpenViewShowData.
+                                    // The count is clamped here as in EnabledColumnsPerCourse.
+                                    for (int stageTimeKey = 0;
+                                         stageTimeKey < Math.Min(stageTimeKeys.Length, columns.StageTimes.NumberRepeats);
+                                         stageTimeKey++)
                                     {
                                         resultRow[columns.StageTimes.GetColumn(stageTimeKey, 0).Number] = new ScoreboardResult(
                                             entryEvent.StageTimes.ResultForDisplay(stageTimeKeys[stageTimeKey]));
