@@ -139,7 +139,7 @@ namespace GaldaVio.SiTiming
 							}
 							else if (entry.Result.TotalTime != null)
 							{
-								cells[6] = new CSVPlus.Cell(entry.Result.TotalTime.Value, "MM:SS.00");
+								cells[6] = new CSVPlus.Cell(entry.Result.TotalTime.Value, "[MM]:SS.00");
 							}
 
 							if (courseClass.Event.CombinedEvent.UseCountry)
