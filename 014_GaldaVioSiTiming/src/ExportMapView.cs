@@ -153,11 +153,12 @@ namespace GaldaVio.SiTiming
 			// 23040 px per side.
 			const int MAX_TILES = 90;
 			string errorMsg = "This would result in more than " + MAX_TILES.ToString() + " tiles in this direction.";
+			string orderMsg = "The SE corner must lie south and east of the NW corner.";
 
 			PointDouble topLeft = this.TileNWCorner;
 			PointDouble bottomRight = this.TileSECorner;
-			// The check is skipped while either corner is incomplete; only the size on each axis
-			// is limited.
+			// The check is skipped while either corner is incomplete; the size on each axis must
+			// be at least one pixel and is limited.
 			if (topLeft != null && bottomRight != null)
 			{
 				if ((bottomRight.Y - topLeft.Y) > MAX_TILES)
@@ -165,9 +166,19 @@ namespace GaldaVio.SiTiming
 					seLat.ValidationError = errorMsg;
 					result = false;
 				}
+				else if (Math.Round(256.0 * (bottomRight.Y - topLeft.Y)) < 1)
+				{
+					seLat.ValidationError = orderMsg;
+					result = false;
+				}
 				if ((bottomRight.X - topLeft.X) > MAX_TILES)
 				{
 					seLon.ValidationError = errorMsg;
+					result = false;
+				}
+				else if (Math.Round(256.0 * (bottomRight.X - topLeft.X)) < 1)
+				{
+					seLon.ValidationError = orderMsg;
 					result = false;
 				}
 			}
