@@ -100,12 +100,12 @@ namespace GaldaVio.SiTiming {
 			}
 
 			/// <summary>
-			/// Visibility is driven by the editor, so a row that is only folded away counts as not
+			/// Visibility follows the row, so a row that is only folded away still counts as
 			/// visible here.
 			/// </summary>
 			public new Boolean Visible {
 				get {
-					return customType.Visible;
+					return visible;
 				}
 				set {
 					if ( value == false ) {
@@ -117,6 +117,11 @@ namespace GaldaVio.SiTiming {
 				}
 			}
 
+			/// <summary>
+			/// Standard types are never saved; the edited value cannot tell them, as it sorts level codes.
+			/// </summary>
+			public bool IsStandard { get; private set; }
+
 			public MembershipTypeConfig Value {
 				get {
 					return customType.Value;
@@ -127,7 +132,7 @@ namespace GaldaVio.SiTiming {
 					// their stored type on save.
 					customType.CanModifyName = false; //Once it's set, can never modify. Shows up here because it's preset membership type.
 					labelForHidden.Text = value.Name;
-					Boolean isStandard = MembershipTypeHelper.IsStandardType( value );
+					Boolean isStandard = IsStandard = MembershipTypeHelper.IsStandardType( value );
 					// Standard types start folded and cannot be edited or removed.
 					hidden = isStandard;
 					customType.Enabled = !isStandard;
@@ -228,7 +233,7 @@ namespace GaldaVio.SiTiming {
 		private MembershipTypeConfig[] MembershipTypesToSave() {
 			List<MembershipTypeConfig> customTypes = new List<MembershipTypeConfig>();
 			foreach ( MembershipTypeControl control in membershipTypes ) {
-				if ( control.Visible && !MembershipTypeHelper.IsStandardType( control.Value ) ) {
+				if ( control.Visible && !control.IsStandard && !MembershipTypeHelper.IsStandardType( control.Value ) ) {
 					customTypes.Add( control.Value );
 				}
 			}
