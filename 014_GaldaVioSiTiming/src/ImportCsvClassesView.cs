@@ -239,7 +239,7 @@ namespace GaldaVio.SiTiming
 
                             // convert requirements
                             ClassRequirements requirements = null;
-                            if (!String.IsNullOrEmpty(row.Contents[columns.Requirements.Number]))
+                            if (!String.IsNullOrWhiteSpace(row.Contents[columns.Requirements.Number]))
                             {
                                 // Requirements are accepted either as XML or as a packed form like
                                 // "M10-14Y": an optional gender character, then min-max ages, then
@@ -269,8 +269,7 @@ namespace GaldaVio.SiTiming
                                         string csvPackedRequirements = row.Contents[columns.Requirements.Number].Trim();
 
                                         // Trimmed input is non-empty here because the blank check
-                                        // happened on the raw value. A whitespace-only value would
-                                        // leave an empty string, and Substring(0, 1) would throw.
+                                        // treats a whitespace-only value as blank.
                                         Gender? csvPackGender = ImportExportCSVMiscellaneous.GenderFromString(csvPackedRequirements.Substring(0, 1));
                                         if (csvPackGender != null)
                                             csvPackedRequirements = csvPackedRequirements.Substring(1);
