@@ -63,6 +63,11 @@ namespace GaldaVio.SiTiming
             foreach(wptType wpt in gpx.wpt) {
 
                 string pubCode = wpt.name;
+                if(pubCode == null) {
+                    result.AddError("Waypoint has no name, skipped");
+                    result.AddProcessed(ProcessingResultWithCount.CountType.Fail);
+                    continue;
+                }
 
                 // Published codes are cut to their first three characters, with a reported error.
                 // For example "1234" becomes "123", so two names sharing a prefix update the same
