@@ -141,6 +141,10 @@ namespace GaldaVio.SiTiming
       // The class is locked while running because every refresh tick reads classObj.Value.
       this.classObj.Enabled = !nowRunning;
       this.classObj.Visible = !nowRunning;
+      if (nowRunning)
+      {
+        this.control.ShowEventDetails();
+      }
     }
 
     private bool Refresh(bool fromTimer)
