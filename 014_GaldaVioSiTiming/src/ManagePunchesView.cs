@@ -152,8 +152,9 @@ namespace GaldaVio.SiTiming
             cols[2] = record.CalculatedTimeOfDaySafety(TimeFormatType.Display, false);
             if (record.PunchDateTime != null)
                 cols[3] = record.PunchDateTime.ToString();
-            // Unlike the other optional fields, StationConfig is used here without a null check.
-            cols[4] = record.StationConfig.ToString(true, false);
+            // Like the other optional fields, StationConfig is shown only when set.
+            if (record.StationConfig != null)
+                cols[4] = record.StationConfig.ToString(true, false);
             if (record.SerialNumber != null)
                 cols[5] = record.SerialNumber.Value.ToString();
             if (record.MemorySlot != null)
