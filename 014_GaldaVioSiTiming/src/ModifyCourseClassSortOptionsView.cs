@@ -48,6 +48,11 @@ namespace GaldaVio.SiTiming
 			sortOptions.ValueFlags = DataTableCacheGet<CombinedEvent>().CourseClassSortOptions;
 		}
 
+		public void Save()
+		{
+			Application.Database.RunTransaction(SaveSortOptions, Application.CloseView, Application.LogException);
+		}
+
 		private void SaveSortOptions(DataTransaction transaction)
 		{
 			CombinedEvent cev = DataTableCacheGet<CombinedEvent>();
