@@ -176,7 +176,7 @@ namespace GaldaVio.SiTiming
 
         /// <summary>
         /// Reuses the first hidden slot before creating a new one, so slots hidden by SetEvent come
-        /// back with their old values.
+        /// back empty.
         /// </summary>
         private void AddCardPerEntry()
         {
@@ -223,8 +223,8 @@ namespace GaldaVio.SiTiming
         }
 
         /// <summary>
-        /// Hides every box but keeps its value and its control; values are only overwritten when
-        /// SetEntry or SetCardNumber fill a slot again.
+        /// Hides every box and clears its value but keeps its control; values are filled again
+        /// when SetEntry or SetCardNumber fill a slot.
         /// </summary>
         public void SetEvent(Event eventObj)
         {
@@ -242,6 +242,7 @@ namespace GaldaVio.SiTiming
                 SetCardNumberTextBoxLabel(compPtr);
                 foreach (TextBoxCardNumber textboxCardNumber in cardNumberRows[compPtr])
                 {
+                    textboxCardNumber.Value = null;
                     textboxCardNumber.Visible = false;
                 }
                 this.addCardCompetitors[compPtr].Visible = false;
