@@ -194,6 +194,7 @@ namespace GaldaVio.SiTiming {
 				SetCardNumberTextBoxLabel(compPtr);
 				foreach (TextBoxCardNumber cardNumberRow in cardNumberRows[compPtr]) {
 					cardNumberRow.Visible = false;
+					cardNumberRow.Value = null;
 					if (eventObj != null)
 						cardNumberRow.CardTypesAllowed = eventObj.CardTypesAllowed;
 				}
