@@ -414,9 +414,9 @@ namespace GaldaVio.SiTiming
                             {
                                 if (this.cardNumberRows[compPtr + 1][cardPtr].Visible)
                                 {
-                                    // Only visible boxes with a value are moved up; boxes left at
-                                    // this level keep whatever they held before.
-                                    if (this.cardNumberRows[compPtr + 1][cardPtr].Value != null)
+                                    // Visible boxes are moved up, empty ones too, so a box at
+                                    // this level does not keep what it held before.
+                                    if (this.cardNumberRows[compPtr + 1][cardPtr].Value != null || cardPtr < this.cardNumberRows[compPtr].Count)
                                     {
                                         this.CreateCardNumberTextBoxAsNeeded(compPtr, cardPtr);
                                         this.cardNumberRows[compPtr][cardPtr].Visible = true;
