@@ -290,9 +290,8 @@ namespace GaldaVio.SiTiming
                 timeFormatDisplay.Value = combinedEvent.TimeFormat(TimeFormatType.Display);
                 timeFormatCalculation.Configure(true);
                 timeFormatCalculation.Value = combinedEvent.TimeFormat(TimeFormatType.Calculation);
-                // Runs after both values are loaded but before the special formats list is filled,
-                // so it sees the flags from before the list is built; ChangeSpecialResultsFormats
-                // sets it right once the user ticks a box.
+                // Runs after both values are loaded; it runs again once the special formats list
+                // is filled, and ChangeSpecialResultsFormats updates it when the user ticks a box.
                 ConfigureTimeFormats();
 
                 onlineResultsHideEvent.Visible = view.Application.Database.ActiveLicence.LicenceDetails.LicensedProduct(LicenceDetails.Products.OnlineResults);
@@ -336,6 +335,7 @@ namespace GaldaVio.SiTiming
 
                 specialResultsFormats.Data = data.ToArray();
                 specialResultsFormats.ValueFlags = combinedEvent.AllSpecialResultsFormats;
+                ConfigureTimeFormats();
 
                 classConfig.Visible = ClassConfigApplicable;
                 // The XML is read and written only when applicable, so a stored configuration is
