@@ -275,6 +275,8 @@ namespace GaldaVio.SiTiming
                                 TimeSpan x = ((SiTimingBase.ManualValue.ManualValueSeconds)value).ValueAsTimeSpan;
                                 if (x != TimeSpan.Zero)
                                     elapsedTimeValue.Value = x;
+                                else
+                                    elapsedTimeValue.Clear();
                             }
                             if (value is SiTimingBase.ManualValue.ManualValueDecimal)
                             {
@@ -283,6 +285,8 @@ namespace GaldaVio.SiTiming
                                 // Validate, so an existing zero value loads as empty.
                                 if (x != 0)
                                     decimalValue.Value = x;
+                                else
+                                    decimalValue.Clear();
                             }
                             if (value is SiTimingBase.ManualValue.ManualValueString)
                                 stringValue.Value = ((SiTimingBase.ManualValue.ManualValueString)value).Value;
@@ -295,6 +299,8 @@ namespace GaldaVio.SiTiming
                                 // Validate.
                                 if (x != 0)
                                     integerValue.Value = x;
+                                else
+                                    integerValue.Clear();
                             }
                             if (value is SiTimingBase.ManualValue.ManualValueTimeOfDay)
                             {
@@ -303,6 +309,8 @@ namespace GaldaVio.SiTiming
                                 // NullEquivalentValue check in Validate.
                                 if (x != TimeSpan.Zero)
                                     timeOfDayValue.Value = x;
+                                else
+                                    timeOfDayValue.Clear();
                             }
                         }
                     }
