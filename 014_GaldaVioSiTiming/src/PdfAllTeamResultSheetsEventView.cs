@@ -39,6 +39,8 @@ namespace GaldaVio.SiTiming
                 if (this.CanPrintTRS(entry))
                     this.AddEntryToPDF(pdf, entry);
             }
+            if (pdf.PageCount == 0)
+                pdf.AddPage();
             pdf.Save(this.file.Value);
         }
     }
