@@ -244,7 +244,7 @@ namespace GaldaVio.SiTiming
         // Combined columns and combined positions need both this helper check and the ticked
         // checkbox, so a hidden checkbox left ticked from an earlier course class does not turn
         // them on.
-        return combinedEventHelper.AreCombinedResultsToShow(courseClassSelector.CourseClass is Course) && combinedEventResults.Value;
+        return courseClassSelector.CourseClass != null && combinedEventHelper.AreCombinedResultsToShow(courseClassSelector.CourseClass) && combinedEventResults.Value;
       }
     }
 
