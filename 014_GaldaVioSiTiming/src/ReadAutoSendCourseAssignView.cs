@@ -47,7 +47,7 @@ namespace GaldaVio.SiTiming
               // as it is.
               if ( duplicateControlMasters.Contains( courseControl.ControlMaster ) )
               {
-                if ( identifierControls.ContainsKey( courseControl.ControlMaster ) )
+                if ( identifierControls.ContainsKey( courseControl.ControlMaster ) && identifierControls[courseControl.ControlMaster] != course )
                   identifierControls.Remove( courseControl.ControlMaster );
               }
               else
