@@ -46,12 +46,13 @@ namespace GaldaVio.SiTiming {
 			if (this.mode.Value == Mode.ByCourse) {
 				courses = Course.GetCoursesForEvent(theEvent);
 				this.grid.SetTitles("Course", "Classes", "Outstanding");
+				this.grid.setColumnHide(1, false);
 			}
 			else {
 				classes = Class.GetClassesForEvent(theEvent);
 				this.grid.SetTitles("Class", string.Empty, "Outstanding");
-				// The classes column has no meaning per class, so it is hidden; its hide flag is
-				// not cleared when switching back to by course.
+				// The classes column has no meaning per class, so it is hidden; it is shown again
+				// when switching back to by course.
 				this.grid.setColumnHide(1, true);
 			}
 			SafetyCard[] outstandingCards = SafetyCard.GetOutstandingCards(theEvent, false);
