@@ -210,7 +210,7 @@ namespace GaldaVio.SiTiming
       Application.BackgroundProcess("Exporting", delegate
       {
         Event ev = DataTableCacheGet<Event>();
-        objXML = IofXmlImportExport.ExportResultList(Application, ev, IofXmlImportExport.Version.V2_0_3, new MembershipType[] { }, CompetitiveFlags.CompetitiveOnly, coursesClasses.Value, null, false, false, false, false).Xml;
+        objXML = IofXmlImportExport.ExportResultList(Application, ev, IofXmlImportExport.Version.V3_0, new MembershipType[] { }, CompetitiveFlags.CompetitiveOnly, coursesClasses.Value, null, false, false, false, false).Xml;
 
         try
         {
