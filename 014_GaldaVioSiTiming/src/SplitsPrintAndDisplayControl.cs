@@ -297,6 +297,7 @@ namespace GaldaVio.SiTiming
                 messages.Add(new MessageAcknowledgeView.MessageToAcknowledge(cam.Message, CardStatusColour));
             }
 
+            registrationNotesLabel.Clear();
             if (entry != null && !string.IsNullOrEmpty(entry.Entry.RegistrationNotes))
             {
                 registrationNotesLabel.Text = entry.Entry.RegistrationNotes;
