@@ -348,9 +348,9 @@ namespace GaldaVio.SiTiming
         {
             get
             {
-                // Both branches of this conditional yield the same name, so start and finish
-                // masters read and write the same manual value.
-                return SprinterPunch.IsFinish(this.sprinterMaster.Value) ? "ManualFinishTime" : "ManualFinishTime";
+                // The name follows the kind of master, so start and finish masters read and write
+                // their own manual value.
+                return SprinterPunch.IsFinish(this.sprinterMaster.Value) ? "ManualFinishTime" : "ManualStartTime";
             }
         }
         /// <summary>
