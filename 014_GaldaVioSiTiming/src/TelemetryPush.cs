@@ -94,7 +94,7 @@ namespace GaldaVio.SiTiming
 
             // Queues an initial snapshot so the statistics fill on the next poll, before any
             // message arrives.
-            statsToShow.Enqueue(new Stats(DataTableCacheGet.TelemetryDevice()));
+            lock (statsToShow) statsToShow.Enqueue(new Stats(DataTableCacheGet.TelemetryDevice()));
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace GaldaVio.SiTiming
                             else
                             {
                                 Application.LogExceptionNonVocal(exception);
-                                this.errorsTogLog.Enqueue("Local Exception: " + Application.ExceptionMessage(exception));
+                                lock (this.errorsTogLog) this.errorsTogLog.Enqueue("Local Exception: " + Application.ExceptionMessage(exception));
                                 Thread.Sleep(WaitForReconnectPauseMillis);
                             }
                         }
@@ -245,17 +245,18 @@ namespace GaldaVio.SiTiming
                             var receipt = pushInformation.DataReceived(message.ToArray());
                             // These queues are filled on the worker thread and drained on the UI
                             // thread by PollForData.
-                            this.receiptsToLog.Enqueue(receipt);
-                            this.statsToShow.Enqueue(new Stats(DataTableCacheGet.TelemetryDevice()));
+                            lock (this.receiptsToLog) this.receiptsToLog.Enqueue(receipt);
+                            var newStats = new Stats(DataTableCacheGet.TelemetryDevice());
+                            lock (this.statsToShow) this.statsToShow.Enqueue(newStats);
                             break;
 
                         case WebSocketMessageType.Binary:
-                            this.errorsTogLog.Enqueue("Received unexpected binary message: " + CommonFunctions.BytesToString(message.ToArray()));
+                            lock (this.errorsTogLog) this.errorsTogLog.Enqueue("Received unexpected binary message: " + CommonFunctions.BytesToString(message.ToArray()));
                             break;
 
                         case WebSocketMessageType.Close:
                             await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
-                            this.errorsTogLog.Enqueue("Remote Close: " + result.CloseStatusDescription);
+                            lock (this.errorsTogLog) this.errorsTogLog.Enqueue("Remote Close: " + result.CloseStatusDescription);
                             break;
                     }
 
@@ -271,15 +272,22 @@ namespace GaldaVio.SiTiming
         /// </summary>
         protected override void PollForData()
         {
-            while (errorsTogLog.Count > 0)
-                telemetryDeviceReceiver.LogError(errorsTogLog.Dequeue());
+            lock (errorsTogLog)
+                while (errorsTogLog.Count > 0)
+                    telemetryDeviceReceiver.LogError(errorsTogLog.Dequeue());
 
-            while (receiptsToLog.Count > 0)
-                telemetryDeviceReceiver.LogReceipt(receiptsToLog.Dequeue());
+            lock (receiptsToLog)
+                while (receiptsToLog.Count > 0)
+                    telemetryDeviceReceiver.LogReceipt(receiptsToLog.Dequeue());
 
-            while (statsToShow.Count > 0)
+            while (true)
             {
-                var stats = statsToShow.Dequeue();
+                Stats stats;
+                lock (statsToShow)
+                {
+                    if (statsToShow.Count == 0) break;
+                    stats = statsToShow.Dequeue();
+                }
                 deviceDescription.Text = stats.DeviceDescription;
                 lastSentPunch.Value = stats.LastSentPunch;
                 lastSentStatus.Value = stats.LastSentStatus;
