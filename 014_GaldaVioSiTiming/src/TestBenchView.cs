@@ -326,6 +326,10 @@ namespace GaldaVio.SiTiming
                 mapControlWithMapSelector = new MapControlWithMapSelector(this);
                 mapControlWithMapSelector.RightClick = delegate(PointDouble lonLat) {
                     GenericTrackpoint closestTrackpoint = null;
+                    if (!lapSelector.ValueSelected)
+                    {
+                        return;
+                    }
                     foreach (GenericTrackpoint genericTrackpoint in lapSelector.Value.GenericTrackpoints)
                     {
                         if (genericTrackpoint.LonLat != null) {
@@ -1034,6 +1038,7 @@ namespace GaldaVio.SiTiming
                     this.trackpoints = trackpoints;
                     this.hrZones = hrZones;
                     this.removeStationaryTime = removeStationaryTime;
+                    this.started = CalculateStartedLocalTime(trackpoints);
 
                     for (int i = 0; i <= NumberHRZones; i++) {
                         hrZoneTimes.Add(i, TimeSpan.Zero);
@@ -1800,9 +1805,9 @@ namespace GaldaVio.SiTiming
             }
 
             private string ExtractWordText(string filename) {
-                // The text file is named after the source document inside the temp folder and is
-                // overwritten on each run.
-                string tempfilename = Path.GetTempPath() + Path.GetFileNameWithoutExtension(filename) + ".txt";
+                // The text file is named after the source document inside the temp folder, with a
+                // random part so that each extraction gets its own file.
+                string tempfilename = Path.GetTempPath() + Path.GetFileNameWithoutExtension(filename) + "." + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".txt";
                 using (Stream stream = System.IO.File.OpenRead(filename)) {
                     using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Read)) {
                         // In a .docx the body text is in word/document.xml within the zip archive.
