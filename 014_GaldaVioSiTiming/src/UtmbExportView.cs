@@ -141,7 +141,7 @@ namespace GaldaVio.SiTiming
                     // A disqualified entry gets no time even when a total time was recorded, so
                     // its row shows DNF with no time.
                     if (ee.Result.TotalTime != null && !ee.Result.Disq)
-                        line[c.Time.Number] = new CSVPlus.Cell(ee.Result.TotalTime.Value, timeFormat: "HH:MM:SS");
+                        line[c.Time.Number] = new CSVPlus.Cell(ee.Result.TotalTime.Value, timeFormat: "[HH]:MM:SS");
 
                     // Names are written only when the event's name style uses competitor names,
                     // otherwise both name cells stay empty.
