@@ -213,6 +213,7 @@ namespace GaldaVio.SiTiming
             this.position.Visible =
                 entryEvent != null &&
                 entryEvent.GotResultData &&
+                entryEvent.Class != null &&
                 !entryEvent.Event.CombinedEvent.NonCompetitiveEvent &&
                 SplitsPrintOptionPosition.FromSplitsPrintOptions(entryEvent.Event, entryEvent.Event.AllSplitsPrintOptions).Length > 0;
 
