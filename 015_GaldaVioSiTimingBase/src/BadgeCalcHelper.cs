@@ -329,6 +329,12 @@ namespace GaldaVio.SiTimingBase
 						break;
 				}
 
+				// A missing course length has already been reported; no standards can be made from it
+				if (baseTimeMultiplier != null && (double.IsNaN(baseTimeMultiplier.Value) || double.IsInfinity(baseTimeMultiplier.Value) || baseTimeMultiplier.Value <= 0))
+				{
+					continue;
+				}
+
 				// The classObjToUse is the class that we will use for the template times to create the standard
 				// classes. If baseTimeMultiplier is set then that needs to be multiplied by it.
 
