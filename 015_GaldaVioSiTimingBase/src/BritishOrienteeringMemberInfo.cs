@@ -128,10 +128,9 @@ namespace GaldaVio.SiTimingBase
                     {
                         memberInfo.rankingPoints = int.Parse(XML.getNodeValue(memberElement, "RankingPoints"));
                     }
-                    // The cards are looked up under the unit, not the member, so every member of a
-                    // unit gets every type "S" card in that unit. If the unit has two members and
-                    // three S cards, each member ends up with all three.
-                    foreach (XmlElement ecardElement in unitElement.GetElementsByTagName("MemberEcard"))
+                    // The cards are looked up under the member, so each member gets only their own
+                    // type "S" cards.
+                    foreach (XmlElement ecardElement in memberElement.GetElementsByTagName("MemberEcard"))
                     {
                         if (XML.getNodeValue(ecardElement, "CardType") == "S")
                         {
