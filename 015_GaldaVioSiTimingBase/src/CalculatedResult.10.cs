@@ -206,12 +206,12 @@ namespace GaldaVio.SiTimingBase
                                     if (groupNames.Count > split.CourseControl.ComplexScoringConfig.CommodityDeliveryControl.MaximumGroups.Value)
                                     {
                                         string[] groupNamesArray = groupNames.ToArray();
-                                        // Sorts by total value, smallest first, so the groups kept
-                                        // are the lowest-valued ones. With the totals above and a
-                                        // limit of 1, only group A (8) is kept.
+                                        // Sorts by total value, largest first, so the groups kept
+                                        // are the highest-valued ones. With the totals above and a
+                                        // limit of 1, only group B (10) is kept.
                                         Array.Sort(groupNamesArray, (xGroupName, yGroupName) =>
                                         {
-                                            return groupValues[xGroupName].CompareTo(groupValues[yGroupName]);
+                                            return groupValues[yGroupName].CompareTo(groupValues[xGroupName]);
                                         });
                                         List<CommodityCollectionControl> commoditiesInPossessionInLimit = new List<CommodityCollectionControl>();
                                         for (int commmodityInPossessionI = 0; commmodityInPossessionI < split.CourseControl.ComplexScoringConfig.CommodityDeliveryControl.MaximumGroups.Value; commmodityInPossessionI++)
