@@ -521,7 +521,7 @@ namespace GaldaVio.SiTimingBase
                                     foreach (ComplexScoringConfig.TakeoverOrAllianceItemControlRequiredLevel requiredLevel in split.CourseControl.ComplexScoringConfig.TakeoverOrAllianceItemControl.RequiredLevel)
                                     {
                                         // Only if band is OPEN
-                                        if (this.openBandResultComponent.IsOpen(requiredLevel.OpenBand, split.PunchTime(), split.PunchTime()))
+                                        if (this.openBandResultComponent.IsOpen(requiredLevel.OpenBand, split.PunchTime(), split.PunchTime()) && !this.takeoversMadeWithBonuses.ContainsKey(split.CourseControl.ComplexScoringConfig.TakeoverOrAllianceItemControl.Number))
                                         {
                                             openBandFound = true;
                                             // The skill must reach the level plus the winning
@@ -563,8 +563,8 @@ namespace GaldaVio.SiTimingBase
                                                         // Regional takeover
                                                         split.AddNote(this.Result.CourseVariant.Course.ComplexScoringConfig.TakeoverOrAllianceSettings.TakeoverName);
                                                         // Add throws if the same item number is taken twice.
-                                                        // That can happen when more than one open band is
-                                                        // open at the punch time.
+                                                        // Once taken, later open bands for the same punch
+                                                        // are skipped.
                                                         this.takeoversMadeWithBonuses.Add(split.CourseControl.ComplexScoringConfig.TakeoverOrAllianceItemControl.Number, bonus);
                                                         this.regionalTakeoversMade[region]++;
                                                         // The regional bonus is added once, when the last
