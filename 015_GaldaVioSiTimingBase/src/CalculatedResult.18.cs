@@ -620,8 +620,7 @@ namespace GaldaVio.SiTimingBase
                 private BonusPenaltyTimeOrPointsResultComponent bonusPenaltyTimeOrPointsResultComponent;
 
                 /// <summary>
-                /// This is not set in InitaliseStorage, so it keeps whatever value it held before
-                /// instead of going back to zero.
+                /// This is set back to zero in InitaliseStorage on each run.
                 /// </summary>
                 private TimeSpan timeGainedTotal;
                 private List<CourseControl> controlsGained;
@@ -649,6 +648,7 @@ namespace GaldaVio.SiTimingBase
                 {
                     bonusPenaltyTimeOrPointsResultComponent = new BonusPenaltyTimeOrPointsResultComponent();
                     controlsGained = new List<CourseControl>();
+                    timeGainedTotal = TimeSpan.Zero;
                     currentLevelPtr = 0;
 
                     if (Result.CourseVariant.Course.ComplexScoringConfig.RunningOutOfTimeSettings.RunningOutOfTimePointsLevels != null)
