@@ -227,10 +227,13 @@ namespace GaldaVio.SiTimingBase
 							// being entered.
 							currentPhaseNumber = phaseConfig.PhaseChange.PhaseNumberTo;
 							phasesEntered[phaseConfig.PhaseChange.PhaseNumberTo] = true;
-							// PunchTime().Value is read unguarded, so a phase change on a punch
-							// with no time throws; the time-limit branch above checks HasValue
-							// first but this line does not.
-							phaseStartTime = split.PunchTime().Value;
+							// A phase change on a punch with no time keeps the previous phase
+							// start time; like the time-limit branch above, HasValue is checked
+							// first.
+							if (split.PunchTime().HasValue)
+							{
+								phaseStartTime = split.PunchTime().Value;
+							}
 							if (!String.IsNullOrEmpty(phaseConfig.PhaseChange.Note))
 							{
 								split.AddNote(phaseConfig.PhaseChange.Note);
