@@ -339,12 +339,11 @@ namespace GaldaVio.SiTimingBase
                             {
                                 foreach (var skillsCheckControl in skillsCheck.SkillsLevelRequired)
                                 {
-                                    if (skillsCheckControl.SkillsConsume != null)
+                                    if (skillsCheckControl.SkillsConsume != null && skillsLevelConsumed.ContainsKey(skillsCheckControl.SkillsLevelValue.Type))
                                     {
-                                        // This indexes consumption by the required type, which
-                                        // throws if that type was never gathered. A check that
-                                        // passes with a zero requirement can reach this line with
-                                        // a type that was never gathered. The amount consumed is
+                                        // This indexes consumption by the required type, so a
+                                        // type that was never gathered consumes nothing and
+                                        // gives no output. The amount consumed is
                                         // the requirement after the multiplier is applied, the
                                         // same figure the check compared against.
                                         skillsLevelConsumed[skillsCheckControl.SkillsLevelValue.Type] += SkillsValueRequiredIncMultiplier(skillsCheckControl);
