@@ -410,6 +410,7 @@ namespace GaldaVio.SiTimingBase
                                 {
                                     CreateSplitForExtraPunch(result, punch);
                                 }
+                                skippedPunches.Clear();
                             }
                             bool invalid = CreateSplitForCourseControl(result, combinedPunches[j], linearSectionControls[i], repeatCount);
                             // An invalid split normally lets the search keep looking for a better
