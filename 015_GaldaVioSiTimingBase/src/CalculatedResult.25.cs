@@ -36,6 +36,7 @@ namespace GaldaVio.SiTimingBase
                     string newDisciplineName = null;
                     TimeSpan? totalDisciplineTime = null;
                     decimal disciplineTimeLimitPenalty = 0;
+                    bool attemptCounted = false;
                     if (!split.Invalid)
                     {
                         if ((split.CourseControl.ControlType & ControlType.Transition) == 0 && !string.IsNullOrEmpty(split.CourseControl.Discipline))
@@ -51,6 +52,7 @@ namespace GaldaVio.SiTimingBase
                                     {
                                         checkers[c].AttemptCount++;
                                         currentDisciplinePointer = c;
+                                        attemptCounted = true;
                                     }
                                     checkers[c].ControlCount++;
                                     break;
@@ -106,9 +108,13 @@ namespace GaldaVio.SiTimingBase
                                 {
                                     if (checkers[c].Discipline.Name == split.CourseControl.Discipline)
                                     {
-                                        // A discipline opened here gets no extra attempt, and this
-                                        // finish punch adds no control count, because the counting
-                                        // branch above has already run for this split.
+                                        // A discipline opened here counts one attempt, unless
+                                        // the counting branch above already opened it on this
+                                        // split; that branch has also given the control count.
+                                        if (!attemptCounted)
+                                        {
+                                            checkers[c].AttemptCount++;
+                                        }
                                         currentDisciplinePointer = c;
                                         break;
                                     }
