@@ -303,9 +303,10 @@ namespace GaldaVio.SiTimingBase
 									{
 										// The first punch is known to be set here, because two or
 										// more sets being recorded means one was stored in
-										// ProcessPunch. This does not hold when NumberWithinGroup
-										// is 1.
-										var timeTaken = (TimeSpan)this.TimeToUse(split, controlGroupControl) - (TimeSpan)this.groupsToFirstPunch[this.GroupNameToUse(controlGroupControl)];
+										// ProcessPunch. When NumberWithinGroup is 1 it is not set,
+										// and the time taken is zero, as in ProcessPunch.
+										var firstPunchTime = this.groupsToFirstPunch[this.GroupNameToUse(controlGroupControl)];
+										var timeTaken = firstPunchTime == null ? TimeSpan.Zero : (TimeSpan)this.TimeToUse(split, controlGroupControl) - (TimeSpan)firstPunchTime;
 
 										if (!this.snapResultComponent.WouldSnap(this.groupNameToGroup[this.GroupNameToUse(controlGroupControl)].SnapGroupBand, timeTaken))
 										{
