@@ -278,9 +278,9 @@ namespace GaldaVio.SiTimingBase
 					allegiance = null;
 					attackedShips = new List<CourseControl>();
 					nationTotals = new Dictionary<string, decimal>();
-					// Every nation reachable on this variant gets a zero total up front, so each
-					// has an export column even if never attacked, and the += on attack finds its
-					// key.
+					// Every nation reachable on this variant, from its nation and ship controls,
+					// gets a zero total up front, so each has an export column even if never
+					// attacked, and the += on attack finds its key.
 					foreach (CourseControl control in Result.CourseVariant.Controls)
 					{
 						if (control.ComplexScoringConfig.TreasureShipNation != null)
@@ -289,6 +289,10 @@ namespace GaldaVio.SiTimingBase
 							{
 								nationTotals.Add(control.ComplexScoringConfig.TreasureShipNation.Nation, 0);
 							}
+						}
+						if (control.ComplexScoringConfig.TreasureShip != null && !nationTotals.ContainsKey(control.ComplexScoringConfig.TreasureShip.Nation))
+						{
+							nationTotals.Add(control.ComplexScoringConfig.TreasureShip.Nation, 0);
 						}
 					}
 					atWarBonusTotal = 0;
