@@ -286,8 +286,10 @@ namespace GaldaVio.SiTimingBase
 						// Scale the range by this competitor's share of the points span. Example
 						// with LowestBonus 60s, HighestBonus 600s, first 100 pts, last 20 pts, own
 						// 60 pts: 540 * 40 / 80 = 270s, plus 60 gives 330s. Equal first and last
-						// points make the divisor zero.
-						int seconds = (int)Math.Round(secondsRange * (double)pointsToCount / (double)totalPointsRange, MidpointRounding.AwayFromZero);
+						// points make the divisor zero, and then no part of the range is added.
+						int seconds = 0;
+						if (totalPointsRange != 0)
+							seconds = (int)Math.Round(secondsRange * (double)pointsToCount / (double)totalPointsRange, MidpointRounding.AwayFromZero);
 
 						bonus = TimeSpan.FromSeconds(seconds);
 						if (proRataPointsToTime.LowestBonus != null)
@@ -585,9 +587,9 @@ namespace GaldaVio.SiTimingBase
 					{
 						// Scaled against the first competitor after sorting, so with
 						// HighestPointsFirst the leader gets MaxPoints. Example: MaxPoints 100,
-						// leader 80, own 60 gives 75. A leader with zero points makes the divisor
-						// zero.
-						resultingPoints = (decimal)proRataPointsToPoints.MaxPoints * sourcePoints / first.sourcePoints;
+						// leader 80, own 60 gives 75. A leader with zero points gives zero
+						// points.
+						resultingPoints = first.sourcePoints == 0 ? 0 : (decimal)proRataPointsToPoints.MaxPoints * sourcePoints / first.sourcePoints;
 						
 						// The extra multiplier is applied before rounding, so rounding only
 						// happens once, on the final value.
