@@ -144,7 +144,7 @@ namespace GaldaVio.SiTimingBase
                                             // non-negative spread leaves out groups whose times
                                             // were never set from a non-null punch, where minTime
                                             // stays at MaxValue.
-                                            TimeSpan snapTime = maxTime - minTime;
+                                            TimeSpan snapTime = maxTime < minTime ? TimeSpan.MinValue : maxTime - minTime;
                                             if (snapTime >= TimeSpan.Zero)
                                             {
                                                 this.snapResultComponent.Snap(split, String.Join("_", itemGroup.Item), itemGroup.SnapGroupBand, snapTime, null);
