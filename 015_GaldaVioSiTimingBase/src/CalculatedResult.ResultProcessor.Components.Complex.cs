@@ -594,7 +594,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         // Only round rankings can leave an entry out; the overall leaderboard
                         // always gives every entry a position.
-                        return resultsOptions.Round != null && !roundTimeTakens.ContainsKey(resultsOptions.Round.RoundNumber);
+                        return resultsOptions.Round != null && (!roundTimeTakens.ContainsKey(resultsOptions.Round.RoundNumber) || roundTimeTakens[resultsOptions.Round.RoundNumber] >= IncompleteTime);
                     }
 
                     public ExportColumn[] ExportColumns(EntryEvent entry, int roundNumber)
