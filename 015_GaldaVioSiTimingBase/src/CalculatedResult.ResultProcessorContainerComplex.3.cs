@@ -650,10 +650,10 @@ namespace GaldaVio.SiTimingBase
                                 // With no counted laps, the fastest lap is exported as empty
                                 // rather than as the starting value of the minimum search.
                                 retval.Add(new ExportColumnElapsedTime(Result.CourseVariant.Course, entry, TotalLaps(lapSettings, lapCourse.CourseNumber) > 0 ? fastestLap[lapSettings.LapSettingsNumber][lapCourse.CourseNumber] : (TimeSpan?)null, (lapSettings.LapSettingsNumber).ToString() + " Fastest " + lapCourse.LapName));
-                                // The outer rankingTimeComponent entry is checked for null, but
-                                // the inner entry for the course is read directly. It is only
-                                // assigned in AfterAllPunches when laps were counted.
-                                retval.AddRange(ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry, rankingTimeComponent[lapSettings.LapSettingsNumber] != null ? rankingTimeComponent[lapSettings.LapSettingsNumber][lapCourse.CourseNumber].Bonus : null, (lapSettings.LapSettingsNumber).ToString() + lapCourse.LapsName + " Ranking", false));
+                                // The outer rankingTimeComponent entry is checked for null. The
+                                // inner entry for the course is only assigned in AfterAllPunches
+                                // when laps were counted, so it is only read in that case.
+                                retval.AddRange(ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry, rankingTimeComponent[lapSettings.LapSettingsNumber] != null && TotalLaps(lapSettings, lapCourse.CourseNumber) > 0 ? rankingTimeComponent[lapSettings.LapSettingsNumber][lapCourse.CourseNumber].Bonus : null, (lapSettings.LapSettingsNumber).ToString() + lapCourse.LapsName + " Ranking", false));
                             }
 
                             if (lapCourse.LapMustDoOneEachBeforeSecondLaps != null)
