@@ -35,6 +35,10 @@ namespace GaldaVio.SiTimingBase
                             {
                                 split.AddNote("Not started");
                             }
+                            else if (actual.ContainsKey(split.CourseControl.ComplexScoringConfig.EstimateDeliveryStartOrFinishControl.GoodsName))
+                            {
+                                split.AddNote("Already delivered");
+                            }
                             else
                             {
                                 // Both the goods point and the delivery point must have been
