@@ -161,7 +161,9 @@ namespace GaldaVio.SiTimingBase
 											{
 												finalMultipliers[reservoir.Number].Add(level.FinalMultiplier.Value);
 											}
-											if (level.BonusPenaltyTimeOrPoints != null)
+											// A level on the shared boundary of two ranges gets only the first
+											// range's bonus, the one kept for this monitoring point.
+											if (level.BonusPenaltyTimeOrPoints != null && !bonuses[reservoir.Number].ContainsKey(monitoringPoint.Minutes))
 											{
 												bonuses[reservoir.Number].Add(
 													monitoringPoint.Minutes,
