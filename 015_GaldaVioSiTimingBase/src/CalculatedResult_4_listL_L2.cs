@@ -345,14 +345,16 @@ namespace GaldaVio.SiTimingBase
                                 foreach (SuperPowerResultMission mission in missionPunches)
                                     if (split.CourseControl.ComplexScoringConfig.SuperPowerControl.SuperPowerMissionLocation.MissionNumber == mission.Mission.MissionNumber)
                                     {
+                                        bool wasComplete = mission.MissionComplete;
                                         mission.AddPunch(split.CourseControl.ComplexScoringConfig.SuperPowerControl.SuperPowerMissionLocation.MissionLocationOrdinal, split.PunchTime(null, null));
 
                                         // Completion is re-evaluated on every location punch. If
-                                        // the mission is already complete, a later punch adds the
-                                        // bonus again.
+                                        // the mission was already complete, a later punch does not
+                                        // add the bonus again.
                                         if (mission.MissionComplete)
                                         {
-                                            new ResultDetail(split).AddPoints(Result.CourseVariant.Course.ComplexScoringConfig.SuperPowerSettings.PointsSetNumber, mission.Mission.Bonus);
+                                            if (!wasComplete)
+                                                new ResultDetail(split).AddPoints(Result.CourseVariant.Course.ComplexScoringConfig.SuperPowerSettings.PointsSetNumber, mission.Mission.Bonus);
                                         }
                                         else
                                             split.AddNote(mission.MissionFailureMessage);
