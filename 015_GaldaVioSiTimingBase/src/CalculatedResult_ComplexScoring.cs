@@ -58,8 +58,8 @@ namespace GaldaVio.SiTimingBase
                         }
 
                         // Only riders already recruited score at this stage. A rider recruited
-                        // later gets no entry for it, so its per-stage lists are shorter than
-                        // etapeNamesToChoice and GetPointsTotal would index past their end.
+                        // later gets no entry for it; its per-stage lists are padded with empty
+                        // entries to stay aligned with etapeNamesToChoice.
                         foreach (TourDeFranceEtapeControlRider oneRider in split.CourseControl.ComplexScoringConfig.TourDeFranceEtapeControl.Rider)
                         {
                             Rider rider = GetRider(oneRider.TourDeFranceRiderIdentfier);
@@ -392,8 +392,19 @@ namespace GaldaVio.SiTimingBase
 
                     public bool AutoAssigned { get { return RiderName == AutoAssignedRiderName; } }
 
+                    private void PadEtapes(int etapeCount)
+                    {
+                        while (this.etapeRiderScores.Count < etapeCount)
+                        {
+                            this.etapeRiderScores.Add(new TourDeFranceEtapeControlRiderScore[0]);
+                            sponsorPercentages.Add(0);
+                            recoveryPercentages.Add(0);
+                        }
+                    }
+
                     public void AddEtape(TourDeFranceEtapeControlRiderScore[] etapeRiderScores, decimal sponsorPercentage, decimal recoveryPercentage)
                     {
+                        PadEtapes(processor.etapeNamesToChoice.Count - 1);
                         this.etapeRiderScores.Add(etapeRiderScores);
                         sponsorPercentages.Add(sponsorPercentage);
                         recoveryPercentages.Add(recoveryPercentage);
@@ -402,6 +413,7 @@ namespace GaldaVio.SiTimingBase
                     public decimal GetPointsTotal(string pointsType)
                     {
                         decimal ret = 0;
+                        PadEtapes(processor.etapeNamesToChoice.Count);
 
                         for (int etapePtr = 0; etapePtr < processor.etapeNamesToChoice.Count; etapePtr++)
                         {
@@ -457,6 +469,7 @@ namespace GaldaVio.SiTimingBase
 
                     public string[] GetProcessedData(int etapePtr)
                     {
+                        PadEtapes(processor.etapeNamesToChoice.Count);
                         List<string> ret = new List<string>();
                         ret.Add(riderType);
                         ret.Add(riderName);
