@@ -310,7 +310,7 @@ namespace GaldaVio.SiTimingBase
 						}
 						else
 						{	// quantity sold is an absolute value...
-							soldOil = split.CourseControl.ComplexScoringConfig.OilPumpingSellOilControl.Amount;
+							soldOil = Math.Min(split.CourseControl.ComplexScoringConfig.OilPumpingSellOilControl.Amount, oilLitres);
 						}
 
 						// Oil leaves the store here, before any price lookup, so a sale with no
