@@ -243,7 +243,7 @@ namespace GaldaVio.SiTimingBase {
             // returned.
             for (int i = results.Length - 1; i >= 0; i--)
             {
-                if (!results[i].Result.Disq && IsCompetitiveForColourCalc(results[i]))
+                if (!results[i].Result.Disq && IsCompetitiveForColourCalc(results[i]) && results[i].Result.TotalTime != null)
                 {
                     var time = results[i].Result.TotalTime;
                     return (TimeSpan)time;
