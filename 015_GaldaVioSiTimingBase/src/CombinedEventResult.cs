@@ -1099,13 +1099,16 @@ namespace GaldaVio.SiTimingBase
                 // The mean and deviation are floored to the displayed time precision before
                 // scoring, so that scores can be reproduced from the times as printed.
                 TimeSpan avg = TimeFunctions.FloorToLevelRequired(TimeSpan.FromSeconds(stdDev.Mean), classObj.CombinedEvent.TimeFormat(TimeFormatType.Display));
-                TimeSpan stdDevForScoring = TimeFunctions.FloorToLevelRequired(TimeSpan.FromSeconds(stdDev.StdDev), classObj.CombinedEvent.TimeFormat(TimeFormatType.Display));
+                TimeSpan stdDevForScoring = double.IsNaN(stdDev.StdDev) ? TimeSpan.Zero : TimeFunctions.FloorToLevelRequired(TimeSpan.FromSeconds(stdDev.StdDev), classObj.CombinedEvent.TimeFormat(TimeFormatType.Display));
                 // Score is MeanScore plus StandardDeviationScore for each standard deviation
                 // faster than the field's mean, floored to an int. For example, with MeanScore
                 // 1000, StandardDeviationScore 100, a mean of 3600s, a deviation of 300s and a
                 // time of 3300s, the score is 1000 + 100 * 300 / 300 = 1100. A time at the mean
                 // scores exactly MeanScore, and slower times score less.
-                int score = (int)Math.Floor(forClassSpecialScoring.MeanScore + forClassSpecialScoring.StandardDeviationScore * (avg - resultExisting.TotalTime.Value).TotalSeconds / stdDevForScoring.TotalSeconds);
+                // With no spread in the field, every time scores MeanScore.
+                int score = stdDevForScoring.TotalSeconds > 0
+                    ? (int)Math.Floor(forClassSpecialScoring.MeanScore + forClassSpecialScoring.StandardDeviationScore * (avg - resultExisting.TotalTime.Value).TotalSeconds / stdDevForScoring.TotalSeconds)
+                    : (int)Math.Floor((double)forClassSpecialScoring.MeanScore);
                 // A very slow time could give a negative score, so the score is clamped at zero.
                 if (score < 0)
                 {
