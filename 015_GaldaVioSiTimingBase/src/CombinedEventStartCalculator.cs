@@ -406,7 +406,9 @@ namespace GaldaVio.SiTimingBase
                     }
                 }
 
-                int nextBibNo = AllocateTimesAndBibs(transaction, result, config.CourseClassName.Name, startCalculatorUnitsForInterval.ToArray(), config.IntervalTime, config.BibAllocation, null);
+                int? firstBibNo = ((config.BibAllocation != null) && config.BibAllocation.ContinuesAfterAllocation) ? GetFirstBibNumber(config.BibAllocation, startCalculatorUnits.Length) : (int?)null;
+
+                int nextBibNo = AllocateTimesAndBibs(transaction, result, config.CourseClassName.Name, startCalculatorUnitsForInterval.ToArray(), config.IntervalTime, config.BibAllocation, firstBibNo);
 
                 if (startCalculatorUnitsForAfterAllocation.Count > 0)
                 {
