@@ -242,7 +242,7 @@ namespace GaldaVio.SiTimingBase
                             // Looks up the competitor already in this record. A timed and an
                             // untimed "present" punch for the same competitor are never merged, so
                             // the rejected punch starts its own record later.
-                            PunchBase[] nullCreditTestPunches = combinedPunch.GetPunchesForCompetitor(GetPunchCompetitor(punchesByStart[inner].SiCard));
+                            PunchBase[] nullCreditTestPunches = punchesByStart[inner].SiCard == null ? new PunchBase[0] : combinedPunch.GetPunchesForCompetitor(GetPunchCompetitor(punchesByStart[inner].SiCard));
                             if (nullCreditTestPunches.Length > 0)
                             {
                                 if (punchesByStart[inner].Punch.PunchStatus == PunchDataStatus.Present && punchesByStart[inner].Punch.PunchDateTime == null)
@@ -452,6 +452,10 @@ namespace GaldaVio.SiTimingBase
         private void AddPunch(PunchBaseToSiCard punch)
         {
             this.punches.Add(punch.Punch);
+            if (punch.SiCard == null)
+            {
+                return;
+            }
             PunchCompetitor punchCompetitor = GetPunchCompetitor(punch.SiCard);
             if (!this.punchesPerCompetitor.ContainsKey(punchCompetitor))
             {
