@@ -249,10 +249,11 @@ namespace GaldaVio.SiTimingBase {
 				public static TimeSpan RecentIsAfter(TimeSpan refreshTime, int mins) {
 						int minsActual = mins;
 						if (minsActual == 0) {
-								// Zero minutes means "no limit": a negative window of one week
-								// puts the cutoff a week after the refresh time, so every earlier
-								// split counts as recent. Example: refresh 10:00 with mins 0 gives
-								// a cutoff of 10:00 plus seven days; with mins 15 it gives 09:45.
+								// Zero minutes: a negative window of one week puts the cutoff a
+								// week after the refresh time, so no split counts as recent (a
+								// highlight of 0 minutes highlights nothing). Example: refresh
+								// 10:00 with mins 0 gives a cutoff of 10:00 plus seven days; with
+								// mins 15 it gives 09:45.
 								minsActual = -(7 * 24 * 60); // One week
 						}
 						return refreshTime - TimeSpan.FromMinutes(minsActual);
@@ -544,10 +545,9 @@ namespace GaldaVio.SiTimingBase {
 						return null;
 				}
 				private static CommentaryData CreateCommentaryDataIndividual(TickingTime? tickingTime, ControlMasterInterimResultVisit radioControl, EntryEvent entryEvent, CategoryResultsCategories categories, bool isHandicap, CombinedEventResult combinedResultPrevious, CombinedEventResult combinedResult) {
-						// Callers only pass entries that have a result or a ticking time, since
-						// the representation below is taken from this value directly.
+						// Entries with no result and no ticking time get an empty result string.
 						ResultForCombination tickingResult = TickingResult(entryEvent, tickingTime, InterimResultSettings.CreateForCommentary(radioControl), isHandicap);
-						string resultString = tickingResult.Representation(false);
+						string resultString = tickingResult != null ? tickingResult.Representation(false) : string.Empty;
 						StoredSplit? splitAt = GetValidSplitAt(entryEvent, radioControl);
 						TimeSpan? timeOfDay = null;
 						if (splitAt != null) {
@@ -555,7 +555,7 @@ namespace GaldaVio.SiTimingBase {
 						}
 						// An entry with no valid split here is marked as ticking; its time of day
 						// stays null.
-						return new CommentaryData(radioControl, entryEvent, timeOfDay, splitAt == null, resultString, tickingResult.TotalTime, entryEvent.Position, entryEvent.TimeBehind, categories, isHandicap, combinedResultPrevious, combinedResult);
+						return new CommentaryData(radioControl, entryEvent, timeOfDay, splitAt == null, resultString, tickingResult != null ? tickingResult.TotalTime : (TimeSpan?)null, entryEvent.Position, entryEvent.TimeBehind, categories, isHandicap, combinedResultPrevious, combinedResult);
 				}
 				public static ReturnValueWithErrors<CommentaryData> GetDataRelayClasses(TimeSpan refreshTime, TimeSpan recentIsAfter, Dictionary<Guid, StoredResultCacheItem> storedResultCache, ControlMasterInterimResultVisit[] selectedRadioControls, RelayClass[] selectedRelayClasses, int[] selectedLegNumbers, bool categoryResults) {
 						Course[] courses = null;
