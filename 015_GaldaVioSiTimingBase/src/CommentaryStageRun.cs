@@ -292,6 +292,7 @@ namespace GaldaVio.SiTimingBase
                         // increases.
                         if (timeAtControl == null || timeAtControl <= mostRecentTimeOfDay)
                         {
+                            timeAtControl = null;
                             break;
                         }
 
