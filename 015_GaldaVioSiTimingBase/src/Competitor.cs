@@ -211,7 +211,7 @@ namespace GaldaVio.SiTimingBase
 		{
 			// Matching is a case-insensitive substring test against the standard-style name that
 			// RecalculateFields works out.
-			return nameForSearch.Value.ToLower().Contains(searchName.ToLower());
+			return (nameForSearch.Value ?? string.Empty).ToLower().Contains(searchName.ToLower());
 		}
 
 		#endregion Field accessors
