@@ -435,7 +435,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string inputVal = value;
                 if (((string.IsNullOrEmpty(inputVal) == false) 
                             && (inputVal.Contains("+") == true))) {
-                    inputVal = inputVal.Substring(0, (inputVal.IndexOf("+") - 1));
+                    inputVal = inputVal.Substring(0, inputVal.IndexOf("+"));
                 }
                 this.minTimeFieldSpecified = (string.IsNullOrEmpty(inputVal) == false);
                 if ((string.IsNullOrEmpty(inputVal) == false)) {
@@ -568,7 +568,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string inputVal = value;
                 if (((string.IsNullOrEmpty(inputVal) == false) 
                             && (inputVal.Contains("+") == true))) {
-                    inputVal = inputVal.Substring(0, (inputVal.IndexOf("+") - 1));
+                    inputVal = inputVal.Substring(0, inputVal.IndexOf("+"));
                 }
                 this.finishTimeFieldSpecified = (string.IsNullOrEmpty(inputVal) == false);
                 if ((string.IsNullOrEmpty(inputVal) == false)) {
@@ -623,7 +623,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string inputVal = value;
                 if (((string.IsNullOrEmpty(inputVal) == false) 
                             && (inputVal.Contains("+") == true))) {
-                    inputVal = inputVal.Substring(0, (inputVal.IndexOf("+") - 1));
+                    inputVal = inputVal.Substring(0, inputVal.IndexOf("+"));
                 }
                 this.defaultEstimateFieldSpecified = (string.IsNullOrEmpty(inputVal) == false);
                 if ((string.IsNullOrEmpty(inputVal) == false)) {
@@ -699,7 +699,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string inputVal = value;
                 if (((string.IsNullOrEmpty(inputVal) == false) 
                             && (inputVal.Contains("+") == true))) {
-                    inputVal = inputVal.Substring(0, (inputVal.IndexOf("+") - 1));
+                    inputVal = inputVal.Substring(0, inputVal.IndexOf("+"));
                 }
                 this.finishBeforeField = (System.DateTime.MinValue + System.TimeSpan.Parse(inputVal));
             }
@@ -762,7 +762,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string inputVal = value;
                 if (((string.IsNullOrEmpty(inputVal) == false) 
                             && (inputVal.Contains("+") == true))) {
-                    inputVal = inputVal.Substring(0, (inputVal.IndexOf("+") - 1));
+                    inputVal = inputVal.Substring(0, inputVal.IndexOf("+"));
                 }
                 this.bonusCapFieldSpecified = (string.IsNullOrEmpty(inputVal) == false);
                 if ((string.IsNullOrEmpty(inputVal) == false)) {
@@ -1106,7 +1106,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string inputVal = value;
                 if (((string.IsNullOrEmpty(inputVal) == false) 
                             && (inputVal.Contains("+") == true))) {
-                    inputVal = inputVal.Substring(0, (inputVal.IndexOf("+") - 1));
+                    inputVal = inputVal.Substring(0, inputVal.IndexOf("+"));
                 }
                 this.timeoutLimitFieldSpecified = (string.IsNullOrEmpty(inputVal) == false);
                 if ((string.IsNullOrEmpty(inputVal) == false)) {
