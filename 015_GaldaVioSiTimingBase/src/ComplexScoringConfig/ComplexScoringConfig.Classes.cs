@@ -66,7 +66,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             if (!string.IsNullOrEmpty(localBonus) && localBonus.Contains("+"))
             {
               // Keep only the HH:MM:SS part
-              localBonus = localBonus.Substring(0, localBonus.IndexOf("+") - 1);
+              localBonus = localBonus.Substring(0, localBonus.IndexOf("+"));
             }
             bonusField = System.DateTime.MinValue + System.TimeSpan.Parse(localBonus);
           }
