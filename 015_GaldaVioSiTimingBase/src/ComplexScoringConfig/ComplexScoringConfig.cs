@@ -166,7 +166,7 @@ public partial class EventSettings {
             string str = value;
             if (!string.IsNullOrEmpty(str) && str.Contains("+"))
             {
-                str = str.Substring(0, str.IndexOf("+") - 1);
+                str = str.Substring(0, str.IndexOf("+"));
             }
             this.punchWindowField = System.DateTime.MinValue + System.TimeSpan.Parse(str);
         }
