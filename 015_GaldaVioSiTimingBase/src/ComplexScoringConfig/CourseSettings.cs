@@ -1383,7 +1383,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
                 
                 if (!string.IsNullOrEmpty(s) && s.Contains("+"))
                 {
-                    s = s.Substring(0, s.IndexOf("+") - 1);
+                    s = s.Substring(0, s.IndexOf("+"));
                 }
 
                 this.timeField = DateTime.MinValue + TimeSpan.Parse(s);
