@@ -146,7 +146,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             }
             set {
                 string val = value;
-                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+") - 1);
+                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+"));
                 this.bonusTimeField = (System.DateTime.MinValue + System.TimeSpan.Parse(val));
             }
         }
@@ -197,7 +197,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             }
             set {
                 string val = value;
-                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+") - 1);
+                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+"));
                 this.toField = (System.DateTime.MinValue + System.TimeSpan.Parse(val));
             }
         }
@@ -235,7 +235,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             }
             set {
                 string val = value;
-                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+") - 1);
+                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+"));
                 this.bonusTimeField = (System.DateTime.MinValue + System.TimeSpan.Parse(val));
             }
         }
@@ -286,7 +286,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             }
             set {
                 string val = value;
-                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+") - 1);
+                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+"));
                 this.toField = (System.DateTime.MinValue + System.TimeSpan.Parse(val));
             }
         }
