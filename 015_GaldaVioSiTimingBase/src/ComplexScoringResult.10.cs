@@ -625,7 +625,7 @@ namespace GaldaVio.SiTimingBase
                                         }
                                         if (needToFind.Count == 0)
                                         {
-                                            TimeSpan result = maxTime - minTime;
+                                            TimeSpan result = maxTime >= minTime ? maxTime - minTime : TimeSpan.MinValue;
                                             // A negative spread comes only from the MaxValue and
                                             // MinValue starting values left by untimed deliveries,
                                             // and those are skipped rather than snapped.
