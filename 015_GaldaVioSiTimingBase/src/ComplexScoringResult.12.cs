@@ -502,9 +502,10 @@ namespace GaldaVio.SiTimingBase
                                         lapSettings.LapSettingsNumber.ToString() + " Fastest " + lapCourse.LapName, null));
                                     // Indexed by settings number alone first. A course whose
                                     // ranking was never made in AfterAllPunches (zero laps) gives
-                                    // a null element, which fails on .Bonus.
+                                    // a null element, which exports no ranking detail.
                                     exportColBase.Add(new ExportColumnResultDetail(Result.course, Result.entryConcrete,
                                         rankingTimeComponent[lapSettings.LapSettingsNumber] != null
+                                            && rankingTimeComponent[lapSettings.LapSettingsNumber][lapCourse.CourseNumber] != null
                                             ? rankingTimeComponent[lapSettings.LapSettingsNumber][lapCourse.CourseNumber].Bonus : null,
                                         lapSettings.LapSettingsNumber.ToString() + lapCourse.LapsName + " Ranking", false));
                                 }
