@@ -109,11 +109,10 @@ namespace GaldaVio.SiTimingBase
                                             }
                                         }
 
-                                        // A route matches even when the card punched fewer
-                                        // checkpoints than the route lists (for example only 3,5
-                                        // of 3,5,7), because cp is never compared with the route
-                                        // length.
-                                        if (matched)
+                                        // A route matches only when the card punched every
+                                        // checkpoint the route lists, so only 3,5 of 3,5,7
+                                        // does not match.
+                                        if (matched && cp == route1punches.Length)
                                         {
                                             route = prisonerEscortRoute;
                                             break;
