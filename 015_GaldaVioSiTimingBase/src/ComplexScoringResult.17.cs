@@ -435,7 +435,11 @@ namespace GaldaVio.SiTimingBase
                             {
                                 line.AddNote("Multiple Dreamworlds");
                             }
-                            if (useThisOne)
+                            if (useThisOne && !MinPunchTime(punch).HasValue)
+                            {
+                                line.AddNote("Need punch time");
+                            }
+                            else if (useThisOne)
                             {
                                 // The cards punched at the dream world are the point men. Evasion
                                 // points and kickers need all of them to punch, while code and
