@@ -100,14 +100,14 @@ namespace GaldaVio.SiTimingBase
                                     {
                                         // sort collected groups by their total value
                                         string[] keepAssets = distinctGroups.ToArray();
-                                        // Sorting is ascending by total group value, so the first
-                                        // entries in keepAssets are the lowest-valued groups. For
+                                        // Sorting is descending by total group value, so the first
+                                        // entries in keepAssets are the highest-valued groups. For
                                         // example, with totals A=5, B=20 and C=10 and a maximum of
-                                        // 2, the sorted order is A, C, B, so groups A and C are
-                                        // kept and B is dropped.
+                                        // 2, the sorted order is B, C, A, so groups B and C are
+                                        // kept and A is dropped.
                                         Array.Sort(keepAssets, (xGroupName, yGroupName) =>
                                         {
-                                            return groupValues[xGroupName].CompareTo(groupValues[yGroupName]);
+                                            return groupValues[yGroupName].CompareTo(groupValues[xGroupName]);
                                         }
                                         );
                                         // keep only the commodities of the first groups up to the maximum
@@ -892,9 +892,10 @@ namespace GaldaVio.SiTimingBase
                         // water level flow control
                         if (punch.Control.ComplexScoringConfig.WaterLevelFlowControl != null)
                         {
-                            // Dictionary.Add throws if the same reservoir already has a change at
-                            // this minute, for example after two flow punches within one minute.
-                            changesInFlow[punch.Control.ComplexScoringConfig.WaterLevelFlowControl.ReservoirNumber].Add(time, punch.Control.ComplexScoringConfig.WaterLevelFlowControl.Change);
+                            // Changes for the same reservoir within one minute are added together.
+                            int existingChange;
+                            changesInFlow[punch.Control.ComplexScoringConfig.WaterLevelFlowControl.ReservoirNumber].TryGetValue(time, out existingChange);
+                            changesInFlow[punch.Control.ComplexScoringConfig.WaterLevelFlowControl.ReservoirNumber][time] = existingChange + punch.Control.ComplexScoringConfig.WaterLevelFlowControl.Change;
 
                             string flowMessage = "Flow rate " + FlowRateOut(punch.Control.ComplexScoringConfig.WaterLevelFlowControl.ReservoirNumber, time);
                             if (!PumpOn(punch.Control.ComplexScoringConfig.WaterLevelFlowControl.ReservoirNumber, time))
@@ -907,7 +908,7 @@ namespace GaldaVio.SiTimingBase
                         // water level pump control
                         if (punch.Control.ComplexScoringConfig.WaterLevelPumpControl != null)
                         {
-                            // Dictionary.Add also throws if there is a second pump change for the
+                            // Dictionary.Add throws if there is a second pump change for the
                             // same reservoir in the same minute.
                             pumpOns[punch.Control.ComplexScoringConfig.WaterLevelPumpControl.ReservoirNumber].Add(time, punch.Control.ComplexScoringConfig.WaterLevelPumpControl.FlowOn);
                         }
