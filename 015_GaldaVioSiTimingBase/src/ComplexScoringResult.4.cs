@@ -482,11 +482,11 @@ namespace GaldaVio.SiTimingBase
                         {
                             foreach (SkillsLevelRequired controlCheck in skillsCheck.SkillsLevelRequired)
                             {
-                                if (controlCheck.SkillsConsume != null)
+                                if (controlCheck.SkillsConsume != null &&
+                                    skillsLevelConsumed.ContainsKey(controlCheck.SkillsLevelValue.Type))
                                 {
-                                    // This indexer throws if the type was never earned. It is safe
-                                    // only because the required value must have been met, which
-                                    // needs an entry unless the required value is 0 or less.
+                                    // A type never earned has nothing to consume, which can only
+                                    // happen when the required value is 0 or less.
                                     skillsLevelConsumed[controlCheck.SkillsLevelValue.Type] +=
                                         SkillsValueRequiredIncMultiplier(controlCheck);
                                     if (controlCheck.SkillsConsume.SkillsLevelOutput != null)
