@@ -282,9 +282,9 @@ namespace GaldaVio.SiTimingBase
                                 }
                                 else
                                 {
-                                    // The earliest time of the final punch is used here, unlike
-                                    // the other end-based band types, which use the latest time.
-                                    var endTimeNullableLeft = MinPunchTime(punches[punches.Length - 1]);
+                                    // The latest time of the final punch is used here, as in
+                                    // the other end-based band types.
+                                    var endTimeNullableLeft = MaxPunchTime(punches[punches.Length - 1]);
 
                                     if (endTimeNullableLeft == null)
                                     {
