@@ -147,6 +147,7 @@ namespace GaldaVio.SiTimingBase
                                         // Counted before the bonus lookup so the delivery bonus
                                         // table is indexed from 1.
                                         numDeliveriesMade++;
+                                        currentDelivery = null;
                                         line.AddNote("Delivery " + numDeliveriesMade.ToString());
                                         TimeSpan deliveryBonus = TimeSpan.Zero;
                                         if (Result.course.ComplexScoringConfig.EstimateDeliverySettings.DeliveryBonus != null)
