@@ -837,12 +837,12 @@ namespace GaldaVio.SiTimingBase
 
                             new ResultDetail(this.Result, line).AddBonusTime(bonusTime);
 
-                            // Keyed by city name. A second valid visit to the same city throws
-                            // here because the key already exists.
-                            cityPointKnightPercentages.Add(punch.Control.ComplexScoringConfig.KnightCityPoint.Name, knightsPercent);
-                            cityPointEffectivenessPercentages.Add(punch.Control.ComplexScoringConfig.KnightCityPoint.Name, effectivenessPercent);
-                            cityPointPeopleSaved.Add(punch.Control.ComplexScoringConfig.KnightCityPoint.Name, numberSaved);
-                            cityPointBonuses.Add(punch.Control.ComplexScoringConfig.KnightCityPoint.Name, bonusTime);
+                            // Keyed by city name. A second valid visit to the same city replaces
+                            // the values stored for it.
+                            cityPointKnightPercentages[punch.Control.ComplexScoringConfig.KnightCityPoint.Name] = knightsPercent;
+                            cityPointEffectivenessPercentages[punch.Control.ComplexScoringConfig.KnightCityPoint.Name] = effectivenessPercent;
+                            cityPointPeopleSaved[punch.Control.ComplexScoringConfig.KnightCityPoint.Name] = numberSaved;
+                            cityPointBonuses[punch.Control.ComplexScoringConfig.KnightCityPoint.Name] = bonusTime;
 
                             // Provisions and training are used up at each city. The next city
                             // starts from zero provisions and untrained knights.
