@@ -189,14 +189,20 @@ namespace GaldaVio.SiTimingBase
                             Boolean foundConstructionControlType = false;
                             foreach (ComplexScoringConfig.ConstructionControlsRequired ccr in this.processor.Result.CourseVariant.Course.ComplexScoringConfig.ConstructionSettings.ConstructionControlsRequired)
                             {
-                                // Once a group is found unmet the later groups are skipped, so a
-                                // punched type only listed in a later group is not recorded on
-                                // this punch.
+                                // Once a group is found unmet the later groups are not checked for
+                                // completion, but a punched type only listed in a later group is
+                                // still recorded on this punch.
+                                if (!complete && !foundConstructionControlType && ccr.ConstructionControlType.Contains(constructionControlTypePunched))
+                                {
+                                    foundConstructionControlType = true;
+                                    this.constructionControlTypes.Add(constructionControlTypePunched);
+                                }
                                 if (complete)
                                 {
                                     // Copies the group so that removing punched types leaves the
                                     // config untouched; an empty group is always met.
                                     List<String> remaining = new List<string>(ccr.ConstructionControlType);
+                                    Boolean groupMet = false;
                                     if (remaining.Contains(constructionControlTypePunched))
                                     {
                                         foundConstructionControlType = true;
@@ -207,9 +213,10 @@ namespace GaldaVio.SiTimingBase
                                         if (remaining.Contains(cct))
                                         {
                                             remaining.Remove(cct);
+                                            groupMet = true;
                                         }
                                     }
-                                    if (remaining.Count > 0)
+                                    if (remaining.Count > 0 && !groupMet)
                                     {
                                         complete = false;
                                         // The "No ..." note is only added when the punched type
