@@ -583,9 +583,9 @@ namespace GaldaVio.SiTimingBase
         {
             // Need to add both the controlCode and controlCode - 256
             AddStation(new StationConfigCourse(StationMode.Card5Template, controlCode));
-            // Stations are added as Card5Template. When SiCard6 cards are allowed and the code is
+            // Stations are added as Card5Template. When SiCard5 cards are allowed and the code is
             // above 255, the code minus 256 is also added, for example 300 adds both 300 and 44.
-            if (this.Event.CardTypesAllowed.HasFlag(CardType.SiCard6) && controlCode > 0xFF)
+            if (this.Event.CardTypesAllowed.HasFlag(CardType.SiCard5) && controlCode > 0xFF)
             {
                 AddStation(new StationConfigCourse(StationMode.Card5Template, controlCode - 256));
             }
