@@ -252,6 +252,9 @@ namespace GaldaVio.SiTimingBase
                 if (configRaw.Contains("<FailStage"))
                     configRaw = configRaw.Replace("<FailStage", "<Fail");
 
+                if (configRaw.Contains("</FailStage"))
+                    configRaw = configRaw.Replace("</FailStage", "</Fail");
+
                 // Each old StageSummaryMode value is rewritten as the list of time parts it stood
                 // for. For example, Full becomes "FinishTime BonusTime PenaltyTime ResultTime" and
                 // NoBonus drops BonusTime from that list.
