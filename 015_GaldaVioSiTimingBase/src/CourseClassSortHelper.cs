@@ -524,7 +524,7 @@ namespace GaldaVio.SiTimingBase
             // A name counts as colour-coded only if, with spaces removed and upper-cased, it is
             // exactly a prefix plus a colour. "VERY SHORT" loses its inner space when compared, so
             // "Very Short Blue" matches.
-            string matchedName = ColourPrefixOrder[prefixIndex.Value] + Colours[index.Value];
+            string matchedName = (ColourPrefixOrder[prefixIndex.Value] + Colours[index.Value]).Replace(" ", string.Empty);
 
             return (matchedName == name.Replace(" ", string.Empty).ToUpper());
         }
