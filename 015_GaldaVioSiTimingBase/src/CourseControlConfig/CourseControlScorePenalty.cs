@@ -81,7 +81,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig {
             set {
                 string val = value;
                 if (!String.IsNullOrEmpty(val) && val.Contains("+")) { // remove +x.y from times
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 }
                 this.fromField = DateTime.MinValue + TimeSpan.Parse(val);
             }
@@ -138,7 +138,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig {
             set {
                 string val = value;
                 if (!String.IsNullOrEmpty(val) && val.Contains("+")) { // remove +x.y from times
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 }
                 this.toFieldSpecified = !String.IsNullOrEmpty(val);
                 if (!String.IsNullOrEmpty(val)) {
@@ -194,7 +194,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig {
             set {
                 string val = value;
                 if (!String.IsNullOrEmpty(val) && val.Contains("+")) { // remove +x.y from times
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 }
                 this.repeatFieldSpecified = !String.IsNullOrEmpty(val);
                 if (!String.IsNullOrEmpty(val)) {
