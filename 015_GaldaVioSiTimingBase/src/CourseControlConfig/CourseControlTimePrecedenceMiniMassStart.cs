@@ -73,7 +73,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig {
             set {
                 string val = value;
                 if (!String.IsNullOrEmpty(val) && val.Contains("+")) { // remove +x.y from times
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 }
                 this.massStartTimeTimeFieldSpecified = !String.IsNullOrEmpty(val);
                 if (!String.IsNullOrEmpty(val)) {
@@ -147,7 +147,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig {
             set {
                 string val = value;
                 if (!String.IsNullOrEmpty(val) && val.Contains("+")) { // remove +x.y from times
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 }
                 this.windowFromTimeFieldSpecified = !String.IsNullOrEmpty(val);
                 if (!String.IsNullOrEmpty(val)) {
@@ -205,7 +205,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig {
             set {
                 string val = value;
                 if (!String.IsNullOrEmpty(val) && val.Contains("+")) { // remove +x.y from times
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 }
                 this.windowToTimeFieldSpecified = !String.IsNullOrEmpty(val);
                 if (!String.IsNullOrEmpty(val)) {
