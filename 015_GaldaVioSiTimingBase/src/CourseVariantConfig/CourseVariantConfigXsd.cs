@@ -103,7 +103,7 @@ namespace GaldaVio.SiTimingBase.CourseVariantConfig {
                     string toDeserialise = value;
                     // For some reason, xsd.exe adds +0:00 to the end of the time string, so cut that out
                     if (!string.IsNullOrEmpty(toDeserialise) && toDeserialise.Contains("+")) {
-                        toDeserialise = toDeserialise.Substring(0, toDeserialise.IndexOf("+") - 1);
+                        toDeserialise = toDeserialise.Substring(0, toDeserialise.IndexOf("+"));
                     }
                     this.penaltyPerMissingFieldSpecified = !string.IsNullOrEmpty(toDeserialise);
                     if (!string.IsNullOrEmpty(toDeserialise)) {
