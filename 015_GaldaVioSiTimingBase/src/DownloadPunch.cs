@@ -60,7 +60,8 @@ namespace GaldaVio.SiTimingBase
       #endregion
 
       #region create indexes
-      // Unique index on the readout ID, so lookups of a readout's records go through it.
+      // Index on the readout ID; the record's own ID is appended, so it stays unique while a
+      // readout holds many records.
       this.index1 = new DataTable.DataIndex(this, 1, true, downloadId);
       #endregion
     }
