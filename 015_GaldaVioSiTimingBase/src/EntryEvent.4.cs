@@ -268,7 +268,7 @@ namespace GaldaVio.SiTimingBase
 			sqlQuery.AddWhereEquals(eventEventPrototype.allocatedStartTime, startTime);
 
 			bool existingAtThatStartTime = false;
-			bool existingReturnedOrLostBroken = false;
+			bool existingReturnedOrLostBroken = true;
 			foreach (EntryEvent entryEvent in GetDataSet(course.Database, sqlQuery, () => new EntryEvent(course.Event)))
 			{
 				// The entry being edited is excluded by reference, so a fresh instance loaded for
@@ -276,16 +276,15 @@ namespace GaldaVio.SiTimingBase
 				if (entryEvent != existingEntry)
 				{
 					existingAtThatStartTime = true;
-					if (entryEvent.AllReturnedOrLostBroken)
+					if (!entryEvent.AllReturnedOrLostBroken)
 					{
-						existingReturnedOrLostBroken = true;
+						existingReturnedOrLostBroken = false;
 					}
 				}
 			}
 
-			// A clash at the same start time is accepted only if some other entry at that time has
-			// all cards returned or lost/broken. With two others, one returned and one not, this
-			// still returns true.
+			// A clash at the same start time is accepted only if every other entry at that time has
+			// all cards returned or lost/broken.
 			if (existingAtThatStartTime) return existingReturnedOrLostBroken;
 			return true;
 		}
