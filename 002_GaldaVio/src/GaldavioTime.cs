@@ -85,6 +85,7 @@ namespace GaldaVio
         /// <summary>
         /// Value of GaldaVio time
         /// </summary>
+        [DataMember(IsRequired = false)]
         public uint Value
         {
             get

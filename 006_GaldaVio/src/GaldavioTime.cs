@@ -83,6 +83,7 @@ public sealed class GaldavioTime
         /// </summary>
         /// <remarks>Values above MAX_VALUE are ignored.</remarks>
         /// <returns>Returns INVALID_VALUE if the value is not set.</returns>
+        [System.Runtime.Serialization.DataMember(IsRequired = false)]
         public uint Value {
             get {
                 if (!_isSet)
