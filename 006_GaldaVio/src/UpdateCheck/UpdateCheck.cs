@@ -214,9 +214,10 @@ namespace GaldaVio.UpdateCheck{
 
                if (errorResponse != null){
                   exceptionmessage = errorResponse.ToString();
+                  var statusCode = errorResponse.StatusCode;
                   errorResponse.Close();
 
-                  switch (errorResponse.StatusCode){
+                  switch (statusCode){
                      case HttpStatusCode.NotFound:
                         return false;
                      case HttpStatusCode.ProxyAuthenticationRequired:
@@ -326,9 +327,10 @@ namespace GaldaVio.UpdateCheck{
 
                if (errorResponse != null){
                   exceptionmessage = errorResponse.ToString();
+                  var statusCode = errorResponse.StatusCode;
                   errorResponse.Close();
 
-                  switch (errorResponse.StatusCode){
+                  switch (statusCode){
                      case HttpStatusCode.NotFound:
                         IsRunning = false;
                         OnDownloadProgressFailed(ex);
