@@ -262,7 +262,7 @@ namespace GaldaVio.UpdateCheck
                         case UpdateCheckConnectionType.Manual:
                             if (needAuth)
                             {
-                                var frmAuthProxy = new FormAuthProxy(_proxyCredentials);
+                                var frmAuthProxy = new FormAuthProxy(ProxyCredentials);
 
                                 if (frmAuthProxy.ShowDialog() == DialogResult.Cancel)
                                 {
@@ -282,7 +282,7 @@ namespace GaldaVio.UpdateCheck
                             }
                             else
                             {
-                                proxy.Credentials = null;
+                                proxy.Credentials = ProxyCredentials;
                             }                             
 
                             break;
@@ -338,6 +338,8 @@ namespace GaldaVio.UpdateCheck
                             case HttpStatusCode.NotFound: //404; file not found
                                 return false;
                             case HttpStatusCode.ProxyAuthenticationRequired: //407 => proxy authentication required
+                                if (ConnectionType != UpdateCheckConnectionType.Manual)
+                                    break;
                                 needAuth = true;
                                 continue;
                         }
@@ -405,7 +407,7 @@ namespace GaldaVio.UpdateCheck
                         case UpdateCheckConnectionType.Manual:
                             if (needAuth)
                             {
-                                var frmAuthProxy = new FormAuthProxy(_proxyCredentials);
+                                var frmAuthProxy = new FormAuthProxy(ProxyCredentials);
 
                                 if (frmAuthProxy.ShowDialog() == DialogResult.Cancel)
                                 {
@@ -426,7 +428,7 @@ namespace GaldaVio.UpdateCheck
                             }
                             else
                             {
-                                proxy.Credentials = null;
+                                proxy.Credentials = ProxyCredentials;
                             }                        
 
                             break;
@@ -464,6 +466,8 @@ namespace GaldaVio.UpdateCheck
                                 OnDownloadProgressFailed(ex);
                                 return;
                             case HttpStatusCode.ProxyAuthenticationRequired: //407 => proxy authentication required
+                                if (ConnectionType != UpdateCheckConnectionType.Manual)
+                                    break;
                                 needAuth = true;
                                 continue;
                         }
@@ -474,6 +478,7 @@ namespace GaldaVio.UpdateCheck
                     LastException = new WebException(errBuf);
                     LastCheckResult = UpdateCheckResult.ErrorServerFailure;
                     IsRunning = false;
+                    OnDownloadProgressFailed(LastException);
                     return;
                 }
                 catch (Exception ex)
@@ -830,7 +835,7 @@ namespace GaldaVio.UpdateCheck
         {
             var highestResult = UpdateCheckResult.ErrorDataMissing;
 
-            foreach (var updateUri in UpdateUriList)
+            foreach (var updateUri in UpdateUriList ?? new List<string>())
             {
                 var cur = _checkForUpdateEx(updateUri);
                 if (cur == UpdateCheckResult.NewVersionFound || cur == UpdateCheckResult.ExperimentalVersionFound)
