@@ -57,6 +57,20 @@ namespace GaldaVioTests
             Assert.Equal(new[] { route.Trackpoints[1].DateTime }, route.SplitTimes);
         }
 
+        [Fact]
+        public void GpxWithOnlyWaypointsReadsAsAnEmptyRoute()
+        {
+            string gpx =
+                "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
+                "<gpx version=\"1.1\" creator=\"test\" xmlns=\"http://www.topografix.com/GPX/1/1\">" +
+                "<wpt lat=\"51.5\" lon=\"-0.25\"><name>31</name></wpt></gpx>";
+
+            RouteData route = Read(".gpx", Encoding.UTF8.GetBytes(gpx));
+
+            Assert.Empty(route.Trackpoints);
+            Assert.Empty(route.SplitTimes);
+        }
+
         /// <summary>
         /// Writes a FIT file as the public format defines it: a 14-byte header with its CRC,
         /// definition and data messages (little and big endian), a compressed-timestamp record
