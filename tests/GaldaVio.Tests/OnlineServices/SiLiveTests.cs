@@ -81,6 +81,35 @@ namespace GaldaVio.Tests
             Assert.Equal(new[] { "Start", "Control", "Control", "Finish" }, rows.Select(r => r[6]));
         }
 
+        [Fact]
+        public void AnInputClosedWhileItWaitsToReconnectStaysClosed()
+        {
+            // A server that drops every connection: each query fails, and the downloader waits 5 s to reconnect.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int connections = 0;
+            new Thread(() => { try { while (true) { listener.AcceptSocket().Close(); Interlocked.Increment(ref connections); } } catch (Exception) { } }) { IsBackground = true }.Start();
+            var reader = new Reader
+            {
+                InputDevice = new ReaderDeviceInfo(ReaderDeviceType.SiLiveSoapService, "SiLiveSoapService") { SiLiveSoapUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/stamps/soap", SiLiveSoapApiKey = ApiKey, SiLiveSoapEventId = 4711 }
+            };
+            try
+            {
+                Assert.True(reader.OpenInputDevice());
+                Wait(() => connections > 0, 15000);
+                Thread.Sleep(2000);
+                reader.CloseInputDevice(true);
+                int closed = connections;
+                Thread.Sleep(6000);
+
+                Assert.Equal(closed, connections);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         /// <summary>Runs the reader with the SI Live download as its input and a text file (one line a punch) as
         /// its output until the file holds the expected punches (or a few polls went by), and returns them.</summary>
         private List<string[]> Download(string apiKey, long eventId, int expected, out List<string> errors, out List<int> errorCodes)
