@@ -167,7 +167,7 @@ namespace GaldaVio.ConfigPlus
                 // layouts. Each length test guards the index reads after it, and the ?. makes a
                 // null RawValue fail the test.
                 if (!string.IsNullOrEmpty(punch.BackupMemoryErrorCode))
-                    dow = Program.SiComm.Device.LegacyProtocolMode ? punch.DayOfWeekShortStringEN + "   " + punch.BackupMemoryErrorCode : string.Format("{0:d}   {1}", punch.PunchDateTime, punch.BackupMemoryErrorCode);
+                    dow = Program.SiComm.Device?.LegacyProtocolMode == true ? punch.DayOfWeekShortStringEN + "   " + punch.BackupMemoryErrorCode : string.Format("{0:d}   {1}", punch.PunchDateTime, punch.BackupMemoryErrorCode);
                 else if (punch.RawValue?.Length == 8 && punch.RawValue[5] == 0xEE && punch.RawValue[6] == 0xEE) //Change date
                     dow = string.Format("{0:d}", punch.PunchDateTime);
                 else if (punch.PunchDateTime == DateTime.MinValue)
@@ -180,7 +180,7 @@ namespace GaldaVio.ConfigPlus
                     else
                         dow = "invalid " + (punch.RawValue != null ? BitConverter.ToString(punch.RawValue) : string.Empty);
                 }
-                else if (!Program.SiComm.Device.LegacyProtocolMode || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card11Plus || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card10Plus || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card9Plus)
+                else if (Program.SiComm.Device?.LegacyProtocolMode != true || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card11Plus || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card10Plus || Program.SiComm.Device.Product.ProductFamily == ProductFamily.Card9Plus)
                     dow = string.Format(punch.PunchDateTimeValidMs ? "{0:d}   {0:HH:mm:ss.fff}" : "{0:d}   {0:HH:mm:ss}", punch.PunchDateTime);
                 else
                     dow = string.Format("{0}   {1:HH:mm:ss}", punch.DayOfWeekShortStringEN, punch.PunchDateTime);
