@@ -92,9 +92,9 @@ namespace GaldaVio.SiTimingBase
                     ResultLine line = new ResultLine(result, null, false);
                     line.DescriptionForNoPunch = description;
                     // Linear scaling against the first result, e.g. MaxPoints 100, source 45,
-                    // first 90 gives 50. If the first result has zero source points, this divides
-                    // by zero. The last result is not used.
-                    resultingPoints = proRataPointsToPoints.MaxPoints * sourcePoints / first.sourcePoints;
+                    // first 90 gives 50. If the first result has zero source points, the result
+                    // is zero. The last result is not used.
+                    resultingPoints = first.sourcePoints == 0 ? 0 : proRataPointsToPoints.MaxPoints * sourcePoints / first.sourcePoints;
                     if (extraMultiplier.HasValue)
                     {
                         // The extra multiplier is applied before rounding, so the rounding
