@@ -97,15 +97,14 @@ namespace GaldaVio.SiTimingBase
                         innerNumerator = innerNumerator - last.points;
                     }
                     // If first and last have the same points (with LowestBonus), or first has zero
-                    // points, the divisor is zero and the double result is not a number or
-                    // infinite before the cast.
+                    // points, the divisor is zero and no part of the span is added.
                     decimal innerDenominator = first.points;
                     if (proRataPointsToTime.LowestBonus.HasValue)
                     {
                         innerDenominator = innerDenominator - last.points;
                     }
                     // Rounded to whole seconds, with halves rounded away from zero.
-                    int seconds = (int)Math.Round(totalSeconds * (double)innerNumerator / (double)innerDenominator, MidpointRounding.AwayFromZero);
+                    int seconds = innerDenominator == 0 ? 0 : (int)Math.Round(totalSeconds * (double)innerNumerator / (double)innerDenominator, MidpointRounding.AwayFromZero);
                     TimeSpan useBonus = TimeSpan.FromSeconds(seconds);
                     if (proRataPointsToTime.LowestBonus.HasValue)
                     {
