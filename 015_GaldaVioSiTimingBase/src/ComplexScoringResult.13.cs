@@ -266,14 +266,15 @@ namespace GaldaVio.SiTimingBase
 									{
 										if (punch.Control.ComplexScoringConfig.SuperPowerControl.SuperPowerMissionLocation.MissionNumber == missionPunch.Mission.MissionNumber)
 										{
+											bool wasComplete = missionPunch.MissionComplete;
 											missionPunch.AddPunch(punch);
 											// Points are added on the punch that completes the
-											// mission. The VisitedBefore check keeps a mission's
-											// bonus from being counted twice through a repeated
-											// location.
+											// mission, not again on a later location of a mission
+											// already complete.
 											if (missionPunch.MissionComplete)
 											{
-												new ResultDetail(Result, line).AddPoints(Result.course.ComplexScoringConfig.SuperPowerSettings.PointsSetNumber, missionPunch.Mission.Bonus);
+												if (!wasComplete)
+													new ResultDetail(Result, line).AddPoints(Result.course.ComplexScoringConfig.SuperPowerSettings.PointsSetNumber, missionPunch.Mission.Bonus);
 											}
 											else
 											{
