@@ -82,12 +82,12 @@ namespace GaldaVio.SiTimingBase
                             {
                                 // A percentage sale takes a share of the oil held at this moment,
                                 // e.g. 25% of 90 l = 22.5, which rounds to 23 l. A fixed-litre
-                                // sale is not capped by the stock, so oilLitres can go negative.
+                                // sale is capped by the stock.
                                 sold = (int)Math.Round(oilLitres * punch.Control.ComplexScoringConfig.OilPumpingSellOilControl.Amount / 100f, MidpointRounding.AwayFromZero);
                             }
                             else
                             {
-                                sold = punch.Control.ComplexScoringConfig.OilPumpingSellOilControl.Amount;
+                                sold = Math.Min(punch.Control.ComplexScoringConfig.OilPumpingSellOilControl.Amount, oilLitres);
                             }
                             oilLitres -= sold;
                             line.AddNote(sold + "l sold");
