@@ -223,7 +223,7 @@ namespace GaldaVio.SiTimingBase
 									foreach (ComplexScoringConfig.TakeoverOrAllianceItemControlRequiredLevel m 
 										in punch.Control.ComplexScoringConfig.TakeoverOrAllianceItemControl.RequiredLevel)
 									{
-										if (openBandResultComponent.IsOpen(m.OpenBand, MinPunchTime(punch, false).Value, MinPunchTime(punch, false).Value))
+										if (openBandResultComponent.IsOpen(m.OpenBand, MinPunchTime(punch, false).Value, MinPunchTime(punch, false).Value) && !takeoversMadeWithBonuses.ContainsKey(punch.Control.ComplexScoringConfig.TakeoverOrAllianceItemControl.Number))
 										{
 											madeAttempt = true;
 
@@ -278,9 +278,8 @@ namespace GaldaVio.SiTimingBase
 													{
 														line.AddNote(Result.course.ComplexScoringConfig.TakeoverOrAllianceSettings.TakeoverName);
 
-														// Dictionary.Add throws if the same item number is
-														// taken over twice, for example when two open bands
-														// match this punch and both succeed.
+														// Once taken, later open bands for the same item
+														// are skipped.
 														takeoversMadeWithBonuses.Add(punch.Control.ComplexScoringConfig.TakeoverOrAllianceItemControl.Number,
 															regionalResult);
 
