@@ -22,9 +22,9 @@ namespace GaldaVio.NorvoLor
                     public bool NoResult(TeamResultsOptions resultsOptions)
                     {
                         // With no round given, this means the overall ranking, and a team always
-                        // has a result there. For a round, only teams with a recorded time for it
-                        // have a result.
-                        return resultsOptions.Round != null && !this.roundTimeTakens.ContainsKey(resultsOptions.Round.RoundNumber);
+                        // has a result there. For a round, only teams with a recorded time for it,
+                        // other than the incomplete placeholder, have a result.
+                        return resultsOptions.Round != null && (!this.roundTimeTakens.ContainsKey(resultsOptions.Round.RoundNumber) || this.roundTimeTakens[resultsOptions.Round.RoundNumber] >= IncompleteTime);
                     }
 
                     public ExportColumn[] ExportColumns(int roundNumber)
