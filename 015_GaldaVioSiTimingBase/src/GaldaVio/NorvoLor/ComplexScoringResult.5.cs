@@ -536,6 +536,7 @@ namespace GaldaVio.NorvoLor
                 {
                     this.bonusPenaltyTimeOrPointsResultComponent = new ResultProcessorContainer.BonusPenaltyTimeOrPointsResultComponent();
                     this.controlsGained = new List<CourseControl>();
+                    this.timeGainedTotal = TimeSpan.Zero;
                     this.currentLevelPtr = 0;
                     if (base.Result.course.ComplexScoringConfig.RunningOutOfTimeSettings.RunningOutOfTimePointsLevels != null)
                     {
