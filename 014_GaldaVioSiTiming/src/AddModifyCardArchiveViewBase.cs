@@ -95,11 +95,11 @@ namespace GaldaVio.SiTiming
       private bool OrganisationDetailsVisible => PersonalOrOrganisationDetailsVisible(false);
 
       /// <summary>
-      /// A Lost card has no number, so the number and label fields are hidden and the number is
-      /// only required when it is shown.
+      /// A No Card record has no number, so the number and label fields are hidden and the number
+      /// is only required when it is shown.
       /// </summary>
       private void Configure() {
-         cardNumber.Visible = status.ValueSelected && status.Value != CardArchiveStatus.LostOwned;
+         cardNumber.Visible = status.ValueSelected && status.Value != CardArchiveStatus.NoCard;
          cardNumber.Required = cardNumber.Visible;
          cardLabel.Visible = cardNumber.Visible;
 
@@ -144,8 +144,8 @@ namespace GaldaVio.SiTiming
       protected void UpdateCardArchive(DataTransaction transaction, CardArchive cardArchive) {
          cardArchive.Status = status.Value;
 
-         // The label is left untouched for a Lost card because its field was hidden.
-         if (status.Value != CardArchiveStatus.LostOwned) {
+         // The label is left untouched for a No Card record because its field was hidden.
+         if (status.Value != CardArchiveStatus.NoCard) {
             cardArchive.CardLabel = cardLabel.Value;
          }
 
