@@ -90,7 +90,7 @@ namespace GaldaVio.SiTiming {
                                 if (table.Result.Disq) {
                                     cells[4] = new CSVPlus.Cell(table.Result.DisqReason);
                                 } else if (table.Result.TotalTime != null) {
-                                    cells[4] = new CSVPlus.Cell(table.Result.TotalTime.Value, false, false, "MM:SS.00");
+                                    cells[4] = new CSVPlus.Cell(table.Result.TotalTime.Value, false, false, "[MM]:SS.00");
                                 }
 
                                 if (courseClass.Event.CombinedEvent.UseCountry) {
