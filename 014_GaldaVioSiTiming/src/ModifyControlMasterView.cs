@@ -182,11 +182,11 @@ namespace GaldaVio.SiTiming
             }
             else
             {
-                RunTransactionShowError(transaction =>
+                RunTransactionDeleteShowErrorOrClose(transaction =>
                 {
                     DataTableCacheGet.ControlMaster.DeleteAndCheckStopControl(transaction);
                 },
-                ClearView);
+                DataTableCacheGet.ControlMasterDeleted);
             }
         }
 
@@ -265,7 +265,7 @@ namespace GaldaVio.SiTiming
                 if (coursesAffected.Count == 0)
                     Application.ShowError("This control is not used on any courses.");
                 else
-                    Application.ShowMessage("Updated control to be optional/mandatory on " + coursesAffected.Count + " courses.");
+                    Recalculator.RecalcCheckCourses(Application, coursesAffected.ToArray(), () => Application.ShowMessage("Updated control to be optional/mandatory on " + coursesAffected.Count + " courses."));
             });
         }
     }
