@@ -127,6 +127,7 @@ namespace GaldaVio.SiTiming
                 if (addControl == null)
                     addControl = new CustomFieldControl(this);
                 addControl.Active = true;
+                addControl.Value = new CustomFieldsConfig.CustomFieldEvent();
                 EnableMoveDowns();
             });
         }
