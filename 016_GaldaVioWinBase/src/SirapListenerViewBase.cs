@@ -160,7 +160,15 @@ namespace GaldaVio.WinBase
             }
 
             if (running && dataRead.Count > 0) {
-                PunchData punchData = ProcessInput(dataRead.Dequeue());
+                byte[] input;
+                lock (dataRead) input = dataRead.Dequeue();
+                PunchData punchData = null;
+                try {
+                    punchData = ProcessInput(input);
+                }
+                catch (Exception exception) {
+                    Application.LogException(exception);
+                }
                 if (punchData != null && punchData.SiacStatusPunch == SiacStatusPunches.Ok) {
                     log.LogMessage(punchData.ToString());
 
@@ -278,16 +286,22 @@ namespace GaldaVio.WinBase
 
                     List<byte> data = new List<byte>();
 
-                    while (true) {
-                        int bytesReceived = stream.Read(buf, 0, buf.Length);
-                        if (bytesReceived == 0) break;
-                        for (int index = 0; index < bytesReceived; index++) {
-                            data.Add(buf[index]);
+                    try {
+                        while (true) {
+                            int bytesReceived = stream.Read(buf, 0, buf.Length);
+                            if (bytesReceived == 0) break;
+                            for (int index = 0; index < bytesReceived; index++) {
+                                data.Add(buf[index]);
+                            }
                         }
+                    }
+                    catch (System.IO.IOException) {
+                        client.Close();
+                        continue;
                     }
                     client.Close();
 
-                    dataRead.Enqueue(data.ToArray());
+                    lock (dataRead) dataRead.Enqueue(data.ToArray());
                 }
             }
             catch (Exception exception) {
