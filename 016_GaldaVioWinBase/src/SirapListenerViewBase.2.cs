@@ -168,7 +168,18 @@ namespace GaldaVio.WinBase
 
             if (running && dataRead.Count > 0)
             {
-                PunchData punchData = ProcessInput(dataRead.Dequeue());
+                byte[] input;
+                lock (dataRead)
+                    input = dataRead.Dequeue();
+                PunchData punchData = null;
+                try
+                {
+                    punchData = ProcessInput(input);
+                }
+                catch (Exception e)
+                {
+                    Application.LogException(e);
+                }
                 if (punchData != null && punchData.SiacStatusPunch == SiacStatusPunches.CardAndPunch)
                 {
                     log.LogMessage(punchData.ToString());
@@ -278,14 +289,23 @@ namespace GaldaVio.WinBase
 
                     List<byte> listenedBytes = new List<byte>();
                     int i;
-                    while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
+                    try
                     {
-                        for (int j = 0; j < i; j++)
-                            listenedBytes.Add(bytes[j]);
+                        while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
+                        {
+                            for (int j = 0; j < i; j++)
+                                listenedBytes.Add(bytes[j]);
+                        }
+                    }
+                    catch (System.IO.IOException)
+                    {
+                        client.Close();
+                        continue;
                     }
                     client.Close();
 
-                    dataRead.Enqueue(listenedBytes.ToArray());
+                    lock (dataRead)
+                        dataRead.Enqueue(listenedBytes.ToArray());
                 }
             }
             catch (Exception e)
