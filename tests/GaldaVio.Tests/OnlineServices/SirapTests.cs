@@ -76,6 +76,23 @@ namespace GaldaVioTests.OnlineServices
             Assert.Equal(3, File.ReadAllLines(Path.Combine(state, "sirap", "sent.csv")).Length);
         }
 
+        [Fact]
+        public void SirapListenerStillShowsAPunchSentAfterASenderResetTheConnection()
+        {
+            h.WriteLicence("Sirap Club");
+            var view = h.Make(() => new SirapListenerView(h.App, h.EventHost(h.CreateEvent("Sirap"))));
+            h.Open(view);
+            int port = StandIn.FreePort();
+            h.Ui(() => { ((TextBoxInteger)SiTimingViewHarness.Field(view, "port")).Value = port; return ((DropDownList<string>)SiTimingViewHarness.Field(view, "ipAddress")).Value = "127.0.0.2"; });
+            h.Call(view, "StartStop");
+
+            // A sender that resets the connection (linger 0) after part of a message, then a good punch.
+            Assert.True(StandIn.WaitFor(() => { try { using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)) { socket.Connect("127.0.0.2", port); socket.Send(new byte[] { 0, 31 }); socket.LingerState = new LingerOption(true, 0); } return true; } catch (SocketException) { return false; } }));
+            new SirapCommand().Run(new[] { "127.0.0.2", port.ToString(), "ola", "5001", "31", "10:15:30" }, new State(state));
+            Assert.True(StandIn.WaitFor(() => { h.Call(view, "PollForData"); return Lines(view).Length == 1; }), "punch not shown");
+            h.Call(view, "StartStop");
+        }
+
         private string[] Lines(SirapListenerView view)
         {
             return h.Ui(() => ((LogWindow)SiTimingViewHarness.Field(view, "log")).Value)
