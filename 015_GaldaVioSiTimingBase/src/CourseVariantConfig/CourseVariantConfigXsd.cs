@@ -161,7 +161,7 @@ namespace GaldaVio.SiTimingBase.CourseVariantConfig {
                     string toDeserialise = value;
                     // For some reason, xsd.exe adds +0:00 to the end of the time string, so cut that out
                     if (!string.IsNullOrEmpty(toDeserialise) && toDeserialise.Contains("+")) {
-                        toDeserialise = toDeserialise.Substring(0, toDeserialise.IndexOf("+") - 1);
+                        toDeserialise = toDeserialise.Substring(0, toDeserialise.IndexOf("+"));
                     }
                     this.bonusPerExtraFieldSpecified = !string.IsNullOrEmpty(toDeserialise);
                     if (!string.IsNullOrEmpty(toDeserialise)) {
@@ -333,7 +333,7 @@ namespace GaldaVio.SiTimingBase.CourseVariantConfig {
                     string toDeserialise = value;
                     // For some reason, xsd.exe adds +0:00 to the end of the time string, so cut that out
                     if (!string.IsNullOrEmpty(toDeserialise) && toDeserialise.Contains("+")) {
-                        toDeserialise = toDeserialise.Substring(0, toDeserialise.IndexOf("+") - 1);
+                        toDeserialise = toDeserialise.Substring(0, toDeserialise.IndexOf("+"));
                     }
                     this.timeField = System.DateTime.MinValue + System.TimeSpan.Parse(toDeserialise);
                 
@@ -511,7 +511,7 @@ namespace GaldaVio.SiTimingBase.CourseVariantConfig {
                     string toDeserialise = value;
                     // For some reason, xsd.exe adds +0:00 to the end of the time string, so cut that out
                     if (!string.IsNullOrEmpty(toDeserialise) && toDeserialise.Contains("+")) {
-                        toDeserialise = toDeserialise.Substring(0, toDeserialise.IndexOf("+") - 1);
+                        toDeserialise = toDeserialise.Substring(0, toDeserialise.IndexOf("+"));
                     }
                     this.minLapTimeFieldSpecified = !string.IsNullOrEmpty(toDeserialise);
                     if (!string.IsNullOrEmpty(toDeserialise)) {
