@@ -159,7 +159,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
             {
                 string toSet = value;
                 if (!string.IsNullOrEmpty(toSet) && toSet.Contains("+"))
-                    toSet = toSet.Substring(0, toSet.IndexOf("+") - 1);
+                    toSet = toSet.Substring(0, toSet.IndexOf("+"));
                 chasingDurationField = DateTime.MinValue + TimeSpan.Parse(toSet);
             }
         }
@@ -399,7 +399,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
             {
                 string toSet = value;
                 if (!string.IsNullOrEmpty(toSet) && toSet.Contains("+"))
-                    toSet = toSet.Substring(0, toSet.IndexOf("+") - 1);
+                    toSet = toSet.Substring(0, toSet.IndexOf("+"));
                 intervalField = DateTime.MinValue + TimeSpan.Parse(toSet);
             }
         }
@@ -480,7 +480,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
             {
                 string toSet = value;
                 if (!string.IsNullOrEmpty(toSet) && toSet.Contains("+"))
-                    toSet = toSet.Substring(0, toSet.IndexOf("+") - 1);
+                    toSet = toSet.Substring(0, toSet.IndexOf("+"));
                 timeField = DateTime.MinValue + TimeSpan.Parse(toSet);
             }
         }
@@ -564,7 +564,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
             {
                 string toSet = value;
                 if (!string.IsNullOrEmpty(toSet) && toSet.Contains("+"))
-                    toSet = toSet.Substring(0, toSet.IndexOf("+") - 1);
+                    toSet = toSet.Substring(0, toSet.IndexOf("+"));
                 gapField = DateTime.MinValue + TimeSpan.Parse(toSet);
             }
         }
@@ -678,7 +678,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
             {
                 string toSet = value;
                 if (!string.IsNullOrEmpty(toSet) && toSet.Contains("+"))
-                    toSet = toSet.Substring(0, toSet.IndexOf("+") - 1);
+                    toSet = toSet.Substring(0, toSet.IndexOf("+"));
                 timeField = DateTime.MinValue + TimeSpan.Parse(toSet);
             }
         }

@@ -164,7 +164,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         string val = value;
         if (!string.IsNullOrEmpty(val) && val.Contains("+"))
         {
-          val = val.Substring(0, val.IndexOf("+") - 1);
+          val = val.Substring(0, val.IndexOf("+"));
         }
         this.loseAllAtFieldSpecified = !string.IsNullOrEmpty(val);
         if (!string.IsNullOrEmpty(val))
@@ -497,7 +497,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         string val = value;
         if (!string.IsNullOrEmpty(val) && val.Contains("+"))
         {
-            val = val.Substring(0, val.IndexOf("+") - 1);
+            val = val.Substring(0, val.IndexOf("+"));
         }
 
         this.bonusField = DateTime.MinValue + TimeSpan.Parse(val);
@@ -596,7 +596,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         string val = value;
         if (!string.IsNullOrEmpty(val) && val.Contains("+"))
         {
-            val = val.Substring(0, val.IndexOf("+") - 1);
+            val = val.Substring(0, val.IndexOf("+"));
         }
 
         this.highestBonusField = DateTime.MinValue + TimeSpan.Parse(val);
@@ -662,7 +662,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         string val = value;
         if (!string.IsNullOrEmpty(val) && val.Contains("+"))
         {
-            val = val.Substring(0, val.IndexOf("+") - 1);
+            val = val.Substring(0, val.IndexOf("+"));
         }
 
         this.lowestBonusFieldSpecified = !string.IsNullOrEmpty(val);
@@ -732,7 +732,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         string val = value;
         if (!string.IsNullOrEmpty(val) && val.Contains("+"))
         {
-            val = val.Substring(0, val.IndexOf("+") - 1);
+            val = val.Substring(0, val.IndexOf("+"));
         }
 
         this.overMaxPenaltyFieldSpecified = !string.IsNullOrEmpty(val);
@@ -802,7 +802,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         string val = value;
         if (!string.IsNullOrEmpty(val) && val.Contains("+"))
         {
-            val = val.Substring(0, val.IndexOf("+") - 1);
+            val = val.Substring(0, val.IndexOf("+"));
         }
 
         this.noPointsPenaltyFieldSpecified = !string.IsNullOrEmpty(val);
@@ -915,7 +915,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         string val = value;
         if (!string.IsNullOrEmpty(val) && val.Contains("+"))
         {
-            val = val.Substring(0, val.IndexOf("+") - 1);
+            val = val.Substring(0, val.IndexOf("+"));
         }
 
         this.bonusLimitFieldSpecified = !string.IsNullOrEmpty(val);
@@ -985,7 +985,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         string val = value;
         if (!string.IsNullOrEmpty(val) && val.Contains("+"))
         {
-            val = val.Substring(0, val.IndexOf("+") - 1);
+            val = val.Substring(0, val.IndexOf("+"));
         }
 
         this.loseAllAtFieldSpecified = !string.IsNullOrEmpty(val);

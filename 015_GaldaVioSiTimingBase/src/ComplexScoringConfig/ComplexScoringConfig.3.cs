@@ -225,7 +225,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string sans72h = value;
                 if (!String.IsNullOrEmpty(sans72h)
                     && sans72h.Contains("+")) {
-                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+") - 1);
+                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+"));
                 }
                 this.setTimeFieldSpecified = !String.IsNullOrEmpty(sans72h);
 
@@ -298,7 +298,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string sans72h = value;
                 if (!String.IsNullOrEmpty(sans72h)
                     && sans72h.Contains("+")) {
-                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+") - 1);
+                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+"));
                 }
                 this.resultTimeCapFieldSpecified = !String.IsNullOrEmpty(sans72h);
 
@@ -360,7 +360,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string sans72h = value;
                 if (!String.IsNullOrEmpty(sans72h)
                     && sans72h.Contains("+")) {
-                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+") - 1);
+                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+"));
                 }
                 this.timeField = DateTime.MinValue + System.TimeSpan.Parse(sans72h);
             }
@@ -462,7 +462,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string sans72h = value;
                 if (!String.IsNullOrEmpty(sans72h)
                     && sans72h.Contains("+")) {
-                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+") - 1);
+                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+"));
                 }
                 this.timeField = DateTime.MinValue + System.TimeSpan.Parse(sans72h);
             }
@@ -609,7 +609,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string sans72h = value;
                 if (!String.IsNullOrEmpty(sans72h)
                     && sans72h.Contains("+")) {
-                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+") - 1);
+                    sans72h = sans72h.Substring(0, sans72h.IndexOf("+"));
                 }
                 this.capField = DateTime.MinValue + System.TimeSpan.Parse(sans72h);
             }

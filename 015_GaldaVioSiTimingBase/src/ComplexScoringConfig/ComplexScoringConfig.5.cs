@@ -204,7 +204,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             set {
                 var val = value;
                 if (!string.IsNullOrEmpty(val) && val.Contains("+"))
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 this.timeLimitField = DateTime.MinValue + TimeSpan.Parse(val);
             }
         }
@@ -283,7 +283,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             set {
                 var val = value;
                 if (!string.IsNullOrEmpty(val) && val.Contains("+"))
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 this.timeField = DateTime.MinValue + TimeSpan.Parse(val);
             }
         }

@@ -95,7 +95,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if ((((time != null) 
                             && (time != ""))
                             && time.Contains("+"))) {
-                    time = time.Substring(0, (time.IndexOf("+") - 1));
+                    time = time.Substring(0, (time.IndexOf("+")));
                 }
                 this.journeyNotCompletePenaltyFieldSpecified = ((time != "") && (time != null));
                 if (((time != "") 
@@ -140,7 +140,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if ((((time != null) 
                             && (time != ""))
                             && time.Contains("+"))) {
-                    time = time.Substring(0, (time.IndexOf("+") - 1));
+                    time = time.Substring(0, (time.IndexOf("+")));
                 }
                 this.upgradeDipRequiredWithinField = (System.DateTime.MinValue + System.TimeSpan.Parse(time));
             }
@@ -267,7 +267,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if ((((time != null) 
                             && (time != ""))
                             && time.Contains("+"))) {
-                    time = time.Substring(0, (time.IndexOf("+") - 1));
+                    time = time.Substring(0, (time.IndexOf("+")));
                 }
                 this.journeyBonusField = (System.DateTime.MinValue + System.TimeSpan.Parse(time));
             }
@@ -308,7 +308,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if ((((time != null) 
                             && (time != ""))
                             && time.Contains("+"))) {
-                    time = time.Substring(0, (time.IndexOf("+") - 1));
+                    time = time.Substring(0, (time.IndexOf("+")));
                 }
                 this.destinationBonusField = (System.DateTime.MinValue + System.TimeSpan.Parse(time));
             }
@@ -771,7 +771,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if ((((time != null) 
                             && (time != ""))
                             && time.Contains("+"))) {
-                    time = time.Substring(0, (time.IndexOf("+") - 1));
+                    time = time.Substring(0, (time.IndexOf("+")));
                 }
                 this.timeLimitField = (System.DateTime.MinValue + System.TimeSpan.Parse(time));
             }

@@ -288,7 +288,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string xmlTemp = value;
                 if(((xmlTemp != null) 
                             && (0 <= xmlTemp.IndexOf("+")))) {
-                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+") - 1));
+                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+")));
                 }
                 this.minTimeBetweenStrokesField = (System.DateTime.MinValue + System.TimeSpan.Parse(xmlTemp));
             }
@@ -412,7 +412,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string xmlTemp = value;
                 if(((xmlTemp != null) 
                             && (0 <= xmlTemp.IndexOf("+")))) {
-                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+") - 1));
+                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+")));
                 }
                 this.timeForIncompleteFieldSpecified = (string.IsNullOrEmpty(xmlTemp) == false);
                 if((string.IsNullOrEmpty(xmlTemp) == false)) {
@@ -631,7 +631,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string xmlTemp = value;
                 if(((xmlTemp != null) 
                             && (0 <= xmlTemp.IndexOf("+")))) {
-                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+") - 1));
+                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+")));
                 }
                 this.defaultOpeningTimeFieldSpecified = (string.IsNullOrEmpty(xmlTemp) == false);
                 if((string.IsNullOrEmpty(xmlTemp) == false)) {
@@ -819,7 +819,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string xmlTemp = value;
                 if(((xmlTemp != null) 
                             && (0 <= xmlTemp.IndexOf("+")))) {
-                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+") - 1));
+                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+")));
                 }
                 this.timeExtendField = (System.DateTime.MinValue + System.TimeSpan.Parse(xmlTemp));
             }
@@ -871,7 +871,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string xmlTemp = value;
                 if(((xmlTemp != null) 
                             && (0 <= xmlTemp.IndexOf("+")))) {
-                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+") - 1));
+                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+")));
                 }
                 this.fullBonusField = (System.DateTime.MinValue + System.TimeSpan.Parse(xmlTemp));
             }
@@ -911,7 +911,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string xmlTemp = value;
                 if(((xmlTemp != null) 
                             && (0 <= xmlTemp.IndexOf("+")))) {
-                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+") - 1));
+                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+")));
                 }
                 this.fullBonusAtField = (System.DateTime.MinValue + System.TimeSpan.Parse(xmlTemp));
             }
@@ -995,7 +995,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string xmlTemp = value;
                 if(((xmlTemp != null) 
                             && (0 <= xmlTemp.IndexOf("+")))) {
-                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+") - 1));
+                    xmlTemp = xmlTemp.Substring(0, (xmlTemp.IndexOf("+")));
                 }
                 this.timeField = (System.DateTime.MinValue + System.TimeSpan.Parse(xmlTemp));
             }

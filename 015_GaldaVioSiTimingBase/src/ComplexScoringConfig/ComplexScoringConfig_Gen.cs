@@ -88,7 +88,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
 				string timeString = value;
 				if (!string.IsNullOrEmpty(timeString) && (timeString.Contains("+"))) { 
 					// [+01:00] in the end was sometimes appended?!, remove it
-					timeString = timeString.Substring(0, timeString.IndexOf("+") - 1);
+					timeString = timeString.Substring(0, timeString.IndexOf("+"));
 				}
                 this.penaltyPerTaskShortField = System.DateTime.MinValue + System.TimeSpan.Parse(timeString);
 			}
@@ -337,7 +337,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
 				string timeString = value;
 				if (!string.IsNullOrEmpty(timeString) && (timeString.Contains("+"))) { 
 					// [+01:00] in the end was sometimes appended?!, remove it
-					timeString = timeString.Substring(0, timeString.IndexOf("+") - 1);
+					timeString = timeString.Substring(0, timeString.IndexOf("+"));
 				}
                 this.timeField = System.DateTime.MinValue + System.TimeSpan.Parse(timeString);
 			}
@@ -414,7 +414,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if (!string.IsNullOrEmpty(timeString) && (timeString.Contains("+")))
                 {
                     // [+01:00] in the end was sometimes appended?!, remove it
-                    timeString = timeString.Substring(0, timeString.IndexOf("+") - 1);
+                    timeString = timeString.Substring(0, timeString.IndexOf("+"));
                 }
                 this.minLunchBreakField = System.DateTime.MinValue + System.TimeSpan.Parse(timeString);
             }
@@ -461,7 +461,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if (!string.IsNullOrEmpty(timeString) && (timeString.Contains("+")))
                 {
                     // [+01:00] in the end was sometimes appended?!, remove it
-                    timeString = timeString.Substring(0, timeString.IndexOf("+") - 1);
+                    timeString = timeString.Substring(0, timeString.IndexOf("+"));
                 }
                 this.penaltyField = System.DateTime.MinValue + System.TimeSpan.Parse(timeString);
             }
@@ -521,7 +521,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if (!string.IsNullOrEmpty(timeString) && (timeString.Contains("+")))
                 {
                     // [+01:00] in the end was sometimes appended?!, remove it
-                    timeString = timeString.Substring(0, timeString.IndexOf("+") - 1);
+                    timeString = timeString.Substring(0, timeString.IndexOf("+"));
                 }
                 this.earliestInFieldSpecified = !string.IsNullOrEmpty(timeString);
                 if (!string.IsNullOrEmpty(timeString))
@@ -583,7 +583,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if (!string.IsNullOrEmpty(timeString) && (timeString.Contains("+")))
                 {
                     // [+01:00] in the end was sometimes appended?!, remove it
-                    timeString = timeString.Substring(0, timeString.IndexOf("+") - 1);
+                    timeString = timeString.Substring(0, timeString.IndexOf("+"));
                 }
                 this.earliestOutFieldSpecified = !string.IsNullOrEmpty(timeString);
                 if (!string.IsNullOrEmpty(timeString))
@@ -645,7 +645,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if (!string.IsNullOrEmpty(timeString) && (timeString.Contains("+")))
                 {
                     // [+01:00] in the end was sometimes appended?!, remove it
-                    timeString = timeString.Substring(0, timeString.IndexOf("+") - 1);
+                    timeString = timeString.Substring(0, timeString.IndexOf("+"));
                 }
                 this.latestInFieldSpecified = !string.IsNullOrEmpty(timeString);
                 if (!string.IsNullOrEmpty(timeString))
@@ -707,7 +707,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if (!string.IsNullOrEmpty(timeString) && (timeString.Contains("+")))
                 {
                     // [+01:00] in the end was sometimes appended?!, remove it
-                    timeString = timeString.Substring(0, timeString.IndexOf("+") - 1);
+                    timeString = timeString.Substring(0, timeString.IndexOf("+"));
                 }
                 this.latestOutFieldSpecified = !string.IsNullOrEmpty(timeString);
                 if (!string.IsNullOrEmpty(timeString))

@@ -119,7 +119,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 string v = value;
                 if (!string.IsNullOrEmpty(v))
                 {
-                    if (v.Contains("+")) v = v.Substring(0, v.IndexOf("+") - 1);
+                    if (v.Contains("+")) v = v.Substring(0, v.IndexOf("+"));
                 }
                 punchWindowFieldSpecified = !string.IsNullOrEmpty(v);
                 if (!string.IsNullOrEmpty(v)) punchWindowField = System.DateTime.MinValue + System.TimeSpan.Parse(v);

@@ -420,7 +420,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
                 var toConvert = value;
                 if (!string.IsNullOrEmpty(toConvert) && toConvert.Contains("+"))
                 {
-                    toConvert = toConvert.Substring(0, toConvert.IndexOf("+") - 1);
+                    toConvert = toConvert.Substring(0, toConvert.IndexOf("+"));
                 }
                 this.punchWindowField = DateTime.MinValue + TimeSpan.Parse(toConvert);
             }
@@ -558,7 +558,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
                 var toConvert = value;
                 if (!string.IsNullOrEmpty(toConvert) && toConvert.Contains("+"))
                 {
-                    toConvert = toConvert.Substring(0, toConvert.IndexOf("+") - 1);
+                    toConvert = toConvert.Substring(0, toConvert.IndexOf("+"));
                 }
                 this.timeIncreaseFieldSpecified = !string.IsNullOrEmpty(toConvert);
                 if (!string.IsNullOrEmpty(toConvert))

@@ -93,7 +93,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             }
             set {
                 string val = value;
-                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+") - 1);
+                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+"));
                 this.phase1StartField = (System.DateTime.MinValue + System.TimeSpan.Parse(val));
             }
         }
@@ -235,7 +235,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             }
             set {
                 string val = value;
-                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+") - 1);
+                if (!string.IsNullOrEmpty(val) && val.Contains("+")) val = val.Substring(0, val.IndexOf("+"));
                 this.phaseEndField = (System.DateTime.MinValue + System.TimeSpan.Parse(val));
             }
         }

@@ -309,7 +309,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             set {
                 string t = value;
                 if (!String.IsNullOrEmpty(t) && t.Contains("+"))
-                    t = t.Substring(0, t.IndexOf("+") - 1);
+                    t = t.Substring(0, t.IndexOf("+"));
 
                 this.timeBetweenPurchasesToBeSamePurchaseFieldSpecified = !string.IsNullOrEmpty(t);
                 if (!string.IsNullOrEmpty(t)) {
@@ -486,7 +486,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             set {
                 string t = value;
                 if (!String.IsNullOrEmpty(t) && t.Contains("+"))
-                    t = t.Substring(0, t.IndexOf("+") - 1);
+                    t = t.Substring(0, t.IndexOf("+"));
                 this.portfolioRoleMultiplierPurchaseCannotReuseWithinFieldSpecified = !string.IsNullOrEmpty(t);
                 if (!string.IsNullOrEmpty(t)) {
                     this.portfolioRoleMultiplierPurchaseCannotReuseWithinField = DateTime.MinValue + TimeSpan.Parse(t);

@@ -170,7 +170,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig
                 {
                     if (v.Contains("+"))
                     {
-                        v = v.Substring(0, v.IndexOf("+") - 1);
+                        v = v.Substring(0, v.IndexOf("+"));
                     }
                 }
 
@@ -260,7 +260,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig
                 {
                     if (v.Contains("+"))
                     {
-                        v = v.Substring(0, v.IndexOf("+") - 1);
+                        v = v.Substring(0, v.IndexOf("+"));
                     }
                 }
 
@@ -372,7 +372,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig
                 {
                     if (v.Contains("+"))
                     {
-                        v = v.Substring(0, v.IndexOf("+") - 1);
+                        v = v.Substring(0, v.IndexOf("+"));
                     }
                 }
 

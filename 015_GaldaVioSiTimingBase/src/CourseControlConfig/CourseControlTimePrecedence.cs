@@ -99,7 +99,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig {
             set {
                 string val = value;
                 if (!String.IsNullOrEmpty(val) && val.Contains("+")) { // remove +x.y from times
-                    val = val.Substring(0, val.IndexOf("+") - 1);
+                    val = val.Substring(0, val.IndexOf("+"));
                 }
                 this.massStartTimeTimeFieldSpecified = !String.IsNullOrEmpty(val);
                 if (!String.IsNullOrEmpty(val)) {

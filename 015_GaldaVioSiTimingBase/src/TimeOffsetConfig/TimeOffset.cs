@@ -80,7 +80,7 @@ namespace GaldaVio.SiTimingBase.TimeOffsetConfig
                 // Remove timezone if present.
                 if (!String.IsNullOrEmpty(tempValue) && tempValue.Contains("+"))
                 {
-                    tempValue = tempValue.Substring(0, tempValue.IndexOf("+") - 1);
+                    tempValue = tempValue.Substring(0, tempValue.IndexOf("+"));
                 }
                 this.timeField = DateTime.MinValue + TimeSpan.Parse(tempValue);
             }
