@@ -1078,6 +1078,9 @@ namespace GaldaVio.SiTimingBase
 
         if (configRaw.Contains("<FailStage"))
           configRaw = configRaw.Replace("<FailStage", "<Fail");
+
+        if (configRaw.Contains("</FailStage"))
+          configRaw = configRaw.Replace("</FailStage", "</Fail");
       }
       return configRaw;
     }
