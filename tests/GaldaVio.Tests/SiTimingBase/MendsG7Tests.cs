@@ -1,8 +1,10 @@
-// 015 SiTimingBase (issue 32): the recent passes at radio controls, as the live monitor lists
-// them, on an event the test writes into the stand-in database. Uses SiTimingViews/Harness.cs.
+// 015 SiTimingBase (issue 32): the recent passes at radio controls, as the live monitor lists them,
+// and unique allocated start times, on events the test writes into the stand-in database. Uses
+// SiTimingViews/Harness.cs.
 using System;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
+using GaldaVio.SiTimingBase.CourseControlConfig;
 using GaldaVioTests.SiTimingViews;
 using Xunit;
 
@@ -45,6 +47,36 @@ namespace GaldaVioTests
             Assert.Single(data);
             Assert.Equal(string.Empty, data[0].ResultString);
             Assert.Equal(new TimeSpan(10, 5, 0), data[0].TimeOfDay);
+        }
+
+        /// <summary>
+        /// Unique allocated start times: a start time that a competitor still out holds stays taken, though
+        /// another competitor at that time has read out and gone home.
+        /// </summary>
+        [Fact]
+        public void AStartTimeHeldByACompetitorStillOutStaysTakenBesideOneWhoHasReturned()
+        {
+            Event eventObj = h.CreateEvent("Starts", useAllocatedStartTimes: true);
+            Class classObj = h.AddCourse(eventObj, "Blue");
+            h.AddDownloadControl(eventObj);
+            CourseControl start = h.AddCourseControl(Course.GetById(eventObj, classObj.Course.ID).Variants[0], h.AddControlMaster(eventObj, 1, StationMode.Start), 0);
+            h.Run(t =>
+            {
+                CourseControlTimePrecedence allocated = TimePrecedenceHelper.CreatePrecedence(TimePrecedence.Allocated);
+                allocated.AllocatedTimesUnique = true;
+                start.TimePrecedence = new[] { allocated };
+                start.Save(t);
+            });
+            classObj = Class.GetById(eventObj, classObj.ID);
+            TimeSpan ten = new TimeSpan(10, 0, 0);
+            EntryEvent ann = h.AddEntry(eventObj, classObj, "Ann", "Lee", 1001);
+            h.Run(t => { ann.AllocatedStartTime = ten; ann.Save(t); });
+            h.AddReadout(EntryEvent.GetById(eventObj, ann.ID), SiTimingViewHarness.Punch(1001, 10, StationMode.RDO, 11, 0));
+            EntryEvent bob = h.AddEntry(eventObj, classObj, "Bob", "Hay", 1002);
+            h.Run(t => { bob.AllocatedStartTime = ten; bob.Save(t); });
+
+            Assert.True(EntryEvent.GetById(eventObj, ann.ID).AllReturnedOrLostBroken);
+            Assert.False(EntryEvent.ValidateStartTimeUniqueCourse(classObj, ten, null));
         }
     }
 }
