@@ -613,13 +613,17 @@ namespace GaldaVio.SiTimingBase
                     allegiance = null;
                     attackedShips = new List<CourseControl>();
                     nationTotals = new Dictionary<string, decimal>();
-                    // One total is kept for each nation that appears on any control, whether or
-                    // not it is ever attacked.
+                    // One total is kept for each nation that appears on any nation or ship
+                    // control, whether or not it is ever attacked.
                     foreach (CourseControl control in Result.course.OnlyVariant.Controls)
                     {
                         if (control.ComplexScoringConfig.TreasureShipNation != null && !nationTotals.ContainsKey(control.ComplexScoringConfig.TreasureShipNation.Nation))
                         {
                             nationTotals.Add(control.ComplexScoringConfig.TreasureShipNation.Nation, 0);
+                        }
+                        if (control.ComplexScoringConfig.TreasureShip != null && !nationTotals.ContainsKey(control.ComplexScoringConfig.TreasureShip.Nation))
+                        {
+                            nationTotals.Add(control.ComplexScoringConfig.TreasureShip.Nation, 0);
                         }
                     }
                     atWarBonusTotal = 0;
@@ -811,9 +815,6 @@ namespace GaldaVio.SiTimingBase
                                         {
                                             toAdd = treasureAmount + atWarWithBonus;
                                         }
-                                        // The indexer throws for a ship nation that no course
-                                        // control declares as a TreasureShipNation, because
-                                        // nationTotals is filled only from those controls.
                                         nationTotals[punch.Control.ComplexScoringConfig.TreasureShip.Nation] += toAdd;
                                         currentCargo += toAdd;
                                         AddCurrentCargoNote(line);
