@@ -128,6 +128,10 @@ namespace GaldaVio.SiTimingBase
                                 {
                                     line.AddNote("Not started");
                                 }
+                                else if (this.actual.ContainsKey(punch.Control.ComplexScoringConfig.EstimateDeliveryStartOrFinishControl.GoodsName))
+                                {
+                                    line.AddNote("Already delivered");
+                                }
                                 else if (!gotGoodsPoint || !gotDeliveryPoint)
                                 {
                                     line.AddNote("Incomplete");
@@ -171,9 +175,6 @@ namespace GaldaVio.SiTimingBase
                                             // synchronisation.
                                             TimeSpan sync = maxPunch - minPunch;
                                             line.AddNote("Synchronised " + Result.course.Event.CombinedEvent.FormatTimespanElapsed(sync));
-                                            // Dictionary.Add throws if the same goods finishes
-                                            // twice with a valid result; the actual and bonus maps
-                                            // below behave the same.
                                             synchronised.Add(punch.Control.ComplexScoringConfig.EstimateDeliveryStartOrFinishControl.GoodsName, sync);
                                             foreach (EstimateDeliverySettingsSynchronisedBonus b in Result.course.ComplexScoringConfig.EstimateDeliverySettings.SynchronisedBonus)
                                             {
