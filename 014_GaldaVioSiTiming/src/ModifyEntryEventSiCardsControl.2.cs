@@ -291,7 +291,7 @@ namespace GaldaVio.SiTiming {
 					if (previousCompetitorNoRemoved.HasValue && compPtr >= previousCompetitorNoRemoved.Value - 1 && cardNumberRows.Count > compPtr + 1) {
 						for (int cardPtr = 0; cardPtr < cardNumberRows[compPtr + 1].Count; cardPtr++) {
 							if (cardNumberRows[compPtr + 1][cardPtr].Visible) {
-								if (cardNumberRows[compPtr + 1][cardPtr].Value != null) {
+								if (cardNumberRows[compPtr + 1][cardPtr].Value != null || cardPtr < cardNumberRows[compPtr].Count) {
 									CreateCardNumberTextBoxAsNeeded(compPtr, cardPtr);
 									cardNumberRows[compPtr][cardPtr].Visible = true;
 									cardNumberRows[compPtr][cardPtr].Value = cardNumberRows[compPtr + 1][cardPtr].Value;
