@@ -382,7 +382,7 @@ namespace GaldaVio.SiTiming
                         {
                             if (cardNumberRows[compPtr + 1][cardPtr].Visible)
                             {
-                                if (cardNumberRows[compPtr + 1][cardPtr].Value.HasValue)
+                                if (cardNumberRows[compPtr + 1][cardPtr].Value.HasValue || cardPtr < cardNumberRows[compPtr].Count)
                                 {
                                     CreateCardNumberTextBoxAsNeeded(compPtr, cardPtr);
                                     cardNumberRows[compPtr][cardPtr].Visible = true;
