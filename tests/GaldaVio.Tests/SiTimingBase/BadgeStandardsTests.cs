@@ -1,4 +1,4 @@
-// Issue 32 (group g6): result jobs of the 015 model that the mends put right, on a database set up as the
+// 015 SiTimingBase (issue 32): result jobs of the 015 model that the mends put right, on a database set up as the
 // views' harness does.
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ using Xunit;
 namespace GaldaVio.Tests.SiTimingBase
 {
     [Collection("Database")]
-    public class MendsG6Tests : IDisposable
+    public class BadgeStandardsTests : IDisposable
     {
         private readonly SiTimingViewHarness h = new SiTimingViewHarness();
 

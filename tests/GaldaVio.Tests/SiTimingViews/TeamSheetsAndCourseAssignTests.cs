@@ -10,7 +10,7 @@ using Xunit;
 namespace GaldaVioTests.SiTimingViews
 {
     [Collection("Database")]
-    public class SiTimingViews_MendsG5Tests : IDisposable
+    public class SiTimingViews_TeamSheetsAndCourseAssignTests : IDisposable
     {
         private readonly SiTimingViewHarness h = new SiTimingViewHarness();
 

@@ -14,7 +14,7 @@ using Xunit;
 namespace GaldaVioTests.SiTimingViews
 {
     [Collection("Database")]
-    public class SiTimingViews_MendsG4Tests : IDisposable
+    public class SiTimingViews_CardArchiveAndGpxImportTests : IDisposable
     {
         private readonly SiTimingViewHarness h = new SiTimingViewHarness();
 

@@ -11,7 +11,7 @@ using Xunit;
 namespace GaldaVioTests
 {
     [Collection("Database")]
-    public class SiTimingBase_MendsG7Tests : IDisposable
+    public class SiTimingBase_CommentaryAndStartTimeTests : IDisposable
     {
         private readonly SiTimingViewHarness h = new SiTimingViewHarness();
 
