@@ -50,7 +50,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
                     // Some implementations of the TimeSpan ToString use the format [d.]hh:mm:ss.fffffff[+|-zz:zz] (no days)
                     // in this case the +|-zz:zz is supposed to be timezone info but may cause parse problems in older .Net versions
                     // -> cut it
-                    time = time.Substring(0, time.IndexOf("+") - 1);
+                    time = time.Substring(0, time.IndexOf("+"));
                 }
                 this.timeField = DateTime.MinValue + TimeSpan.Parse(time);
             }
@@ -105,7 +105,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
                     // Some implementations of the TimeSpan ToString use the format [d.]hh:mm:ss.fffffff[+|-zz:zz] (no days)
                     // in this case the +|-zz:zz is supposed to be timezone info but may cause parse problems in older .Net versions
                     // -> cut it
-                    time = time.Substring(0, time.IndexOf("+") - 1);
+                    time = time.Substring(0, time.IndexOf("+"));
                 }
                 this.timeField = DateTime.MinValue + TimeSpan.Parse(time);
             }
