@@ -760,7 +760,10 @@ namespace GaldaVio.NorvoLor
                             var line = new ResultLine(this.Result, null, false);
                             line.DescriptionForNoPunch = "Not completed round " + round.RoundNumber.ToString();
                             if (round.Incomplete != null)
+                            {
                                 this.bonusPenaltyTimeOrPointsResultComponent.ProcessPunch(this.Result, line, null, round.Incomplete.BonusPenaltyTimeOrPoints, null);
+                                this.Result.AddLine(line);
+                            }
                             this.teamResult.AddTimeTaken(round.RoundNumber, IncompleteTime);
                         }
                     }
