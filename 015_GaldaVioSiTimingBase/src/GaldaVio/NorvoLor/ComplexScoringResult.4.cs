@@ -317,9 +317,9 @@ namespace GaldaVio.NorvoLor
                                 this.processor.Result.course.ComplexScoringConfig.ConstructionSettings.PointsSetNumberForEconomicFactors);
                             // Bonus minutes are the points value times the project's time-control
                             // minutes, rounded down, so 0.75 points on a 10 minute project gives 7
-                            // minutes. TimeSpan.Minutes is only the minutes component, so a time
-                            // of 1 hour 5 minutes counts as 5, not 65.
-                            int minutes = (int)Math.Floor(pointsValue * this.project.TimeControl.Time.Minutes);
+                            // minutes. The whole time counts, so a time of 1 hour 5 minutes counts
+                            // as 65.
+                            int minutes = (int)Math.Floor(pointsValue * (decimal)this.project.TimeControl.Time.TotalMinutes);
                             this.bonusAwarded = TimeSpan.FromMinutes(minutes);
                             // Recording completion by project name blocks later starts of this
                             // project with "Already complete" and lets the award control see that
