@@ -261,6 +261,7 @@ namespace GaldaVio.NorvoLor
 						penaltyAccruedDuringTimeLimit.Remove(timeLimitNumber);
 						timeLimitDuringControls.Remove(timeLimitNumber);
 						timesTaken.Remove(timeLimitNumber);
+						rankingsPending.Remove(timeLimitNumber);
 					}
 					startTimes.Add(timeLimitNumber, startTime);
 					bonusAccruedDuringTimeLimit.Add(timeLimitNumber, new Dictionary<int, decimal>());
@@ -332,8 +333,8 @@ namespace GaldaVio.NorvoLor
 					if (timeLimitFinish.Ranking != null
 						&& timeLimitDuringControls[timeLimitFinish.TimeLimitNumber].Count >= timeLimitFinish.Ranking.NumberDuringControlsRequired)
 					{
-						// Add throws if one limit is ranked twice for the same competitor, which
-						// can happen when a repeatable start leads to a second finish.
+						// A repeatable start clears any pending ranking for the limit, so a
+						// second finish does not rank the same limit twice.
 						rankingsPending.Add(timeLimitFinish.TimeLimitNumber, timeLimitFinish.Ranking);
 						line.AddNote("Ranked later");
 					}
@@ -441,7 +442,7 @@ namespace GaldaVio.NorvoLor
 													ProcessPunch(Result, notFinishedLine, c, tlfc.NotStartOrFinishPenalty.BonusPenaltyTimeOrPoints));
 											}
 
-											if (tlfc.NotStartOrFinishPenalty.UseSlowest != null)
+											if (tlfc.NotStartOrFinishPenalty.UseSlowest != null && !timesTaken.ContainsKey(tlfc.TimeLimitNumber))
 											{
 												if (notFinishedLine == null)
 												{
