@@ -131,8 +131,8 @@ namespace GaldaVio.NorvoLor
                 }
 
                 /// <summary>
-                /// Each unmet requirement adds its note and penalties. The result reflects the last
-                /// unmet requirement's PunchInvalid, not any of them.
+                /// Each unmet requirement adds its note and penalties. The result is invalid if any
+                /// unmet requirement has PunchInvalid set.
                 /// </summary>
                 public bool InvalidPrePointRequired(ComplexScoringResult result, ResultLine line, PrePointRequired [] requireds, CardNumber[] cardsPunched, TimeSpan? timeAt)
                 {
@@ -168,7 +168,8 @@ namespace GaldaVio.NorvoLor
                                 if (required.Penalty.PointsControl != null)
                                     penalties.Add(pointsControlComponent.ProcessPunch(result, line, required.Penalty.PointsControl));
                             }
-                            isInvalid = required.PunchInvalid;
+                            if (required.PunchInvalid)
+                                isInvalid = true;
                         }
                     }
                     return isInvalid;
