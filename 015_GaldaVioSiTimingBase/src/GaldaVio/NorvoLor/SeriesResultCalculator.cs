@@ -2180,7 +2180,7 @@ namespace GaldaVio.SiTimingBase
                 ret = date.ToString("dd-MMM");
             }
             else
-                ret = wholeSeries[eventPtr].Name + " - " + events[eventPtr].Date.ToSmartString();
+                ret = wholeSeries[eventPtr].Name + " - " + wholeSeries[eventPtr].Date.ToSmartString();
 
             if (config.SeriesResultCalculatorEvent != null)
             {
