@@ -204,7 +204,7 @@ namespace GaldaVio.SiTimingBase
                 }
                 // Errors are collected in the result, not thrown, so the table is still built and
                 // the errors are logged.
-                var results = RelayTeam.GetResults(relayClass, categories, null, relayInterimResultSettings, true, true, null);
+                var results = RelayTeam.GetResults(relayClass, categories, null, relayInterimResultSettings, true, true, null, eligibility);
                 foreach (string logMessageToAdd in results.Errors)
                 {
                     coordinator.logMessage(logMessageToAdd);

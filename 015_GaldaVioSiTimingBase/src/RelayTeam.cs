@@ -225,9 +225,21 @@ namespace GaldaVio.SiTimingBase
 			}
 		}
 
+		/// <summary>
+		/// A team is also non-competitive when the options' eligibility field is not met by all its
+		/// entries.
+		/// </summary>
 		public bool AreNonCompetitive(RelayTeamResultsOptions resultsOptions)
 		{
-			return NonCompetitive;
+			return NonCompetitive || (resultsOptions.Eligibility != null && !GetEligibility(resultsOptions.Eligibility.Field));
+		}
+
+		/// <summary>
+		/// A team is eligible when every entry in it is.
+		/// </summary>
+		public bool GetEligibility(EligibilityConfig.EligibilityField field)
+		{
+			return AllEntryEvents.All(ee => ee.Entry.GetEligibility(field));
 		}
 
 		#endregion
@@ -662,9 +674,10 @@ namespace GaldaVio.SiTimingBase
 
 		public class RelayTeamResultsOptions : IResultsOptions
 		{
-			public RelayTeamResultsOptions(RelayInterimResultSettings interimResultSettings)
+			public RelayTeamResultsOptions(RelayInterimResultSettings interimResultSettings, EligibilityFieldResult eligibility = null)
 			{
 				InterimResultSettings = interimResultSettings;
+				Eligibility = eligibility;
 			}
 
 			public RelayTeamResultsOptions(int legNumberForCumulativePositions)
@@ -675,6 +688,8 @@ namespace GaldaVio.SiTimingBase
 			public RelayInterimResultSettings InterimResultSettings { get; private set; }
 
 			public int? LegNumberForCumulativePositions { get; private set; }
+
+			public EligibilityFieldResult Eligibility { get; private set; }
 		}
 
 		public enum Status
@@ -1219,10 +1234,11 @@ namespace GaldaVio.SiTimingBase
 
 		/// <summary>
 		/// Builds the class results. Error messages are collected from every team, including those
-		/// filtered out by category. Leg positions and leg cumulative positions are worked out
-		/// before the overall sort, and topN is applied last.
+		/// filtered out by category or eligibility. Teams failing the eligibility field are left out,
+		/// or kept as non-competitive when it says so. Leg positions and leg cumulative positions are
+		/// worked out before the overall sort, and topN is applied last.
 		/// </summary>
-		public static ReturnValueWithErrors<RelayTeam> GetResults(RelayClass relayClass, CategoryResultsCategories categories = null, int? topN = null, RelayInterimResultSettings interimResultSettings = null, bool legPositions = false, bool legCumulativePositions = false, RelayTeam[] entries = null)
+		public static ReturnValueWithErrors<RelayTeam> GetResults(RelayClass relayClass, CategoryResultsCategories categories = null, int? topN = null, RelayInterimResultSettings interimResultSettings = null, bool legPositions = false, bool legCumulativePositions = false, RelayTeam[] entries = null, EligibilityFieldResult eligibility = null)
 		{
 			RelayTeam[] teams;
 			if (entries == null)
@@ -1242,7 +1258,8 @@ namespace GaldaVio.SiTimingBase
 					resultCalculationErrorMessage.AddRange(entryEvent.ResultCalculationErrorMessages);
 				}
 
-				if (categories == null || categories.IncludeCategory(team.Category))
+				if ((categories == null || categories.IncludeCategory(team.Category))
+					&& (eligibility == null || eligibility.IncludeNonEligibleAsNonComp || team.GetEligibility(eligibility.Field)))
 				{
 
 
@@ -1323,7 +1340,7 @@ namespace GaldaVio.SiTimingBase
 					(new ResultHelper<RelayTeam, RelayTeamResultsOptions>(RelayResultCompare, new RelayTeamResultsOptions(l))).SortAndSetPositions(resultsForLeg.ToArray());
 				}
 			}
-			ResultHelperWithTimeBehind<RelayTeam, RelayTeamResultsOptions> resultHelperWithTimeBehind = new ResultHelperWithTimeBehind<RelayTeam, RelayTeamResultsOptions>(RelayResultCompare, new RelayTeamResultsOptions(interimResultSettings));
+			ResultHelperWithTimeBehind<RelayTeam, RelayTeamResultsOptions> resultHelperWithTimeBehind = new ResultHelperWithTimeBehind<RelayTeam, RelayTeamResultsOptions>(RelayResultCompare, new RelayTeamResultsOptions(interimResultSettings, eligibility));
 			resultHelperWithTimeBehind.SortAndSetPositionsAndTimeBehind(results);
 			return new ReturnValueWithErrors<RelayTeam>(resultHelperWithTimeBehind.ReturnTopN(results, topN), resultCalculationErrorMessage.ToArray());
 		}
