@@ -385,7 +385,7 @@ namespace GaldaVio.SiTimingBase
                         // grab the xml between < and > - should be the primary config factors
                         newPropertyDefinition = newPropertyData.Substring(0, newPropertyData.IndexOf(">") + 1);
                         //then clip that opening off main string
-                        newPropertyData = newPropertyData.Substring(newPropertyDefinition.Length + 1);
+                        newPropertyData = newPropertyData.Substring(newPropertyDefinition.Length);
 
                         bool handicingConveriosnBegun = false;
                         foreach(string attribute in attributesToElements.Keys)
