@@ -134,9 +134,16 @@ namespace GaldaVio.SiTimingBase
                     int? cardLabel = null;
                     if (!String.IsNullOrEmpty(row.Contents[columns.CardLabel.Number]))
                     {
-                        // A non-numeric label throws FormatException here. That exception is not
-                        // caught inside the row, so it leaves the import loop.
-                        cardLabel = int.Parse(row.Contents[columns.CardLabel.Number]);
+                        // A non-numeric label is reported, and the row is still imported without it.
+                        int label;
+                        if (int.TryParse(row.Contents[columns.CardLabel.Number], out label))
+                        {
+                            cardLabel = label;
+                        }
+                        else
+                        {
+                            result.AddError("Card label not a valid number: " + row.Contents[columns.CardLabel.Number], row);
+                        }
                     }
 
 
