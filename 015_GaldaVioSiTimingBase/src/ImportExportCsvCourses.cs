@@ -289,7 +289,7 @@ namespace GaldaVio.SiTimingBase
 								foreach (StationMode stationMode in Enum.GetValues(typeof(StationMode)))
 								{
 									string remain = null;
-									if (stationText.ToUpper().StartsWith(stationMode.ToString()))
+									if (stationText.ToUpper().StartsWith(stationMode.ToString().ToUpper()))
 									{
 										// The remainder is cut from the original text using the
 										// prefix length, so it keeps its original case for the
@@ -877,6 +877,10 @@ namespace GaldaVio.SiTimingBase
 						if (course.Distance != null)
 						{
 							measurements.Add(MeasurementsHelper.MeasurementToString(course.Distance));
+						}
+						else if (course.Climb != null)
+						{
+							measurements.Add(string.Empty);
 						}
 						if (course.Climb != null)
 						{
