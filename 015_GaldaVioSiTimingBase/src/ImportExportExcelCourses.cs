@@ -780,7 +780,7 @@ namespace GaldaVio.SiTimingBase
                     var serialisationResult = XmlSerialisationHelper.DeserialiseWithErrors<ComplexScoringConfig.CourseSettings>(courseRow.Contents[courseColumns.ComplexScoringConfigCourseSettings.Number]);
                     foreach (var error in serialisationResult.Errors)
                         result.AddError("Complex Scoring Config Course Settings Error: " + error, courseRow);
-                    if ((serialisationResult.Config == null) && (serialisationResult.Config.CreatedByDefault != null))
+                    if ((serialisationResult.Config == null) || (serialisationResult.Config.CreatedByDefault != null))
                         variant.Course.ComplexScoringConfig = null;
                     else
                         variant.Course.ComplexScoringConfig = serialisationResult.Config;
@@ -1073,7 +1073,7 @@ namespace GaldaVio.SiTimingBase
                         var serialisationResult = XmlSerialisationHelper.DeserialiseWithErrors<ComplexScoringConfig.ControlSettings>(row.Contents[columns.ComplexScoringConfigControlSettings.Number]);
                         foreach (var error in serialisationResult.Errors)
                             result.AddError("Complex Scoring Config Control Settings Error: " + error, row);
-                        if ((serialisationResult.Config == null) && (serialisationResult.Config.CreatedByDefault != null))
+                        if ((serialisationResult.Config == null) || (serialisationResult.Config.CreatedByDefault != null))
                             courseControl.ComplexScoringConfig = null;
                         else
                             courseControl.ComplexScoringConfig = serialisationResult.Config;
