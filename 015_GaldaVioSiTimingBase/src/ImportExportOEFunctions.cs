@@ -959,7 +959,7 @@ namespace GaldaVio.SiTimingBase
 						cells[5] = FormatOETime(teamTime);
 					cells[6] = team.GetTeamStatus(null) == RelayTeam.Status.ok ? "0" : "3";
 					if (team.Position != null && team.Position.GotResult)
-						cells[23 + relayClass.NumLegs * 11] = team.Position.PositionOrdinal.ToString();
+						cells[24 + relayClass.NumLegs * 11] = team.Position.PositionOrdinal.ToString();
 
 					cells[7] = "1";
 					cells[9] = team.Club;
