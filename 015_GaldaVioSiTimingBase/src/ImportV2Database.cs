@@ -1638,6 +1638,7 @@ namespace GaldaVio.SiTimingBase
                         if (entryEvent == null)
                         {
                             LogException(new ApplicationException("Cannot find relay lap."));
+                            continue;
                         }
                         else
                         {
