@@ -1722,10 +1722,10 @@ namespace GaldaVio.SiTimingBase
 
                                     foreach (InterClubScoreForPositionPosition position in scoreForPosition.Position)
                                     {
-                                        // Uses the runner's own course or class position here, not
-                                        // PositionToUse. A position missing from the table scores
+                                        // Uses PositionToUse here, as the result check above does.
+                                        // A position missing from the table scores
                                         // 0.
-                                        if (position.Position == tempResult.EntryEvent.Position.PositionOrdinal)
+                                        if (position.Position == tempResult.PositionToUse.PositionOrdinal)
                                         {
                                             scoreForThisPosition = position.Value;
                                             break;
