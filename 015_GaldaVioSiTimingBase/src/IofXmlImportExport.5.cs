@@ -196,10 +196,9 @@ namespace GaldaVio.SiTimingBase
                         SiCard siCard = new SiCard(entryEvent, cardNumbers[i]);
                         if (importStatus.entryEventKey.Event.CombinedEvent.CardAllocation.SpecificCompetitor)
                         {
-                            // With competitor-specific allocation, card i is given to competitor
-                            // i. This needs at least as many competitors as card numbers, and only
-                            // one competitor is created here.
-                            siCard.Competitor = entry.Competitors[i];
+                            // With competitor-specific allocation, every card is given to the
+                            // single competitor created here.
+                            siCard.Competitor = competitor;
                         }
                         importedCards.importedCardNumbers.Add(siCard.CardNumber);
                     }
