@@ -307,6 +307,10 @@ namespace GaldaVio.SiTimingBase
                                 return;
                             }
                         }
+                        else
+                        {
+                            entryMaster = null;
+                        }
                     }
 
                     // Captured before the transaction creates an entry event, so that the count
