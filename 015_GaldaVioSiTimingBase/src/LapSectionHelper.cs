@@ -194,12 +194,12 @@ namespace GaldaVio.SiTimingBase
 
         private static bool LapCanBeFastest(string lapSectionName, StoredSplit split)
         {
-            // The section match is exact, so a null section name matches only splits whose section
-            // is null, not ones whose section is empty.
+            // A null section name and an empty one are treated as the same section, as in the
+            // grouping of laps.
             return split.Laps != null &&
                    split.LapTime != null &&
                    split.LapCanBeFastest &&
-                   split.LapSectionName == lapSectionName;
+                   (split.LapSectionName ?? string.Empty) == (lapSectionName ?? string.Empty);
         }
 
         /// <summary>
