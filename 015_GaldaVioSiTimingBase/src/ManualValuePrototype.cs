@@ -526,7 +526,8 @@ namespace GaldaVio.SiTimingBase
                 {
                     save = true;
                 }
-                else if (existing.Description.StartsWith(ManualStartTimeConvertedFromOldMiniMass)
+                else if (existing.Description != null
+                    && existing.Description.StartsWith(ManualStartTimeConvertedFromOldMiniMass)
                     && miniMassStartTime > existing.Value)
                 {
                     save = true;
