@@ -217,24 +217,24 @@ namespace GaldaVio.SiTimingBase
 			}
 
 			/// <summary>
-			/// Numbers without the MTB prefix are zero-padded to six digits and prefixed, e.g. 1234
-			/// becomes MTB001234; a trailing "/X" level letter is then removed.
+			/// A trailing "/X" level letter is first removed; numbers not containing MTB are then
+			/// zero-padded to six digits and prefixed, e.g. 1234 becomes MTB001234.
 			/// </summary>
 			public override string FormatMembershipNumberForSearch(string membershipNumberRaw)
 			{
 				string result = base.FormatMembershipNumberForSearch(membershipNumberRaw);
-				if (!result.StartsWith("MTB"))
+				// strip off SIAC shared tag id e.g. 0103MTB1234567/C goes to 0103MTB1234567
+				if (result.Length > 2 && result.Substring(result.Length - 2, 1) == "/")
+				{
+					result = result.Substring(0, result.Length - 2);
+				}
+				if (!result.Contains("MTB"))
 				{
 					while (result.Length < NumberOfDigits)
 					{
 						result = "0" + result;
 					}
 					result = "MTB" + result;
-				}
-				// strip off SIAC shared tag id e.g. 0103MTB1234567/C goes to 0103MTB1234567
-				if (result.Substring(result.Length - 2, 1) == "/")
-				{
-					result = result.Substring(0, result.Length - 2);
 				}
 				return result;
 			}
