@@ -252,12 +252,15 @@ namespace GaldaVio.SiTimingBase
                   {
                      if (!eventObj.CertificateLayout.CombinedEvent)
                      {
-                        ResultMethod resultMethod = entry.Class.Course.ResultMethod;
-                        // Only timed courses show a time. Points and laps courses leave this part
-                        // empty.
-                        if (resultMethod == ResultMethod.Time || resultMethod == ResultMethod.LiveEventMonitor)
+                        if (entry.Class != null)
                         {
-                           time = entry.Result.TotalTime;
+                           ResultMethod resultMethod = entry.Class.Course.ResultMethod;
+                           // Only timed courses show a time. Points and laps courses leave this part
+                           // empty.
+                           if (resultMethod == ResultMethod.Time || resultMethod == ResultMethod.LiveEventMonitor)
+                           {
+                              time = entry.Result.TotalTime;
+                           }
                         }
                      }
                      else
