@@ -86,6 +86,8 @@ namespace GaldaVio.SiTimingBase
 			if(item is CertificateLayout.CertificateItemTime)
 			{
 				// Print only for time-based events
+				if(result.Class == null)
+					return null;
 				ResultMethod resultMethod = result.Class.Course.ResultMethod;
 				if(resultMethod == ResultMethod.Time || resultMethod == ResultMethod.LiveEventMonitor)
 				{
