@@ -93,10 +93,8 @@ namespace GaldaVio.SiTimingBase
                 {
                     if (colNo == Group.Position.Number) return FormatPosition(result.Position);
                     if (colNo == Group.BibNumber.Number) return result.BibNumberForDisplay(true).Number;
-                    // Reads result.Class without a null check, unlike the constructor scan; an
-                    // entry with no class reaching these branches would throw.
-                    if (colNo == Group.Course.Number) return result.Class.Course.Name;
-                    if (colNo == Group.Class.Number) return result.Class.Name;
+                    if (colNo == Group.Course.Number) return result.Class != null ? result.Class.Course.Name : "";
+                    if (colNo == Group.Class.Number) return result.Class != null ? result.Class.Name : "";
                     // Time behind is shown as minutes and seconds through the combined event's
                     // formatter.
                     if (colNo == Group.Behind.Number) return result.Event.CombinedEvent.FormatTimeBehind(result.TimeBehind, TimeBehindSettings.MINS_SECS);
