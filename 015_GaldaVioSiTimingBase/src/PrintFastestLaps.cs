@@ -188,7 +188,7 @@ namespace GaldaVio.SiTimingBase
                     else if (columnNo == Group.Category.Number)
                         return lap.EntryEvent.Entry.Category;
                     else if (columnNo == Group.Class.Number)
-                        return this.lap.EntryEvent.Class.Name;
+                        return this.lap.EntryEvent.Class != (Class)null ? this.lap.EntryEvent.Class.Name : String.Empty;
                     else if (columnNo == Group.LapTime.Number)
                         return Group.PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, this.lap.LapTime);
                     else if (columnNo == Group.Competitor.Number)
