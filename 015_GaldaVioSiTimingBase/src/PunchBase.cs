@@ -736,11 +736,15 @@ namespace GaldaVio.SiTimingBase
 				sql.Append(")");
 			}
 			
-			// With no configurations nothing at all is appended, leaving a trailing " AND " from
-			// the caller.
+			// With no configurations a condition that matches nothing is appended, so no mark
+			// belongs to the control.
 			if (firstLine)
 			{
 				sql.Append(")");
+			}
+			else
+			{
+				sql.Append("(1=0)");
 			}
 		}
 		
