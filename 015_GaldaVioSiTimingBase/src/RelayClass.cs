@@ -511,14 +511,14 @@ namespace GaldaVio.SiTimingBase
         }
 
         /// <summary>
-        /// Lists the leg and parallel slots covered by one entry. Legs with an EntryNumber match on
-        /// that number and always use parallel 1. The other legs are numbered in order, counting
-        /// from 1. Because these two numbering schemes are separate, a shared number can match
-        /// slots from both.
+        /// Lists the leg and parallel slots covered by one entry. Entries are numbered in leg order,
+        /// counting from 1, in the same way as NumEntryMasters. Legs that share an EntryNumber take
+        /// their numbers where that EntryNumber first appears and all map to those same entries.
         /// </summary>
         public LegAndParallelNumber[] LegAndParallelNumbersForEntryMaster(int entryNumber)
         {
             List<LegAndParallelNumber> legAndParallelNumbers = new List<LegAndParallelNumber>();
+            Dictionary<int, int> sharedEntryBases = new Dictionary<int, int>();
 
             int entryMasterNumber = 0;
 
@@ -526,23 +526,28 @@ namespace GaldaVio.SiTimingBase
             {
                 RelayLegConfig legConfig = GetLegConfig(legNumber);
 
+                int baseNumber;
+
                 if (legConfig.EntryNumber != null)
                 {
-                    if (legConfig.EntryNumber.Value == entryNumber)
+                    if (!sharedEntryBases.TryGetValue(legConfig.EntryNumber.Value, out baseNumber))
                     {
-                        legAndParallelNumbers.Add(new LegAndParallelNumber(legNumber, 1));
+                        baseNumber = entryMasterNumber;
+                        entryMasterNumber += legConfig.Parallel;
+                        sharedEntryBases.Add(legConfig.EntryNumber.Value, baseNumber);
                     }
                 }
                 else
                 {
-                    for (int parallelNumber = 1; parallelNumber <= legConfig.Parallel; ++parallelNumber)
-                    {
-                        ++entryMasterNumber;
+                    baseNumber = entryMasterNumber;
+                    entryMasterNumber += legConfig.Parallel;
+                }
 
-                        if (entryMasterNumber == entryNumber)
-                        {
-                            legAndParallelNumbers.Add(new LegAndParallelNumber(legNumber, parallelNumber));
-                        }
+                for (int parallelNumber = 1; parallelNumber <= legConfig.Parallel; ++parallelNumber)
+                {
+                    if (baseNumber + parallelNumber == entryNumber)
+                    {
+                        legAndParallelNumbers.Add(new LegAndParallelNumber(legNumber, parallelNumber));
                     }
                 }
             }
