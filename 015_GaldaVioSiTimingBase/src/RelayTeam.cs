@@ -1007,8 +1007,7 @@ namespace GaldaVio.SiTimingBase
 		/// <summary>
 		/// Loads the class's teams with classes, and an optional result cache, handed to each team
 		/// for use while it loads its entry events. When classes are not given they are fetched
-		/// here to build the class list, but the loaded teams receive the argument as passed, which
-		/// may be null.
+		/// here to build the class list, and the loaded teams receive that list.
 		/// </summary>
 		public static RelayTeam[] GetRelayTeamsWithClassPreloaded(RelayClass relayClass, Class[] possibleClasses = null, Dictionary<Guid, StoredResultCacheItem> storedResultCache = null)
 		{
@@ -1023,7 +1022,7 @@ namespace GaldaVio.SiTimingBase
 			sqlBuilder.AddSimpleSelect(prototype);
 			sqlBuilder.Append(" WHERE ");
 			sqlBuilder.AddWhereEquals(prototype.relayClassId, relayClass.ID);
-			RelayTeam[] result = DataTable.GetDataSet(relayClass.Database, sqlBuilder, () => new RelayTeam(relayClass) { possibleClasses = possibleClasses, storedResultCache = storedResultCache });
+			RelayTeam[] result = DataTable.GetDataSet(relayClass.Database, sqlBuilder, () => new RelayTeam(relayClass) { possibleClasses = classes, storedResultCache = storedResultCache });
 			Array.Sort(result, new RelayTeamSorter(relayClass.Event, SortOrder.TeamNumber));
 			return result;
 		}
