@@ -97,9 +97,9 @@ public static partial class CalculatedResult
                                     formStringBuilder.Append(raceForHorseOverride.FormMultiplier);
                                 }
                             }
-                            // Dictionary.Add throws if the same race is punched twice on one
-                            // course, because each race number can hold only one adjusted form.
-                            adjustedForm.Add(race.Number, form);
+                            // A race punched twice on one course replaces the earlier entry,
+                            // because each race number can hold only one adjusted form.
+                            adjustedForm[race.Number] = form;
                             formStringBuilder.Append(" = ");
                             formStringBuilder.Append(form.ToString(Result.CourseVariant.Course.ComplexScoringConfig.HorseRacingSettings.FormFormat));
                             split.AddNote(formStringBuilder.ToString());
@@ -151,7 +151,7 @@ public static partial class CalculatedResult
 
                                 split.AddNote(ourHorse.Position.ToString());
 
-                                virtualRacePositions.Add(race.Number, ourHorse.Position);
+                                virtualRacePositions[race.Number] = ourHorse.Position;
 
                                 List<ResultDetailBase> raceBonuses = new List<ResultDetailBase>();
 
@@ -181,14 +181,14 @@ public static partial class CalculatedResult
 
                                 // A total is stored even when no bonus matched, so the export
                                 // shows an empty total for races that were run.
-                                virtualRaceBonuses.Add(race.Number, new ResultDetailTotal(Result, raceBonuses.ToArray()));
+                                virtualRaceBonuses[race.Number] = new ResultDetailTotal(Result, raceBonuses.ToArray());
                             }
                             if (race.OtherTeams != null)
                             {
                                 // Ranking against the other teams uses the adjusted form, and
                                 // positions are settled later by the ranking coordinator. The note
                                 // tells the competitor this.
-                                raceRankingComponents.Add(race.Number, RankingPointsResultComponent.AddToRankingCoordinator(Result, race.OtherTeams.Description, race.OtherTeams.RankingPoints, form));
+                                raceRankingComponents[race.Number] = RankingPointsResultComponent.AddToRankingCoordinator(Result, race.OtherTeams.Description, race.OtherTeams.RankingPoints, form);
                                 split.AddNote("Ranked later");
                             }
                         }
