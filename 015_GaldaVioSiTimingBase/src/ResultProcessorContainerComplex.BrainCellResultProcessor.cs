@@ -159,7 +159,7 @@ namespace GaldaVio.SiTimingBase
 										if (!timeUpTimeTaken.HasValue || timeUpTimeTaken.Value < this.GetBrainCell(split.CourseControl.ComplexScoringConfig.BrainCellControl.BrainCellNumber).TimeUpTooEarlyPenalty.MinTime)
 										{
 											note += " (Early)";
-											this.brainCellPenalties[split.CourseControl.ComplexScoringConfig.BrainCellControl.BrainCellNumber].Add(this.timeBandResultComponent.ProcessPunch(split, this.GetBrainCell(split.CourseControl.ComplexScoringConfig.BrainCellControl.BrainCellNumber).TimeUpTooEarlyPenalty.MinTime - timeUpTimeTaken.Value, this.GetBrainCell(split.CourseControl.ComplexScoringConfig.BrainCellControl.BrainCellNumber).TimeUpTooEarlyPenalty.TimeBandControl));
+											this.brainCellPenalties[split.CourseControl.ComplexScoringConfig.BrainCellControl.BrainCellNumber].Add(this.timeBandResultComponent.ProcessPunch(split, this.GetBrainCell(split.CourseControl.ComplexScoringConfig.BrainCellControl.BrainCellNumber).TimeUpTooEarlyPenalty.MinTime - timeUpTimeTaken.GetValueOrDefault(), this.GetBrainCell(split.CourseControl.ComplexScoringConfig.BrainCellControl.BrainCellNumber).TimeUpTooEarlyPenalty.TimeBandControl));
 
 										}
 										split.AddNote(note);
