@@ -96,11 +96,16 @@ namespace GaldaVio.SiTimingBase
 				}
 
 				/// <summary>
-				/// False while no chief inspector has been chosen, so murderer and Police HQ
-				/// punches act as non-chief until then.
+				/// With the role disabled this always returns true. Otherwise false while no chief
+				/// inspector has been chosen, so murderer and Police HQ punches act as non-chief
+				/// until then.
 				/// </summary>
 				private bool IsChiefInsepctor(PunchCompetitor[] comps)
 				{
+					if (!Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.UseChiefInspectorRole)
+					{
+						return true;
+					}
 					if (this.chiefInspectorComp == null)
 					{
 						return false;
