@@ -117,12 +117,11 @@ namespace GaldaVio.SiTimingBase
 							result.averageOfAll = average;
 							if (result.Difference.HasValue) withDifference.Add(result);
 						}
-						// The comparer reads Difference.Value on every entrant passed in, and the
-						// full results array is what is sorted, so an entrant with null proximity
-						// points would throw; the withDifference list is built but not used here.
+						// The comparer reads Difference.Value on every entrant passed in, so only
+						// the withDifference list, holding entrants with proximity points, is sorted.
 						// Closest to the average ranks first: averages 10, points 8 and 13 give
 						// differences -2 and 3, so 8 beats 13 on absolute value.
-						new ResultHelper<RankingProximityToAverageResultComponent, ResultsOptionsRanking>((x, y, resultsOptions, compareForEquals) => Math.Abs(x.Difference.Value).CompareTo(Math.Abs(y.Difference.Value)), new ResultsOptionsRanking(createSplitForAdjustment)).SortAndSetPositions(results);
+						new ResultHelper<RankingProximityToAverageResultComponent, ResultsOptionsRanking>((x, y, resultsOptions, compareForEquals) => Math.Abs(x.Difference.Value).CompareTo(Math.Abs(y.Difference.Value)), new ResultsOptionsRanking(createSplitForAdjustment)).SortAndSetPositions(withDifference.ToArray());
 					}
 				}
 
