@@ -104,7 +104,7 @@ namespace GaldaVio.SiTimingBase
 
 					// 3: timestamp - unsure what this refers to:
 					// Probably (from Swedish server) when punch was entered into the API, as compared to when it was actually punched (trivial difference)
-					DateTime timestamp = DateTime.Parse(line[3]);
+					DateTime timestamp = ConvertSwedishTime(line[3]);
 
 					// 4: readerdata (raw data from the unit)
 					string raw = line[4];
