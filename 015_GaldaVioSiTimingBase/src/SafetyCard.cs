@@ -71,8 +71,8 @@ namespace GaldaVio.SiTimingBase
 					{
 						case SortOrder.PunchTime:
 							// Uses the approximate time when the calculated time is null.
-							// LastPunch is null for a card without kept punches, and such a card
-							// would fail here.
+							// GetOutstandingCards leaves out a card without kept punches, so
+							// LastPunch is set here.
 							result = CommonFunctions.CompareTimes(x.LastPunch.CalculatedTimeOfDayApproxIfNull, y.LastPunch.CalculatedTimeOfDayApproxIfNull, true);
 							break;
 
@@ -678,7 +678,11 @@ namespace GaldaVio.SiTimingBase
 			List<SafetyCard> outstandingCards = new List<SafetyCard>();
 			foreach(SiCard siCard in EntryEvent.GetOutstanding(eventObj))
 			{
-				outstandingCards.Add(GetForSiCard(siCard, includeDeleted));
+				// A card left with no kept punches (its readout deleted on the safety check) has no
+				// last punch to show, and is inactive rather than outstanding, as CardUseLegend says.
+				SafetyCard safetyCard = GetForSiCard(siCard, includeDeleted);
+				if(safetyCard.LastPunch != null)
+					outstandingCards.Add(safetyCard);
 			}
 
 			Dictionary<int, List<PunchBase>> unidentifiedByCardNumber = GetUnidentifiedByCardNumber(eventObj, includeDeleted);
