@@ -108,8 +108,8 @@ namespace GaldaVio.SiTimingBase
 			siCardId = new DataFieldGuid(this, "SiCardID", new SiCard(new EntryEvent(eventObj)));
 			downloadId = new DataFieldGuid(this, "DownloadID", new Download(eventObj));
 
-			// Both indexes are unique, so a card use holds at most one download and a download
-			// belongs to at most one card use.
+			// The record's own ID is appended to both indexes, so they stay unique while a card
+			// use holds several downloads.
 			index1 = new DataIndex(this, 1, true, siCardId);
 			index2 = new DataIndex(this, 2, true, downloadId);
 		}
