@@ -127,7 +127,8 @@ namespace GaldaVio.SiTimingBase
 			siCardId = new DataFieldGuid(this, "SiCardID", new SiCard(new EntryEvent(eventObj)));
 			nonDownloadPunchId = new DataFieldGuid(this, "NonDownloadPunchID", new NonDownloadPunch(eventObj));
 
-			// Both indexes are unique: one punch per card use, and one card use per punch.
+			// The record's own ID is appended to both indexes, so they stay unique while a card
+			// use holds many punches.
 			index1 = new DataIndex(this, 1, true, siCardId);
 			index2 = new DataIndex(this, 2, true, nonDownloadPunchId);
 		}
