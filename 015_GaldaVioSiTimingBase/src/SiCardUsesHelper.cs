@@ -22,7 +22,7 @@ namespace GaldaVio.SiTimingBase
         /// </summary>
         /// <param name="siCard">The SI Card</param>
         public SiCardUsesHelper(SiCard siCard)
-            : this(siCard.EntryEvent.Event, siCard.CardNumber, siCard.EntryEvent.Entry, siCard.EntryEvent.EntryOrder, siCard, false, null) { }
+            : this(siCard.EntryEvent.Event, siCard.CardNumber, siCard.EntryEvent.Entry, siCard.EntryEvent.EntryOrder, siCard, false, siCard.EntryEvent.Event.IsRelay ? siCard.EntryEvent.RelayTeam : null) { }
 
         /// <summary>
         /// Make a new SI Card Uses Helper where there isn't an SI Card yet
