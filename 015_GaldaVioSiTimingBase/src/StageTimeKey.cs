@@ -270,6 +270,11 @@ namespace GaldaVio.SiTimingBase
                       aloneStage, stageVoidWord, StageTimeKeyType.Total, null, null,
                       !courseClass.Event.CombinedEvent.NonCompetitiveEventSortOrder.HasValue,
                       runsToCount == 1 && !forceBestAndTotal ? "Best" : "Total"));
+                if (includeCumulative && courseClass.CourseDetails.InterimResultSettingsForStageCumulative(control.StageName) != null)
+                    ret.Add(new StageTimeKey(control.StageName, aloneStage, stageVoidWord,
+                      StageTimeKeyType.Cumulative, null, null,
+                      !courseClass.Event.CombinedEvent.NonCompetitiveEventSortOrder.HasValue,
+                      "Overall"));
               }
               if (forceBestAndTotal)
               {
