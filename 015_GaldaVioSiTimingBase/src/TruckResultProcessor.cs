@@ -44,7 +44,7 @@ namespace GaldaVio.SiTimingBase
                             {
                                 // Lookups assume every punched card number was added to the
                                 // per-card dictionaries; an unknown card throws.
-                                invalid = (invalid == true) || IsInvalidWarehouseControl(line, punch, cardNumberToTruckType[cardNumber], cardNumberToCargos[cardNumber]);
+                                invalid = IsInvalidWarehouseControl(line, punch, cardNumberToTruckType[cardNumber], cardNumberToCargos[cardNumber]) || (invalid == true);
                             }
                         }
                         else
