@@ -104,6 +104,7 @@ namespace GaldaVio.WinBase
         }
         var process = new System.Diagnostics.Process();
         process.StartInfo.FileName = batFilename;
+        process.StartInfo.UseShellExecute = true;
         process.StartInfo.Verb = "runas";
         process.Start();
         process.WaitForExit();
