@@ -275,7 +275,9 @@ namespace GaldaVio.WinBase
           PointDouble centre = new PointDouble(minX + (maxX - minX) / 2, minY + (maxY - minY) / 2);
           // Zoom drops by one per tenfold growth of the bounding-box diagonal; e.g. a 2500 m
           // diagonal gives log10 of about 3.4, so the zoom is 17 - 3 = 14.
-          int zoom = 17 - ((int)Math.Floor(Math.Log10(LonLatConversions.DistanceMetres(new PointDouble(minX, minY), new PointDouble(maxX, maxY)))));
+          // Points that all share one location are shown like a single point.
+          double distance = LonLatConversions.DistanceMetres(new PointDouble(minX, minY), new PointDouble(maxX, maxY));
+          int zoom = distance > 0 ? 17 - ((int)Math.Floor(Math.Log10(distance))) : 15;
           SetInitialCentre(centre, zoom);
         }
       }
