@@ -182,12 +182,12 @@ namespace GaldaVio.WinBase
                                 if (punchData.PunchDateTime.Date.HasValue)
                                 {
                                     // Date is broken out properly - use that if it's different
-                                    if (punchData.PunchDateTime.Date.Value != lastPdt.Date.Value)
+                                    if (punchData.PunchDateTime.Date != lastPdt.Date)
                                     {
                                         punchFrom = punchData;
                                     }
                                 }
-                                else if (punchData.PunchDateTime.Day.Value != lastPdt.Day.Value)
+                                else if (punchData.PunchDateTime.Day != lastPdt.Day)
                                 {
                                     punchFrom = punchData;
                                 }
