@@ -229,12 +229,21 @@ namespace GaldaVio.WinBase
                                     // The message is marked as sent only after the service reports
                                     // success, so a failed call leaves it queued and it is retried
                                     // on the next pass.
+                                    bool markedAsSent = false;
                                     this.Application.Database.RunTransaction(delegate(DataTransaction transaction)
                                     {
                                         nextPushUp.MarkAsSent(transaction, remoteQueueOrder);
-                                    }, null, this.Application.LogException);
-                                    this.logWindow.LogMessage("Pushed up one record.");
-                                    result = ReplicationResult.Success;
+                                    }, delegate() { markedAsSent = true; }, this.Application.LogException);
+                                    if (markedAsSent)
+                                    {
+                                        this.logWindow.LogMessage("Pushed up one record.");
+                                        result = ReplicationResult.Success;
+                                    }
+                                    else
+                                    {
+                                        this.logWindow.LogMessage("Local database failed to mark replication message as sent.");
+                                        result = ReplicationResult.LocalFail;
+                                    }
                                 }
                             }
                             else
