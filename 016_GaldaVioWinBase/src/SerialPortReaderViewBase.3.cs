@@ -547,8 +547,14 @@ namespace GaldaVio.WinBase {
 					view.Application.LogException(new ApplicationException("An unexpected error has occurred trying to open communications. Is the port already in use by another program?", ex));
 					view.ClosePorts();
 				}
-				// Radio mode never talks to the station, so the port counts as open without
-				// detection or a config check and PortOpenSuccess is never reached for it.
+				// Radio mode never talks to the station, so the port counts as open at once, without
+				// detection, a config check or PortOpened (whose autosend wait would send commands).
+				if (port != null && view.isRadio) {
+					view.EnableConnectControls(EnableControlsStatus.Connected);
+					if (view.autoHide) {
+						view.HideControls(true);
+					}
+				}
 				if (port != null && !view.isRadio) {
 					bool tryForceSerial = this.baudRate == null && !forceSerialSpeed;
 					string errorFail = null;
