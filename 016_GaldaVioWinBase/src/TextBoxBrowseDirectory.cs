@@ -62,7 +62,7 @@ namespace GaldaVio.WinBase
 
 		override protected internal bool Validate()
 		{
-			if (this.Required && this.Value == "")
+			if (this.Required && String.IsNullOrEmpty(this.Value))
 			{
 				this.ValidationError = "Please select a value.";
 				return false;
