@@ -38,6 +38,11 @@ namespace GaldaVio.WinBase
 					this.ValidationError = "Please enter a valid decimal number.";
 					return false;
 				}
+				catch (System.OverflowException)
+				{
+					this.ValidationError = "Please enter a valid decimal number.";
+					return false;
+				}
 			}
 
 			if (this.Required)
