@@ -117,6 +117,9 @@ namespace GaldaVio.WinBase {
             for (int i = next; i < buttons.Count; i++) {
                 buttons[i].NullDetails();
             }
+
+            selected = null;
+            Value = currentValue;
             
             Layout();
         }
@@ -173,9 +176,8 @@ namespace GaldaVio.WinBase {
             set {
                 currentValue = value;
                 foreach (TreeButton button in buttons) {
-                    // Unused buttons keep their old Data and can still match; a null Data throws
-                    // here.
-                    if (button.Data.Equals(value)) {
+                    // Only buttons in use can match; null Data is compared safely.
+                    if (button.InUse && EqualityComparer<T>.Default.Equals(button.Data, value)) {
                         selected = button;
                         Layout();
                         break;
@@ -349,6 +351,12 @@ namespace GaldaVio.WinBase {
             public T Data {
                 get {
                     return data;
+                }
+            }
+
+            public bool InUse {
+                get {
+                    return inUse;
                 }
             }
             
