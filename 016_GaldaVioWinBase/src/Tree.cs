@@ -214,18 +214,25 @@ namespace GaldaVio.WinBase
 
                 label.Text = node.Name;
 
-                // With no colour set, the label keeps the colour it had before, which may come
-                // from an earlier node that used this row.
+                // With no colour set, the label goes back to the colour it inherits, as a new row
+                // has.
                 if (node.ForeColour != null)
                 {
                     label.ForeColor = node.ForeColour.Value;
                 }
+                else
+                {
+                    label.ResetForeColor();
+                }
 
-                // With no image set, the label keeps its earlier image, which may come from the
-                // node that used this row before.
+                // With no image set, the label shows no image.
                 if (!String.IsNullOrEmpty(node.Image))
                 {
                     label.Image = System.Drawing.Image.FromStream(GaldaVio.Base.Application.GetResourceStream(node.Image));
+                }
+                else
+                {
+                    label.Image = null;
                 }
 
                 expanded = node.ExpandedInitially;
