@@ -1495,12 +1495,11 @@ namespace GaldaVio.WinBase
 				View newCurrentOpenView = CurrentOpenView;
 				// Pops views until one implementing IHomeView is found. A chain with no home view
 				// would reach a null ParentView and fail.
-				do
+				while (!(newCurrentOpenView is IHomeView))
 				{
 					newCurrentOpenView.DoCloseView();
 					newCurrentOpenView = newCurrentOpenView.ParentView;
 				}
-				while (!(newCurrentOpenView is IHomeView));
 				DoOpenParentView(newCurrentOpenView);
 			});
 		}
