@@ -238,9 +238,8 @@ namespace GaldaVio.SiTimingBase
                                     pointsValue = this.processor.pointsBandComponent.PointsValue(this.processor.Result, split.PunchTime().Value, this.processor.economicFactors[this.project.Area].PointsBandControls, this.processor.Result.CourseVariant.Course.ComplexScoringConfig.ConstructionSettings.PointsSetNumberForEconomicFactors);
                                     // The bonus is the points value times the project's time
                                     // minutes, floored; for example 0.75 × 20 gives 15 minutes.
-                                    // Only the minutes part of that time is used, so 1h10m counts
-                                    // as 10.
-                                    this.bonusAwarded = TimeSpan.FromMinutes((int)(Math.Floor((pointsValue) * (decimal)this.project.TimeControl.Time.Minutes)));
+                                    // The whole time counts, so 1h10m counts as 70.
+                                    this.bonusAwarded = TimeSpan.FromMinutes((int)(Math.Floor((pointsValue) * (decimal)this.project.TimeControl.Time.TotalMinutes)));
                                 }
                                 this.processor.completedProjects[this.project.Name] = this;
                                 new ResultDetail(split, null).AddBonusTime(this.bonusAwarded);
