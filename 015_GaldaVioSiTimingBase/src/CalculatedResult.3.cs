@@ -730,8 +730,8 @@ namespace GaldaVio.SiTimingBase {
                 }
 
                 /// <summary>
-                /// Restarting a limit drops its earlier start, finish time, accrued points and
-                /// during controls, so it begins again from nothing.
+                /// Restarting a limit drops its earlier start, finish time, pending ranking, accrued
+                /// points and during controls, so it begins again from nothing.
                 /// </summary>
                 private void StartTimeLimit(int timeLimitNumber, TimeSpan startTime) {
                     if (startTimes.ContainsKey(timeLimitNumber)) {
@@ -740,6 +740,7 @@ namespace GaldaVio.SiTimingBase {
                         penaltyAccruedDuringTimeLimit.Remove(timeLimitNumber);
                         timeLimitDuringControls.Remove(timeLimitNumber);
                         timesTaken.Remove(timeLimitNumber);
+                        rankingsPending.Remove(timeLimitNumber);
                     }
                     startTimes.Add(timeLimitNumber, startTime);
                     bonusAccruedDuringTimeLimit.Add(timeLimitNumber, new Dictionary<int,decimal>());
