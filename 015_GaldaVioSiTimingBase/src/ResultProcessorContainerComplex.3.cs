@@ -276,8 +276,9 @@ namespace GaldaVio.SiTimingBase
                                             // among the others in the same time limit. The split
                                             // added here only carries the note, and a second split
                                             // named "Slowest" is made when the slowest time is
-                                            // known.
-                                            if(timeLimitFinishControl.NotStartOrFinishPenalty.UseSlowest != null)
+                                            // known. A leg already given a not-finish time above
+                                            // is finished by that time, not again by the slowest.
+                                            if(timeLimitFinishControl.NotStartOrFinishPenalty.UseSlowest != null && adjustmentDelegate == null)
                                             {
                                                 //occurs after arrange order by
                                                 createSplitForAdjustment(Result, Result.CourseVariant.Course.Event.ControlNamingModel.CourseControlNameShort(control), false, new SplitWorking.AdjustmentDelegate(delegate (SplitWorking split)
