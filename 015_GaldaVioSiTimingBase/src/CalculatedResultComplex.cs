@@ -382,8 +382,7 @@ namespace GaldaVio.SiTimingBase
 				/// </summary>
 				public bool InvalidPrePointRequired(SplitWorking split, PrePointRequired[] requireds, PunchCompetitor[] compsPunched, TimeSpan? timeAt)
 				{
-					// The result holds the PunchInvalid of the last unmet requirement, so a later
-					// unmet one with PunchInvalid false overrides an earlier true.
+					// The result is invalid if any unmet requirement has PunchInvalid set.
 					bool invalid = false;
 
 					foreach (PrePointRequired required in requireds)
@@ -425,7 +424,10 @@ namespace GaldaVio.SiTimingBase
 								_ = bonusPenaltyTimeOrPointsResultComponent.ProcessPunch(split, penaltyControl, required.Penalty.BonusPenaltyTimeOrPoints);
 							}
 
-							invalid = required.PunchInvalid;
+							if (required.PunchInvalid)
+							{
+								invalid = true;
+							}
 						}
 
 					}
