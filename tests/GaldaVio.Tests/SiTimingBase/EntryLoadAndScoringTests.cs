@@ -88,6 +88,35 @@ namespace GaldaVio.Tests.SiTimingBase
             Assert.Contains("Time Limit Ranking Pos 1=1", cells);
             Assert.Contains("Result Time=00:20:00", cells);
         }
+
+        /// <summary>
+        /// A started limit whose finish control (optional) is missed, with a not-finish time of 30 minutes and a
+        /// not-finish penalty that would also give it the slowest time: the not-finish time finishes it, once.
+        /// </summary>
+        [Fact]
+        public void AnUnfinishedLimitWithANotFinishTimeIsNotFinishedAgainByTheSlowestTime()
+        {
+            Event eventObj = h.CreateEvent("Limits");
+            var finish = new ControlSettings { TimeLimitFinishControl = new[] { new TimeLimitFinishControl {
+                TimeLimitNumber = 1, NotFinish = TimeLimitNotFinishType.SpecifiedTimeTaken, NotFinishSpecifiedTime = TimeSpan.FromMinutes(30),
+                NotStartOrFinishPenalty = new TimeLimitFinishControlNotStartOrFinishPenalty {
+                    AppliesTo = TimeLimitFinishControlNotStartOrFinishPenaltyAppliesTo.StartedNotFinished, UseSlowest = new object() } } } };
+            Class classObj = ComplexCourse(eventObj, StartLimit(false), finish);
+            h.Run(t =>
+            {
+                CourseControl limitFinish = Course.GetById(eventObj, classObj.Course.ID).Variants[0].Controls.Single(c => c.Number == 2);
+                limitFinish.ControlType = ControlType.Optional;
+                limitFinish.Save(t);
+            });
+            EntryEvent ann = h.AddEntry(eventObj, classObj, "Ann", "Lee", 1001);
+
+            h.AddReadout(ann, SiTimingViewHarness.Punch(1001, 1, StationMode.Start, 10, 0), SiTimingViewHarness.Punch(1001, 31, StationMode.Control, 10, 2),
+                SiTimingViewHarness.Punch(1001, 2, StationMode.Finish, 10, 20), SiTimingViewHarness.Punch(1001, 10, StationMode.RDO, 10, 25));
+
+            string[] cells = ComplexScoringExport(classObj);
+            Assert.Contains("Name=Ann Lee", cells);
+            Assert.Contains("Time Limit 1=00:30:00", cells);
+            Assert.Contains("Result Time=00:20:00", cells);
+        }
     }
 }
-
