@@ -1,10 +1,18 @@
 // 015 SiTimingBase (issue 34): result jobs of the 015 model that the mends put right, on a database set up as the
-// views' harness does: complex-scoring time limits worked out when a card is read out.
+// views' harness does: complex-scoring time limits worked out for the complex-scoring export, and the HTML relay
+// results' eligibility table.
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using GaldaVio.Base;
 using GaldaVio.SiTimingBase;
 using GaldaVio.SiTimingBase.ComplexScoringConfig;
+using GaldaVio.SiTimingBase.EligibilityConfig;
+using GaldaVio.SiTimingBase.HTMLExportConfig;
+using GaldaVio.SiTimingBase.RelayClassConfig;
 using GaldaVioTests.SiTimingViews;
 using Xunit;
 
@@ -117,6 +125,90 @@ namespace GaldaVio.Tests.SiTimingBase
             Assert.Contains("Name=Ann Lee", cells);
             Assert.Contains("Time Limit 1=00:30:00", cells);
             Assert.Contains("Result Time=00:20:00", cells);
+        }
+
+        /// <summary>
+        /// The HTML results of a relay event, set to add a Junior eligibility table for the relay class: the Hares'
+        /// two runners are both Junior, the Owls' second runner is not. The eligibility table lists the Hares only, the
+        /// main table both teams.
+        /// </summary>
+        [Fact]
+        public void TheRelayEligibilityTableListsOnlyTeamsWhoseRunnersAreAllEligible()
+        {
+            EligibilityField junior = new EligibilityField { Number = 1, Name = "Junior", Letter = "J" };
+            Event eventObj = h.CreateEvent("Relay", isRelay: true, configure: combinedEvent => combinedEvent.Eligibility = new[] { junior });
+            Class leg = h.AddCourse(eventObj, "Leg");
+            h.AddDownloadControl(eventObj);
+            CourseVariant variant = Course.GetById(eventObj, leg.Course.ID).Variants[0];
+            h.AddCourseControl(variant, h.AddControlMaster(eventObj, 1, StationMode.Start), 0);
+            h.AddCourseControl(variant, h.AddControlMaster(eventObj, 31), 1);
+            h.AddCourseControl(variant, h.AddControlMaster(eventObj, 2, StationMode.Finish), 1000);
+            leg = Class.GetById(eventObj, leg.ID);
+            RelayClass men = new RelayClass(eventObj);
+            h.Run(t =>
+            {
+                men.Name = "Men";
+                men.SetLegsConfig(new[] { new RelayLegConfig { LegNumber = 1, Parallel = 1 }, new RelayLegConfig { LegNumber = 2, Parallel = 1 } });
+                men.Save(t, false, false);
+            });
+            List<Guid> runners = new List<Guid>();
+            foreach (var (number, name, eligible) in new[] { (7, "Hares", new[] { true, true }), (8, "Owls", new[] { true, false }) })
+            {
+                h.Run(t =>
+                {
+                    RelayTeam team = new RelayTeam(RelayClass.GetById(eventObj, men.ID));
+                    team.TeamNumber = number;
+                    team.TeamName = name;
+                    team.Save(t, false, false);
+                    team.CreateOrRemoveEntriesForNumLegs(t);
+                    for (int l = 1; l <= 2; l++)
+                    {
+                        EntryEvent runner = team.GetEntryEvent(new RelayClass.LegAndParallelNumber(l, 1));
+                        runner.Class = leg;
+                        runner.Save(t);
+                        runner.Entry.SetEligibility(junior, eligible[l - 1]);
+                        runner.Entry.Save(t);
+                        SiCard card = new SiCard(runner, number * 100 + l);
+                        card.Competitor = runner.Entry.Competitors[0];
+                        card.Save(t);
+                        runners.Add(runner.ID);
+                    }
+                });
+            }
+            // Each runner's read-out: the Hares' legs in 20 minutes each, the Owls' in 25.
+            foreach (Guid id in runners)
+            {
+                EntryEvent runner = EntryEvent.GetById(eventObj, id);
+                int card = runner.SiCards[0].CardNumber, minutes = card / 100 == 7 ? 20 : 25, start = card % 100 == 1 ? 0 : minutes;
+                h.AddReadout(runner, SiTimingViewHarness.Punch(card, 1, StationMode.Start, 10, start), SiTimingViewHarness.Punch(card, 31, StationMode.Control, 10, start + 5),
+                    SiTimingViewHarness.Punch(card, 2, StationMode.Finish, 10, start + minutes), SiTimingViewHarness.Punch(card, 10, StationMode.RDO, 11, 0));
+            }
+
+            var config = new HTMLExportConfig { Settings = new HTMLExportConfigSettings(), HTMLExportEvent = new[] { new HTMLExportEvent {
+                RelayClasses = new[] { new HTMLExportNamedItem { Name = "Men" } },
+                Settings = new HTMLExportEventSettings { RelayClassSettings = new HTMLExportEventSettingsRelayClassSettings {
+                    HTMLExportCourseClassSettings = new HTMLExportCourseClassSettings { HTMLExportEligibilitySettings = new HTMLExportEligibilitySettings {
+                        HTMLExportNamedItem = new[] { new HTMLExportNamedItem { Name = "Junior" } } } } } } } } };
+            List<string> log = new List<string>();
+            IHTMLFile[] files = HTMLExport.CreateEventFiles(h.App, false, null, eventObj, "index.html", log.Add, config);
+            Assert.Empty(log);
+            string page = files.Select(file =>
+            {
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    file.Render(stream);
+                    return Encoding.UTF8.GetString(stream.ToArray());
+                }
+            }).Single(text => text.Contains("Hares"));
+            // The page's title for the eligibility table, and its two tables' rows in page order: the main table, then
+            // the Junior table.
+            Assert.Contains("<h3>Junior</h3>", page);
+            string[] tables = Regex.Matches(page, @"\[\[.*?\]\]").Cast<Match>().Select(match => match.Value).ToArray();
+            Assert.Equal(2, tables.Length);
+            Assert.Contains("\"7\",\"Hares\"", tables[0]);
+            Assert.Contains("\"8\",\"Owls\"", tables[0]);
+            Assert.Contains("[\"1\",\"1\",\"00:40:00\",\"7\",\"Hares\"", tables[1]);
+            Assert.DoesNotContain("Owls", tables[1]);
         }
     }
 }
