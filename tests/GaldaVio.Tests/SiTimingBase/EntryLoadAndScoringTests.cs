@@ -1,6 +1,6 @@
 // 015 SiTimingBase (issue 34): result jobs of the 015 model that the mends put right, on a database set up as the
-// views' harness does: complex-scoring time limits worked out for the complex-scoring export, and the HTML relay
-// results' eligibility table.
+// views' harness does: complex-scoring time limits worked out for the complex-scoring export, pre point requirements
+// at a control, and the HTML relay results' eligibility table.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -125,6 +125,29 @@ namespace GaldaVio.Tests.SiTimingBase
             Assert.Contains("Name=Ann Lee", cells);
             Assert.Contains("Time Limit 1=00:30:00", cells);
             Assert.Contains("Result Time=00:20:00", cells);
+        }
+
+        /// <summary>
+        /// Control 31 requires pre point A, which makes the punch invalid when missing, and then pre point B, which
+        /// does not; neither was registered. The punch at 31 is invalid, so the course is incomplete and the result
+        /// disqualified, whatever the order of the two requirements.
+        /// </summary>
+        [Fact]
+        public void AnUnmetPunchInvalidPrePointRequirementIsNotUndoneByALaterOne()
+        {
+            Event eventObj = h.CreateEvent("Pre points");
+            Func<string, bool, PrePointRequired> required = (name, punchInvalid) => new PrePointRequired {
+                PrePointSet = new[] { new PrePointSet { PrePointControl = new[] { new PrePointControl { PrePointName = name } } } }, PunchInvalid = punchInvalid };
+            Class classObj = ComplexCourse(eventObj, new ControlSettings { PrePointRequired = new[] { required("A", true), required("B", false) } });
+            EntryEvent ann = h.AddEntry(eventObj, classObj, "Ann", "Lee", 1001);
+
+            h.AddReadout(ann, SiTimingViewHarness.Punch(1001, 1, StationMode.Start, 10, 0), SiTimingViewHarness.Punch(1001, 31, StationMode.Control, 10, 5),
+                SiTimingViewHarness.Punch(1001, 2, StationMode.Finish, 10, 20), SiTimingViewHarness.Punch(1001, 10, StationMode.RDO, 10, 25));
+
+            EntryEventResults results = EntryEvent.GetResults(classObj);
+            Assert.Empty(results.Errors);
+            Assert.True(results.ReturnValue.Single().Result.Disq);
+            Assert.Equal("m31", results.ReturnValue.Single().Result.DisqReason);
         }
 
         /// <summary>
