@@ -410,7 +410,7 @@ namespace GaldaVio.SiTimingBase
                                             // text, either as the full enum name or as its short
                                             // form, and whatever follows it is the code. The first
                                             // mode that matches ends the search.
-                                            if (stationString.ToUpper().StartsWith(stationMode.ToString()))
+                                            if (stationString.ToUpper().StartsWith(stationMode.ToString().ToUpper()))
                                                 code = stationString.Substring(stationMode.ToString().Length);
                                             else if (stationString.ToUpper().StartsWith(StationModeConstants.GetStationModeShort(stationMode)))
                                                 code = stationString.Substring(StationModeConstants.GetStationModeShort(stationMode).Length);
