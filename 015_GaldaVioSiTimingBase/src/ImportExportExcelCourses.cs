@@ -1210,10 +1210,12 @@ namespace GaldaVio.SiTimingBase
             var measurements = new List<string>();
             if (course.Distance != null)
                 measurements.Add(MeasurementsHelper.MeasurementToString(course.Distance));
+            else if (course.Climb != null)
+                measurements.Add(String.Empty);
             if (course.Climb != null)
                 measurements.Add(MeasurementsHelper.MeasurementToString(course.Climb));
-            // Only the present measurements are joined with "~". For example, with both set the
-            // cell is "distance~climb".
+            // The measurements are joined with "~" in the order import reads them. For example,
+            // with both set the cell is "distance~climb", and a climb alone is "~climb".
             line[columns.Measurements.Number] = new CSVPlus.Cell(String.Join(MeasurementsDelimiter, measurements.ToArray()));
 
             if (course.ComplexScoring)
