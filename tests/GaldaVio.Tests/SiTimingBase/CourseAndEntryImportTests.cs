@@ -113,5 +113,18 @@ namespace GaldaVio.Tests.SiTimingBase
             Assert.Null(hill.Distance);
             Assert.Equal("120 m", MeasurementsHelper.MeasurementToString(hill.Climb));
         }
+
+        [Fact]
+        public void StationsWrittenWithTheirFullModeNamesInAnyCaseAreReadFromTheCsvCourseData()
+        {
+            string file = ExportCourses();
+            string exported = File.ReadAllText(file);
+            File.WriteAllText(file, exported.Replace("\"STA\"", "\"start\"").Replace("\"31\",\"31\"", "\"31\",\"Control 31\"").Replace("\"FIN\"", "\"Finish\""));
+
+            ProcessingResultWithCount result = ImportCourses(file);
+
+            Assert.Empty(result.Errors);
+            Assert.Equal(exported, File.ReadAllText(ExportCourses()));
+        }
     }
 }
