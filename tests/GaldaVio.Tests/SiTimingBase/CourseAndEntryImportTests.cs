@@ -126,5 +126,27 @@ namespace GaldaVio.Tests.SiTimingBase
             Assert.Empty(result.Errors);
             Assert.Equal(exported, File.ReadAllText(ExportCourses()));
         }
+
+        [Fact]
+        public void AnArchiveRowWithANonNumericCardLabelIsReportedAndEveryRowIsImported()
+        {
+            string file = Path.Combine(folder, "archive.csv");
+            File.WriteAllLines(file, new[]
+            {
+                "Card,Label,Status,Name,Gender,DOB,MemberNo,Club,Country,Forename,Surname",
+                "2001001,11,,,M,1980,,,GBR,Adam,Smith",
+                "2001002,B7,,,F,1985,,,GBR,Beth,Jones",
+                "2001003,13,,,M,1990,,,GBR,Carl,Brown",
+            });
+
+            ProcessingResultWithCount result = ImportExportCSVArchive.ImportArchive(new TestApplication(), database, null, null, file, CSV.DefaultFileDetails);
+
+            Assert.Equal(new[] { "Row 3: Card label not a valid number: B7" }, result.Errors);
+            Assert.Equal(3, CardArchive.RecordsInArchive(database));
+            Assert.Equal(11, CardArchive.FindByCardNumber(database, 2001001).CardLabel);
+            Assert.Null(CardArchive.FindByCardNumber(database, 2001002).CardLabel);
+            Assert.Equal("Jones", CardArchive.FindByCardNumber(database, 2001002).ForenameSurname.Surname);
+            Assert.Equal(13, CardArchive.FindByCardNumber(database, 2001003).CardLabel);
+        }
     }
 }
