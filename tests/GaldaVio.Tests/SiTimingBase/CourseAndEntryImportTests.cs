@@ -148,5 +148,28 @@ namespace GaldaVio.Tests.SiTimingBase
             Assert.Equal("Jones", CardArchive.FindByCardNumber(database, 2001002).ForenameSurname.Surname);
             Assert.Equal(13, CardArchive.FindByCardNumber(database, 2001003).CardLabel);
         }
+
+        [Fact]
+        public void AnIof203EntryWithTwoCardsGivesBothToItsCompetitor()
+        {
+            string file = Path.Combine(folder, "entries.xml");
+            File.WriteAllText(file,
+                "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EntryList><IOFVersion version=\"2.0.3\" />" +
+                "<ClubEntry><Club><ClubId /><ShortName>FR</ShortName><CountryId value=\"GBR\" /></Club>" +
+                "<Entry nonCompetitor=\"N\"><Person sex=\"M\"><PersonName><Family>Smith</Family><Given>Adam</Given></PersonName></Person>" +
+                "<CCard><CCardId>2001001</CCardId><PunchingUnitType value=\"SI\" /></CCard>" +
+                "<CCard><CCardId>2001002</CCardId><PunchingUnitType value=\"SI\" /></CCard>" +
+                "<EntryClass><ClassShortName>Open</ClassShortName></EntryClass><EntryDate><Date /></EntryDate></Entry>" +
+                "</ClubEntry></EntryList>");
+
+            ProcessingResultWithCount result = IofXmlImportExport.ImportEntryListIndividual(new TestApplication(), new EntryEventKey(eventObj, 1), file,
+                new EntriesImportModeExtended(EntriesImportMode.AddAll, true));
+
+            Assert.Empty(result.Errors);
+            EntryEvent smith = EntryEvent.GetForEntryMaster(Entry.GetAllEntriesOnCombinedEvent(eventObj.CombinedEvent).Single(), eventObj).Single();
+            Assert.Equal("Adam Smith", smith.Entry.NameForDisplay);
+            Assert.Equal(new[] { 2001001, 2001002 }, smith.SiCards.Select(card => card.CardNumber).OrderBy(number => number).ToArray());
+            Assert.All(smith.SiCards, card => Assert.Equal(smith.Entry.Competitors.Single().ID, card.Competitor.ID));
+        }
     }
 }
