@@ -369,7 +369,7 @@ namespace GaldaVio.SiTimingBase
 					{
 						oldSaved = true;
 					}
-					else if (currentTime.Description.StartsWith(ManualStartTimeConvertedFromOldMiniMass) && (miniMassStartTime > currentTime.Value))
+					else if (currentTime.Description != null && currentTime.Description.StartsWith(ManualStartTimeConvertedFromOldMiniMass) && (miniMassStartTime > currentTime.Value))
 					{
 						oldSaved = true;
 					}
