@@ -817,21 +817,30 @@ namespace GaldaVio.SiTimingBase
 				for (int parallel = 1; parallel <= legConfig.Parallel; parallel++)
 				{
 					RelayClass.LegAndParallelNumber legAndParallel = new RelayClass.LegAndParallelNumber(leg, parallel);
-					int assignToEntry;
+					// The master is the entry whose slots, as the class numbers them, include this
+					// leg and parallel, so shared legs and the other legs never take the same one.
+					int assignToEntry = 0;
+					for (int e = 1; e <= RelayClass.NumEntryMasters; e++)
+					{
+						if (Array.IndexOf(RelayClass.LegAndParallelNumbersForEntryMaster(e), legAndParallel) >= 0)
+						{
+							assignToEntry = e;
+						}
+					}
 					int entryNumber;
 					// With a fixed entry number, several legs share one master, and entryNumber
 					// counts how many earlier legs already use that master. For example, if legs 1
 					// and 3 both name entry 2, leg 3 gets entryNumber 2.
 					if (legConfig.EntryNumber != null)
 					{
-						assignToEntry = legConfig.EntryNumber.Value;
+						int sharedEntry = legConfig.EntryNumber.Value;
 						entryNumber = 1;
 						for (int l = 1; l < leg; l++)
 						{
 							RelayClassConfig.RelayLegConfig previousLegConfig = RelayClass.GetLegConfig(l);
 							if (previousLegConfig.EntryNumber != null)
 							{
-								if (previousLegConfig.EntryNumber.Value == assignToEntry)
+								if (previousLegConfig.EntryNumber.Value == sharedEntry)
 								{
 									entryNumber++;
 								}
@@ -840,15 +849,7 @@ namespace GaldaVio.SiTimingBase
 					}
 					else
 					{
-						// Without a fixed entry number, each leg and parallel gets its own master,
-						// numbered by position across all parallels. For example, with legs of 1,
-						// 2 and 1 parallels, leg 3 parallel 1 maps to master 4.
-						assignToEntry = 0;
-						for (int l = 1; l < leg; l++)
-						{
-							assignToEntry += RelayClass.GetLegConfig(l).Parallel;
-						}
-						assignToEntry += parallel;
+						// Without a fixed entry number, each leg and parallel has its own master.
 						entryNumber = 1;
 					}
 					Entry entryMaster = entryMasters[assignToEntry - 1];
