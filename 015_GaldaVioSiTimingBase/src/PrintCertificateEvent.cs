@@ -101,10 +101,10 @@ namespace GaldaVio.SiTimingBase
 					return null;
 			}
 			if(item is CertificateLayout.CertificateItemAwardLevel)
-				return AwardLevel.GetAwardLevel(result);
+				return (result.Class == null) ? null : AwardLevel.GetAwardLevel(result);
 			if(item is CertificateLayout.CertificateItemAverageSpeed)
 			{
-				double? speed = result.AverageSpeed;
+				double? speed = (result.Class == null) ? null : result.AverageSpeed;
 				if(speed == null)
 					return null;
 				else
@@ -142,9 +142,9 @@ namespace GaldaVio.SiTimingBase
 				return null;
 			}
 			if(item is CertificateLayout.CertificateItemScore)
-				return (result.Class.Course.ResultMethod == ResultMethod.Points) ? result.Class.Course.FormatPoints(result.Result.FinalScore, true) : null;
+				return (result.Class != null && result.Class.Course.ResultMethod == ResultMethod.Points) ? result.Class.Course.FormatPoints(result.Result.FinalScore, true) : null;
 			if(item is CertificateLayout.CertificateItemLaps)
-				return (result.Class.Course.ResultMethod == ResultMethod.Laps) ? result.Class.Course.FormatPoints(result.Result.LapsScore, true) : null;
+				return (result.Class != null && result.Class.Course.ResultMethod == ResultMethod.Laps) ? result.Class.Course.FormatPoints(result.Result.LapsScore, true) : null;
 			if(item is CertificateLayout.CertificateItemPosition)
 			{
 				CertificateLayout.CertificateItemPosition positionItem = item as CertificateLayout.CertificateItemPosition;
@@ -165,7 +165,7 @@ namespace GaldaVio.SiTimingBase
 			if(item is CertificateLayout.CertificateItemComplexScoringExportColumn)
 			{
 				CertificateLayout.CertificateItemComplexScoringExportColumn complexScoringExportColumn = item as CertificateLayout.CertificateItemComplexScoringExportColumn;
-				if(result.Class.CourseDetails.ComplexScoring)
+				if(result.Class != null && result.Class.CourseDetails.ComplexScoring)
 				{
 					// Export columns are worked out once for the whole batch, on first need, and
 					// then read per result.
