@@ -302,7 +302,7 @@ namespace GaldaVio.SiTimingBase
                         word.Add(longestName);
                      }
                   }
-                  else if (!eventObj.CertificateLayout.CombinedEvent)
+                  else if (!eventObj.CertificateLayout.CombinedEvent && entry.Class != null)
                   {
                      word.Add(AwardLevel.GetAwardLevel(entry));
                   }
@@ -313,7 +313,7 @@ namespace GaldaVio.SiTimingBase
                   {
                      word.Add("15");
                   }
-                  else if (!eventObj.CertificateLayout.CombinedEvent)
+                  else if (!eventObj.CertificateLayout.CombinedEvent && entry.Class != null)
                   {
                      double? averageSpeed = entry.AverageSpeed;
                      if (averageSpeed != null)
@@ -446,7 +446,7 @@ namespace GaldaVio.SiTimingBase
                      {
                         // A score appears only on points courses. Laps, handled below, appear only
                         // on laps courses.
-                        if (entry.Class.Course.ResultMethod == ResultMethod.Points)
+                        if (entry.Class != null && entry.Class.Course.ResultMethod == ResultMethod.Points)
                         {
                            word.Add(entry.Class.Course.FormatPoints(entry.Result.FinalScore, true));
                         }
@@ -470,7 +470,7 @@ namespace GaldaVio.SiTimingBase
                   {
                      if (!eventObj.CertificateLayout.CombinedEvent)
                      {
-                        if (entry.Class.Course.ResultMethod == ResultMethod.Laps)
+                        if (entry.Class != null && entry.Class.Course.ResultMethod == ResultMethod.Laps)
                         {
                            word.Add(entry.Class.Course.FormatPoints(entry.Result.LapsScore, true));
                         }
@@ -572,7 +572,7 @@ namespace GaldaVio.SiTimingBase
                   {
                      word.Add(itemComplexScoringExportColumn.ColumnTitle + " Value");
                   }
-                  else if (entry.Class.CourseDetails.ComplexScoring)
+                  else if (entry.Class != null && entry.Class.CourseDetails.ComplexScoring)
                   {
                      if (!exportColumnValuesCalculated)
                      {
