@@ -81,5 +81,25 @@ namespace GaldaVio.Tests.SiTimingBase
             Assert.Contains("(Ann Lee)", content.ToString());
             Assert.DoesNotContain("(00:30:00)", content.ToString());
         }
+
+        /// <summary>
+        /// The recent marks of a control whose station list is empty (the recent punches scoreboard's query),
+        /// on an event with a read-out card: none belongs to it.
+        /// </summary>
+        [Fact]
+        public void AControlWithNoStationsHasNoRecentMarks()
+        {
+            Event eventObj = h.CreateEvent("Marks");
+            RunnerWithResult(eventObj);
+            ControlMaster noStations = null;
+            h.Run(t =>
+            {
+                noStations = new ControlMaster(eventObj, false);
+                noStations.PublishedCode = "50";
+                noStations.Save(t);
+            });
+
+            Assert.Empty(PunchBase.GetTimeBandRecent(noStations, TimeSpan.Zero, true));
+        }
     }
 }
