@@ -101,5 +101,38 @@ namespace GaldaVio.Tests.SiTimingBase
 
             Assert.Empty(PunchBase.GetTimeBandRecent(noStations, TimeSpan.Zero, true));
         }
+
+        /// <summary>
+        /// A team added to a relay class whose legs 1 and 2 share entry 1 and whose leg 3 has no entry number:
+        /// the class counts two entries, and each entry the team is given runs the legs the class lists for it.
+        /// </summary>
+        [Fact]
+        public void ATeamOfAClassMixingSharedAndOwnLegsGetsOneEntryForEachEntryTheClassLists()
+        {
+            Event eventObj = h.CreateEvent("Relay", isRelay: true);
+            RelayClass relayClass = new RelayClass(eventObj);
+            h.Run(t =>
+            {
+                relayClass.Name = "Mixed";
+                relayClass.SetLegsConfig(new[] { new RelayLegConfig { LegNumber = 1, EntryNumber = 1 }, new RelayLegConfig { LegNumber = 2, EntryNumber = 1 },
+                    new RelayLegConfig { LegNumber = 3 } });
+                relayClass.Save(t, false, false);
+            });
+            RelayTeam team = new RelayTeam(relayClass);
+            h.Run(t =>
+            {
+                team.TeamNumber = 1;
+                team.Save(t, false, false);
+                team.CreateOrRemoveEntriesForNumLegs(t);
+            });
+
+            RelayClass loadedClass = RelayClass.GetById(eventObj, relayClass.ID);
+            RelayTeam loaded = RelayTeam.GetTeamByClassAndTeamNumber(loadedClass, 1);
+            Func<RelayClass.LegAndParallelNumber[], string> legs = slots => string.Join(" ", slots.Select(slot => slot.LegNumber + "." + slot.ParallelNumber));
+            Assert.Equal(2, loadedClass.NumEntryMasters);
+            Assert.Equal(new[] { "1.1 2.1", "3.1" }, Enumerable.Range(1, 2).Select(entry => legs(loadedClass.LegAndParallelNumbersForEntryMaster(entry))).ToArray());
+            Assert.Equal(new[] { "1.1 2.1", "3.1" }, Enumerable.Range(1, 2).Select(entry => legs(loaded.AllEntryEvents
+                .Where(entryEvent => entryEvent.Entry.ID == loaded.GetEntryMaster(entry).ID).Select(entryEvent => entryEvent.RelayLegAndParallelNumber).ToArray())).ToArray());
+        }
     }
 }
