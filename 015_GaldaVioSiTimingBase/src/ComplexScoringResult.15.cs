@@ -766,6 +766,10 @@ namespace GaldaVio.SiTimingBase
 
                 private bool IsChiefInsepctor(CardNumber[] cardNumbers)
                 {
+                    if (!this.Result.course.ComplexScoringConfig.CluedoSettings.UseChiefInspectorRole)
+                    {
+                        return true;
+                    }
                     if (this.chiefInspectorCardNo == null)
                     {
                         return false;
