@@ -254,8 +254,8 @@ namespace GaldaVio.SiTimingBase
 
                 /// <summary>
                 /// In PerCard mode the split is invalid if any competitor's truck would be invalid
-                /// at this warehouse. Evaluation short-circuits, so once one competitor fails, the
-                /// later competitors are not checked and get no notes.
+                /// at this warehouse. Every competitor is checked, since the check adds notes and
+                /// can clear overweight cargo.
                 /// </summary>
                 public override bool IsInvalid(SplitWorking split)
                 {
@@ -266,7 +266,7 @@ namespace GaldaVio.SiTimingBase
                         {
                             foreach (PunchCompetitor pc in split.PunchCompetitors)
                             {
-                                inval = inval || IsInvalidWarehouseControl(split, compToTruckType[pc], compToCargos[pc]);
+                                inval = IsInvalidWarehouseControl(split, compToTruckType[pc], compToCargos[pc]) || inval;
                             }
                         }
                         else
