@@ -80,5 +80,49 @@ namespace GaldaVioTests
             EntryEvent result = EntryEvent.GetResults(Class.GetById(eventObj, classObj.ID)).ReturnValue.Single();
             Assert.Equal(TimeSpan.FromMinutes(25), result.Result.TotalTime);
         }
+
+        /// <summary>
+        /// A relay whose two legs are run by one runner (both legs on entry 1): the runner's card is given to
+        /// the second leg as well, as the relay team views allow.
+        /// </summary>
+        [Fact]
+        public void ARunnerOnTwoLegsOfATeamKeepsOneCardForBoth()
+        {
+            Event eventObj = h.CreateEvent("Relay", isRelay: true);
+            Class legClass = h.AddCourse(eventObj, "Blue");
+            RelayTeam team = null;
+            h.Run(t =>
+            {
+                RelayClass relayClass = new RelayClass(eventObj);
+                relayClass.Name = "Solo";
+                relayClass.SetLegsConfig(new[]
+                {
+                    new RelayLegConfig { LegNumber = 1, Parallel = 1, EntryNumber = 1 },
+                    new RelayLegConfig { LegNumber = 2, Parallel = 1, EntryNumber = 1 },
+                });
+                relayClass.Save(t, false, false);
+                team = new RelayTeam(relayClass);
+                team.TeamNumber = 7;
+                team.TeamName = "Team 7";
+                team.NonCompetitive = false;
+                team.Save(t);
+                team.CreateOrRemoveEntriesForNumLegs(t);
+            });
+            Func<int, EntryEvent> leg = number => EntryEvent.GetById(eventObj, team.GetEntryEvent(new RelayClass.LegAndParallelNumber(number, 1)).ID);
+            Assert.True(leg(1).Entry == leg(2).Entry);
+
+            foreach (int number in new[] { 1, 2 })
+                h.Run(t =>
+                {
+                    EntryEvent runner = leg(number);
+                    runner.Class = legClass;
+                    runner.Save(t);
+                    SiCard siCard = new SiCard(runner, 5005);
+                    siCard.Competitor = runner.Entry.Competitors[0];
+                    siCard.Save(t);
+                });
+
+            Assert.Equal(new[] { 5005 }, leg(2).SiCards.Select(card => card.CardNumber).ToArray());
+        }
     }
 }
