@@ -124,5 +124,33 @@ namespace GaldaVioTests
 
             Assert.Equal(new[] { 5005 }, leg(2).SiCards.Select(card => card.CardNumber).ToArray());
         }
+
+        /// <summary>
+        /// Safety check: of two competitors out on the course, one has the readout of his card deleted, as
+        /// Delete on the outstanding punch's details does. The outstanding list sorted by punch time still
+        /// comes, with the other competitor only.
+        /// </summary>
+        [Fact]
+        public void TheOutstandingListSortedByPunchTimeLeavesOutACardWhoseReadoutWasDeleted()
+        {
+            Event eventObj = h.CreateEvent("Safety");
+            Class classObj = h.AddCourse(eventObj, "Blue");
+            h.AddControlMaster(eventObj, 31);
+            EntryEvent ann = h.AddEntry(eventObj, classObj, "Ann", "Lee", 1001);
+            EntryEvent bob = h.AddEntry(eventObj, classObj, "Bob", "Hay", 1002);
+            h.AddReadout(ann, SiTimingViewHarness.Punch(1001, 31, StationMode.Control, 10, 5));
+            h.AddReadout(bob, SiTimingViewHarness.Punch(1002, 31, StationMode.Control, 10, 7));
+            Download read = EntryEvent.GetById(eventObj, bob.ID).SiCards[0].Downloads(false)[0].Download;
+            h.Run(t =>
+            {
+                read.DownloadStatus = PunchDataStatus.Deleted;
+                read.Save(t);
+            });
+
+            SafetyCard[] outstanding = SafetyCard.GetOutstandingCards(eventObj, false, SafetyCard.SortOrder.PunchTime);
+
+            Assert.Equal(new[] { 1001 }, outstanding.Select(card => card.CardNumber).ToArray());
+            Assert.Equal(2, SafetyCard.GetOutstandingCards(eventObj, true, SafetyCard.SortOrder.PunchTime).Length);
+        }
     }
 }
