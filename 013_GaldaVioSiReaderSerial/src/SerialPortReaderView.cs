@@ -1015,6 +1015,16 @@ namespace GaldaVio.SiReaderSerial
                             }
                         });
                 }
+                else
+                {
+                    // Radio mode counts as connected at once, without PortOpened, whose autosend
+                    // wait would send commands that a radio reader cannot send.
+                    EnableConnectControls(EnableControlsStatus.Connected);
+                    if (autoHide)
+                    {
+                        HideControls(true);
+                    }
+                }
             }
         }
 
