@@ -310,7 +310,7 @@ namespace GaldaVio.WinBase
                 }
             }
             finally {
-                listener.Stop();
+                if (listener != null) listener.Stop();
             }
         }
 
