@@ -315,7 +315,8 @@ namespace GaldaVio.WinBase
             }
             finally
             {
-                listener.Stop();
+                if (listener != null)
+                    listener.Stop();
             }
         }
     }
