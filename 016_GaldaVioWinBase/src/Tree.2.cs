@@ -336,13 +336,19 @@ namespace GaldaVio.WinBase {
                 this.drillDownDelegate = node.DrillDownDelegate;
                 
                 label.Text = node.Name;
-                // A colour from an earlier node stays when the new node sets none; the same
-                // applies to Image.
+                // A node with no colour or image shows the inherited colour and no image, as a new
+                // row does.
                 if (node.ForeColour.HasValue) {
                     label.ForeColor = node.ForeColour.Value;
                 }
+                else {
+                    label.ResetForeColor();
+                }
                 if (!string.IsNullOrEmpty(node.Image)) {
                     label.Image = System.Drawing.Image.FromStream(Base.Application.GetResourceStream(node.Image));
+                }
+                else {
+                    label.Image = null;
                 }
 
                 expanded = node.ExpandedInitially;
