@@ -165,12 +165,12 @@ namespace GaldaVio.WinBase
 						{
 							if (punchData.PunchDateTime.Date.HasValue)
 							{
-								if (punchData.PunchDateTime.Date.Value != punchDateTime.Date.Value)
+								if (punchData.PunchDateTime.Date != punchDateTime.Date)
 								{
 									punchFrom = punchData;
 								}
 							}
-							else if (punchData.PunchDateTime.Day.Value != punchDateTime.Day.Value)
+							else if (punchData.PunchDateTime.Day != punchDateTime.Day)
 							{
 								punchFrom = punchData;
 							}
