@@ -156,12 +156,12 @@ namespace GaldaVio.SiReaderSerial
 								// a rollover.
 								if (punch.PunchDateTime.Date != null)
 								{
-									if (punch.PunchDateTime.Date.Value != previousPunchDateTime.Date.Value)
+									if (punch.PunchDateTime.Date != previousPunchDateTime.Date)
 									{
 										this.punchFrom = punch;
 									}
 								}
-								else if (punch.PunchDateTime.Day.Value != previousPunchDateTime.Day.Value)
+								else if (punch.PunchDateTime.Day != previousPunchDateTime.Day)
 								{
 									this.punchFrom = punch;
 								}
