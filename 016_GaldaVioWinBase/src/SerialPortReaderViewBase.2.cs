@@ -99,6 +99,7 @@ namespace GaldaVio.WinBase
 
             Process process = new Process();
             process.StartInfo.FileName = batPath;
+            process.StartInfo.UseShellExecute = true;
             process.StartInfo.Verb = "runas";
             process.Start();
             process.WaitForExit();
