@@ -1578,6 +1578,7 @@ namespace GaldaVio.WinBase
           }
           Process elevatedProcess = new Process();
           elevatedProcess.StartInfo.FileName = batchFile;
+          elevatedProcess.StartInfo.UseShellExecute = true;
           elevatedProcess.StartInfo.Verb = "runas"; // causes UAC elevation prompt.
           elevatedProcess.Start();
           elevatedProcess.WaitForExit();
