@@ -169,6 +169,7 @@ namespace GaldaVio.WinBase
         private void RunServiceControl(string parameters)
         {
             System.Diagnostics.ProcessStartInfo procStartInfo = new System.Diagnostics.ProcessStartInfo("sc", parameters);
+            procStartInfo.UseShellExecute = true;
             procStartInfo.Verb = "runas";
             System.Diagnostics.Process proc = System.Diagnostics.Process.Start(procStartInfo);
             proc.WaitForExit();
