@@ -227,6 +227,7 @@ namespace GaldaVio.WinBase
         private void RunServiceControl(string parameters)
         {
             ProcessStartInfo procInfo = new ProcessStartInfo("sc", parameters);
+            procInfo.UseShellExecute = true;
             procInfo.Verb = "runas";
             Process proc = Process.Start(procInfo);
             proc.WaitForExit();
