@@ -1,11 +1,117 @@
 using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using GaldaVio.Base;
 using GaldaVio.SiTiming;
 using GaldaVio.WinBase;
 using GaldaVioTests.SiTimingViews;
 using Xunit;
+using Forms = System.Windows.Forms;
 
 namespace GaldaVio.Tests
 {
+    /// <summary>
+    /// WinBase views (issue 34), each the first view of an application window of its own under Xvfb.
+    /// </summary>
+    [Collection("AppDataEnvironment")]
+    public class WinBaseViewsTests : IDisposable
+    {
+        private class ViewsApplication : WinApplication
+        {
+            public View First;
+            public override string Name { get { return "WinBase Views Test"; } }
+            public override View StartView { get { return First; } }
+            public void Run() { InitialiseApplication(); }
+        }
+
+        private class HomeView : View, IHomeView
+        {
+            public HomeView(ViewsApplication application) : base(application, null) { }
+            public string HomeName { get { return "Test"; } }
+            public override string GetName() { return "Test Home"; }
+            protected override void DelayedBuild() { }
+        }
+
+        private readonly string appData;
+        private readonly string oldAppData;
+        private readonly string oldLocalAppData;
+
+        public WinBaseViewsTests()
+        {
+            appData = Path.Combine(Path.GetTempPath(), "winbase-views-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(appData);
+            oldAppData = Environment.GetEnvironmentVariable("APPDATA");
+            oldLocalAppData = Environment.GetEnvironmentVariable("LOCALAPPDATA");
+            Environment.SetEnvironmentVariable("APPDATA", appData);
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(appData, "local"));
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("APPDATA", oldAppData);
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", oldLocalAppData);
+            try { Directory.Delete(appData, true); } catch (IOException) { }
+        }
+
+        private static T OnWindow<T>(Func<T> function)
+        {
+            T result = default(T);
+            Forms.Application.OpenForms[0].Invoke((Action)(() => { result = function(); }));
+            return result;
+        }
+
+        private static object Field(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null) return field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        [Fact]
+        public void HomeOnTheHomeViewLeavesItOpen()
+        {
+            Run(application => new HomeView(application), view => true, (application, home) =>
+            {
+                OnWindow(() => { application.DoAction(WinAction.Home); return 0; });
+                Assert.Same(home, OnWindow(() => application.CurrentOpenView));
+            });
+        }
+
+        /// <summary>Starts the application window with the view as its first, runs the check and closes it.</summary>
+        private static void Run<TView>(Func<ViewsApplication, TView> createView, Func<TView, bool> built, Action<ViewsApplication, TView> check) where TView : View
+        {
+            ViewsApplication application = new ViewsApplication();
+            TView view = createView(application);
+            application.First = view;
+            Exception failure = null;
+            ManualResetEvent closed = new ManualResetEvent(false);
+            WindowThread.Post(() => { try { application.Run(); } catch (Exception e) { failure = e; } finally { closed.Set(); } });
+            try
+            {
+                Assert.True(CommTestPty.WaitFor(() => application.CurrentOpenView == view && built(view) && Forms.Application.OpenForms.Count > 0, 20000), "the view did not open: " + failure);
+                check(application, view);
+            }
+            finally
+            {
+                if (Forms.Application.OpenForms.Count > 0)
+                {
+                    OnWindow(() =>
+                    {
+                        typeof(WinApplication).GetField("justSaidYesToExitQuestion", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(application, true);
+                        Forms.Application.Exit();
+                        return 0;
+                    });
+                }
+                closed.WaitOne(10000);
+            }
+            Assert.Null(failure);
+        }
+    }
+
     /// <summary>
     /// SiTiming's SIRAP listener (on WinBase's SirapListenerViewBase) when its listener cannot be made.
     /// </summary>
