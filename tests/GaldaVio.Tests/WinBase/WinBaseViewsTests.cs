@@ -33,6 +33,19 @@ namespace GaldaVio.Tests
             protected override void DelayedBuild() { }
         }
 
+        private class AmountView : View
+        {
+            public volatile TextBoxDecimal Amount;
+            public AmountView(ViewsApplication application) : base(application, null) { }
+            public override string GetName() { return "Amount"; }
+            protected override void DelayedBuild()
+            {
+                TextBoxDecimal amount = new TextBoxDecimal(this);
+                amount.Label = "Amount";
+                Amount = amount;
+            }
+        }
+
         private readonly string appData;
         private readonly string oldAppData;
         private readonly string oldLocalAppData;
@@ -78,6 +91,18 @@ namespace GaldaVio.Tests
             {
                 OnWindow(() => { application.DoAction(WinAction.Home); return 0; });
                 Assert.Same(home, OnWindow(() => application.CurrentOpenView));
+            });
+        }
+
+        [Fact]
+        public void ANumberTooLargeForADecimalFailsValidationWithItsMessage()
+        {
+            Run(application => new AmountView(application), view => view.Amount != null, (application, view) =>
+            {
+                Forms.TextBox text = (Forms.TextBox)Field(view.Amount, "textBoxControl");
+                OnWindow(() => { text.Text = "123456789012345678901234567890"; return 0; });
+                Assert.False(OnWindow(() => view.ValidateView()));
+                Assert.Equal("Please enter a valid decimal number.", view.Amount.ValidationError);
             });
         }
 
