@@ -46,6 +46,15 @@ namespace GaldaVio.Tests
             }
         }
 
+        private class RadioView : ReadRadioControlViewBase<ViewsApplication>
+        {
+            public RadioView(ViewsApplication application) : base(application, null, true) { }
+            protected override void SavePunch(PunchData punchData) { }
+            protected override StationConfigCourse[] GetAllowedStationConfig() { return new StationConfigCourse[0]; }
+            public bool Connected { get { return PortsOpen(); } }
+            public void Disconnect() { ClosePorts(); }
+        }
+
         private readonly string appData;
         private readonly string oldAppData;
         private readonly string oldLocalAppData;
@@ -84,6 +93,17 @@ namespace GaldaVio.Tests
             throw new MissingFieldException(owner.GetType().Name, name);
         }
 
+        private static Forms.Button FindButton(Forms.Control parent, string text)
+        {
+            foreach (Forms.Control control in parent.Controls)
+            {
+                if (control is Forms.Button && control.Text.Trim() == text && control.Visible) return (Forms.Button)control;
+                Forms.Button inner = FindButton(control, text);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
         [Fact]
         public void HomeOnTheHomeViewLeavesItOpen()
         {
@@ -104,6 +124,29 @@ namespace GaldaVio.Tests
                 Assert.False(OnWindow(() => view.ValidateView()));
                 Assert.Equal("Please enter a valid decimal number.", view.Amount.ValidationError);
             });
+        }
+
+        [Fact]
+        public void ARadioReaderIsConnectedOnceItsPortOpens()
+        {
+            using (CommTestPty pty = new CommTestPty())
+            {
+                string folder = Path.Combine(appData, "GaldaVio", "WinBaseViewsTest");
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "WinBaseViewsTest.ini"), "COMPort=" + pty.PortName + "\r\nBaudRate=HighSpeed");
+
+                Run(application => new RadioView(application), view => true, (application, view) =>
+                {
+                    Assert.True(CommTestPty.WaitFor(() => OnWindow(() => FindButton(Forms.Application.OpenForms[0], "Connect") != null), 10000), "no Connect button");
+                    OnWindow(() => { FindButton(Forms.Application.OpenForms[0], "Connect").PerformClick(); return 0; });
+                    Assert.True(CommTestPty.WaitFor(() => OnWindow(() => view.Connected), 10000), "the port did not open: " + File.ReadAllText(application.LogFile));
+
+                    // Connected, not still connecting: Hide can be used, Connect cannot.
+                    Assert.True(OnWindow(() => ((Button)Field(view, "hide")).Enabled), "Hide is disabled");
+                    Assert.False(OnWindow(() => ((Button)Field(view, "connect")).Enabled));
+                    OnWindow(() => { view.Disconnect(); return 0; });
+                });
+            }
         }
 
         /// <summary>Starts the application window with the view as its first, runs the check and closes it.</summary>
