@@ -11,7 +11,7 @@ using Xunit;
 namespace GaldaVioTests
 {
     /// <summary>
-    /// The HTML results pages (job 29) are written through GaldaVio.Base's page writer: a page
+    /// The HTML results pages are written through GaldaVio.Base's page writer: a page
     /// subclass gives its title, meta tags, skin links, menu and content, and Render writes the
     /// whole HTML5 page.
     /// </summary>

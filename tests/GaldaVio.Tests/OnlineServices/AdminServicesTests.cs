@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 21): the admin services under the admin base URL (version check, online results loader) run
+// 014 SiTiming: the admin services under the admin base URL (version check, online results loader) run
 // against the online services stand-in (stubs/WebServices), reached through the development build's admin URL
 // override (ini AdminBaseUrlOverride, as LocalOptionsView writes it). The licence row is written with a key that
 // LicenceDetails refuses and the views are opened behind the licence check (Harness.cs); the stand-in's clubs list

@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 21): HTML Results "create locally then FTP" to a real FTP server (Debian's python3-pyftpdlib)
+// 014 SiTiming: HTML Results "create locally then FTP" to a real FTP server (Debian's python3-pyftpdlib)
 // through the view's own FTP boxes, and the TV feed (not its test mode) to a socat TCP listener that records the
 // lines it receives, through the view's Server and Port boxes. Both servers are started here on free ports of
 // 127.0.0.1 and ended by their process. The views are opened behind the licence check (Harness.cs).

@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 21): the imports that read from an online service, run against the online services stand-in
+// 014 SiTiming: the imports that read from an online service, run against the online services stand-in
 // (stubs/WebServices) started in-process on 127.0.0.1, each view pointed at it by its own Service URL setting: the
 // card archive download, the SiEntries entries import and the MapRun API reader. The views are opened behind the
 // licence check (SiTimingViews/Harness.cs).

@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 21): combined-event replication through the Replicator Web Service view (its Service URL kept
+// 014 SiTiming: combined-event replication through the Replicator Web Service view (its Service URL kept
 // under the ini key ReplicationServiceUrl), and Backup Event "Online" with Restore Event "WebServiceDownload" (their
 // Service URL boxes), against the online services stand-in (stubs/WebServices). Two databases play two computers:
 // the harness's own and a second one that the same program opens in its place. The views are opened behind the

@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 21): the result loaders that post to an online service, run against the online services
+// 014 SiTiming: the result loaders that post to an online service, run against the online services
 // stand-in (stubs/WebServices) started in-process on 127.0.0.1, each view pointed at it by its own setting: the SI
 // Center orienteering results loader (its Service URL) and the Enduro results loader (its Service URL box). The
 // views are opened behind the licence check (SiTimingViews/Harness.cs).

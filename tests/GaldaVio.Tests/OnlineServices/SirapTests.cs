@@ -1,4 +1,4 @@
-// Issue 21, job 12: SiTiming's SIRAP listener (SirapListenerView) receiving punches that the online services
+// SiTiming's SIRAP listener (SirapListenerView) receiving punches that the online services
 // stand-in's "sirap" command sends (stubs/WebServices/SirapCommand.cs), in the OLA, ROC and raw SI record layouts.
 // The view is opened behind the licence check (Harness.cs); the licence row holds a key that LicenceDetails refuses,
 // so each punch is shown in the view's log and its save is then refused by the licence check.

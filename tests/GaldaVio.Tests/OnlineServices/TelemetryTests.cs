@@ -1,4 +1,4 @@
-// Issue 21, job 9: SiTiming's telemetry receivers (TelemetryReceiverPullView, TelemetryReceiverPushView and the
+// SiTiming's telemetry receivers (TelemetryReceiverPullView, TelemetryReceiverPushView and the
 // decoders of TelemetryReceipt) against the online services stand-in (stubs/WebServices), reached through the Service
 // URL and API key the views keep in the ini. The views are opened behind the licence check (Harness.cs); the
 // database's licence row holds a key that LicenceDetails refuses, so each punch a pull brings is decoded and then

@@ -178,7 +178,7 @@ namespace GaldaVio.Tests
         }
 
         /// <summary>
-        /// Issue 19: connecting the SQL Server output checks the tables' columns against mssql_*_rows_result, with
+        /// Connecting the SQL Server output checks the tables' columns against mssql_*_rows_result, with
         /// the SQL Server type names that INFORMATION_SCHEMA.COLUMNS answers; ReaderUI logs each issue the check raises.
         /// </summary>
         [Fact]

@@ -14,7 +14,7 @@ using Forms = System.Windows.Forms;
 namespace GaldaVio.Tests
 {
     /// <summary>
-    /// The station's clock through 012's HardwareReader as SiTiming uses it (issue 18): Station
+    /// The station's clock through 012's HardwareReader as SiTiming uses it: Station
     /// Health Check (Master), opened from GaldaVio Utilities on the start view (it needs no database
     /// and no licence), reads and sets the clock of the station stand-in (stubs/StationSimulator) on
     /// the port saved in the program's settings. Runs under Xvfb with the stand-in's MONO_CONFIG.

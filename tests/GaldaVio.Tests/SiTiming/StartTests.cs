@@ -1,4 +1,4 @@
-// Proposed (014 SiTiming): the program's start, run in its own window as a user runs it. The saved
+// 014 SiTiming: the program's start, run in its own window as a user runs it. The saved
 // connection points at a database that does not exist yet on the SQL Server stand-in (stubs/SqlServer ->
 // PostgreSQL, role galdavio/galdavio as .ci/start-servers makes it). Connect on the start view asks
 // whether to create it; Yes creates it, builds its tables and opens the event list, and the toolbar

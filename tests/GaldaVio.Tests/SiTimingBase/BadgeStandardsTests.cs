@@ -1,4 +1,4 @@
-// 015 SiTimingBase (issue 32): result jobs of the 015 model that the mends put right, on a database set up as the
+// 015 SiTimingBase: result jobs of the 015 model that were put right, on a database set up as the
 // views' harness does.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// 015 SiTimingBase (issue 32): the recent passes at radio controls, as the live monitor lists them,
+// 015 SiTimingBase: the recent passes at radio controls, as the live monitor lists them,
 // and unique allocated start times, on events the test writes into the stand-in database. Uses
 // SiTimingViews/Harness.cs.
 using System;

@@ -1,4 +1,4 @@
-// 015 SiTimingBase (issue 34): a complex-scoring result, the card-use check of a relay card and the
+// 015 SiTimingBase: a complex-scoring result, the card-use check of a relay card and the
 // safety check's outstanding list, on events the test writes into the stand-in database. Uses
 // SiTimingViews/Harness.cs.
 using System;

@@ -1,4 +1,4 @@
-// Proposed (issue 34): SiTiming's course and entry file jobs on a real event database (SQL Server stand-in ->
+// SiTiming's course and entry file jobs on a real event database (SQL Server stand-in ->
 // PostgreSQL, role galdavio/galdavio as .ci/start-servers makes it): the CSV course data export and import
 // (ExportCsvCourseDataView's and ImportCsvCourseDataView's jobs), the card archive CSV import (ImportArchiveView's
 // job) and the IOF XML 2.0.3 entry list import (IofXmlImportEntryListIndividualView's job). The event row is a

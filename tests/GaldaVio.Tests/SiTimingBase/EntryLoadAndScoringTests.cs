@@ -1,4 +1,4 @@
-// 015 SiTimingBase (issue 34): result jobs of the 015 model that the mends put right, on a database set up as the
+// 015 SiTimingBase: result jobs of the 015 model that were put right, on a database set up as the
 // views' harness does: complex-scoring time limits worked out for the complex-scoring export, pre point requirements
 // at a control, and the HTML relay results' eligibility table.
 using System;

@@ -1,4 +1,4 @@
-// 015 SiTimingBase (issue 34): jobs of the 015 model that the mends put right, on a database set up as the
+// 015 SiTimingBase: jobs of the 015 model that were put right, on a database set up as the
 // views' harness does (SiTimingViews/Harness.cs): a certificate of an entry with no class, the recent marks of a
 // control with no stations, the entries of a relay team whose class mixes shared and own legs.
 using System;

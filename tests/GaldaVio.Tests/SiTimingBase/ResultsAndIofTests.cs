@@ -1,4 +1,4 @@
-// Proposed (015 SiTimingBase): the result jobs on a real SiTiming database (SQL Server stand-in -> PostgreSQL,
+// 015 SiTimingBase: the result jobs on a real SiTiming database (SQL Server stand-in -> PostgreSQL,
 // role galdavio/galdavio as .ci/start-servers makes it): courses and classes imported from IOF XML 3.0 course data,
 // entries imported from an IOF XML 3.0 entry list, card readouts stored and allocated as the download job does,
 // then each course's result (time, score, laps), class positions with ties and time behind, the IOF XML 3.0

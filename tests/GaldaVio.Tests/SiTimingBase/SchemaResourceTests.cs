@@ -1,4 +1,4 @@
-// Proposed (issue 17): the schemas and IOF sample files that the code loads by name. The Schema buttons of the XML
+// The schemas and IOF sample files that the code loads by name. The Schema buttons of the XML
 // editors and the sample-file actions of the IOF views (SiTiming.IofXmlSchemaActions) write them through
 // SaveEmbeddedResource, and DataFieldXml validates the stored settings against them. The database tests run on the
 // SQL Server stand-in (PostgreSQL, role galdavio/galdavio as .ci/start-servers makes it); the event row is a save the

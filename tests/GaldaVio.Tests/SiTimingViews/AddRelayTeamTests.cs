@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 26): Add Relay Team on a relay event with a relay class, the user's path from
+// 014 SiTiming: Add Relay Team on a relay event with a relay class, the user's path from
 // opening the view to the team's details. Uses Harness.cs.
 using System;
 using System.Collections;

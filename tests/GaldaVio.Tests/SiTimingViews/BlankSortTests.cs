@@ -1,4 +1,4 @@
-// 014/015 SiTiming (issue 26, job 2): the views whose "Sort by" starts blank (Manual Values for an
+// 014/015 SiTiming: the views whose "Sort by" starts blank (Manual Values for an
 // event, the safety check's list of one control) open on several entries, blank sort first, then each
 // order chosen. Uses Harness.cs.
 using System;

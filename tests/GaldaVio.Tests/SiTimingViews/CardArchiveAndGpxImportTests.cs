@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 32): the card archive and control master jobs whose mends a run shows: a lost card
+// 014 SiTiming: the card archive and control master jobs whose faults a run showed: a lost card
 // is archived with its number, a folded membership type keeps its records, and a GPX waypoint without a
 // name does not stop the import. Uses Harness.cs.
 using System;

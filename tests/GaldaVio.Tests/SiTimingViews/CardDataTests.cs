@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 9): the views that put SI-Card data where it belongs: Import Allocated
+// 014 SiTiming: the views that put SI-Card data where it belongs: Import Allocated
 // Start Times (Start Times), Unidentified Download Allocation (Downloads, entry list, workflow), Punch
 // Deallocate SI-Cards (Registration) and Add Entry by Punch (entry list), on entries the test writes into the
 // stand-in database. The station views get their punch as CheckForData hands it on. Needs

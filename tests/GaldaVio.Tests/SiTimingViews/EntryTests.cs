@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 9): the entry views that View Entry opens, on an entry the test writes into
+// 014 SiTiming: the entry views that View Entry opens, on an entry the test writes into
 // the stand-in database. Uses Harness.cs.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 9): the event and course settings views that the menus open (Modify Event,
+// 014 SiTiming: the event and course settings views that the menus open (Modify Event,
 // Courses, a course variant), each opened on an event the test writes into the stand-in database, and its
 // one job checked in the database. Uses Harness.cs.
 using System;

@@ -1,4 +1,4 @@
-// 016 WinBase Button (issue 26): the export views whose buttons carry Up (back) or Save / Print for their file write
+// 016 WinBase Button: the export views whose buttons carry Up (back) or Save / Print for their file write
 // open, the Up button goes back, and the write button (shown as Write File) writes the file from the event the test
 // writes into the stand-in database; Create Card List lists the card read out on the station stand-in
 // (stubs/StationSimulator, run with its MONO_CONFIG). Uses Harness.cs.

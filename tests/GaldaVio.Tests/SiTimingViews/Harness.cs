@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 9): the harness the tests of this folder share. It runs SiTiming's own
+// 014 SiTiming: the harness the tests of this folder share. It runs SiTiming's own
 // application (main form, toolbar, message loop: WinApplication.InitialiseApplication) on the tests' window
 // thread (TestAssembly.cs), with its user files in a folder of the test's own,
 // opens a new event database on the SQL Server stand-in (stubs/SqlServer -> PostgreSQL, role

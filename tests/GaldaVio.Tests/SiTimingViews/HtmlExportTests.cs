@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 18): HTML Results written to a local folder, for an event whose results the program
+// 014 SiTiming: HTML Results written to a local folder, for an event whose results the program
 // computes from the read-outs the test writes into the stand-in database. The view reads the active licence's
 // club when it opens, so the licence row is written directly with a key that LicenceDetails refuses; the view is
 // opened behind the licence check. Uses Harness.cs.

@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 9): the commentary feeds (TV feed and Emma client export, individual and
+// 014 SiTiming: the commentary feeds (TV feed and Emma client export, individual and
 // relay), the series scoreboard and the series membership check, on events the test writes into the
 // stand-in database. The TV feeds run in their test mode, which writes each row to a file instead of the
 // TV server. Uses Harness.cs.

@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 18): Print Start List on entries with allocated start times (behind the licence check),
+// 014 SiTiming: Print Start List on entries with allocated start times (behind the licence check),
 // the files the program opens that ship with it (Install SQL Server's licence-terms text, Database Settings'
 // software agreement) and Database Health's file sizes from the SQL Server stand-in. Uses Harness.cs.
 using System;

@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 9): the progress and result-checking views (Safety Check / entry list's
+// 014 SiTiming: the progress and result-checking views (Safety Check / entry list's
 // Progress Summary, Result Checking Reports' Unclassified Splits on screen and printed), on entries and a
 // download the test writes into the stand-in database. Uses Harness.cs.
 using System;

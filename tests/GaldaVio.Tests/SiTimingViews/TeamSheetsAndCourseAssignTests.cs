@@ -1,4 +1,4 @@
-// 014 SiTiming (issue 32): views that failed on plain input (PDF All Team Sheets Event, Autosend/SRR
+// 014 SiTiming: views that failed on plain input (PDF All Team Sheets Event, Autosend/SRR
 // Course Assign). Uses Harness.cs.
 using System;
 using System.IO;

@@ -10,7 +10,7 @@ using Forms = System.Windows.Forms;
 namespace GaldaVio.Tests
 {
     /// <summary>
-    /// WinBase's drop-down list and question bar in an application window (issue 18), as Mono draws
+    /// WinBase's drop-down list and question bar in an application window, as Mono draws
     /// them under Xvfb. A click is the mouse messages Forms hands a control, sent to the control that
     /// lies at the clicked point; a control is seen when its window lies inside the one that shows it.
     /// </summary>

@@ -12,7 +12,7 @@ using Forms = System.Windows.Forms;
 namespace GaldaVio.Tests
 {
     /// <summary>
-    /// WinBase views (issue 34), each the first view of an application window of its own under Xvfb.
+    /// WinBase views, each the first view of an application window of its own under Xvfb.
     /// </summary>
     [Collection("AppDataEnvironment")]
     public class WinBaseViewsTests : IDisposable
