@@ -381,7 +381,7 @@ namespace GaldaVio
                             // or below 1.0 are written empty. The voltage has two decimals with
                             // the current culture's separator, so 3.0 gives 3.00.
                             tBatt = item.BatteryDate <= new DateTime(2000, 1, 1) ? string.Empty : item.BatteryDate.ToShortDateString();
-                            tBattLevel = item.BatteryVoltage <= 1.0 ? string.Empty : string.Format("{0:0.00}", (object) item.BatteryVoltage);
+                            tBattLevel = item.BatteryVoltage <= 1.0 ? string.Empty : string.Format("{0:0.00}", item.BatteryVoltage);
                             tClrCnt = item.ClearCounter.ToString();
                             tCharacterSet = item.CharacterSet.ToString();
 

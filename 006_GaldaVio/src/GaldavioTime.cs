@@ -148,7 +148,7 @@ public sealed class GaldavioTime
         // The value splits into whole weekdays, then whole seconds, then the 1/256 s ticks left
         // over.
         var days = (byte)(lintVal / DAY_OF_WEEK_DIVISOR);
-        var seconds = (uint)(lintVal - (days * DAY_OF_WEEK_DIVISOR)) / SECONDS_DIVISOR;
+        var seconds = (lintVal - (days * DAY_OF_WEEK_DIVISOR)) / SECONDS_DIVISOR;
         var ms = (byte)(lintVal - (seconds * SECONDS_DIVISOR) - (days * DAY_OF_WEEK_DIVISOR));
         // This counts how many days back from the base date the stored weekday lies, 0 to 6. With
         // base Monday (1) and stored Tuesday (2) the result is -1, which becomes 6, so the date

@@ -993,7 +993,7 @@ namespace GaldaVio.Data
 			{
 				// Type 'U' limits the match to user tables.
 				ReadData[] data = GetData("SELECT * from sys.objects WHERE name = " + Parameter("name") + " AND type = " + Parameter("type"),
-					new DataParameter("name", tableName), new DataParameter("type", (string)"U"));
+					new DataParameter("name", tableName), new DataParameter("type", "U"));
 				return data.Length > 0;
 			}
 

@@ -48,10 +48,10 @@ namespace GaldaVio.Base
 			}
 			else
 			{
-				foundDayOfWeek = config.Date.AddDays((int)leftoverTimeSpan.Days).DayOfWeek;
+				foundDayOfWeek = config.Date.AddDays(leftoverTimeSpan.Days).DayOfWeek;
 			}
 			// Keeps only the part under one day, so 1.03:15:00 becomes 03:15:00.
-			leftoverTimeSpan -= TimeSpan.FromDays((int)leftoverTimeSpan.Days);
+			leftoverTimeSpan -= TimeSpan.FromDays(leftoverTimeSpan.Days);
 			return new PunchDateTime(leftoverTimeSpan, foundDayOfWeek, DefaultWeekCounter);
 		}
 

@@ -704,7 +704,7 @@ namespace GaldaVio.Communication
                                                                 // In DControl the code number itself selects the
                                                                 // special mode, so CodeNumber must be decoded before
                                                                 // this point.
-                                                                currDevice.OperatingModeAirPlusSpecialMode = Enum.IsDefined(typeof(AirPlusSpecialMode), (int)currDevice.CodeNumber) ? (AirPlusSpecialMode)currDevice.CodeNumber : AirPlusSpecialMode.NotSetOrDisabled;
+                                                                currDevice.OperatingModeAirPlusSpecialMode = Enum.IsDefined(typeof(AirPlusSpecialMode), currDevice.CodeNumber) ? (AirPlusSpecialMode)currDevice.CodeNumber : AirPlusSpecialMode.NotSetOrDisabled;
                                                                 break;
                                                             case OperatingMode.BcDControl:
                                                                 if (currDevice.CodeNumber == 0x7C) //SiacCode

@@ -492,8 +492,8 @@ namespace GaldaVio.Communication
                             var arr = new byte[len-2 <= 0 ? 0 : len - 2];
                             Array.ConstrainedCopy(_usbInBytes[deviceIndex].ToArray(), 0, arr, 0, arr.Length);
                             crc = new byte[2];
-                            crc[0] = (byte)_usbInBytes[deviceIndex][len - 2];
-                            crc[1] = (byte)_usbInBytes[deviceIndex][len - 1];
+                            crc[0] = _usbInBytes[deviceIndex][len - 2];
+                            crc[1] = _usbInBytes[deviceIndex][len - 1];
                         }
 
                         byte[] instructionData = null;

@@ -549,11 +549,11 @@ namespace GaldaVio.Communication
             }
             // Handlers run on the thread pool, so they must not assume they are on the receiving
             // thread or in arrival order.
-            System.Threading.Tasks.Task.Run((Action)(() =>
+            System.Threading.Tasks.Task.Run(() =>
             {
                 TriggerPunchReceived?.Invoke(this, new GaldavioDataEventArgs(new[] { data }, DateTime.Now, ""));
                 return;
-            }));
+            });
 
         }
         #endregion

@@ -47,7 +47,7 @@ namespace GaldaVio.Base
             if (parameters.PdfStream != null)
                 return new PdfDestination(application, parameters, 100, parameters.PdfStream, null);
             ConnectionString printer = parameters.Printer;
-            if ((object)printer == null)
+            if (printer == null)
                 throw new ApplicationException("No printer has been selected.");
             double percentage = PrinterConnectionStringConstants.GetPercentageFontSize(printer) * parameters.PercentageFontSize / 100;
             PrintType printType = PrinterConnectionStringConstants.GetPrintType(printer);

@@ -14,7 +14,7 @@ namespace GaldaVio.Base
         /// </summary>
         public static string ToString(ConnectionString printer)
         {
-            if ((object)printer == null)
+            if (printer == null)
                 return string.Empty;
             PrintType printType = GetPrintType(printer);
             string destination = GetDestination(printer, printType) ?? string.Empty;

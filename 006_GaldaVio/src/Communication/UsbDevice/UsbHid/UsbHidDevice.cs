@@ -237,12 +237,12 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 					throw new ArgumentNullException("The UsbHidDevice.Encoding property was set to null.");
 				// Comparison is by reference against the static instances, so a newly constructed
 				// but equal encoding object is rejected.
-				if ((object)value == Encoding.ASCII
-				   | (object)value == Encoding.UTF8
-				   | (object)value == Encoding.UTF32
-				   | (object)value == Encoding.Unicode
-				   | (object)value == Encoding.Default
-				   | (object)value == Encoding.Default)
+				if (value == Encoding.ASCII
+				   | value == Encoding.UTF8
+				   | value == Encoding.UTF32
+				   | value == Encoding.Unicode
+				   | value == Encoding.Default
+				   | value == Encoding.Default)
 				{
 					this._encoding = value;
 				}
@@ -371,7 +371,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 				// "CP2111", anything else "CP2110".
 				partNumber = partNumber == 0x0B ? (byte)1 : (byte)0;
 
-				return string.Format("CP211{0} v{1}", (object)partNumber, (object)version);
+				return string.Format("CP211{0} v{1}", partNumber, version);
 			}
 		}
 
@@ -808,7 +808,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 				if (_receiveBuffer == null)
 					_receiveBuffer = new List<byte>();
 
-				for (int i = (int)0; i < (int)bytesRead; i++)
+				for (int i = 0; i < (int)bytesRead; i++)
 				{
 					_receiveBuffer.Add(buffer[i]);
 					// Overflow is reported when the count reaches the size, e.g. 4096 buffered bytes
