@@ -1023,21 +1023,21 @@ namespace GaldaVio.Communication
           // A retried set-time (0xF6) is rebuilt with a fresh time plus half the round trip, so
           // the resend is not stale.
           if (_actions.CurrentAction.Command == Command.SetTime
-              && _actions.CurrentAction.Instruction.CommandByte == 0xF6
+              && _actions.CurrentAction.Instruction.CommandByte == C_SET_TIME
           )
           {
             var secs = Device.DeviceTime.RoundTripTimeMs / 2;
             _actions.RemoveCurrent();
             // The new action goes in as the current one when the queue is empty, else right after
             // it.
-            _actions.InsertAt(_actions.Actions.Count == 0 ? 0 : 1, new ActionItem(Command.SetTime, new Instruction((byte)0xF6, _getSystemTime(secs)), 2000)
+            _actions.InsertAt(_actions.Actions.Count == 0 ? 0 : 1, new ActionItem(Command.SetTime, new Instruction(C_SET_TIME, _getSystemTime(secs)), 2000)
             { Description = "Get SetSystemTime", MaxRetryCount = maxRetryCount, RetryWaitTimeMs = 500 });
 
             // Prepare next time delta calculation
             Device.DeviceTime.PcGetTimeSend = DateTime.Now;
           }
           else if ((_actions.CurrentAction.Command == Command.GetTime || _actions.CurrentAction.Command == Command.SetTime)
-                   && _actions.CurrentAction.Instruction.CommandByte == 0xF7
+                   && _actions.CurrentAction.Instruction.CommandByte == C_GET_TIME
                   )
           {
             // Restart the send timestamp so the time delta is measured from this resend.

@@ -35,7 +35,7 @@ namespace GaldaVio.Communication
             // Any queued actions are dropped, so the baud-rate reset runs alone and no earlier
             // command is sent after it.
             _actions.Clear();
-            _actions.Enqueue(new ActionItem(Command.SetBaud, new Instruction((byte)0xFE, new byte[] { 0 }), 2000) { Description = "SetBaudrate" });
+            _actions.Enqueue(new ActionItem(Command.SetBaud, new Instruction(C_SET_BAUD, new byte[] { 0 }), 2000) { Description = "SetBaudrate" });
 
             // This puts a SetMsMode action ahead of SetBaud, so the mode is set before the
             // baud-rate command is sent.
@@ -189,11 +189,11 @@ namespace GaldaVio.Communication
                 case TargetDevice.Direct:
                     // In Direct mode the mode switch may be tried up to 3 times, while the Remote
                     // entry keeps the ActionItem default.
-                    _actions.InsertAt(0, new ActionItem(Command.SetMsMode, new Instruction(0xF0, new byte[] { 0x4D }), 800) { Description = "SetMsMode", MaxRetryCount = 3 });
+                    _actions.InsertAt(0, new ActionItem(Command.SetMsMode, new Instruction(C_SET_MS, new byte[] { C_CFG_MSMODE_MASTER }), 800) { Description = "SetMsMode", MaxRetryCount = 3 });
                     break;
 
                 case TargetDevice.Remote:
-                    _actions.InsertAt(0, new ActionItem(Command.SetMsMode, new Instruction(0xF0, new byte[] { 0x53 }), 800) { Description = "SetMsMode" });
+                    _actions.InsertAt(0, new ActionItem(Command.SetMsMode, new Instruction(C_SET_MS, new byte[] { C_CFG_MSMODE_SLAVE }), 800) { Description = "SetMsMode" });
                     break;
 
                 default:
@@ -224,7 +224,7 @@ namespace GaldaVio.Communication
             // If _device is null the comparison is false and the delay is skipped.
             if (_device?.FirmwareVersionValue < 658)
             {
-                if (_actions?.CurrentAction?.Instruction.CommandByte == 0xEA)
+                if (_actions?.CurrentAction?.Instruction.CommandByte == C_WRITE_CARDX_WORD)
                 {
                     if (_currentCard?.CardType == CardType.ActiveCard)
                     {
@@ -319,14 +319,14 @@ namespace GaldaVio.Communication
                     switch (item)
                     {
                         // XOFF message
-                        case 0xFF:
+                        case C_FF:
                             {
                                 _usbIsData[deviceIndex] = true;
                                 break;
                             }
 
                         // STx
-                        case 0x02:
+                        case C_STX:
                             {
                                 // Need to be able to analyse a command in the format of:
                                 // STX DLE SPF CMD DESC (ACK)
@@ -353,7 +353,7 @@ namespace GaldaVio.Communication
                             }
 
                         // ETx
-                        case 0x03:
+                        case C_ETX:
                             {
                                 // STx EOT SPF CMD DESC (ACK)
                                 if ((_usbInstructionLen[deviceIndex] == 0 || _usbRealInByteCount[deviceIndex] >= _usbInstructionLen[deviceIndex]) 
@@ -370,7 +370,7 @@ namespace GaldaVio.Communication
                             }
 
                         // DLE
-                        case 16:
+                        case C_DLE:
                             {
                                 // Inside a new-format frame DLE is plain data, because the length
                                 // byte already gives the frame size.
@@ -387,7 +387,7 @@ namespace GaldaVio.Communication
                             }
 
                         // NAK
-                        case 0x15:
+                        case C_NAK:
                             {
                                 // A NAK inside an open new-format frame is data. Elsewhere it is
                                 // reported at once as a standalone NAK instruction, and the frame
@@ -399,7 +399,7 @@ namespace GaldaVio.Communication
                                 }
                                 else
                                 {
-                                    var nakResponse = new Instruction(0x15);
+                                    var nakResponse = new Instruction(C_NAK);
                                     OnInstructionComplete(string.Empty, nakResponse);
                                     _initValues(deviceIndex);
                                     // flush for bounced up NAKs
