@@ -258,7 +258,7 @@ namespace GaldaVio.Communication
 
             // Block 7 is the last SIAC block; 204 marks the card as complete, and the check at the
             // end of this method finishes it.
-            if (correctedBlockNr == 7) _backupNextCardBlock = 204;
+            if (correctedBlockNr == 7) _backupNextCardBlock = CARD_COMPLETE;
             else _backupLastCardBlock = correctedBlockNr;
             break;
 
@@ -272,7 +272,7 @@ namespace GaldaVio.Communication
             if (correctedBlockNr == 1)
             {
               _cardParseHtagsBlock1(blockData, ref _backupCurrCard);
-              _backupNextCardBlock = 204;
+              _backupNextCardBlock = CARD_COMPLETE;
             }
             break;
 
@@ -282,7 +282,7 @@ namespace GaldaVio.Communication
             if (correctedBlockNr == 1)
             {
               _cardParseTcardBlock1(blockData, ref _backupCurrCard);
-              _backupNextCardBlock = 204;
+              _backupNextCardBlock = CARD_COMPLETE;
             }
             break;
 
@@ -357,14 +357,14 @@ namespace GaldaVio.Communication
             }
 
             // Block 7 ends a card 6; otherwise the block number is remembered for the next guess.
-            if (correctedBlockNr == 7) _backupNextCardBlock = 204;
+            if (correctedBlockNr == 7) _backupNextCardBlock = CARD_COMPLETE;
             else _backupLastCardBlock = correctedBlockNr;
             break;
         }
       }
 
       // Both SIAC block 7 and single-block-1 types signal completion with 204.
-      if (_backupNextCardBlock == 204)
+      if (_backupNextCardBlock == CARD_COMPLETE)
         _backupCompleteCard();
     }
 

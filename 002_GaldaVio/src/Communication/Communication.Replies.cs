@@ -1090,7 +1090,7 @@ namespace GaldaVio.Communication
             card.PersonalData.Country = _cardParseText(data, 0x58, 4);
             card.PersonalData.Club = _cardParseText(data, 0x5C, 36);
 
-            return card.ControlPunchPointer > 0 ? 6 : 204;
+            return card.ControlPunchPointer > 0 ? 6 : CARD_COMPLETE;
         }
 
         /// <summary>
@@ -1106,7 +1106,7 @@ namespace GaldaVio.Communication
             card.PersonalData.ZipCode = _cardParseText(data, 88, 8);
             card.PersonalData.Sex = _cardParseText(data, 96, 4);
             card.PersonalData.DateOfBirth = _cardParseText(data, 100, 10);
-            return card.ControlPunchPointer > 0 ? 6 : 204;
+            return card.ControlPunchPointer > 0 ? 6 : CARD_COMPLETE;
         }
 
         /// <summary>
@@ -1115,7 +1115,7 @@ namespace GaldaVio.Communication
         private int _cardParseCard6Block2To7(byte[] data, int blockNr, ref GaldavioCard card)
         {
             if (blockNr < 2 || blockNr > 7)
-                return 204;
+                return CARD_COMPLETE;
             card.BlockData[blockNr] = data;
             var first = blockNr >= 6 ? (blockNr - 6) * 32 : 64 + (blockNr - 2) * 32;
             for (var i = 0; i < 32 && first + i < card.ControlPunchPointer; i++)
@@ -1123,7 +1123,7 @@ namespace GaldaVio.Communication
 
             var next = blockNr == 6 ? 7 : blockNr == 7 ? 2 : blockNr + 1;
             var nextFirst = next >= 6 ? (next - 6) * 32 : 64 + (next - 2) * 32;
-            return blockNr != 5 && card.ControlPunchPointer > nextFirst ? next : 204;
+            return blockNr != 5 && card.ControlPunchPointer > nextFirst ? next : CARD_COMPLETE;
         }
 
         /// <summary>
@@ -1138,9 +1138,9 @@ namespace GaldaVio.Communication
             {
                 for (var i = 0; i < 18; i++)
                     _setControlPunch(ref card, i, _cardPunch(data, 0x38 + i * 4, OperatingMode.Control, card.Siid, false));
-                return card.ControlPunchPointer > 18 ? 1 : 204;
+                return card.ControlPunchPointer > 18 ? 1 : CARD_COMPLETE;
             }
-            return card.ControlPunchPointer > 0 ? 1 : 204;
+            return card.ControlPunchPointer > 0 ? 1 : CARD_COMPLETE;
         }
 
         private void _cardParseCardXBlock0(byte[] data, ref GaldavioCard card, int personalDataLength)
@@ -1198,7 +1198,7 @@ namespace GaldaVio.Communication
             card.ControlPunchPointer = data[0x16] / 2;
             for (var i = 0; i < 9; i++)
                 _setControlPunch(ref card, i, _cardTcardPunch(data, 0x38 + i * 8, card.Siid));
-            return card.ControlPunchPointer > 9 ? 1 : 204;
+            return card.ControlPunchPointer > 9 ? 1 : CARD_COMPLETE;
         }
 
         private void _cardParseTcardBlock1(byte[] data, ref GaldavioCard card)
