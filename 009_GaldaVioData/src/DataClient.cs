@@ -482,8 +482,7 @@ namespace GaldaVio.Data
 
 			public static OpenDataClientReturnValue NotOpened()
 			{
-				OpenDataClientReturnValue o = new OpenDataClientReturnValue();
-				return o;
+				return new OpenDataClientReturnValue();
 			}
 
 			private OpenDataClientReturnValue()

@@ -33,8 +33,7 @@ namespace GaldaVio.Data
 				MemoryStream fileMemoryStream = new MemoryStream();
 				fileMemoryStream.Write(value, 0, value.Length);
 				fileMemoryStream.Position = 0;
-				Image result = Image.FromStream(fileMemoryStream);
-				return result;
+				return Image.FromStream(fileMemoryStream);
 			}
 			set
 			{

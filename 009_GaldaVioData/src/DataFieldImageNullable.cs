@@ -42,8 +42,7 @@ namespace GaldaVio.Data
                 MemoryStream memoryStream = new MemoryStream();
                 memoryStream.Write(value, 0, value.Length);
                 memoryStream.Position = 0;
-                Image img = Image.FromStream(memoryStream);
-                return img;
+                return Image.FromStream(memoryStream);
             }
             set 
             {

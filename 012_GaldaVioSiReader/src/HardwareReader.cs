@@ -160,8 +160,7 @@ namespace GaldaVio.Base {
                 long ticksInSecond = ticksNow % TimeSpan.TicksPerSecond;
                 ticksNow -= ticksInSecond;
                 ticksNow += TimeFunctions.RoundSubsecondsSameAsSqlServer((float)(ticksInSecond / 10000)).Ticks;
-                DateTime timeNow2 = new DateTime(ticksNow);
-                return timeNow2;
+                return new DateTime(ticksNow);
             }
         }
 
