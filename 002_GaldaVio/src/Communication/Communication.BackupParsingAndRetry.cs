@@ -917,7 +917,7 @@ namespace GaldaVio.Communication
       }
 
       // A retry count of 0 or less means the default of 3 tries.
-      var maxRetryCount = (_actions.CurrentAction.MaxRetryCount > 0) ? _actions.CurrentAction.MaxRetryCount : 3;
+      var maxRetryCount = (_actions.CurrentAction.MaxRetryCount > 0) ? _actions.CurrentAction.MaxRetryCount : MAX_INSTRUCTION_TRY_COUNT;
       if (_actionRetryCount >= maxRetryCount)
       {
         // the station did not answer: nothing more is sent, a resumable action can be resumed
@@ -978,7 +978,7 @@ namespace GaldaVio.Communication
             case ProductFamily.URec:
             case ProductFamily.LoRec:
             case ProductFamily.UBox:
-              CurrentBaudRate = 38400;
+              CurrentBaudRate = DeviceBaudrate.HighSpeed;
               keepBaudrate = true;
               break;
           }
@@ -986,10 +986,10 @@ namespace GaldaVio.Communication
 
         // A fixed baud setting (other than -1) disables switching; otherwise it toggles between
         // 38400 and 4800 and reopens with a 300 ms settle.
-        if (!keepBaudrate && _baudrateSetting == -1) // else use same baudrate
+        if (!keepBaudrate && _baudrateSetting == BAUDRATE_AUTO_DETECT) // else use same baudrate
         {
           _deviceClose(true);
-          CurrentBaudRate = CurrentBaudRate == 38400 ? 4800 : 38400;
+          CurrentBaudRate = CurrentBaudRate == DeviceBaudrate.HighSpeed ? DeviceBaudrate.LowSpeed : DeviceBaudrate.HighSpeed;
           OnLogEventAsync(string.Format("Changing baudrate to {0}", CurrentBaudRate), LogLevel.Info);
           _setDeviceBaudrate(CurrentBaudRate);
           _deviceOpen();
