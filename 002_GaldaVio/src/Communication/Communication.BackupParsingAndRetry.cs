@@ -40,7 +40,7 @@ namespace GaldaVio.Communication
 
       // Important: Check if card is SI card 5! Check BEFORE using XOR bytes, because the punch count accidentally is a valid XOR checksum sometimes!
       var cardNr = data[6];
-      if (!(cardNr <= 4 || cardNr == 0x52 || cardNr == 0x55)) return false;
+      if (!(cardNr <= 4 || cardNr == C_SERIES_R_CARD5 || cardNr == C_SERIES_U_CARD5)) return false;
 
       // now check XOR
       if ((((data[17] + data[18] + data[28]) & 0xFF) != data[29])) return false;
