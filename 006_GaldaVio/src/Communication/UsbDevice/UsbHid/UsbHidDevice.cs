@@ -971,7 +971,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 			_enumDevices(VENDOR_ID, PRODUCT_ID_SILABS, DeviceSubType.Cp2110, ref devices);
 
 			// Since SDK 2.53
-			_enumDevices(VENDOR_GALNERA2, 0x03ee, DeviceSubType.Msp430, ref devices);
+			_enumDevices(VENDOR_GALNERA2, PRODUCT_GALNERA2, DeviceSubType.Msp430, ref devices);
 
 
 			// Names are numbered over the combined list, e.g. two devices of the first product and
