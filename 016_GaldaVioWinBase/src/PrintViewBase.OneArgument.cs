@@ -69,7 +69,7 @@ namespace GaldaVio.WinBase
             if (ValidateView())
             {
                 string[] errors = null;
-                ((WinApplication)Application).BackgroundProcess("Printing", () =>
+                Application.BackgroundProcess("Printing", () =>
                 {
                     PrintOrientation printOrientation = PrintOrientation.Portrait;
                     if (landscape.Enabled && landscape.Value)
@@ -87,11 +87,11 @@ namespace GaldaVio.WinBase
                 , () =>
                 {
                     if (errors == null)
-                        ((WinApplication)Application).ShowError("Nothing to print.");
+                        Application.ShowError("Nothing to print.");
                     else if (errors.Length == 0)
-                        ((WinApplication)Application).ShowMessage(printJobName + " printed.");
+                        Application.ShowMessage(printJobName + " printed.");
                     else
-                        ((WinApplication)Application).ShowError(printJobName + " printed, but the following errors occurred:\r\n\r\n" + String.Join("\r\n", errors));
+                        Application.ShowError(printJobName + " printed, but the following errors occurred:\r\n\r\n" + String.Join("\r\n", errors));
                 }
                 , Application.LogException);
             }

@@ -68,7 +68,7 @@ namespace GaldaVio.WinBase {
 
             // Assumes the application's data client is a SQLServerClient; with any other client
             // this cast gives null and the next call throws.
-            SQLServerClient sqlServer = (((WinDataApplication<T2>)this.Application).Database as Database).DataClient as SQLServerClient;
+            SQLServerClient sqlServer = this.Application.Database.DataClient as SQLServerClient;
             sqlServer.ReadDatabaseInformation();
 
             version.Text = sqlServer.VersionText;

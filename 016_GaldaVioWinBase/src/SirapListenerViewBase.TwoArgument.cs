@@ -153,7 +153,7 @@ namespace GaldaVio.WinBase
 
         private void AdjustControlsForRunning()
         {
-            if (!((WinApplication)Application).IsExiting())
+            if (!Application.IsExiting())
             {
                 startStop.Text = running ? "Stop" : "Start";
                 ipAddress.Enabled = !running;
@@ -195,7 +195,7 @@ namespace GaldaVio.WinBase
 
             if (!Enum.IsDefined(typeof(SirapType), (int)data[0]))
             {
-                ((WinApplication)Application).ShowError("Unknown SIRAP type: " + data[0].ToString("X"));
+                Application.ShowError("Unknown SIRAP type: " + data[0].ToString("X"));
                 return null;
             }
 
@@ -245,7 +245,7 @@ namespace GaldaVio.WinBase
 
                 if (data.Length < 15 + o)
                 {
-                    ((WinApplication)Application).ShowError("SIRAP message too short: " + data.Length + " bytes.");
+                    Application.ShowError("SIRAP message too short: " + data.Length + " bytes.");
                     return null;
                 }
 

@@ -86,7 +86,7 @@ namespace GaldaVio.WinBase
             {
                 currentlyConnectedTo = Application.Database.ConnectionString;
                 Application.Database.Close();
-                ((WinApplication)Application).RefreshNavigationPanelAndToolbar();
+                Application.RefreshNavigationPanelAndToolbar();
             }
             if (connectionStringForNextOpen != null)
             {
@@ -96,7 +96,7 @@ namespace GaldaVio.WinBase
             }
             DatabaseConnectionParameters foundConnectionToSelect = null;
             List<DropDownList<DatabaseConnectionParameters>.DropDownListData> data = new List<DropDownList<DatabaseConnectionParameters>.DropDownListData>();
-            foreach (DatabaseConnectionParameters conParam in DatabaseConnectionParameters.GetAll((WinApplication)Application))
+            foreach (DatabaseConnectionParameters conParam in DatabaseConnectionParameters.GetAll(Application))
             {
                 data.Add(new DropDownList<DatabaseConnectionParameters>.DropDownListData(DatabaseConnectionParametersToString(conParam), conParam));
                 if (currentlyConnectedTo != null && conParam.ConnectionString.ToString() == currentlyConnectedTo.ToString())
@@ -116,7 +116,7 @@ namespace GaldaVio.WinBase
             databaseList.Visible = GotConnection && !useSelectedOneDatabase;
             databaseListDisabled.Visible = GotConnection && useSelectedOneDatabase;
             connect.Visible = GotConnection;
-            modify.Visible = GotConnection && ((WinApplication)Application).CheckViewForShowOrOpen(modifyView, false);
+            modify.Visible = GotConnection && Application.CheckViewForShowOrOpen(modifyView, false);
             addInitialConnection.Visible = !GotConnection;
         }
 
@@ -142,19 +142,19 @@ namespace GaldaVio.WinBase
                 {
                     if (!String.IsNullOrEmpty(Application.GetIniSetting("SQLServerInstalledPassword")))
                     {
-                        ((WinApplication)Application).ShowMessage("SQL Server not installed!");
+                        Application.ShowMessage("SQL Server not installed!");
                     }
                 }
                 else if (!sqlServerStatus.Running)
                 {
-                    ((WinApplication)Application).ShowQuestion("SQL Server is not running - start it? (This will probably ask for adminstrator permissions)", () =>
+                    Application.ShowQuestion("SQL Server is not running - start it? (This will probably ask for adminstrator permissions)", () =>
                     {
                         try
                         {
                             RunServiceControl("start MSSQLSERVER");
                             if (!sqlServerStatus.AutoStart || !sqlServerStatus.DelayedStart)
                             {
-                                ((WinApplication)Application).ShowQuestion("It may help in future to set SQL Server to Delayed Start. Would you like to make this change?", () =>
+                                Application.ShowQuestion("It may help in future to set SQL Server to Delayed Start. Would you like to make this change?", () =>
                                 {
                                     RunServiceControl("config MSSQLSERVER start= delayed-auto");
                                 }, null);
@@ -199,7 +199,7 @@ namespace GaldaVio.WinBase
             {
                 if (result.WasDbNotExistException)
                 {
-                    ((WinApplication)Application).ShowQuestion("Cannot find database " + connectionLegend + ". Do you want to create it?", () =>
+                    Application.ShowQuestion("Cannot find database " + connectionLegend + ". Do you want to create it?", () =>
                     {
                         Exception createException = Database.CreateDatabase(connectionString);
                         if (createException != null)
@@ -218,7 +218,7 @@ namespace GaldaVio.WinBase
                     Application.LogException(result.Exception);
             }
             else if (!result.HasOpened)
-                ((WinApplication)Application).ShowError("Connection to database has not been established.");
+                Application.ShowError("Connection to database has not been established.");
             else
             {
                 bool wrongSoftware = false;
@@ -239,7 +239,7 @@ namespace GaldaVio.WinBase
                             UpdateDatabaseStructure(this);
                         else
                         {
-                            ((WinApplication)Application).ShowQuestion("The database \"" + connectionLegend + "\" needs its structure updating. Continue (no undo possible)?\r\n\r\nThis may take some time, please be patient.",
+                            Application.ShowQuestion("The database \"" + connectionLegend + "\" needs its structure updating. Continue (no undo possible)?\r\n\r\nThis may take some time, please be patient.",
                                 () =>
                                 {
                                     UpdateDatabaseStructure(this);
@@ -293,13 +293,13 @@ namespace GaldaVio.WinBase
 
         private void FinishedOpeningDatabase()
         {
-            ((WinDataApplication<T2>)Application).OpenedDatabase();
-            ((WinApplication)Application).OpenView(DatabaseStartView);
+            Application.OpenedDatabase();
+            Application.OpenView(DatabaseStartView);
         }
 
         protected bool GotConnection
         {
-            get { return DatabaseConnectionParameters.GetAll((WinApplication)Application).Length != 0; }
+            get { return DatabaseConnectionParameters.GetAll(Application).Length != 0; }
         }
 
         private void ModifyConnection()
@@ -307,13 +307,13 @@ namespace GaldaVio.WinBase
             if (ValidateView())
             {
                 modifyView.ConnectionParameters = databaseList.Value;
-                ((WinApplication)Application).OpenView(modifyView);
+                Application.OpenView(modifyView);
             }
         }
 
         private void AddInitialConnection()
         {
-            ((WinApplication)Application).OpenView(addView);
+            Application.OpenView(addView);
         }
 
         public ConnectionString ConnectionStringForNextOpen { set { connectionStringForNextOpen = value; } }
