@@ -85,7 +85,7 @@ namespace GaldaVio.WinBase
 
         timeSyncButton.ClickDelegate = delegate ()
         {
-          (Application as WinApplication).BackgroundProcess("Waiting for synchronisation to complete (see other window)", delegate ()
+          Application.BackgroundProcess("Waiting for synchronisation to complete (see other window)", delegate ()
           {
             // GetTempFileName creates an empty .tmp file; only the .bat copy is written and run.
             // The runas verb asks for elevation, which w32time needs.
@@ -104,7 +104,7 @@ namespace GaldaVio.WinBase
             process.Start();
             process.WaitForExit();
 
-          }, null, (Application as WinApplication).LogException);
+          }, null, Application.LogException);
         };
       }
 
@@ -180,7 +180,7 @@ namespace GaldaVio.WinBase
 
       if (ValidateView())
       {
-        (Application as WinApplication).MultipleQuestions(ConnectQuestions, delegate ()
+        Application.MultipleQuestions(ConnectQuestions, delegate ()
         {
           EnableConnectControls(EnableControlsStatus.Connecting);
           serialPortReaderControls[0].OpenPort();
@@ -800,13 +800,13 @@ namespace GaldaVio.WinBase
         comPort.RefreshComPorts();
         if (portReaderControlPtr == 0)
         {
-          if (!string.IsNullOrEmpty((view.Application as WinApplication).GetIniSetting("COMPort")))
+          if (!string.IsNullOrEmpty(view.Application.GetIniSetting("COMPort")))
           {
             try
             {
               foreach (var data in comPort.Data)
               {
-                if (data.Data.PortName == (view.Application as WinApplication).GetIniSetting("COMPort"))
+                if (data.Data.PortName == view.Application.GetIniSetting("COMPort"))
                 {
                   comPort.Value = data.Data;
                   break;
@@ -819,9 +819,9 @@ namespace GaldaVio.WinBase
             }
           }
 
-          if (baudRate != null && !string.IsNullOrEmpty((view.Application as WinApplication).GetIniSetting("BaudRate")))
+          if (baudRate != null && !string.IsNullOrEmpty(view.Application.GetIniSetting("BaudRate")))
           {
-            baudRate.Value = (HardwareReader.BaudRate)Enum.Parse(typeof(HardwareReader.BaudRate), (view.Application as WinApplication).GetIniSetting("BaudRate"));
+            baudRate.Value = (HardwareReader.BaudRate)Enum.Parse(typeof(HardwareReader.BaudRate), view.Application.GetIniSetting("BaudRate"));
           }
         }
       }
@@ -842,8 +842,8 @@ namespace GaldaVio.WinBase
       {
         if (portReaderControlPtr == 0)
         {
-          (view.Application as WinApplication).WriteIniSetting("COMPort", comPort.Value.PortName);
-          if (baudRate != null && baudRate.ValueSelected) (view.Application as WinApplication).WriteIniSetting("BaudRate", baudRate.Value.ToString());
+          view.Application.WriteIniSetting("COMPort", comPort.Value.PortName);
+          if (baudRate != null && baudRate.ValueSelected) view.Application.WriteIniSetting("BaudRate", baudRate.Value.ToString());
         }
         TryOpenPort();
       }
@@ -965,7 +965,7 @@ namespace GaldaVio.WinBase
         }
         else if (check.PlugAndPlayToCorrect == null)
         {
-          (view.Application as WinApplication).ShowError(check.ErrorMessage);
+          view.Application.ShowError(check.ErrorMessage);
           view.ClosePorts();
         }
         else
@@ -996,7 +996,7 @@ namespace GaldaVio.WinBase
             return;
           }
 
-          (view.Application as WinApplication).ShowQuestion(string.Format("Your {2} is {0}, but it needs to be {1}. Would you like to reprogram it correctly now?{3}", plugAndPlayDetails.ToArray()), delegate ()
+          view.Application.ShowQuestion(string.Format("Your {2} is {0}, but it needs to be {1}. Would you like to reprogram it correctly now?{3}", plugAndPlayDetails.ToArray()), delegate ()
           {
             ProgramStation(false, check.PlugAndPlayToCorrect, delegate (bool success)
             {
@@ -1074,7 +1074,7 @@ namespace GaldaVio.WinBase
         }
         else
         {
-          (view.Application as WinApplication).ShowQuestion("Your master station is at the incorrect speed for this task. Would you like to change it now?", delegate ()
+          view.Application.ShowQuestion("Your master station is at the incorrect speed for this task. Would you like to change it now?", delegate ()
           {
             ChangeSpeed(masterConfig);
           }, delegate ()
@@ -1163,7 +1163,7 @@ namespace GaldaVio.WinBase
           }
           diffLengthText.Append(" Would you like to set the master station time to PC time now?");
 
-          (view.Application as WinApplication).ShowQuestion(diffLengthText.ToString(), delegate ()
+          view.Application.ShowQuestion(diffLengthText.ToString(), delegate ()
           {
             SetTimeConnect(masterConfig);
           }, delegate ()
@@ -1228,7 +1228,7 @@ namespace GaldaVio.WinBase
         setTimeAttemptCount++;
         if (setTimeAttemptCount > MaxTimeSetAttempts)
         {
-          (view.Application as WinApplication).ShowError("Failed to set time accurately.");
+          view.Application.ShowError("Failed to set time accurately.");
           finished(null);
           return;
         }
@@ -1360,7 +1360,7 @@ namespace GaldaVio.WinBase
         PortReader portToClose = port;
         port = null;
         if (portToClose != null) portToClose.Close();
-        if (!(view.Application as WinApplication).IsExiting()) view.InitaliseReadyForConnect();
+        if (!view.Application.IsExiting()) view.InitaliseReadyForConnect();
       }
 
       private void SendOutputToHardware(byte[] data)
@@ -1377,7 +1377,7 @@ namespace GaldaVio.WinBase
         {
           if (!port.IsOpen())
           {
-            (view.Application as WinApplication).ShowError("Master Station not responding. Has it been unplugged?");
+            view.Application.ShowError("Master Station not responding. Has it been unplugged?");
             view.ClosePorts();
           }
           else
@@ -1440,7 +1440,7 @@ namespace GaldaVio.WinBase
                       }
                       else
                       {
-                        (view.Application as WinApplication).ShowError(inputError);
+                        view.Application.ShowError(inputError);
                         commandFailureCount = 0;
                         abortAll = true;
                         if (view.onSlaveFunction) view.SlaveFunctionFinish();
@@ -1487,7 +1487,7 @@ namespace GaldaVio.WinBase
                     TaskFinished waitForHardware1 = waitForHardwareFinished;
                     string waitForHardwareErrorFail1 = waitForHardwareErrorFail;
                     WaitForHardware(null, null);
-                    if (!string.IsNullOrEmpty(waitForHardwareErrorFail1)) (view.Application as WinApplication).ShowError(waitForHardwareErrorFail1);
+                    if (!string.IsNullOrEmpty(waitForHardwareErrorFail1)) view.Application.ShowError(waitForHardwareErrorFail1);
                     waitForHardware1(false);
                   }
                 }
@@ -1505,7 +1505,7 @@ namespace GaldaVio.WinBase
             while ((e = reader.GetNextError()) != null)
             {
               if (e.Exception != null) view.Application.LogExceptionNonVocal(e.Exception);
-              (view.Application as WinApplication).ShowError(e.MessageToShow(view.Application));
+              view.Application.ShowError(e.MessageToShow(view.Application));
               if (e.EndedTask && view.onSlaveFunction) view.SlaveFunctionFinish();
             }
           }
@@ -1526,7 +1526,7 @@ namespace GaldaVio.WinBase
           BS789Config stationConfig = reader.StationConfiguration as BS789Config;
           if (stationConfig == null)
           {
-            (view.Application as WinApplication).ShowError("Unknown/unexpected station class: " + reader.StationConfiguration.GetType().ToString());
+            view.Application.ShowError("Unknown/unexpected station class: " + reader.StationConfiguration.GetType().ToString());
             view.SlaveFunctionFinish();
             return;
           }
