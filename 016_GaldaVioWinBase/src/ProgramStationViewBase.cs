@@ -15,7 +15,7 @@ namespace GaldaVio.WinBase
     private bool slave;
 
     public ProgramStationViewBase(T1 application, View parentView, bool slave)
-      : base(application, parentView, false, false, false, slave ? SlaveDetails : (SerialPortReaderViewBase<T1, T2, T3>.SlaveFunctionDetails) null, "Stop programming?")
+      : base(application, parentView, false, false, false, slave ? SlaveDetails : null, "Stop programming?")
     {
       this.slave = slave;
     }

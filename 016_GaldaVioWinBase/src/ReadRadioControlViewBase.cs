@@ -40,7 +40,7 @@ namespace GaldaVio.WinBase
 		{
 			// Takes at most one punch per call, so a backlog drains over repeated calls rather
 			// than in one pass.
-			PunchData punch = (PunchData)Reader.GetNextPunch ();
+			PunchData punch = Reader.GetNextPunch ();
 
 			if (punch != null) {
 				// The punch is saved before it is logged, so a failing save leaves no log line for

@@ -809,7 +809,7 @@ namespace GaldaVio.WinBase
 
         if (siacReadInProgress)
         {
-         this.commandRetryWaitCount = (int) SiacReadRepsonseWaitCount;
+         this.commandRetryWaitCount = SiacReadRepsonseWaitCount;
         }
         else
         {

@@ -251,7 +251,7 @@ namespace GaldaVio.WinBase
 
                 punchData = new PunchData();
                 punchData.ControlCode = data[1 + o] + data[2 + o] * 256;
-                punchData.CardNumber = CardNumber.FromBytes((byte)data[5 + o], (byte)data[4 + o], (byte)data[3 + o]);
+                punchData.CardNumber = CardNumber.FromBytes(data[5 + o], data[4 + o], data[3 + o]);
                 int punchMilliseconds = data[11 + o] + data[12 + o] * 256 + data[13 + o] * 256 * 256 + data[14 + o] * 256 * 256 * 256;
                 switch (sirapType)
                 {

@@ -40,13 +40,13 @@ namespace GaldaVio.WinBase
     private void textBoxControl_Enter(object sender, EventArgs e)
     {
       if (entryDelegate != null)
-        this.entryDelegate((TextBox) this);
+        this.entryDelegate(this);
     }
 
     private void textBoxControl_Leave(object sender, EventArgs e)
     {
       if (exitDelegate != null)
-        this.exitDelegate((TextBox) this);
+        this.exitDelegate(this);
     }
 
     public int FontSize
@@ -132,7 +132,7 @@ namespace GaldaVio.WinBase
       // method through Invoke.
       if (this.textBoxControl.InvokeRequired)
       {
-        this.textBoxControl.Invoke((Delegate) new SetTextBoxValueDelegate(this.SetTextBoxValue), new object[] { value });
+        this.textBoxControl.Invoke(new SetTextBoxValueDelegate(this.SetTextBoxValue), new object[] { value });
         return;
       }
       this.textBoxControl.Text = value;
