@@ -98,10 +98,10 @@ namespace GaldaVio.WinBase
 					}
 					return null;
 				}
-				string text = CheckStationConfigCourse(masterConfig as StationConfigBase, GetAllowedStationConfig());
-				if (!string.IsNullOrEmpty(text))
+				string error = CheckStationConfigCourse(masterConfig as StationConfigBase, GetAllowedStationConfig());
+				if (!string.IsNullOrEmpty(error))
 				{
-					return new SerialPortReaderViewBase<T1, T2>.HardwareIncorrect(text, null);
+					return new SerialPortReaderViewBase<T1, T2>.HardwareIncorrect(error, null);
 				}
 				return null;
 			}
@@ -156,8 +156,7 @@ namespace GaldaVio.WinBase
 				punches = backupPunchData;
 				punchFrom = null;
 				PunchDateTime punchDateTime = null;
-				PunchData[] array = backupPunchData;
-				foreach (PunchData punchData in array)
+				foreach (PunchData punchData in backupPunchData)
 				{
 					if (punchData.PunchDateTime != null)
 					{
@@ -211,13 +210,12 @@ namespace GaldaVio.WinBase
 			List<Grid<PunchData>.GridRow> list = new List<Grid<PunchData>.GridRow>();
 			if (punches != null)
 			{
-				bool flag = false;
-				PunchData[] array = punches;
-				foreach (PunchData punchData in array)
+				bool foundFirst = false;
+				foreach (PunchData punchData in punches)
 				{
 					if (IsFirst(punchData))
 					{
-						flag = true;
+						foundFirst = true;
 					}
 					string[] values = new string[grid.getColumnCount()];
 					if (punchData.MemorySlot.HasValue)
@@ -233,7 +231,7 @@ namespace GaldaVio.WinBase
 						values[1] = "Err" + punchData.ErrorCode;
 					}
 					values[2] = punchData.CardNumber.ToString();
-					list.Add(ReadBackupDataHelper.CreateBackupDataRow(values, flag, punchData));
+					list.Add(ReadBackupDataHelper.CreateBackupDataRow(values, foundFirst, punchData));
 				}
 				grid.SetData(list.ToArray());
 			}
@@ -242,15 +240,14 @@ namespace GaldaVio.WinBase
 		private void Save()
 		{
 			List<PunchData> list = new List<PunchData>();
-			bool flag = false;
-			PunchData[] array = punches;
-			foreach (PunchData punchData in array)
+			bool foundFirst = false;
+			foreach (PunchData punchData in punches)
 			{
 				if (IsFirst(punchData))
 				{
-					flag = true;
+					foundFirst = true;
 				}
-				if (flag)
+				if (foundFirst)
 				{
 					list.Add(punchData);
 				}
@@ -271,10 +268,10 @@ namespace GaldaVio.WinBase
 		protected override bool SlaveFunction(BS789Config slaveConfig)
 		{
 			bool result = base.SlaveFunction(slaveConfig);
-			string text = CheckStationConfigCourse(slaveConfig, GetAllowedStationConfig());
-			if (!string.IsNullOrEmpty(text))
+			string error = CheckStationConfigCourse(slaveConfig, GetAllowedStationConfig());
+			if (!string.IsNullOrEmpty(error))
 			{
-				Application.ShowError(text);
+				Application.ShowError(error);
 			}
 			else
 			{
