@@ -270,8 +270,7 @@ namespace GaldaVio.WinBase
         private PunchData ProcessData(byte[] data)
         {
             reader.ProcessInput(data);
-            PunchData punchData = reader.GetNextPunch();
-            return punchData;
+            return reader.GetNextPunch();
         }
 
         private void Listen()
