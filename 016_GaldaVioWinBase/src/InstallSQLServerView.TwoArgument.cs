@@ -77,9 +77,9 @@ namespace GaldaVio.WinBase
 			{
 				return;
 			}
-			if (password.Value.Length < 8)
+			if (password.Value.Length < SuggestMinPasswordLength)
 			{
-				Application.ShowQuestion("Your password length is less than " + 8 + " characters, which may fail to install on certain security configurations in Windows.\r\n\r\nContinue anyway?", StartInstall, null);
+				Application.ShowQuestion("Your password length is less than " + SuggestMinPasswordLength + " characters, which may fail to install on certain security configurations in Windows.\r\n\r\nContinue anyway?", StartInstall, null);
 			}
 			else
 			{

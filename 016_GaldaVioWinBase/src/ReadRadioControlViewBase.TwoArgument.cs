@@ -68,7 +68,7 @@ namespace GaldaVio.WinBase
 
 		protected override void PortOpened(ConfigBase masterConfig)
 		{
-			base.Reader.WaitForAutosend(default(SiacStatusPunches));
+			base.Reader.WaitForAutosend(SiacStatusPunches.None);
 		}
 	}
 }
