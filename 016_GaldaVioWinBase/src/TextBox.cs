@@ -62,18 +62,18 @@ namespace GaldaVio.WinBase
     {
       this.textBoxControl.Location = bounds.Location;
       this.textBoxControl.Width = bounds.Width;
-      bool flag = false;
+      bool showTypeHelper = false;
       // The hint label only shows when the text box keeps at least 100 pixels after giving up the
       // label width and a 2-pixel gap; e.g. bounds width 200 leaves 113, so the hint shows, while
       // 180 leaves 93 and the hint is hidden.
       if (!string.IsNullOrEmpty(TypeHelper()) && this.textBoxControl.Width - TypeHelperWidth - 2 >= 100)
       {
-        flag = true;
+        showTypeHelper = true;
         this.textBoxControl.Width = this.textBoxControl.Width - TypeHelperWidth - 2;
       }
       this.typeHelperControl.Top = bounds.Top;
       this.typeHelperControl.Left = bounds.Right - TypeHelperWidth;
-      this.typeHelperControl.Text = flag ? TypeHelper() : "";
+      this.typeHelperControl.Text = showTypeHelper ? TypeHelper() : "";
       int height = this.GetHeight();
       // Any height other than the single-line default switches to multiline with a vertical scroll
       // bar, so a subclass asking for 0 also gets multiline.
