@@ -1,8 +1,0 @@
-using System.Windows.Forms;
-
-namespace GaldaVio.ConfigPlus
-{
-    public partial class FormMain : Form
-    {
-    }
-}
