@@ -246,7 +246,7 @@ namespace ReaderUI
             {
                 for (int i = 0; i < parser.ParsingErrors.Count; i++)
                 {
-                    Program.OnLogEvent(string.Format("ParsingError of type '{1}' occured while loading settings: {0}", ((Exception)parser.ParsingErrors[i].Key).Message, parser.ParsingErrors[i].Value), GaldaVio.Common.LogLevel.Warning);
+                    Program.OnLogEvent(string.Format("ParsingError of type '{1}' occured while loading settings: {0}", parser.ParsingErrors[i].Key.Message, parser.ParsingErrors[i].Value), GaldaVio.Common.LogLevel.Warning);
                 }
             }
         }
@@ -266,7 +266,7 @@ namespace ReaderUI
             {
                 for (int i = 0; i < parser.ParsingErrors.Count; i++)
                 {
-                    Program.OnLogEvent(string.Format("ParsingError of type '{1}' occured while saving settings: {0}", ((Exception)parser.ParsingErrors[i].Key).Message, parser.ParsingErrors[i].Value), GaldaVio.Common.LogLevel.Warning);
+                    Program.OnLogEvent(string.Format("ParsingError of type '{1}' occured while saving settings: {0}", parser.ParsingErrors[i].Key.Message, parser.ParsingErrors[i].Value), GaldaVio.Common.LogLevel.Warning);
                 }
             }
         }

@@ -330,12 +330,12 @@ namespace ReaderUI
             // The bounds come from the controls themselves because NumericUpDown.Value throws
             // ArgumentOutOfRangeException outside Minimum to Maximum; an out-of-range stored value
             // is reset to 0 instead.
-            if ((Decimal)Program.Settings.SiLiveSoapFilterOffset < udInputSoapOffset.Minimum || (Decimal)Program.Settings.SiLiveSoapFilterOffset > udInputSoapOffset.Maximum)
+            if (Program.Settings.SiLiveSoapFilterOffset < udInputSoapOffset.Minimum || Program.Settings.SiLiveSoapFilterOffset > udInputSoapOffset.Maximum)
             {
                 Program.Settings.SiLiveSoapFilterOffset = 0;
             }
             udInputSoapOffset.Value = Program.Settings.SiLiveSoapFilterOffset;
-            if ((Decimal)Program.Settings.SiLiveSoapFilterCn < udInputSoapFilterCn.Minimum || (Decimal)Program.Settings.SiLiveSoapFilterCn > udInputSoapFilterCn.Maximum)
+            if (Program.Settings.SiLiveSoapFilterCn < udInputSoapFilterCn.Minimum || Program.Settings.SiLiveSoapFilterCn > udInputSoapFilterCn.Maximum)
             {
                 Program.Settings.SiLiveSoapFilterCn = 0;
             }

@@ -264,9 +264,8 @@ namespace ReaderUI
         }
 
         /// <summary>
-        /// The reader is updated before the settings. If the DeviceInfo cast fails, the reader
-        /// already holds the new device while the saved type is updated and the saved name is not.
-        /// A null value is caught the same way, at the type read.
+        /// The reader is updated before the settings. A null value is caught at the type read, so
+        /// the reader already holds it while the saved type and name are unchanged.
         /// </summary>
         private bool _setCurrentOutputDevice(ReaderDeviceInfo value)
         {
@@ -274,7 +273,7 @@ namespace ReaderUI
             {
                 Program.Reader.OutputDevice = value;
                 Program.Settings.OutputDeviceType = value.ReaderDeviceType;
-                Program.Settings.OutputDeviceName = ((DeviceInfo)value).DeviceName;
+                Program.Settings.OutputDeviceName = value.DeviceName;
             }
             catch (Exception x)
             {
@@ -547,7 +546,7 @@ namespace ReaderUI
             {
                 case ReaderDeviceType.SiDevice:
 
-                    lblInputInfo.Text = DeviceInfo.GetPrettyDeviceName((DeviceInfo)e.CurrentDevice);
+                    lblInputInfo.Text = DeviceInfo.GetPrettyDeviceName(e.CurrentDevice);
                     break;
 
                 case ReaderDeviceType.SiLiveSoapService:
@@ -602,8 +601,8 @@ namespace ReaderUI
 
                 case ReaderDeviceType.Plugin:
 
-                    deviceInfo = Program.CompactString("Plugin: " + ((DeviceInfo)e.CurrentDevice).DeviceName, lblOutputInfo.Width, lblOutputInfo.Font);
-                    hintInfo = "Plugin: " + ((DeviceInfo)e.CurrentDevice).DeviceName;
+                    deviceInfo = Program.CompactString("Plugin: " + e.CurrentDevice.DeviceName, lblOutputInfo.Width, lblOutputInfo.Font);
+                    hintInfo = "Plugin: " + e.CurrentDevice.DeviceName;
                     break;
             }
 

@@ -22,7 +22,7 @@ namespace GaldaVio.ConfigPlus
         private bool _getUiToDeviceConfiguration(out GaldavioDevice configuration)
         {
             // Update device configuration with all UI fields
-            configuration = (GaldavioDevice) GenericSerializer.Clone(Program.SiComm.Device);
+            configuration = GenericSerializer.Clone(Program.SiComm.Device);
 
             switch (Program.SiComm.Device.Product.ProductType)
             {

@@ -190,7 +190,7 @@ namespace GaldaVio.ConfigPlus
                         return;
 
                     Program.OnLogEvent("UpdateCheck :: Showing update check dialog to the user", LogLevel.Information);
-                    Program.UpdateCheck.ShowUpdateCheckResultDialog((IWin32Window)this, e.Result, new UpdateDialogParameters()
+                    Program.UpdateCheck.ShowUpdateCheckResultDialog(this, e.Result, new UpdateDialogParameters()
                     {
                         TitleText = Program.ProductName,
                         UpdateChannel = Program.Settings.UpdateChannel,
@@ -202,7 +202,7 @@ namespace GaldaVio.ConfigPlus
                     Program.Settings.UpdateNewVersionAvailable = true;
                     mnuNewVersionAvail.Visible = true;
                     Program.OnLogEvent("UpdateCheck :: Showing update check dialog to the user", LogLevel.Information);
-                    userChoice = Program.UpdateCheck.ShowUpdateCheckResultDialog((IWin32Window)this, UpdateCheckResult.UpdateFound,
+                    userChoice = Program.UpdateCheck.ShowUpdateCheckResultDialog(this, UpdateCheckResult.UpdateFound,
                         new UpdateDialogParameters()
                         {
                             TitleText = Program.ProductName,
