@@ -33,8 +33,7 @@ namespace PrinterInit.Printing
                     break;
             }
 
-            var text = $"{PortName} @ {BaudRate} baud{postFix}";
-            return text;
+            return $"{PortName} @ {BaudRate} baud{postFix}";
         }
 
         public static string[] GetSerialPortNames()
