@@ -257,7 +257,7 @@ namespace GaldaVio.ConfigPlus
 			string cn = item.CodeNumber < 1 ? string.Empty : item.CodeNumber.ToString().PadLeft(3, ' ');
 			// A DayOfWeek value of 7 is shown as two blanks, keeping the column width of a short
 			// day name.
-			string wd = (int)item.DayOfWeek == 7 ? @"  " : item.DayOfWeekShortStringEN;
+			string wd = item.DayOfWeek == DayOfWeek.NotSetOrInvalid ? @"  " : item.DayOfWeekShortStringEN;
 			// Milliseconds are shown only when the record marks them as valid.
 			string datetime = item.PunchDateTimeValidMs ? string.Format("{0:HH:mm:ss.fff}", item.PunchDateTime) : string.Format("{0:HH:mm:ss}", item.PunchDateTime);
 			if (Helper.GetCardTypeFromSiid(item.Siid) == CardType.SiCard11Or11C && item.OperatingMode == OperatingMode.PunchOnly)
