@@ -26,19 +26,19 @@ namespace GaldaVio.ConfigPlus
 
             switch (Program.SiComm.Device.Product.ProductType)
             {
-                case (ProductType) 0x8188:
-                case (ProductType) 0x8190:
-                case (ProductType) 0x8197:
-                case (ProductType) 0x8198:
-                case (ProductType) 0x819E:
-                case (ProductType) 0x8D99:
-                case (ProductType) 0x9197:
-                case (ProductType) 0x9198:
-                case (ProductType) 0x919F:
-                case (ProductType) 0x9597:
-                case (ProductType) 0x9D9A:
-                case (ProductType) 0xB197:
-                case (ProductType) 0xCD9B:
+                case ProductType.Bs8SiMaster:
+                case ProductType.Bsf8Ostarter:
+                case ProductType.Bsf7:
+                case ProductType.Bsf8:
+                case ProductType.Bsf9:
+                case ProductType.Bs11LoopAntenna:
+                case ProductType.Bsm7:
+                case ProductType.Bsm8:
+                case ProductType.Bsm9:
+                case ProductType.Bs7S:
+                case ProductType.Bs11Large:
+                case ProductType.Bs7P:
+                case ProductType.Bs11Small:
 
                     // SelectedIndex is -1 when nothing is chosen. That index is not in the map, so
                     // the method returns false.

@@ -297,7 +297,7 @@ namespace GaldaVio.ConfigPlus
       exportSettings = Program.ExportFileForm.ExportSettings;
       // A mass start time is passed only for product type 0xB197 in Printout mode. Every other
       // device gets an empty CardPunchData.
-      exportSettings.PrintoutMassStartTime = Program.SiComm.Device != null && (int)Program.SiComm.Device.Product.ProductType == 0xB197 && Program.SiComm.Device.OperatingMode == OperatingMode.Printout
+      exportSettings.PrintoutMassStartTime = Program.SiComm.Device != null && Program.SiComm.Device.Product.ProductType == PrototypeProductType.PrintStation && Program.SiComm.Device.OperatingMode == OperatingMode.Printout
         ? Program.SiComm.Device.MassStartTime
         : new CardPunchData();
 
@@ -343,7 +343,7 @@ namespace GaldaVio.ConfigPlus
         return;
 
       exportSettings = Program.ExportFileForm.ExportSettings;
-      exportSettings.PrintoutMassStartTime = Program.SiComm.Device != null && (int)Program.SiComm.Device.Product.ProductType == 0xB197 && Program.SiComm.Device.OperatingMode == OperatingMode.Printout
+      exportSettings.PrintoutMassStartTime = Program.SiComm.Device != null && Program.SiComm.Device.Product.ProductType == PrototypeProductType.PrintStation && Program.SiComm.Device.OperatingMode == OperatingMode.Printout
         ? Program.SiComm.Device.MassStartTime
         : new CardPunchData();
 
