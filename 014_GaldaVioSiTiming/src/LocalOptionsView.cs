@@ -173,11 +173,11 @@ namespace GaldaVio.SiTiming
                     Application.WriteIniSetting("AdminBaseUrlOverride", adminBaseUrlOverride.Value);
                     // While the override is on, the apostrophe-prefixed key is cleared, so only
                     // one of the two keys holds the URL at any time.
-                    Application.WriteIniSetting("'AdminBaseUrlOverride", (string)null);
+                    Application.WriteIniSetting("'AdminBaseUrlOverride", null);
                 }
                 else
                 {
-                    Application.WriteIniSetting("AdminBaseUrlOverride", (string)null);
+                    Application.WriteIniSetting("AdminBaseUrlOverride", null);
                     // When the override is off, the typed URL is parked under the
                     // apostrophe-prefixed key, so it comes back the next time the box is ticked
                     // without being applied.
@@ -190,11 +190,11 @@ namespace GaldaVio.SiTiming
                 if (galdavioBaseUrlOverrideOn.Value)
                 {
                     Application.WriteIniSetting("GaldavioBaseUrlOverride", galdavioBaseUrlOverride.Value);
-                    Application.WriteIniSetting("'GaldavioBaseUrlOverride", (string)null);
+                    Application.WriteIniSetting("'GaldavioBaseUrlOverride", null);
                 }
                 else
                 {
-                    Application.WriteIniSetting("GaldavioBaseUrlOverride", (string)null);
+                    Application.WriteIniSetting("GaldavioBaseUrlOverride", null);
                     Application.WriteIniSetting("'GaldavioBaseUrlOverride", galdavioBaseUrlOverride.Value);
                 }
             }

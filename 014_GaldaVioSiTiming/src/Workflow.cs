@@ -402,7 +402,7 @@ namespace GaldaVio.SiTiming
                         // Combined event class config
                         if (workflowData.Event.IsSingleEventAndSingleCoursePerEntry || workflowData.Event.IsRelay)
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (string error in CombinedEventClass.GetCoursesClassesForEntries(workflowData.Event.CombinedEvent, false).Errors)
                         {
@@ -424,7 +424,7 @@ namespace GaldaVio.SiTiming
                         if (workflowData.Event.CombinedEvent.MaxNumberCompetitors == 1)
                         {
                             // Only applies to two or more competitors per entry
-                            return (string)null;
+                            return null;
                         }
                         if (!workflowData.Event.LazyPunching)
                         {
@@ -451,7 +451,7 @@ namespace GaldaVio.SiTiming
                         // Check at least 1 split printing option checked - based on available classes (if not manual) and CombinedEventClass cardLookupMethods
                         if (workflowData.Event.AllSplitsPrintOptions == SplitsPrintOptions.None)
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (SplitsPrintOptionPosition option in SplitsPrintOptionPosition.FromSplitsPrintOptions(workflowData.Event, workflowData.Event.AllSplitsPrintOptions))
                         {
@@ -481,7 +481,7 @@ namespace GaldaVio.SiTiming
                         // Validate any bib number config
                         if (workflowData.Event.CombinedEvent.BibNumberTypeEntry == null && workflowData.Event.CombinedEvent.BibNumberTypeCompetitor == null && workflowData.Event.BibNumberTypeEntryEvent == null)
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (workflowData.Event.CombinedEvent.BibNumberTypeEntry != null && workflowData.Event.CombinedEvent.BibNumberTypeEntry.AutoConverted)
                         {
@@ -503,7 +503,7 @@ namespace GaldaVio.SiTiming
                         // Category type
                         if (workflowData.Event.CombinedEvent.CategoryType == null)
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (!String.IsNullOrEmpty(workflowData.Event.CombinedEvent.CategoryType.AutoConvertedFrom))
                         {
@@ -517,7 +517,7 @@ namespace GaldaVio.SiTiming
                         // Club type
                         if (workflowData.Event.CombinedEvent.ClubType == null)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // Only judged when there are entries. The error means no entry has a club
                         // at all, not that some are missing one.
@@ -564,7 +564,7 @@ namespace GaldaVio.SiTiming
                         // Auto converted name type NameStyle
                         if (String.IsNullOrEmpty(workflowData.Event.CombinedEvent.NameStyleConfig.AutoConvertedFrom))
                         {
-                            return (string)null;
+                            return null;
                         }
                         addError(new WorkflowItemError("Configuration is still auto-converted from old type " + CommonFunctions.FormatEnumName(workflowData.Event.CombinedEvent.NameStyleConfig.AutoConvertedFrom), "99CB1038-8470-43EE-BE35-3FAC0E8BDB61"));
                         return "Competitor Names";
@@ -575,14 +575,14 @@ namespace GaldaVio.SiTiming
                         // Auto converted name type NameStyle Relay
                         if (!workflowData.Event.IsRelay)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // The item is shown only when the relay name style reports an error, so it
                         // can never appear green unless it has been marked done.
                         string nameStyleRelayError = workflowData.Event.CombinedEvent.NameStyleRelayError();
                         if (String.IsNullOrEmpty(nameStyleRelayError))
                         {
-                            return (string)null;
+                            return null;
                         }
                         addError(new WorkflowItemError(nameStyleRelayError, "99CB1038-8470-43EE-BE35-3FAC0E8BDB61"));
                         return "Competitor Names Relay";
@@ -593,7 +593,7 @@ namespace GaldaVio.SiTiming
                         // Validate any membership types
                         if (workflowData.Event.CombinedEvent.MembershipTypes.Length == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (MembershipTypeConfig.MembershipTypeConfig membershipType in workflowData.Event.CombinedEvent.MembershipTypes)
                         {
@@ -618,7 +618,7 @@ namespace GaldaVio.SiTiming
                         // Validate handicap type config and that we have handicap
                         if (String.IsNullOrEmpty(workflowData.Event.HandicapTypeConfigRaw))
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (string error in workflowData.Event.HandicapTypeErrors)
                         {
@@ -671,7 +671,7 @@ namespace GaldaVio.SiTiming
                         // Validate inter-club config
                         if (String.IsNullOrEmpty(workflowData.Event.InterClubConfigRaw))
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (string error in workflowData.Event.InterClubConfigErrors)
                         {
@@ -689,7 +689,7 @@ namespace GaldaVio.SiTiming
                         // Validate start time calculator
                         if (String.IsNullOrEmpty(workflowData.Event.CombinedEventStartTimeCalculatorConfigRaw))
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (string error in workflowData.Event.CombinedEventStartTimeCalculatorConfigErrors)
                         {
@@ -703,7 +703,7 @@ namespace GaldaVio.SiTiming
                         // Validate start time allocator
                         if (String.IsNullOrEmpty(workflowData.Event.StartTimeAllocatorConfigRaw))
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (string error in workflowData.Event.StartTimeAllocatorConfigErrors)
                         {
@@ -748,7 +748,7 @@ namespace GaldaVio.SiTiming
                         // Validate series config
                         if (String.IsNullOrEmpty(workflowData.Event.SeriesName))
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (String.IsNullOrEmpty(workflowData.Event.SeriesConfigRaw))
                         {
@@ -773,7 +773,7 @@ namespace GaldaVio.SiTiming
                         // Validate certificate layout if needed
                         if (String.IsNullOrEmpty(workflowData.Event.CertificateLayoutRaw) && !workflowData.Event.GetSplitsPrintOption(SplitsPrintOptions.AutomaticOnDownload) && workflowData.Event.CertificateBackground == null)
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (!String.IsNullOrEmpty(workflowData.Event.CertificateLayoutRaw))
                         {
@@ -801,7 +801,7 @@ namespace GaldaVio.SiTiming
                         // Validate activity reporting usage
                         if (!workflowData.Event.GetActivityOption(ActivityOptions.UseActivityReporting))
                         {
-                            return (string)null;
+                            return null;
                         }
                         bool gotActivityForALeg = false;
                         foreach (Course course in workflowData.Courses)
@@ -830,7 +830,7 @@ namespace GaldaVio.SiTiming
                         // Validate control naming model usage
                         if (!workflowData.Event.ControlNamingModel.AllowCourseControlDescription)
                         {
-                            return (string)null;
+                            return null;
                         }
                         bool gotCourseSpecificDescription = false;
                         foreach (Course course in workflowData.Courses)
@@ -849,7 +849,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (gotCourseSpecificDescription)
                         {
-                            return (string)null;
+                            return null;
                         }
                         addError(new WorkflowItemError("Course Control Descriptions not required", "C6A0578B-8DD1-4F3F-AA49-98A1CE0BFD30"));
                         return "Control Naming Model";
@@ -860,7 +860,7 @@ namespace GaldaVio.SiTiming
                         // Validate option usable
                         if (workflowData.Event.AutoDownloadCardMatch == CardMatchMode.None)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // Two independent errors are possible: other event settings rule out the
                         // chosen match mode, or the card archive holds no owned cards.
@@ -880,7 +880,7 @@ namespace GaldaVio.SiTiming
                         // Validate usage
                         if (!workflowData.Event.IgnorePunchesNotFromThisEvent)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // This is a warning only. The option is flagged on a single event, not
                         // forbidden.
@@ -1325,7 +1325,7 @@ namespace GaldaVio.SiTiming
                         // Validate relay classes
                         if (!workflowData.Event.IsRelay)
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (workflowData.RelayClasses.Length == 0)
                         {
@@ -1374,7 +1374,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (usageCount == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // For example, a count of 3 gives "3 Block Punches Before/After exist" and
                         // a count of 1 gives "1 Block Punches Before/After exists".
@@ -1391,7 +1391,7 @@ namespace GaldaVio.SiTiming
                         // Validate entries
                         if (workflowData.Event.IsRelay)
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (workflowData.AllEntries.Length == 0)
                         {
@@ -1405,7 +1405,7 @@ namespace GaldaVio.SiTiming
                         // Validate relay teams
                         if (!workflowData.Event.IsRelay)
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (workflowData.AllRelayTeams.Length == 0)
                         {
@@ -1419,7 +1419,7 @@ namespace GaldaVio.SiTiming
                         // Validate category
                         if (workflowData.Event.CombinedEvent.CategoryType == null)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // Missing and invalid categories are counted separately. Invalid values
                         // are grouped by text with a count, for example "XX (2)". Missing values
@@ -1462,7 +1462,7 @@ namespace GaldaVio.SiTiming
                         // Validate category
                         if (!workflowData.Event.IsRelay || workflowData.Event.RelayCategoryType == null)
                         {
-                            return (string)null;
+                            return null;
                         }
                         int missingCategory = 0;
                         Dictionary<string, int> invalidCategories = new Dictionary<string, int>();
@@ -1500,7 +1500,7 @@ namespace GaldaVio.SiTiming
                         // Validate club
                         if (workflowData.Event.CombinedEvent.ClubType == null)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // Validity is only checked when clubs must come from a fixed list that is
                         // not ID-lookup-only, or when a club is required. Otherwise the item is
@@ -1516,7 +1516,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (!checkValidity)
                         {
-                            return (string)null;
+                            return null;
                         }
                         int missingClubCount = 0;
                         Dictionary<string, int> invalidClubs = new Dictionary<string, int>();
@@ -1580,7 +1580,7 @@ namespace GaldaVio.SiTiming
                         // Validate country
                         if (!workflowData.Event.CombinedEvent.UseCountry)
                         {
-                            return (string)null;
+                            return null;
                         }
                         int missingCountryCount = 0;
                         Dictionary<string, int> invalidCountries = new Dictionary<string, int>();
@@ -1641,7 +1641,7 @@ namespace GaldaVio.SiTiming
                     {
                         if (workflowData.Event.CombinedEvent.MembershipTypes.Length == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (MembershipTypeConfig.MembershipTypeConfig membershipType in workflowData.Event.CombinedEvent.MembershipTypes)
                         {
@@ -1672,7 +1672,7 @@ namespace GaldaVio.SiTiming
                         // Check class gender/age requirements
                         if (!Class.AnyClassesWithRequirements(workflowData.Classes) || !workflowData.Event.CombinedEvent.UseGenderDOB)
                         {
-                            return (string)null;
+                            return null;
                         }
                         int failingCount = 0;
                         foreach (EntryEvent entryEvent in workflowData.AllEntries)
@@ -1707,7 +1707,7 @@ namespace GaldaVio.SiTiming
                         ControlMaster controlMasterReg = workflowData.Event.GetControlMasterByPublishedCode("REG");
                         if (controlMasterReg == null)
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (NonDownloadPunch.GetAllAtControlMaster(controlMasterReg).Length == 0)
                         {
@@ -1721,7 +1721,7 @@ namespace GaldaVio.SiTiming
                         // Validate punches collected
                         if (workflowData.Event.UseNonDownloadData == UseNonDownloadData.No)
                         {
-                            return (string)null;
+                            return null;
                         }
                         bool got = false;
                         // "REG" is left out so that registration punches alone do not count as
@@ -1746,7 +1746,7 @@ namespace GaldaVio.SiTiming
                         // Validate downloads
                         if (workflowData.Event.NumberDownloads == NumberDownloads.Zero)
                         {
-                            return (string)null;
+                            return null;
                         }
                         if (Download.GetDownloadCountEvent(workflowData.Event) == 0)
                         {
@@ -1760,7 +1760,7 @@ namespace GaldaVio.SiTiming
                         // Validate safety check
                         if (workflowData.Event.ManualEvent)
                         {
-                            return (string)null;
+                            return null;
                         }
                         int outstandingCount = SafetyCard.OutstandingCount(workflowData.Event);
                         if (outstandingCount > 0)
@@ -1791,7 +1791,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (registrationNotes.Count == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         string key;
                         foreach (string keyEach in registrationNotes.Keys)
@@ -1819,7 +1819,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (partDownload == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         addError(new WorkflowItemError(partDownload.ToString() + " part downloaded entries", "E545C3DA-DDFE-45AA-944A-93B0949DB6D3"));
                         return "Part Downloaded Entries";
@@ -1834,7 +1834,7 @@ namespace GaldaVio.SiTiming
                         Download[] downloads = Download.GetUnidentified(workflowData.Event);
                         if (downloads.Length == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // Counts distinct card numbers so the message gives both totals, for
                         // example "5 unidentified downloads (3 unique SI-Cards)".
@@ -1856,7 +1856,7 @@ namespace GaldaVio.SiTiming
                         Download[] downloads = Download.GetManualDownloadsNoPunches(workflowData.Event);
                         if (downloads.Length == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (Download download in downloads)
                         {
@@ -1871,7 +1871,7 @@ namespace GaldaVio.SiTiming
                         NonDownloadPunch[] punches = NonDownloadPunch.GetUnidentified(workflowData.Event, false, false);
                         if (punches.Length == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         List<int> cardNumbers = new List<int>();
                         foreach (NonDownloadPunch punch in punches)
@@ -1895,7 +1895,7 @@ namespace GaldaVio.SiTiming
                         // Are there any time offsets
                         if (workflowData.Event.TimeOffsets.Length == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         // For example, 1 offset gives "1 Time Offset exists" and 2 give "2 Time
                         // Offsets exist".
@@ -1913,7 +1913,7 @@ namespace GaldaVio.SiTiming
                         int lostCount = EntryEvent.GetLostCardEntries(workflowData.Event).Length;
                         if (lostCount == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         addError(new WorkflowItemError(lostCount.ToString() + " lost/broken SI-Cards", "1F1B9389-C530-4683-B9E8-69B02543C386"));
                         return "Lost/Broken SI-Cards";
@@ -1934,7 +1934,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (noClass == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         addError(new WorkflowItemError(noClass.ToString() + " entries with result data but no class", "73ED3C1A-EAF9-4585-B9DA-3F8C24211ABB"));
                         return "Results with no Course/Class";
@@ -1958,7 +1958,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (complexScore.Count == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         foreach (Class classObj in complexScore)
                         {
@@ -1982,7 +1982,7 @@ namespace GaldaVio.SiTiming
                         }
                         if (noResult == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         addError(new WorkflowItemError(noResult.ToString() + " entries have failed to have a result calculated", "D43805E1-99AF-42AD-9581-CA25295BE804"));
                         return "Result Calculation Errors";
@@ -1994,7 +1994,7 @@ namespace GaldaVio.SiTiming
                         int unclassified = EntryEvent.EntryCount(workflowData.Event, null, ResultLevel.Unclassified);
                         if (unclassified == 0)
                         {
-                            return (string)null;
+                            return null;
                         }
                         addError(new WorkflowItemError(unclassified.ToString() + " unclassified", "2B3F23C0-CA0A-4896-B96D-FBD4C396BAED"));
                         return "Check Unclassified";
