@@ -24,18 +24,18 @@ namespace GaldaVio.SiTiming
         {
             // Both child views are built once here and reused on every drill-down, so each keeps
             // its own state between openings.
-            this.outstandingView = new StoppedOrOutstandingView(application, (View) this, false);
-            this.stoppedView = new StoppedOrOutstandingView(application, (View) this, true);
+            this.outstandingView = new StoppedOrOutstandingView(application, this, false);
+            this.stoppedView = new StoppedOrOutstandingView(application, this, true);
         }
 
         protected override void DelayedBuild()
         {
-            this.lastRefreshTime = new DataLabel((LayoutBase) this);
+            this.lastRefreshTime = new DataLabel(this);
             // Six columns, matching the six titles and widths set below; the widths must keep the
             // same order as the titles.
-            this.grid = new Grid<ControlDataSummary>((LayoutBase) this, 6);
+            this.grid = new Grid<ControlDataSummary>(this, 6);
             this.grid.DrillDownDelegate = new Grid<ControlDataSummary>.GridDrillDownDelegate(this.DrillDown);
-            ((GridNoData) this.grid).SetTitles(new string[6]
+            this.grid.SetTitles(new string[6]
             {
         "Location",
         "Last Data",
@@ -44,7 +44,7 @@ namespace GaldaVio.SiTiming
         "No. Due Here Next",
         "Unallocated SI-Cards"
             });
-            ((GridNoData) this.grid).setColumnWidths(new int[6]
+            this.grid.setColumnWidths(new int[6]
             {
         150,
         80,
@@ -53,10 +53,10 @@ namespace GaldaVio.SiTiming
         120,
         120
             });
-            ((GridNoData) this.grid).setColumnRightAlign(2, true);
-            ((GridNoData) this.grid).setColumnRightAlign(3, true);
-            ((GridNoData) this.grid).setColumnRightAlign(4, true);
-            ((GridNoData) this.grid).setColumnRightAlign(5, true);
+            this.grid.setColumnRightAlign(2, true);
+            this.grid.setColumnRightAlign(3, true);
+            this.grid.setColumnRightAlign(4, true);
+            this.grid.setColumnRightAlign(5, true);
         }
 
         public override string GetName()
@@ -89,7 +89,7 @@ namespace GaldaVio.SiTiming
 
         public void Refresh()
         {
-            ((Label)this.lastRefreshTime).Text = "Last Refreshed: " + System.DateTime.Now.ToString();
+            this.lastRefreshTime.Text = "Last Refreshed: " + System.DateTime.Now.ToString();
             Event @event = this.DataTableCacheGet.Event;
             List<Grid<ControlDataSummary>.GridRow> gridRowList = new List<Grid<ControlDataSummary>.GridRow>();
             // Outstanding and Due may be null, and their cells are then left empty rather than
@@ -97,7 +97,7 @@ namespace GaldaVio.SiTiming
             foreach (ControlDataSummary summary in ControlDataSummary.GetControlDataSummaries(@event))
             {
                 // Cells left unset stay null and show as blank.
-                string[] rowValues = new string[((GridNoData)this.grid).getColumnCount()];
+                string[] rowValues = new string[this.grid.getColumnCount()];
                 rowValues[0] = @event.ControlNamingModel.ControlMasterNameLong(summary.Master);
                 if (summary.LastPunchTime.HasValue)
                     rowValues[1] = @event.FormatTimespanTimeOfDay(TimeFormatType.Display, summary.LastPunchTime, false);
@@ -124,9 +124,9 @@ namespace GaldaVio.SiTiming
             // A null Outstanding count sends the drill-down to the stopped list instead of the
             // outstanding one.
             if (control.Outstanding.HasValue)
-                ((WinApplication)this.Application).OpenView((View)this.outstandingView);
+                this.Application.OpenView(this.outstandingView);
             else
-                ((WinApplication)this.Application).OpenView((View)this.stoppedView);
+                this.Application.OpenView(this.stoppedView);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace GaldaVio.SiTiming
               : base(application, parentView, false)
             {
                 this.isStopped = isStopped;
-                this.entryView = new ViewEntryEventView(application, (View)this);
+                this.entryView = new ViewEntryEventView(application, this);
             }
 
             protected override void DelayedBuild()
@@ -157,13 +157,13 @@ namespace GaldaVio.SiTiming
                 // Only courses with a variant that passes through the selected control are offered
                 // for selection.
                 this.courseClassSelectionHelper.AppliesDelegate = new CourseClassSelectionHelper<DataTableCacheGetControlMaster>.CourseAppliesDelegate(this.CourseApplies);
-                this.count = new TextBoxInteger((LayoutBase)this);
-                ((Control)this.count).Label = "Number " + (this.isStopped ? "Stopped" : "Outstanding");
-                ((Control)this.count).Enabled = false;
-                this.sortByEta = new CheckBox((LayoutBase)this);
+                this.count = new TextBoxInteger(this);
+                this.count.Label = "Number " + (this.isStopped ? "Stopped" : "Outstanding");
+                this.count.Enabled = false;
+                this.sortByEta = new CheckBox(this);
                 this.sortByEta.Text = "Sort by ETA (as opposed to time of day)?";
                 this.columns = new LiveEventMonitoringParticipantVisit.Columns();
-                this.grid = new Grid<EntryEvent>((LayoutBase)this, ((ColumnsBase)this.columns).NumberColumns);
+                this.grid = new Grid<EntryEvent>(this, this.columns.NumberColumns);
                 this.grid.DrillDownDelegate = new Grid<EntryEvent>.GridDrillDownDelegate(this.ShowEntry);
             }
 
@@ -202,11 +202,11 @@ namespace GaldaVio.SiTiming
                 // The courses must be loaded before the ETA checkbox and the column hides are
                 // worked out, since both read AllCourses and AllClasses.
                 this.courseClassSelectionHelper.GetCourses();
-                ((Control)this.sortByEta).Visible = this.SortByEtaVisisble();
-                string[] titles = new string[((ColumnsBase)this.columns).NumberColumns];
-                bool[] columnHides = new bool[((ColumnsBase)this.columns).NumberColumns];
-                int[] columnWidths = new int[((ColumnsBase)this.columns).NumberColumns];
-                for (int columnNo = 0; columnNo < ((ColumnsBase)this.columns).NumberColumns; ++columnNo)
+                this.sortByEta.Visible = this.SortByEtaVisisble();
+                string[] titles = new string[this.columns.NumberColumns];
+                bool[] columnHides = new bool[this.columns.NumberColumns];
+                int[] columnWidths = new int[this.columns.NumberColumns];
+                for (int columnNo = 0; columnNo < this.columns.NumberColumns; ++columnNo)
                 {
                     titles[columnNo] = LiveEventMonitoringParticipantVisit.ColumnTitle(controlMaster.Event, this.columns, columnNo);
                     // A column is hidden when it does not apply to the loaded courses and classes
@@ -214,9 +214,9 @@ namespace GaldaVio.SiTiming
                     columnHides[columnNo] = !LiveEventMonitoringParticipantVisit.ColumnApplies(controlMaster.Event, this.courseClassSelectionHelper.AllCourses, this.courseClassSelectionHelper.AllClasses, this.isStopped, this.columns, columnNo);
                     columnWidths[columnNo] = this.ColumnWidth(columnNo);
                 }
-                ((GridNoData)this.grid).SetTitles(titles);
-                ((GridNoData)this.grid).SetColumnHides(columnHides);
-                ((GridNoData)this.grid).setColumnWidths(columnWidths);
+                this.grid.SetTitles(titles);
+                this.grid.SetColumnHides(columnHides);
+                this.grid.setColumnWidths(columnWidths);
                 this.Refresh();
             }
 
@@ -254,8 +254,8 @@ namespace GaldaVio.SiTiming
                 List<Grid<EntryEvent>.GridRow> gridRowList = new List<Grid<EntryEvent>.GridRow>();
                 foreach (LiveEventMonitoringParticipantVisit entry in entries)
                 {
-                    GridCell[] columnValues = new GridCell[((GridNoData)this.grid).getColumnCount()];
-                    for (int columnNo = 0; columnNo < ((ColumnsBase)this.columns).NumberColumns; ++columnNo)
+                    GridCell[] columnValues = new GridCell[this.grid.getColumnCount()];
+                    for (int columnNo = 0; columnNo < this.columns.NumberColumns; ++columnNo)
                         columnValues[columnNo] = this.CellValue(entry, columnNo);
                     gridRowList.Add(new Grid<EntryEvent>.GridRow(entry.SiCard.EntryEvent, columnValues));
                 }
@@ -356,7 +356,7 @@ namespace GaldaVio.SiTiming
             private void ShowEntry(EntryEvent entry)
             {
                 DataTableCacheSetEntryAndEntryEvent<DataTableCacheGetControlMaster>.SetEntryAndEntryEvent(this, entry);
-                ((WinApplication)this.Application).OpenView((View)this.entryView);
+                this.Application.OpenView(this.entryView);
             }
         }
     }

@@ -15,10 +15,10 @@ namespace GaldaVio.SiTiming
 
         protected override void DelayedBuild()
         {
-            this.file = new TextBoxBrowseFile((LayoutBase)this, false);
-            ((Control)this.file).Label = "Filename";
+            this.file = new TextBoxBrowseFile(this, false);
+            this.file.Label = "Filename";
             this.file.SetFileExtension(new string[1] { ".pdf" });
-            Button button = new Button((LayoutBase)this);
+            Button button = new Button(this);
             button.SetAction(WinAction.WriteFile);
         }
 

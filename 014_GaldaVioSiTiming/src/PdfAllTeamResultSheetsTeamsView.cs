@@ -16,9 +16,9 @@ namespace GaldaVio.SiTiming
 
         protected override void DelayedBuild()
         {
-            this.folder = new TextBoxBrowseDirectory((LayoutBase)this);
-            ((Control)this.folder).Label = "Folder";
-            Button button = new Button((LayoutBase)this);
+            this.folder = new TextBoxBrowseDirectory(this);
+            this.folder.Label = "Folder";
+            Button button = new Button(this);
             button.SetAction(WinAction.WriteFile);
         }
 
@@ -36,7 +36,7 @@ namespace GaldaVio.SiTiming
             Entry[] allEntriesOnCombinedEvent = Entry.GetAllEntriesOnCombinedEvent(this.DataTableCacheGet.Event.CombinedEvent);
             // A one-element SortOrder array with no value set uses the enum's default member,
             // which is its first value.
-            System.Array.Sort<Entry>(allEntriesOnCombinedEvent, (System.Collections.Generic.IComparer<Entry>)new Entry.EntrySorter(this.DataTableCacheGet.Event.CombinedEvent, new Entry.SortOrder[1]));
+            System.Array.Sort<Entry>(allEntriesOnCombinedEvent, new Entry.EntrySorter(this.DataTableCacheGet.Event.CombinedEvent, new Entry.SortOrder[1]));
             foreach (Entry entry in allEntriesOnCombinedEvent)
             {
                 PdfDocument pdf = new PdfDocument();
@@ -53,7 +53,7 @@ namespace GaldaVio.SiTiming
                 {
                     // The bib number is made filename-safe; two teams whose bibs map to the same
                     // name will overwrite the same file.
-                    string filename = this.folder.Value + (object)System.IO.Path.DirectorySeparatorChar + CommonFunctions.MakeFilenameNoExtension(entry.BibNumberForDisplay(true).Number, false) + ".pdf";
+                    string filename = this.folder.Value + System.IO.Path.DirectorySeparatorChar + CommonFunctions.MakeFilenameNoExtension(entry.BibNumberForDisplay(true).Number, false) + ".pdf";
                     pdf.Save(filename);
                 }
             }

@@ -16,9 +16,9 @@ namespace GaldaVio.SiTiming
         protected override void DelayedBuild()
         {
             // The printer box starts from the "DefaultPrinter" setting.
-            this.printer = new TextBoxBrowsePrinter((LayoutBase)this, "DefaultPrinter");
-            ((Control)this.printer).Label = "Printer";
-            Button button = new Button((LayoutBase)this);
+            this.printer = new TextBoxBrowsePrinter(this, "DefaultPrinter");
+            this.printer.Label = "Printer";
+            Button button = new Button(this);
             button.SetAction(WinAction.Print);
         }
 
@@ -41,7 +41,7 @@ namespace GaldaVio.SiTiming
             foreach (EntryEvent entry in this.GetEntriesThisEvent())
             {
                 if (this.CanPrintTRS(entry))
-                    PrintSplits.PrintSplitsPrinter((Application)this.Application, this.printer.Value, entry, (InterimResultSettings)null, new SplitsPrintOptions?());
+                    PrintSplits.PrintSplitsPrinter(this.Application, this.printer.Value, entry, null, new SplitsPrintOptions?());
             }
         }
     }

@@ -25,7 +25,7 @@ namespace GaldaVio.SiTiming
         /// </summary>
         protected void StartPrintSheets()
         {
-            ((WinApplication)this.Application).BackgroundProcess(GetName(), PrintSheets, delegate { PrintSheetsFinished(null); }, this.Application.LogException);
+            this.Application.BackgroundProcess(GetName(), PrintSheets, delegate { PrintSheetsFinished(null); }, this.Application.LogException);
         }
 
         public LicenceDetails.Products LicenceProductRequired()
@@ -45,7 +45,7 @@ namespace GaldaVio.SiTiming
         protected EntryEvent[] GetEntriesThisEvent()
         {
             EntryEvent[] entryArray = EntryEvent.GetAllEntriesOnEventSiCardJoin(this.DataTableCacheGet.Event);
-            Array.Sort<EntryEvent>(entryArray, (System.Collections.Generic.IComparer<EntryEvent>)new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, new EntryEvent.SortOrder[1]
+            Array.Sort<EntryEvent>(entryArray, new EntryEvent.EntryEventSorter(this.DataTableCacheGet.Event, new EntryEvent.SortOrder[1]
             {
         EntryEvent.SortOrder.Name
             }));
@@ -70,7 +70,7 @@ namespace GaldaVio.SiTiming
         }
         private void PrintSheetsFinished(object obj)
         {
-            ((WinApplication)this.Application).ShowMessage("All Team Sheets printed.");
+            this.Application.ShowMessage("All Team Sheets printed.");
         }
     }
 

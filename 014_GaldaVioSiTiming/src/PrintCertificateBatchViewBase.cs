@@ -20,11 +20,11 @@ namespace GaldaVio.SiTiming
         /// </summary>
         protected sealed override void DelayedBuild()
         {
-            this.printer = new TextBoxBrowsePrinter((LayoutBase)this, "DefaultPrinter");
-            ((Control)this.printer).Label = "Printer";
+            this.printer = new TextBoxBrowsePrinter(this, "DefaultPrinter");
+            this.printer.Label = "Printer";
             this.CreateSelectionControls();
-            this.topN = new TopNControl((View)this);
-            Button button = new Button((LayoutBase)this);
+            this.topN = new TopNControl(this);
+            Button button = new Button(this);
             button.Text = "Print";
             button.SetImage("Print.gif");
             button.ClickDelegate = new Button.ButtonClickDelegate(this.Print);
@@ -66,7 +66,7 @@ namespace GaldaVio.SiTiming
         {
             if (!this.ValidateView())
                 return;
-            ((WinApplication)this.Application).ShowQuestion("Print batch of certificates for the results selected?", new WinApplication.YesOrNoDelegate(this.PerformPrintBatch), (WinApplication.YesOrNoDelegate)null);
+            this.Application.ShowQuestion("Print batch of certificates for the results selected?", new WinApplication.YesOrNoDelegate(this.PerformPrintBatch), null);
         }
 
         protected abstract void PrintBatch();
@@ -76,12 +76,12 @@ namespace GaldaVio.SiTiming
         /// </summary>
         private void PerformPrintBatch()
         {
-            ((WinApplication)this.Application).BackgroundProcess(GetName(), PrintBatch, PrintBatchFinished, this.Application.LogException);
+            this.Application.BackgroundProcess(GetName(), PrintBatch, PrintBatchFinished, this.Application.LogException);
         }
 
         private void PrintBatchFinished()
         {
-            ((WinApplication)this.Application).ShowMessage("Batch printed.");
+            this.Application.ShowMessage("Batch printed.");
         }
     }
 }
