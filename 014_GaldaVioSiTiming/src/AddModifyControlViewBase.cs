@@ -432,21 +432,21 @@ namespace GaldaVio.SiTiming
         protected override bool ExtraValidation()
         {
             bool flag = base.ExtraValidation();
-            int? num1 = null;
+            int? number = null;
             if (!string.IsNullOrEmpty(this._objNumber.Value))
             {
-                num1 = CourseControl.ConvertNumberFromPresentation(this._objNumber.Value);
-                if (num1 == null)
+                number = CourseControl.ConvertNumberFromPresentation(this._objNumber.Value);
+                if (number == null)
                 {
                     _objNumber.ValidationError = "Invalid value.";
                     flag = false;
                 }
-                else if (num1 <= 0 || num1 >= 1000)
+                else if (number <= 0 || number >= 1000)
                 {
                     foreach (CourseControl courseControl in DataTableCacheGet.CourseVariant.Controls)
                     {
-                        int num2 = courseControl.Number;
-                        if (num2 == num1.Value && this.IsDuplicateCourseControl(courseControl))
+                        int courseControlNumber = courseControl.Number;
+                        if (courseControlNumber == number.Value && this.IsDuplicateCourseControl(courseControl))
                         {
                             _objNumber.ValidationError = "Control " + this._objNumber.Value + " already exists.";
                             flag = false;
@@ -500,7 +500,7 @@ namespace GaldaVio.SiTiming
 
             // The time precedence check only runs when both the number and the type are known.
             // Stage finish controls pass false for the second argument.
-            if (num1 != null && controlType.ValueSelected && !timePrecedenceEditor.Validate(num1.Value, ((controlType.Value & ControlType.Segment) == 0)))
+            if (number != null && controlType.ValueSelected && !timePrecedenceEditor.Validate(number.Value, ((controlType.Value & ControlType.Segment) == 0)))
             {
                 flag = false;
             }

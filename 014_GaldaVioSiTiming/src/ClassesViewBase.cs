@@ -126,8 +126,8 @@ namespace GaldaVio.SiTiming
             {
                 // Counts only the entries left after FilterEntriesForNonEligible is applied with
                 // this column's eligibility group.
-                int num2 = EntryEvent.FilterEntriesForNonEligible(entries, classObj.Event.CombinedEvent.Eligibility[this.columns.EntriesCountEligibility.GetRepeatPtrFromColumnNumber(columnNo)]).Length;
-                return num2.ToString();
+                int eligibleCount = EntryEvent.FilterEntriesForNonEligible(entries, classObj.Event.CombinedEvent.Eligibility[this.columns.EntriesCountEligibility.GetRepeatPtrFromColumnNumber(columnNo)]).Length;
+                return eligibleCount.ToString();
             }
             if (columnNo == this.columns.ClassName.Number)
             {
@@ -203,14 +203,14 @@ namespace GaldaVio.SiTiming
             this.grid.SetTitles(titles);
             this.grid.setColumnWidths(widths);
             this.grid.SetColumnHides(hide);
-            int num2 = 0;
+            int totalCount = 0;
             List<Grid<Class>.GridRow> list = new List<Grid<Class>.GridRow>();
             foreach (Class class2 in classArray)
             {
                 // Entries are fetched once per class and shared by every count column in that row.
                 // The row counts and the total all use the same array.
                 EntryEvent[] entries = EntryEvent.GetEntriesByClass(class2, null);
-                num2 += entries.Length;
+                totalCount += entries.Length;
                 // Sized from the grid's column count. Only the first NumberColumns slots are
                 // filled, and those two counts match after Redimension.
                 string[] values = new string[this.grid.getColumnCount()];
@@ -221,7 +221,7 @@ namespace GaldaVio.SiTiming
                 list.Add(new Grid<Class>.GridRow(values, class2));
             }
             this.grid.SetData(list.ToArray());
-            this.totalEntries.Value = num2.ToString();
+            this.totalEntries.Value = totalCount.ToString();
         }
 
         /// <summary>

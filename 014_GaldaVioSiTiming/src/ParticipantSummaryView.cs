@@ -102,11 +102,11 @@ namespace GaldaVio.SiTiming
                 if (summary.LastPunchTime.HasValue)
                     rowValues[1] = @event.FormatTimespanTimeOfDay(TimeFormatType.Display, summary.LastPunchTime, false);
                 rowValues[2] = summary.Visited.ToString();
-                int? nullable1 = summary.Outstanding;
-                if (nullable1.HasValue)
+                int? outstanding = summary.Outstanding;
+                if (outstanding.HasValue)
                     rowValues[3] = summary.Outstanding.Value.ToString();
-                int? nullable2 = summary.Due;
-                if (nullable2.HasValue)
+                int? due = summary.Due;
+                if (due.HasValue)
                     rowValues[4] = summary.Due.Value.ToString();
                 rowValues[5] = summary.UnallocatedCardCount.ToString();
                 gridRowList.Add(new Grid<ControlDataSummary>.GridRow(rowValues, summary));
