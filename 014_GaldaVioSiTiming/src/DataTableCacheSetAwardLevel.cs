@@ -26,10 +26,10 @@ namespace GaldaVio.SiTiming
     protected override DataTable DoRefresh(System.Guid id)
     {
       Course course = this.dataTableCacheGet.Course;
-      if ((DataTable)course == (DataTable)null)
-        return (DataTable)null;
+      if (course == null)
+        return null;
       else
-        return (DataTable)AwardLevel.GetById(course, id);
+        return AwardLevel.GetById(course, id);
     }
   }
 }

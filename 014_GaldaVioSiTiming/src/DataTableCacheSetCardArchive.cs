@@ -18,7 +18,7 @@ namespace GaldaVio.SiTiming
     /// </summary>
     protected override GaldaVio.Data.DataTable DoRefresh(System.Guid id)
     {
-      return (GaldaVio.Data.DataTable)CardArchive.GetById(Database, id);
+      return CardArchive.GetById(Database, id);
     }
   }
 }

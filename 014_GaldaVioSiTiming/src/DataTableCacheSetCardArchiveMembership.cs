@@ -15,7 +15,7 @@ namespace GaldaVio.SiTiming
     public DataTableCacheSetCardArchiveMembership(View<SiTiming, SiTimingDatabase, T> view, CardArchiveMembership cardArchiveMembership)
       : base(view, cardArchiveMembership)
     {
-      this.dataTableCacheGet = (DataTableCacheGetCardArchive)view.DataTableCacheGet;
+      this.dataTableCacheGet = view.DataTableCacheGet;
     }
 
     /// <summary>
@@ -25,14 +25,14 @@ namespace GaldaVio.SiTiming
     protected override GaldaVio.Data.DataTable DoRefresh(System.Guid id)
     {
       CardArchive cardArchive = this.dataTableCacheGet.CardArchive;
-      if ((GaldaVio.Data.DataTable)cardArchive == (GaldaVio.Data.DataTable)null)
-        return (GaldaVio.Data.DataTable)null;
+      if (cardArchive == null)
+        return null;
       foreach (CardArchiveMembership archiveMembership in cardArchive.CardArchiveMemberships)
       {
         if (archiveMembership.ID == id)
-          return (GaldaVio.Data.DataTable)archiveMembership;
+          return archiveMembership;
       }
-      return (GaldaVio.Data.DataTable)null;
+      return null;
     }
   }
 }

@@ -16,7 +16,7 @@ namespace GaldaVio.SiTiming
     public DataTableCacheSetClass(View<SiTiming, SiTimingDatabase, T> view, Class classObj)
       : base(view, classObj)
     {
-      this.dataTableCacheGet = (DataTableCacheGetEvent)view.DataTableCacheGet;
+      this.dataTableCacheGet = view.DataTableCacheGet;
     }
 
     /// <summary>
@@ -26,10 +26,10 @@ namespace GaldaVio.SiTiming
     protected override DataTable DoRefresh(System.Guid id)
     {
       Event @event = this.dataTableCacheGet.Event;
-      if ((DataTable)@event == (DataTable)null)
-        return (DataTable)null;
+      if (@event == null)
+        return null;
       else
-        return (DataTable)Class.GetById(@event, id);
+        return Class.GetById(@event, id);
     }
   }
 }

@@ -16,7 +16,7 @@ namespace GaldaVio.SiTiming
     public DataTableCacheSetDownload(View<SiTiming, SiTimingDatabase, T> view, Download download)
       : base(view, download)
     {
-      this.dataTableCacheGet = (DataTableCacheGetEvent)view.DataTableCacheGet;
+      this.dataTableCacheGet = view.DataTableCacheGet;
     }
 
     /// <summary>
@@ -26,10 +26,10 @@ namespace GaldaVio.SiTiming
     protected override DataTable DoRefresh(System.Guid id)
     {
       Event @event = this.dataTableCacheGet.Event;
-      if ((DataTable)@event == (DataTable)null)
-        return (DataTable)null;
+      if (@event == null)
+        return null;
       else
-        return (DataTable)Download.GetById(@event, id);
+        return Download.GetById(@event, id);
     }
   }
 }

@@ -23,10 +23,10 @@ namespace GaldaVio.SiTiming
     protected override GaldaVio.Data.DataTable DoRefresh(System.Guid id)
     {
       Event @event = this.dataTableCacheGet.Event;
-      if ((GaldaVio.Data.DataTable)@event == (GaldaVio.Data.DataTable)null)
-        return (GaldaVio.Data.DataTable)null;
+      if (@event == null)
+        return null;
       else
-        return (GaldaVio.Data.DataTable)EventLogo.GetById(@event, id);
+        return EventLogo.GetById(@event, id);
     }
   }
 }

@@ -24,10 +24,10 @@ namespace GaldaVio.SiTiming
     protected override DataTable DoRefresh(System.Guid id)
     {
       Event @event = this.dataTableCacheGet.Event;
-      if ((DataTable)@event == (DataTable)null)
-        return (DataTable)null;
+      if (@event == null)
+        return null;
       else
-        return (DataTable)GaldaVio.SiTimingBase.TelemetryDevice.GetById(@event, id);
+        return GaldaVio.SiTimingBase.TelemetryDevice.GetById(@event, id);
     }
   }
 }
