@@ -98,7 +98,7 @@ namespace GaldaVio.SiTiming
 							// add.
 							if (_objNumber.Value == CourseControl.ConvertNumberForPresentation(1000))
 							{
-								((WinApplication)Application).CloseView();
+								Application.CloseView();
 							}
 							else
 							{

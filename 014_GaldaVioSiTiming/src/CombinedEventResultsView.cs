@@ -165,7 +165,7 @@ namespace GaldaVio.SiTiming
                 }
                 catch (Exception exception)
                 {
-                    ((GaldaVio.Base.Application)Application).LogException(exception);
+                    Application.LogException(exception);
                 }
             }
         }

@@ -360,7 +360,7 @@ namespace GaldaVio.SiTiming
 					bool valid = true;
 					bool okToWrite = true;
 
-					((WinApplication)this.Application).ClearMessages();
+					this.Application.ClearMessages();
 
 					CardArchive cardArchive = CardArchive.FindByCardNumber(this.Application.Database, punch.CardNumber);
 					if(cardArchive != null)
@@ -455,7 +455,7 @@ namespace GaldaVio.SiTiming
 					// the total the dongle reports, e.g. 3 of 3.
 					if(this.siacRadioTestPunches.Count == punch.TotalPunches.Value)
 					{
-						((WinApplication)this.Application).ClearMessages();
+						this.Application.ClearMessages();
 
 						if(this.writeToList)
 							this.WritePunch(this.punchPendingRadioTest);
@@ -627,7 +627,7 @@ namespace GaldaVio.SiTiming
 					CSV csv = ImportExportCSVArchive.ExportArchiveDetailsWithBatteryLevels(this.punchesRead.ToArray(), this.cardOwnerForCSV.Value);
 					this.filename.Save(csv);
 
-					((WinApplication)this.Application).ShowMessage("File written.");
+					this.Application.ShowMessage("File written.");
 				}
 				catch(System.Exception ex)
 				{

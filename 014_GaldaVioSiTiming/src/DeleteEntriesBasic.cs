@@ -156,7 +156,7 @@ namespace GaldaVio.SiTiming
 
 		protected virtual void FinishedDeleting()
 		{
-			((WinApplication)this.Application).CloseView();
+			this.Application.CloseView();
 		}
 
 		private void FinishedDeletingReports()

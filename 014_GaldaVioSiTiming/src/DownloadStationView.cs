@@ -118,7 +118,7 @@ namespace GaldaVio.SiTiming
             ControlMaster controlMaster = DataTableCacheGet.Event.GetControlMasterForStation(stationConfigCourse);
             if (controlMaster == null)
             {
-                ((SiTiming)Application).ShowError("Cannot find Control Master for " + stationConfigCourse.ToString(true, false));
+                Application.ShowError("Cannot find Control Master for " + stationConfigCourse.ToString(true, false));
                 return;
             }
 

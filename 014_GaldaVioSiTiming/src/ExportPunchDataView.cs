@@ -129,7 +129,7 @@ namespace GaldaVio.SiTiming
                     if (includeUnidentified.Value)
                     {
                         foreach (PunchBase punch in NonDownloadPunch.GetUnidentified(theEvent, includeDeleted.Value, true))
-                        { punches.Add((PunchBase)punch); }
+                        { punches.Add(punch); }
                         if (includeDownloaded.Value)
                         {
                             foreach (Download download in Download.GetUnidentified(theEvent, null, includeDeleted.Value))

@@ -48,7 +48,7 @@ namespace GaldaVio.SiTiming
             // and Refresh shows no rows.
             lapSectionPtr.BlankMode = DropDownListBlankMode.AddBlankOption;
             lapSectionPtr.Label = "Lap Section";
-            ((TextBoxBrowse)lapSectionPtr).ChangeDelegate = ChangeLapSection;
+            lapSectionPtr.ChangeDelegate = ChangeLapSection;
 
             onePerCompetitor = new CheckBox(this);
             onePerCompetitor.Text = "Only show each competitor's best lap?";

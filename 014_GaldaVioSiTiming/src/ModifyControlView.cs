@@ -102,7 +102,7 @@ namespace GaldaVio.SiTiming
 				},
 				delegate
 				{
-					Recalc(((WinApplication)Application).CloseView);
+					Recalc(Application.CloseView);
 				});
 		}
 
@@ -168,7 +168,7 @@ namespace GaldaVio.SiTiming
 				},
 				delegate
 				{
-					Recalc(((WinApplication)Application).CloseView);
+					Recalc(Application.CloseView);
 				});
 		}
 	}

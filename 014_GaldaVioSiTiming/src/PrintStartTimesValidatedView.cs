@@ -149,7 +149,7 @@ namespace GaldaVio.SiTiming
 					{
 						// The cell text is taken from the view's shared column logic, so the print
 						// matches the on-screen columns.
-						return ((PrintStartTimesValidatedGroup)Group).PrintJob.view.ColumnValue(startTime, columnNo);
+						return Group.PrintJob.view.ColumnValue(startTime, columnNo);
 					}
 				}
 			}

@@ -80,7 +80,7 @@ namespace GaldaVio.SiTiming
             Recalculator recalc = new Recalculator(view.Application, null, successDelegate, "Recalculate all" + (recalcTimes ? " punch times and" : string.Empty) + " results?");
             recalc.Recalculate(delegate
             {
-                T tableCacheGet = (T)view.DataTableCacheGet;
+                T tableCacheGet = view.DataTableCacheGet;
                 tableCacheGet.Event.Recalc(recalc.LogException, recalcTimes);
             });
         }
@@ -89,14 +89,14 @@ namespace GaldaVio.SiTiming
             // Asks only when the event has started and reports that a recalculation is required.
             // The question mentions punch times only when RecalcRequiredTimes is set, and the same
             // flag is passed to Recalc.
-            Recalculator recalc = new Recalculator(view.Application, ((T)view.DataTableCacheGet).Event.EventStarted && ((T)view.DataTableCacheGet).Event.RecalcRequired, successDelegate,
-                "This change requires a recalculation of all" + (((T)view.DataTableCacheGet).Event.RecalcRequiredTimes ? " punch times and" : string.Empty) + " results on the event. Perform a recalculation now?");
+            Recalculator recalc = new Recalculator(view.Application, view.DataTableCacheGet.Event.EventStarted && view.DataTableCacheGet.Event.RecalcRequired, successDelegate,
+                "This change requires a recalculation of all" + (view.DataTableCacheGet.Event.RecalcRequiredTimes ? " punch times and" : string.Empty) + " results on the event. Perform a recalculation now?");
             recalc.Recalculate(delegate
             {
-                T tableCacheGet = (T)view.DataTableCacheGet;
+                T tableCacheGet = view.DataTableCacheGet;
                 // The cache is read again inside the worker instead of reusing the value captured
                 // when the question was built.
-                tableCacheGet.Event.Recalc(recalc.LogException, ((T)view.DataTableCacheGet).Event.RecalcRequiredTimes);
+                tableCacheGet.Event.Recalc(recalc.LogException, view.DataTableCacheGet.Event.RecalcRequiredTimes);
             });
         }
         public static void RecalcForceCourse(SiTiming application, Course course, WinApplication.WorkerSuccessDelegate successDelegate)
@@ -108,10 +108,10 @@ namespace GaldaVio.SiTiming
         }
         public static void RecalcCheckCourse<T>(View<SiTiming, SiTimingDatabase, T> view, WinApplication.WorkerSuccessDelegate successDelegate) where T : DataTableCacheGetCourse
         {
-            Recalculator recalc = new Recalculator(view.Application, EntryEvent.GotResultDataCourse(((T)view.DataTableCacheGet).Course), successDelegate, "This change requires a recalculation of all results on this course. Perform a recalculation now?");
+            Recalculator recalc = new Recalculator(view.Application, EntryEvent.GotResultDataCourse(view.DataTableCacheGet.Course), successDelegate, "This change requires a recalculation of all results on this course. Perform a recalculation now?");
             recalc.Recalculate(delegate
             {
-                T tableCacheGet = (T)view.DataTableCacheGet;
+                T tableCacheGet = view.DataTableCacheGet;
                 tableCacheGet.Course.Recalc(recalc.LogException);
             });
         }

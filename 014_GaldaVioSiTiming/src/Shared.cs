@@ -461,7 +461,7 @@ namespace GaldaVio.SiTiming
             CheckBoxList<ICourseClass>.CheckBoxListData[] course = new CheckBoxList<ICourseClass>.CheckBoxListData[applicable.Length];
             for (int index = 0; index < course.Length; index++)
             {
-                course[index] = new CheckBoxList<ICourseClass>.CheckBoxListData(((INamedItem)applicable[index]).Name, applicable[index], false);
+                course[index] = new CheckBoxList<ICourseClass>.CheckBoxListData(applicable[index].Name, applicable[index], false);
             }
 
             // Every panel gets the same data array and all boxes are unticked, so switching

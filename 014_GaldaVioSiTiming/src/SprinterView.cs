@@ -319,7 +319,7 @@ namespace GaldaVio.SiTiming
                 &&
                     this.testing
             )
-                ((WinApplication)this.Application).ShowMessage(this.logger.ShowPerformance());
+                this.Application.ShowMessage(this.logger.ShowPerformance());
         }
         public void Search()
         {

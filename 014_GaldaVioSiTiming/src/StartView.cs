@@ -155,7 +155,7 @@ namespace GaldaVio.SiTiming
 
 						server += " - database " + cb.GetValue("database");
 
-						((GaldaVio.WinBase.Label)openLastEventLabels[1]).SetText(server,colour);
+						openLastEventLabels[1].SetText(server,colour);
 						openLastEventLabels[1].Visible = true;
 					}
 					catch (Exception ex)

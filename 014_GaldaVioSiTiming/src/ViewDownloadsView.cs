@@ -893,7 +893,7 @@ namespace GaldaVio.SiTiming
                                     download.SaveAndPunches(transaction);
 
                                     SiCardDownload siCardDownload = new SiCardDownload(this.panel.siCard, download);
-                                    ((DataTable)siCardDownload).Save(transaction, false, false);
+                                    siCardDownload.Save(transaction, false, false);
 
                                     // With card reuse allowed, punches are reassigned across the
                                     // card's readouts after the change.
@@ -913,7 +913,7 @@ namespace GaldaVio.SiTiming
                                     }
 
                                     SiCardDownload siCardDownload = new SiCardDownload(this.panel.siCard, this.data.Download);
-                                    ((DataTable)siCardDownload).Save(transaction, false, false);
+                                    siCardDownload.Save(transaction, false, false);
 
                                     if (this.panel.siCard.EntryEvent.Event.AllowCardReuse)
                                     {
