@@ -162,9 +162,9 @@ namespace GaldaVio.SiTiming
             if (columnNo == this.columns.EntriesPunchDataCount.Number)
             {
                 num = 0;
-                foreach (EntryEvent event2 in entries)
+                foreach (EntryEvent entryEvent in entries)
                 {
-                    if (event2.AnyData)
+                    if (entryEvent.AnyData)
                     {
                         num++;
                     }

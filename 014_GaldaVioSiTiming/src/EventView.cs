@@ -77,7 +77,7 @@ namespace GaldaVio.SiTiming
         protected override void OpenViewShowData()
         {
             base.OpenViewShowData();
-            GaldaVio.SiTimingBase.Event event2 = base.DataTableCacheGet.Event;
+            GaldaVio.SiTimingBase.Event @event = base.DataTableCacheGet.Event;
             // Writes one INI setting for every value of LastEventIniFileName, so a value added to
             // that enum needs its own case here or opening any event throws
             // NotImplementedException.
@@ -89,13 +89,13 @@ namespace GaldaVio.SiTiming
                     case SiTiming.LastEventIniFileName.LastEventLabel:
                         // A single event is labelled by its combined event's name alone; otherwise
                         // the event name is appended after " - ".
-                        if (event2.CombinedEvent.IsSingleEvent)
+                        if (@event.CombinedEvent.IsSingleEvent)
                         {
-                            str = event2.Date.ToSmartString() + " : " + event2.CombinedEvent.Name;
+                            str = @event.Date.ToSmartString() + " : " + @event.CombinedEvent.Name;
                         }
                         else
                         {
-                            str = event2.Date.ToSmartString() + " : " + event2.CombinedEvent.Name + " - " + event2.Name;
+                            str = @event.Date.ToSmartString() + " : " + @event.CombinedEvent.Name + " - " + @event.Name;
                         }
                         break;
 
@@ -104,11 +104,11 @@ namespace GaldaVio.SiTiming
                         break;
 
                     case SiTiming.LastEventIniFileName.LastEventCombinedEventId:
-                        str = event2.CombinedEvent.ID.ToString();
+                        str = @event.CombinedEvent.ID.ToString();
                         break;
 
                     case SiTiming.LastEventIniFileName.LastEventEventId:
-                        str = event2.ID.ToString();
+                        str = @event.ID.ToString();
                         break;
 
                     case SiTiming.LastEventIniFileName.LastEventLastUsedDate:
