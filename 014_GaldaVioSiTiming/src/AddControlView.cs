@@ -96,7 +96,7 @@ namespace GaldaVio.SiTiming
 							// After adding the control shown as number 1000 the view closes; any
 							// other number clears the form and offers the next number for another
 							// add.
-							if (_objNumber.Value == CourseControl.ConvertNumberForPresentation(1000))
+							if (_objNumber.Value == CourseControl.ConvertNumberForPresentation(CourseControl.FinishControlNumber))
 							{
 								Application.CloseView();
 							}

@@ -174,7 +174,7 @@ namespace GaldaVio.SiTiming
                 // Start (0) and finish (1000) default blank score points to 0. They switch the
                 // type to SwitchIn only when the number text actually changed during this visit,
                 // so an existing type is not overwritten just by tabbing through.
-                if (number == 0 || number == 1000)
+                if (number == CourseControl.StartControlNumber || number == CourseControl.FinishControlNumber)
                 {
                     if (scorePoints.Visible && scorePoints.Enabled)
                     {

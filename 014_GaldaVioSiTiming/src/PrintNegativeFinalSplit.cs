@@ -137,7 +137,7 @@ namespace GaldaVio.SiTiming
                                 {
                                     // Only the first split with course control number 1000 is
                                     // looked at; the loop stops there either way.
-                                    if (split.CourseControlNumber != null && split.CourseControlNumber == 1000)
+                                    if (split.CourseControlNumber != null && split.CourseControlNumber == CourseControl.FinishControlNumber)
                                     {
                                         // No leg time, or a zero or positive one, means the entry
                                         // is not listed.

@@ -837,7 +837,7 @@ namespace GaldaVio.SiTiming
                         {
                             // Control number 1000 marks the finish split and 0 the start split,
                             // chosen to match the kind of master in use.
-                            int controlNumberToFind = SprinterPunch.IsFinish(this.sprinterMaster.Value) ? 1000 : 0;
+                            int controlNumberToFind = SprinterPunch.IsFinish(this.sprinterMaster.Value) ? CourseControl.FinishControlNumber : CourseControl.StartControlNumber;
 
                             foreach (StoredSplit storedSplit in entryEvent.Result.Splits)
                             {

@@ -316,11 +316,11 @@ namespace GaldaVio.SiTiming
             {
               dict[this.preStart].Add(courseControl);
             }
-            else if (courseControl.Number == 0)
+            else if (courseControl.Number == CourseControl.StartControlNumber)
             {
               dict[this.journeyStart].Add(courseControl);
             }
-            else if (courseControl.Number == 1000)
+            else if (courseControl.Number == CourseControl.FinishControlNumber)
             {
               dict[this.journeyFinish].Add(courseControl);
             }
@@ -977,7 +977,7 @@ namespace GaldaVio.SiTiming
         }
         // The fixed numbers 0 and 1000 are how CutUpCourse recognises journey start and finish
         // when loading.
-        controls[0].Number = isFinish ? 1000 : 0;
+        controls[0].Number = isFinish ? CourseControl.FinishControlNumber : CourseControl.StartControlNumber;
 
         this.controlMaster.SaveControlMasterAndUpdateControlForSave(transaction, controls[0], "Journey " + (this.isFinish ? "Finish" : "Start"), false, false);
         return controls.ToArray();

@@ -134,12 +134,12 @@ namespace GaldaVio.SiTiming
                                             // Course control number 0 marks the start punch and
                                             // 1000 the finish punch; their times of day fill the
                                             // stage's start and finish columns.
-                                            if (split.CourseControlNumber.Value == 0)
+                                            if (split.CourseControlNumber.Value == CourseControl.StartControlNumber)
                                             {
                                                 line[columns.Stages.GetColumn(i, 0).Number] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, split.TimeOfDay);
                                             }
 
-                                            if (split.CourseControlNumber.Value == 1000)
+                                            if (split.CourseControlNumber.Value == CourseControl.FinishControlNumber)
                                             {
                                                 line[columns.Stages.GetColumn(i, 1).Number] = eventObj.CombinedEvent.FormatTimespanElapsedForCSV(TimeFormatType.Display, split.TimeOfDay);
                                             }

@@ -540,10 +540,10 @@ namespace GaldaVio.SiTiming
                             // 0 skips these checks, and 1000 uses the Finish rules.
                             switch (controlNumber)
                             {
-                                case 0:
+                                case CourseControl.StartControlNumber:
                                     break;
 
-                                case 1000:
+                                case CourseControl.FinishControlNumber:
                                     if (!TimePrecedenceHelper.SourceValidForFinishControl(control.timePrecedenceSource.Value))
                                     {
                                         control.timePrecedenceSource.ValidationError = "This is not valid for a Finish control.";

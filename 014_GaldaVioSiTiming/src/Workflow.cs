@@ -1196,7 +1196,7 @@ namespace GaldaVio.SiTiming
                                         }
 
                                         // Points based course errors
-                                        if (!course.ComplexScoring && course.ResultMethod == ResultMethod.Points && courseControl.Number == 1000)
+                                        if (!course.ComplexScoring && course.ResultMethod == ResultMethod.Points && courseControl.Number == CourseControl.FinishControlNumber)
                                         {
                                             // Check precense of time limit for points courses
                                             if (courseControl.TimeLimitConfig == null)
