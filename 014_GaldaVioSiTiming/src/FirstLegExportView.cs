@@ -44,8 +44,7 @@ namespace GaldaVio.SiTiming
         {
             // A course whose start relies only on manually recorded times is left out, since a
             // first-leg time measured from such a start would not come from a punched start.
-            bool ret = !course.StartOnlyContainsPrecedence(TimePrecedence.Manual);
-            return ret;
+            return !course.StartOnlyContainsPrecedence(TimePrecedence.Manual);
         }
 
         public void WriteFile()
