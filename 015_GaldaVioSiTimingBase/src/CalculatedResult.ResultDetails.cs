@@ -401,7 +401,7 @@ namespace GaldaVio.SiTimingBase
                             {
                                 // Only numbers from 1 to 999 count as punchable controls; 0 and
                                 // 1000 and above are left out of the expected total.
-                                if (courseSections[sectionCount][controlCount].Number > 0 && courseSections[sectionCount][controlCount].Number < 1000)
+                                if (courseSections[sectionCount][controlCount].Number > 0 && courseSections[sectionCount][controlCount].Number < CourseControl.FinishControlNumber)
                                 {
                                     // Optional controls count individually only outside a
                                     // configured free-order section; inside one, they are covered
@@ -1148,7 +1148,7 @@ namespace GaldaVio.SiTimingBase
 
                         // Control number 1000 is the finish. The FinishTimeAdjust manual value
                         // shifts the finish time only when that split already has a finish time.
-                        if (split.CourseControl.Number == 1000 && split.FinishTime != null)
+                        if (split.CourseControl.Number == CourseControl.FinishControlNumber && split.FinishTime != null)
                         {
                             ManualValueSeconds manSecondsAdjustFinish = this.Result.Entry.GetManualValue("FinishTimeAdjust") as ManualValueSeconds;
 

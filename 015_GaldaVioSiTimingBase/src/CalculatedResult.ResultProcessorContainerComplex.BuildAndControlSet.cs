@@ -279,7 +279,7 @@ namespace GaldaVio.SiTimingBase
                     // Control number 1000 is treated as the finish. When LongestTimeIsClose is
                     // set, a finish after the close time is pulled back to the close time, so slow
                     // builds are scored as if they finished at close.
-                    if (split.CourseControl.Number == 1000 && Result.CourseVariant.Course.ComplexScoringConfig.BuildSettings.LongestTimeIsClose)
+                    if (split.CourseControl.Number == CourseControl.FinishControlNumber && Result.CourseVariant.Course.ComplexScoringConfig.BuildSettings.LongestTimeIsClose)
                     {
                         // The clamp needs both a finish time and ralritro settings,
                         // because the close time comes from those settings.

@@ -183,7 +183,7 @@ namespace GaldaVio.SiTimingBase
                         {
                             TimeSpan? time = split.ElapsedAllowForExcluded;
                             //elapsed time at finish
-                            if (split.CourseControl.Number == 1000)
+                            if (split.CourseControl.Number == CourseControl.FinishControlNumber)
                                 time = split.FinishTime;
 
                             if (time != null)

@@ -677,7 +677,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         splitWorking.publishedSequence = "*";
                     }
-                    else if (courseControl.Number <= 0 || courseControl.Number >= 1000)
+                    else if (courseControl.Number <= 0 || courseControl.Number >= CourseControl.FinishControlNumber)
                     {
                         splitWorking.publishedSequence = GaldaVio.SiTimingBase.CourseControl.ConvertNumberForPresentation(courseControl.Number);
                     }
@@ -702,7 +702,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         splitWorking.publishedSequence = string.Empty;
                     }
-                    if (!splitWorking.Invalid && courseControl.Number > 0 && courseControl.Number < 1000 && !result.controlsFound.Contains(courseControl))
+                    if (!splitWorking.Invalid && courseControl.Number > 0 && courseControl.Number < CourseControl.FinishControlNumber && !result.controlsFound.Contains(courseControl))
                     {
                         result.controlsFound.Add(courseControl);
                     }

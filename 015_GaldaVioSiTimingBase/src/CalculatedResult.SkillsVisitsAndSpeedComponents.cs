@@ -671,7 +671,7 @@ namespace GaldaVio.SiTimingBase
                                 // Controls numbered 1000 or more are exempt from close and max
                                 // timing, unless the control's own Shut setting overrides that
                                 // below.
-                                if (split.CourseControl.Number >= 1000)
+                                if (split.CourseControl.Number >= CourseControl.FinishControlNumber)
                                 {
                                     timingTypeIsClose = false;
                                     timingTypeIsMax = false;

@@ -194,7 +194,7 @@ namespace GaldaVio.SiTimingBase
                         {
                             return true;
                         }
-                        return courseControl.Number < 0 || courseControl.Number > 1000;
+                        return courseControl.Number < 0 || courseControl.Number > CourseControl.FinishControlNumber;
                     }
 
                     if (punch == null || punch.StationConfig == null)
@@ -354,7 +354,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         return finishTimeAdjusted;
                     }
-                    if (courseControl != null && courseControl.Number == 1000)
+                    if (courseControl != null && courseControl.Number == CourseControl.FinishControlNumber)
                     {
                         return ElapsedAllowForExcluded;
                     }

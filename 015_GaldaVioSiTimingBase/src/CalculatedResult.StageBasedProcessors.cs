@@ -74,7 +74,7 @@ namespace GaldaVio.SiTimingBase
                             // Control number 1000 or a finish-time control closes the discipline.
                             // Its time runs from the last start or finish-time punch to this
                             // punch, less excluded time.
-                            if (split.CourseControl.Number == 1000 ||
+                            if (split.CourseControl.Number == CourseControl.FinishControlNumber ||
                                 ((split.CourseControl.ControlType & ControlType.Segment) > 0))
                             {
                                 // With either time missing, no discipline time is given and so no

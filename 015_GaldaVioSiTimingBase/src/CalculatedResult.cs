@@ -294,7 +294,7 @@ namespace GaldaVio.SiTimingBase
                                 source.FoundPrecedence(time.Time, null, time.MinMaxLegend);
                             }
                         }
-                        else if (courseControl.Number > 0 && courseControl.Number < 1000)
+                        else if (courseControl.Number > 0 && courseControl.Number < CourseControl.FinishControlNumber)
                         {
                             foreach (PunchCompetitor competitor in entry.PunchCompetitors)
                                 if (competitor.ForceValidResult)
@@ -410,7 +410,7 @@ namespace GaldaVio.SiTimingBase
                                         if (priorEntryEvent.GotResultData)
                                             foreach (StoredSplit split in priorEntryEvent.Result.Splits)
                                                 if (split.CourseControlNumber != null)
-                                                    if (split.CourseControlNumber == 1000)
+                                                    if (split.CourseControlNumber == CourseControl.FinishControlNumber)
                                                     {
                                                         // Each break leaves the split loop after the first
                                                         // finish split of that runner, so only one finish
@@ -513,7 +513,7 @@ namespace GaldaVio.SiTimingBase
 
             // ManualFinishTime is inserted after ExternalFinishTime, so when both exist the manual
             // finish ends up first.
-            if (courseControl.Number == 1000)
+            if (courseControl.Number == CourseControl.FinishControlNumber)
             {
                 ManualValueTimeOfDay extFinish = entry.GetManualValue("ExternalFinishTime") as ManualValueTimeOfDay;
                 if (extFinish != null)
@@ -560,7 +560,7 @@ namespace GaldaVio.SiTimingBase
             foreach (PunchCompetitor competitor in split.Result.Entry.PunchCompetitors)
             {
                 bool competitionPunchedValidly = false;
-                if (split.CourseControl.Number > 0 && split.CourseControl.Number < 1000 && competitor.ForceValidResult)
+                if (split.CourseControl.Number > 0 && split.CourseControl.Number < CourseControl.FinishControlNumber && competitor.ForceValidResult)
                     competitionPunchedValidly = true;
                 else if (Array.Exists(split.Result.PunchCompetitors, findComp => findComp == competitor) && (split.Punch != null && split.Punch.GetPunchesForCompetitor(competitor).Length > 0))
                     competitionPunchedValidly = true;
@@ -590,7 +590,7 @@ namespace GaldaVio.SiTimingBase
                 {
                     bool autoPenaltyPunch = false;
                     if (split.CourseControl.Number == 0) autoPenaltyPunch = true;
-                    if (split.CourseControl.Number == 1000) autoPenaltyPunch = true;
+                    if (split.CourseControl.Number == CourseControl.FinishControlNumber) autoPenaltyPunch = true;
 
                     if (!autoPenaltyPunch)
                         foreach (PunchCompetitor invalidCompetitor in invalidCompetitors)

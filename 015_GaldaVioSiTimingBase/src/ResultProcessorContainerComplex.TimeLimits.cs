@@ -589,7 +589,7 @@ namespace GaldaVio.SiTimingBase
                 {
                     if(!split.Invalid)
                     {
-                        if (split.CourseControl.Number > 0 && split.CourseControl.Number < 1000)
+                        if (split.CourseControl.Number > 0 && split.CourseControl.Number < CourseControl.FinishControlNumber)
                         {
                             if (!controlsVisited.Contains(split.CourseControl.ControlMaster.PublishedCode))
                             {
