@@ -396,7 +396,7 @@ namespace GaldaVio.SiTimingBase
                         TimeSpan? t = split.PunchTime();
                         // A number-0 control with no punch time is treated as time zero so that
                         // leg splits have a base.
-                        if (!t.HasValue && split.CourseControl.Number == 0)
+                        if (!t.HasValue && split.CourseControl.Number == CourseControl.StartControlNumber)
                         {
                             t = TimeSpan.Zero;
                         }

@@ -49,7 +49,7 @@ namespace GaldaVio.SiTimingBase
                     bool noStartControl = true;
                     foreach (CourseControl item in courseVariant.Controls)
                     {
-                        if (item.Number == 0)
+                        if (item.Number == CourseControl.StartControlNumber)
                         {
                             noStartControl = false;
                             break;
@@ -656,7 +656,7 @@ namespace GaldaVio.SiTimingBase
                     }
                     // The start time is set only by the first pass through control 0. This has to
                     // happen before later splits work out their elapsed time.
-                    if (courseControl.Number == 0 && repeatCount == 0)
+                    if (courseControl.Number == CourseControl.StartControlNumber && repeatCount == 0)
                     {
                         result.startTime = splitWorking.timeOfDay;
                     }

@@ -123,7 +123,7 @@ namespace GaldaVio.SiTimingBase
                         }
                         // The start (control 0) and every finish-time control restart the timing
                         // window, so consecutive disciplines are timed back to back.
-                        if (split.CourseControl.Number == 0 ||
+                        if (split.CourseControl.Number == CourseControl.StartControlNumber ||
                             (split.CourseControl.ControlType & ControlType.Segment) > 0)
                         {
                             currentDisciplineStartTime = split.TimeOfDay;
@@ -752,7 +752,7 @@ namespace GaldaVio.SiTimingBase
                         }
                     }
                     // Second set previous starting time and distance, for future use in ETAs - if there is a distance!
-                    if (split.CourseControl.ETAConfig != null || split.CourseControl.Number == 0)
+                    if (split.CourseControl.ETAConfig != null || split.CourseControl.Number == CourseControl.StartControlNumber)
                     {   // Reset countdown at start, and for every control.
                         // Start time of zero is used for people visiting a zero control - it is controls immediately after this that then need to know the start time.
                         timeOfDayAtPrevious = split.TimeOfDay;

@@ -334,7 +334,7 @@ namespace GaldaVio.SiTimingBase
 
                     case TimePrecedence.Allocated:
                         // The allocated start applies only to the start control.
-                        if (courseControl.Number == 0 && entryEvent != null)
+                        if (courseControl.Number == CourseControl.StartControlNumber && entryEvent != null)
                             if (entryEvent.AllocatedStartTime != null)
                                 source.FoundPrecedence(entryEvent.AllocatedStartTime.Value.FloorToLevelRequired(courseControl.CourseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Calculation)));
                         break;
@@ -353,7 +353,7 @@ namespace GaldaVio.SiTimingBase
                     case TimePrecedence.RelayMass:
                         // A relay mass start applies only to the start of leg 1. Later legs start
                         // from the prior leg's finish below.
-                        if (entryEvent != null && courseControl.Number == 0 && entryEvent.RelayLegAndParallelNumber.LegNumber == 1)
+                        if (entryEvent != null && courseControl.Number == CourseControl.StartControlNumber && entryEvent.RelayLegAndParallelNumber.LegNumber == 1)
                             if (entryEvent.RelayTeam.RelayClass.MassStartTime != null)
                                 source.FoundPrecedence(entryEvent.RelayTeam.RelayClass.MassStartTime.Value.FloorToLevelRequired(courseControl.CourseVariant.Course.Event.CombinedEvent.TimeFormat(TimeFormatType.Calculation)));
                         break;
@@ -402,7 +402,7 @@ namespace GaldaVio.SiTimingBase
                     // earliest finish; otherwise the latest is kept.
                     case TimePrecedence.PriorLegFinish:
                         if (entryEvent != null)
-                            if (courseControl.Number == 0)
+                            if (courseControl.Number == CourseControl.StartControlNumber)
                                 if (entryEvent.RelayLegAndParallelNumber.LegNumber > 1)
                                 {
                                     TimeSpan? priorFinishTime = null;
@@ -500,7 +500,7 @@ namespace GaldaVio.SiTimingBase
 
             // These inserts run after the reordering, so manual and external values always come
             // before any computed source.
-            if (courseControl.Number == 0)
+            if (courseControl.Number == CourseControl.StartControlNumber)
             {
                 ManualValueTimeOfDay manaulStart = entry.GetManualValue("ManualStartTime") as ManualValueTimeOfDay;
                 if (manaulStart != null)
@@ -589,7 +589,7 @@ namespace GaldaVio.SiTimingBase
                 else if (invalidCompetitors.Count > 0 && !split.Result.CourseVariant.Course.Event.LazyPunching)
                 {
                     bool autoPenaltyPunch = false;
-                    if (split.CourseControl.Number == 0) autoPenaltyPunch = true;
+                    if (split.CourseControl.Number == CourseControl.StartControlNumber) autoPenaltyPunch = true;
                     if (split.CourseControl.Number == CourseControl.FinishControlNumber) autoPenaltyPunch = true;
 
                     if (!autoPenaltyPunch)
