@@ -422,19 +422,19 @@ namespace GaldaVio.SiTimingBase
             public static ExportColumn[] CreateExportColumns(Course course, EntryEvent entry, CalculatedResult.ResultDetailBase resultDetail, string title, bool forceBonusTimePositive = false)
             {
                 List<ExportColumn> list = new List<ExportColumn>();
-                bool flag = false;
+                bool expandColumns = false;
                 if (course.ComplexScoringConfig.ExportColumnResultDetailExpand != null)
                 {
                     foreach (GaldaVio.SiTimingBase.ComplexScoringConfig.ExportColumnResultDetailExpand exportColumnResultDetailExpand in course.ComplexScoringConfig.ExportColumnResultDetailExpand)
                     {
                         if (exportColumnResultDetailExpand.Title == title)
                         {
-                            flag = true;
+                            expandColumns = true;
                             break;
                         }
                     }
                 }
-                if (!flag)
+                if (!expandColumns)
                 {
                     list.Add(new CalculatedResult.ExportColumnResultDetail(course, entry, resultDetail, title, forceBonusTimePositive));
                 }
@@ -660,18 +660,18 @@ namespace GaldaVio.SiTimingBase
                     // punch for any competitor. It is placed before the configured footer lines,
                     // and the base footer always comes last.
                     List<PrintJobBase.Item[]> list = new List<PrintJobBase.Item[]>();
-                    bool flag = false;
+                    bool anyMultiplePunches = false;
                     foreach (CalculatedResult.SplitWorking split in this.splits)
                     {
                         foreach (PunchCompetitor punchCompetitor in this.punchCompetitors)
                         {
                             if (TeamResultSheet.ShowMultiplePunchesSymbol(split, punchCompetitor))
                             {
-                                flag = true;
+                                anyMultiplePunches = true;
                             }
                         }
                     }
-                    if (flag)
+                    if (anyMultiplePunches)
                     {
                         base.AddFooterGap(list);
                         list.Add(PrintJobBase.Item.CreateFullWidthText(base.GridFont, "† = Multiple dips", Alignment.Left, true));
@@ -695,14 +695,14 @@ namespace GaldaVio.SiTimingBase
                             }
                             else
                             {
-                                List<PrintJobBase.Item> list2 = new List<PrintJobBase.Item>();
-                                list2.Add(PrintJobBase.Item.CreateText(base.GridFont, footerLine.Text1 + ":", Alignment.Right, 130, false, null));
-                                list2.Add(PrintJobBase.Item.CreateText(base.GridFont, footerLine.Text2, Alignment.Right, 130, false, null));
+                                List<PrintJobBase.Item> lineItems = new List<PrintJobBase.Item>();
+                                lineItems.Add(PrintJobBase.Item.CreateText(base.GridFont, footerLine.Text1 + ":", Alignment.Right, 130, false, null));
+                                lineItems.Add(PrintJobBase.Item.CreateText(base.GridFont, footerLine.Text2, Alignment.Right, 130, false, null));
                                 if (!string.IsNullOrEmpty(footerLine.Text3))
                                 {
-                                    list2.Add(PrintJobBase.Item.CreateText(base.GridFont, footerLine.Text3, Alignment.Left, base.PageWidth - 260, false, null));
+                                    lineItems.Add(PrintJobBase.Item.CreateText(base.GridFont, footerLine.Text3, Alignment.Left, base.PageWidth - 260, false, null));
                                 }
-                                list.Add(list2.ToArray());
+                                list.Add(lineItems.ToArray());
                             }
                         }
                     }
@@ -766,10 +766,10 @@ namespace GaldaVio.SiTimingBase
                         // go into the title width and later columns go into the right spacer, so
                         // the band lines up over the punch times. For example, widths 100, 60, 60
                         // and 80 give a spacer of 100, a title of 120 and a spacer of 80.
-                        int num = 0;
-                        int num2 = 0;
-                        int num3 = 0;
-                        bool flag = false;
+                        int leftSpacerWidth = 0;
+                        int punchTimesWidth = 0;
+                        int rightSpacerWidth = 0;
+                        bool foundPunchTimes = false;
                         foreach (Column column in this.columns)
                         {
                             if (this.ColumnApplies(column.Number) && base.GetColumnLineNo(column.Number) == 0)
@@ -777,22 +777,22 @@ namespace GaldaVio.SiTimingBase
                                 int columnWidthLayout = base.GetColumnWidthLayout(column.Number);
                                 if (this.PunchTimes.ContainsColumnNo(column.Number))
                                 {
-                                    flag = true;
-                                    num2 += columnWidthLayout;
+                                    foundPunchTimes = true;
+                                    punchTimesWidth += columnWidthLayout;
                                 }
-                                else if (!flag)
+                                else if (!foundPunchTimes)
                                 {
-                                    num += columnWidthLayout;
+                                    leftSpacerWidth += columnWidthLayout;
                                 }
                                 else
                                 {
-                                    num3 += columnWidthLayout;
+                                    rightSpacerWidth += columnWidthLayout;
                                 }
                             }
                         }
                         // If no punch time column lies in the first row, there is nothing to span,
                         // so the plain titles are kept.
-                        if (!flag)
+                        if (!foundPunchTimes)
                         {
                             return base.ExtraGridTitles;
                         }
@@ -803,9 +803,9 @@ namespace GaldaVio.SiTimingBase
                                 // The title takes its wording from the first competitor's Title,
                                 // so there must be at least one competitor. The single-competitor
                                 // case already returned above.
-                                PrintJobBase.Item.CreateWidthSpacer(num, null, false),
-                                PrintJobBase.Item.CreateText(base.PrintJob.GridTitleFont, base.PrintJob.punchCompetitors[0].Title + " Times", Alignment.Center, num2, false, PrintJobBase.Borders.All),
-                                PrintJobBase.Item.CreateWidthSpacer(num3, null, false)
+                                PrintJobBase.Item.CreateWidthSpacer(leftSpacerWidth, null, false),
+                                PrintJobBase.Item.CreateText(base.PrintJob.GridTitleFont, base.PrintJob.punchCompetitors[0].Title + " Times", Alignment.Center, punchTimesWidth, false, PrintJobBase.Borders.All),
+                                PrintJobBase.Item.CreateWidthSpacer(rightSpacerWidth, null, false)
                             }.ToArray()
                         };
                     }

@@ -117,9 +117,9 @@ namespace GaldaVio.SiTimingBase
                             futureControlList.AddRange(sections[j]);
                         }
                         CourseControl[] futureSectionControls = futureControlList.ToArray();
-                        foreach (ResultProcessorBase processor2 in processors)
+                        foreach (ResultProcessorBase processor in processors)
                         {
-                            processor2.SectionStart(sections[i]);
+                            processor.SectionStart(sections[i]);
                         }
                         int repeatCount = 0;
                         // Each pass uses up matching punches and raises repeatCount. Looping stops
@@ -129,9 +129,9 @@ namespace GaldaVio.SiTimingBase
                         {
                             int punchCountBefore = combinedPunches.Length;
                             combinedPunches = (((sections[i][0].ControlType & ControlType.FreeOrder) <= ControlType.None) ? CheckLinearSection(this, combinedPunches, sections[i], futureSectionControls, repeatCount) : CheckFreeOrderSection(this, combinedPunches, sections[i], futureSectionControls, repeatCount));
-                            foreach (ResultProcessorBase processor3 in processors)
+                            foreach (ResultProcessorBase processor in processors)
                             {
-                                if (processor3.SectionRepeatEnd(sections[i], repeatCount))
+                                if (processor.SectionRepeatEnd(sections[i], repeatCount))
                                 {
                                     repeatSection = false;
                                 }
@@ -149,11 +149,11 @@ namespace GaldaVio.SiTimingBase
                                 continue;
                             }
                             bool sectionPunchLeft = false;
-                            foreach (CombinedPunch combinedPunch2 in combinedPunches)
+                            foreach (CombinedPunch combinedPunch in combinedPunches)
                             {
                                 foreach (CourseControl c in sections[i])
                                 {
-                                    if (PunchMatch(c, combinedPunch2))
+                                    if (PunchMatch(c, combinedPunch))
                                     {
                                         sectionPunchLeft = true;
                                         break;
@@ -188,9 +188,9 @@ namespace GaldaVio.SiTimingBase
                             }
                         }
                         string[] activitiesArr = commonActivities.ToArray();
-                        foreach (ResultProcessorBase processor4 in processors)
+                        foreach (ResultProcessorBase processor in processors)
                         {
-                            processor4.SectionEnd(sections[i], (result, description, suppressSplit, adjustment) => CreateSplitForAdjustment(result, description, suppressSplit, (SplitWorking split) =>
+                            processor.SectionEnd(sections[i], (result, description, suppressSplit, adjustment) => CreateSplitForAdjustment(result, description, suppressSplit, (SplitWorking split) =>
                             {
                                 split.activities = activitiesArr;
                                 adjustment(split);
@@ -203,15 +203,15 @@ namespace GaldaVio.SiTimingBase
                     {
                         CreateSplitForExtraPunch(this, punch);
                     }
-                    foreach (ResultProcessorBase processor5 in processors)
+                    foreach (ResultProcessorBase processor in processors)
                     {
-                        processor5.AfterAllPunches(GetSplitTotal, CreateSplitForAdjustment);
+                        processor.AfterAllPunches(GetSplitTotal, CreateSplitForAdjustment);
                     }
                     // AfterAllPunches2 is a second full pass. It runs only after every processor
                     // has finished AfterAllPunches.
-                    foreach (ResultProcessorBase processor6 in processors)
+                    foreach (ResultProcessorBase processor in processors)
                     {
-                        processor6.AfterAllPunches2(GetSplitTotal, CreateSplitForAdjustment);
+                        processor.AfterAllPunches2(GetSplitTotal, CreateSplitForAdjustment);
                     }
                 }
 
@@ -660,16 +660,16 @@ namespace GaldaVio.SiTimingBase
                     {
                         result.startTime = splitWorking.timeOfDay;
                     }
-                    foreach (ResultProcessorBase processor2 in result.processors)
+                    foreach (ResultProcessorBase processor in result.processors)
                     {
-                        if (processor2.IsInvalid(splitWorking))
+                        if (processor.IsInvalid(splitWorking))
                         {
                             splitWorking.invalid = true;
                         }
                     }
-                    foreach (ResultProcessorBase processor3 in result.processors)
+                    foreach (ResultProcessorBase processor in result.processors)
                     {
-                        processor3.ProcessPunch(splitWorking);
+                        processor.ProcessPunch(splitWorking);
                     }
                     // An invalid split that has a punch shows "*". An invalid missing control in a
                     // free-order section shows an empty sequence.
@@ -716,14 +716,14 @@ namespace GaldaVio.SiTimingBase
                 /// </summary>
                 private static SplitWorking NewSplit(ResultWorking result)
                 {
-                    SplitWorking splitWorking = null;
+                    SplitWorking previousSplit = null;
                     if (result.splits.Count > 0)
                     {
-                        splitWorking = result.splits[result.splits.Count - 1];
+                        previousSplit = result.splits[result.splits.Count - 1];
                     }
-                    SplitWorking splitWorking2 = new SplitWorking(result, splitWorking);
-                    result.splits.Add(splitWorking2);
-                    return splitWorking2;
+                    SplitWorking newSplit = new SplitWorking(result, previousSplit);
+                    result.splits.Add(newSplit);
+                    return newSplit;
                 }
 
                 private static void FinaliseSplit(SplitWorking split)
@@ -743,9 +743,9 @@ namespace GaldaVio.SiTimingBase
                         }
                     }
                     split.total = total;
-                    foreach (ResultProcessorBase processor2 in split.result.processors)
+                    foreach (ResultProcessorBase processor in split.result.processors)
                     {
-                        processor2.AfterSplitAdded(currentSplit, total);
+                        processor.AfterSplitAdded(currentSplit, total);
                     }
                 }
             }

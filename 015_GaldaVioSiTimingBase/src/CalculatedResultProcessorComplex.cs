@@ -254,7 +254,7 @@ namespace GaldaVio.SiTimingBase
                             // end adds no more repeats.
                             if (bonusOrPen.ToSeconds != null && bonusOrPen.ToSeconds < toSecondsInc)
                                 toSecondsInc = bonusOrPen.ToSeconds.Value;
-                            int num = 1;
+                            int repeatCount = 1;
                             if (bonusOrPen.IntervalSeconds != null)
                             {
                                 // Integer division counts whole intervals between FromSeconds and
@@ -264,14 +264,14 @@ namespace GaldaVio.SiTimingBase
                                 // reached, while a bonus needs one full interval first. A bonus
                                 // that lasts less than one interval gives 0 and nothing is
                                 // applied.
-                                num = ((toSecondsInc - bonusOrPen.FromSeconds) / bonusOrPen.IntervalSeconds.Value);
+                                repeatCount = ((toSecondsInc - bonusOrPen.FromSeconds) / bonusOrPen.IntervalSeconds.Value);
                                 if (!bonusOrPen.IsBonus)
-                                    num++;
+                                    repeatCount++;
                             }
                             // Every action in the band repeats once per counted interval. Lose
-                            // all, zero points and percentage are therefore applied num times too,
+                            // all, zero points and percentage are therefore applied repeatCount times too,
                             // each time against totals as they stood before this call.
-                            for (int i = 0; i < num; i++)
+                            for (int i = 0; i < repeatCount; i++)
                             {
                                 ResultDetail resultDetail;
                                 if (bonusOrPen.BonusPenaltyTimeOrPoints != null)

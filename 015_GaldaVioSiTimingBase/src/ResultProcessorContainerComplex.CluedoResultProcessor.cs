@@ -199,7 +199,7 @@ namespace GaldaVio.SiTimingBase
 
 				public override bool IsInvalid(CalculatedResult.SplitWorking split)
 				{
-					bool flag = false;
+					bool invalid = false;
 					// A clue punched only by the chief inspector gets no checks at all, and
 					// ProcessPunch does not count it either.
 					if (split.CourseControl.ComplexScoringConfig.CluedoControl != null && this.PunchCountNotChiefInspector(split.PunchCompetitors) >= 1)
@@ -209,7 +209,7 @@ namespace GaldaVio.SiTimingBase
 						if (this.PunchCountNotChiefInspector(split.PunchCompetitors) < split.CourseControl.ComplexScoringConfig.CluedoControl.NumberToPunch)
 						{
 							split.AddNote(split.CourseControl.ComplexScoringConfig.CluedoControl.NumberToPunch.ToString() + " to dip");
-							flag = true;
+							invalid = true;
 						}
 						else
 						{
@@ -219,7 +219,7 @@ namespace GaldaVio.SiTimingBase
 									split.AddNote("Not started a " + Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.MurderName);
 									if (Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.NotStartedAnyMurders.CluedoPenalty.PunchInvalid)
 									{
-										flag = true;
+										invalid = true;
 									}
 									if (Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.NotStartedAnyMurders.CluedoPenalty.BonusPenaltyTimeOrPoints != null)
 									{
@@ -231,7 +231,7 @@ namespace GaldaVio.SiTimingBase
 									split.AddNote("Incorrect " + Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.MurderName);
 									if (Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.IncorrectMurder.CluedoPenalty.PunchInvalid)
 									{
-										flag = true;
+										invalid = true;
 									}
 									if (Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.IncorrectMurder.CluedoPenalty.BonusPenaltyTimeOrPoints != null)
 									{
@@ -243,7 +243,7 @@ namespace GaldaVio.SiTimingBase
 									split.AddNote("More than " + Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.MaxConcurrentMurders.ToString() + " cases active simultaneously");
 									if (Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.TooManyMurders.CluedoPenalty.PunchInvalid)
 									{
-										flag = true;
+										invalid = true;
 									}
 									if (Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.TooManyMurders.CluedoPenalty.BonusPenaltyTimeOrPoints != null)
 									{
@@ -255,12 +255,12 @@ namespace GaldaVio.SiTimingBase
 								// statuses.
 								case ClueCollectionStatus.PreviouslyStartedMurder:
 									split.AddNote("Already attempted");
-									flag = true;
+									invalid = true;
 									break;
 							}
 						}
 					}
-					return flag;
+					return invalid;
 				}
 
 				/// <summary>
@@ -377,7 +377,7 @@ namespace GaldaVio.SiTimingBase
 								// The Police HQ visit is used up even when no warrant matches
 								// below.
 								this.chiefInspectorReset = false;
-								bool flag = false;
+								bool arrested = false;
 								// Only the first listed case holding a warrant is arrested, so
 								// there is at most one arrest per visit.
 								foreach (SiTimingBase.ComplexScoringConfig.CluedoMurderer murderer in split.CourseControl.ComplexScoringConfig.CluedoMurderer)
@@ -390,11 +390,11 @@ namespace GaldaVio.SiTimingBase
 											this.murderBonus[murderer.MurderNumber].Add(this.bonusPenaltyTimeOrPointsResultComponent.ProcessPunch(split, null, murderer.BonusPenaltyTimeOrPoints));
 										}
 										this.murderStatuses[murderer.MurderNumber] = MurderStatus.Arrested;
-										flag = true;
+										arrested = true;
 										break;
 									}
 								}
-								if (!flag)
+								if (!arrested)
 								{
 									split.AddNote("No " + Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.WarrantName);
 								}
