@@ -36,7 +36,7 @@ namespace GaldaVio.SiTimingBase
                                     // The penalty is driven by the shortfall, not the gap itself.
                                     // With a 2:00 minimum and a 1:30 gap, 0:30 is passed to the
                                     // time band control.
-                                    brainCellPenalties[brainCellNumber].Add((ResultDetailBase)timeBandResultComponent.ProcessPunch(split, GetBrainCell(brainCellNumber).MinTimeAfterIncorrect.MinTime - diff, GetBrainCell(brainCellNumber).MinTimeAfterIncorrect.TimeBandControl));
+                                    brainCellPenalties[brainCellNumber].Add(timeBandResultComponent.ProcessPunch(split, GetBrainCell(brainCellNumber).MinTimeAfterIncorrect.MinTime - diff, GetBrainCell(brainCellNumber).MinTimeAfterIncorrect.TimeBandControl));
                                 }
                             }
                         }
@@ -86,7 +86,7 @@ namespace GaldaVio.SiTimingBase
                                 delegate(CalculatedResult.SplitWorking split)
                                 {
                                     split.AddNote("Not visited");
-                                    brainCellPenalties[bc.BrainCellNumber].Add((ResultDetailBase)bonusPenaltyTimeOrPointsResultComponent.ProcessPunch(split, null, GetBrainCell(bc.BrainCellNumber).NotVisitedPenalty.BonusPenaltyTimeOrPoints));
+                                    brainCellPenalties[bc.BrainCellNumber].Add(bonusPenaltyTimeOrPointsResultComponent.ProcessPunch(split, null, GetBrainCell(bc.BrainCellNumber).NotVisitedPenalty.BonusPenaltyTimeOrPoints));
                                 });
                             }
                         }

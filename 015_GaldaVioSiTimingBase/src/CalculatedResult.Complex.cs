@@ -589,7 +589,7 @@ namespace GaldaVio.SiTimingBase
 						// HighestPointsFirst the leader gets MaxPoints. Example: MaxPoints 100,
 						// leader 80, own 60 gives 75. A leader with zero points gives zero
 						// points.
-						resultingPoints = first.sourcePoints == 0 ? 0 : (decimal)proRataPointsToPoints.MaxPoints * sourcePoints / first.sourcePoints;
+						resultingPoints = first.sourcePoints == 0 ? 0 : proRataPointsToPoints.MaxPoints * sourcePoints / first.sourcePoints;
 						
 						// The extra multiplier is applied before rounding, so rounding only
 						// happens once, on the final value.

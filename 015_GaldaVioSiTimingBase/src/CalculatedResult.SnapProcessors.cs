@@ -306,7 +306,7 @@ namespace GaldaVio.SiTimingBase
 										// ProcessPunch. When NumberWithinGroup is 1 it is not set,
 										// and the time taken is zero, as in ProcessPunch.
 										var firstPunchTime = this.groupsToFirstPunch[this.GroupNameToUse(controlGroupControl)];
-										var timeTaken = firstPunchTime == null ? TimeSpan.Zero : (TimeSpan)this.TimeToUse(split, controlGroupControl) - (TimeSpan)firstPunchTime;
+										var timeTaken = firstPunchTime == null ? TimeSpan.Zero : this.TimeToUse(split, controlGroupControl) - (TimeSpan)firstPunchTime;
 
 										if (!this.snapResultComponent.WouldSnap(this.groupNameToGroup[this.GroupNameToUse(controlGroupControl)].SnapGroupBand, timeTaken))
 										{

@@ -433,12 +433,12 @@ namespace GaldaVio.SiTimingBase
 				/// </summary>
 				public override ExportColumn[] ExportColumns(EntryEvent entry, CalculatedResult.SplitTotal splitTotal)
 				{
-					List<ExportColumn> list = new List<ExportColumn>((IEnumerable<ExportColumn>)base.ExportColumns(entry, splitTotal));
-					list.AddRange((IEnumerable<ExportColumn>)CalculatedResult.ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry, new CalculatedResult.ResultDetailTotal(this.Result, this.penalties.ToArray()), "Cluedo Penalties", false));
+					List<ExportColumn> list = new List<ExportColumn>(base.ExportColumns(entry, splitTotal));
+					list.AddRange(CalculatedResult.ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry, new CalculatedResult.ResultDetailTotal(this.Result, this.penalties.ToArray()), "Cluedo Penalties", false));
 					for (int murderNum = 1; murderNum <= Result.CourseVariant.Course.ComplexScoringConfig.CluedoSettings.NumMurders; murderNum++)
 					{
-						list.AddRange((IEnumerable<ExportColumn>)CalculatedResult.ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry, new CalculatedResult.ResultDetailTotal(this.Result, this.murderBonus[murderNum].ToArray()), "Murder " + murderNum.ToString(), false));
-						list.AddRange((IEnumerable<ExportColumn>)CalculatedResult.ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry, this.murderSpeedBonus[murderNum], "Murder " + murderNum.ToString() + " Speed", false));
+						list.AddRange(CalculatedResult.ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry, new CalculatedResult.ResultDetailTotal(this.Result, this.murderBonus[murderNum].ToArray()), "Murder " + murderNum.ToString(), false));
+						list.AddRange(CalculatedResult.ExportColumnResultDetail.CreateExportColumns(Result.CourseVariant.Course, entry, this.murderSpeedBonus[murderNum], "Murder " + murderNum.ToString() + " Speed", false));
 					}
 					return list.ToArray();
 				}
