@@ -757,7 +757,7 @@ namespace GaldaVio.SiTimingBase
                     // data exists. Otherwise the base titles are used.
                     get
                     {
-                        if (base.PrintJob.punchCompetitors.Length == 1 || base.PrintJob.NarrowPaper || (base.PrintJob.courseVariant.Course.Event.UseNonDownloadData == 0 && base.PrintJob.courseVariant.Course.Event.NumberDownloads == 0))
+                        if (base.PrintJob.punchCompetitors.Length == 1 || base.PrintJob.NarrowPaper || (base.PrintJob.courseVariant.Course.Event.UseNonDownloadData == UseNonDownloadData.No && base.PrintJob.courseVariant.Course.Event.NumberDownloads == NumberDownloads.Zero))
                         {
                             return base.ExtraGridTitles;
                         }
