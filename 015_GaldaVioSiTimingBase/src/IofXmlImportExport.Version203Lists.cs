@@ -131,7 +131,7 @@ namespace GaldaVio.SiTimingBase
 								continue;
 							}
 							
-							// One transaction per entry: CreateEntry (IofXmlImportExport.5.cs) saves the
+							// One transaction per entry: CreateEntry (IofXmlImportExport.Version203EntriesAndVersion30CourseData.cs) saves the
 							// entry, its competitor, its event entry and its cards.
 							EntryImportStatus importStatus = new EntryImportStatus { entryEventKey = entryEventKey, result = result };
 							EntryCreation entryCreation = new EntryCreation
