@@ -623,7 +623,7 @@ namespace GaldaVio.SiTimingBase
                                     foreach (EntryEvent existingEntryEvent in existingEntries)
                                     {
                                         existingEntryEvent.AllocatedStartTime = null;
-                                        existingEntryEvent.Class = (Class) null;
+                                        existingEntryEvent.Class = null;
                                         existingEntryEvent.Save(transaction);
                                     }
 

@@ -67,7 +67,7 @@ namespace GaldaVio.SiTimingBase
         public static ControlMaster FindOrCreate(Event eventObj, string publishedCode)
         {
             ControlMaster result = eventObj.GetControlMasterByPublishedCode(publishedCode);
-            if (result == (ControlMaster)null)
+            if (result == null)
             {
                 result = new ControlMaster(eventObj, false);
                 result.PublishedCode = publishedCode;
@@ -633,7 +633,7 @@ namespace GaldaVio.SiTimingBase
         public bool ContainsStationCourseMatch(StationConfigCourse station)
         {
             // A null station never matches. ContainsStationExact does not have this guard.
-            if (station == (StationConfigCourse)null)
+            if (station == null)
             {
                 return false;
             }
@@ -726,7 +726,7 @@ namespace GaldaVio.SiTimingBase
             ControlMaster alreadyPresent = this.Event.GetControlMasterByPublishedCode(this.PublishedCode);
             // A match is only a clash when it is a different object from this one, so re-saving
             // the same record passes.
-            if (alreadyPresent != (ControlMaster)null && alreadyPresent != (ControlMaster)this)
+            if (alreadyPresent != null && alreadyPresent != this)
             {
                 throw new InvalidOperationException("Control Master with code " + this.PublishedCode + " already exists.");
             }

@@ -490,21 +490,21 @@ namespace GaldaVio.SiTimingBase {
             public RetiredFields(EntryEvent entryEvent) {
                 this.entryEvent = entryEvent;
 
-                nonCompetitive = new DataFieldBoolean((DataTable)this.entryEvent, "NonCompetitive", false, false);
+                nonCompetitive = new DataFieldBoolean(this.entryEvent, "NonCompetitive", false, false);
                 // The patch numbers tie each old column to the database patch level at which it
                 // stops existing.
                 nonCompetitive.PatchNumberRetired = 67;
 
-                manualTimeAdjust = new DataFieldTimeOldNullable((DataTable)this.entryEvent, "ManualTimeAdjust", 93, false);
+                manualTimeAdjust = new DataFieldTimeOldNullable(this.entryEvent, "ManualTimeAdjust", 93, false);
 
-                manualScoreAdjust = new DataFieldIntNullable((DataTable)this.entryEvent, "ManualScoreAdjust", false);
+                manualScoreAdjust = new DataFieldIntNullable(this.entryEvent, "ManualScoreAdjust", false);
                 manualScoreAdjust.PatchNumberRetired = 93;
 
-                finishTime = new DataFieldTimeOldNullable((DataTable)this.entryEvent, "FinishTime", 279, false);
+                finishTime = new DataFieldTimeOldNullable(this.entryEvent, "FinishTime", 279, false);
 
-                startTime = new DataFieldTimeOldNullable((DataTable)this.entryEvent, "StartTime", 329, false);
+                startTime = new DataFieldTimeOldNullable(this.entryEvent, "StartTime", 329, false);
 
-                lastDownloadPunch = new DataFieldTimeOldNullable((DataTable)this.entryEvent, "LastDownloadPunch", 329, true);
+                lastDownloadPunch = new DataFieldTimeOldNullable(this.entryEvent, "LastDownloadPunch", 329, true);
             }
 
             public Database.Patch[] GetPatches() {

@@ -81,7 +81,7 @@ namespace GaldaVio.SiTimingBase
 		{
 			base.AfterRestoredCollectionsRestore(transactionFail, action);
 			// Pass in a data transaction change thing so the Recalc munged changes actually get saved
-			Database.RunTransaction(AfterRestoredCollections, (Database.TransactionSuccessDelegate)null, transactionFail);
+			Database.RunTransaction(AfterRestoredCollections, null, transactionFail);
 		}
 		/// <summary>
 		/// Runs after collections are restored, in either the replication or restore path. Recalc

@@ -815,7 +815,7 @@ namespace GaldaVio.SiTimingBase
             {
                 if (eventObj.IsRelay && this.RelayLegAndParallelNumber.LegNumber < this.RelayTeam.RelayClass.NumLegs)
                 {
-                    foreach (EntryEvent relayTeamsEntryEvent in this.RelayTeam.GetAllEntryEventsForLegNumber((int)this.RelayLegAndParallelNumber.LegNumber + 1))
+                    foreach (EntryEvent relayTeamsEntryEvent in this.RelayTeam.GetAllEntryEventsForLegNumber(this.RelayLegAndParallelNumber.LegNumber + 1))
                     {
                         if (relayTeamsEntryEvent != null)
                         {

@@ -919,7 +919,7 @@ namespace GaldaVio.SiTimingBase
                 case CardMatchMode.EntryThenArchive:
                     return minNumberCompetitorsIsOne && 
                             competitorNameDoesNotUseEntryNames && 
-                            (bool) AllowCardReuse;
+                            AllowCardReuse;
 
                 default:
                     return false;

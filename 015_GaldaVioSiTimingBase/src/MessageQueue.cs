@@ -279,7 +279,7 @@ namespace GaldaVio.SiTimingBase {
 			// the remaining rows are the ones of type 0.
 			retVal.Add(this.CreatePatch(307, delegate() {
 			
-				return "DELETE FROM " + this.TableName + " WHERE " + this.messageType.SqlName + " <> " + ((int)0).ToString();
+				return "DELETE FROM " + this.TableName + " WHERE " + this.messageType.SqlName + " <> " + 0.ToString();
 			}));
 
 			// The index is dropped (308), the column is dropped (309), and the index is recreated

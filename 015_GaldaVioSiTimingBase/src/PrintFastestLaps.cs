@@ -89,7 +89,7 @@ namespace GaldaVio.SiTimingBase
                 // The class column is shown only for a whole course (not a single class) where at
                 // least one lap's class has a name worth printing.
                 foreach (Lap lap in this.laps)
-                    if (courseClass is Course && lap.EntryEvent.Class != (Class)null && lap.EntryEvent.Class.ShouldPrintClassName)
+                    if (courseClass is Course && lap.EntryEvent.Class != null && lap.EntryEvent.Class.ShouldPrintClassName)
                         this.gotTrueClasses = true;
 
                 Class = new Column(columns);
@@ -188,7 +188,7 @@ namespace GaldaVio.SiTimingBase
                     else if (columnNo == Group.Category.Number)
                         return lap.EntryEvent.Entry.Category;
                     else if (columnNo == Group.Class.Number)
-                        return this.lap.EntryEvent.Class != (Class)null ? this.lap.EntryEvent.Class.Name : String.Empty;
+                        return this.lap.EntryEvent.Class != null ? this.lap.EntryEvent.Class.Name : String.Empty;
                     else if (columnNo == Group.LapTime.Number)
                         return Group.PrintJob.eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, this.lap.LapTime);
                     else if (columnNo == Group.Competitor.Number)

@@ -62,7 +62,7 @@ namespace GaldaVio.SiTimingBase
         public PunchCompetitor(CombinedEvent combinedEvent)
         {
             competitorId = new Guid();
-            representation = Competitor.CompetitorRepresentation(combinedEvent, (ForenameSurname)null, BibNumberAndColour.NoBib, 1, ForPublic);
+            representation = Competitor.CompetitorRepresentation(combinedEvent, null, BibNumberAndColour.NoBib, 1, ForPublic);
             forceValidResult = false;
         }
 

@@ -453,11 +453,11 @@ namespace GaldaVio.SiTimingBase
 
       // Columns
       this.eventId = new DataFieldGuid(this, "EventID", eventObj);
-      ((DataField)this.eventId).SetOldName("StageID", 180);
+      this.eventId.SetOldName("StageID", 180);
       // The event id is filled in at construction, so every query built from this instance is
       // already scoped to the event.
       this.eventId.Value = eventObj.ID;
-      this.deviceType = new DataFieldInt(this, "DeviceType", (int?) null, false);
+      this.deviceType = new DataFieldInt(this, "DeviceType", null, false);
       // The column is 20 characters wide, which leaves room for a 15-character IMEI.
       this.serialNumber = new DataFieldString(this, "SerialNumber", 20, false);    // eg. an IMEI is 15 chars
       this.description = new DataFieldStringNullable(this, "Description", DescriptionLength, false);
@@ -465,8 +465,8 @@ namespace GaldaVio.SiTimingBase
       this.disabled = new DataFieldBoolean(this, "Disabled", false, false);
       // The Push column is created by patch 348, so it must stay in step with the patch list in
       // GetPatches.
-      this.push = new DataFieldBoolean(this, "Push", (bool?) false, false);
-      ((DataField)this.push).PatchNumberCreated = 348;
+      this.push = new DataFieldBoolean(this, "Push", false, false);
+      this.push.PatchNumberCreated = 348;
 
       // Indeces
       this.index1 = new DataIndex(this, 1, true, this.eventId);

@@ -40,7 +40,7 @@ namespace GaldaVio.SiTimingBase
     {
       // Each entry starts with the device prefix, so punches from different devices can be told
       // apart in one audit list.
-      this.punches.Add (this.ErrorPrefix + PunchDataHelper.ToString((IPunchData) punch));
+      this.punches.Add (this.ErrorPrefix + PunchDataHelper.ToString(punch));
     }
 
     /// <summary>

@@ -571,7 +571,7 @@ namespace GaldaVio.SiTimingBase
                             // away from zero. For example, 45 miles at 30 per minute gives 90s,
                             // and 1 mile at 8 per minute gives 7.5s, which becomes 8s.
                             var bonusSeconds = (int)Math.Round((60 * remainingAirMiles) / Result.CourseVariant.Course.ComplexScoringConfig.AirTravelSettings.UnusedAirMilesPerBonusMinute.Value, MidpointRounding.AwayFromZero);
-                            var bonus = TimeSpan.FromSeconds((int)bonusSeconds);
+                            var bonus = TimeSpan.FromSeconds(bonusSeconds);
                             createSplitForAdjustment(Result, "Unused Air Miles", false, delegate(SplitWorking split)
                             {
                                 var resultDetail = new ResultDetail(split);
