@@ -60,8 +60,8 @@ namespace GaldaVio.SiTimingBase
             // positions.
             ReturnValueWithErrors<CombinedEventResult> results = CombinedEventResult.CalcResults(
                 classObj, categories, eligibility, onlyCompetedAllEvents,
-                this.handicapResultsFormat.Value == 1, this.topN, this.categoryResultsFormat.Value == 2,
-                this.handicapResultsFormat.Value == 2);
+                this.handicapResultsFormat.Value == ExtraResultsFormat.Full, this.topN, this.categoryResultsFormat.Value == CategoryResultsFormat.Inline,
+                this.handicapResultsFormat.Value == ExtraResultsFormat.Inline);
 
             // Calculation errors are collected on the print job and do not stop the group from
             // being built.
@@ -74,7 +74,7 @@ namespace GaldaVio.SiTimingBase
             // title, which always adds it.
             if (categories != null && categories.Categories.Length > 0)
                 groupName += " - " + categories.Label;
-            if (this.handicapResultsFormat.Value == 1)
+            if (this.handicapResultsFormat.Value == ExtraResultsFormat.Full)
                 groupName += " - " + HandicapTypeHelper.HandicapName(classObj);
             if (eligibility != null)
                 groupName += " - " + eligibility.ToString();

@@ -121,7 +121,7 @@ namespace GaldaVio.SiTimingBase
         /// </summary>
         SingleResultsGroup CreateGroup(ICourseClass courseClass, CategoryResultsCategories categories, EntryEvent[] results)
         {
-            if (handicapResultsFormat.Value == 1)
+            if (handicapResultsFormat.Value == ExtraResultsFormat.Full)
                 results = Entry.FilterHandicapOnly(results);
 
             // When non-eligible entries are to be shown as non-competitive they are kept here and
@@ -138,7 +138,7 @@ namespace GaldaVio.SiTimingBase
                 groupName.Add(courseClass.Name);
             if (categories != null)
                 groupName.Add(categories.Label);
-            if (handicapResultsFormat.Value == 1)
+            if (handicapResultsFormat.Value == ExtraResultsFormat.Full)
             {
                 string name = HandicapTypeHelper.HandicapName(courseClass);
                 // A blank handicap name falls back to "Handicap" so the title never ends in an
@@ -266,7 +266,7 @@ namespace GaldaVio.SiTimingBase
 
         protected override EntryEvent[] GetResults(EntryEvent[] results)
         {
-            return EntryEvent.GetResultsForIndividualStage(results, handicapResultsFormat.Value == 1, eligibility, topN, key);
+            return EntryEvent.GetResultsForIndividualStage(results, handicapResultsFormat.Value == ExtraResultsFormat.Full, eligibility, topN, key);
         }
 
         protected override string GetResultTime(EntryEvent result)
@@ -290,7 +290,7 @@ namespace GaldaVio.SiTimingBase
 
         protected override EntryEvent[] GetResults(EntryEvent[] results)
         {
-            return EntryEvent.GetResultsForIndividualActivity(results, handicapResultsFormat.Value == 1, eligibility, topN, activity);
+            return EntryEvent.GetResultsForIndividualActivity(results, handicapResultsFormat.Value == ExtraResultsFormat.Full, eligibility, topN, activity);
         }
 
         protected override string GetResultTime(EntryEvent result)
