@@ -57,7 +57,7 @@ namespace GaldaVio.SiTimingBase
 			relayParallelNumber = new DataFieldIntNullable(this, "RelayParallelNumber", false);
 			relayParallelNumber.SetOldName("MemberNoOnLap", 368);
 			resultId = new DataFieldGuidNullable(this, "ResultId", null, true);
-			competitive = new DataFieldInt(this, "Competitive", 65535, false);
+			competitive = new DataFieldInt(this, "Competitive", CompetitiveHelper.CompetitiveAll, false);
 			CreateManualValuesField();
 			allReturnedOrLostBroken = new DataFieldBoolean(this, "AllReturnedOrLostBroken", false, true);
 			resultCalculationError = new DataFieldInt(this, "ResultCalculationError", 0, true);

@@ -211,7 +211,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         // Competitive is stored as a number: 0 means non-competitive and 65535
                         // means competitive. Anything other than "Y" counts as competitive.
-                        entryEvent.Competitive = 65535;
+                        entryEvent.Competitive = CompetitiveHelper.CompetitiveAll;
                     }
                     string attributeValue2 = Base.XML.getAttributeValue(entryElementHolder.entryElement, "", "seeded");
                     entryEvent.Seeded = (attributeValue2 != null && attributeValue2 == "Y");
