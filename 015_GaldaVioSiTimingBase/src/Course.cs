@@ -19,7 +19,7 @@ namespace GaldaVio.SiTimingBase
         private const int UKOLClassesFieldSize = 150;
         private const string UKOLClassesFieldDelimiter = ";";
 
-        public static readonly int[] ControlNumbersForWorkflowCheck = new int[] { 0, 1000 };
+        public static readonly int[] ControlNumbersForWorkflowCheck = new int[] { CourseControl.StartControlNumber, CourseControl.FinishControlNumber };
 
         public static Course GetById(Event eventObj, Guid id)
         {
@@ -166,7 +166,7 @@ namespace GaldaVio.SiTimingBase
         /// </summary>
         public static bool SplitsReportingIncludeControlNumber(int number)
         {
-            return number > 0 && number <= 1000;
+            return number > CourseControl.StartControlNumber && number <= CourseControl.FinishControlNumber;
         }
 
         public Course(Event eventObj)

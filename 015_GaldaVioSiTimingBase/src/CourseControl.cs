@@ -225,7 +225,7 @@ namespace GaldaVio.SiTimingBase
         return "F";
       else if (number > FinishControlNumber)
         return "F+" + (number - FinishControlNumber).ToString();
-      else if (number == 0)
+      else if (number == StartControlNumber)
         return "S";
       else if (number < 0)
         return "S-" + (-number).ToString();
@@ -240,7 +240,7 @@ namespace GaldaVio.SiTimingBase
     public static int? ConvertNumberFromPresentation(string value)
     {
       if (value == "S")
-        return 0;
+        return StartControlNumber;
       else if (value.StartsWith("S-") && GaldaVio.Base.CommonFunctions.IsInt32(value.Substring(2)))
         return -int.Parse(value.Substring(2));
       else if (value == "F")
@@ -1650,7 +1650,7 @@ namespace GaldaVio.SiTimingBase
     {
       get
       {
-        if (Number == 0)
+        if (Number == StartControlNumber)
           return true;
         if (ExcludeFromTime != LegTimeExcluded.No)
           return true;
@@ -1854,7 +1854,7 @@ namespace GaldaVio.SiTimingBase
               if (cc.StageName != previousStageName)
                 if (stages.ContainsKey(cc.StageName))
                   throw new InvalidOperationException("You cannot duplicate Stage names or have gaps in Stages.");
-              if ((cc.Number < 0 || cc.Number > CourseControl.FinishControlNumber))
+              if ((cc.Number < CourseControl.StartControlNumber || cc.Number > CourseControl.FinishControlNumber))
                 throw new InvalidOperationException("You cannot have stages before the start or after the finish.");
               bool thisLapControl = (cc.ControlType & ControlType.FreeOrder) > 0;
               if (stages.ContainsKey(cc.StageName) && stages[cc.StageName] != thisLapControl)

@@ -232,7 +232,7 @@ namespace GaldaVio.SiTimingBase
                         if (newPublishedNumber != null)
                             newPublishedNumber++;
                         // dont change number of additional controls like S F1 F2
-                        if (newControl.Number > 0 && newControl.Number < 1000)
+                        if (newControl.Number > CourseControl.StartControlNumber && newControl.Number < CourseControl.FinishControlNumber)
                         {
                             newControl.Number = newNumber;
                             newControl.PublishedNumber = newPublishedNumber;

@@ -356,7 +356,7 @@ namespace GaldaVio.SiTimingBase
 			{
 				foreach (var control in this.Controls)
 				{
-					if (control.Number == 0)
+					if (control.Number == CourseControl.StartControlNumber)
 					{
 						return control;
 					}
@@ -371,7 +371,7 @@ namespace GaldaVio.SiTimingBase
 			{
 				foreach (var control in this.Controls)
 				{
-					if (control.Number == 1000)
+					if (control.Number == CourseControl.FinishControlNumber)
 					{
 						return control;
 					}
@@ -426,7 +426,7 @@ namespace GaldaVio.SiTimingBase
 				int result = -1;
 				foreach (var control in Controls)
 				{
-					if (control.Number < 1000)
+					if (control.Number < CourseControl.FinishControlNumber)
 					{
 						result = Math.Max(result, control.Number);
 					}
@@ -446,7 +446,7 @@ namespace GaldaVio.SiTimingBase
 				int controlCount = 0;
 				foreach (var control in Controls)
 				{
-					if (control.Number > 0 && control.Number < 1000)
+					if (control.Number > CourseControl.StartControlNumber && control.Number < CourseControl.FinishControlNumber)
 					{
 						if (!control.ControlType.HasFlag(ControlType.FreeOrder))
 						{
@@ -465,7 +465,7 @@ namespace GaldaVio.SiTimingBase
 				int countOfControls = 0;
 				foreach (var control in Controls)
 				{
-					if (control.Number > 0 && control.Number < 1000)
+					if (control.Number > CourseControl.StartControlNumber && control.Number < CourseControl.FinishControlNumber)
 					{
 						countOfControls += 1;
 					}
@@ -490,7 +490,7 @@ namespace GaldaVio.SiTimingBase
 				{
 					switch (controlNumber)
 					{
-					case 0:
+					case CourseControl.StartControlNumber:
 						if (course.StageOptions.ShowJourneyTime)
 						{
 							if (!gotControl)
@@ -503,7 +503,7 @@ namespace GaldaVio.SiTimingBase
 							return "Stage based courses should not have a start control, unless you are showing journey times.";
 						}
 						break;
-					case 1000:
+					case CourseControl.FinishControlNumber:
 						if (course.StageOptions.ShowJourneyTime)
 						{
 							if (!gotControl)
@@ -524,13 +524,13 @@ namespace GaldaVio.SiTimingBase
 				{
 					switch (controlNumber)
 					{
-					case 0:
+					case CourseControl.StartControlNumber:
 						if (!gotControl)
 						{
 							return "Start control is needed.";
 						}
 						break;
-					case 1000:
+					case CourseControl.FinishControlNumber:
 						if (!gotControl)
 						{
 							// A missing control number 1000 is accepted when the last control in
@@ -555,13 +555,13 @@ namespace GaldaVio.SiTimingBase
 			case ResultMethod.Laps:
 				switch (controlNumber)
 				{
-				case 0:
+				case CourseControl.StartControlNumber:
 					if (!gotControl)
 					{
 						return "Start control is needed.";
 					}
 					break;
-				case 1000:
+				case CourseControl.FinishControlNumber:
 					if (gotControl)
 					{
 						return "Lapped courses should not have a finish control.";

@@ -1038,12 +1038,12 @@ namespace GaldaVio.SiTimingBase
                 // control 1000 as the finish. The switches below pick start and finish by those
                 // two numbers.
                 var numberList = new List<int>();
-                numberList.Add(0);
+                numberList.Add(CourseControl.StartControlNumber);
                 for (int i = 1; i <= BmboMaxControls; i++)
                 {
                     numberList.Add(i);
                 }
-                numberList.Add(1000);
+                numberList.Add(CourseControl.FinishControlNumber);
 
                 foreach (var number in numberList)
                 {
@@ -1051,10 +1051,10 @@ namespace GaldaVio.SiTimingBase
                     controlMaster.PublishedCode = CourseControl.ConvertNumberForPresentation(number);
                     switch (number)
                     {
-                        case 0:
+                        case CourseControl.StartControlNumber:
                             controlMaster.AddStation(new Base.StationConfigCourse(StationMode.ControlLegIdStartStation));
                             break;
-                        case 1000:
+                        case CourseControl.FinishControlNumber:
                             controlMaster.AddStation(new Base.StationConfigCourse(StationMode.ControlLegIdFinishStation));
                             break;
                         default:
@@ -1078,8 +1078,8 @@ namespace GaldaVio.SiTimingBase
                     courseControl.ControlMaster = controlMaster;
                     switch (number)
                     {
-                        case 0:
-                        case 1000:
+                        case CourseControl.StartControlNumber:
+                        case CourseControl.FinishControlNumber:
                             courseControl.ControlType = ControlType.None;
                             break;
                         default:
@@ -1090,7 +1090,7 @@ namespace GaldaVio.SiTimingBase
                     }
                     // Only the finish control carries the time limit. The score penalty is set for
                     // BikeO and MBOScore only, so MTBO gets a time limit with no penalty.
-                    if (number == 1000)
+                    if (number == CourseControl.FinishControlNumber)
                     {
                         courseControl.TimeLimitConfig = new GaldaVio.SiTimingBase.CourseControlConfig.CourseControlTimeLimit();
                         courseControl.TimeLimitConfig.TimeLimit = templateDetails.BMBOCourseCreationDetails.TimeLimit;
