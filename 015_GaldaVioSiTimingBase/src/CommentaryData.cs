@@ -278,7 +278,7 @@ namespace GaldaVio.SiTimingBase {
 						// The start is the valid split at course control 0; with result data but
 						// no such split an empty array is returned, so no start time is found.
 						foreach (StoredSplit split in entryEvent.Result.Splits) {
-								if (split.CourseControlNumber.HasValue && split.CourseControlNumber.Value == 0 && !split.Invalid && split.TimeSources != null) {
+								if (split.CourseControlNumber.HasValue && split.CourseControlNumber.Value == CourseControl.StartControlNumber && !split.Invalid && split.TimeSources != null) {
 										return split.TimeSources;
 								}
 						}
@@ -414,7 +414,7 @@ namespace GaldaVio.SiTimingBase {
 								scorePoints = 0;
 								foreach (CourseControl courseControl in entryEvent.Class.Course.OnlyVariant.Controls) {
 										scorePoints = scorePoints + courseControl.ScorePoints;
-										if (courseControl.Number == 1000 && courseControl.TimeLimitConfig != null && courseControl.TimeLimitConfig.CourseControlScorePenalty != null) {
+										if (courseControl.Number == CourseControl.FinishControlNumber && courseControl.TimeLimitConfig != null && courseControl.TimeLimitConfig.CourseControlScorePenalty != null) {
 												scorePoints = scorePoints - courseControl.CalculateTimeLimitPenalty(timeToShow.Value, scorePoints.Value, scorePoints.Value).PenaltyPoints;
 										}
 								}

@@ -204,7 +204,7 @@ namespace GaldaVio.SiTimingBase
 						else
 						{
 							controlsFiveAndUpMarkedMissed++;
-							if (reason.Control.Number == 1000)
+							if (reason.Control.Number == CourseControl.FinishControlNumber)
 							{
 								retired = true;
 							}
@@ -241,7 +241,7 @@ namespace GaldaVio.SiTimingBase
 					}
 					// The finish control (number 1000) following a run of at least 3 missed
 					// controls counts as retirement.
-					if (splits[i].CourseControl != null && splits[i].CourseControl.Number == 1000 && OrienteeringDisqReasonCalculator.PreviousControlWasMissed(missedControls, splits[i].CourseControl)
+					if (splits[i].CourseControl != null && splits[i].CourseControl.Number == CourseControl.FinishControlNumber && OrienteeringDisqReasonCalculator.PreviousControlWasMissed(missedControls, splits[i].CourseControl)
 						&& missedControls.Count >= ControlsMissedBeforeFinishRetired)
 					{
 						retired = true;

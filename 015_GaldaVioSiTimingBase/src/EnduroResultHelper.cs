@@ -492,11 +492,11 @@ namespace GaldaVio.SiTimingBase
                 {
                     if (split.CourseControlNumber != null)
                     {
-                        if (split.CourseControlNumber.Value == 0)
+                        if (split.CourseControlNumber.Value == CourseControl.StartControlNumber)
                         {
                             resultItem.overall.actualStartTime = ToTimeInterval(split.TimeOfDay);
                         }
-                        if (split.CourseControlNumber.Value == 1000)
+                        if (split.CourseControlNumber.Value == CourseControl.FinishControlNumber)
                         {
                             resultItem.overall.actualFinishTime = ToTimeInterval(split.TimeOfDay);
                         }

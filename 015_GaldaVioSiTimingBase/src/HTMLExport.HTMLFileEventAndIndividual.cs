@@ -217,7 +217,7 @@ namespace GaldaVio.SiTimingBase
 
 						// Control number 1000 holds the time limit, so the limit text comes from
 						// it rather than from the course.
-						if (control.Number == 1000)
+						if (control.Number == CourseControl.FinishControlNumber)
 						{
 							if (control.TimeLimitConfig != null)
 							{

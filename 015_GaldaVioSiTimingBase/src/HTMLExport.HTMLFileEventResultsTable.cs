@@ -367,7 +367,7 @@ namespace GaldaVio.SiTimingBase
                         // points-matrix column. Control 0 and numbers of 1000 or more are left
                         // out. The same Number is matched against each split's CourseControlNumber
                         // when the row is filled.
-                        if (courseControl.Number > 0 && courseControl.Number < 1000 &&
+                        if (courseControl.Number > CourseControl.StartControlNumber && courseControl.Number < CourseControl.FinishControlNumber &&
                             (courseControl.ControlType & ControlType.Transition) == 0)
                         {
                             pointsMatrixCourseControls.Add(courseControl);
@@ -1434,7 +1434,7 @@ namespace GaldaVio.SiTimingBase
                             // cell stays empty.
                             foreach (var split in result.Splits)
                             {
-                                if (split.CourseControlNumber != null && split.CourseControlNumber.Value == 0)
+                                if (split.CourseControlNumber != null && split.CourseControlNumber.Value == CourseControl.StartControlNumber)
                                 {
                                     if (split.TimeOfDay != null)
                                     {

@@ -39,7 +39,7 @@ namespace GaldaVio.SiTimingBase {
 					else {
 						// Control number 1000 counts as retirement only after at least one miss;
 						// otherwise it is handled like any other control below.
-						if (item.Control.Number == 1000 && missedControls.Count > 0) {
+						if (item.Control.Number == CourseControl.FinishControlNumber && missedControls.Count > 0) {
 							// E&O rule - if the comp has retired before missing any controls, they'll
 							// get a standard dsq or a placing - so we don't have to exclude this case.
 							// It'll also be highlighted in the control readout so you'll know not to dsq them.

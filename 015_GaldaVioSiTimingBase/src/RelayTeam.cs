@@ -574,7 +574,7 @@ namespace GaldaVio.SiTimingBase
 					{
 						foreach (StoredSplit ss in ee.Result.Splits)
 						{
-							if (ss.CourseControlNumber != null && ss.CourseControlNumber.Value == 0)
+							if (ss.CourseControlNumber != null && ss.CourseControlNumber.Value == CourseControl.StartControlNumber)
 							{
 								foreach (StoredTimeSource sts in ss.TimeSources)
 								{

@@ -160,7 +160,7 @@ namespace GaldaVio.SiTimingBase
         resultAt.TotalTime = split.Total;
         // Only course controls numbered 1000 or below set the journey time, so splits from
         // higher-numbered controls leave it at the last low-numbered control's elapsed time.
-        if (split.CourseControlNumber.HasValue && split.CourseControlNumber.Value <= 1000)
+        if (split.CourseControlNumber.HasValue && split.CourseControlNumber.Value <= CourseControl.FinishControlNumber)
         {
           // Journey time only taken from course controls numbered up to 1000
           resultAt.JourneyTime = split.Elapsed;
@@ -179,7 +179,7 @@ namespace GaldaVio.SiTimingBase
         }
 
         // Compute start wave from a result.  This is for when a class masterstart is used rather than the event.
-        if (split.CourseControlNumber.HasValue && split.CourseControlNumber.Value == 0)
+        if (split.CourseControlNumber.HasValue && split.CourseControlNumber.Value == CourseControl.StartControlNumber)
         {
           // Only the first time source that has a time is looked at, and the wave name is taken
           // from it only when that source is MiniMass.

@@ -171,10 +171,10 @@ namespace GaldaVio.SiTimingBase {
 				// first pass (RepeatCount 0) prints, so repeated laps do not repeat start or
 				// finish times.
 				foreach (var split in resultAt.Splits) {
-					if (split.CourseControlNumber != null && split.CourseControlNumber == 0 && split.RepeatCount == 0) {
+					if (split.CourseControlNumber != null && split.CourseControlNumber == CourseControl.StartControlNumber && split.RepeatCount == 0) {
 						result.AddRange(PrintSplitsAllStartOrFinishTimes(split.TimeSources, false));
 					}
-					if (split.CourseControlNumber != null && split.CourseControlNumber == 1000 && split.RepeatCount == 0) {
+					if (split.CourseControlNumber != null && split.CourseControlNumber == CourseControl.FinishControlNumber && split.RepeatCount == 0) {
 						result.AddRange(PrintSplitsAllStartOrFinishTimes(split.TimeSources, true));
 					}
 				}
