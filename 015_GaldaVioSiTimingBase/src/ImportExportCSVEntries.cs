@@ -1991,11 +1991,11 @@ namespace GaldaVio.SiTimingBase
             {
                 // Course control number 0 is the start and 1000 is the finish. The same values
                 // bound the numbered controls in FilterSplits.
-                if (split.CourseControlNumber == 0 && split.TimeOfDay != null)
+                if (split.CourseControlNumber == CourseControl.StartControlNumber && split.TimeOfDay != null)
                 {
                     line[resultsColumnsBase.StartTime.Number] = result.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, split.TimeOfDay.Value, true);
                 }
-                if (split.CourseControlNumber == 1000 && split.TimeOfDay != null)
+                if (split.CourseControlNumber == CourseControl.FinishControlNumber && split.TimeOfDay != null)
                 {
                     line[resultsColumnsBase.FinishTime.Number] = result.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, split.TimeOfDay.Value, true);
                 }
@@ -2272,17 +2272,17 @@ namespace GaldaVio.SiTimingBase
                 {
                     if (!includeAllSplits)
                     {
-                        if (split.CourseControlNumber <= 0)
+                        if (split.CourseControlNumber <= CourseControl.StartControlNumber)
                         {
                             allow = false;
                         }
-                        if (split.CourseControlNumber > 1000)
+                        if (split.CourseControlNumber > CourseControl.FinishControlNumber)
                         {
                             allow = false;
                         }
                         if (course.ResultMethod != ResultMethod.LiveEventMonitor)
                         {
-                            if (split.CourseControlNumber == 1000)
+                            if (split.CourseControlNumber == CourseControl.FinishControlNumber)
                             {
                                 allow = false;
                             }

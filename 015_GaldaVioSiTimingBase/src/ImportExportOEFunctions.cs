@@ -867,7 +867,7 @@ namespace GaldaVio.SiTimingBase
 				{
 					// Course control 0 holds the start punch and 1000 holds the finish. Neither is
 					// written as a numbered control.
-					if (split.CourseControlNumber.Value == 0)
+					if (split.CourseControlNumber.Value == CourseControl.StartControlNumber)
 					{
 						if (split.TimeOfDay != null)
 						{
@@ -875,7 +875,7 @@ namespace GaldaVio.SiTimingBase
 							cells[columns.StartPunch.Number] = TimeFunctions.TimeSpanToTime(split.TimeOfDay.Value, TimeFormat, false);
 						}
 					}
-					if (split.CourseControlNumber.Value == 1000)
+					if (split.CourseControlNumber.Value == CourseControl.FinishControlNumber)
 					{
 						if (split.TimeOfDay != null)
 							finishTime = split.TimeOfDay.Value;
@@ -918,7 +918,7 @@ namespace GaldaVio.SiTimingBase
 		private static bool IncludeSplitAsControl(StoredSplit split)
 		{
 			// Published sequence "*" marks a split that is hidden from the control list.
-			return split.CourseControlNumber != null && split.CourseControlNumber.Value > 0 && split.CourseControlNumber.Value < 1000 && split.PublishedSequence != "*";
+			return split.CourseControlNumber != null && split.CourseControlNumber.Value > CourseControl.StartControlNumber && split.CourseControlNumber.Value < CourseControl.FinishControlNumber && split.PublishedSequence != "*";
 		}
 
 		private static string FormatOETime(TimeSpan? time)
@@ -1011,12 +1011,12 @@ namespace GaldaVio.SiTimingBase
 						{
 							foreach (StoredSplit split in result.Result.Splits)
 							{
-								if (split.CourseControlNumber != null && split.CourseControlNumber.Value == 0)
+								if (split.CourseControlNumber != null && split.CourseControlNumber.Value == CourseControl.StartControlNumber)
 								{
 									if (split.TimeOfDay != null)
 										cells[23 + (cnt - 1) * 11 + 4] = TimeFunctions.TimeSpanToTime(split.TimeOfDay.Value, TimeFormat, false);
 								}
-								if (split.CourseControlNumber != null && split.CourseControlNumber.Value == 1000)
+								if (split.CourseControlNumber != null && split.CourseControlNumber.Value == CourseControl.FinishControlNumber)
 								{
 									if (split.TimeOfDay != null)
 										cells[23 + (cnt - 1) * 11 + 5] = TimeFunctions.TimeSpanToTime(split.TimeOfDay.Value, TimeFormat, false);

@@ -426,7 +426,7 @@ namespace GaldaVio.SiTimingBase {
                     if (controlMaster != null) {
                         CourseControl objCourseControlStart = new CourseControl(objCourseOption, false);
                         objCourseControlStart.ControlMaster = controlMaster;
-                        objCourseControlStart.Number = 0;
+                        objCourseControlStart.Number = CourseControl.StartControlNumber;
                         objCourseControlStart.TimePrecedence = startTimePrecedence;
                         objCourseControlStart.ControlType = ControlType.None;
                     }
@@ -552,7 +552,7 @@ namespace GaldaVio.SiTimingBase {
                     if (controlMaster != null) {
                         CourseControl objCourseControlEnd = new CourseControl(objCourseOption, false);
                         objCourseControlEnd.ControlMaster = controlMaster;
-                        objCourseControlEnd.Number = 1000;
+                        objCourseControlEnd.Number = CourseControl.FinishControlNumber;
                         objCourseControlEnd.ControlType = ControlType.None;
                     }
                 }

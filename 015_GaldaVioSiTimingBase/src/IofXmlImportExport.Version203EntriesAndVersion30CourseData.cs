@@ -514,13 +514,13 @@ namespace GaldaVio.SiTimingBase
                                             // A start only counts as course control 0 when it is
                                             // first in the list. A start anywhere else gets no
                                             // code and is skipped.
-                                            if (controlCount == 0) controlCode = 0;
+                                            if (controlCount == 0) controlCode = CourseControl.StartControlNumber;
                                             break;
                                         case IOF.ControlType.Finish:
                                             // Finish always takes number 1000, and ordinary
                                             // controls are numbered 1, 2, 3 and so on in file
                                             // order, so the finish sorts after any normal control.
-                                            controlCode = 1000;
+                                            controlCode = CourseControl.FinishControlNumber;
                                             break;
                                         case IOF.ControlType.Control:
                                             controlCode = ++controlNumber;
@@ -592,7 +592,7 @@ namespace GaldaVio.SiTimingBase
                                             courseControl.Number = controlCode.Value;
                                             // Only the start, number 0, takes the configured
                                             // start-time precedence.
-                                            if (courseControl.Number == 0) courseControl.TimePrecedence = startTimePrecedence;
+                                            if (courseControl.Number == CourseControl.StartControlNumber) courseControl.TimePrecedence = startTimePrecedence;
                                             if (courseControlType == IOF.ControlType.Control) courseControl.PublishedNumber = controlCode;
                                             score = courseNode.CourseControl[controlCount].Score;
                                             // Fractional scores are rounded down, so 2.7 points

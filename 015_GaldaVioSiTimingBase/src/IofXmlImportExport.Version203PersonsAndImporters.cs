@@ -86,13 +86,13 @@ namespace GaldaVio.SiTimingBase
                 {
                     // Control number 0 marks the start split and 1000 the finish split; a split
                     // without a time of day is skipped, so StartTime or FinishTime may be absent.
-                    if (split.CourseControlNumber != null && split.CourseControlNumber == 0 && split.TimeOfDay != null)
+                    if (split.CourseControlNumber != null && split.CourseControlNumber == CourseControl.StartControlNumber && split.TimeOfDay != null)
                     {
                         xml.openXmlElement("StartTime");
                         xml.addXmlElement("Clock", entry.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, split.TimeOfDay.Value, false));
                         xml.closeXmlElement();
                     }
-                    if (split.CourseControlNumber != null && split.CourseControlNumber == 1000 && split.TimeOfDay != null)
+                    if (split.CourseControlNumber != null && split.CourseControlNumber == CourseControl.FinishControlNumber && split.TimeOfDay != null)
                     {
                         xml.openXmlElement("FinishTime");
                         xml.addXmlElement("Clock", entry.Event.FormatTimespanTimeOfDay(TimeFormatType.Display, split.TimeOfDay.Value, false));
@@ -138,7 +138,7 @@ namespace GaldaVio.SiTimingBase
                 {
                     // Only the controls between start (0) and finish (1000) count as splits; a
                     // published sequence of "*" keeps the split out of the output.
-                    if (split.CourseControlNumber != null && split.CourseControlNumber > 0 && split.CourseControlNumber < 1000 &&
+                    if (split.CourseControlNumber != null && split.CourseControlNumber > CourseControl.StartControlNumber && split.CourseControlNumber < CourseControl.FinishControlNumber &&
                         split.PublishedSequence != "*")
                     {
                         xml.openXmlElement("SplitTime");

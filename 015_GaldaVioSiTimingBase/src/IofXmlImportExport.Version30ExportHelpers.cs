@@ -260,7 +260,7 @@ namespace GaldaVio.SiTimingBase
                             // Only a valid split recorded against course control number 1000
                             // counts as proof of a start. Invalid splits at that number are
                             // ignored.
-                            if (split.CourseControlNumber != null && split.CourseControlNumber.Value == 1000 && !split.Invalid)
+                            if (split.CourseControlNumber != null && split.CourseControlNumber.Value == CourseControl.FinishControlNumber && !split.Invalid)
                             {
                                 started = true;
                                 break;

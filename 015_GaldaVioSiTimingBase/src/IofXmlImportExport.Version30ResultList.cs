@@ -648,15 +648,15 @@ namespace GaldaVio.SiTimingBase
                         foreach (var split in result.Result.Splits)
                         {
                             // Start time from the start punch
-                            if (split.CourseControlNumber != null && split.CourseControlNumber == 0 && split.TimeOfDay != null)
+                            if (split.CourseControlNumber != null && split.CourseControlNumber == CourseControl.StartControlNumber && split.TimeOfDay != null)
                                 raceResult.StartTime = result.Event.Date + split.TimeOfDay.Value;
 
                             // Finish time from the finish punch
-                            if (split.CourseControlNumber != null && split.CourseControlNumber == 1000 && split.TimeOfDay != null)
+                            if (split.CourseControlNumber != null && split.CourseControlNumber == CourseControl.FinishControlNumber && split.TimeOfDay != null)
                                 raceResult.FinishTime = result.Event.Date + split.TimeOfDay.Value;
 
                             // Start and finish are not split times
-                            if (split.CourseControlNumber != null && (split.CourseControlNumber <= 0 || split.CourseControlNumber >= 1000))
+                            if (split.CourseControlNumber != null && (split.CourseControlNumber <= CourseControl.StartControlNumber || split.CourseControlNumber >= CourseControl.FinishControlNumber))
                                 {
                                 continue;
                                 }
