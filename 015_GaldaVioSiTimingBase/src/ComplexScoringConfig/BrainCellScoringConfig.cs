@@ -92,8 +92,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         {
             get
             {
-                System.TimeSpan retVal = this.notDippedPenaltyField.TimeOfDay;
-                return retVal;
+                return this.notDippedPenaltyField.TimeOfDay;
             }
             set
             {
@@ -156,8 +155,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
                 }
                 else
                 {
-                    System.TimeSpan retVal = this.minTimeField.TimeOfDay;
-                    return retVal;
+                    return this.minTimeField.TimeOfDay;
                 }
             }
             set
@@ -237,8 +235,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
                 }
                 else
                 {
-                    System.TimeSpan retVal = this.minTimeWithGetOutOfJailField.TimeOfDay;
-                    return retVal;
+                    return this.minTimeWithGetOutOfJailField.TimeOfDay;
                 }
             }
             set
@@ -318,8 +315,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
                 }
                 else
                 {
-                    System.TimeSpan retVal = this.notMinTimePenaltyField.TimeOfDay;
-                    return retVal;
+                    return this.notMinTimePenaltyField.TimeOfDay;
                 }
             }
             set
@@ -449,8 +445,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         {
             get
             {
-                System.TimeSpan retVal = this.minTimeField.TimeOfDay;
-                return retVal;
+                return this.minTimeField.TimeOfDay;
             }
             set
             {

@@ -34,8 +34,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         {
             get
             {
-                System.TimeSpan retval = this.penaltyBandField.TimeOfDay;
-                return retval;
+                return this.penaltyBandField.TimeOfDay;
             }
             set
             {
@@ -85,8 +84,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         {
             get
             {
-                System.TimeSpan retval = this.penaltyAmountField.TimeOfDay;
-                return retval;
+                return this.penaltyAmountField.TimeOfDay;
             }
             set
             {
@@ -225,8 +223,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         {
             get
             {
-                System.TimeSpan retval = this.timeField.TimeOfDay;
-                return retval;
+                return this.timeField.TimeOfDay;
             }
             set
             {
@@ -276,8 +273,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         {
             get
             {
-                System.TimeSpan retval = this.bonusField.TimeOfDay;
-                return retval;
+                return this.bonusField.TimeOfDay;
             }
             set
             {
@@ -783,8 +779,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         {
             get
             {
-                System.TimeSpan retval = this.minTimeField.TimeOfDay;
-                return retval;
+                return this.minTimeField.TimeOfDay;
             }
             set
             {
@@ -883,8 +878,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         {
             get
             {
-                System.TimeSpan retval = this.minTimeField.TimeOfDay;
-                return retval;
+                return this.minTimeField.TimeOfDay;
             }
             set
             {

@@ -28,8 +28,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [XmlIgnore]
         public System.TimeSpan Bonus {
             get {
-              System.TimeSpan result = bonusField.TimeOfDay;
-              return result;
+              return bonusField.TimeOfDay;
             }
             set {
               System.TimeSpan bonus = value;

@@ -108,8 +108,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan UpgradeDipRequiredWithin {
             get {
-                System.TimeSpan retVal = this.upgradeDipRequiredWithinField.TimeOfDay;
-                return retVal;
+                return this.upgradeDipRequiredWithinField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeSpan = value;
@@ -235,8 +234,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan JourneyBonus {
             get {
-                System.TimeSpan retVal = this.journeyBonusField.TimeOfDay;
-                return retVal;
+                return this.journeyBonusField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeSpan = value;
@@ -276,8 +274,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan DestinationBonus {
             get {
-                System.TimeSpan retVal = this.destinationBonusField.TimeOfDay;
-                return retVal;
+                return this.destinationBonusField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeSpan = value;
@@ -739,8 +736,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan TimeLimit {
             get {
-                System.TimeSpan retVal = this.timeLimitField.TimeOfDay;
-                return retVal;
+                return this.timeLimitField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeSpan = value;

@@ -176,8 +176,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public TimeSpan TimeLimit {
             get {
-                TimeSpan val = this.timeLimitField.TimeOfDay;
-                return val;
+                return this.timeLimitField.TimeOfDay;
             }
             set {
                 TimeSpan val = value;
@@ -255,8 +254,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public TimeSpan Time {
             get {
-                TimeSpan val = this.timeField.TimeOfDay;
-                return val;
+                return this.timeField.TimeOfDay;
             }
             set {
                 TimeSpan val = value;

@@ -112,8 +112,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
       {
         if (this.loseAllAtFieldSpecified)
         {
-          TimeSpan res = this.loseAllAtField.TimeOfDay;
-          return res;
+          return this.loseAllAtField.TimeOfDay;
         }
         else
         {
@@ -460,8 +459,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
     {
       get
       {
-        TimeSpan res = this.bonusField.TimeOfDay;
-        return res;
+        return this.bonusField.TimeOfDay;
       }
       set
       {
@@ -560,8 +558,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
     {
       get
       {
-        TimeSpan res = this.highestBonusField.TimeOfDay;
-        return res;
+        return this.highestBonusField.TimeOfDay;
       }
       set
       {
@@ -610,8 +607,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
       {
         if (this.lowestBonusFieldSpecified)
         {
-          TimeSpan res = this.lowestBonusField.TimeOfDay;
-          return res;
+          return this.lowestBonusField.TimeOfDay;
         }
         else
         {
@@ -680,8 +676,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
       {
         if (this.overMaxPenaltyFieldSpecified)
         {
-          TimeSpan res = this.overMaxPenaltyField.TimeOfDay;
-          return res;
+          return this.overMaxPenaltyField.TimeOfDay;
         }
         else
         {
@@ -750,8 +745,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
       {
         if (this.noPointsPenaltyFieldSpecified)
         {
-          TimeSpan res = this.noPointsPenaltyField.TimeOfDay;
-          return res;
+          return this.noPointsPenaltyField.TimeOfDay;
         }
         else
         {
@@ -863,8 +857,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
       {
         if (this.bonusLimitFieldSpecified)
         {
-          TimeSpan res = this.bonusLimitField.TimeOfDay;
-          return res;
+          return this.bonusLimitField.TimeOfDay;
         }
         else
         {
@@ -933,8 +926,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
       {
         if (this.loseAllAtFieldSpecified)
         {
-          TimeSpan res = this.loseAllAtField.TimeOfDay;
-          return res;
+          return this.loseAllAtField.TimeOfDay;
         }
         else
         {

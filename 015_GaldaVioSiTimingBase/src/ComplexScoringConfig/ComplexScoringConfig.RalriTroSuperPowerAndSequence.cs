@@ -331,8 +331,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan Time {
             get {
-                System.TimeSpan t = this.timeField.TimeOfDay;
-                return t;
+                return this.timeField.TimeOfDay;
             }
             set {
                 System.TimeSpan t = value;
@@ -433,8 +432,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan Time {
             get {
-                System.TimeSpan t = this.timeField.TimeOfDay;
-                return t;
+                return this.timeField.TimeOfDay;
             }
             set {
                 System.TimeSpan t = value;
@@ -580,8 +578,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan Cap {
             get {
-                System.TimeSpan t = this.capField.TimeOfDay;
-                return t;
+                return this.capField.TimeOfDay;
             }
             set {
                 System.TimeSpan t = value;

@@ -667,8 +667,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan FinishBefore {
             get {
-                System.TimeSpan value = this.finishBeforeField.TimeOfDay;
-                return value;
+                return this.finishBeforeField.TimeOfDay;
             }
             set {
                 System.TimeSpan t = value;

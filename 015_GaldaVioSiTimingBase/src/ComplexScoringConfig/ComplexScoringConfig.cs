@@ -127,8 +127,7 @@ public partial class EventSettings {
     [System.Xml.Serialization.XmlIgnoreAttribute()]
     public System.TimeSpan PunchWindow {
         get {
-            System.TimeSpan value = this.punchWindowField.TimeOfDay;
-            return value;
+            return this.punchWindowField.TimeOfDay;
         }
         set {
             System.TimeSpan val = value;
