@@ -23,8 +23,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             get {
                 if (this.sellAtTimeFieldSpecified == false)
                     return null;
-                TimeSpan ts = this.sellAtTimeField.TimeOfDay;
-                return ts;
+                return this.sellAtTimeField.TimeOfDay;
             }
             set {
                 this.sellAtTimeFieldSpecified = value.HasValue;
@@ -233,8 +232,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan From {
             get {
-                TimeSpan ts = this.fromField.TimeOfDay;
-                return ts;
+                return this.fromField.TimeOfDay;
             }
             set {
                 TimeSpan ts = value;
@@ -284,8 +282,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan To {
             get {
-                TimeSpan ts = this.toField.TimeOfDay;
-                return ts;
+                return this.toField.TimeOfDay;
             }
             set {
                 TimeSpan ts = value;
@@ -563,8 +560,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan From {
             get {
-                TimeSpan ts = this.fromField.TimeOfDay;
-                return ts;
+                return this.fromField.TimeOfDay;
             }
             set {
                 TimeSpan ts = value;
@@ -613,8 +609,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan To {
             get {
-                TimeSpan ts = this.toField.TimeOfDay;
-                return ts;
+                return this.toField.TimeOfDay;
             }
             set {
                 TimeSpan ts = value;
@@ -854,8 +849,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             get {
                 if (this.punchWithoutResetPenaltyFieldSpecified == false)
                     return null;
-                TimeSpan ts = this.punchWithoutResetPenaltyField.TimeOfDay;
-                return ts;
+                return this.punchWithoutResetPenaltyField.TimeOfDay;
             }
             set {
                 this.punchWithoutResetPenaltyFieldSpecified = value.HasValue;
@@ -913,8 +907,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
             get {
                 if (this.punchWithoutResetOneOffPenaltyFieldSpecified == false)
                     return null;
-                TimeSpan ts = this.punchWithoutResetOneOffPenaltyField.TimeOfDay;
-                return ts;
+                return this.punchWithoutResetOneOffPenaltyField.TimeOfDay;
             }
             set {
                 this.punchWithoutResetOneOffPenaltyFieldSpecified = value.HasValue;

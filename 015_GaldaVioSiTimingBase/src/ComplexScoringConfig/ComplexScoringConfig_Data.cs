@@ -257,8 +257,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan MinTimeBetweenStrokes {
             get {
-                System.TimeSpan timeOnly = this.minTimeBetweenStrokesField.TimeOfDay;
-                return timeOnly;
+                return this.minTimeBetweenStrokesField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeOnly = value;
@@ -374,8 +373,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if((this.timeForIncompleteFieldSpecified == false)) {
                     return null;
                 }
-                System.TimeSpan timeOnly = this.timeForIncompleteField.TimeOfDay;
-                return timeOnly;
+                return this.timeForIncompleteField.TimeOfDay;
             }
             set {
                 this.timeForIncompleteFieldSpecified = (value.HasValue == true);
@@ -593,8 +591,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if((this.defaultOpeningTimeFieldSpecified == false)) {
                     return null;
                 }
-                System.TimeSpan timeOnly = this.defaultOpeningTimeField.TimeOfDay;
-                return timeOnly;
+                return this.defaultOpeningTimeField.TimeOfDay;
             }
             set {
                 this.defaultOpeningTimeFieldSpecified = (value.HasValue == true);
@@ -788,8 +785,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan TimeExtend {
             get {
-                System.TimeSpan timeOnly = this.timeExtendField.TimeOfDay;
-                return timeOnly;
+                return this.timeExtendField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeOnly = value;
@@ -840,8 +836,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan FullBonus {
             get {
-                System.TimeSpan timeOnly = this.fullBonusField.TimeOfDay;
-                return timeOnly;
+                return this.fullBonusField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeOnly = value;
@@ -880,8 +875,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan FullBonusAt {
             get {
-                System.TimeSpan timeOnly = this.fullBonusAtField.TimeOfDay;
-                return timeOnly;
+                return this.fullBonusAtField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeOnly = value;
@@ -964,8 +958,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan Time {
             get {
-                System.TimeSpan timeOnly = this.timeField.TimeOfDay;
-                return timeOnly;
+                return this.timeField.TimeOfDay;
             }
             set {
                 System.TimeSpan timeOnly = value;

@@ -58,8 +58,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan PenaltyPerTaskShort {
             get {
-				System.TimeSpan retTime = this.penaltyPerTaskShortField.TimeOfDay;
-				return retTime;
+				return this.penaltyPerTaskShortField.TimeOfDay;
 			}
             set {
 				System.TimeSpan timeSpan = value;
@@ -307,8 +306,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan Time {
             get {
-				System.TimeSpan retTime = this.timeField.TimeOfDay;
-				return retTime;
+				return this.timeField.TimeOfDay;
 			}
             set {
 				System.TimeSpan timeSpan = value;
@@ -378,8 +376,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         {
             get
             {
-                System.TimeSpan retTime = this.minLunchBreakField.TimeOfDay;
-                return retTime;
+                return this.minLunchBreakField.TimeOfDay;
             }
             set
             {
@@ -425,8 +422,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         {
             get
             {
-                System.TimeSpan retTime = this.penaltyField.TimeOfDay;
-                return retTime;
+                return this.penaltyField.TimeOfDay;
             }
             set
             {
@@ -477,8 +473,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                     return null;
                 }
 
-                System.TimeSpan retTime = this.earliestInField.TimeOfDay;
-                return retTime;
+                return this.earliestInField.TimeOfDay;
             }
             set
             {
@@ -539,8 +534,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                     return null;
                 }
 
-                System.TimeSpan retTime = this.earliestOutField.TimeOfDay;
-                return retTime;
+                return this.earliestOutField.TimeOfDay;
             }
             set
             {
@@ -601,8 +595,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                     return null;
                 }
 
-                System.TimeSpan retTime = this.latestInField.TimeOfDay;
-                return retTime;
+                return this.latestInField.TimeOfDay;
             }
             set
             {
@@ -663,8 +656,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                     return null;
                 }
 
-                System.TimeSpan retTime = this.latestOutField.TimeOfDay;
-                return retTime;
+                return this.latestOutField.TimeOfDay;
             }
             set
             {

@@ -1337,9 +1337,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         {
             get
             {
-                var result = this.timeField.TimeOfDay;
-
-                return result;
+                return this.timeField.TimeOfDay;
             }
             set
             {

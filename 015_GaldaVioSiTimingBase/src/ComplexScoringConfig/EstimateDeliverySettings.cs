@@ -117,8 +117,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan BonusTime {
             get {
-                System.TimeSpan value = this.bonusTimeField.TimeOfDay;
-                return value;
+                return this.bonusTimeField.TimeOfDay;
             }
             set {
                 System.TimeSpan value2 = value;
@@ -168,8 +167,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan To {
             get {
-                System.TimeSpan value = this.toField.TimeOfDay;
-                return value;
+                return this.toField.TimeOfDay;
             }
             set {
                 System.TimeSpan value2 = value;
@@ -206,8 +204,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan BonusTime {
             get {
-                System.TimeSpan value = this.bonusTimeField.TimeOfDay;
-                return value;
+                return this.bonusTimeField.TimeOfDay;
             }
             set {
                 System.TimeSpan value2 = value;
@@ -257,8 +254,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan To {
             get {
-                System.TimeSpan value = this.toField.TimeOfDay;
-                return value;
+                return this.toField.TimeOfDay;
             }
             set {
                 System.TimeSpan value2 = value;

@@ -382,8 +382,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
         {
             get
             {
-                TimeSpan bad = this.punchWindowField.TimeOfDay;
-                return bad;
+                return this.punchWindowField.TimeOfDay;
             }
             set
             {

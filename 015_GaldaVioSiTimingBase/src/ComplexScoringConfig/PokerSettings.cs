@@ -64,8 +64,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan Phase1Start {
             get {
-                System.TimeSpan value = this.phase1StartField.TimeOfDay;
-                return value;
+                return this.phase1StartField.TimeOfDay;
             }
             set {
                 System.TimeSpan value2 = value;
@@ -206,8 +205,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan PhaseEnd {
             get {
-                System.TimeSpan value = this.phaseEndField.TimeOfDay;
-                return value;
+                return this.phaseEndField.TimeOfDay;
             }
             set {
                 System.TimeSpan value2 = value;

@@ -263,8 +263,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if(!timeBetweenPurchasesToBeSamePurchaseFieldSpecified) {
                     return null;
                 }
-                System.TimeSpan value = this.timeBetweenPurchasesToBeSamePurchaseField.TimeOfDay;
-                return value;
+                return this.timeBetweenPurchasesToBeSamePurchaseField.TimeOfDay;
             }
             set {
                 this.timeBetweenPurchasesToBeSamePurchaseFieldSpecified = (value != null);
@@ -440,8 +439,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if (!this.portfolioRoleMultiplierPurchaseCannotReuseWithinFieldSpecified) {
                     return null;
                 }
-                System.TimeSpan value = this.portfolioRoleMultiplierPurchaseCannotReuseWithinField.TimeOfDay;
-                return value;
+                return this.portfolioRoleMultiplierPurchaseCannotReuseWithinField.TimeOfDay;
             }
             set {
                 this.portfolioRoleMultiplierPurchaseCannotReuseWithinFieldSpecified = (value != null);

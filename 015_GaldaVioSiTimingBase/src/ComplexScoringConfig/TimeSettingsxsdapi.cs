@@ -142,8 +142,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan TimeFrom {
             get {
-                System.TimeSpan value = this.timeFromField.TimeOfDay;
-                return value;
+                return this.timeFromField.TimeOfDay;
             }
             set {
                 System.TimeSpan value1 = value;
@@ -180,8 +179,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
                 if ((this.timeToFieldSpecified == false)) {
                     return null;
                 }
-                System.TimeSpan value = this.timeToField.TimeOfDay;
-                return value;
+                return this.timeToField.TimeOfDay;
             }
             set {
                 this.timeToFieldSpecified = value.HasValue;
@@ -306,8 +304,7 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan Time {
             get {
-                System.TimeSpan value = this.timeField.TimeOfDay;
-                return value;
+                return this.timeField.TimeOfDay;
             }
             set {
                 System.TimeSpan value1 = value;
