@@ -124,8 +124,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
         {
             get
             {
-                System.TimeSpan readTimeOfDay = chasingDurationField.TimeOfDay;
-                return readTimeOfDay;
+                return chasingDurationField.TimeOfDay;
             }
             set
             {
@@ -364,8 +363,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
         {
             get
             {
-                System.TimeSpan readTimeOfDay = intervalField.TimeOfDay;
-                return readTimeOfDay;
+                return intervalField.TimeOfDay;
             }
             set
             {
@@ -445,8 +443,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
         {
             get
             {
-                System.TimeSpan readTimeOfDay = timeField.TimeOfDay;
-                return readTimeOfDay;
+                return timeField.TimeOfDay;
             }
             set
             {
@@ -529,8 +526,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
         {
             get
             {
-                System.TimeSpan readTimeOfDay = gapField.TimeOfDay;
-                return readTimeOfDay;
+                return gapField.TimeOfDay;
             }
             set
             {
@@ -643,8 +639,7 @@ namespace GaldaVio.SiTimingBase.CombinedEventStartCalculatorConfig
         {
             get
             {
-                System.TimeSpan readTimeOfDay = timeField.TimeOfDay;
-                return readTimeOfDay;
+                return timeField.TimeOfDay;
             }
             set
             {

@@ -105,8 +105,7 @@ namespace GaldaVio.SiTimingBase.CourseCheckingConfig {
                     return null;
                 }
                 else {
-                    System.TimeSpan retVal = this.minLapTimeField.TimeOfDay;
-                    return retVal;
+                    return this.minLapTimeField.TimeOfDay;
                 }
             }
             set {

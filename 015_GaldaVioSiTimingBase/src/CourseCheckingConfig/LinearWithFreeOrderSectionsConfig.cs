@@ -95,8 +95,7 @@ namespace GaldaVio.SiTimingBase.CourseCheckingConfig
                 }
                 else
                 {
-                    System.TimeSpan retVal = penaltyPerMissingField.TimeOfDay;
-                    return retVal;
+                    return penaltyPerMissingField.TimeOfDay;
                 }
             }
             set
@@ -176,8 +175,7 @@ namespace GaldaVio.SiTimingBase.CourseCheckingConfig
                 }
                 else
                 {
-                    System.TimeSpan retVal = bonusPerExtraField.TimeOfDay;
-                    return retVal;
+                    return bonusPerExtraField.TimeOfDay;
                 }
             }
             set

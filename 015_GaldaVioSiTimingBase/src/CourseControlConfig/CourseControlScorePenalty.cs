@@ -163,8 +163,7 @@ namespace GaldaVio.SiTimingBase.CourseControlConfig {
             get {
                 if (!this.repeatFieldSpecified) return null;
 
-                System.TimeSpan ret = this.repeatField.TimeOfDay;
-                return ret;
+                return this.repeatField.TimeOfDay;
             }
             set {
                 this.repeatFieldSpecified = (value != null);

@@ -61,8 +61,7 @@ namespace GaldaVio.SiTimingBase.CourseVariantConfig {
                 if ((this.penaltyPerMissingFieldSpecified == false)) {
                     return null;
                 }
-                System.TimeSpan data = this.penaltyPerMissingField.TimeOfDay;
-                return data;
+                return this.penaltyPerMissingField.TimeOfDay;
             }
             set {
                 this.penaltyPerMissingFieldSpecified = value.HasValue;
@@ -119,8 +118,7 @@ namespace GaldaVio.SiTimingBase.CourseVariantConfig {
                 if ((this.bonusPerExtraFieldSpecified == false)) {
                     return null;
                 }
-                System.TimeSpan data = this.bonusPerExtraField.TimeOfDay;
-                return data;
+                return this.bonusPerExtraField.TimeOfDay;
             }
             set {
                 this.bonusPerExtraFieldSpecified = value.HasValue;
@@ -469,8 +467,7 @@ namespace GaldaVio.SiTimingBase.CourseVariantConfig {
                 if ((this.minLapTimeFieldSpecified == false)) {
                     return null;
                 }
-                System.TimeSpan data = this.minLapTimeField.TimeOfDay;
-                return data;
+                return this.minLapTimeField.TimeOfDay;
             }
             set {
                 this.minLapTimeFieldSpecified = value.HasValue;

@@ -193,8 +193,7 @@ namespace GaldaVio.SiTimingBase.StartTimeAllocatorConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan FirstTime {
             get {
-                System.TimeSpan time = this.firstTimeField.TimeOfDay;
-                return time;
+                return this.firstTimeField.TimeOfDay;
             }
             set {
                 System.TimeSpan newValue = value;
@@ -238,8 +237,7 @@ namespace GaldaVio.SiTimingBase.StartTimeAllocatorConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan LastTime {
             get {
-                System.TimeSpan time = this.lastTimeField.TimeOfDay;
-                return time;
+                return this.lastTimeField.TimeOfDay;
             }
             set {
                 System.TimeSpan newValue = value;
@@ -382,8 +380,7 @@ namespace GaldaVio.SiTimingBase.StartTimeAllocatorConfig {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.TimeSpan Separation {
             get {
-                System.TimeSpan time = this.separationField.TimeOfDay;
-                return time;
+                return this.separationField.TimeOfDay;
             }
             set {
                 System.TimeSpan newValue = value;
