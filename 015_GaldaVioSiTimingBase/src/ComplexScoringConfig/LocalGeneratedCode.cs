@@ -386,16 +386,16 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
             }
             set
             {
-                TimeSpan bad = value;
+                TimeSpan timeSpan = value;
                 var isNeg = false;
-                if (bad < TimeSpan.Zero)
+                if (timeSpan < TimeSpan.Zero)
                 {
-                    bad = -bad;
+                    timeSpan = -timeSpan;
                     isNeg = true;
                 }
-                var days = (int)Math.Floor(bad.TotalDays);
-                bad = bad - TimeSpan.FromDays(days);
-                this.punchWindowField = DateTime.MinValue + bad;
+                var days = (int)Math.Floor(timeSpan.TotalDays);
+                timeSpan = timeSpan - TimeSpan.FromDays(days);
+                this.punchWindowField = DateTime.MinValue + timeSpan;
                 if (days > 0)
                 {
                     throw new NotSupportedException("Times > 24hrs not allowed here.");
@@ -520,16 +520,16 @@ namespace GaldaVio.SiTimingBase.ComplexScoringConfig
                 {
                     return;
                 }
-                TimeSpan bad = value.Value;
+                TimeSpan timeSpan = value.Value;
                 var isNeg = false;
-                if (bad < TimeSpan.Zero)
+                if (timeSpan < TimeSpan.Zero)
                 {
-                    bad = -bad;
+                    timeSpan = -timeSpan;
                     isNeg = true;
                 }
-                var days = (int)Math.Floor(bad.TotalDays);
-                bad = bad - TimeSpan.FromDays(days);
-                this.timeIncreaseField = DateTime.MinValue + bad;
+                var days = (int)Math.Floor(timeSpan.TotalDays);
+                timeSpan = timeSpan - TimeSpan.FromDays(days);
+                this.timeIncreaseField = DateTime.MinValue + timeSpan;
                 if (days > 0)
                 {
                     throw new NotSupportedException("Times > 24hrs not allowed here.");
