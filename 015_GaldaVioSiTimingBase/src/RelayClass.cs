@@ -252,12 +252,12 @@ namespace GaldaVio.SiTimingBase
         {
             SqlBuilder sql = new SqlBuilder();
 
-            RelayClass rtzc = new RelayClass(eventObj);
-            sql.AddSimpleSelect(rtzc);
+            RelayClass prototype = new RelayClass(eventObj);
+            sql.AddSimpleSelect(prototype);
             sql.Append(" WHERE ");
-            sql.AddWhereEquals(rtzc.eventId, eventObj.ID);
+            sql.AddWhereEquals(prototype.eventId, eventObj.ID);
             sql.Append(" AND ");
-            sql.AddWhereEquals(rtzc.name, name);
+            sql.AddWhereEquals(prototype.name, name);
 
             RelayClass[] dataSet = GetDataSet<RelayClass>(eventObj.Database, sql, delegate() { return new RelayClass(eventObj); });
             if (dataSet.Length > 0)
@@ -272,10 +272,10 @@ namespace GaldaVio.SiTimingBase
         {
             SqlBuilder sql = new SqlBuilder();
 
-            RelayClass rtzc = new RelayClass(eventObj);
-            sql.AddSimpleSelect(rtzc);
+            RelayClass prototype = new RelayClass(eventObj);
+            sql.AddSimpleSelect(prototype);
             sql.Append(" WHERE ");
-            sql.AddWhereEquals(rtzc.eventId, eventObj.ID);
+            sql.AddWhereEquals(prototype.eventId, eventObj.ID);
             
             RelayClass[] classes = GetDataSet<RelayClass>(eventObj.Database, sql, delegate() { return new RelayClass(eventObj); });
 
