@@ -1595,9 +1595,9 @@ namespace GaldaVio.SiTimingBase
                     foreach (SeriesEntry entry in entries.Keys)
                     {
                         SeriesResultEvent[] allEvents = new SeriesResultEvent[Events.Length];
-                        // Despite its name, this becomes true once any event produced a non-null
+                        // This becomes true once any event produced a non-null
                         // score. Only such entries are added for non-club classes.
-                        bool nonCompetitive = false;
+                        bool anyScore = false;
 
                         for (int eventPtr = 0; eventPtr < Events.Length; eventPtr++)
                         {
@@ -1811,13 +1811,13 @@ namespace GaldaVio.SiTimingBase
                                 allEvents[eventPtr] = FinaliseSeriesScore(seriesClass, eventPtr, seriesScoreBasic, result.PositionForEventResult, eventResult, timeTaken, result.BonusScore);
 
                                 if (seriesScoreBasic != null)
-                                    nonCompetitive = true;
+                                    anyScore = true;
                             }
                         }
 
                         if (calcClass.SeriesResultCalculatorClub == null)
                         {
-                            if (nonCompetitive)
+                            if (anyScore)
                                 list.Add(new SeriesResult(seriesResultsOptions, entry, allEvents, numEventsToCount));
                         }
                         else if (!string.IsNullOrEmpty(entry.Club))
