@@ -393,9 +393,9 @@ namespace GaldaVio.SiTimingBase
             ManualValuePrototype ret = new ManualValuePrototype(eventObj, type, field.Name, null, "Value");
 
             // Starts true and is cleared when any listed choice fails to parse, so true means "no
-            // parse failures" despite the name; a field with one bad choice yields no prototype at
+            // parse failures"; a field with one bad choice yields no prototype at
             // all (null).
-            Boolean anyProblems = true;
+            Boolean noProblems = true;
 
             if (field.ManualValueChoice != null)
             {
@@ -408,7 +408,7 @@ namespace GaldaVio.SiTimingBase
                     // of the same type and name, parsed against the event's settings.
                     if (!mvGenerated.TrySetStringValue(eventObj, val, false))
                     {
-                        anyProblems = false;
+                        noProblems = false;
                     }
                     else
                     {
@@ -419,7 +419,7 @@ namespace GaldaVio.SiTimingBase
                 ret.choiceValues = choices.ToArray();
             }
 
-            if (anyProblems)
+            if (noProblems)
             {
                 return ret;
             }
