@@ -74,16 +74,16 @@ namespace GaldaVio.SiTimingBase
 						
 						foreach (XmlElement entryElement in clubElement.GetElementsByTagName("Entry"))
 						{
-							var everythingIsValidated = false;
+							var skipEntry = false;
 							
 							BibNumberAndColour entryMasterBibNumber = new BibNumberAndColour(entryElement.getNodeValue("StartNumber"), null);
 							string entryMasterStartNumberResult = BibNumberTable.ValidateBibNumberFormatOnly(entryEventKey.Event.CombinedEvent.BibNumberTypeEntry, entryMasterBibNumber);
 							if (!string.IsNullOrEmpty(entryMasterStartNumberResult))
 							{
 								result.AddError(entryMasterStartNumberResult);
-								// The flag name reads the opposite way: true means this entry
+								// True means this entry
 								// fails a check and is skipped, not imported.
-								everythingIsValidated = true; // do not import
+								skipEntry = true; // do not import
 							}
 							
 							BibNumberAndColour entryEventBibNumber = new BibNumberAndColour(entryElement.getNodeValue("BibNumber"), null);
@@ -91,7 +91,7 @@ namespace GaldaVio.SiTimingBase
 							if (!string.IsNullOrEmpty(entryEventBibNumberResult))
 							{
 								result.AddError(entryEventBibNumberResult);
-								everythingIsValidated = true; // do not import
+								skipEntry = true; // do not import
 							}
 
 							var cardNumbers = new List<int>();
@@ -116,7 +116,7 @@ namespace GaldaVio.SiTimingBase
 									else if (importedCardNumbers.Contains(siCard))
 									{
 										result.AddError(siCardStr + " already found in the file.");
-										everythingIsValidated = true; // do not import
+										skipEntry = true; // do not import
 									}
 									else
 									{
@@ -125,7 +125,7 @@ namespace GaldaVio.SiTimingBase
 								}
 							}
 							
-							if (everythingIsValidated)
+							if (skipEntry)
 							{
 								result.AddProcessed(ProcessingResultWithCount.CountType.Skipped);
 								continue;
@@ -183,10 +183,10 @@ namespace GaldaVio.SiTimingBase
 				xml.addAttribute("version", "2.0.3");
 				xml.closeXmlElement();
 				
-				// The list of club keys is named "countries", but the keys are club names.
+				// The list of club keys holds club names.
 				// Individual entries and relay teams share the same key list, so a club with both
 				// kinds gets a single ClubEntry holding both.
-				var countries = new List<CaseInsensitiveString>();
+				var clubs = new List<CaseInsensitiveString>();
 				var clubEntries = new Dictionary<CaseInsensitiveString, List<EntryEvent>>();
 				if (selectedCourseClasses != null)
 				{
@@ -194,16 +194,16 @@ namespace GaldaVio.SiTimingBase
 					{
 						foreach (var entry in courseClass.GetEntries())
 						{
-							var countryKey = new CaseInsensitiveString(entry.Entry.Club);
-							if (!countries.Contains(countryKey))
+							var clubKey = new CaseInsensitiveString(entry.Entry.Club);
+							if (!clubs.Contains(clubKey))
 							{
-								countries.Add(countryKey);
+								clubs.Add(clubKey);
 							}
-							if (!clubEntries.ContainsKey(countryKey))
+							if (!clubEntries.ContainsKey(clubKey))
 							{
-								clubEntries.Add(countryKey, new List<EntryEvent>());
+								clubEntries.Add(clubKey, new List<EntryEvent>());
 							}
-							clubEntries[countryKey].Add(entry);
+							clubEntries[clubKey].Add(entry);
 						}
 					}
 				}
@@ -218,9 +218,9 @@ namespace GaldaVio.SiTimingBase
 							{
 								var clubKey = new CaseInsensitiveString(teamObject.Club);
 								
-								if (!countries.Contains(clubKey))
+								if (!clubs.Contains(clubKey))
 								{
-									countries.Add(clubKey);
+									clubs.Add(clubKey);
 								}
 								if (!relayClubTeams.ContainsKey(clubKey))
 								{
@@ -230,28 +230,28 @@ namespace GaldaVio.SiTimingBase
 							}
 						}
 					}
-					// Sort this countries list by name
-					var countriesSortedByName = countries.ToArray();
+					// Sort this clubs list by name
+					var clubsSortedByName = clubs.ToArray();
 					// Sorts the keys using CaseInsensitiveString's own comparison, which fixes the
 					// order of the ClubEntry elements.
-					Array.Sort(countriesSortedByName);
+					Array.Sort(clubsSortedByName);
 					
-					foreach (var country in countriesSortedByName)
+					foreach (var club in clubsSortedByName)
 					{
 						xml.openXmlElement("ClubEntry", null);
 						xml.openXmlElement("Club", null);
 						// Club id and entry date are written as empty elements, and the country is
 						// always "other", because none of these are taken from the data here.
 						xml.addXmlElement("ClubId", "");
-						xml.addXmlElement("ShortName", country.Value);
+						xml.addXmlElement("ShortName", club.Value);
 						xml.openXmlElement("CountryId", null);
 						xml.addAttribute("value", "other");
 						xml.closeXmlElement();
 						xml.closeXmlElement();
 						
-						if (clubEntries.ContainsKey(country))
+						if (clubEntries.ContainsKey(club))
 						{
-							foreach (var entry in clubEntries[country])
+							foreach (var entry in clubEntries[club])
 							{
 								xml.openXmlElement("Entry", null);
 								if (!entry.GetCompetitive(CompetitiveFlags.Results))
@@ -340,9 +340,9 @@ namespace GaldaVio.SiTimingBase
 							}
 						}
 						
-						if (relayClubTeams.ContainsKey(country))
+						if (relayClubTeams.ContainsKey(club))
 						{
-							foreach (var team in relayClubTeams[country])
+							foreach (var team in relayClubTeams[club])
 							{
 								xml.openXmlElement("Entry", null);
 								if (team.NonCompetitive)
