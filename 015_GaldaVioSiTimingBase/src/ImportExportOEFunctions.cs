@@ -271,29 +271,29 @@ namespace GaldaVio.SiTimingBase
 
 		private static string ImportClub(ProcessingResultWithCount result, CSV.Row row, ClubTypeConfig.ClubTypeConfig clubType, string input)
 		{
-			string error = string.Empty;
+			string club = string.Empty;
 			if (clubType != null && !string.IsNullOrEmpty(input))
 			{
-				// This holds the club value being built, despite its name. It comes back empty
+				// This holds the club value being built. It comes back empty
 				// when the club is invalid or no club type is set.
-				error = input;
+				club = input;
 				// The club is truncated before the caps and validity checks, so validation sees
 				// the stored form.
-				if (error.Length > clubType.MaxLength)
+				if (club.Length > clubType.MaxLength)
 				{
 					result.AddError(clubType.Label + " is too long and has been truncated: " + input, row);
-					error = error.Substring(0, clubType.MaxLength);
+					club = club.Substring(0, clubType.MaxLength);
 				}
 				if (clubType.CapsLock)
-					error = error.ToUpper();
+					club = club.ToUpper();
 
-				if (!ClubTypeConfigHelper.ValidateClub(clubType, error))
+				if (!ClubTypeConfigHelper.ValidateClub(clubType, club))
 				{
 					result.AddError(clubType.Label + " is invalid: " + input, row);
-					error = string.Empty;
+					club = string.Empty;
 				}
 			}
-			return error;
+			return club;
 		}
 
 		private static void ImportMembershipNumber(ProcessingResultWithCount result, CSV.Row row, Competitor compMaster, string membershipNumber)
