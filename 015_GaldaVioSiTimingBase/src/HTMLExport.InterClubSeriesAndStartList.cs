@@ -109,16 +109,16 @@ namespace GaldaVio.SiTimingBase
           HTMLFileTable teamTable = new HTMLFileTable(this, new TableTitle(teamName), columnInformations);
           teamTablesForMenu.Add(teamTable);
 
-          // Despite its name, this flag turns true once any competitor row has been written. From
+          // This flag turns true once any competitor row has been written. From
           // then on, each further non-empty class group gets a blank row before it. The first
           // group gets no leading blank row, and empty groups add none.
-          bool firstClass = false;
+          bool anyClassWritten = false;
           foreach (InterClubCalculator.InterClubTrophyResult.InterClubCompetitor[] competitors in team.CompetitorsForDisplay)
           {
             // Empty competitor groups are skipped entirely, so they never cause a separator row.
             if (competitors.Length > 0)
             {
-              if (firstClass)
+              if (anyClassWritten)
                 new HTMLFileTable.HTMLFileTableRow(teamTable);
 
               foreach (InterClubCalculator.InterClubTrophyResult.InterClubCompetitor competitor in competitors)
@@ -142,7 +142,7 @@ namespace GaldaVio.SiTimingBase
                 if (trophyResult.ShouldShowTimeOfDay)
                   foundTableRow.AddContent(columns.TimeOfDay.Number, score.LastLocationTimeOfDay.HasValue ? eventObj.FormatTimespanTimeOfDay(TimeFormatType.Display, score.LastLocationTimeOfDay) : string.Empty, false);
 
-                firstClass = true;
+                anyClassWritten = true;
               }
             }
           }
