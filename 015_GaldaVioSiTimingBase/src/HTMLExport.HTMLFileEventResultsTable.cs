@@ -81,14 +81,14 @@ namespace GaldaVio.SiTimingBase
                 }
                 var isCourse = courseClass is Course;
 
-                bool nonCompetitive;
+                bool showPositions;
                 {
                     var nonCompEvntSrtOrd = eventObj.CombinedEvent.NonCompetitiveEventSortOrder;
-                    // Despite its name, this flag is true when the event has no non-competitive
+                    // This flag is true when the event has no non-competitive
                     // sort order and this is not a handicap table. Every position, "Pos" and
                     // time-behind sub-column below is gated on it, and the same test guards the
                     // Position column in the row loop.
-                    nonCompetitive = !nonCompEvntSrtOrd.HasValue && !isHandicap;
+                    showPositions = !nonCompEvntSrtOrd.HasValue && !isHandicap;
                 }
                 var gotExcluded = courseClass.CourseDetails.GotExcludedLimits(false);
                 var gotLiaison = courseClass.CourseDetails.GotExcludedLimits(true);
@@ -132,9 +132,9 @@ namespace GaldaVio.SiTimingBase
                         }
                     }
                 }
-                // Lap positions are published only when nonCompetitive is true. Lap times alone
+                // Lap positions are published only when showPositions is true. Lap times alone
                 // can still show for lap-scored courses, or for courses with lap controls.
-                bool publishLaps = settings.LapTimes && nonCompetitive && (courseClass.CourseDetails.ResultMethod == ResultMethod.Laps || courseClass.CourseDetails.GotLapControls);
+                bool publishLaps = settings.LapTimes && showPositions && (courseClass.CourseDetails.ResultMethod == ResultMethod.Laps || courseClass.CourseDetails.GotLapControls);
 
                 EntryEvent.GetStageTimeKeys matrixOrder = null;
                 if (settings.StageTimes != HTMLExportStageTimes.None && courseClass.CourseDetails.UseStages)
@@ -472,7 +472,7 @@ namespace GaldaVio.SiTimingBase
                 columnInformation[columns.Time.Number] = new ColumnInformation(Alignment.Right, new TitleInfo("Time"));
                 {
                     var nonCompEvntSrtOrd = eventObj.CombinedEvent.NonCompetitiveEventSortOrder;
-                    // Behind uses the same no-sort-order and not-handicap test as nonCompetitive,
+                    // Behind uses the same no-sort-order and not-handicap test as showPositions,
                     // plus the course's own time-behind ability.
                     if (!nonCompEvntSrtOrd.HasValue && courseClass.CourseDetails.CanDoTimeBehind(courseClassEntries.InterimResultSettings != null) && !isHandicap)
                         columnInformation[columns.Behind.Number] = new ColumnInformation(Alignment.Right, new TitleInfo("Behind"), DetailsSetGeneral, null, null, null);
@@ -564,9 +564,9 @@ namespace GaldaVio.SiTimingBase
                                               (stageTimeKey.KeyType == StageTimeKeyType.Sector));
                         var isEndOfWholeGroup = i == stageTimeKeys.Count - 1;
                         // Position and time-behind sub-columns are added only when the key or its
-                        // paired cumulative key shows positions. That also requires nonCompetitive
+                        // paired cumulative key shows positions. That also requires showPositions
                         // to be true.
-                        var punchOrder = nonCompetitive && (stageTimeKey.ShowPositions || stageTimeKeys[stageTimeKey] != null && stageTimeKeys[stageTimeKey].ShowPositions);
+                        var punchOrder = showPositions && (stageTimeKey.ShowPositions || stageTimeKeys[stageTimeKey] != null && stageTimeKeys[stageTimeKey].ShowPositions);
                         DetailsSetInfo detailsSet;
                         switch (stageTimeKey.KeyType)
                         {
@@ -638,8 +638,8 @@ namespace GaldaVio.SiTimingBase
 
                         columnInformation[columns.Activity.GetColumn(i, 0).Number] =
                             new ColumnInformation(Alignment.Right, titleInfoGroup, DetailsSetActivities, null,
-                                null, null, nonCompetitive, false);
-                        if (nonCompetitive)
+                                null, null, showPositions, false);
+                        if (showPositions)
                         {
                             columnInformation[columns.Activity.GetColumn(i, 1).Number] =
                                 new ColumnInformation(Alignment.Left, titleInfoGroup, DetailsSetActivities, null,
@@ -657,7 +657,7 @@ namespace GaldaVio.SiTimingBase
                         var titleInfoGroup = new TitleInfo(courseClass.Event.ControlNamingModel.CourseControlNameShort(timeLimitControls[i]),
                             columns.TimeLimits.NumberInPattern, Alignment.Centre);
                         // One sub-column per TimeLimitColumns value. Penalty closes the group when
-                        // there are no positions. Position exists only when nonCompetitive, and it
+                        // there are no positions. Position exists only when showPositions, and it
                         // then closes the group instead.
                         foreach (TimeLimitColumns subColumn in Enum.GetValues(typeof(TimeLimitColumns)))
                         {
@@ -670,10 +670,10 @@ namespace GaldaVio.SiTimingBase
                             {
                                 case TimeLimitColumns.Penalty:
                                     title = "Bonus/Penalty";
-                                    isEndOfGroup = !nonCompetitive;
+                                    isEndOfGroup = !showPositions;
                                     break;
                                 case TimeLimitColumns.Position:
-                                    include = nonCompetitive;
+                                    include = showPositions;
                                     alignment = Alignment.Left;
                                     sortOrder = new[] {new SortInfo("Section")};
                                     isEndOfGroup = true;
@@ -717,15 +717,15 @@ namespace GaldaVio.SiTimingBase
                 for (var i = 0; i < disciplines.Length; i++)
                 {
                     var titleInfoGroup = new TitleInfo(disciplines[i], columns.PointsMatrixDisciplines.NumberInPattern);
-                    // Each discipline has Points, Time and, when nonCompetitive, Pos. The last
+                    // Each discipline has Points, Time and, when showPositions, Pos. The last
                     // discipline's final present sub-column closes the group.
                     columnInformation[columns.PointsMatrixDisciplines.GetColumn(i, 0).Number] =
                         new ColumnInformation(Alignment.Centre, new TitleInfo("Points"),
                             DetailsSetPointsMatrix, titleInfoGroup, null, null, true, false);
                     columnInformation[columns.PointsMatrixDisciplines.GetColumn(i, 1).Number] =
                         new ColumnInformation(Alignment.Centre, new TitleInfo("Time"), DetailsSetPointsMatrix, titleInfoGroup,
-                            null, null, false, !nonCompetitive && i == disciplines.Length - 1);
-                    if (nonCompetitive)
+                            null, null, false, !showPositions && i == disciplines.Length - 1);
+                    if (showPositions)
                     {
                         columnInformation[columns.PointsMatrixDisciplines.GetColumn(i, 2).Number] =
                             new ColumnInformation(Alignment.Centre, new TitleInfo("Pos"), DetailsSetPointsMatrix, titleInfoGroup,
@@ -768,7 +768,7 @@ namespace GaldaVio.SiTimingBase
                     foreach (var exportColumn in exportColumns)
                     {
                         var ranksLegends = new List<SortInfo>();
-                        if (nonCompetitive)
+                        if (showPositions)
                         {
                             foreach (var rankLegend in exportColumn.RankLegends)
                             {
@@ -794,7 +794,7 @@ namespace GaldaVio.SiTimingBase
                         {
                             // A title spans 2 columns when rank legends produce a position
                             // sub-column, and 1 otherwise. The rank legends are only used when
-                            // nonCompetitive, matching the row loop, which adds positions only
+                            // showPositions, matching the row loop, which adds positions only
                             // then.
                             titleInfoGroup = new TitleInfo(exportColumn.Title, 2, Alignment.Centre);
                         }
@@ -852,8 +852,8 @@ namespace GaldaVio.SiTimingBase
                             columns.Splits.NumberInPattern, Alignment.Centre);
                         columnInformation[columns.Splits.GetColumn(printedSplitNumber, 0).Number] =
                             new ColumnInformation(Alignment.Right, titleInfoGroup, DetailsSetSplits, null,
-                                null, null, nonCompetitive, false);
-                        if (nonCompetitive)
+                                null, null, showPositions, false);
+                        if (showPositions)
                         {
                             var sortSplits = new List<SortInfo>();
                             if (splitsReportingCourse.Length > 0)
@@ -1128,7 +1128,7 @@ namespace GaldaVio.SiTimingBase
                             stageTimeString1 = entry.StageTimes.ResultForDisplay(stageTimeKey);
                             if (stageTimeKey.ShowPositions)
                             {
-                                if (nonCompetitive)
+                                if (showPositions)
                                 {
                                     stageTimePosition1 = entry.StageTimes.GetPosition(stageTimeKey);
                                     if (stageTimePosition1 != null && stageTimePosition1.GotResult && stageTimePosition1.PositionOrdinal == 1)
@@ -1149,7 +1149,7 @@ namespace GaldaVio.SiTimingBase
                             {
                                 var stageTimeKeyDirect = stageTimeKeys[stageTimeKey];
                                 stageTimeString2 = entry.StageTimes.ResultForDisplay(stageTimeKeyDirect);
-                                if (nonCompetitive)
+                                if (showPositions)
                                 {
                                     stageTimePositionOrderDirect = entry.StageTimes.GetPosition(stageTimeKeyDirect);
                                     if (stageTimePositionOrderDirect != null && stageTimePositionOrderDirect.GotResult && stageTimePositionOrderDirect.PositionOrdinal == 1)
@@ -1166,7 +1166,7 @@ namespace GaldaVio.SiTimingBase
                             if (!anyDirect)
                             {
                                 newRow.AddContent(columns.Stages.GetColumn(i, 0).Number, stageTimeString1, false, extraClassString);
-                                if (stageTimeKey.ShowPositions && nonCompetitive)
+                                if (stageTimeKey.ShowPositions && showPositions)
                                 {
                                     newRow.AddSortablePositionContent(columns.Stages.GetColumn(i, 1).Number,
                                         stageTimePosition1, null, extraClassString);
@@ -1181,7 +1181,7 @@ namespace GaldaVio.SiTimingBase
                                 // stage columns.
                                 newRow.AddMultiLineContent(columns.Stages.GetColumn(i, 0).Number, 
                                     new[] {stageTimeString1, null}, new[] { extraClassString, null });
-                                if (nonCompetitive)
+                                if (showPositions)
                                 {
                                     newRow.AddMultiLineSortablePositionContent(columns.Stages.GetColumn(i, 1).Number,
                                         new[] {stageTimePosition1, null}, new[] { extraClassString, null });
@@ -1193,7 +1193,7 @@ namespace GaldaVio.SiTimingBase
                                 newRow.AddMultiLineContent(columns.Stages.GetColumn(i, 0).Number,
                                     new[] {stageTimeString1, stageTimeString2},
                                     new[] {extraClassString, stageTimeExtraClassOrderDirect});
-                                if (nonCompetitive)
+                                if (showPositions)
                                 {
                                     newRow.AddMultiLineSortablePositionContent(columns.Stages.GetColumn(i, 1).Number,
                                         new[] {stageTimePosition1, stageTimePositionOrderDirect},
@@ -1223,9 +1223,9 @@ namespace GaldaVio.SiTimingBase
                                     activityString = eventObj.CombinedEvent.FormatTimespanElapsed(TimeFormatType.Display, totalTime);
                                 }
                                 // Activity positions and behind times are filled only when
-                                // nonCompetitive is true, matching the header columns. An entry
+                                // showPositions is true, matching the header columns. An entry
                                 // with no activity time gets empty cells.
-                                if (nonCompetitive)
+                                if (showPositions)
                                 {
                                     activityPosition = activityTime.Position;
                                     if (activityPosition != null && activityPosition.GotResult && activityPosition.PositionOrdinal == 1)
@@ -1236,7 +1236,7 @@ namespace GaldaVio.SiTimingBase
                                 }
                             }
                             newRow.AddContent(columns.Activity.GetColumn(i, 0).Number, activityString, false, extraClass);
-                            if (nonCompetitive)
+                            if (showPositions)
                             {
                                 newRow.AddSortablePositionContent(columns.Activity.GetColumn(i, 1).Number, activityPosition, null, extraClass);
                                 newRow.AddContent(columns.Activity.GetColumn(i, 2).Number, behind);
@@ -1249,7 +1249,7 @@ namespace GaldaVio.SiTimingBase
                         {
                             var timeLimitStats = entry.GetTimeLimitStats(timeLimitControls[i].Number);
                             string extraClass = null;
-                            if (nonCompetitive)
+                            if (showPositions)
                             {
                                 if (timeLimitStats.Position != null && timeLimitStats.Position.GotResult &&
                                     timeLimitStats.Position.PositionOrdinal == 1)
@@ -1354,7 +1354,7 @@ namespace GaldaVio.SiTimingBase
                     {
                         var disUntie = entry.GetDisciplineTotal(disciplines[i]);
                         string extraClass = null;
-                        if (nonCompetitive)
+                        if (showPositions)
                         {
                             // The discipline position cell is written before the points and time
                             // cells, at sub-column 2. Its "fastest" class is also applied to
@@ -1383,7 +1383,7 @@ namespace GaldaVio.SiTimingBase
                                 var cellStrings = exportColumn.Values;
                                 var cellExtraClasses = new string[cellStrings.Length];
                                 Position[] positions = null;
-                                if (nonCompetitive && exportColumn.RankLegends.Length > 0)
+                                if (showPositions && exportColumn.RankLegends.Length > 0)
                                 {
                                     positions = exportColumn.Positions;
                                     // The "fastest" class goes on line i of the value cell when
@@ -1518,7 +1518,7 @@ namespace GaldaVio.SiTimingBase
                                     Position total = null;
                                     string totalBehind = null;
                                     string totalExtraClass = null;
-                                    if (nonCompetitive)
+                                    if (showPositions)
                                     {
                                         if (legTime != null)
                                         {
@@ -1552,7 +1552,7 @@ namespace GaldaVio.SiTimingBase
                                         {
                                             newRow.AddContent(columns.Splits.GetColumn(printedSplitNumber, 0).Number, 
                                                 timeTakenTotalString, false, totalExtraClass);
-                                            if (nonCompetitive)
+                                            if (showPositions)
                                             {
                                                 newRow.AddSortablePositionContent(columns.Splits.GetColumn(printedSplitNumber, 1).Number,
                                                     total, null, totalExtraClass);
@@ -1564,7 +1564,7 @@ namespace GaldaVio.SiTimingBase
                                             newRow.AddMultiLineContent(columns.Splits.GetColumn(printedSplitNumber, 0).Number,
                                                 new[] {legTimeTakenString, timeTakenTotalString},
                                                 new[] {legTimeExtraClass, totalExtraClass});
-                                            if (nonCompetitive)
+                                            if (showPositions)
                                             {
                                                 newRow.AddMultiLineSortablePositionContent(columns.Splits.GetColumn(printedSplitNumber, 1).Number,
                                                     new[] {leg, total}, 
@@ -1588,7 +1588,7 @@ namespace GaldaVio.SiTimingBase
                                         {
                                             newRow.AddMultiLineContent(columns.Splits.GetColumn(printedSplitNumber, 0).Number, 
                                                 new[] {splitString, timeTakenTotalString}, new[] {null, totalExtraClass});
-                                            if (nonCompetitive)
+                                            if (showPositions)
                                             {
                                                 string totalNumberString = null;
                                                 if (total != null)
@@ -1606,7 +1606,7 @@ namespace GaldaVio.SiTimingBase
                                             newRow.AddMultiLineContent(columns.Splits.GetColumn(printedSplitNumber, 0).Number,
                                                 new[] {splitString, legTimeTakenString, timeTakenTotalString},
                                                 new[] {null, legTimeExtraClass, totalExtraClass});
-                                            if (nonCompetitive)
+                                            if (showPositions)
                                             {
                                                 string legNumberString = null;
                                                 if (leg != null)
