@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 namespace GaldaVio.SiTimingBase.CertificateLayout
 {
     // The certificate items (CertificateLayout.xsd) that CertificateLayout.cs names and the
-    // certificate printers read; written from their callers (they were missing). An item with no
+    // certificate printers read. An item with no
     // settings of its own is an empty element.
 
     [XmlType(AnonymousType = true)]

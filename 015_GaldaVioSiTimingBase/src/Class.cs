@@ -8,7 +8,6 @@ namespace GaldaVio.SiTimingBase
     /// <summary>
     /// A class of an event: entries are put into classes, and each class runs one course. A class
     /// named as its course is the course's default class, which gives course level results only.
-    /// Written from its callers (the class row was missing); shaped like Course and RelayClass.
     /// </summary>
     public class Class : DataTable<SiTimingDatabase>, ICourseClass, ISortIndex, INamedItem
     {

@@ -5,7 +5,7 @@ namespace GaldaVio.SiTimingBase
 {
     /// <summary>
     /// The event's control masters that have a station in one of the given modes (and, when asked,
-    /// that are or are not stop controls). Written from its callers (it was missing).
+    /// that are or are not stop controls).
     /// </summary>
     public class ControlMasterSet
     {

@@ -8,8 +8,8 @@ namespace GaldaVio.SiTimingBase
     /// The physical stations to program for an event: each station of each control master, in
     /// published code order, once for every station the control master needs (NumberStations, at
     /// least one). A station with a code but no mode is a normal control. Error lists the control
-    /// masters whose normal control station has no code. Written from its callers (the control
-    /// programming list and the combined event control summary); it was missing.
+    /// masters whose normal control station has no code. Used by the control
+    /// programming list and the combined event control summary.
     /// </summary>
     public class ControlMasterStationsForProgramming
     {

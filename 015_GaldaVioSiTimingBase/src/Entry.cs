@@ -11,8 +11,7 @@ namespace GaldaVio.SiTimingBase
     /// <summary>
     /// An entry of a combined event: one competitor or a team, with its name, category, club,
     /// country, handicap, envelope number, eligibility, bib and manual values. Each event it runs in
-    /// has an EntryEvent; its people are its Competitors. Written from its callers (the entry row
-    /// was missing), shaped like Competitor and the other tables beside it.
+    /// has an EntryEvent; its people are its Competitors.
     /// </summary>
     public class Entry : ManualValueTable
     {

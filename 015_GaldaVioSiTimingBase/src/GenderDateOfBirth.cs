@@ -4,7 +4,7 @@ namespace GaldaVio.SiTimingBase
 {
     /// <summary>
     /// A competitor's gender and date of birth, either of which may be unknown; used to work out
-    /// categories and check class requirements. Written from its callers (it was missing).
+    /// categories and check class requirements.
     /// </summary>
     public struct GenderDateOfBirth
     {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace GaldaVio.SiTimingBase
 {
     /// <summary>
-    /// Every ordering of a set of items (n! of them), the items' own order first. Written from its
-    /// caller, CourseConversionHelper (it was missing).
+    /// Every ordering of a set of items (n! of them), the items' own order first. Used by
+    /// CourseConversionHelper.
     /// </summary>
     public class Permutations<T>
     {

@@ -10,8 +10,8 @@ namespace GaldaVio.SiTimingBase
 		{
 			/// <summary>
 			/// The storage, construction, applicability and board helpers of the Connect 4
-			/// processor, whose working half is ResultProcessorContainerComplex.Connect4Game.cs (this half
-			/// was missing; written from that half). Columns are lettered from A, rows numbered
+			/// processor, whose working half is ResultProcessorContainerComplex.Connect4Game.cs. Columns are
+			/// lettered from A, rows numbered
 			/// from 1 at the bottom.
 			/// </summary>
 			private partial class Connect4ResultProcessor

@@ -3,8 +3,7 @@ using System;
 namespace GaldaVio.SiTimingBase
 {
     /// <summary>
-    /// The mean and standard deviation of a set of values. Written from its callers (it was
-    /// missing).
+    /// The mean and standard deviation of a set of values.
     /// </summary>
     public struct StandardDeviation
     {
@@ -23,7 +22,6 @@ namespace GaldaVio.SiTimingBase
     /// <summary>
     /// Collects values one at a time and gives their mean and standard deviation; a sample
     /// deviation (dividing by n - 1) when asked, otherwise the population one (dividing by n).
-    /// Written from its callers (it was missing).
     /// </summary>
     public class StandardDeviationCalculator
     {

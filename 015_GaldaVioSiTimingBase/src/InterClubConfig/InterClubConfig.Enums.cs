@@ -1,7 +1,7 @@
 namespace GaldaVio.SiTimingBase.InterClubConfig
 {
-    // Enumerations of InterClubConfig.xsd that the config classes and InterClubCalculator name;
-    // written from their callers (they were missing). Defaults come first.
+    // Enumerations of InterClubConfig.xsd that the config classes and InterClubCalculator name.
+    // Defaults come first.
 
     [System.SerializableAttribute()]
     public enum InterClubResolveDrawType

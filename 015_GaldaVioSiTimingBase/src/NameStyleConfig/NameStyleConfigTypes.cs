@@ -1,7 +1,7 @@
 namespace GaldaVio.SiTimingBase.NameStyleConfig
 {
-    // The parts of NameStyleConfig.xsd that NameStyleConfig.cs names and that were missing; written
-    // from their callers (NameStyleType, EventTemplateHelper).
+    // The parts of NameStyleConfig.xsd that NameStyleConfig.cs names, used by
+    // NameStyleType and EventTemplateHelper.
 
     /// <summary>
     /// How an entry's name is made: typed in, or generated from its competitors' names. The

@@ -1,7 +1,7 @@
 namespace GaldaVio.SiTimingBase.SeriesResultCalculatorConfig
 {
     // Enumerations of SeriesResultCalculatorConfig.xsd that the config classes and
-    // SeriesResultCalculator name; written from their callers (they were missing). Defaults come
+    // SeriesResultCalculator name. Defaults come
     // first.
 
     [System.SerializableAttribute()]

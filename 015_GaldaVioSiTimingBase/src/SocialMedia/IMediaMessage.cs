@@ -3,7 +3,7 @@ namespace GaldaVio.SiTimingBase
     /// <summary>
     /// One message for a media sender: which service it is for, the destination account (a mobile
     /// number for SMS), the text, and the optional per-message credentials some services need.
-    /// Written from its callers (MessageQueue rows, 014's TestMediaSendView); it was missing.
+    /// Used by MessageQueue rows and 014's TestMediaSendView.
     /// </summary>
     public interface IMediaMessage
     {

@@ -7,7 +7,7 @@ namespace GaldaVio.SiTimingBase
     /// <summary>
     /// A service that sends messages of one SocialMediaType (SMS, X, ...). The caller sets
     /// ConnectionString, calls OpenService, sends any number of messages and calls CloseService.
-    /// Written from its callers (OspreyDecoder, 014's TestMediaSendView); it was missing.
+    /// Used by OspreyDecoder and 014's TestMediaSendView.
     /// </summary>
     public abstract class MediaMessageSenderBase
     {

@@ -4,8 +4,8 @@ namespace GaldaVio.SiTimingBase
 {
     /// <summary>
     /// An SMS service that can also receive: RetrieveSMS returns the unread incoming messages and
-    /// MarkSMSAsRead stops one being returned again. Written from its callers (OspreyDecoder,
-    /// 014's OspreyReceiverViewBase); it was missing.
+    /// MarkSMSAsRead stops one being returned again. Used by OspreyDecoder
+    /// and 014's OspreyReceiverViewBase.
     /// </summary>
     public abstract class SMSServiceBase : MediaMessageSenderBase
     {

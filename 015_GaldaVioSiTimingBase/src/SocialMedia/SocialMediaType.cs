@@ -2,7 +2,7 @@ namespace GaldaVio.SiTimingBase.SocialMedia
 {
     /// <summary>
     /// The kinds of social media account a competitor can give; stored by name in
-    /// SocialMediaField.Type. Written from its callers (it was missing).
+    /// SocialMediaField.Type.
     /// </summary>
     public enum SocialMediaType
     {

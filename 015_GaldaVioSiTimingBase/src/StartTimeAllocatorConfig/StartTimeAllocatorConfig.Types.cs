@@ -1,7 +1,7 @@
 namespace GaldaVio.SiTimingBase.StartTimeAllocatorConfig
 {
     // Types of StartTimeAllocatorConfig.xsd that StartTimeAllocatorConfig.cs and
-    // StartTimeAllocatorHelper name; written from their callers (they were missing).
+    // StartTimeAllocatorHelper name.
 
     [System.SerializableAttribute()]
     public enum AllocationAction
