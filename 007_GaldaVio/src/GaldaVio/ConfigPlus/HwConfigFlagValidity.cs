@@ -188,9 +188,9 @@ namespace GaldaVio.ConfigPlus {
             }
 
             switch (SimSrrTelegramMode) {
-                case FlagValues.MustBeSet: device.SimSrrHandshakeMode = 1; break;
-                case FlagValues.MustNotBeSet: device.SimSrrHandshakeMode = 0; break;
-                case FlagValues.NotAllowed: device.SimSrrHandshakeMode = 1; break;
+                case FlagValues.MustBeSet: device.SimSrrTelegramMode = 1; break;
+                case FlagValues.MustNotBeSet: device.SimSrrTelegramMode = 0; break;
+                case FlagValues.NotAllowed: device.SimSrrTelegramMode = 1; break;
             }
 
             switch (GsmDnModemEnable) {
