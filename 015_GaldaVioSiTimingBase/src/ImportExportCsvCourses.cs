@@ -769,7 +769,7 @@ namespace GaldaVio.SiTimingBase
 				InterimResults = new Column(this.columns);
 				PunchingWindow = new Column(this.columns);
 				PunchTimeOverride = new Column(this.columns);
-				new NotUsedColumn(this.columns);
+				StopControl = new Column(this.columns);
 				new NotUsedColumn(this.columns);
 				new NotUsedColumn(this.columns);
 				new NotUsedColumn(this.columns);

@@ -128,6 +128,19 @@ namespace GaldaVio.Tests.SiTimingBase
         }
 
         [Fact]
+        public void AStopControlIsMarkedInItsOwnColumnOfTheCsvCourseData()
+        {
+            ControlMaster finish = eventObj.ControlMasters.Single(master => master.PublishedCode == "F1");
+            finish.StopControl = true;
+            Run(finish.SaveAndCheckStopControl);
+
+            CSV csv = ImportExportCSVCourses.Export(eventObj);
+
+            int stopControl = Array.IndexOf(csv.Titles, "StopControl");
+            Assert.Equal(new[] { "", "", "Y" }, csv.Rows.Select(row => row.Contents[stopControl] ?? "").ToArray());
+        }
+
+        [Fact]
         public void AnArchiveRowWithANonNumericCardLabelIsReportedAndEveryRowIsImported()
         {
             string file = Path.Combine(folder, "archive.csv");
