@@ -239,10 +239,10 @@ namespace GaldaVio.SiTimingBase
                                         bool applyNotStartOrFinish = false;
                                         if ((timeLimitFinishControl.NotStartOrFinishPenalty.AppliesTo & ComplexScoringConfig.TimeLimitFinishControlNotStartOrFinishPenaltyAppliesTo.NotStartedOrFinished) > 0)
                                             applyNotStartOrFinish = true;
-                                        // This applies the NotStartControl flag only when a start
+                                        // This applies the StartedNotFinished flag only when a start
                                         // time exists, meaning the leg was started but not
                                         // finished. A leg never started is only caught by the
-                                        // NotFinishControl flag.
+                                        // NotStartedOrFinished flag.
                                         if ((timeLimitFinishControl.NotStartOrFinishPenalty.AppliesTo & ComplexScoringConfig.TimeLimitFinishControlNotStartOrFinishPenaltyAppliesTo.StartedNotFinished) > 0
                                             && startTimes.ContainsKey(timeLimitFinishControl.TimeLimitNumber))
                                             applyNotStartOrFinish = true;
