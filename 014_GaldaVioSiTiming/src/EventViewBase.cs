@@ -36,10 +36,10 @@ namespace GaldaVio.SiTiming
             {
                 List<Action> actions = new List<Action>(base.Actions);
 
-                // Copying is offered from the event view, or from the combined view only when the
+                // Copying is offered from the combined view, or from the event view only when the
                 // combined event wraps a single event, so a multi-event combined event is copied
-                // from its event view.
-                if (isCombinedEventView == false || DataTableCacheGet.CombinedEvent.IsSingleEvent)
+                // from its combined view.
+                if (isCombinedEventView || DataTableCacheGet.CombinedEvent.IsSingleEvent)
                 {
                     actions.Add(new Action(DataTableCacheGet.CombinedEvent.IsSingleEvent ? "Copy Event" : "Copy Combined Event", "Copy.gif", CopyEvent));
                     

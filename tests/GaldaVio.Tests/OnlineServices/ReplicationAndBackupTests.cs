@@ -1,12 +1,14 @@
 // 014 SiTiming: combined-event replication through the Replicator Web Service view (its Service URL kept
 // under the ini key ReplicationServiceUrl), and Backup Event "Online" with Restore Event "WebServiceDownload" (their
-// Service URL boxes), against the online services stand-in (stubs/WebServices). Two databases play two computers:
+// Service URL boxes), against the online services stand-in (stubs/WebServices); and where Copy Event, a backup
+// restored at once, is offered. Two databases play two computers:
 // the harness's own and a second one that the same program opens in its place. The views are opened behind the
 // licence check (Harness.cs); where a choice is offered only with a licensed product (Online, WebServiceDownload),
 // the test sets the choice as the view offers it under that product.
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GaldaVio.Base;
 using GaldaVio.Data;
 using GaldaVio.Data.Replication;
@@ -121,6 +123,19 @@ namespace GaldaVioTests.OnlineServices
             Assert.Single(Entry.GetByCompetitorNameExact(there, new ForenameSurname("Ann", "Lee")));
             Assert.Equal(pushed, ReplicationQueue.GetStatistic(there, ReplicationQueue.Statistic.Received));
             Assert.Equal(pushed, ReplicationQueue.GetLastQueueOrder(there));
+        }
+
+        /// <summary>Copy Event (a backup restored as a new combined event): a combined event is copied whole from its overview, not from one of its events.</summary>
+        [Fact]
+        public void CombinedEventIsCopiedFromItsOverviewNotFromItsEvents()
+        {
+            h.WriteLicence(Club);
+            Event eventObj = h.CreateEvent("Spring Cup", configure: c => c.IsSingleEvent = false);
+            Func<View, string[]> actions = view => h.Ui(() => Array.ConvertAll((View.Action[])typeof(View).GetProperty("Actions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view), a => a.Name));
+            var overview = h.Make(() => new CombinedEventView(h.App, CombinedEventHost(eventObj.CombinedEvent), null));
+            h.Ui(() => new DataTableCacheSetEvent<DataTableCacheGetCombinedEvent>(overview, eventObj));
+            Assert.Contains("Copy Combined Event", actions(overview));
+            Assert.DoesNotContain("Copy Combined Event", actions((View)SiTimingViewHarness.Field(overview, "eventView")));
         }
 
         [Fact]
