@@ -157,7 +157,7 @@ namespace GaldaVio.SiTiming
             classObj.ChangeDelegate = new GaldaVio.WinBase.TextBoxBrowse.ChangeValueDelegate(this.ChangeClass);
 			connectionControls.Add(new GaldaVio.WinBase.SerialPortReaderViewBase<SiTiming>.ConnectionControl(classObj, 1, new GaldaVio.WinBase.SerialPortReaderViewBase<SiTiming>.ConnectionControl.ConnectionControlVisibleDelegate(() => {
                 // The class list is hidden when exactly one class exists; that class is still
-                // picked, since the blank option is then always offered.
+                // picked, since no blank option is then offered.
                 return this.classObj.Data.Length != 1;
             })));
             this.downloadControlMaster = new ControlMasterHardwareSelector(layoutPanel);
@@ -335,8 +335,9 @@ namespace GaldaVio.SiTiming
 			{
                 Application.ShowError( "No classes with Complex Scoring course with Team Result Sheet have been found.");
 			}
-			// With one class the blank option is always offered; with several, none is.
-			this.classObj.BlankMode = dropDownListDatas.Count == 1 ? GaldaVio.WinBase.DropDownListBlankMode.AddBlankOption : GaldaVio.WinBase.DropDownListBlankMode.PickFirstOnClear;
+			// With one class no blank option is offered, so that class is picked; with several,
+			// the first is picked.
+			this.classObj.BlankMode = dropDownListDatas.Count == 1 ? GaldaVio.WinBase.DropDownListBlankMode.ClearButNoBlankOption : GaldaVio.WinBase.DropDownListBlankMode.PickFirstOnClear;
 			this.classObj.Data = dropDownListDatas.ToArray();
 			base.OpenViewShowData();
 			// The sorters are cleared after the base opens its data, so they are rebuilt from the
