@@ -23,7 +23,7 @@ namespace GaldaVio.SiTiming
 
     public bool CourseAllowed(Course course)
     {
-      // Only courses whose start takes its time from the start list may use this view.
+      // Only courses whose start takes its time from the mini mass start may use this view.
       return course.StartContainsPrecedence(TimePrecedence.MiniMass);
     }
 
