@@ -1197,6 +1197,14 @@ namespace GaldaVio
         {
             OnLogEvent("Input device closing: " + InputDevice, LogLevel.LogEntryMessage);
 
+            if (InputDevice == null)
+            {
+                if (!suppressErrorMessages)
+                    throw new IOException("The device is in an invalid state. - or - An attempt to set the state of the underlying device failed.");
+                
+                return false;
+            }
+
             // Any input type other than SiDevice and SiLiveSoapService throws here, even when
             // suppressErrorMessages is set.
             switch (InputDevice.ReaderDeviceType)
@@ -1232,14 +1240,6 @@ namespace GaldaVio
 
                 default:
                     throw new ArgumentOutOfRangeException("One or more of the properties for this instance are invalid. - ReaderDeviceType");
-            }
-
-            if (InputDevice == null)
-            {
-                if (!suppressErrorMessages)
-                    throw new IOException("The device is in an invalid state. - or - An attempt to set the state of the underlying device failed.");
-                
-                return false;
             }
 
             // The state goes to Closed and the event fires even when nothing was open.

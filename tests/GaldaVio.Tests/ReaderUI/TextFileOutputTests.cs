@@ -8,7 +8,8 @@ namespace GaldaVio.Tests
     /// <summary>
     /// ReaderUI's text file output: a card read out at the station stand-in is counted (the header's
     /// card counter shows Reader.CardReadCount) and written to the CSV file, one line per card in the
-    /// Config+ read-out layout under its header line.
+    /// Config+ read-out layout under its header line. Closing the devices with no input device set
+    /// still closes the file output.
     /// </summary>
     public class TextFileOutputTests
     {
@@ -35,6 +36,24 @@ namespace GaldaVio.Tests
                 Assert.Equal("\"2\"", fields[44]);
                 Assert.Equal(new[] { "31", "32" }, new[] { fields[45], fields[48] });
                 Assert.Equal(" 10:09:12", fields[50]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ClosingWithNoInputDeviceStillClosesTheOutput()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "readerui-" + Guid.NewGuid().ToString("N") + ".csv");
+            try
+            {
+                var reader = new Reader { OutputDevice = new ReaderDeviceInfo(ReaderDeviceType.Textfile, string.Empty) { FilePath = file, ListFormat = ListFormat.SiConfigReadout } };
+                Assert.True(reader.OpenOutputDevice());
+
+                Assert.False(reader.CloseDevices(true));
+                Assert.False(reader.OutputDeviceIsOpen);
             }
             finally
             {
