@@ -216,8 +216,8 @@ namespace GaldaVio
 
             // COMx, beginnend mit 1
 
-            string thisString = Regex.Match(this.DeviceName, @"(COM)([0-9]{1,3})").Result("$2");
-            string diString = Regex.Match(di.DeviceName, @"(COM)([0-9]{1,3})").Result("$2");
+            string thisString = Regex.Match(this.DeviceName, @"(COM)([0-9]{1,3})").Groups[2].Value;
+            string diString = Regex.Match(di.DeviceName, @"(COM)([0-9]{1,3})").Groups[2].Value;
 
             try
             {

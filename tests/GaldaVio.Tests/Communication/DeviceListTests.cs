@@ -7,7 +7,8 @@ namespace GaldaVio.Tests
 {
     /// <summary>
     /// The device list that ConfigPlus and ReaderUI offer: the machine's serial ports plus a port
-    /// named in the settings, such as a pseudo-terminal, when it exists.
+    /// named in the settings, such as a pseudo-terminal, when it exists. ReaderUI's serial ports sort
+    /// by their COM number.
     /// </summary>
     public class DeviceListTests
     {
@@ -35,6 +36,16 @@ namespace GaldaVio.Tests
                     DeviceInfo.AdditionalSerialPortNames.Clear();
                 }
             }
+        }
+
+        [Fact]
+        public void ReaderSerialPortsSortByComNumberAndByNameWhenOneHasNone()
+        {
+            var devices = new[] { "COM10", "/dev/ttyS0", "COM2" }.Select(name => new ReaderDeviceInfo(new DeviceInfo(DeviceType.SerialPortRs232, name), ReaderDeviceType.SiDevice)).ToList();
+
+            devices.Sort();
+
+            Assert.Equal(new[] { "/dev/ttyS0", "COM2", "COM10" }, devices.Select(d => d.DeviceName));
         }
     }
 }
