@@ -45,7 +45,12 @@ namespace GaldaVio
 
         protected override void Send(byte[] buffer, int offset, int size)
         {
-            Socket.Send(buffer, offset, size, SocketFlags.None);
+            // The listening socket carries no data; each accepted connection is sent the bytes.
+            lock (this)
+            {
+                foreach (TcpConnectionState connection in Connections)
+                    connection.Connection.Send(buffer, offset, size, SocketFlags.None);
+            }
         }
 
         public override void Send(string data)
