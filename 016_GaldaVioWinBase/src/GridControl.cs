@@ -156,7 +156,9 @@ namespace GaldaVio.WinBase
 
                 if ((e.RowIndex >= 0) && (e.RowIndex < drillDownImagesPerRow.Length) && (string.IsNullOrEmpty(drillDownImagesPerRow[e.RowIndex]) == false))
                 {
-                    Drawing.Image image = Drawing.Image.FromStream(Application.GetResourceStream(drillDownImagesPerRow[e.RowIndex]));
+                    // Both are released once the image is drawn, so each repaint leaves none behind.
+                    using System.IO.Stream resource = Application.GetResourceStream(drillDownImagesPerRow[e.RowIndex]);
+                    using Drawing.Image image = Drawing.Image.FromStream(resource);
 
                     int excessCellY = e.CellBounds.Height - image.Height;
 
