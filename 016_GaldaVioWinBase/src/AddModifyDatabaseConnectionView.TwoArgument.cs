@@ -99,7 +99,7 @@ namespace GaldaVio.WinBase
                 this.port.Value = 1433;
                 this.database.Value = "events4";
                 this.username.Value = "sa";
-                this.password.Value = this.Application.GetIniSetting("SQLServerInstalledPassword");
+                this.password.Value = this.Application.SQLServerInstalledPassword;
             }
             else
             {

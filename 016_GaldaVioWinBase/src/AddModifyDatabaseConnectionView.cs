@@ -64,7 +64,7 @@ namespace GaldaVio.WinBase
 				port.Value = 1433;
 				database.Value = "events4";
 				username.Value = "sa";
-				password.Value = Application.GetIniSetting("SQLServerInstalledPassword");
+				password.Value = Application.SQLServerInstalledPassword;
 			}
 			else
 			{

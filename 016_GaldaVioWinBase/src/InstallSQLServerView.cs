@@ -148,7 +148,7 @@ namespace GaldaVio.WinBase
 
     private void StartInstall()
     {
-      Application.WriteIniSetting("SQLServerInstalledPassword", password.Value);
+      Application.SQLServerInstalledPassword = password.Value;
 
       if (!File.Exists(DownloadedFilename))
         DownloadFile();

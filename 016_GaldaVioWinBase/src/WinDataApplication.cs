@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using GaldaVio.Data;
 using GaldaVio.Base;
 using System.Management;
@@ -12,6 +14,22 @@ namespace GaldaVio.WinBase
     public abstract class WinDataApplication<T> : WinApplication where T : Database
     {
         internal const string SQLServerInstalledPasswordIniSettingName = "SQLServerInstalledPassword";
+
+        /// <summary>
+        /// The password given to Install SQL Server, kept in the ini file protected for the current
+        /// user (an empty one stays empty); a value stored unprotected is read as it stands.
+        /// </summary>
+        internal string SQLServerInstalledPassword
+        {
+            get
+            {
+                string value = GetIniSetting(SQLServerInstalledPasswordIniSettingName);
+                try { return value.Length == 0 ? value : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser)); }
+                catch (FormatException) { return value; }
+                catch (CryptographicException) { return value; }
+            }
+            set { WriteIniSetting(SQLServerInstalledPasswordIniSettingName, value.Length == 0 ? value : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser))); }
+        }
 
         private T database;
 

@@ -1,6 +1,7 @@
 // 014 SiTiming: Print Start List on entries with allocated start times (behind the licence check),
 // the files the program opens that ship with it (Install SQL Server's licence-terms text, Database Settings'
-// software agreement) and Database Health's file sizes from the SQL Server stand-in. Uses Harness.cs.
+// software agreement), the password Install SQL Server keeps for Add Database Connection and Database Health's
+// file sizes from the SQL Server stand-in. Uses Harness.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,6 +89,16 @@ namespace GaldaVioTests.SiTimingViews
             string terms = h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(view, "eula")).Value);
             Assert.Contains("SQL Server", terms);
             Assert.Contains("licence terms", terms);
+
+            // Install keeps the password it is given for Add Database Connection, not as plain text
+            // in the ini file (the download then fails: there is no download server here).
+            h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(view, "password")).Value = "Timing-2024");
+            h.Call(view, "StartInstall");
+            h.WaitForBackground();
+            Assert.DoesNotContain("Timing-2024", File.ReadAllText((string)SiTimingViewHarness.Field(h.App, "iniFile")));
+            var add = h.Make(() => new AddModifyDatabaseConnectionView<SiTiming, SiTimingDatabase, DataTableCacheGetNoDatabase>(h.App, null));
+            h.Ui(() => h.App.OpenView(add));
+            Assert.Equal("Timing-2024", h.Ui(() => ((TextBoxText)SiTimingViewHarness.Field(add, "password")).Value));
 
             // View Software Agreement opens Licence.rtf from the program's folder.
             string agreement = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Licence.rtf");
