@@ -468,9 +468,9 @@ namespace GaldaVio.SiTiming
                 List<StageTimeKey> stageTimeKeys = new List<StageTimeKey>(StageTimeKey.GetKeysDetail(lastFinisher, irs));
                 foreach (StageTimeKey stageTimeKey in stageTimeKeys)
                 {
-                    // Non-stage keys are always listed; stage keys only when Sector Times is
+                    // Non-sector keys are always listed; sector keys only when Sector Times is
                     // ticked as well.
-                    if (stageTimeKey.KeyType != StageTimeKeyType.Run ||
+                    if (stageTimeKey.KeyType != StageTimeKeyType.Sector ||
                         (showFields & ShowFields.SectorTimes) > 0)
                     {
                         stages.Add(stageTimeKey.Title + ": " + lastFinisher.StageTimes.ResultForDisplay(stageTimeKey));

@@ -1,5 +1,5 @@
 // 014 SiTiming: the commentary feeds (TV feed and Emma client export, individual and
-// relay), the series scoreboard and the series membership check, on events the test writes into the
+// relay), the series and last finisher scoreboards and the series membership check, on events the test writes into the
 // stand-in database. The TV feeds run in their test mode, which writes each row to a file instead of the
 // TV server. Uses Harness.cs.
 using System;
@@ -174,6 +174,41 @@ namespace GaldaVioTests.SiTimingViews
             ScoreboardResult[] first = Assert.Single(blueSet.Results);
             Assert.Equal("1", first[0].Text);
             Assert.Equal("Ann Lee", first[1].Text);
+        }
+
+        /// <summary>
+        /// Stages S1 (controls 31, 32, 33) and S2 (34, 35, 36), each with two sectors: with Stage Times ticked
+        /// and Sector Times not, the last finisher shows each stage's time and no sector.
+        /// </summary>
+        [Fact]
+        public void LastFinisherShowsStageTimesWithoutSectorsWhenOnlyStageTimesIsTicked()
+        {
+            Event eventObj = h.CreateEvent("Enduro");
+            Class blue = h.AddCourse(eventObj, "Blue");
+            Course course = Course.GetById(eventObj, blue.Course.ID);
+            h.Run(t =>
+            {
+                course.ResultMethodExtraOptions = new ResultMethodExtraOptions(ResultMethod.Time, false, true);
+                course.SaveAndVariants(t);
+            });
+            for (int code = 31; code <= 36; code++)
+            {
+                CourseControl stageControl = h.AddCourseControl(course.Variants[0], h.AddControlMaster(eventObj, code), code - 30);
+                h.Run(t =>
+                {
+                    stageControl.StageName = code < 34 ? "S1" : "S2";
+                    stageControl.Save(t);
+                });
+            }
+            EntryEvent ann = h.AddEntry(eventObj, Class.GetById(eventObj, blue.ID), "Ann", "Lee", 1001);
+            var view = h.Make(() => new LastFinisherScoreboardView(h.App, h.EventHost(eventObj), true));
+            h.Open(view);
+            object control = SiTimingViewHarness.Field(view, "lastFinisherControl");
+            h.Ui(() => ((CheckBoxList<LastFinisherControl.ShowFields>)SiTimingViewHarness.Field(control, "showFields")).ValueFlags = LastFinisherControl.ShowFields.StageTimes);
+
+            string[] texts = (string[])h.Call(control, "GetLastFinisherTexts", ann, null);
+
+            Assert.Equal(new[] { "S1 Stage: ", "S2 Stage: " }, texts[5].Split(new[] { "\r\n" }, StringSplitOptions.None));
         }
 
         [Fact]
