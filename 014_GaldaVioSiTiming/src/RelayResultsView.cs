@@ -76,7 +76,7 @@ namespace GaldaVio.SiTiming {
 			// With exactly one relay class the list is hidden and gets no optional blank, so that
 			// class is the value used.
 			this.relayClass.Visible = data.Count != 1;
-			this.relayClass.BlankMode = data.Count != 1 ? DropDownListBlankMode.AddBlankOption : DropDownListBlankMode.AddBlankOption;
+			this.relayClass.BlankMode = data.Count != 1 ? DropDownListBlankMode.AddBlankOption : DropDownListBlankMode.PickFirstOnClear;
 			this.relayClass.Data = data.ToArray();
 		}
 		private void RefreshCategories() {

@@ -1,5 +1,5 @@
 // 014 SiTiming: the commentary feeds (TV feed and Emma client export, individual and
-// relay), the series and last finisher scoreboards and the series membership check, on events the test writes into the
+// relay), the series and last finisher scoreboards, relay results and the series membership check, on events the test writes into the
 // stand-in database. The TV feeds run in their test mode, which writes each row to a file instead of the
 // TV server. Uses Harness.cs.
 using System;
@@ -209,6 +209,19 @@ namespace GaldaVioTests.SiTimingViews
             string[] texts = (string[])h.Call(control, "GetLastFinisherTexts", ann, null);
 
             Assert.Equal(new[] { "S1 Stage: ", "S2 Stage: " }, texts[5].Split(new[] { "\r\n" }, StringSplitOptions.None));
+        }
+
+        /// <summary>With the event's one relay class, Relay Results shows that class's team that has run.</summary>
+        [Fact]
+        public void RelayResultsShowTheTeamsOfTheOnlyRelayClass()
+        {
+            Event eventObj = h.CreateEvent("Relay", isRelay: true);
+            EntryEvent runner = AddRelayTeamRunner(eventObj, RadioCourse(eventObj, "Leg A"), 7, 5005);
+            h.AddReadout(runner, SiTimingViewHarness.Punch(5005, 1, StationMode.Start, 10, 0), SiTimingViewHarness.Punch(5005, 31, StationMode.Control, 10, 7));
+            var view = h.Make(() => new RelayResultsView(h.App, h.EventHost(eventObj)));
+            h.Open(view);
+
+            Assert.Contains(h.GridRows((GridNoData)SiTimingViewHarness.Field(view, "results")), row => Array.IndexOf(row, "Team 7") >= 0);
         }
 
         [Fact]
