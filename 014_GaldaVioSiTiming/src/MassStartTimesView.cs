@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
         {
             bool canShowView = base.CanShowView();
 
-            if (!DataTableCacheGet<Event>().StartTimePrecedence.ContainsPrecedence(TimePrecedence.MassStarted))
+            if (!DataTableCacheGet<Event>().StartTimePrecedence.ContainsPrecedence(TimePrecedence.Mass))
             {
                 canShowView = false;
             }
