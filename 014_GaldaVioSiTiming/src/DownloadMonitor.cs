@@ -219,7 +219,7 @@ namespace GaldaVio.SiTiming
 					for (int i = 0; i < timePrecedence.Length; i++)
 					{
 						CourseControlCheckingConfig.CourseControlTimePrecedence courseControlTimePrecedence = timePrecedence[i];
-						if (courseControlTimePrecedence.Source == GaldaVio.SiTimingBase.TimePrecedence.MassStart)
+						if (courseControlTimePrecedence.Source == GaldaVio.SiTimingBase.TimePrecedence.Mass)
 						{
 							TimeSpan? nullable3 = courseControlTimePrecedence.MassStartTime;
 							// Only the first mass start precedence is used; if it has no time the
