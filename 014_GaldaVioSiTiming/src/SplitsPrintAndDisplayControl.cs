@@ -361,7 +361,7 @@ namespace GaldaVio.SiTiming
                 // short-circuit evaluation keeps it from being reached. Certificates are printed
                 // only for a final, non-disqualified result with no downloads left.
                 if ((splitsPrintOptions.ValueFlags & SplitsPrintOptions.PrintCertificate) > 0 &&
-                    certificatePrinter.Value != null &&
+                    certificatePrinter.Value != null && InterimResultIsFinal &&
                     view.DataTableCacheGet.Event.CertificateLayout != null &&
                     entry != null && entry.GotResultData && !entry.Result.Disq &&
                     DownloadsRemaining(data) == 0)

@@ -78,6 +78,50 @@ namespace GaldaVioTests.SiTimingViews
             Assert.True(text.IndexOf("(10:02:00)") > bobAt && text.IndexOf("(10:02:00)") < annAt, text);
         }
 
+        /// <summary>
+        /// Splits Print by SI-Card with its certificate option ticked prints a certificate for a final
+        /// result only, not while an interim result (at a radio control) is chosen. The event's layout
+        /// holds no items, so each certificate the station tries to print leaves the layout error in the log.
+        /// </summary>
+        [Fact]
+        public void SplitsPrintPrintsACertificateForAFinalResultOnly()
+        {
+            Event eventObj = h.CreateEvent("Certificates");
+            Class blue = h.AddCourse(eventObj, "Blue");
+            CourseVariant variant = Course.GetById(eventObj, blue.Course.ID).Variants[0];
+            h.AddCourseControl(variant, h.AddControlMaster(eventObj, 1, StationMode.Start), 0);
+            ControlMaster radio = h.AddControlMaster(eventObj, 31);
+            h.Run(t =>
+            {
+                radio.InterimResults = true;
+                radio.Save(t);
+            });
+            h.AddCourseControl(variant, radio, 1);
+            h.AddCourseControl(variant, h.AddControlMaster(eventObj, 2, StationMode.Finish), 1000);
+            EntryEvent ann = h.AddEntry(eventObj, Class.GetById(eventObj, blue.ID), "Ann", "Lee", 1001);
+            h.AddReadout(ann, SiTimingViewHarness.Punch(1001, 1, StationMode.Start, 10, 0), SiTimingViewHarness.Punch(1001, 31, StationMode.Control, 10, 5),
+                SiTimingViewHarness.Punch(1001, 2, StationMode.Finish, 10, 20));
+            ann = EntryEvent.GetById(eventObj, ann.ID);
+            eventObj.CertificateLayoutRaw = "<CertificateLayout />";
+            var view = h.Make(() => new SplitsPrintSerialView(h.App, h.EventHost(eventObj), false));
+            h.Open(view);
+            var control = (SplitsPrintAndDisplayControl)SiTimingViewHarness.Field(view, "splitsPrintAndDisplayControl");
+            var interim = (InterimResultsControl)SiTimingViewHarness.Field(control, "interimResults");
+            h.Ui(() =>
+            {
+                ((CheckBoxList<SplitsPrintOptions>)SiTimingViewHarness.Field(control, "splitsPrintOptions")).ValueFlags = SplitsPrintOptions.PrintCertificate;
+                ((TextBoxBrowsePrinter)SiTimingViewHarness.Field(control, "certificatePrinter")).Value = new ConnectionString("PrintType=PDF");
+            });
+            var data = new SplitsPrintAndDisplayControl.ProcessedData(1001, ann.SiCards[0]);
+
+            Assert.Contains("Cannot retrieve certificate layout", h.LogWrittenBy(() => h.Ui(() => control.PostFinishedMessages(data))));
+
+            var atRadio = Array.Find(((DropDownList<InterimResultSettings>)SiTimingViewHarness.Field(interim, "resultsAt")).Data, item => item.Data != null).Data;
+            h.Ui(() => interim.Value = atRadio);
+            Assert.False(control.InterimResultIsFinal);
+            Assert.DoesNotContain("Cannot retrieve certificate layout", h.LogWrittenBy(() => h.Ui(() => control.PostFinishedMessages(data))));
+        }
+
         [Fact]
         public void InstallSqlServerShowsItsLicenceTermsAndTheSoftwareAgreementShipsBesideTheProgram()
         {
