@@ -91,7 +91,7 @@ namespace GaldaVio.SiTiming
             }
             foreach (EventLogo logo in EventLogo.GetAllLogos(this.DataTableCacheGet.Event))
             {
-                // Only logos of type Force are listed here; other logo types are not shown in this
+                // Only logos of type HtmlSkin are listed here; other logo types are not shown in this
                 // grid.
                 if (logo.Type == EventLogo.LogoType.HtmlSkin)
                 {
