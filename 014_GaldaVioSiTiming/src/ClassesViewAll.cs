@@ -12,7 +12,7 @@ namespace GaldaVio.SiTiming
 			: ClassesViewBase<DataTableCacheGetEvent>
 	{
 		public ClassesViewAll(SiTiming application, View parentView)
-				: base(application, parentView, false)
+				: base(application, parentView)
 		{
 			this.AddToNavigationPanel(new ClassSortView(application, this));
 			this.AddToNavigationPanel(new ImportCsvClassesView(

@@ -15,7 +15,7 @@ namespace GaldaVio.SiTiming
 		
 		public ClassesViewCourse(SiTiming application, View parentView,
 				bool isCourseVariantView)
-				: base(application, parentView, true)
+				: base(application, parentView)
 		{
 			this.isCourseVariantView = isCourseVariantView;
 		}
