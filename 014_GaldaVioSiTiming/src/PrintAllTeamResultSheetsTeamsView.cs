@@ -31,7 +31,7 @@ namespace GaldaVio.SiTiming
 			return "Print All Team Sheets Teams";
 		}
 
-		protected override void ExportPDF()
+		protected override void PrintSheets()
 		{
 			Event e = DataTableCacheGet<Event>();
 
