@@ -340,13 +340,142 @@ namespace GaldaVio.SiTimingBase
                             result,
                             relayTeam = teams[classNameLower].Dequeue()
                         };
-                        eventObj.Database.RunTransaction(t => data.relayTeam.Save(t), successCallback ??
+                        eventObj.Database.RunTransaction(t => SaveTeam(t, data.relayTeam, data.teamEntryManager.teamEntry, data.commit.importedCardNumbers, data.result), successCallback ??
                             (successCallback = () => result.AddProcessed(ProcessingResultWithCount.CountType.Insert)), failCallback ??
                             (failCallback = ex =>
                             {
                                 result.AddError(ex);
                                 result.AddProcessed(ProcessingResultWithCount.CountType.Error);
                             }));
+                    }
+                }
+            }
+
+            /// <summary>
+            /// Copies one team entry onto a team whose details were cleared: its name, club, country
+            /// and entry system id, then each runner onto the entry of the leg and parallel (LegOrder,
+            /// 1 when not given) the file names, with name, gender, date of birth, membership numbers
+            /// and cards, checked as for individual entries.
+            /// </summary>
+            private static void SaveTeam(DataTransaction transaction, RelayTeam relayTeam, TeamEntry teamEntry, List<int> importedCardNumbers, ProcessingResultWithCount result)
+            {
+                CombinedEvent combinedEvent = relayTeam.Event.CombinedEvent;
+                relayTeam.TeamName = teamEntry.Name;
+                if (teamEntry.Organisation != null && teamEntry.Organisation.Length > 0)
+                {
+                    string club = teamEntry.Organisation[0].Name;
+                    if (combinedEvent.ClubType != null && !string.IsNullOrEmpty(club))
+                    {
+                        if (club.Length > combinedEvent.ClubType.MaxLength)
+                        {
+                            result.AddError(combinedEvent.ClubType.Label + " is too long and has been truncated: " + club);
+                            club = club.Substring(0, combinedEvent.ClubType.MaxLength);
+                        }
+                        if (combinedEvent.ClubType.CapsLock)
+                        {
+                            club = club.ToUpper();
+                        }
+                        if (!ClubTypeConfigHelper.ValidateClub(combinedEvent.ClubType, club))
+                        {
+                            result.AddError(combinedEvent.ClubType.Label + " is invalid: " + club);
+                            club = string.Empty;
+                        }
+                        relayTeam.Club = club;
+                    }
+                    if (combinedEvent.UseCountry && teamEntry.Organisation[0].Country != null)
+                    {
+                        relayTeam.Country = ConvertCountryCode(teamEntry.Organisation[0].Country.code);
+                    }
+                }
+                if (teamEntry.Id != null)
+                {
+                    int id;
+                    if (int.TryParse(teamEntry.Id.Value, out id))
+                    {
+                        relayTeam.EntrySystemId = id;
+                    }
+                    else
+                    {
+                        result.AddError("Non-numeric Entry System ID: " + teamEntry.Id.Value);
+                    }
+                }
+                relayTeam.Save(transaction);
+                foreach (var teamEntryPerson in teamEntry.TeamEntryPerson ?? new TeamEntryPerson[0])
+                {
+                    int legNumber, parallelNumber;
+                    EntryEvent entryEvent = null;
+                    if (int.TryParse(teamEntryPerson.Leg, out legNumber) && int.TryParse(teamEntryPerson.LegOrder ?? "1", out parallelNumber))
+                    {
+                        entryEvent = relayTeam.GetEntryEvent(new RelayClass.LegAndParallelNumber(legNumber, parallelNumber));
+                    }
+                    if (entryEvent == null)
+                    {
+                        result.AddError("No leg " + teamEntryPerson.Leg + " for team: " + relayTeam.TeamName + " (" + relayTeam.RelayClass.Name + ")");
+                        continue;
+                    }
+                    Entry entryMaster = entryEvent.Entry;
+                    EntriesImportHelper.ImportSoloName(entryMaster, ImportForenameSurname(result, teamEntryPerson.Person));
+                    ImportGenderDateOfBirthAndCategory(result, entryMaster, teamEntryPerson.Person);
+                    foreach (var membershipType in combinedEvent.MembershipTypes)
+                    {
+                        var membershipNumber = string.Empty;
+                        foreach (var id in teamEntryPerson.Person.Id ?? new Id[0])
+                        {
+                            if ((!string.IsNullOrEmpty(membershipType.IofXmlType) && id.type == membershipType.IofXmlType) ||
+                                (combinedEvent.MembershipTypes.Length == 1 && teamEntryPerson.Person.Id.Length == 1))
+                            {
+                                membershipNumber = id.Value;
+                            }
+                        }
+                        if (string.IsNullOrEmpty(membershipNumber))
+                        {
+                            if (membershipType.MembershipNumberRequired == RequiredField.ShouldHave)
+                            {
+                                result.AddError(MembershipTypeHelper.MembershipNumberName(membershipType) + " missing.");
+                            }
+                        }
+                        else if (!MembershipTypeHelper.Validate(membershipType, membershipNumber))
+                        {
+                            result.AddError(MembershipTypeHelper.MembershipNumberName(membershipType) + " invalid.");
+                            membershipNumber = string.Empty;
+                        }
+                        entryMaster.Competitors[0].SetMembershipNumber(membershipType, membershipNumber);
+                    }
+                    entryMaster.Save(transaction);
+                    foreach (var competitor in entryMaster.Competitors)
+                    {
+                        competitor.Save(transaction);
+                    }
+                    foreach (var controlCard in teamEntryPerson.ControlCard ?? new ControlCard[0])
+                    {
+                        if (string.IsNullOrEmpty(controlCard.Value) || (!string.IsNullOrEmpty(controlCard.punchingSystem) && controlCard.punchingSystem != PunchingSystem))
+                        {
+                            continue;
+                        }
+                        int cardNumber;
+                        if (!CardNumber.TryParse(controlCard.Value, out cardNumber))
+                        {
+                            result.AddError("SI-Card not a valid number: " + controlCard.Value);
+                        }
+                        else if (!relayTeam.Event.CardTypesAllowed.HasFlag(CardNumber.CardType(cardNumber).Value))
+                        {
+                            result.AddError("SI-Card is not an allowed type for this event: " + controlCard.Value);
+                        }
+                        else if (importedCardNumbers.Contains(cardNumber))
+                        {
+                            result.AddError(controlCard.Value + " already found in the file.");
+                        }
+                        else
+                        {
+                            SiCard siCard = new SiCard(entryEvent, cardNumber);
+                            if (combinedEvent.CardAllocation.SpecificCompetitor)
+                            {
+                                siCard.Competitor = entryMaster.Competitors[0];
+                            }
+                            siCard.Save(transaction);
+                            siCard.FindDownloads(transaction);
+                            importedCardNumbers.Add(cardNumber);
+                        }
                     }
                 }
             }

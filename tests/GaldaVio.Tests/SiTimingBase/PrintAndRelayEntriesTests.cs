@@ -1,6 +1,7 @@
 // 015 SiTimingBase: jobs of the 015 model that were put right, on a database set up as the
 // views' harness does (SiTimingViews/Harness.cs): a certificate of an entry with no class, the recent marks of a
-// control with no stations, the entries of a relay team whose class mixes shared and own legs.
+// control with no stations, the entries of a relay team whose class mixes shared and own legs, the IOF XML 3.0
+// relay entry list import.
 using System;
 using System.IO;
 using System.Linq;
@@ -133,6 +134,55 @@ namespace GaldaVio.Tests.SiTimingBase
             Assert.Equal(new[] { "1.1 2.1", "3.1" }, Enumerable.Range(1, 2).Select(entry => legs(loadedClass.LegAndParallelNumbersForEntryMaster(entry))).ToArray());
             Assert.Equal(new[] { "1.1 2.1", "3.1" }, Enumerable.Range(1, 2).Select(entry => legs(loaded.AllEntryEvents
                 .Where(entryEvent => entryEvent.Entry.ID == loaded.GetEntryMaster(entry).ID).Select(entryEvent => entryEvent.RelayLegAndParallelNumber).ToArray())).ToArray());
+        }
+
+        /// <summary>
+        /// An IOF XML 3.0 relay entry list (IofXmlImportEntryListRelayView's job) with one team of two runners, each
+        /// with a card, on an event with one team of two legs: the team takes the file's name and club, and each leg
+        /// its runner's name and card.
+        /// </summary>
+        [Fact]
+        public void AnIof30RelayTeamEntryGivesItsNameClubRunnersAndCardsToTheTeam()
+        {
+            Event eventObj = h.CreateEvent("Relay", isRelay: true, configure: combinedEvent => combinedEvent.ClubType = ClubTypeConfigHelper.CreateClubTypeConfig("Club", false, null, true));
+            RelayClass relayClass = new RelayClass(eventObj);
+            h.Run(t =>
+            {
+                relayClass.Name = "Open";
+                relayClass.SetLegsConfig(new[] { new RelayLegConfig { LegNumber = 1 }, new RelayLegConfig { LegNumber = 2 } });
+                relayClass.Save(t, false, false);
+            });
+            RelayTeam team = new RelayTeam(relayClass);
+            h.Run(t =>
+            {
+                team.TeamNumber = 1;
+                team.Save(t, false, false);
+                team.CreateOrRemoveEntriesForNumLegs(t);
+            });
+            string file = Path.Combine(Path.GetTempPath(), "relay_entries_" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file,
+                "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
+                "<EntryList xmlns=\"http://www.orienteering.org/datastandard/3.0\" iofVersion=\"3.0\" creator=\"test\"><Event><Name>Relay</Name></Event>" +
+                "<TeamEntry><Name>Falcons 1</Name><Organisation><Name>FAL</Name></Organisation>" +
+                "<TeamEntryPerson><Person><Name><Family>Lee</Family><Given>Ann</Given></Name></Person><Leg>1</Leg><ControlCard punchingSystem=\"SI\">2001001</ControlCard></TeamEntryPerson>" +
+                "<TeamEntryPerson><Person><Name><Family>Shaw</Family><Given>Bob</Given></Name></Person><Leg>2</Leg><ControlCard punchingSystem=\"SI\">2001002</ControlCard></TeamEntryPerson>" +
+                "<Class><Name>Open</Name></Class></TeamEntry></EntryList>");
+            ProcessingResultWithCount result;
+            try
+            {
+                result = IofXmlImportExport.ImportEntryListRelay(new TestApplication(), eventObj, file);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+
+            Assert.Empty(result.Errors);
+            RelayTeam loaded = RelayTeam.GetTeamByClassAndTeamNumber(RelayClass.GetById(eventObj, relayClass.ID), 1);
+            Assert.Equal("Falcons 1", loaded.TeamName);
+            Assert.Equal("FAL", loaded.Club);
+            Assert.Equal(new[] { "Ann Lee", "Bob Shaw" }, loaded.AllEntryEvents.Select(entryEvent => entryEvent.Entry.NameForDisplay).ToArray());
+            Assert.Equal(new[] { 2001001, 2001002 }, loaded.AllEntryEvents.Select(entryEvent => entryEvent.SiCards.Single().CardNumber).ToArray());
         }
     }
 }
