@@ -1,4 +1,4 @@
-namespace GaldaVio.SiTimingBase
+namespace GaldaVio.SiTimingBase.RelayClassConfig
 {
     using System.Xml.Serialization;
 
