@@ -77,13 +77,13 @@ namespace GaldaVio.SiCenter
             return webRequest;
         }        
 
-        private void _doUploadOrSave(byte[] byteData)
+        private bool _doUploadOrSave(byte[] byteData)
         {
             try
             {
                 var webRequest = _createWebRequest(byteData.Length);
                 if (!webRequest.GetRequestStream().CanWrite)
-                    return;
+                    return false;
 
                 using (var postStream = webRequest.GetRequestStream())
                 {
@@ -94,12 +94,14 @@ namespace GaldaVio.SiCenter
                         OnPluginWriteLogEntry(@"Receive SOAP response: " + Helper.FormatXml(respStream.ReadToEnd()), LogLevel.Communication);
                     }
                 }
+                return true;
             }
             catch (Exception ex)
             {
-                // Failures are only logged; _pufferUpload removes the payload after this call
-                // either way.
+                // A failure is logged and the payload stays queued; _pufferUpload removes it only
+                // once it has been sent.
                 OnPluginExceptionOccured(@"Upload failed", ex);
+                return false;
             }
         }
 
@@ -286,7 +288,8 @@ namespace GaldaVio.SiCenter
 
         /// <summary>
         /// Sends at most ups payloads, then pauses one second. It stops once the queue is empty,
-        /// its head is null, or Stop has been requested.
+        /// its head is null, or Stop has been requested, and at once when an upload fails: that
+        /// payload stays at the head and is sent first with the next batch.
         /// </summary>
         private void _pufferUpload(int ups)
         {
@@ -298,7 +301,8 @@ namespace GaldaVio.SiCenter
                     // queue.
                     if (_pufferData.Count < 1 || _pufferData[0] == null)
                         continue;
-                    _doUploadOrSave(_pufferData[0]);
+                    if (!_doUploadOrSave(_pufferData[0]))
+                        return;
                     _pufferData.RemoveAt(0);
                 }
                 Thread.Sleep(1 * 1000);

@@ -82,6 +82,56 @@ namespace GaldaVio.Tests
         }
 
         [Fact]
+        public void PunchesWhoseUploadFailedAreSentWithTheNextCard()
+        {
+            // The upload goes to a port where nothing answers yet: the first card's upload fails.
+            int port = StandIn.FreePort();
+            string stamps = Path.Combine(_server.State.Folder, "silive", "events", "4714.csv");
+            var failures = new List<string>();
+            WebServices.Server late = null;
+            using (var station = new StationSimulator.Station())
+            {
+                station.Apply("mode", "ReadSiCards");
+                station.Start();
+                var reader = new Reader
+                {
+                    CurrentEventId = 4714,
+                    InputDevice = new ReaderDeviceInfo(new GaldaVio.Communication.UsbDevice.DeviceInfo(GaldaVio.Communication.UsbDevice.DeviceType.Serial, station.PortName), ReaderDeviceType.SiDevice),
+                    OutputDevice = new ReaderDeviceInfo(ReaderDeviceType.SiLiveSoapService, "SiLiveSoapService") { SiLiveSoapUrl = $"http://127.0.0.1:{port}/stamps/soap", SiLiveSoapApiKey = ApiKey, SiLiveSoapEventId = 4714 }
+                };
+                reader.ErrorOccured += (s, e) => { lock (failures) failures.Add(e.Message); };
+                int cards = 0, configRead = 0;
+                reader.SiCardReadCompleted += (s, e) => Interlocked.Increment(ref cards);
+                reader.DeviceConfigurationRead += (s, e) => Interlocked.Increment(ref configRead);
+                try
+                {
+                    Assert.True(reader.OpenInputDevice());
+                    Assert.True(reader.OpenOutputDevice());
+                    Wait(() => configRead > 0, 10000);
+                    station.InsertCard(ReaderUiStationRun.Card);
+                    Wait(() => { lock (failures) return failures.Contains("Upload failed"); }, 15000);
+                    Assert.Contains("Upload failed", failures);
+
+                    // The service comes up on that port; a second card is read.
+                    late = new WebServices.Server(_server.Folder, port);
+                    late.Start();
+                    Wait(() => cards == 1, 5000);
+                    station.InsertCard("2001235 S,11:00:00;31,11:05:00;F,11:20:00");
+                    Wait(() => File.Exists(stamps) && File.ReadAllLines(stamps).Length == 8, 15000);
+                }
+                finally
+                {
+                    reader.CloseDevices(true);
+                    late?.Stop();
+                }
+            }
+
+            // Both cards: the first card's four punches were kept and sent before the second card's three.
+            var rows = File.ReadAllLines(stamps).Skip(1).Select(line => line.Split(';')).ToList();
+            Assert.Equal(new[] { "2001234", "2001234", "2001234", "2001234", "2001235", "2001235", "2001235" }, rows.Select(r => r[2]));
+        }
+
+        [Fact]
         public void AnInputClosedWhileItWaitsToReconnectStaysClosed()
         {
             // A server that drops every connection: each query fails, and the downloader waits 5 s to reconnect.
