@@ -1172,14 +1172,14 @@ namespace GaldaVio.SiReaderSerial
             {
                 if (SpeedChangeForce)
                 {
-                    ChangeSpeed(masterConfig);
+                    ChangeSpeed(masterConfig, baudRate);
                 }
                 else
                 {
                     Application.ShowQuestion("Your master station is at the incorrect speed for this task. Would you like to change it now?",
                         delegate ()
                         {
-                            ChangeSpeed(masterConfig);
+                            ChangeSpeed(masterConfig, baudRate);
                         },
                         delegate ()
                         {
@@ -1189,12 +1189,11 @@ namespace GaldaVio.SiReaderSerial
             }
         }
 
-        private void ChangeSpeed(ConfigBase masterConfig)
+        private void ChangeSpeed(ConfigBase masterConfig, HardwareReader.BaudRate baudRate)
         {
-            // This sends the station's own ConnectionType value and ignores the speed used to
-            // connect; whatever happens, the port is closed and, on success, opened again from the
-            // start so the speed is found again.
-            reader.SetStationSpeed(masterConfig.ConnectionType);
+            // The station is set to the speed used to connect; whatever happens, the port is
+            // closed and, on success, opened again from the start so the speed is found again.
+            reader.SetStationSpeed(baudRate);
             WaitForHardware("Failed to change speed.",
                 delegate (bool success)
                 {

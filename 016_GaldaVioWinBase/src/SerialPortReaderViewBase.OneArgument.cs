@@ -673,18 +673,18 @@ namespace GaldaVio.WinBase {
 				if (masterConfig.ConnectionType == baudRate) {
 					CheckTime(masterConfig);
 				} else if (view.SpeedChangeForce) {
-					ChangeSpeed(masterConfig);
+					ChangeSpeed(masterConfig, baudRate);
 				} else {
 					view.Application.ShowQuestion("Your master station is at the incorrect speed for this task. Would you like to change it now?", () => {
-						ChangeSpeed(masterConfig);
+						ChangeSpeed(masterConfig, baudRate);
 					}, () => {
 						CheckTime(masterConfig);
 					});
 				}
 			}
 
-			private void ChangeSpeed(ConfigBase masterConfig) {
-				reader.SetStationSpeed(masterConfig.ConnectionType);
+			private void ChangeSpeed(ConfigBase masterConfig, HardwareReader.BaudRate baudRate) {
+				reader.SetStationSpeed(baudRate);
 				WaitForHardware("Failed to change speed.", (bool success) => {
 					if (success) {
 						ClosePort();

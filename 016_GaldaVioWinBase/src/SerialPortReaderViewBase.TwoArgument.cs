@@ -1070,13 +1070,13 @@ namespace GaldaVio.WinBase
         }
         else if (view.SpeedChangeForce)
         {
-          ChangeSpeed(masterConfig);
+          ChangeSpeed(masterConfig, baudRate);
         }
         else
         {
           view.Application.ShowQuestion("Your master station is at the incorrect speed for this task. Would you like to change it now?", delegate ()
           {
-            ChangeSpeed(masterConfig);
+            ChangeSpeed(masterConfig, baudRate);
           }, delegate ()
           {
             CheckTime(masterConfig);
@@ -1088,9 +1088,9 @@ namespace GaldaVio.WinBase
       /// After the speed change the port is closed and the whole detection sequence restarts.
       /// ClosePort also resets the view's connect state.
       /// </summary>
-      private void ChangeSpeed(ConfigBase masterConfig)
+      private void ChangeSpeed(ConfigBase masterConfig, HardwareReader.BaudRate baudRate)
       {
-        reader.SetStationSpeed(masterConfig.ConnectionType);
+        reader.SetStationSpeed(baudRate);
 
         WaitForHardware("Failed to change speed.", delegate (bool success)
         {

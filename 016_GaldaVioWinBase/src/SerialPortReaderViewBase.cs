@@ -476,12 +476,12 @@ namespace GaldaVio.WinBase
         }
         else if (this.view.SpeedChangeForce)
         {
-          this.ChangeSpeed(masterConfig);
+          this.ChangeSpeed(masterConfig, baudRate);
         }
         else
         {
           this.view.Application.ShowQuestion("Your master station is at the incorrect speed for this task. Would you like to change it now?",
-            () => { this.ChangeSpeed(masterConfig); }, () => { this.CheckTime(masterConfig); }
+            () => { this.ChangeSpeed(masterConfig, baudRate); }, () => { this.CheckTime(masterConfig); }
           );
         }
       }
@@ -491,9 +491,9 @@ namespace GaldaVio.WinBase
       /// path only runs without a user-chosen baud rate, so the normal detection sequence, high
       /// speed first, finds the station again.
       /// </summary>
-      private void ChangeSpeed(ConfigBase masterConfig)
+      private void ChangeSpeed(ConfigBase masterConfig, HardwareReader.BaudRate baudRate)
       {
-        this.reader.SetStationSpeed(masterConfig.ConnectionType);
+        this.reader.SetStationSpeed(baudRate);
         this.WaitForHardware("Failed to change speed.", (bool success) => {
           if (!success)
           {

@@ -63,6 +63,10 @@ namespace GaldaVio.Tests
             }
 
             public void Disconnect() { ClosePorts(); }
+
+            /// <summary>Changes a station at the wrong speed without asking.</summary>
+            public bool ForceSpeedChange;
+            protected override bool SpeedChangeForce { get { return ForceSpeedChange; } }
         }
 
         /// <summary>An auto-send punch frame: STX D3 len code SI3-SI0 td th tl tss 3-byte address CRC ETX.</summary>
@@ -220,6 +224,36 @@ namespace GaldaVio.Tests
                     Assert.Equal(new int?[] { 31, 31 }, saved.Select(p => (int?)p.ControlCode).ToArray());
                     Assert.Equal(at.TimeOfDay, saved[0].PunchDateTime.TimeOfDay);
                     Assert.Equal(at.AddSeconds(4).TimeOfDay, saved[1].PunchDateTime.TimeOfDay);
+                });
+            }
+        }
+        [Fact]
+        public void AStationAtTheOtherSpeedIsSetToTheConnectSpeedAndThenAccepted()
+        {
+            using (StationSimulator.Station station = new StationSimulator.Station())
+            {
+                station.Apply("mode", "Control");
+                station.Apply("code", "31");
+                station.Apply("autosend", "true");
+                // The station reports 4800 baud (system data byte 76, bit 2 clear) and reports the
+                // speed it is set to from then on.
+                byte[] sys = (byte[])typeof(StationSimulator.Station).GetField("_sys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(station);
+                sys[76] &= 0xFB;
+                List<string> speeds = new List<string>();
+                station.Log += line =>
+                {
+                    if (!line.StartsWith("baud rate")) return;
+                    lock (speeds) { speeds.Add(line); }
+                    sys[76] = (byte)(line == "baud rate 38400" ? sys[76] | 0x04 : sys[76] & 0xFB);
+                };
+                station.Start();
+
+                RunReader(station.PortName, application => new RadioReaderView(application, false, new StationConfigCourse(StationMode.Control, 31)) { ForceSpeedChange = true }, application =>
+                {
+                    // Connected at high speed (the saved BaudRate): the station is set to it once and accepted.
+                    Assert.True(WaitFor(() => application.Reader.Station != null, 15000), "the station was not accepted: " + string.Join(", ", speeds));
+                    Assert.Equal(HardwareReader.BaudRate.HighSpeed, application.Reader.Station.ConnectionType);
+                    lock (speeds) { Assert.Equal(new[] { "baud rate 38400" }, speeds); }
                 });
             }
         }
