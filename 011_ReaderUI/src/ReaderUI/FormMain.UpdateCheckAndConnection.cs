@@ -340,8 +340,8 @@ namespace ReaderUI
                 else
                 {
                     Program.OrWareInputDevice = new ReaderDeviceInfo(tmpComPort, ReaderDeviceType.SiDevice);
+                    Program.Reader.InputDevice = Program.OrWareInputDevice;
                 }
-                Program.Reader.InputDevice = Program.OrWareInputDevice;
                 Program.Reader.SiDeviceUseSubSeconds = supportTimeSubsecond;
                 Program.Reader.SiDeviceDetectCardOnly = detectOnly;
             }
