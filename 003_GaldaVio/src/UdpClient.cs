@@ -6,10 +6,11 @@ namespace GaldaVio
     using System;
     using System.Text;
     using System.Linq;
+    using GaldaVio.Common;
 
     /// <summary>
     /// Receives UDP multicast datagrams on a background worker and raises DataReceived for each
-    /// non-empty one.
+    /// non-empty one, and ErrorOccured when the worker fails other than by Close.
     /// </summary>
     public class UdpClient
     {
@@ -24,6 +25,7 @@ namespace GaldaVio
         public bool Connected { get; private set; }
 
         public event UdpClientDataReceivedEventHandler DataReceived;
+        public event FileLoggerEventHandler ErrorOccured;
         private void OnDataReceived(byte[] data) => DataReceived?.Invoke(this, new UdpClientDataReceivedEventArgs(data));
 
         public UdpClient(IPEndPoint remoteHost)
@@ -32,6 +34,7 @@ namespace GaldaVio
 
             _udpWorker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             _udpWorker.DoWork += _udpWorker_DoWork;
+            _udpWorker.RunWorkerCompleted += (sender, e) => { if (e.Error != null && !_cancel) ErrorOccured?.Invoke(this, new FileLoggerEventArgs("UDP client failed", e.Error)); };
 
             RemoteHost = remoteHost;
         }
