@@ -251,7 +251,7 @@ namespace GaldaVio.Tests
                 RunReader(station.PortName, application => new RadioReaderView(application, false, new StationConfigCourse(StationMode.Control, 31)) { ForceSpeedChange = true }, application =>
                 {
                     // Connected at high speed (the saved BaudRate): the station is set to it once and accepted.
-                    Assert.True(WaitFor(() => application.Reader.Station != null, 15000), "the station was not accepted: " + string.Join(", ", speeds));
+                    Assert.True(WaitFor(() => application.Reader.Station != null, 15000), "the station was not accepted: " + speeds.Count + " speed changes, " + string.Join(", ", speeds.Distinct()));
                     Assert.Equal(HardwareReader.BaudRate.HighSpeed, application.Reader.Station.ConnectionType);
                     lock (speeds) { Assert.Equal(new[] { "baud rate 38400" }, speeds); }
                 });
