@@ -1023,10 +1023,9 @@ namespace GaldaVio.Common
             // convert char to hex
             for (x = 0; x <= binaryString.Length - 1; x++)
             {
-                strTemp = binaryString.Substring(x, 1);
-                // Each character is copied as-is with one leading '0', e.g. "A" gives "0A"; no hex
-                // conversion happens.
-                result += (new string('0', 2 - strTemp.Length) + strTemp + delimiter);
+                strTemp = ((int)binaryString[x]).ToString("X");
+                // Each character becomes its hex code, at least two digits, e.g. "A" gives "41".
+                result += (strTemp.PadLeft(2, '0') + delimiter);
             }
 
             // return result

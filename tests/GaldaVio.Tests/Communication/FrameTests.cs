@@ -79,5 +79,12 @@ namespace GaldaVio.Tests
                 }
             }
         }
+
+        [Fact]
+        public void StringHexConversionGivesTheHexValueOfEachCharacter()
+        {
+            Assert.Equal("02 41 0A FF", GaldaVio.Common.Helper.BinaryToHexString("\u0002A\n\u00FF"));
+            Assert.Equal(GaldaVio.Common.Helper.BinaryToHexString(new byte[] { 0x02, 0x41, 0x0A }, "-"), GaldaVio.Common.Helper.BinaryToHexString("\u0002A\n", "-"));
+        }
     }
 }
