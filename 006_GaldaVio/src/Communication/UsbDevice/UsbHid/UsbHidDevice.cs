@@ -990,9 +990,7 @@ namespace GaldaVio.Communication.UsbDevice.UsbHid
 			_enumDevices(vendorId, productId, DeviceSubType.None, ref devices);
 			for (int i = 0; i < devices.Count; i++)
 			{
-				// For the MSP430 vendor or product the serial is not compared, so the first
-				// enumerated device of that type matches any serial.
-				if (vendorId == VENDOR_GALNERA2 || productId == PRODUCT_GALNERA2 || string.Compare(devices[i].DeviceSerial, deviceSerial, StringComparison.InvariantCultureIgnoreCase) == 0)
+				if (string.Compare(devices[i].DeviceSerial, deviceSerial, StringComparison.InvariantCultureIgnoreCase) == 0)
 				{
 					if (!setDeviceNumber)
 						return true;
